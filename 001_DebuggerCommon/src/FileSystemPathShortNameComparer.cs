@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+using JetBrains.Util;
+
+namespace Debugger.Common
+{
+  /// <summary>
+  /// Matches paths by file name alone, so files with the same name in different folders count as
+  /// equal.
+  /// </summary>
+  public class FileSystemPathShortNameComparer : IEqualityComparer<FileSystemPath>
+  {
+    public static readonly FileSystemPathShortNameComparer Instance = new FileSystemPathShortNameComparer();
+
+    public int Compare(FileSystemPath x, FileSystemPath y) => StringComparer.OrdinalIgnoreCase.Compare(x.Name, y.Name);
+
+    public bool Equals(FileSystemPath x, FileSystemPath y) => FileSystemDefinition.PathStringEquality.Equals(x.Name, y.Name);
+    /// <summary>
+    /// The hash uses the default case-sensitive string hash, so keep Equals at least as strict as
+    /// that hash or matching names may land in different buckets.
+    /// </summary>
+    public int GetHashCode(FileSystemPath obj) => obj.Name.GetHashCode();
+  }
+}

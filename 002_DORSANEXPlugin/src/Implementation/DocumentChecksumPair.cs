@@ -1,0 +1,20 @@
+using System;
+
+namespace DORSANEX.Plugin.Implementation
+{
+  /// <summary>
+  /// Pairs a checksum algorithm id with the raw checksum bytes; the array is stored as given.
+  /// </summary>
+  public class DocumentChecksumPair
+  {
+    public Guid AlgorithmId { get; }
+
+    public byte[] Value { get; }
+
+    public DocumentChecksumPair(Guid algorithmId, byte[] value)
+    {
+      AlgorithmId = algorithmId;
+      Value = value;
+    }
+  }
+}

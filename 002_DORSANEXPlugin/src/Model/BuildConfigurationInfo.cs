@@ -1,0 +1,10 @@
+using DORSANEX.Plugin.Model.Id;
+
+namespace DORSANEX.Plugin.Model
+{
+  public struct BuildConfigurationInfo
+  {
+    public BuildConfigurationId Identity;
+    public string Name;
+  }
+}

@@ -1,0 +1,40 @@
+using System;
+using JetBrains.Annotations;
+using JetBrains.Metadata.Debug;
+using JetBrains.Util;
+using Mono.CompilerServices.SymbolWriter;
+using Mono.Debugging.Client.ManagedSymbols;
+
+namespace Mono.Debugging.Soft.MdbSymbols;
+
+/// <summary>
+/// Wraps one source file entry; the checksum algorithm is reported as Guid.Empty because no
+/// algorithm is read from the entry.
+/// </summary>
+public class ManagedMdbSymbolDocument : IManagedSymbolDocument
+{
+  private readonly SourceFileEntry               mySourceFileEntry;
+  private readonly IManagedSymbolReaderInternal  myInternalReader;
+
+  public ManagedMdbSymbolDocument([NotNull] SourceFileEntry sourceFileEntry, [NotNull] IManagedSymbolReaderInternal internalReader)
+  {
+    mySourceFileEntry = sourceFileEntry;
+    OriginUrl         = mySourceFileEntry.FileName;
+    // URL may fail to parse while OriginUrl always keeps the raw file name as stored in the symbol
+    // file.
+    URL               = FileSystemPath.TryParse(mySourceFileEntry.FileName);
+    myInternalReader  = internalReader;
+  }
+
+  public DebugDataOrigin Origin => DebugDataOrigin.MANAGED;
+  public FileSystemPath URL { get; }
+  public string OriginUrl { get; }
+  public Guid CheckSumAlgorithmId => Guid.Empty;
+  public byte[] Checksum => mySourceFileEntry.Checksum;
+
+  /// <summary>
+  /// Not cached here; each read goes through the reader's document-to-method map.
+  /// </summary>
+  public IManagedSymbolMethod[] Methods
+    => myInternalReader.GetMethodsFromDocument(mySourceFileEntry.Index);
+}

@@ -1,0 +1,18 @@
+using Mono.Debugger.Soft;
+using Mono.Debugging.Evaluation;
+
+namespace Mono.Debugging.Soft
+{
+  /// <summary>
+  /// Invoke result carrying out/ref argument values; OutArgs is null when the call threw.
+  /// </summary>
+  internal class SoftOperationResult : OperationResult<Value>
+  {
+    public SoftOperationResult(Value result, bool resultIsException, Value[] outArgs)
+      : base(result, resultIsException)
+    {
+      OutArgs = outArgs;
+    }
+    public Value[] OutArgs { get; private set; }
+  }
+}

@@ -1,0 +1,205 @@
+using System;
+using System.Text;
+using JetBrains.Debugger.CorApi.ComInterop;
+using JetBrains.Debugger.CorApi.SharpGenUtil;
+using JetBrains.Metadata.Reader.API;
+using Mono.Debugging.Client;
+using Mono.Debugging.Evaluation;
+using Mono.Debugging.Win32.Utils;
+
+namespace Mono.Debugging.Win32
+{
+  /// <summary>
+  /// Property or indexer of a debuggee value. Reading and writing both run the accessor inside the
+  /// target process.
+  /// </summary>
+  internal class PropertyReference : ValueReference<CorEvaluationContext, ICorDebugType, ICorValue>
+  {
+    private readonly IMetadataProperty prop;
+    private readonly ICorValue thisobj;
+    private readonly ICorValue[] index;
+    private readonly ICorDebugModule module;
+    private readonly ICorDebugType declaringType;
+    private readonly ObjectValueFlags flags;
+    /// <summary>
+    /// Holds the value made by the first GetValue call. Later reads return this same object and
+    /// don't set up the getter call again.
+    /// </summary>
+    private ICorValue cachedValue;
+
+    public PropertyReference(CorObjectAdaptor adapter, CorEvaluationContext ctx, IMetadataProperty prop, ICorValue thisobj, ICorDebugType declaringType)
+      : this(adapter, ctx, prop, thisobj, declaringType, (ICorValue[]) null)
+    {
+    }
+
+    public PropertyReference(CorObjectAdaptor adapter, CorEvaluationContext ctx, IMetadataProperty prop, ICorValue thisobj, ICorDebugType declaringType, ICorValue[] index)
+      : base((IObjectValueAdaptor<CorEvaluationContext, ICorDebugType, ICorValue>) adapter, ctx)
+    {
+      this.prop = prop;
+      this.declaringType = declaringType;
+      // The module is resolved once here because the getter and setter tokens are both looked up
+      // in the declaring type's module.
+      this.module = declaringType.GetCorTypeModule(ctx);
+      this.index = index;
+      // For a static getter, thisobj stays null and the accessor is invoked with no instance.
+      if (!prop.Getter.IsStatic)
+        this.thisobj = thisobj;
+      this.flags = PropertyReference.GetFlags(prop);
+    }
+
+    public override ICorDebugType Type
+    {
+      get
+      {
+        CorDebugUtil.AssertMTA();
+        if (this.prop.Getter == (IMetadataMethod) null)
+          return (ICorDebugType) null;
+        // If target invocation is not allowed, the type is built from the property's declared
+        // metadata type and TypeParametersOnlyObject of the declaring type. Otherwise the getter
+        // runs and the exact type of its result is used.
+        if (!this.Context.Options.AllowTargetInvoke)
+        {
+          ICorDebugType[] typeArgs = ICorDebugTypeEx.TypeParametersOnlyObject(this.declaringType);
+          ICorDebugType[] methodArgs = base.Adapter.EmptyTypeArray;
+          return this.prop.Type.ConstructCorType(typeArgs, methodArgs, this.Context);
+        }
+        return ICorDebugValueEx.GetExactType(this.Value.Value);
+      }
+    }
+
+    public override ICorDebugType DeclaringType => this.declaringType;
+
+    public override ICorValue GetValue(CorEvaluationContext ctx)
+    {
+      if (this.cachedValue != null)
+        return this.cachedValue;
+      // The getter call is wrapped in a loader and handed to CorValue.Create, and that result is
+      // what gets cached.
+      this.cachedValue = CorValue.Create((CorValue.ValueLoader) (() =>
+      {
+        CorObjectAdaptor corObjectAdaptor = (CorObjectAdaptor) base.Adapter;
+        CorDebugUtil.AssertMTA();
+        IMetadataMethod getter = this.prop.Getter;
+        if (getter == (IMetadataMethod) null)
+          return null;
+        ICorDebugValue[] numArray;
+        ICorDebugType[] typeParams = ICorDebugTypeEx.TypeParametersOnlyObject(this.declaringType);
+        IMetadataType[] typeArgs = typeParams.ConstructMetadataTypes(ctx.Session);
+        // Index values are converted to the getter's parameter types by position, so index i must
+        // match parameter i.
+        if (this.index != null)
+        {
+          numArray = new ICorDebugValue[this.index.Length];
+          IMetadataParameter[] parameters = getter.Parameters;
+          for (int index = 0; index < this.index.Length; ++index)
+            numArray[index] = corObjectAdaptor.ConvertArgIfNeeded(ctx, this.index[index], parameters[index].Type, typeArgs, CorMetadataUtil.EmptyMetadataTypes).Value;
+        }
+        else
+          numArray = new ICorDebugValue[0];
+        ICorDebugFunction functionFromToken = ICorDebugModuleEx.GetFunctionFromToken(this.module, getter.Token.Value);
+        return ctx.RuntimeInvoke(CorMethodCall.FunctionOrClass.FromFunction(functionFromToken), typeParams, this.thisobj != null ? this.thisobj.Value : (ICorDebugValue) null, numArray);
+      }));
+      return this.cachedValue;
+    }
+
+    public override void SetValue(CorEvaluationContext ctx, ICorValue value)
+    {
+      CorDebugUtil.AssertMTA();
+      CorObjectAdaptor corObjectAdaptor = (CorObjectAdaptor) base.Adapter;
+      IMetadataMethod setter = this.prop.Setter;
+      if (setter == (IMetadataMethod) null)
+        throw new InvalidOperationException("Property is read only");
+      ICorDebugFunction functionFromToken = ICorDebugModuleEx.GetFunctionFromToken(this.module, setter.Token.Value);
+      ICorValue corValue = value;
+      ICorDebugValue[] numArray;
+      IMetadataParameter[] parameters = setter.Parameters;
+      ICorDebugType[] typeParams = ICorDebugTypeEx.TypeParametersOnlyObject(this.declaringType);
+      IMetadataType[] typeArgs = typeParams.ConstructMetadataTypes(ctx.Session);
+      // Setter arguments are the index values followed by the new value. For example, a two-key
+      // indexer gets a three-slot array with the value in slot 2.
+      if (this.index == null)
+      {
+        numArray = new ICorDebugValue[1];
+      }
+      else
+      {
+        numArray = new ICorDebugValue[this.index.Length + 1];
+        for (int index = 0; index < this.index.Length; ++index)
+          numArray[index] = corObjectAdaptor.ConvertArgIfNeeded(ctx, this.index[index], parameters[index].Type, typeArgs, CorMetadataUtil.EmptyMetadataTypes).Value;
+      }
+      // The new value always fills the last slot and is converted to the setter's last parameter
+      // type.
+      numArray[numArray.Length - 1] = corObjectAdaptor.ConvertArgIfNeeded(ctx, corValue, parameters[parameters.Length - 1].Type, typeArgs, CorMetadataUtil.EmptyMetadataTypes).Value;
+      CorEvaluationContext ctx1 = ctx;
+      CorMethodCall.FunctionOrClass functionOrClass = CorMethodCall.FunctionOrClass.FromFunction(functionFromToken);
+      ICorDebugType[] typeParams1 = typeParams;
+      ICorDebugValue thisType = this.thisobj != null ? this.thisobj.Value : (ICorDebugValue) null;
+      ICorDebugValue[] args = numArray;
+      ctx1.RuntimeInvoke(functionOrClass, typeParams1, thisType, args);
+    }
+
+    public override ICorValue Value
+    {
+      get => this.GetValue(this.Context);
+      set => this.SetValue(this.Context, value);
+    }
+
+    public override string Name
+    {
+      get
+      {
+        CorDebugUtil.AssertMTA();
+        // An indexer is named by its arguments, for example "[1,2]". A comma is added only once
+        // something follows the opening bracket, so there is no leading comma.
+        if (this.index != null)
+        {
+          StringBuilder stringBuilder = new StringBuilder("[");
+          foreach (ICorValue v in this.index)
+          {
+            if (stringBuilder.Length > 1)
+              stringBuilder.Append(",");
+            stringBuilder.Append((string) base.Adapter.ValuePresenter.TargetValueToPresentation(this.Context, v));
+          }
+          stringBuilder.Append("]");
+          return stringBuilder.ToString();
+        }
+        return ((IMetadataTypeMember) this.prop).Name;
+      }
+    }
+
+    /// <summary>
+    /// Flags come from the getter, or from the setter if there is no getter. A missing setter means
+    /// ReadOnly. The combined family/assembly checks come before IsFamily and IsPublic, so each
+    /// accessor gets exactly one visibility flag.
+    /// </summary>
+    internal static ObjectValueFlags GetFlags(IMetadataProperty prop)
+    {
+      ObjectValueFlags objectValueFlags = ObjectValueFlags.Property;
+      IMetadataMethod getter = prop.Getter;
+      IMetadataMethod setter = prop.Setter;
+      IMetadataMethod imetadataMethod = getter ?? setter;
+      if (setter == (IMetadataMethod) null)
+        objectValueFlags |= ObjectValueFlags.ReadOnly;
+      if (imetadataMethod.IsStatic)
+        objectValueFlags |= ObjectValueFlags.Global;
+      if (imetadataMethod.IsFamilyAndAssembly)
+        objectValueFlags |= ObjectValueFlags.Internal;
+      else if (imetadataMethod.IsFamilyOrAssembly)
+        objectValueFlags |= ObjectValueFlags.Protected | ObjectValueFlags.Internal;
+      else if (imetadataMethod.IsFamily)
+        objectValueFlags |= ObjectValueFlags.Protected;
+      else if (imetadataMethod.IsPublic)
+        objectValueFlags |= ObjectValueFlags.Public;
+      else
+        objectValueFlags |= ObjectValueFlags.Private;
+      return objectValueFlags;
+    }
+
+    public override ObjectValueFlags Flags => this.flags;
+
+    /// <summary>
+    /// Evaluation needs both permission to invoke code in the target and SafeToEvaluate.
+    /// </summary>
+    protected override bool CanEvaluate(DebuggerOptions.IEvaluationOptions options) => options.AllowTargetInvoke && this.SafeToEvaluate;
+  }
+}

@@ -1,0 +1,18 @@
+using JetBrains.Debugger.CorApi.ComInterop;
+using JetBrains.Util;
+using Mono.Debugging.Autofac;
+using Mono.Debugging.Client.Steppers;
+
+namespace Mono.Debugging.Win32.Steppers.Impl
+{
+  /// <summary>
+  /// Binds the shared smart step-into logic to the CorDebug thread, state and context types.
+  /// </summary>
+  [DebuggerSessionComponent(typeof(CorDebuggerType))]
+  public class CorSmartStepIntoHandler : SmartStepIntoHandler<ICorDebugThread, CorAfterStepState, CorStepContext>
+  {
+    public CorSmartStepIntoHandler(CorDebuggerSession session, ILogger logger) : base(session, logger)
+    {
+    }
+  }
+}

@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using System.Linq;
+using JetBrains.Annotations;
+
+namespace Mono.Debugging.Client.ManagedSymbols.UnmanagedSymbols {
+
+  /// <summary>
+  /// An import scope with no parent whose imports come only from the sequence given at
+  /// construction.
+  /// </summary>
+  public class SimpleManagedImportScope : IManagedImportScope {
+
+    private readonly IEnumerable<IManagedImport> myImports;
+    private IReadOnlyList<IManagedImport> myCachedImports;
+
+    public SimpleManagedImportScope([NotNull] IEnumerable<IManagedImport> imports) {
+      myImports = imports;
+    }
+
+    public IManagedImportScope Parent => null;
+
+    /// <summary>
+    /// The sequence is enumerated once, on first access, and the array is reused after that.
+    /// </summary>
+    public IReadOnlyList<IManagedImport> Imports => myCachedImports ?? (myCachedImports = myImports.ToArray());
+  }
+}

@@ -1,0 +1,17 @@
+namespace JetBrains.dotCover.Interactive.Core.ActivityTracking.Model.Interface.ParameterValuesQuantizers
+{
+  /// <summary>
+  /// Shared instances that callers pass to TrackCountableParameterValue.
+  /// </summary>
+  public static class SharedParameterValuesQuantizers
+  {
+    public static readonly IReadOnlyCollectionParameterValuesQuantizer ExponentialWithInitialStepOne =
+      new QuasiExponentialParameterValuesQuantizer(1);
+
+    public static readonly IReadOnlyCollectionParameterValuesQuantizer ExponentialWithInitialStepHundred =
+      new QuasiExponentialParameterValuesQuantizer(100);
+
+    public static readonly IReadOnlyCollectionParameterValuesQuantizer LinearWithStepTen =
+      new LinearParameterValuesQuantizer(10);
+  }
+}

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using JetBrains.Annotations;
+using JetBrains.Metadata.Debug;
+using JetBrains.Util;
+using JetBrains.Util.Logging;
+using Microsoft.DiaSymReader;
+using System.Linq;
+using JetBrains.Metadata.Utils.PE.Directories;
+using Mono.Debugging.Utils;
+
+namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols;
+
+/// <summary>
+/// Indexes a symbol set once at construction: methods by token, documents by index and by converted
+/// full path.
+/// </summary>
+public class ManagedPdbSymbolReader : IManagedPdbSymbolReaderInternal
+{
+  [NotNull]
+  private readonly ILogger myLogger = Logger.GetLogger<ManagedPdbSymbolReader>();
+
+  private readonly DebugDataOrigin myOrigin;
+  public DebugInfoType Type { get; }
+  public IDebugPathConverter PathConverter { get; }
+  [NotNull]
+  private readonly Dictionary<int, (IManagedSymbolDocument, HashSet<IManagedSymbolMethod>)> myDebugInfo;
+
+  [NotNull]
+  private readonly Dictionary<uint, IManagedSymbolMethod> myMethods;
+
+  [NotNull]
+  private readonly Dictionary<FileSystemPath, IManagedSymbolDocument> myUrlToDocument;
+
+  public ManagedPdbSymbolReader([NotNull] DebugData debugData, DebugDataOrigin origin, DebugInfoType type, IDebugPathConverter pathConverter)
+  {
+    Type = type;
+    PathConverter = pathConverter;
+    myOrigin = origin;
+    myUrlToDocument = new Dictionary<FileSystemPath, IManagedSymbolDocument>();
+    myDebugInfo = new Dictionary<int, (IManagedSymbolDocument, HashSet<IManagedSymbolMethod>)>();
+    myMethods = new Dictionary<uint, IManagedSymbolMethod>();
+    
+    BuildReader(debugData);
+    
+  }
+
+  public IManagedSymbolMethod GetMethod(uint token)
+  {
+    return myMethods.TryGetValue(token);
+  }
+
+  public IManagedSymbolDocument GetDocument(FileSystemPath url)
+  {
+    return myUrlToDocument.TryGetValue(url, out var document) ? document : null;
+  }
+
+  public IManagedSymbolDocument[] GetDocuments()
+  {
+    return myUrlToDocument.Values.ToArray();
+  }
+
+  public T TryGetUnmanagedReader<T>() where T : ISymUnmanagedReader
+  {
+    // No unmanaged reader exists for this kind; always returns the default.
+    return default(T);
+  }
+
+  public IManagedSymbolDocument GetDocument(int index)
+  {
+    return !myDebugInfo.TryGetValue(index, out var tuple) ? null : tuple.Item1;
+  }
+
+  public IManagedSymbolMethod[] GetMethodsFromDocument(int index)
+  {
+    return !myDebugInfo.TryGetValue(index, out var tuple) ? EmptyArray<IManagedSymbolMethod>.Instance : tuple.Item2.ToArray();
+  }
+
+  /// <summary>
+  /// The token map is left as is, so GetMethod still answers after disposal.
+  /// </summary>
+  public void Dispose()
+  {
+    myDebugInfo.Clear();
+    myUrlToDocument.Clear();
+  }
+
+  private void BuildReader([NotNull] DebugData debugData)
+  {
+    foreach (var debugMethod in debugData.Methods)
+    {
+      var managedPdbSymbolMethod = new ManagedPdbSymbolMethod(debugMethod, this);
+      // A method is listed under each document its sequence points use; the set keeps each method
+      // once per document.
+      foreach (var index in debugMethod.SequencePointsDocumentIndices)
+      {
+        var data = debugData.TryGetDocument(index);
+        // Indices with no document in the data are skipped.
+        if (data == null)
+        {
+          continue;
+        }
+
+        if (!myDebugInfo.TryGetValue(index, out var tuple))
+        {
+          var fullPath = PathConverter.Convert(data.URL);
+          // A document whose path cannot be converted is still indexed by number but cannot be
+          // found by path.
+          if (fullPath.IsNullOrEmpty())
+            myLogger.Warn("Could not resolve FullPath " + data.URL);
+
+          var documentDocument  = data.ToManagedPdbDocument(this, myOrigin, PathConverter.Convert);
+          var methods = new  HashSet<IManagedSymbolMethod>();
+          myDebugInfo[index] = tuple = (documentDocument, methods);
+          if (!fullPath.IsNullOrEmpty())
+          {
+            myUrlToDocument[fullPath] = documentDocument;
+          }
+        }
+        tuple.Item2.Add(managedPdbSymbolMethod);
+      }
+
+      // A later method with the same token replaces the earlier one.
+      myMethods[managedPdbSymbolMethod.Token] = managedPdbSymbolMethod;
+    }
+  }
+}

@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using JetBrains.Annotations;
+using JetBrains.Metadata.Debug;
+using JetBrains.Metadata.Debug.Pdb;
+using JetBrains.Metadata.Utils.PE.Directories;
+using JetBrains.Util;
+using JetBrains.Util.Logging;
+using Mono.Debugging.Utils;
+
+namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols;
+
+/// <summary>
+/// Creates symbol readers from an assembly, a symbol file or a stream; every failure is logged and
+/// yields null.
+/// </summary>
+public class ManagedPdbSymbolReaderFactory : IManagedSymbolReaderFactory
+{
+  [NotNull]
+  private readonly ILogger myLogger = Logger.GetLogger<ManagedPdbSymbolReaderFactory>();
+
+  public IManagedSymbolReader CreateManagedSymbolReaderForAssembly(FileSystemPath assemblyPath, DebuggerOptions.DebugSymbolsKind symbolsKind, AppDomainsInfo.ModuleMetadata metadata = null, IDebugPathConverter pathConverter = null)
+  {
+    // Only the All and PdbOnly options give a reader; any other kind returns null at once.
+    if (symbolsKind != DebuggerOptions.DebugSymbolsKind.All && symbolsKind != DebuggerOptions.DebugSymbolsKind.PdbOnly)
+      return null;
+
+    try
+    {
+      // Reject relative paths or invalid paths on the current OS
+      if (assemblyPath.IsEmpty || !assemblyPath.IsAbsolute || !assemblyPath.IsValidOnCurrentOS || !assemblyPath.ExistsFile)
+        return null;
+      // A failure to resolve the symbol file path is logged and treated as no file, which leads to
+      // the embedded lookup.
+      var pdbFile = myLogger.Catch(() => assemblyPath.ResolvePdb()) ?? FileSystemPath.Empty;
+      DebugData debugData;
+      DebugInfoType debugInfoType;
+      if (pdbFile.ExistsFile)
+      {
+        var foo = PdbReader.ReadPdb(pdbFile, PdbParseLevel.Lines | PdbParseLevel.CustomDebugInformation, null);
+        debugData = foo?.DebugData;
+        debugInfoType = PdbUtils.GetPdbType(pdbFile);
+      }
+      else
+      {
+        debugInfoType = DebugInfoType.IMAGE_DEBUG_TYPE_EMBEDDED;
+        debugData = PdbReader.ReadPdb(assemblyPath, debugInfoType);
+      }
+      
+
+      
+      var reader = debugData != null ? new ManagedPdbSymbolReader(debugData, DebugDataOrigin.Symbols, debugInfoType, pathConverter) : null;
+      myLogger.Verbose(reader != null ? $"The reader is successfully created for {assemblyPath}" : $"Could not create reader for {assemblyPath}");
+      return reader;
+    }
+    catch (Exception e)
+    {
+      myLogger.Warn(e.Message);
+      return null;
+    }
+  }
+
+  public IManagedSymbolReader CreateManagedSymbolReader(FileSystemPath pdbFile, DebuggerOptions.DebugSymbolsKind symbolsKind, AppDomainsInfo.ModuleMetadata metadata, IDebugPathConverter pathConverter)
+  {
+    if (symbolsKind != DebuggerOptions.DebugSymbolsKind.All && symbolsKind != DebuggerOptions.DebugSymbolsKind.PdbOnly)
+      return null;
+
+    try
+    {
+      if (!pdbFile.IsValidAndExistFile())
+      {
+        myLogger.Verbose($"Could not create reader for {pdbFile}. File doesn't exists");
+        return null;
+      }
+      var foo = PdbReader.ReadPdb(pdbFile, PdbParseLevel.Lines | PdbParseLevel.CustomDebugInformation, null);
+      var debugData = foo?.DebugData;
+      var debugInfoType =PdbUtils.GetPdbType(pdbFile);
+      var reader = debugData != null ? new ManagedPdbSymbolReader(debugData, DebugDataOrigin.Symbols, debugInfoType, pathConverter) : null;
+      myLogger.Verbose(reader != null ? $"The reader is successfully created for {pdbFile}" : $"Could not create reader for {pdbFile}");
+      return reader;
+    }
+    catch (Exception e)
+    {
+      myLogger.Warn(e.Message);
+      return null;
+    }
+  }
+
+  public IManagedSymbolReader CreateManagedSymbolReader(Stream stream, DebuggerOptions.DebugSymbolsKind symbolsKind, AppDomainsInfo.ModuleMetadata metadata = null, IDebugPathConverter pathConverter = null)
+  {
+    if (symbolsKind != DebuggerOptions.DebugSymbolsKind.All &&
+        symbolsKind != DebuggerOptions.DebugSymbolsKind.PdbOnly)
+      return null;
+   
+    try
+    {
+      // A new Guid gives a unique name, as there is no file name for a stream.
+      var  debugData = PdbReader.ReadPdb(stream,Guid.NewGuid().ToString());
+      if (debugData == null)
+      {
+        myLogger.Verbose("Could not create reader for Stream");
+        return null;
+      }
+
+      // Reading moved the stream, so it is rewound before detecting the type; the stream must be
+      // seekable.
+      stream.Seek(0, SeekOrigin.Begin);
+      if (!PdbUtils.TryGetPdbType(stream, out var debugInfoType))
+      {
+        myLogger.Error("Failed to get pdb type");
+        return null;
+      }
+      var reader = new ManagedPdbSymbolReader(debugData, DebugDataOrigin.Symbols, debugInfoType, pathConverter);
+      myLogger.Verbose("The reader is successfully created for Stream");
+      return reader;
+    }
+    catch (Exception e)
+    {
+      myLogger.Error(e, "Failed to ReadPdb from stream");
+      return null;
+    }
+  }
+
+  
+
+  public void Dispose() { }
+}

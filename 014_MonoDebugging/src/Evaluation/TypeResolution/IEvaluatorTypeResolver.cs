@@ -1,0 +1,13 @@
+using JetBrains.Annotations;
+using Mono.Debugging.Client;
+
+namespace Mono.Debugging.Evaluation.TypeResolution
+{
+  public interface IEvaluatorTypeResolver<in TContext> {
+    /// <summary>
+    /// Returns null when identifier cannot be resolved at location.
+    /// </summary>
+    [CanBeNull]
+    string Resolve([NotNull] TContext ctx, [NotNull] string identifier, SourceLocation location);
+  }
+}

@@ -1,0 +1,24 @@
+using JetBrains.Annotations;
+using JetBrains.Metadata.Utils.PE.Directories;
+using Mono.Debugging.Client.ManagedSymbols;
+using Mono.Debugging.Client.ManagedSymbols.PdbSymbols;
+
+namespace Mono.Debugging.Utils
+{
+  public static class ManagedSymbolReaderUtil
+  {
+    /// <summary>
+    /// True only for pdb readers whose debug info is portable or embedded portable; Windows pdb
+    /// readers give false.
+    /// </summary>
+    public static bool IsPortable([NotNull] this IManagedSymbolReader reader)
+    {
+      return reader is ManagedPdbSymbolReader pdbReader && (pdbReader.Type == DebugInfoType.EmbeddedPortable || pdbReader.Type == DebugInfoType.Portable);
+    }
+    
+    public static bool IsPdb([NotNull] this IManagedSymbolReader reader)
+    {
+      return reader is ManagedPdbSymbolReader;
+    }
+  }
+}

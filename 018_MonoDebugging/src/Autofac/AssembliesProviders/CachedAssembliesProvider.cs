@@ -1,0 +1,18 @@
+using System;
+using System.Reflection;
+
+namespace Mono.Debugging.Autofac.AssembliesProviders
+{
+  /// <summary>
+  /// Computes assemblies once on first request and returns the same array afterwards.
+  /// </summary>
+  public class CachedAssembliesProvider : IInjectableAssembliesProvider
+  {
+    private readonly Lazy<Assembly[]> myAssembliesLazy;
+
+    public Assembly[] GetAssemblies()
+    {
+      return myAssembliesLazy.Value;
+    }
+  }
+}

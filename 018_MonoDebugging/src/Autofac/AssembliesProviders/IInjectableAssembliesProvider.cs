@@ -1,0 +1,9 @@
+using System.Reflection;
+
+namespace Mono.Debugging.Autofac.AssembliesProviders
+{
+  public interface IInjectableAssembliesProvider
+  {
+    Assembly[] GetAssemblies();
+  }
+}

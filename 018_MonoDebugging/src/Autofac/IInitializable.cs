@@ -1,0 +1,7 @@
+namespace Mono.Debugging.Autofac
+{
+  public interface IInitializable
+  {
+    void Initialize();
+  }
+}

@@ -1,0 +1,7 @@
+namespace Mono.Debugging.Backend.CallStacks.Async
+{
+  public interface IAsyncStateMachineHolder
+  {
+    int State { get; }
+  }
+}

@@ -1,0 +1,9 @@
+namespace Mono.Debugging.Client
+{
+  public enum CallType
+  {
+    Normal,
+    Native,
+    Hidden
+  }
+}

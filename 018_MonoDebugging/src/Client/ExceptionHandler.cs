@@ -1,0 +1,5 @@
+using System;
+
+namespace Mono.Debugging.Client;
+
+public delegate bool ExceptionHandler(Exception ex);

@@ -1,0 +1,10 @@
+using Debugger.Common.Interop;
+using JetBrains.Util;
+using JetBrains.Util.Logging;
+
+namespace Mono.Debugging.Utils
+{
+  public partial class RoslynWarmer
+  {
+  }
+}

@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using JetBrains.Annotations;
+using JetBrains.Debugger.CorApi.ComInterop;
+using JetBrains.Util;
+using Mono.Debugging.Client;
+using Mono.Debugging.Client.AppDomainsInfo;
+using Mono.Debugging.Utils;
+
+namespace Mono.Debugging.Win32.CorAppDomainsInfo
+{
+  public class CorAssemblyInfo :
+    ObjectInfoHolder<ICorDebugModule, ICorDebugModule, CorModuleInfo>,
+    IAssemblyInfo<ICorDebugAssembly, ICorDebugModule>,
+    IDisposable
+  {
+    public CorDebuggerSession Session { get; }
+
+    IDebuggerSession IAssemblyInfo<ICorDebugAssembly, ICorDebugModule>.Session => Session;
+
+    public ICorDebugAssembly Assembly { get; }
+
+    public MetadataReferenceForRoslyn MetadataReferenceForRoslyn { get; set; }
+
+    public CorAssemblyInfo([NotNull] CorDebuggerSession session, [NotNull] ICorDebugAssembly assembly)
+    {
+      Session = session;
+      Assembly = assembly;
+    }
+
+    public CorModuleInfo GetOrCreateModuleInfo(ICorDebugModule module)
+    {
+      return GetOrCreateObjectInfo(module);
+    }
+
+    public CorModuleInfo TryGetModuleInfo(ICorDebugModule module)
+    {
+      return TryGetObjectInfo(module);
+    }
+
+    public IEnumerable<CorModuleInfo> GetAllModules()
+    {
+      return GetAllObjectsInfo();
+    }
+
+    public bool RemoveModuleInfo(ICorDebugModule module)
+    {
+      return RemoveObjectInfo(module);
+    }
+
+    public event Action<IModuleInfo<ICorDebugModule>> CorLibLoaded;
+
+    IModuleInfo<ICorDebugModule> IAssemblyInfo<ICorDebugAssembly, ICorDebugModule>.GetOrCreateModuleInfo(
+      ICorDebugModule module)
+    {
+      return GetOrCreateModuleInfo(module);
+    }
+
+    IModuleInfo<ICorDebugModule> IAssemblyInfo<ICorDebugAssembly, ICorDebugModule>.TryGetModuleInfo(ICorDebugModule module)
+    {
+      return TryGetModuleInfo(module);
+    }
+
+    IEnumerable<IModuleInfo<ICorDebugModule>> IAssemblyInfo<ICorDebugAssembly, ICorDebugModule>.GetAllModules()
+    {
+      return GetAllModules();
+    }
+
+    bool IAssemblyInfo<ICorDebugAssembly, ICorDebugModule>.RemoveModuleInfo(ICorDebugModule module)
+    {
+      return RemoveModuleInfo(module);
+    }
+
+    protected override ICorDebugModule GetKey(ICorDebugModule obj)
+    {
+      return obj;
+    }
+
+    protected override CorModuleInfo CreateObjectInfo(ICorDebugModule module)
+    {
+      var name = module.GetName();
+      var moduleFileName = FileSystemPath.TryParse(name);
+
+      ModuleMetadata moduleMetadata = Session.MetadataStorage.GetModuleMetadata(module);
+      var reader =
+        Session.SymbolReaderFactory.CreateManagedSymbolReaderForAssembly(
+          moduleFileName,
+          Session.SymbolsKind,
+          moduleMetadata,
+          Session.PathConverter);
+
+      bool isCorLib = MetadataUtil.IsRuntimeCoreLibAssembly(moduleFileName);
+      CorModuleInfo info = new CorModuleInfo(Session, module, reader, isCorLib);
+
+      if (isCorLib)
+      {
+        CorLibLoaded?.Invoke(info);
+      }
+
+      return info;
+    }
+
+    public override void Dispose()
+    {
+      base.Dispose();
+      MetadataReferenceForRoslyn?.Dispose();
+    }
+  }
+}

@@ -1,0 +1,116 @@
+using JetBrains.Rd.Base;
+
+namespace JetBrains.dotCover.Workspace.RdModel.Client
+{
+  public class OpenRawSnapshotArg : JetBrains.Rd.Base.IPrintable, System.IEquatable<OpenRawSnapshotArg>
+  {
+    #region Fields
+    [JetBrains.Annotations.NotNull] public string IndexFileName {get; private set;}
+    public bool WaitForCoverageTreeConstructed {get; private set;}
+    [JetBrains.Annotations.NotNull] public string ProgressId {get; private set;}
+    #endregion
+    
+    #region Constructor
+    public OpenRawSnapshotArg(
+      [JetBrains.Annotations.NotNull] string indexFileName,
+      bool waitForCoverageTreeConstructed,
+      [JetBrains.Annotations.NotNull] string progressId
+    )
+    {
+      if (indexFileName == null) throw new System.ArgumentNullException("indexFileName");
+      if (progressId == null) throw new System.ArgumentNullException("progressId");
+      
+      IndexFileName = indexFileName;
+      WaitForCoverageTreeConstructed = waitForCoverageTreeConstructed;
+      ProgressId = progressId;
+    }
+    #endregion
+    
+    #region Deconstruct
+    public void Deconstruct([JetBrains.Annotations.NotNull] out string indexFileName, out bool waitForCoverageTreeConstructed, [JetBrains.Annotations.NotNull] out string progressId)
+    {
+      indexFileName = IndexFileName;
+      waitForCoverageTreeConstructed = WaitForCoverageTreeConstructed;
+      progressId = ProgressId;
+    }
+    #endregion
+    
+    #region Serialization.Read
+    public static JetBrains.Rd.CtxReadDelegate<JetBrains.dotCover.Workspace.RdModel.Client.OpenRawSnapshotArg> Read = (ctx, reader) =>
+    {
+      var indexFileName = reader.ReadString();
+      var waitForCoverageTreeConstructed = reader.ReadBool();
+      var progressId = reader.ReadString();
+      var _result = new JetBrains.dotCover.Workspace.RdModel.Client.OpenRawSnapshotArg(indexFileName, waitForCoverageTreeConstructed, progressId);
+      return _result;
+    };
+    #endregion
+    
+    #region Serialization.Write
+    public static JetBrains.Rd.CtxWriteDelegate<JetBrains.dotCover.Workspace.RdModel.Client.OpenRawSnapshotArg> Write = (ctx, writer, value) =>
+    {
+      writer.Write(value.IndexFileName);
+      writer.Write(value.WaitForCoverageTreeConstructed);
+      writer.Write(value.ProgressId);
+    };
+    #endregion
+    
+    
+    #region Equals
+    public override bool Equals(object obj)
+    {
+      if (ReferenceEquals(null, obj)) return false;
+      if (ReferenceEquals(this, obj)) return true;
+      if (obj.GetType() != GetType()) return false;
+      return Equals((OpenRawSnapshotArg) obj);
+    }
+    
+    public bool Equals(OpenRawSnapshotArg other)
+    {
+      if (other == null) return false;
+      if (ReferenceEquals(this, other)) return true;
+      
+      return IndexFileName == other.IndexFileName
+        && WaitForCoverageTreeConstructed == other.WaitForCoverageTreeConstructed
+        && ProgressId == other.ProgressId;
+    }
+    #endregion
+    
+    #region Hash code
+    public override int GetHashCode()
+    {
+      int __r = 0;
+      __r = __r * 31 + IndexFileName.GetHashCode();
+      __r = __r * 31 + WaitForCoverageTreeConstructed.GetHashCode();
+      __r = __r * 31 + ProgressId.GetHashCode();
+      return __r;
+    }
+    #endregion
+    
+    #region ToString
+    
+    public override string ToString()
+    {
+      var printer = new JetBrains.Rd.Util.SingleLinePrettyPrinter();
+      Print(printer);
+      return printer.ToString();
+    }
+    
+    #endregion
+    
+    #region IPrintable
+    
+    public void Print(JetBrains.Rd.Util.PrettyPrinter printer)
+    {
+      printer.Println("OpenRawSnapshotArg (");
+      using (printer.IndentCookie())
+      {
+        printer.Print("indexFileName = ");IndexFileName.PrintEx(printer);printer.Println();
+        printer.Print("waitForCoverageTreeConstructed = ");WaitForCoverageTreeConstructed.PrintEx(printer);printer.Println();
+        printer.Print("progressId = ");ProgressId.PrintEx(printer);printer.Println();
+      }
+      printer.Print(")");
+    }
+    #endregion
+  }
+}

@@ -1,0 +1,92 @@
+using JetBrains.Rd.Base;
+
+namespace JetBrains.dotCover.Workspace.RdModel.Host
+{
+  public class OpenRawSnapshotArg : JetBrains.Rd.Base.IPrintable, System.IEquatable<OpenRawSnapshotArg>
+  {
+    [JetBrains.Annotations.NotNull]
+    public string IndexFileName { get; private set; }
+    public bool WaitForCoverageTreeConstructed { get; private set; }
+    [JetBrains.Annotations.NotNull]
+    public string ProgressId { get; private set; }
+    
+    public OpenRawSnapshotArg([JetBrains.Annotations.NotNull] string indexFileName, bool waitForCoverageTreeConstructed, [JetBrains.Annotations.NotNull] string progressId)
+    {
+      if (indexFileName == null) throw new System.ArgumentNullException("indexFileName");
+      if (progressId == null) throw new System.ArgumentNullException("progressId");
+      
+      IndexFileName = indexFileName;
+      WaitForCoverageTreeConstructed = waitForCoverageTreeConstructed;
+      ProgressId = progressId;
+    }
+    
+    public void Deconstruct([JetBrains.Annotations.NotNull] out string indexFileName, out bool waitForCoverageTreeConstructed, [JetBrains.Annotations.NotNull] out string progressId)
+    {
+      indexFileName = IndexFileName;
+      waitForCoverageTreeConstructed = WaitForCoverageTreeConstructed;
+      progressId = ProgressId;
+    }
+    
+    public static JetBrains.Rd.CtxReadDelegate<OpenRawSnapshotArg> Read = (ctx, reader) =>
+    {
+      var indexFileName = reader.ReadString();
+      var waitForCoverageTreeConstructed = reader.ReadBool();
+      var progressId = reader.ReadString();
+      var openRawSnapshotArg = new OpenRawSnapshotArg(indexFileName, waitForCoverageTreeConstructed, progressId);
+      return openRawSnapshotArg;
+    };
+    
+    public static JetBrains.Rd.CtxWriteDelegate<OpenRawSnapshotArg> Write = (ctx, writer, value) =>
+    {
+      writer.Write(value.IndexFileName);
+      writer.Write(value.WaitForCoverageTreeConstructed);
+      writer.Write(value.ProgressId);
+    };
+    
+    public override bool Equals(object obj)
+    {
+      if (ReferenceEquals(null, obj)) return false;
+      if (ReferenceEquals(this, obj)) return true;
+      if (obj.GetType() != GetType()) return false;
+      return Equals((OpenRawSnapshotArg) obj);
+    }
+    
+    public bool Equals(OpenRawSnapshotArg other)
+    {
+      if (ReferenceEquals(null, other)) return false;
+      if (ReferenceEquals(this, other)) return true;
+      return IndexFileName == other.IndexFileName && WaitForCoverageTreeConstructed == other.WaitForCoverageTreeConstructed && ProgressId == other.ProgressId;
+    }
+    
+    public override int GetHashCode()
+    {
+      unchecked
+      {
+        var hash = 0;
+        hash = hash * 31 + IndexFileName.GetHashCode();
+        hash = hash * 31 + WaitForCoverageTreeConstructed.GetHashCode();
+        hash = hash * 31 + ProgressId.GetHashCode();
+        return hash;
+      }
+    }
+    
+    public void Print(JetBrains.Rd.Util.PrettyPrinter printer)
+    {
+      printer.Println("OpenRawSnapshotArg (");
+      using (printer.IndentCookie())
+      {
+        printer.Print("indexFileName = "); IndexFileName.PrintEx(printer); printer.Println();
+        printer.Print("waitForCoverageTreeConstructed = "); WaitForCoverageTreeConstructed.PrintEx(printer); printer.Println();
+        printer.Print("progressId = "); ProgressId.PrintEx(printer); printer.Println();
+      }
+      printer.Print(")");
+    }
+    
+    public override string ToString()
+    {
+      var printer = new JetBrains.Rd.Util.SingleLinePrettyPrinter();
+      Print(printer);
+      return printer.ToString();
+    }
+  }
+}

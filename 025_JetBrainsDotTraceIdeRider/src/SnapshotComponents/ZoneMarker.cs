@@ -1,0 +1,23 @@
+using JetBrains.Application.BuildScript.Application.Zones;
+using JetBrains.Common.SubsystemsManagement;
+using JetBrains.Common.Timeline.Framework.Interface;
+using JetBrains.Common.Util.Shell.Remoting.Zones;
+using JetBrains.DotTrace.DataStructures.Zones;
+using JetBrains.Profiler.ProfilingSessions;
+using JetBrains.ProjectModel;
+using JetBrains.ReSharper.Host.Env;
+using JetBrains.Rider.Model;
+
+namespace JetBrains.DotTrace.Ide.Rider.SnapshotComponents
+{
+  /// <summary>
+  /// Snapshot components load only when every listed zone is active, including the Rider model and
+  /// local side.
+  /// </summary>
+  [ZoneMarker]
+  public class ZoneMarker : IRequire<IRiderModelZone>, IRequire<IDotTraceZone>, IRequire<ILocalSideZone>,
+    IRequire<IPerformanceSnapshotManagementZone>, IRequire<IRiderFeatureZone>, IRequire<ISubsystemsManagementZone>,
+    IRequire<ITimelineFrameworkZone>, IRequire<IProjectModelZone>
+  {
+  }
+}

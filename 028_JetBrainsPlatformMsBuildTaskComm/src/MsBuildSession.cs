@@ -1,0 +1,6 @@
+namespace JetBrains.Platform.MsBuild.TaskCommon
+{
+  public abstract class MsBuildSession
+  { 
+  }
+}

@@ -1,0 +1,50 @@
+using System.Linq;
+using JetBrains.Application.DataContext;
+using JetBrains.Application.UI.Actions;
+using JetBrains.Application.UI.ActionsRevised.Menu;
+using JetBrains.Diagramming.DefaultImpl;
+using JetBrains.ReSharper.Features.Diagramming.Architecture.Graph;
+using JetBrains.ReSharper.Features.Diagramming.Architecture.Util;
+using JetBrains.ProjectModel;
+
+namespace JetBrains.ReSharper.Features.Diagramming.Architecture.Actions
+{
+  [Action("Show This And Dependent", Id = 2551)]
+  public class ShowThisAndDependentProjectsAction : IExecutableAction
+  {
+    public bool Update(IDataContext context, JetBrains.Application.UI.Actions.ActionPresentation presentation, DelegateUpdate nextUpdate)
+    {
+      var solution = context.GetData(JetBrains.ProjectModel.DataContext.ProjectModelDataConstants.SOLUTION);
+      if (solution == null) return false;
+
+      var architectureGraph = context.GetData(DefaultPlatformGraphViewer.DiagramDescriptor) as ArchitectureGraphDescriptor;
+      if (architectureGraph == null) return false;
+
+      var projectModelElements = context.GetData(JetBrains.ProjectModel.DataContext.ProjectModelDataConstants.PROJECT_MODEL_ELEMENTS);
+      if (projectModelElements == null) return false;
+
+      var projects = projectModelElements.OfType<IProject>().ToList();
+      if (projects.Count > 1)
+        presentation.Text = "Show These And Dependent";
+      if (projects.Count == 1)
+        presentation.Text = "Show This And Dependent";
+     
+      return projects.Any();
+    }
+
+    public void Execute(IDataContext context, DelegateExecute nextExecute)
+    {
+      var solution = context.GetData(JetBrains.ProjectModel.DataContext.ProjectModelDataConstants.SOLUTION);
+      if (solution == null) return;
+
+      var architectureGraph = context.GetData(DefaultPlatformGraphViewer.DiagramDescriptor) as ArchitectureGraphDescriptor;
+      if (architectureGraph == null) return;
+
+      var projectModelElements = context.GetData(JetBrains.ProjectModel.DataContext.ProjectModelDataConstants.PROJECT_MODEL_ELEMENTS);
+      if (projectModelElements == null) return;
+
+      var projects = architectureGraph.GetAllProjectsInside(solution, projectModelElements);
+      architectureGraph.CheckTheseAndDependent(projects);
+    }
+  }
+}

@@ -1,0 +1,3 @@
+namespace JetBrains.ReSharper.Features.Diagramming.Types.Actions
+{
+}

@@ -1,0 +1,21 @@
+using JetBrains.Annotations;
+using JetBrains.Util;
+
+namespace JetBrains.ReSharper.Features.Diagramming.Types.TypeDiagrams.Graph.Impl
+{
+	/// <summary>
+	/// Named node kinds compared as an enum pattern; several entries share the same name string.
+	/// </summary>
+	public class DeclaredElementNodeType : EnumPattern
+	{
+		public DeclaredElementNodeType([NotNull] string name) : base(name)
+		{
+		}
+
+		public static DeclaredElementNodeType AbstractClass = new DeclaredElementNodeType("AbsractClass");
+		public static DeclaredElementNodeType Class = new DeclaredElementNodeType("Class");
+		public static DeclaredElementNodeType SealedClass = new DeclaredElementNodeType("SealedClass");
+		public static DeclaredElementNodeType Interface = new DeclaredElementNodeType("SealedClass");
+		public static DeclaredElementNodeType StaticClass = new DeclaredElementNodeType("SealedClass");
+	}
+}

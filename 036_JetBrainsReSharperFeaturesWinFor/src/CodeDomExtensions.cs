@@ -1,0 +1,34 @@
+using System.CodeDom;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+using JetBrains.Annotations;
+
+namespace JetBrains.ReSharper.Features.WinForms.Designer.External
+{
+  public static class CodeDomExtensions
+  {
+    [NotNull]
+    public static byte[] Serialize(this CodeCompileUnit compileUnit)
+    {
+      var formatter = new BinaryFormatter();
+      using (var buffer = new MemoryStream())
+      {
+        formatter.Serialize(buffer, compileUnit);
+        return buffer.ToArray();
+      }
+    }
+
+    [CanBeNull]
+    public static CodeCompileUnit TryGetCompileUnit(this byte[] compileUnit)
+    {
+      var formatter = new BinaryFormatter();
+      using (var buffer = new MemoryStream())
+      {
+        buffer.Write(compileUnit, 0, compileUnit.Length);
+        buffer.Seek(0, SeekOrigin.Begin);
+        var before = formatter.Deserialize(buffer);
+        return before as CodeCompileUnit;
+      }
+    }
+  }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace JetBrains.ReSharper.Features.WinForms.Designer.External
+{
+  public static class DesignerNativeCalls
+  {
+    public static IntPtr VK_F4 = new IntPtr(0x73);
+  }
+}

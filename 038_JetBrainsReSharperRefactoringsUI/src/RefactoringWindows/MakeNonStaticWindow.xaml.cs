@@ -1,0 +1,16 @@
+using JetBrains.Application.UI.Automation;
+using JetBrains.ReSharper.Refactorings.Shared.Forms;
+using JetBrains.Rider.Model.Refactorings;
+using System.Windows.Controls;
+
+namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
+{
+  [View(ViewKind.Normal)]
+  public partial class MakeNonStaticWindow : UserControl, IView<RdMakeNonStaticViewModel>
+  {
+    public MakeNonStaticWindow()
+    {
+      InitializeComponent();
+    }
+  }
+}

@@ -1,0 +1,17 @@
+using JetBrains.Application.UI.Automation;
+using JetBrains.ReSharper.Refactorings.Shared.Forms;
+using JetBrains.Rider.Model.Refactorings;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
+{
+  [View(ViewKind.Normal)]
+  public partial class MoveIntoMatchingFIlesWindow : UserControl, IView<MoveIntoMatchingFilesModel>
+  {
+    public MoveIntoMatchingFIlesWindow()
+    {
+      InitializeComponent();
+    }
+  }
+}

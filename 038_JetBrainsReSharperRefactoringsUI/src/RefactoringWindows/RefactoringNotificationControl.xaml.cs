@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
+{
+  public partial class RefactoringNotificationControl : UserControl
+  {
+    public RefactoringNotificationControl()
+    {
+      InitializeComponent();
+    }
+  }
+}

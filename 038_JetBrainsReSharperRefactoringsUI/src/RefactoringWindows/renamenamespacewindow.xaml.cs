@@ -1,0 +1,16 @@
+using JetBrains.Application.UI.Automation;
+using JetBrains.Rider.Model.Refactorings;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
+{ 
+  [View]
+  public partial class RenameNamespaceWindow : UserControl, IView<RdRenameNamespaceViewModel>
+  {
+    public RenameNamespaceWindow()
+    {
+      InitializeComponent();
+    }
+  }
+}
