@@ -1,0 +1,9 @@
+namespace JetBrains.Profiler.Host
+{
+  /// <summary>
+  /// The profiled process that a snapshot was taken of.
+  /// </summary>
+  public class ProfileeProcessInfo
+  {
+  }
+}

@@ -1,0 +1,9 @@
+namespace JetBrains.Profiler.Profile
+{
+  /// <summary>
+  /// One message of a profiling session's log.
+  /// </summary>
+  public class MessageInfo
+  {
+  }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the maker's data-flow library (JetBrains.DataFlow.ICollectionEvents): an observable collection.
+using System.Collections.Generic;
+
+namespace JetBrains.DataFlow
+{
+  public interface ICollectionEvents<T> : ICollection<T>
+  {
+  }
+}

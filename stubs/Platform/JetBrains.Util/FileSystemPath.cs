@@ -1,0 +1,148 @@
+// Stand-in for the maker's utility library (JetBrains.Util.FileSystemPath): an immutable file-system path over
+// System.IO, with the queries and file operations the parts call.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace JetBrains.Util
+{
+  public enum FileSystemPathInternStrategy
+  {
+    INTERN,
+    TRY_GET_INTERNED_BUT_DO_NOT_INTERN,
+    DO_NOT_INTERN,
+  }
+
+  public sealed class FileSystemPath : IEquatable<FileSystemPath>, IComparable<FileSystemPath>
+  {
+    public static readonly FileSystemPath Empty = new FileSystemPath("");
+
+    private static readonly StringComparer ourComparer =
+      Path.DirectorySeparatorChar == '\\' ? StringComparer.OrdinalIgnoreCase : StringComparer.Ordinal;
+
+    private FileSystemPath(string path)
+    {
+      FullPath = path;
+    }
+
+    public enum Existence
+    {
+      Missing,
+      File,
+      Directory,
+    }
+
+    public static char PathSeparatorChar => Path.DirectorySeparatorChar;
+
+    public string FullPath { get; }
+
+    public bool IsEmpty => FullPath.Length == 0;
+
+    public bool IsAbsolute => !IsEmpty && Path.IsPathRooted(FullPath);
+
+    public string Name => IsEmpty ? "" : Path.GetFileName(FullPath);
+
+    public string NameWithoutExtension => IsEmpty ? "" : Path.GetFileNameWithoutExtension(FullPath);
+
+    public string ExtensionWithDot => IsEmpty ? "" : Path.GetExtension(FullPath);
+
+    public string ExtensionNoDot => ExtensionWithDot.TrimStart('.');
+
+    public FileSystemPath Directory
+    {
+      get
+      {
+        if (IsEmpty) return Empty;
+        var parent = Path.GetDirectoryName(FullPath);
+        return parent == null ? Empty : new FileSystemPath(parent);
+      }
+    }
+
+    public FileSystemPath Parent => Directory;
+
+    public bool Exists => ExistsFile || ExistsDirectory;
+
+    public bool ExistsFile => !IsEmpty && File.Exists(FullPath);
+
+    public bool ExistsDirectory => !IsEmpty && System.IO.Directory.Exists(FullPath);
+
+    public Existence GetExistence() => ExistsFile ? Existence.File : ExistsDirectory ? Existence.Directory : Existence.Missing;
+
+    public static FileSystemPath Parse(string path, FileSystemPathInternStrategy strategy = FileSystemPathInternStrategy.INTERN)
+    {
+      var result = TryParse(path, strategy);
+      if (result.IsEmpty && !string.IsNullOrEmpty(path))
+        throw new ArgumentException("Invalid path: " + path, nameof(path));
+      return result;
+    }
+
+    /// <summary>An empty path where the text is null, empty or not a valid path.</summary>
+    public static FileSystemPath TryParse(string path, FileSystemPathInternStrategy strategy = FileSystemPathInternStrategy.INTERN)
+    {
+      if (string.IsNullOrWhiteSpace(path)) return Empty;
+      if (path.IndexOfAny(Path.GetInvalidPathChars()) >= 0) return Empty;
+      var normalized = path.Replace(Path.DirectorySeparatorChar == '/' ? '\\' : '/', Path.DirectorySeparatorChar);
+      if (normalized.Length > 1 && normalized.EndsWith(Path.DirectorySeparatorChar.ToString()) && !normalized.EndsWith(":" + Path.DirectorySeparatorChar))
+        normalized = normalized.TrimEnd(Path.DirectorySeparatorChar);
+      if (normalized.Length == 0) normalized = Path.DirectorySeparatorChar.ToString();
+      try
+      {
+        if (Path.IsPathRooted(normalized))
+          normalized = Path.GetFullPath(normalized);
+      }
+      catch (Exception)
+      {
+        return Empty;
+      }
+      return new FileSystemPath(normalized);
+    }
+
+    public FileSystemPath Combine(string relativePath)
+    {
+      if (string.IsNullOrEmpty(relativePath)) return this;
+      return TryParse(IsEmpty ? relativePath : Path.Combine(FullPath, relativePath));
+    }
+
+    public FileSystemPath ChangeExtension(string extension) => TryParse(Path.ChangeExtension(FullPath, extension));
+
+    public bool IsPrefixOf(FileSystemPath other)
+    {
+      if (IsEmpty || other.IsEmpty) return false;
+      if (Equals(other)) return true;
+      var prefix = FullPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? FullPath : FullPath + Path.DirectorySeparatorChar;
+      return other.FullPath.StartsWith(prefix, ourComparer == StringComparer.Ordinal ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase);
+    }
+
+    public IList<FileSystemPath> GetChildFiles(string mask = "*")
+    {
+      if (!ExistsDirectory) return new List<FileSystemPath>();
+      return System.IO.Directory.GetFiles(FullPath, mask).Select(p => new FileSystemPath(p)).ToList();
+    }
+
+    public IList<FileSystemPath> GetChildDirectories(string mask = "*")
+    {
+      if (!ExistsDirectory) return new List<FileSystemPath>();
+      return System.IO.Directory.GetDirectories(FullPath, mask).Select(p => new FileSystemPath(p)).ToList();
+    }
+
+    public void CreateDirectory()
+    {
+      System.IO.Directory.CreateDirectory(FullPath);
+    }
+
+    public void DeleteFile()
+    {
+      if (ExistsFile) File.Delete(FullPath);
+    }
+
+    public bool Equals(FileSystemPath other) => !ReferenceEquals(other, null) && ourComparer.Equals(FullPath, other.FullPath);
+    public override bool Equals(object obj) => Equals(obj as FileSystemPath);
+    public override int GetHashCode() => ourComparer.GetHashCode(FullPath);
+    public int CompareTo(FileSystemPath other) => ourComparer.Compare(FullPath, other?.FullPath ?? "");
+    public static bool operator ==(FileSystemPath a, FileSystemPath b) => ReferenceEquals(a, b) || (!ReferenceEquals(a, null) && a.Equals(b));
+    public static bool operator !=(FileSystemPath a, FileSystemPath b) => !(a == b);
+
+    public override string ToString() => FullPath;
+  }
+}

@@ -1,0 +1,193 @@
+// Stand-in for the maker's logging library (JetBrains.Util.ILogger, Logger): named loggers that pass their
+// messages to the attached listeners; warnings and errors also go to standard error.
+using System;
+using System.Collections.Generic;
+
+namespace JetBrains.Util
+{
+  public enum LoggingLevel
+  {
+    OFF = 0,
+    FATAL = 1,
+    ERROR = 2,
+    WARN = 3,
+    INFO = 4,
+    VERBOSE = 5,
+    TRACE = 6,
+  }
+
+  public interface ILogger
+  {
+    string Category { get; }
+    bool IsEnabled(LoggingLevel level);
+    void Log(LoggingLevel level, string message, Exception exception = null);
+  }
+
+  public interface ILogListener
+  {
+    void Write(ILogger logger, LoggingLevel level, string message, Exception exception);
+  }
+
+  public static class Logger
+  {
+    private static readonly object ourLock = new object();
+    private static readonly List<ILogListener> ourListeners = new List<ILogListener>();
+    private static readonly Dictionary<string, ILogger> ourLoggers = new Dictionary<string, ILogger>();
+
+    /// <summary>The most detailed level that is passed on; raised to see trace output.</summary>
+    public static LoggingLevel Level { get; set; } = LoggingLevel.INFO;
+
+    public static ILogger GetLogger(Type type) => GetLogger(type.FullName);
+
+    public static ILogger GetLogger<T>() => GetLogger(typeof(T));
+
+    public static ILogger GetLogger(string category)
+    {
+      lock (ourLock)
+      {
+        if (!ourLoggers.TryGetValue(category, out var logger))
+          ourLoggers[category] = logger = new CategoryLogger(category);
+        return logger;
+      }
+    }
+
+    public static void AttachListener(ILogListener listener)
+    {
+      lock (ourLock) ourListeners.Add(listener);
+    }
+
+    public static void DetachListener(ILogListener listener)
+    {
+      lock (ourLock) ourListeners.Remove(listener);
+    }
+
+    public static void LogException(Exception exception) => GetLogger("Exceptions").Error(exception);
+
+    public static void LogException(string message, Exception exception) => GetLogger("Exceptions").Error(exception, message);
+
+    public static void LogError(string message) => GetLogger("Errors").Error(message);
+
+    public static void LogMessage(string message) => GetLogger("Messages").Info(message);
+
+    public static void LogMessage(LoggingLevel level, string message) => GetLogger("Messages").Log(level, message);
+
+    public static void Assert(bool condition, string message)
+    {
+      if (!condition) GetLogger("Assertions").Error("Assertion failed: " + message);
+    }
+
+    public static void Fail(string message) => GetLogger("Assertions").Error("Assertion failed: " + message);
+
+    /// <summary>Runs the action and logs what it throws.</summary>
+    public static void Catch(Action action)
+    {
+      try
+      {
+        action();
+      }
+      catch (Exception e)
+      {
+        LogException(e);
+      }
+    }
+
+    public static T Catch<T>(Func<T> action)
+    {
+      try
+      {
+        return action();
+      }
+      catch (Exception e)
+      {
+        LogException(e);
+        return default(T);
+      }
+    }
+
+    public static void CatchSilent(Action action)
+    {
+      try
+      {
+        action();
+      }
+      catch (Exception e)
+      {
+        GetLogger("Exceptions").Verbose(e.ToString());
+      }
+    }
+
+    private sealed class CategoryLogger : ILogger
+    {
+      public CategoryLogger(string category)
+      {
+        Category = category;
+      }
+
+      public string Category { get; }
+
+      public bool IsEnabled(LoggingLevel level) => level <= Level;
+
+      public void Log(LoggingLevel level, string message, Exception exception = null)
+      {
+        if (!IsEnabled(level)) return;
+        ILogListener[] listeners;
+        lock (ourLock) listeners = ourListeners.ToArray();
+        foreach (var listener in listeners)
+          listener.Write(this, level, message, exception);
+        if (level <= LoggingLevel.WARN)
+          Console.Error.WriteLine("{0} [{1}] {2}{3}", level, Category, message, exception == null ? "" : Environment.NewLine + exception);
+      }
+    }
+  }
+
+  public static class LoggerEx
+  {
+    public static bool IsTraceEnabled(this ILogger logger) => logger.IsEnabled(LoggingLevel.TRACE);
+    public static bool IsVerboseEnabled(this ILogger logger) => logger.IsEnabled(LoggingLevel.VERBOSE);
+
+    public static void Trace(this ILogger logger, string message) => logger.Log(LoggingLevel.TRACE, message);
+    public static void Trace(this ILogger logger, string format, params object[] args) => Write(logger, LoggingLevel.TRACE, format, args);
+    public static void Verbose(this ILogger logger, string message) => logger.Log(LoggingLevel.VERBOSE, message);
+    public static void Verbose(this ILogger logger, string format, params object[] args) => Write(logger, LoggingLevel.VERBOSE, format, args);
+    public static void Info(this ILogger logger, string message) => logger.Log(LoggingLevel.INFO, message);
+    public static void Info(this ILogger logger, string format, params object[] args) => Write(logger, LoggingLevel.INFO, format, args);
+    public static void Warn(this ILogger logger, string message) => logger.Log(LoggingLevel.WARN, message);
+    public static void Warn(this ILogger logger, string format, params object[] args) => Write(logger, LoggingLevel.WARN, format, args);
+    public static void Warn(this ILogger logger, Exception exception, string message = null) => logger.Log(LoggingLevel.WARN, message ?? exception.Message, exception);
+    public static void Error(this ILogger logger, string message) => logger.Log(LoggingLevel.ERROR, message);
+    public static void Error(this ILogger logger, string format, params object[] args) => Write(logger, LoggingLevel.ERROR, format, args);
+    public static void Error(this ILogger logger, Exception exception, string message = null) => logger.Log(LoggingLevel.ERROR, message ?? exception.Message, exception);
+    public static void LogException(this ILogger logger, Exception exception) => logger.Error(exception);
+    public static void LogException(this ILogger logger, string message, Exception exception) => logger.Error(exception, message);
+
+    public static void Catch(this ILogger logger, Action action)
+    {
+      try
+      {
+        action();
+      }
+      catch (Exception e)
+      {
+        logger.Error(e);
+      }
+    }
+
+    public static void CatchSilent(this ILogger logger, Action action)
+    {
+      try
+      {
+        action();
+      }
+      catch (Exception e)
+      {
+        logger.Verbose(e.ToString());
+      }
+    }
+
+    private static void Write(ILogger logger, LoggingLevel level, string format, object[] args)
+    {
+      if (!logger.IsEnabled(level)) return;
+      logger.Log(level, args == null || args.Length == 0 ? format : string.Format(format, args));
+    }
+  }
+}
