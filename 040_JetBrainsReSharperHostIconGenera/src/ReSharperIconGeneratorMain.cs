@@ -355,7 +355,7 @@ namespace JetBrains.ReSharper.Host.IconGenerator
         foreach (var jetMetadataFileIdentity in folder.PreExpandedJetMetadataFiles)
           folder.Location.Combine(jetMetadataFileIdentity.Path).ReadStream(stream => StructuredStorages.OpenStream(stream, storage =>
           {
-            Lifetimes.Using(lifetime =>
+            DataFlow.Lifetimes.Using(lifetime =>
             {
               dllfiles.AddRange(new SerializedValuesResolver(lifetime, null, storage, null)
                 .Resolve<ApplicationPackageArtifact>()
@@ -375,7 +375,7 @@ namespace JetBrains.ReSharper.Host.IconGenerator
             {
               // The catalog can list files that are missing from disk. They are only warned about,
               // so one stale entry does not fail the build.
-              Console.Error.WriteLine("WARN: file " + assemblyFile.FullPath + "does not exists but mentioned in the catalog files. Consider erasing Bin directory at " + inputFolder + " and re-running prepare working copy");
+              Console.Error.WriteLine("WARN: file " + assemblyFile.FullPath + " does not exists but mentioned in the catalog files. Consider erasing Bin directory at " + inputFolder + " and re-running prepare working copy");
               continue;
             }
             var assemblyTimestamp = assemblyFile.FileModificationTimeUtc;

@@ -96,6 +96,9 @@ namespace JetBrains.MSBuild.Logger.Channels
 				lifetime.AddDispose(pipe);
 
 				var canceler = new CancellationTokenSource();
+				// The wait for a writer, and a read on Unix, do not watch the token; closing the pipe
+				// ends them.
+				canceler.Token.Register(pipe.Dispose);
 				var taskReader = Task.Factory.StartNew(
 					async () =>
 					{
@@ -176,8 +179,8 @@ namespace JetBrains.MSBuild.Logger.Channels
 						ex => logger.Error(ex)
 					)
 				);
-				// Shutdown blocks until the reader pump has finished. With no timeout it can wait
-				// indefinitely.
+				// Shutdown blocks until the reader pump has finished. The cancel runs first and closes
+				// the pipe, so a writer that never came does not keep it waiting.
 				lifetime.AddAction(() => JetDispatcher.RunOrSleep(taskReaderExceptionWrapped, TimeSpan.MaxValue));
 				lifetime.AddAction(canceler.Cancel);
 				return new ChannelReader(sChannelName, taskReaderExceptionWrapped);

@@ -88,5 +88,19 @@ namespace JetBrains.DataFlow
     {
       property.Change.Advise(lifetime, args => { if (args.HasNew) handler(args); });
     }
+
+    /// <summary>Calls the handler with each change of a property, given by its change signal, while the lifetime lives.</summary>
+    public static void Advise_HasNew<T>(this ISignal<PropertyChangedEventArgs<T>> change, Lifetime lifetime, Action<PropertyChangedEventArgs<T>> handler)
+    {
+      change.Advise(lifetime, args => { if (args.HasNew) handler(args); });
+    }
+
+    public static void SetValue<T>(this IProperty<T> property, T value) => property.Value = value;
+
+    /// <summary>Calls the handler each time the property has the given value (now too) while the lifetime lives.</summary>
+    public static void When<T>(this IProperty<T> property, Lifetime lifetime, T value, Action<T> handler)
+    {
+      property.Advise(lifetime, v => { if (EqualityComparer<T>.Default.Equals(v, value)) handler(v); });
+    }
   }
 }

@@ -126,6 +126,28 @@ namespace JetBrains.Util
       return System.IO.Directory.GetDirectories(FullPath, mask).Select(p => new FileSystemPath(p)).ToList();
     }
 
+    /// <summary>Kept to whole microseconds, the finest time Mono can set on a file, so that a time read back
+    /// equals the time that was set.</summary>
+    public DateTime FileModificationTimeUtc
+    {
+      get
+      {
+        var time = File.GetLastWriteTimeUtc(FullPath);
+        return time.AddTicks(-(time.Ticks % 10));
+      }
+      set => File.SetLastWriteTimeUtc(FullPath, value);
+    }
+
+    /// <summary>The path with the text appended to its last name.</summary>
+    public FileSystemPath AddSuffix(string suffix) => TryParse(FullPath + suffix);
+
+    /// <summary>Moves the file or folder to <paramref name="destination"/>.</summary>
+    public void Move(FileSystemPath destination)
+    {
+      if (ExistsDirectory) System.IO.Directory.Move(FullPath, destination.FullPath);
+      else File.Move(FullPath, destination.FullPath);
+    }
+
     public void CreateDirectory()
     {
       System.IO.Directory.CreateDirectory(FullPath);

@@ -79,6 +79,18 @@ namespace JetBrains.Util
     public static void Fail(string message) => GetLogger("Assertions").Error("Assertion failed: " + message);
 
     /// <summary>Runs the action and logs what it throws.</summary>
+    /// <summary>Runs the action; an exception is dropped.</summary>
+    public static void CatchIgnore(Action action)
+    {
+      try
+      {
+        action();
+      }
+      catch (Exception)
+      {
+      }
+    }
+
     public static void Catch(Action action)
     {
       try
@@ -157,8 +169,11 @@ namespace JetBrains.Util
     public static void Error(this ILogger logger, string message) => logger.Log(LoggingLevel.ERROR, message);
     public static void Error(this ILogger logger, string format, params object[] args) => Write(logger, LoggingLevel.ERROR, format, args);
     public static void Error(this ILogger logger, Exception exception, string message = null) => logger.Log(LoggingLevel.ERROR, message ?? exception.Message, exception);
+    public static void Error(this ILogger logger, Exception exception, string format, params object[] args) => logger.Log(LoggingLevel.ERROR, string.Format(format, args), exception);
+    public static void LogMessage(this ILogger logger, LoggingLevel level, string message) => logger.Log(level, message);
     public static void LogException(this ILogger logger, Exception exception) => logger.Error(exception);
     public static void LogException(this ILogger logger, string message, Exception exception) => logger.Error(exception, message);
+    public static void LogException(this ILogger logger, LoggingLevel level, Exception exception) => logger.Log(level, exception.Message, exception);
 
     public static void Catch(this ILogger logger, Action action)
     {

@@ -74,6 +74,32 @@ namespace JetBrains.MSBuild.Logger.Infra.Imitations
 			return @this;
 		}
 
+		/// <summary>
+		/// The "B" form in upper case: {XXXXXXXX-XXXX-XXXX-XXXX-XXXXXXXXXXXX}. The first three fields
+		/// are stored little-endian in the byte array.
+		/// </summary>
+		[NotNull]
+		internal static unsafe string ToUpperCurlyString(this Guid guid)
+		{
+			var b = guid.ToByteArray();
+			var chars = stackalloc char[38];
+			chars[0] = '{';
+			var offset = HexsToChars(chars, 1, b[3], b[2]);
+			offset = HexsToChars(chars, offset, b[1], b[0]);
+			chars[offset++] = '-';
+			offset = HexsToChars(chars, offset, b[5], b[4]);
+			chars[offset++] = '-';
+			offset = HexsToChars(chars, offset, b[7], b[6]);
+			chars[offset++] = '-';
+			offset = HexsToChars(chars, offset, b[8], b[9]);
+			chars[offset++] = '-';
+			offset = HexsToChars(chars, offset, b[10], b[11]);
+			offset = HexsToChars(chars, offset, b[12], b[13]);
+			offset = HexsToChars(chars, offset, b[14], b[15]);
+			chars[offset] = '}';
+			return new string(chars, 0, 38);
+		}
+
 		internal static string TrimFromStart(this string from, string what)
 		{
 			return TrimFromStart(from, what, StringComparison.Ordinal);

@@ -1,0 +1,68 @@
+// Stand-in for the maker's utility library (JetBrains.Util collection extensions): the enumerable and
+// dictionary helpers the parts call.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace JetBrains.Util
+{
+  public static class CollectionUtil
+  {
+    public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+    {
+      foreach (var item in source)
+        action(item);
+    }
+
+    public static bool IsEmpty<T>(this IEnumerable<T> source) => !source.Any();
+
+    public static bool IsNullOrEmpty<T>(this ICollection<T> collection) => collection == null || collection.Count == 0;
+
+    /// <summary>Orders the items by their default comparer.</summary>
+    public static IOrderedEnumerable<T> OrderBy<T>(this IEnumerable<T> source) => source.OrderBy(item => item);
+
+    public static string Join(this IEnumerable<string> source, string separator) => string.Join(separator, source);
+
+    /// <summary>The value under the key; one made by <paramref name="create"/> is stored first where there is none.</summary>
+    public static TValue GetOrCreateValue<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, Func<TValue> create)
+    {
+      if (!dictionary.TryGetValue(key, out var value))
+        dictionary[key] = value = create();
+      return value;
+    }
+
+    /// <summary>The value under the key, or the default one where there is none.</summary>
+    public static TValue GetValueSafe<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key) =>
+      dictionary.TryGetValue(key, out var value) ? value : default(TValue);
+
+    /// <summary>The only item, or the default one when there are none or several.</summary>
+    public static T SingleItem<T>(this IEnumerable<T> source)
+    {
+      var items = source.Take(2).ToList();
+      return items.Count == 1 ? items[0] : default(T);
+    }
+
+    public static string AggregateString<T>(this IEnumerable<T> source, string separator) => string.Join(separator, source);
+
+    /// <summary>A new set of the items; a set keeps its comparer.</summary>
+    public static HashSet<T> ToSet<T>(this IEnumerable<T> source) => source is HashSet<T> set ? new HashSet<T>(set, set.Comparer) : new HashSet<T>(source);
+
+    public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
+    {
+      foreach (var item in items)
+        collection.Add(item);
+    }
+
+    public static List<TResult> ToList<T, TResult>(this IEnumerable<T> source, Func<T, TResult> selector) => source.Select(selector).ToList();
+
+    /// <summary>A hash of the items in order, so that equal sequences hash alike.</summary>
+    public static int GetHashCode<T>(IEnumerable<T> source)
+    {
+      var hash = 0;
+      if (source == null) return hash;
+      foreach (var item in source)
+        hash = unchecked(hash * 31 + (item == null ? 0 : item.GetHashCode()));
+      return hash;
+    }
+  }
+}

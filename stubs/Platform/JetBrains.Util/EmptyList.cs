@@ -1,0 +1,10 @@
+// Stand-in for the maker's utility library (JetBrains.Util.EmptyList): a shared empty read-only list.
+using System.Collections.Generic;
+
+namespace JetBrains.Util
+{
+  public static class EmptyList<T>
+  {
+    public static readonly IList<T> InstanceList = new T[0];
+  }
+}

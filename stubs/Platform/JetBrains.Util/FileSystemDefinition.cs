@@ -1,0 +1,17 @@
+// Stand-in for the maker's utility library (JetBrains.Util.FileSystemDefinition): temporary folders.
+using System;
+
+namespace JetBrains.Util
+{
+  public static class FileSystemDefinition
+  {
+    /// <summary>Creates a new, empty folder named prefix plus a random part inside the parent folder.</summary>
+    public static FileSystemPath CreateTemporaryDirectory(FileSystemPath parent, string prefix = null)
+    {
+      parent.CreateDirectory();
+      var directory = parent.Combine((prefix ?? "") + Guid.NewGuid().ToString("N").Substring(0, 8));
+      directory.CreateDirectory();
+      return directory;
+    }
+  }
+}

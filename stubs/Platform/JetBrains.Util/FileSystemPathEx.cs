@@ -1,0 +1,44 @@
+// Stand-in for the maker's utility library (JetBrains.Util.FileSystemPathEx, FileSystemPathOpenEx): deleting,
+// reading and writing the file or folder that a FileSystemPath names, and relative paths.
+using System;
+using System.IO;
+
+namespace JetBrains.Util
+{
+  public static class FileSystemPathEx
+  {
+    public static bool IsNullOrEmpty(this FileSystemPath path) => path == null || path.IsEmpty;
+
+    /// <summary>The path seen from the folder, with ".." where it leaves it; a relative path stays as it is.</summary>
+    public static RelativePath MakeRelativeTo(this FileSystemPath path, FileSystemPath baseFolder)
+    {
+      if (!path.IsAbsolute || !baseFolder.IsAbsolute)
+        return RelativePath.Parse(path.FullPath);
+      var baseUri = new Uri(baseFolder.FullPath.TrimEnd(FileSystemPath.PathSeparatorChar) + FileSystemPath.PathSeparatorChar);
+      return RelativePath.Parse(Uri.UnescapeDataString(baseUri.MakeRelativeUri(new Uri(path.FullPath)).ToString()));
+    }
+
+    /// <summary>Deletes the file, or the folder with all it holds; nothing where the path is missing.</summary>
+    public static void Delete(this FileSystemPath path)
+    {
+      if (path.ExistsFile) File.Delete(path.FullPath);
+      else if (path.ExistsDirectory) Directory.Delete(path.FullPath, true);
+    }
+  }
+
+  public static class FileSystemPathOpenEx
+  {
+    public static void ReadStream(this FileSystemPath path, Action<Stream> action)
+    {
+      using (var stream = File.OpenRead(path.FullPath))
+        action(stream);
+    }
+
+    public static byte[] ReadAllBytes(this FileSystemPath path) => File.ReadAllBytes(path.FullPath);
+
+    public static void WriteAllBytes(this FileSystemPath path, byte[] bytes) => File.WriteAllBytes(path.FullPath, bytes);
+
+    /// <summary>Creates or truncates the file.</summary>
+    public static Stream OpenFileForWriting(this FileSystemPath path) => File.Create(path.FullPath);
+  }
+}

@@ -1,0 +1,68 @@
+// Stand-in for the maker's logging library (JetBrains.Util.Logging.LogManager): the process-wide log
+// configuration and the listeners that receive every logger's messages.
+using System;
+using JetBrains.Lifetimes;
+
+namespace JetBrains.Util.Logging
+{
+  public class LogManager
+  {
+    public static LogManager Instance { get; } = new LogManager();
+
+    private LogManager()
+    {
+    }
+
+    public LogConfigModel Config { get; private set; } = new LogConfigModel();
+
+    public void SetConfig(LogConfigModel config, bool omnipresentOnly)
+    {
+      Config = config;
+    }
+
+    /// <summary>Passes every logger's messages up to the level to the listener while the lifetime lives; the loggers
+    /// pass on messages up to that level for that time.</summary>
+    public void AddOmnipresentLogger(Lifetime lifetime, ILogListener listener, LoggingLevel level)
+    {
+      var filter = new LevelFilter(listener, level);
+      var previousLevel = Logger.Level;
+      if (level > previousLevel)
+        Logger.Level = level;
+      Logger.AttachListener(filter);
+      lifetime.OnTermination(() =>
+      {
+        Logger.DetachListener(filter);
+        Logger.Level = previousLevel;
+        (listener as IDisposable)?.Dispose();
+      });
+    }
+
+    private sealed class LevelFilter : ILogListener
+    {
+      private readonly ILogListener myListener;
+      private readonly LoggingLevel myLevel;
+
+      public LevelFilter(ILogListener listener, LoggingLevel level)
+      {
+        myListener = listener;
+        myLevel = level;
+      }
+
+      public void Write(ILogger logger, LoggingLevel level, string message, Exception exception)
+      {
+        if (level <= myLevel)
+          myListener.Write(logger, level, message, exception);
+      }
+    }
+  }
+
+  /// <summary>The log configuration: which listeners get which categories. The default one adds none.</summary>
+  public class LogConfigModel
+  {
+  }
+
+  /// <summary>A log configuration read from the XML configuration file.</summary>
+  public class XmlLogConfigModel : LogConfigModel
+  {
+  }
+}

@@ -1,0 +1,19 @@
+// Stand-in for the maker's utility library (JetBrains.Util.OneToListMap): several values under a key; a key
+// without values gives an empty list.
+using System.Collections.Generic;
+
+namespace JetBrains.Util
+{
+  public class OneToListMap<TKey, TValue>
+  {
+    private readonly Dictionary<TKey, List<TValue>> myMap = new Dictionary<TKey, List<TValue>>();
+
+    public void Add(TKey key, TValue value)
+    {
+      if (!myMap.TryGetValue(key, out var values)) myMap[key] = values = new List<TValue>();
+      values.Add(value);
+    }
+
+    public IList<TValue> this[TKey key] => myMap.TryGetValue(key, out var values) ? values : (IList<TValue>) new TValue[0];
+  }
+}

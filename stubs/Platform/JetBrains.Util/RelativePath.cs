@@ -1,0 +1,17 @@
+// Stand-in for the maker's utility library (JetBrains.Util.RelativePath): a path relative to some folder.
+namespace JetBrains.Util
+{
+  public sealed class RelativePath
+  {
+    private RelativePath(string path)
+    {
+      FullPath = path;
+    }
+
+    public string FullPath { get; }
+
+    public static RelativePath Parse(string path) => new RelativePath(path.Replace(FileSystemPath.PathSeparatorChar == '/' ? '\\' : '/', FileSystemPath.PathSeparatorChar));
+
+    public override string ToString() => FullPath;
+  }
+}

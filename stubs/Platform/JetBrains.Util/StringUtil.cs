@@ -1,0 +1,14 @@
+// Stand-in for the maker's utility library (JetBrains.Util.StringUtil): string helpers.
+namespace JetBrains.Util
+{
+  public static class StringUtil
+  {
+    public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
+
+    public static string FormatEx(this string format, params object[] args) => string.Format(format, args);
+
+    /// <summary>Wraps the text in double quotes when it is empty or holds a space or a tab.</summary>
+    public static string QuoteIfNeeded(this string value) =>
+      string.IsNullOrEmpty(value) || value.IndexOfAny(new[] {' ', '\t'}) >= 0 ? "\"" + value + "\"" : value;
+  }
+}
