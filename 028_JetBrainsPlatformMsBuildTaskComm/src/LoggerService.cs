@@ -46,7 +46,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon
       // listener is active at a time.
       if (ourMainLoggerLifetime != null)
         ourMainLoggerLifetime.Terminate();
-      ourMainLoggerLifetime = Lifetimes.Define();
+      ourMainLoggerLifetime = Lifetime.Define();
 
       // With an empty path the new lifetime is still defined but no file listener is attached.
       if (ourLoggerPath.IsEmpty)
@@ -67,7 +67,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon
       if (loggerPath.IsEmpty)
         return;
 
-      var lifetimeDefinition = Lifetimes.Define();
+      var lifetimeDefinition = Lifetime.Define();
       // Dictionary.Add throws if the id is already registered; callers must remove an id before
       // adding it again.
       ourAdditionalLoggerLifetimes.Add(id, lifetimeDefinition);

@@ -71,7 +71,7 @@ namespace JetBrains.Platform.MsBuildModel
     /// Each reactive member is bound under a fixed name. ToolsetContext is not bound here and is
     /// not identified below; it travels only as serialized data.
     /// </summary>
-    protected override void Init(JetBrains.DataFlow.Lifetime lifetime)
+    protected override void Init(Lifetime lifetime)
     {
       _Projects.BindEx(lifetime, this, "projects");
       _EvaluateProjectProperties.BindEx(lifetime, this, "evaluateProjectProperties");

@@ -39,7 +39,7 @@ namespace JetBrains.Platform.MsBuildModel
     public RdEditProjectPropertiesSession(string projectFilePath, System.Collections.Generic.List<JetBrains.Platform.MsBuildModel.RdInputProperty> properties) : this(projectFilePath, properties, new JetBrains.Platform.RdFramework.Impl.RdProperty<JetBrains.Platform.MsBuildModel.RdEditProjectProperties>(JetBrains.Platform.MsBuildModel.RdEditProjectProperties.Read, JetBrains.Platform.MsBuildModel.RdEditProjectProperties.Write))
     {
     }
-    protected override void Init(JetBrains.DataFlow.Lifetime lifetime)
+    protected override void Init(Lifetime lifetime)
     {
       // Binding uses the name "evaluatedResult", which must be the same on both sides for the
       // property to be matched.

@@ -58,6 +58,16 @@ namespace JetBrains.Lifetimes
       OnTermination(closing);
     }
 
+    /// <summary>Runs <paramref name="opening"/> and registers <paramref name="closing"/> if the lifetime lives;
+    /// returns whether it did.</summary>
+    public bool TryBracket(Action opening, Action closing)
+    {
+      if (!IsAlive) return false;
+      opening();
+      OnTermination(closing);
+      return true;
+    }
+
     /// <summary>A lifetime that ends when either of the two ends.</summary>
     public static Lifetime Intersect(Lifetime a, Lifetime b)
     {

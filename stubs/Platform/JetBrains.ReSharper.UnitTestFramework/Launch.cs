@@ -10,9 +10,7 @@ namespace JetBrains.ReSharper.UnitTestFramework.Launch
   public enum UnitTestLaunchStageStatus
   {
     None,
-    Build,
     ConfigureRunStrategy,
-    Run,
     Completed,
   }
 

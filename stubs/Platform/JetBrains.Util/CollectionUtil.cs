@@ -42,6 +42,10 @@ namespace JetBrains.Util
       return items.Count == 1 ? items[0] : default(T);
     }
 
+    /// <summary>The count and the items: "[2] a, b", or with each item on a line of its own.</summary>
+    public static string ToStringWithCount<T>(this ICollection<T> items, bool multiline) =>
+      "[" + items.Count + "]" + (multiline ? Environment.NewLine + string.Join(Environment.NewLine, items) : " " + string.Join(", ", items));
+
     public static string AggregateString<T>(this IEnumerable<T> source, string separator) => string.Join(separator, source);
 
     /// <summary>A new set of the items; a set keeps its comparer.</summary>

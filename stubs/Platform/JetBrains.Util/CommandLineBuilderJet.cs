@@ -17,6 +17,16 @@ namespace JetBrains.Util
       return this;
     }
 
+    /// <summary>Appends the parameter, in double quotes (with inner quotes escaped) when it is empty or holds a space,
+    /// a tab or a quote.</summary>
+    public CommandLineBuilderJet AppendParameterWithQuoting(string parameter)
+    {
+      var quote = string.IsNullOrEmpty(parameter) || parameter.IndexOfAny(new[] {' ', '\t', '"'}) >= 0;
+      if (myText.Length > 0) myText.Append(' ');
+      myText.Append(quote ? "\"" + (parameter ?? "").Replace("\"", "\\\"") + "\"" : parameter);
+      return this;
+    }
+
     public override string ToString() => myText.ToString();
   }
 }

@@ -98,6 +98,11 @@ namespace JetBrains.Util
       return new FileSystemPath(normalized);
     }
 
+    /// <summary>The path as the file system takes it.</summary>
+    public string FileAccessPath => FullPath;
+
+    public static FileSystemPath operator /(FileSystemPath path, string relativePath) => path.Combine(relativePath);
+
     public FileSystemPath Combine(string relativePath)
     {
       if (string.IsNullOrEmpty(relativePath)) return this;

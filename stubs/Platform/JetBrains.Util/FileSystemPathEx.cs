@@ -9,6 +9,9 @@ namespace JetBrains.Util
   {
     public static bool IsNullOrEmpty(this FileSystemPath path) => path == null || path.IsEmpty;
 
+    /// <summary>Whether the path is a valid one and names a file that exists.</summary>
+    public static bool IsValidAndExistFile(this FileSystemPath path) => !path.IsNullOrEmpty() && path.ExistsFile;
+
     /// <summary>The path seen from the folder, with ".." where it leaves it; a relative path stays as it is.</summary>
     public static RelativePath MakeRelativeTo(this FileSystemPath path, FileSystemPath baseFolder)
     {

@@ -2,6 +2,7 @@
 // messages to the attached listeners; warnings and errors also go to standard error.
 using System;
 using System.Collections.Generic;
+using JetBrains.Lifetimes;
 
 namespace JetBrains.Util
 {
@@ -59,6 +60,64 @@ namespace JetBrains.Util
     public static void DetachListener(ILogListener listener)
     {
       lock (ourLock) ourListeners.Remove(listener);
+    }
+
+    /// <summary>While the lifetime lives, the listener that the factory makes gets the messages of the category
+    /// and of its sub-categories ("" for all); then it is detached and disposed. The id names the listener.</summary>
+    public static void AttachListener(Lifetime lifetime, Func<ILogListener> factory, string category, string id)
+    {
+      var listener = factory();
+      var filter = new CategoryFilter(listener, category);
+      AttachListener(filter);
+      lifetime.OnTermination(() =>
+      {
+        DetachListener(filter);
+        (listener as IDisposable)?.Dispose();
+      });
+    }
+
+    private static readonly List<KeyValuePair<string, LoggingLevel>> ourCategoryLevels = new List<KeyValuePair<string, LoggingLevel>>();
+
+    /// <summary>While the lifetime lives, loggers of the category and of its sub-categories pass on messages up to
+    /// the level, whatever <see cref="Level"/> is.</summary>
+    public static void SetCategoryLevel(Lifetime lifetime, string category, LoggingLevel level)
+    {
+      var entry = new KeyValuePair<string, LoggingLevel>(category, level);
+      lock (ourLock) ourCategoryLevels.Add(entry);
+      lifetime.OnTermination(() =>
+      {
+        lock (ourLock) ourCategoryLevels.Remove(entry);
+      });
+    }
+
+    private static bool IsInCategory(string loggerCategory, string category) =>
+      category.Length == 0 || loggerCategory == category || loggerCategory.StartsWith(category + ".", StringComparison.Ordinal);
+
+    private static bool IsCategoryEnabled(string loggerCategory, LoggingLevel level)
+    {
+      lock (ourLock)
+        foreach (var entry in ourCategoryLevels)
+          if (level <= entry.Value && IsInCategory(loggerCategory, entry.Key))
+            return true;
+      return false;
+    }
+
+    private sealed class CategoryFilter : ILogListener
+    {
+      private readonly ILogListener myListener;
+      private readonly string myCategory;
+
+      public CategoryFilter(ILogListener listener, string category)
+      {
+        myListener = listener;
+        myCategory = category ?? "";
+      }
+
+      public void Write(ILogger logger, LoggingLevel level, string message, Exception exception)
+      {
+        if (IsInCategory(logger.Category, myCategory))
+          myListener.Write(logger, level, message, exception);
+      }
     }
 
     public static void LogException(Exception exception) => GetLogger("Exceptions").Error(exception);
@@ -137,7 +196,7 @@ namespace JetBrains.Util
 
       public string Category { get; }
 
-      public bool IsEnabled(LoggingLevel level) => level <= Level;
+      public bool IsEnabled(LoggingLevel level) => level <= Level || IsCategoryEnabled(Category, level);
 
       public void Log(LoggingLevel level, string message, Exception exception = null)
       {

@@ -8,6 +8,10 @@ namespace JetBrains.Util
 {
   public static class ProcessWatchdog
   {
+    /// <summary>Exits this process (code 0) when the process whose id the variable holds has exited.</summary>
+    public static void StartWatchdogForPidEnvironmentVariable(string pidEnvironmentVariable) =>
+      KillSelfIfOtherProcessExits(pidEnvironmentVariable, 0, Logger.GetLogger(typeof(ProcessWatchdog)), 1000);
+
     /// <summary>Does nothing where the variable is not set or names no running process.</summary>
     public static void KillSelfIfOtherProcessExits(string pidEnvironmentVariable, int exitCode, ILogger logger, int timeoutMs)
     {

@@ -12,6 +12,8 @@ namespace JetBrains.Util
 
     public static RelativePath Parse(string path) => new RelativePath(path.Replace(FileSystemPath.PathSeparatorChar == '/' ? '\\' : '/', FileSystemPath.PathSeparatorChar));
 
+    public static explicit operator RelativePath(string path) => Parse(path);
+
     public override string ToString() => FullPath;
   }
 }

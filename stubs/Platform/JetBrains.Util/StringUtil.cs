@@ -5,6 +5,9 @@ namespace JetBrains.Util
   {
     public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
 
+    /// <summary>The lines of the text, split at "\r\n", "\n" or "\r".</summary>
+    public static string[] SplitByNewLine(this string text) => text.Split(new[] {"\r\n", "\n", "\r"}, System.StringSplitOptions.None);
+
     public static string FormatEx(this string format, params object[] args) => string.Format(format, args);
 
     /// <summary>Wraps the text in double quotes when it is empty or holds a space or a tab.</summary>

@@ -7,6 +7,7 @@ using JetBrains.Platform.MsBuild.TaskCommon.Utils;
 using JetBrains.Platform.MsBuildModel;
 using JetBrains.Reflection;
 using JetBrains.Util;
+using ILogger = JetBrains.Util.ILogger;
 using Microsoft.Build.Framework;
 
 namespace JetBrains.Platform.MsBuild.TaskCommon.Build.Impl

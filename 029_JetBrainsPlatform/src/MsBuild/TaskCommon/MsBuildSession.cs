@@ -35,7 +35,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon
     private const int EXIT_CODE_ON_PARENT_PROCESS_DEATH = 239;
 
     private MsBuildSession myCurrentSession;
-    private readonly ILogger myLogger = JetBrains.Util.Logging.Logger.GetLogger("Core");
+    private readonly ILogger myLogger = JetBrains.Util.Logger.GetLogger("Core");
 
     /// <summary>
     /// Runs the dispatcher loop on the calling thread and returns only after it stops or startup
@@ -56,7 +56,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon
         }
         // Terminating this definition, as a session Shutdown does, ends the socket, the model and
         // the dispatcher together.
-        var protocolLifetimeDef = Lifetimes.Define(EternalLifetime.Instance);
+        var protocolLifetimeDef = Lifetime.Define(Lifetime.Eternal);
         var protocolLifetime = protocolLifetimeDef.Lifetime;
         var dispatcher = new RdSimpleDispatcher(protocolLifetime, myLogger);
         

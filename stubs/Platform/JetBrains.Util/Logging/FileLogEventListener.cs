@@ -20,6 +20,21 @@ namespace JetBrains.Util.Logging
         myWriter.WriteLine(header);
     }
 
+    /// <summary>The file is named by a pattern: {env.NAME} is the environment variable NAME, {pname} the name of
+    /// this process, {date} today's date (yyyy-MM-dd).</summary>
+    public FileLogEventListener(string pathPattern, bool exclusive) : this(FileSystemPath.Parse(ExpandPathPattern(pathPattern)), exclusive)
+    {
+    }
+
+    private static string ExpandPathPattern(string pattern) =>
+      System.Text.RegularExpressions.Regex.Replace(pattern, @"\{(env\.[^}]+|pname|date)\}", match =>
+      {
+        var name = match.Groups[1].Value;
+        if (name == "pname") return System.Diagnostics.Process.GetCurrentProcess().ProcessName;
+        if (name == "date") return DateTime.Now.ToString("yyyy-MM-dd");
+        return Environment.GetEnvironmentVariable(name.Substring(4)) ?? "";
+      });
+
     /// <summary>When set, each message is written as the layout makes it.</summary>
     public PatternLayout Layout { get; set; }
 

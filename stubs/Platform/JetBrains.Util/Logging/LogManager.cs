@@ -20,6 +20,16 @@ namespace JetBrains.Util.Logging
       Config = config;
     }
 
+    /// <summary>Takes the configuration file as the configuration. Plain: the file's contents are not read.</summary>
+    public void Initialize(FileSystemPath configFile) => SetConfig(new XmlLogConfigModel {File = configFile}, false);
+
+    /// <summary>Applies the change to the configuration while the lifetime lives; the description is logged.</summary>
+    public void ApplyTransformation(Lifetime lifetime, string description, LogConfigTransformation transformation)
+    {
+      Logger.GetLogger(typeof(LogManager)).Verbose(description);
+      transformation.Apply(lifetime);
+    }
+
     /// <summary>Passes every logger's messages up to the level to the listener while the lifetime lives; the loggers
     /// pass on messages up to that level for that time.</summary>
     public void AddOmnipresentLogger(Lifetime lifetime, ILogListener listener, LoggingLevel level)
@@ -64,5 +74,6 @@ namespace JetBrains.Util.Logging
   /// <summary>A log configuration read from the XML configuration file.</summary>
   public class XmlLogConfigModel : LogConfigModel
   {
+    public FileSystemPath File { get; set; }
   }
 }

@@ -10,6 +10,7 @@ using JetBrains.Platform.MsBuild.TaskCommon.Utils;
 using JetBrains.Platform.MsBuildModel;
 using JetBrains.Platform.RdFramework.Util;
 using JetBrains.Util;
+using ILogger = JetBrains.Util.ILogger;
 using Microsoft.Build.Framework;
 using ProjectStartedEventArgs = Microsoft.Build.Framework.ProjectStartedEventArgs;
 

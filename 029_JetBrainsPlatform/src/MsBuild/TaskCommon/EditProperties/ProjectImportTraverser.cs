@@ -70,7 +70,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.EditProperties
                   {
                     // Relative import paths resolve against the directory of the importing file,
                     // not the root project.
-                    path = path.EnsureAbsolute(filePath.Directory);
+                    path = path.EnsureAbsolute(filePath);
                     if (path.ExistsFile)
                       Traverse(path);
                   }

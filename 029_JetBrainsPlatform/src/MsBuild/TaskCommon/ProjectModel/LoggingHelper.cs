@@ -5,13 +5,13 @@ using JetBrains.Core;
 using JetBrains.Platform.MsBuildModel;
 using JetBrains.Util;
 using JetBrains.Util.Logging;
-using Logger = JetBrains.Util.Logging.Logger;
+using Logger = JetBrains.Util.Logger;
 
 namespace JetBrains.Platform.MsBuild.TaskCommon.ProjectModel
 {
   public static class LoggingHelper
   {
-    public static readonly ILogger Logger = JetBrains.Util.Logging.Logger.GetLogger("ProjectModel");
+    public static readonly ILogger Logger = JetBrains.Util.Logger.GetLogger("ProjectModel");
 
     /// <summary>
     /// Returns its argument so logging can be chained into an expression.

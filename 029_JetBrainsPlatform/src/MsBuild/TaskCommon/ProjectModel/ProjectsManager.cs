@@ -391,6 +391,31 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.ProjectModel
       // manager for the already evaluated project.
       var projectInstance = BuildManager.GetProjectInstanceForBuild(project);
 
+      // Mono 4.8.0's MSBuild 15 leaves OutDir without the configuration, so the debug symbols'
+      // output path is set again from OutDir and the intermediate file's name.
+      if (!PlatformUtil.IsRunningUnderWindows &&
+        projectInstance.ToolsVersion == "15.0" &&
+        PlatformUtil.CurrentMonoVersion != null &&
+        PlatformUtil.CurrentMonoVersion.Major == 4 &&
+        PlatformUtil.CurrentMonoVersion.Minor == 8 &&
+        PlatformUtil.CurrentMonoVersion.Build == 0)
+      {
+        var outDirPath = new MsBuildPath(projectInstance.GetPropertyValue("OutDir").TrimEnd('/').Trim('\\'));
+        var debugSymbolsIntermediatePathItem = projectInstance.GetItems("_DebugSymbolsIntermediatePath").FirstOrDefault();
+        var debugSymbolsOutputPathItem = projectInstance.GetItems("_DebugSymbolsOutputPath").FirstOrDefault();
+        if (debugSymbolsIntermediatePathItem != null && debugSymbolsOutputPathItem != null && !outDirPath.IsEmpty)
+        {
+          LoggingHelper.Logger.Info("Current mono runtime version: {0}", PlatformUtil.CurrentMonoVersion);
+          var debugSymbolsIntermediatePathPath = new MsBuildPath(debugSymbolsIntermediatePathItem.EvaluatedInclude);
+          if (!debugSymbolsIntermediatePathPath.IsEmpty)
+          {
+            debugSymbolsOutputPathItem.EvaluatedInclude =
+              MsBuildPathUtils.NormalizeSeparators(outDirPath.Combine(debugSymbolsIntermediatePathPath.Name));
+            LoggingHelper.Logger.Info("Patched _DebugSymbolsOutputPath {0}", debugSymbolsOutputPathItem.EvaluatedInclude);
+          }
+        }
+      }
+
       return projectInstance;
     }
 

@@ -17,4 +17,19 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build.BuildEvents
         /// </summary>
         BuildEventArgs BuildEventArgs { get; }
     }
+
+    /// <summary>
+    /// An event that is shown to the user (sent as it happens and kept for the build result).
+    /// </summary>
+    public interface IBuildEventArgsInfoForUser : IBuildEventArgsInfoWithMsBuildEvent
+    {
+    }
+
+    public interface IBuildEventArgsInfoImportantForUser : IBuildEventArgsInfoForUser
+    {
+    }
+
+    public interface IBuildEventArgsInfoMessageForUser : IBuildEventArgsInfoForUser
+    {
+    }
 }

@@ -4,6 +4,7 @@ using JetBrains.Platform.MsBuild.TaskCommon.Build.BuildEvents;
 using JetBrains.Platform.MsBuild.TaskCommon.Utils;
 using JetBrains.Platform.MsBuildModel;
 using JetBrains.Util;
+using ILogger = JetBrains.Util.ILogger;
 using Microsoft.Build.Framework;
 
 namespace JetBrains.Platform.MsBuild.TaskCommon.Build.Impl

@@ -25,7 +25,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build.Impl
 
     public OutputLogger(ISource<RdOutputMessage> outputSink, LoggerVerbosity outputLoggerVerbosity)
     {
-      myLogger = JetBrains.Util.Logging.Logger.GetLogger("OutputLogger");
+      myLogger = JetBrains.Util.Logger.GetLogger("OutputLogger");
 
       var currentProcess = Process.GetCurrentProcess();
       var processId = currentProcess.Id;

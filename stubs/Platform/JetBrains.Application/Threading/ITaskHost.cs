@@ -1,0 +1,99 @@
+// Stand-in for the IDE platform's threading (JetBrains.Application.Threading.Tasks.ITaskHost, TaskHost, StartMainRead,
+// FreeThreadedGroupingEvent): running work for a lifetime, and an event that groups bursts of firings. Plain: work
+// for the main thread runs at once on the calling thread.
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using JetBrains.Core;
+using JetBrains.DataFlow;
+using JetBrains.Lifetimes;
+
+namespace JetBrains.Application.Threading.Tasks
+{
+  public interface ITaskHost
+  {
+  }
+
+  public class TaskHost : ITaskHost
+  {
+  }
+
+  public static class MainReadEx
+  {
+    /// <summary>Runs the action if the lifetime lives; the task is cancelled if it does not.</summary>
+    public static Task StartMainRead(this Lifetime lifetime, Action action)
+    {
+      if (!lifetime.IsAlive)
+        return Task.FromCanceled(new CancellationToken(true));
+      try
+      {
+        action();
+        return Task.CompletedTask;
+      }
+      catch (Exception e)
+      {
+        return Task.FromException(e);
+      }
+    }
+  }
+
+  public enum GroupingEventProlongation
+  {
+    None,
+    Prolong
+  }
+
+  /// <summary>Fires Outgoing once for a burst of incoming firings, the given interval after the first of them
+  /// (or after the latest, when prolonged).</summary>
+  public class FreeThreadedGroupingEvent
+  {
+    private readonly object myLock = new object();
+    private readonly Lifetime myLifetime;
+    private readonly GroupingEventProlongation myProlongation;
+    private readonly TimeSpan myInterval;
+    private readonly Signal<Unit> myOutgoing;
+    private Timer myTimer;
+
+    public FreeThreadedGroupingEvent(Lifetime lifetime, ITaskHost tasks, GroupingEventProlongation prolongation, TimeSpan interval)
+    {
+      myLifetime = lifetime;
+      myProlongation = prolongation;
+      myInterval = interval;
+      myOutgoing = new Signal<Unit>(lifetime, nameof(FreeThreadedGroupingEvent));
+      lifetime.OnTermination(() =>
+      {
+        lock (myLock)
+        {
+          myTimer?.Dispose();
+          myTimer = null;
+        }
+      });
+    }
+
+    public ISignal<Unit> Outgoing => myOutgoing;
+
+    public void FireIncoming()
+    {
+      lock (myLock)
+      {
+        if (!myLifetime.IsAlive) return;
+        if (myTimer == null)
+          myTimer = new Timer(_ => FireOutgoing(), null, myInterval, Timeout.InfiniteTimeSpan);
+        else if (myProlongation == GroupingEventProlongation.Prolong)
+          myTimer.Change(myInterval, Timeout.InfiniteTimeSpan);
+      }
+    }
+
+    /// <summary>Fires Outgoing now; a pending grouped firing is dropped.</summary>
+    public void FireOutgoing()
+    {
+      lock (myLock)
+      {
+        myTimer?.Dispose();
+        myTimer = null;
+        if (!myLifetime.IsAlive) return;
+      }
+      myOutgoing.Fire(Unit.Instance);
+    }
+  }
+}

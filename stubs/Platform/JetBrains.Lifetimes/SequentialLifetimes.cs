@@ -1,0 +1,30 @@
+// Stand-in for the maker's lifetime library (JetBrains.Lifetimes.SequentialLifetimes): a row of lifetimes nested
+// in a parent, where starting the next one ends the one before.
+namespace JetBrains.Lifetimes
+{
+  public class SequentialLifetimes
+  {
+    private readonly object myLock = new object();
+    private readonly Lifetime myParent;
+    private LifetimeDefinition myCurrent;
+
+    public SequentialLifetimes(Lifetime parent)
+    {
+      myParent = parent;
+    }
+
+    /// <summary>Ends the current lifetime and starts the next one.</summary>
+    public Lifetime Next()
+    {
+      LifetimeDefinition previous;
+      LifetimeDefinition next;
+      lock (myLock)
+      {
+        previous = myCurrent;
+        myCurrent = next = new LifetimeDefinition(myParent);
+      }
+      previous?.Terminate();
+      return next.Lifetime;
+    }
+  }
+}

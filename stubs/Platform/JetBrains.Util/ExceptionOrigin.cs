@@ -1,0 +1,60 @@
+// Stand-in for the maker's utility library (JetBrains.Util.ExceptionOrigin, exception data and logging extensions):
+// where an exception comes from, data attached to it, and the logging calls that take it.
+using System;
+using System.Diagnostics;
+
+namespace JetBrains.Util
+{
+  public enum ExceptionOrigin
+  {
+    Assertion,
+    Algorithmic,
+    External,
+    OuterWorld
+  }
+
+  public static class ExceptionOriginEx
+  {
+    public static void Warn(this ILogger logger, Exception exception, ExceptionOrigin origin, string message) =>
+      logger.Log(LoggingLevel.WARN, $"{message} ({origin})", exception);
+
+    /// <summary>Adds the value to the exception's data under the key, replacing one there; returns the exception.</summary>
+    public static TException AddDataUnsafe<TException>(this TException exception, string key, object value) where TException : Exception
+    {
+      exception.Data[key] = value;
+      return exception;
+    }
+
+    /// <summary>Runs the function and logs what it throws; the default value then.</summary>
+    public static T Catch<T>(this ILogger logger, Func<T> function)
+    {
+      try
+      {
+        return function();
+      }
+      catch (Exception e)
+      {
+        logger.Error(e);
+        return default(T);
+      }
+    }
+
+    /// <summary>Logs, when disposed, how long it was held.</summary>
+    public static IDisposable PerformanceCookie(this ILogger logger, string name) => new PerformanceCookieImpl(logger, name);
+
+    private sealed class PerformanceCookieImpl : IDisposable
+    {
+      private readonly ILogger myLogger;
+      private readonly string myName;
+      private readonly Stopwatch myStopwatch = Stopwatch.StartNew();
+
+      public PerformanceCookieImpl(ILogger logger, string name)
+      {
+        myLogger = logger;
+        myName = name;
+      }
+
+      public void Dispose() => myLogger.Verbose("{0} took {1} ms", myName, myStopwatch.ElapsedMilliseconds);
+    }
+  }
+}

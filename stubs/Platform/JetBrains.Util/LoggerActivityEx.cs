@@ -1,0 +1,66 @@
+// Stand-in for the maker's logging library (JetBrains.Util logging extensions): timed activities and the
+// exception overloads that name an exception's origin.
+using System;
+using System.Diagnostics;
+
+namespace JetBrains.Util
+{
+  public static class LoggerActivityEx
+  {
+    /// <summary>Logs at trace level how long the scope took, when it is disposed.</summary>
+    public static IDisposable StopwatchCookie(this ILogger logger, string name) => new StopwatchScope(logger, LoggingLevel.TRACE, name);
+
+    /// <summary>Runs the calculation, logging at verbose level its start and how long it took; its exception
+    /// is logged and passed on.</summary>
+    public static T DoCalculation<T>(this ILogger logger, string name, string comment, Func<T> calculation)
+    {
+      if (logger.IsVerboseEnabled())
+        logger.Verbose(comment == null ? name + "..." : name + ": " + comment + "...");
+      using (new StopwatchScope(logger, LoggingLevel.VERBOSE, name))
+      {
+        try
+        {
+          return calculation();
+        }
+        catch (Exception e)
+        {
+          logger.Verbose(name + " failed: " + e.Message);
+          throw;
+        }
+      }
+    }
+
+    public static void DoActivity(this ILogger logger, string name, string comment, Action activity) =>
+      logger.DoCalculation(name, comment, () =>
+      {
+        activity();
+        return 0;
+      });
+
+    public static void Trace(this ILogger logger, Exception exception, string message) => logger.Log(LoggingLevel.TRACE, message, exception);
+
+    /// <summary>An exception of the system is expected now and then: it is logged as a warning all the same.</summary>
+    public static void Warn(this ILogger logger, Exception exception, ExceptionOrigin origin, string message) => logger.Log(LoggingLevel.WARN, message, exception);
+
+    private sealed class StopwatchScope : IDisposable
+    {
+      private readonly ILogger myLogger;
+      private readonly LoggingLevel myLevel;
+      private readonly string myName;
+      private readonly Stopwatch myStopwatch = Stopwatch.StartNew();
+
+      public StopwatchScope(ILogger logger, LoggingLevel level, string name)
+      {
+        myLogger = logger;
+        myLevel = level;
+        myName = name;
+      }
+
+      public void Dispose()
+      {
+        if (myLogger.IsEnabled(myLevel))
+          myLogger.Log(myLevel, myName + " took " + myStopwatch.ElapsedMilliseconds + " ms");
+      }
+    }
+  }
+}

@@ -1,0 +1,28 @@
+// Stand-in for the maker's utility library (JetBrains.Util.Threading): waiting for a set of tasks.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace JetBrains.Util.Threading
+{
+  public static class TasksEx
+  {
+    /// <summary>The results of all the tasks, in order, once all have ended; when any failed, each failure is
+    /// logged and the returned task fails with them.</summary>
+    public static async Task<T[]> ContinueWhenCatchAll<T>(this IEnumerable<Task<T>> tasks, ILogger logger)
+    {
+      var all = tasks.ToArray();
+      try
+      {
+        return await Task.WhenAll(all);
+      }
+      catch (Exception)
+      {
+        foreach (var failed in all.Where(task => task.IsFaulted))
+          logger.Error(failed.Exception);
+        throw;
+      }
+    }
+  }
+}

@@ -1,0 +1,19 @@
+// Stand-in for the maker's protocol library (RdExtBase): the root of a model that lists its members in
+// BindableChildren; both sides derive the members' ids from the root's name, so no id travels.
+using JetBrains.Lifetimes;
+
+#if RD_OLD_NAMES
+namespace JetBrains.Platform.RdFramework.Base
+#else
+namespace JetBrains.Rd.Base
+#endif
+{
+  public abstract class RdExtBase : RdBindableBase
+  {
+    protected void BindTopLevel(Lifetime lifetime, IProtocol protocol, string name)
+    {
+      Identify(protocol.Identities, RdId.Root.Mix(name));
+      Bind(lifetime, protocol, name);
+    }
+  }
+}

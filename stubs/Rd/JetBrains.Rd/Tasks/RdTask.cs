@@ -1,0 +1,106 @@
+// Stand-in for the maker's protocol library (RdTask): the result of a call, set once (a value, a fault or a
+// cancellation) and awaited by the caller.
+using System;
+using System.Threading;
+using JetBrains.Collections.Viewable;
+
+#if RD_OLD_NAMES
+namespace JetBrains.Platform.RdFramework.Tasks
+#else
+namespace JetBrains.Rd.Tasks
+#endif
+{
+  public enum RdTaskStatus
+  {
+    Success,
+    Canceled,
+    Faulted
+  }
+
+  /// <summary>An exception thrown by the other side's handler, as its type name and message.</summary>
+  public class RdFault : Exception
+  {
+    public RdFault(string reasonTypeFqn, string reasonMessage) : base(reasonTypeFqn + ": " + reasonMessage)
+    {
+      ReasonTypeFqn = reasonTypeFqn;
+      ReasonMessage = reasonMessage;
+    }
+
+    public string ReasonTypeFqn { get; }
+    public string ReasonMessage { get; }
+  }
+
+  public class RdTaskResult<T>
+  {
+    public RdTaskResult(RdTaskStatus status, T result, Exception error)
+    {
+      Status = status;
+      Result = result;
+      Error = error;
+    }
+
+    public RdTaskStatus Status { get; }
+    public T Result { get; }
+    public Exception Error { get; }
+
+    public T Unwrap()
+    {
+      switch (Status)
+      {
+        case RdTaskStatus.Success: return Result;
+        case RdTaskStatus.Canceled: throw new OperationCanceledException("The call was cancelled");
+        default: throw Error;
+      }
+    }
+  }
+
+  public interface IRdTask<T>
+  {
+    IReadonlyProperty<RdTaskResult<T>> Result { get; }
+  }
+
+  public class RdTask<T> : IRdTask<T>
+  {
+    private readonly ViewableProperty<RdTaskResult<T>> myResult = new ViewableProperty<RdTaskResult<T>>();
+    private readonly ManualResetEventSlim myDone = new ManualResetEventSlim();
+    private int mySet;
+
+    public IReadonlyProperty<RdTaskResult<T>> Result => myResult;
+    public bool IsCompleted => myDone.IsSet;
+
+    /// <summary>Only the first result counts.</summary>
+    private void SetResult(RdTaskResult<T> result)
+    {
+      if (Interlocked.Exchange(ref mySet, 1) != 0) return;
+      myResult.Value = result;
+      myDone.Set();
+    }
+
+    public void Set(T value) => SetResult(new RdTaskResult<T>(RdTaskStatus.Success, value, null));
+    public void SetCancelled() => SetResult(new RdTaskResult<T>(RdTaskStatus.Canceled, default(T), null));
+    public void Set(Exception error) => SetResult(new RdTaskResult<T>(RdTaskStatus.Faulted, default(T), error));
+
+    public bool Wait(TimeSpan timeout) => myDone.Wait(timeout);
+
+    public static RdTask<T> Successful(T value)
+    {
+      var task = new RdTask<T>();
+      task.Set(value);
+      return task;
+    }
+
+    public static RdTask<T> Faulted(Exception error)
+    {
+      var task = new RdTask<T>();
+      task.Set(error);
+      return task;
+    }
+
+    public static RdTask<T> Cancelled()
+    {
+      var task = new RdTask<T>();
+      task.SetCancelled();
+      return task;
+    }
+  }
+}
