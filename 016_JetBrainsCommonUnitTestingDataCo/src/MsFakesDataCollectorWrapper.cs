@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using Microsoft.VisualStudio.TestPlatform.ObjectModel.DataCollection;
 
 namespace JetBrains.Common.UnitTesting.DataCollector
 {
+    using Microsoft.VisualStudio.TestPlatform.ObjectModel.DataCollection;
+
     [DataCollectorFriendlyName(MsFakesDataCollectorWrapperConstants.FriendlyName)]
     [DataCollectorTypeUri(MsFakesDataCollectorWrapperConstants.Uri)]
     public class MsFakesDataCollectorWrapper : DataCollector, ITestExecutionEnvironmentSpecifier

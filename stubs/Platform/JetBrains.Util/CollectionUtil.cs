@@ -68,5 +68,53 @@ namespace JetBrains.Util
         hash = unchecked(hash * 31 + (item == null ? 0 : item.GetHashCode()));
       return hash;
     }
-  }
+  
+    /// <summary>The value under the key, or the default when there is none.</summary>
+    public static TValue TryGetValue<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key) =>
+      dictionary.TryGetValue(key, out var value) ? value : default;
+
+    public static IReadOnlyList<T> ToIReadOnlyList<T>(this IEnumerable<T> source) => source as IReadOnlyList<T> ?? source.ToArray();
+
+    public static IEnumerable<TResult> SelectNotNull<T, TResult>(this IEnumerable<T> source, Func<T, TResult> selector) where TResult : class =>
+      source.Select(selector).Where(item => item != null);
+
+    public static IEnumerable<TResult> SelectNotNull<T, TResult>(this IEnumerable<T> source, Func<T, TResult?> selector) where TResult : struct =>
+      source.Select(selector).Where(item => item.HasValue).Select(item => item.Value);
+
+    public static T FirstNotNull<T>(this IEnumerable<T> source) where T : class => source.FirstOrDefault(item => item != null);
+
+    public static void RemoveRange<T>(this ICollection<T> collection, IEnumerable<T> items)
+    {
+      foreach (var item in items.ToList())
+        collection.Remove(item);
+    }
+
+    public static bool IsNullOrEmpty<T>(this IEnumerable<T> source) => source == null || !source.Any();
+
+    public static int IndexOf<T>(this IReadOnlyList<T> list, T item)
+    {
+      var comparer = EqualityComparer<T>.Default;
+      for (var i = 0; i < list.Count; i++)
+        if (comparer.Equals(list[i], item))
+          return i;
+      return -1;
+    }
+
+    /// <summary>The item with the least key; default for no items.</summary>
+    public static T TakeMin<T, TKey>(this IEnumerable<T> source, Func<T, TKey> key) where TKey : IComparable<TKey>
+    {
+      var result = default(T);
+      var found = false;
+      var min = default(TKey);
+      foreach (var item in source)
+      {
+        var current = key(item);
+        if (found && current.CompareTo(min) >= 0) continue;
+        result = item;
+        min = current;
+        found = true;
+      }
+      return result;
+    }
+}
 }

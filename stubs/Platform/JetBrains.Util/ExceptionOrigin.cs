@@ -10,7 +10,9 @@ namespace JetBrains.Util
     Assertion,
     Algorithmic,
     External,
-    OuterWorld
+    OuterWorld,
+    /// <summary>The operating system or the runtime.</summary>
+    System
   }
 
   public static class ExceptionOriginEx

@@ -5,6 +5,10 @@ namespace JetBrains.Util
 {
   public static class FileSystemDefinition
   {
+    /// <summary>How path strings compare on this system: ignoring case on Windows, exactly elsewhere.</summary>
+    public static StringComparer PathStringEquality { get; } =
+      System.IO.Path.DirectorySeparatorChar == '\\' ? StringComparer.OrdinalIgnoreCase : StringComparer.Ordinal;
+
     /// <summary>Creates a new, empty folder named prefix plus a random part inside the parent folder.</summary>
     public static FileSystemPath CreateTemporaryDirectory(FileSystemPath parent, string prefix = null)
     {

@@ -146,6 +146,29 @@ namespace JetBrains.Util
     /// <summary>The path with the text appended to its last name.</summary>
     public FileSystemPath AddSuffix(string suffix) => TryParse(FullPath + suffix);
 
+    /// <summary>False for an empty path and, off Windows, for a path with a drive letter.</summary>
+    public bool IsValidOnCurrentOS => !IsEmpty && (Path.DirectorySeparatorChar == '\\' || !(FullPath.Length >= 2 && FullPath[1] == ':'));
+
+    /// <summary>A Windows path rooted at the drive's root without a drive letter ("\dir\file").</summary>
+    public bool IsRelativeToDriveRoot() => Path.DirectorySeparatorChar == '\\' && FullPath.StartsWith("\\") && !FullPath.StartsWith("\\\\");
+
+    public FileSystemPath MakeAbsoluteBasedOn(FileSystemPath basePath) => IsAbsolute ? this : basePath.Combine(FullPath);
+
+    public bool StartsWith(FileSystemPath prefix) => prefix.IsPrefixOf(this);
+
+    /// <summary>The rest of the path after the prefix, as a relative path; the path itself when the prefix is not one.</summary>
+    public FileSystemPath RemovePrefix(FileSystemPath prefix)
+    {
+      if (!prefix.IsPrefixOf(this)) return this;
+      return new FileSystemPath(FullPath.Substring(prefix.FullPath.Length).TrimStart(Path.DirectorySeparatorChar));
+    }
+
+    /// <summary>The files and folders directly inside the folder whose names match the mask.</summary>
+    public IList<FileSystemPath> GetChildren(string mask = "*") =>
+      ExistsDirectory ? System.IO.Directory.GetFileSystemEntries(FullPath, mask).Select(p => new FileSystemPath(p)).ToList() : new List<FileSystemPath>();
+
+    public FileSystemPath GetAbsolutePath() => this;
+
     /// <summary>Moves the file or folder to <paramref name="destination"/>.</summary>
     public void Move(FileSystemPath destination)
     {

@@ -1,5 +1,5 @@
-// Stand-in for the maker's logging library (JetBrains.Util logging extensions): timed activities and the
-// exception overloads that name an exception's origin.
+// Stand-in for the maker's logging library (JetBrains.Util logging extensions): timed activities, and trace
+// logging of an exception.
 using System;
 using System.Diagnostics;
 
@@ -38,9 +38,6 @@ namespace JetBrains.Util
       });
 
     public static void Trace(this ILogger logger, Exception exception, string message) => logger.Log(LoggingLevel.TRACE, message, exception);
-
-    /// <summary>An exception of the system is expected now and then: it is logged as a warning all the same.</summary>
-    public static void Warn(this ILogger logger, Exception exception, ExceptionOrigin origin, string message) => logger.Log(LoggingLevel.WARN, message, exception);
 
     private sealed class StopwatchScope : IDisposable
     {

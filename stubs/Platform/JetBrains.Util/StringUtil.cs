@@ -5,6 +5,8 @@ namespace JetBrains.Util
   {
     public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
 
+    public static bool IsNullOrWhitespace(this string value) => string.IsNullOrWhiteSpace(value);
+
     /// <summary>The lines of the text, split at "\r\n", "\n" or "\r".</summary>
     public static string[] SplitByNewLine(this string text) => text.Split(new[] {"\r\n", "\n", "\r"}, System.StringSplitOptions.None);
 

@@ -10,7 +10,7 @@ namespace JetBrains.Application.Icons.CompiledIconsCs
     public abstract ThemedIconThemeImage[] GetThemeImages();
   }
 
-  public class CompiledIconCsId
+  public class CompiledIconCsId : JetBrains.UI.Icons.IconId
   {
     public CompiledIconCsId(Type type)
     {

@@ -24,5 +24,9 @@ namespace JetBrains.Util.Threading
         throw;
       }
     }
-  }
+  
+    /// <summary>True when the task was cancelled, or failed only because an operation was cancelled.</summary>
+    public static bool IsProcessCancelled(this Task task) =>
+      task.IsCanceled || task.IsFaulted && task.Exception?.Flatten().InnerExceptions.All(e => e is OperationCanceledException) == true;
+}
 }

@@ -73,5 +73,10 @@ namespace JetBrains.Rd.Impl
     {
       new Thread(Run) {IsBackground = true, Name = id ?? nameof(SimpleBackgroundThreadDispatcher)}.Start();
     }
+
+    /// <summary>The thread runs from the constructor on; kept for callers that start it explicitly.</summary>
+    public void StartAsync()
+    {
+    }
   }
 }

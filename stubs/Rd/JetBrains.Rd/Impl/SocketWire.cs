@@ -208,14 +208,19 @@ namespace JetBrains.Platform.RdFramework.Impl
 #else
 namespace JetBrains.Rd.Impl.SocketWire
 {
-  public class Client : SocketClientBase
+  /// <summary>Either socket wire, client or server, as a caller that picks one at run time holds it.</summary>
+  public interface Base : IWire
+  {
+  }
+
+  public class Client : SocketClientBase, Base
   {
     public Client(Lifetime lifetime, IScheduler scheduler, int port, string id = null) : base(lifetime, port, id)
     {
     }
   }
 
-  public class Server : SocketServerBase
+  public class Server : SocketServerBase, Base
   {
     public Server(Lifetime lifetime, IScheduler scheduler, IPEndPoint endPoint = null, string id = null) : base(lifetime, endPoint, id)
     {

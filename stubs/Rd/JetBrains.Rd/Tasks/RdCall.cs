@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using JetBrains.Collections.Viewable;
 using JetBrains.Lifetimes;
 using JetBrains.Serialization;
 using JetBrains.Util;
@@ -19,6 +20,8 @@ namespace JetBrains.Rd.Tasks
   public interface IRdCall<TReq, TRes>
   {
     RdTask<TRes> Start(TReq request);
+    /// <summary>As Start(request); the result completes the task on the wire's thread whatever scheduler is given.</summary>
+    RdTask<TRes> Start(TReq request, IScheduler responseScheduler);
     TRes Sync(TReq request, TimeSpan? timeout = null);
   }
 
@@ -82,6 +85,8 @@ namespace JetBrains.Rd.Tasks
       });
       return task;
     }
+
+    public RdTask<TRes> Start(TReq request, IScheduler responseScheduler) => Start(request);
 
     public TRes Sync(TReq request, TimeSpan? timeout = null)
     {

@@ -103,4 +103,21 @@ namespace JetBrains.Rd.Tasks
       return task;
     }
   }
+
+  public static class RdTaskEx
+  {
+    /// <summary>A task that ends as the call does: with its value, its fault or its cancellation.</summary>
+    public static System.Threading.Tasks.Task<T> AsTask<T>(this IRdTask<T> task)
+    {
+      var source = new System.Threading.Tasks.TaskCompletionSource<T>();
+      task.Result.Advise(JetBrains.Lifetimes.Lifetime.Eternal, result =>
+      {
+        if (result == null) return;
+        if (result.Status == RdTaskStatus.Success) source.TrySetResult(result.Result);
+        else if (result.Status == RdTaskStatus.Faulted) source.TrySetException(result.Error);
+        else source.TrySetCanceled();
+      });
+      return source.Task;
+    }
+  }
 }

@@ -1,0 +1,120 @@
+// Stand-in for the maker's metadata library (JetBrains.Metadata.Reader.API.ImageBodyReader): reads a method's IL
+// body from its assembly's image and decodes the instructions, resolving their tokens to metadata entities.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection.Emit;
+using System.Reflection.Metadata;
+using System.Reflection.Metadata.Ecma335;
+using JetBrains.Metadata.IL;
+
+namespace JetBrains.Metadata.Reader.API
+{
+  public class ImageBodyReader
+  {
+    public ImageBodyReader(IMetadataAssembly assembly)
+    {
+      Assembly = assembly;
+    }
+
+    public IMetadataAssembly Assembly { get; }
+
+    /// <summary>Null for a method without a body (abstract, extern, runtime-provided).</summary>
+    public IMethodBody GetMethodBody(IMetadataMethod method)
+    {
+      if (!(method is MethodInfo info) || info.RelativeVirtualAddress == 0) return null;
+      var assembly = info.Assembly;
+      var block = assembly.PeReader.GetMethodBody(info.RelativeVirtualAddress);
+      var context = info.Context;
+      var locals = block.LocalSignature.IsNil
+        ? new IMetadataLocalVariable[0]
+        : assembly.Reader.GetStandaloneSignature(block.LocalSignature).DecodeLocalSignature(assembly.SignatureProvider, context)
+          .Select((type, i) => (IMetadataLocalVariable) new LocalVariable(i, type)).ToArray();
+      return new MethodBody(block.MaxStack, block.LocalVariablesInitialized, locals, Decode(assembly, block.GetILReader(), context));
+    }
+
+    private static Instruction[] Decode(MetadataAssembly assembly, BlobReader il, GenericContext context)
+    {
+      var result = new List<Instruction>();
+      while (il.RemainingBytes > 0)
+      {
+        var offset = il.Offset;
+        int value = il.ReadByte();
+        if (value == 0xFE) value = 0xFE00 | il.ReadByte();
+        var code = new Opcode((OpcodeValue) value);
+        object operand;
+        switch (code.OperandType)
+        {
+          case OperandType.InlineNone: operand = null; break;
+          case OperandType.ShortInlineBrTarget: operand = il.ReadSByte() + il.Offset; break;
+          case OperandType.InlineBrTarget: operand = il.ReadInt32() + il.Offset; break;
+          case OperandType.ShortInlineI: operand = code.Value == OpcodeValue.Ldc_I4_S ? (object) (int) il.ReadSByte() : il.ReadByte(); break;
+          case OperandType.ShortInlineVar: operand = (int) il.ReadByte(); break;
+          case OperandType.InlineVar: operand = (int) il.ReadUInt16(); break;
+          case OperandType.InlineI: operand = il.ReadInt32(); break;
+          case OperandType.InlineI8: operand = il.ReadInt64(); break;
+          case OperandType.ShortInlineR: operand = il.ReadSingle(); break;
+          case OperandType.InlineR: operand = il.ReadDouble(); break;
+          case OperandType.InlineString: operand = assembly.Reader.GetUserString(MetadataTokens.UserStringHandle(il.ReadInt32() & 0xFFFFFF)); break;
+          case OperandType.InlineSwitch:
+          {
+            var count = il.ReadInt32();
+            var targets = new int[count];
+            for (var i = 0; i < count; i++) targets[i] = il.ReadInt32();
+            var end = il.Offset;
+            operand = targets.Select(x => x + end).ToArray();
+            break;
+          }
+          case OperandType.InlineMethod: operand = assembly.ResolveMethod(MetadataTokens.EntityHandle(il.ReadInt32()), context); break;
+          case OperandType.InlineField: operand = assembly.ResolveField(MetadataTokens.EntityHandle(il.ReadInt32()), context); break;
+          case OperandType.InlineType: operand = assembly.DecodeType(MetadataTokens.EntityHandle(il.ReadInt32()), context); break;
+          case OperandType.InlineTok: operand = ResolveToken(assembly, MetadataTokens.EntityHandle(il.ReadInt32()), context); break;
+          default: operand = il.ReadInt32(); break;
+        }
+        result.Add(new Instruction(result.Count, offset, code, operand));
+      }
+      return result.ToArray();
+    }
+
+    private static object ResolveToken(MetadataAssembly assembly, EntityHandle handle, GenericContext context)
+    {
+      switch (handle.Kind)
+      {
+        case HandleKind.FieldDefinition: return assembly.ResolveField(handle, context);
+        case HandleKind.MethodDefinition: case HandleKind.MethodSpecification: return assembly.ResolveMethod(handle, context);
+        case HandleKind.MemberReference:
+          var kind = assembly.Reader.GetMemberReference((MemberReferenceHandle) handle).GetKind();
+          return kind == MemberReferenceKind.Field ? (object) assembly.ResolveField(handle, context) : assembly.ResolveMethod(handle, context);
+        default: return assembly.DecodeType(handle, context);
+      }
+    }
+
+    private sealed class LocalVariable : IMetadataLocalVariable
+    {
+      public LocalVariable(int index, IMetadataType type)
+      {
+        Index = index;
+        Type = type;
+      }
+
+      public int Index { get; }
+      public IMetadataType Type { get; }
+    }
+
+    private sealed class MethodBody : IMethodBody
+    {
+      public MethodBody(int maxStack, bool initLocals, IMetadataLocalVariable[] localVariables, Instruction[] instructions)
+      {
+        MaxStack = maxStack;
+        InitLocals = initLocals;
+        LocalVariables = localVariables;
+        Instructions = instructions;
+      }
+
+      public int MaxStack { get; }
+      public bool InitLocals { get; }
+      public IMetadataLocalVariable[] LocalVariables { get; }
+      public Instruction[] Instructions { get; }
+    }
+  }
+}

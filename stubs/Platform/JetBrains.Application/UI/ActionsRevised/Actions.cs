@@ -1,0 +1,56 @@
+// Stand-in for the IDE platform's action system (JetBrains.Application.UI.ActionsRevised.Menu, .Actions,
+// .ActionSystem.ActionsRevised.Menu, .Help): actions, their presentation and the delegates passed to them.
+using System;
+using JetBrains.Application.DataContext;
+
+namespace JetBrains.Application.UI.ActionsRevised.Menu
+{
+  [AttributeUsage(AttributeTargets.Class)]
+  public sealed class ActionAttribute : Attribute
+  {
+    public ActionAttribute(string text)
+    {
+      Text = text;
+    }
+
+    public string Text { get; }
+    public string DefaultShortcutText { get; set; }
+  }
+
+  public interface IExecutableAction
+  {
+    /// <summary>Whether the action is available in the context; it may change the presentation.</summary>
+    bool Update(IDataContext context, JetBrains.Application.UI.Actions.ActionPresentation presentation,
+      JetBrains.Application.UI.Actions.DelegateUpdate nextUpdate);
+
+    void Execute(IDataContext context, JetBrains.Application.UI.Actions.DelegateExecute nextExecute);
+  }
+}
+
+namespace JetBrains.Application.UI.Actions
+{
+  public class ActionPresentation
+  {
+    public string Text { get; set; }
+  }
+
+  public delegate bool DelegateUpdate();
+
+  public delegate void DelegateExecute();
+}
+
+namespace JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu
+{
+  /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type.</summary>
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace JetBrains.Application.UI.Help
+{
+  /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type.</summary>
+  internal static class NamespaceMarker
+  {
+  }
+}

@@ -1,0 +1,168 @@
+// Stand-in for the IDE's code model (JetBrains.ReSharper.Psi.Files, .Tree, .Util, .CSharp, .CSharp.Tree): syntax
+// trees of source files, C# member declarations and attributes. Plain: the stand-in parses no source, so no document
+// has a syntax tree unless one is given to the PSI files.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using JetBrains.Application.BuildScript.Application.Zones;
+using JetBrains.DocumentModel;
+using JetBrains.ReSharper.Psi.Tree;
+
+namespace JetBrains.ReSharper.Psi.Tree
+{
+  public struct TreeOffset
+  {
+    public TreeOffset(int offset)
+    {
+      Offset = offset;
+    }
+
+    public int Offset { get; }
+  }
+
+  public struct TreeTextRange
+  {
+    public TreeTextRange(TreeOffset startOffset, TreeOffset endOffset)
+    {
+      StartOffset = startOffset;
+      EndOffset = endOffset;
+    }
+
+    public TreeOffset StartOffset { get; }
+    public TreeOffset EndOffset { get; }
+
+    public bool Contains(TreeOffset offset) => StartOffset.Offset <= offset.Offset && offset.Offset <= EndOffset.Offset;
+  }
+
+  public interface ITreeNode
+  {
+    IPsiServices GetPsiServices();
+    TreeTextRange GetTreeTextRange();
+    IEnumerable<ITreeNode> Children();
+  }
+
+  public interface IFile : ITreeNode
+  {
+    /// <summary>The tree range of the document range; the tree of a document has its offsets.</summary>
+    TreeTextRange Translate(DocumentRange documentRange);
+  }
+}
+
+namespace JetBrains.ReSharper.Psi.Util
+{
+  public static class TreeNodeEx
+  {
+    /// <summary>The innermost node of the type whose range holds the offset, or null.</summary>
+    public static T GetContainingNodeAt<T>(this ITreeNode node, TreeOffset offset) where T : class, ITreeNode
+    {
+      if (!node.GetTreeTextRange().Contains(offset))
+        return null;
+      foreach (var child in node.Children())
+      {
+        var found = child.GetContainingNodeAt<T>(offset);
+        if (found != null)
+          return found;
+      }
+      return node as T;
+    }
+  }
+}
+
+namespace JetBrains.ReSharper.Psi.Files
+{
+  public interface IPsiFiles
+  {
+    /// <summary>Throws when a document has changes not yet in its syntax tree.</summary>
+    void AssertAllDocumentAreCommitted();
+
+    IFile GetDocumentFile(IDocument document, Type language);
+  }
+
+  public class PsiFiles : IPsiFiles
+  {
+    private readonly Dictionary<(IDocument, Type), IFile> myFiles = new Dictionary<(IDocument, Type), IFile>();
+
+    /// <summary>Documents are committed as soon as they are given here.</summary>
+    public void AssertAllDocumentAreCommitted()
+    {
+    }
+
+    public void AddFile(IDocument document, Type language, IFile file)
+    {
+      lock (myFiles) myFiles[(document, language)] = file;
+    }
+
+    public IFile GetDocumentFile(IDocument document, Type language)
+    {
+      lock (myFiles) return myFiles.TryGetValue((document, language), out var file) ? file : null;
+    }
+  }
+
+  public static class PsiFilesEx
+  {
+    /// <summary>The syntax tree of the language for the range's document, or null.</summary>
+    public static IFile GetPsiFile<TLanguage>(this IPsiServices services, DocumentRange range) =>
+      range.Document == null ? null : services.Files.GetDocumentFile(range.Document, typeof(TLanguage));
+  }
+}
+
+namespace JetBrains.ReSharper.Psi.CSharp
+{
+  using JetBrains.ReSharper.Psi.CSharp.Tree;
+
+  public sealed class CSharpLanguage
+  {
+  }
+
+  public interface ILanguageCSharpZone : IZone
+  {
+  }
+
+  /// <summary>Makes C# syntax nodes.</summary>
+  public class CSharpElementFactory
+  {
+    private CSharpElementFactory(ITreeNode context)
+    {
+      Context = context;
+    }
+
+    public ITreeNode Context { get; }
+
+    public static CSharpElementFactory GetInstance(ITreeNode context, bool applyCodeFormatter = true) => new CSharpElementFactory(context);
+
+    public IAttribute CreateAttribute(ITypeElement attributeType, object[] positionArguments, IDictionary<string, object> namedArguments) =>
+      new Attribute(Context.GetPsiServices(), attributeType, positionArguments, namedArguments);
+
+    private sealed class Attribute : IAttribute
+    {
+      private readonly IPsiServices myServices;
+
+      public Attribute(IPsiServices services, ITypeElement attributeType, object[] positionArguments, IDictionary<string, object> namedArguments)
+      {
+        myServices = services;
+        Instance = new AttributeInstance(attributeType.GetClrName(), positionArguments, namedArguments);
+      }
+
+      public IAttributeInstance Instance { get; }
+      public IPsiServices GetPsiServices() => myServices;
+      public TreeTextRange GetTreeTextRange() => default(TreeTextRange);
+      public IEnumerable<ITreeNode> Children() => Enumerable.Empty<ITreeNode>();
+    }
+  }
+}
+
+namespace JetBrains.ReSharper.Psi.CSharp.Tree
+{
+  public interface IAttribute : ITreeNode
+  {
+    IAttributeInstance Instance { get; }
+  }
+
+  /// <summary>The declaration of a member of a class.</summary>
+  public interface IClassMemberDeclaration : ITreeNode
+  {
+    ITypeMember DeclaredElement { get; }
+    IList<IAttribute> Attributes { get; }
+    IAttribute AddAttributeAfter(IAttribute attribute, IAttribute anchor);
+  }
+}

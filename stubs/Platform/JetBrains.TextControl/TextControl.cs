@@ -1,0 +1,21 @@
+// Stand-in for the IDE platform's text controls (JetBrains.TextControl: ITextControl, ITextControlManager): the
+// editors open on documents.
+using JetBrains.DataFlow;
+using JetBrains.DocumentModel;
+using JetBrains.Lifetimes;
+
+namespace JetBrains.TextControl
+{
+  public interface ITextControl
+  {
+    IDocument Document { get; }
+
+    /// <summary>Ends when the editor closes.</summary>
+    Lifetime Lifetime { get; }
+  }
+
+  public interface ITextControlManager
+  {
+    IReadonlyCollectionEvents<ITextControl> VisibleTextControls { get; }
+  }
+}

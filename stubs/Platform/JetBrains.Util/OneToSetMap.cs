@@ -1,0 +1,23 @@
+// Stand-in for the maker's utility library (JetBrains.Util.OneToSetMap): distinct values under a key; a key without
+// values gives an empty set.
+using System.Collections.Generic;
+
+namespace JetBrains.Util
+{
+  public class OneToSetMap<TKey, TValue>
+  {
+    private readonly Dictionary<TKey, HashSet<TValue>> myMap = new Dictionary<TKey, HashSet<TValue>>();
+
+    public bool Add(TKey key, TValue value)
+    {
+      if (!myMap.TryGetValue(key, out var values)) myMap[key] = values = new HashSet<TValue>();
+      return values.Add(value);
+    }
+
+    public bool ContainsKey(TKey key) => myMap.ContainsKey(key);
+
+    public ICollection<TValue> GetValuesSafe(TKey key) => myMap.TryGetValue(key, out var values) ? values : (ICollection<TValue>) new TValue[0];
+
+    public ICollection<TValue> this[TKey key] => GetValuesSafe(key);
+  }
+}
