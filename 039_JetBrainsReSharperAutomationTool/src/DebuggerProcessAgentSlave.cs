@@ -1,4 +1,5 @@
 using JetBrains.Debugger.CorApi;
+using ComInterop = JetBrains.Debugger.CorApi.ComInterop;
 using JetBrains.Lifetimes;
 using JetBrains.Platform.DebuggerAgent.Model.Reversed;
 using JetBrains.Rd;

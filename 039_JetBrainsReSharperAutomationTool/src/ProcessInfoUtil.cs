@@ -10,6 +10,7 @@ using System.Security.Principal;
 using System.Text;
 using JetBrains.Annotations;
 using JetBrains.Debugger.CorApi;
+using ComInterop = JetBrains.Debugger.CorApi.ComInterop;
 using JetBrains.Interop.WinApi;
 using JetBrains.Lifetimes;
 using JetBrains.Platform.DebuggerAgent.Model;

@@ -15,6 +15,9 @@ namespace JetBrains.Util
       return sb.ToString();
     }
 
+    /// <summary>Sorts the array in place with the comparison.</summary>
+    public static void Sort<T>(T[] array, System.Comparison<T> comparison) => System.Array.Sort(array, comparison);
+
     /// <summary>Whether both arrays are null, or hold equal items in the same order.</summary>
     public static bool Equals<T>(T[] a, T[] b)
     {

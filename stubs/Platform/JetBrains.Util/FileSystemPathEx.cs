@@ -9,6 +9,9 @@ namespace JetBrains.Util
   {
     public static bool IsNullOrEmpty(this FileSystemPath path) => path == null || path.IsEmpty;
 
+    /// <summary>The path in quotes where it holds a space.</summary>
+    public static string QuoteIfNeeded(this FileSystemPath path) => path.FullPath.QuoteIfNeeded();
+
     /// <summary>Whether the path is a valid one and names a file that exists.</summary>
     public static bool IsValidAndExistFile(this FileSystemPath path) => !path.IsNullOrEmpty() && path.ExistsFile;
 

@@ -5,6 +5,9 @@ namespace JetBrains.Util
 {
   public struct Pair<TFirst, TSecond>
   {
+    /// <summary>Both values the defaults of their types.</summary>
+    public static readonly Pair<TFirst, TSecond> Empty = default(Pair<TFirst, TSecond>);
+
     public readonly TFirst First;
     public readonly TSecond Second;
 

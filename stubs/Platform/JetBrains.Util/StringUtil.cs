@@ -10,6 +10,8 @@ namespace JetBrains.Util
     /// <summary>The lines of the text, split at "\r\n", "\n" or "\r".</summary>
     public static string[] SplitByNewLine(this string text) => text.Split(new[] {"\r\n", "\n", "\r"}, System.StringSplitOptions.None);
 
+    public static string Join(System.Collections.Generic.IEnumerable<string> values, string separator) => string.Join(separator, values);
+
     public static string FormatEx(this string format, params object[] args) => string.Format(format, args);
 
     /// <summary>Wraps the text in double quotes when it is empty or holds a space or a tab.</summary>
