@@ -1,5 +1,6 @@
 using System.CodeDom;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using JetBrains.Annotations;
 
@@ -26,8 +27,15 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External
       {
         buffer.Write(compileUnit, 0, compileUnit.Length);
         buffer.Seek(0, SeekOrigin.Begin);
-        var before = formatter.Deserialize(buffer);
-        return before as CodeCompileUnit;
+        // Bytes that are no serialized object give null, as for any other object.
+        try
+        {
+          return formatter.Deserialize(buffer) as CodeCompileUnit;
+        }
+        catch (SerializationException)
+        {
+          return null;
+        }
       }
     }
   }

@@ -15,6 +15,12 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External
         return 1;
       }
 
+      return Run(args);
+    }
+
+    // The designer's own types are first touched here, so the check above also runs where WPF is missing (Mono).
+    private static int Run(string[] args)
+    {
       var id = args[1];
       var runSource = string.Empty;
       if (args.Length > 2) runSource = args[2];

@@ -28,7 +28,7 @@ using JetBrains.Platform.RdFramework.ExternalProcess;
 using JetBrains.Rd.Base;
 using JetBrains.Util;
 using JetBrains.Util.Logging;
-using LogLevel = JetBrains.Diagnostics.LoggingLevel;
+using LogLevel = JetBrains.Util.LoggingLevel;
 namespace JetBrains.ReSharper.Features.WinForms.Designer.External
 {
   internal class WinFormsDesignerEndPoint :
@@ -52,7 +52,7 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External
       var logEventListener = new FileLogEventListener(logPath, false, null);
       LogManager.Instance.AddOmnipresentLogger(lifetime, logEventListener, LogLevel.TRACE);
     }
-    protected override WinFormsProcessModel InitModel(Lifetime lifetime, Protocol protocol)
+    protected override WinFormsProcessModel InitModel(Lifetime lifetime, JetBrains.Rd.Protocol protocol)
     {
       Logger.Info("Init model");
       var model = new WinFormsProcessModel(lifetime, protocol);

@@ -30,7 +30,11 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Surface {
       myDesignerUpdate = designerUpdate;
       myDesignerState = designerState;
       myServiceContainer = surface.Container;
-      myLocalizationProvider = new CodeDomLocalizationProvider(myServiceContainer, CodeDomLocalizationModel.PropertyReflection);
+      // Mono has no localization provider; without it a form is designed in its default language only.
+      try {
+        myLocalizationProvider = new CodeDomLocalizationProvider(myServiceContainer, CodeDomLocalizationModel.PropertyReflection);
+      } catch (NotImplementedException) {
+      }
       TypeResolutionService = myServiceContainer.GetService<ITypeResolutionService>();
       myResourceService = mySurface.GetService<IResourceService>() as JetResourceService;
     }
@@ -59,12 +63,13 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Surface {
     protected override ITypeResolutionService TypeResolutionService { get; }
 
     protected override void Initialize() {
-      var serializationManager = myServiceContainer.GetService<IDesignerSerializationManager>().NotNull("IDesignerSerializationManager != null");
-      // Custom serialization providers have to be registered before base.Initialize sets up
-      // serialization.
-      serializationManager.AddSerializationProvider((IDesignerSerializationProvider)new JetSerializationProvider());
-      serializationManager.AddSerializationProvider(myLocalizationProvider);
+      // The serialization manager is there once base.Initialize has run (Mono adds it there), and
+      // the providers are asked only when serializing.
       base.Initialize();
+      var serializationManager = myServiceContainer.GetService<IDesignerSerializationManager>().NotNull("IDesignerSerializationManager != null");
+      serializationManager.AddSerializationProvider((IDesignerSerializationProvider)new JetSerializationProvider());
+      if (myLocalizationProvider != null)
+        serializationManager.AddSerializationProvider(myLocalizationProvider);
       // The undo engine is added after base initialization and is turned off while loading, so the
       // load does not create undo entries.
       mySurface.AddService(new JetUndoEngine(mySurface));

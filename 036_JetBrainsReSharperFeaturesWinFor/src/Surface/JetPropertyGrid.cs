@@ -98,6 +98,9 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Surface
     bool IsSelectionChangeAvailable()
     {
       var gridView = (Control)this.GetDynamicField("gridView");
+      // Mono's grid has no such view, and never sets the selection itself.
+      if (gridView == null)
+        return false;
       // Reads the grid view's private flags field and tests the setting-selection bit.
       var flags = (uint.Parse(gridView.GetDynamicField("flags").ToString()) & GRIDFLAG_SETTING_SELECTION);
 

@@ -46,7 +46,7 @@ namespace JetBrains.Metadata.Debug.Pdb.PdbDefinition
             var startOffset = reader.ReadInt32();
             var endOffset = reader.ReadInt32();
             // The end offset is stored inclusive; an all-zero pair marks a slot with no scope.
-            result.Add(startOffset == 0 && endOffset == 0 ? default : new StateMachineHoistedLocalScope(startOffset, endOffset + 1));
+            result.Add(startOffset == 0 && endOffset == 0 ? null : new StateMachineHoistedLocalScope(startOffset, endOffset + 1));
           }
           scopes = new StateMachineHoistedLocalScopesData(result);
         }

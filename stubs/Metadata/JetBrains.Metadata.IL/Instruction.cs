@@ -255,7 +255,11 @@ namespace JetBrains.Metadata.IL
 
     public string Name => ourOpCodes.TryGetValue((ushort) Value, out var code) ? code.Name : Value == OpcodeValue.No ? "no." : Value.ToString();
 
-    public OperandType OperandType => ourOpCodes.TryGetValue((ushort) Value, out var code) ? code.OperandType : OperandType.ShortInlineI;
+    /// <summary>The operand kind as the runtime's opcode table names it.</summary>
+    internal System.Reflection.Emit.OperandType EmitOperandType =>
+      ourOpCodes.TryGetValue((ushort) Value, out var code) ? code.OperandType : System.Reflection.Emit.OperandType.ShortInlineI;
+
+    public OperandType OperandType => OperandTypes.FromEmit(EmitOperandType, Value);
 
     public int Size => (ushort) Value > 0xFF ? 2 : 1;
 
@@ -267,11 +271,237 @@ namespace JetBrains.Metadata.IL
   }
 
   /// <summary>Named opcodes, as the interpreter's messages print them.</summary>
+  /// <summary>One <see cref="Opcode"/> per <see cref="OpcodeValue"/>, named alike.</summary>
   public static class Opcodes
   {
-    public static readonly Opcode Ldftn = new Opcode(OpcodeValue.Ldftn);
+    public static readonly Opcode Nop = new Opcode(OpcodeValue.Nop);
+    public static readonly Opcode Break = new Opcode(OpcodeValue.Break);
+    public static readonly Opcode Ldarg_0 = new Opcode(OpcodeValue.Ldarg_0);
+    public static readonly Opcode Ldarg_1 = new Opcode(OpcodeValue.Ldarg_1);
+    public static readonly Opcode Ldarg_2 = new Opcode(OpcodeValue.Ldarg_2);
+    public static readonly Opcode Ldarg_3 = new Opcode(OpcodeValue.Ldarg_3);
+    public static readonly Opcode Ldloc_0 = new Opcode(OpcodeValue.Ldloc_0);
+    public static readonly Opcode Ldloc_1 = new Opcode(OpcodeValue.Ldloc_1);
+    public static readonly Opcode Ldloc_2 = new Opcode(OpcodeValue.Ldloc_2);
+    public static readonly Opcode Ldloc_3 = new Opcode(OpcodeValue.Ldloc_3);
+    public static readonly Opcode Stloc_0 = new Opcode(OpcodeValue.Stloc_0);
+    public static readonly Opcode Stloc_1 = new Opcode(OpcodeValue.Stloc_1);
+    public static readonly Opcode Stloc_2 = new Opcode(OpcodeValue.Stloc_2);
+    public static readonly Opcode Stloc_3 = new Opcode(OpcodeValue.Stloc_3);
+    public static readonly Opcode Ldarg_S = new Opcode(OpcodeValue.Ldarg_S);
+    public static readonly Opcode Ldarga_S = new Opcode(OpcodeValue.Ldarga_S);
+    public static readonly Opcode Starg_S = new Opcode(OpcodeValue.Starg_S);
+    public static readonly Opcode Ldloc_S = new Opcode(OpcodeValue.Ldloc_S);
+    public static readonly Opcode Ldloca_S = new Opcode(OpcodeValue.Ldloca_S);
+    public static readonly Opcode Stloc_S = new Opcode(OpcodeValue.Stloc_S);
+    public static readonly Opcode Ldnull = new Opcode(OpcodeValue.Ldnull);
+    public static readonly Opcode Ldc_I4_M1 = new Opcode(OpcodeValue.Ldc_I4_M1);
+    public static readonly Opcode Ldc_I4_0 = new Opcode(OpcodeValue.Ldc_I4_0);
+    public static readonly Opcode Ldc_I4_1 = new Opcode(OpcodeValue.Ldc_I4_1);
+    public static readonly Opcode Ldc_I4_2 = new Opcode(OpcodeValue.Ldc_I4_2);
+    public static readonly Opcode Ldc_I4_3 = new Opcode(OpcodeValue.Ldc_I4_3);
+    public static readonly Opcode Ldc_I4_4 = new Opcode(OpcodeValue.Ldc_I4_4);
+    public static readonly Opcode Ldc_I4_5 = new Opcode(OpcodeValue.Ldc_I4_5);
+    public static readonly Opcode Ldc_I4_6 = new Opcode(OpcodeValue.Ldc_I4_6);
+    public static readonly Opcode Ldc_I4_7 = new Opcode(OpcodeValue.Ldc_I4_7);
+    public static readonly Opcode Ldc_I4_8 = new Opcode(OpcodeValue.Ldc_I4_8);
+    public static readonly Opcode Ldc_I4_S = new Opcode(OpcodeValue.Ldc_I4_S);
+    public static readonly Opcode Ldc_I4 = new Opcode(OpcodeValue.Ldc_I4);
+    public static readonly Opcode Ldc_I8 = new Opcode(OpcodeValue.Ldc_I8);
+    public static readonly Opcode Ldc_R4 = new Opcode(OpcodeValue.Ldc_R4);
+    public static readonly Opcode Ldc_R8 = new Opcode(OpcodeValue.Ldc_R8);
+    public static readonly Opcode Dup = new Opcode(OpcodeValue.Dup);
+    public static readonly Opcode Pop = new Opcode(OpcodeValue.Pop);
+    public static readonly Opcode Jmp = new Opcode(OpcodeValue.Jmp);
     public static readonly Opcode Call = new Opcode(OpcodeValue.Call);
+    public static readonly Opcode Calli = new Opcode(OpcodeValue.Calli);
+    public static readonly Opcode Ret = new Opcode(OpcodeValue.Ret);
+    public static readonly Opcode Br_S = new Opcode(OpcodeValue.Br_S);
+    public static readonly Opcode Brfalse_S = new Opcode(OpcodeValue.Brfalse_S);
+    public static readonly Opcode Brtrue_S = new Opcode(OpcodeValue.Brtrue_S);
+    public static readonly Opcode Beq_S = new Opcode(OpcodeValue.Beq_S);
+    public static readonly Opcode Bge_S = new Opcode(OpcodeValue.Bge_S);
+    public static readonly Opcode Bgt_S = new Opcode(OpcodeValue.Bgt_S);
+    public static readonly Opcode Ble_S = new Opcode(OpcodeValue.Ble_S);
+    public static readonly Opcode Blt_S = new Opcode(OpcodeValue.Blt_S);
+    public static readonly Opcode Bne_Un_S = new Opcode(OpcodeValue.Bne_Un_S);
+    public static readonly Opcode Bge_Un_S = new Opcode(OpcodeValue.Bge_Un_S);
+    public static readonly Opcode Bgt_Un_S = new Opcode(OpcodeValue.Bgt_Un_S);
+    public static readonly Opcode Ble_Un_S = new Opcode(OpcodeValue.Ble_Un_S);
+    public static readonly Opcode Blt_Un_S = new Opcode(OpcodeValue.Blt_Un_S);
+    public static readonly Opcode Br = new Opcode(OpcodeValue.Br);
+    public static readonly Opcode Brfalse = new Opcode(OpcodeValue.Brfalse);
+    public static readonly Opcode Brtrue = new Opcode(OpcodeValue.Brtrue);
+    public static readonly Opcode Beq = new Opcode(OpcodeValue.Beq);
+    public static readonly Opcode Bge = new Opcode(OpcodeValue.Bge);
+    public static readonly Opcode Bgt = new Opcode(OpcodeValue.Bgt);
+    public static readonly Opcode Ble = new Opcode(OpcodeValue.Ble);
+    public static readonly Opcode Blt = new Opcode(OpcodeValue.Blt);
+    public static readonly Opcode Bne_Un = new Opcode(OpcodeValue.Bne_Un);
+    public static readonly Opcode Bge_Un = new Opcode(OpcodeValue.Bge_Un);
+    public static readonly Opcode Bgt_Un = new Opcode(OpcodeValue.Bgt_Un);
+    public static readonly Opcode Ble_Un = new Opcode(OpcodeValue.Ble_Un);
+    public static readonly Opcode Blt_Un = new Opcode(OpcodeValue.Blt_Un);
+    public static readonly Opcode Switch = new Opcode(OpcodeValue.Switch);
+    public static readonly Opcode Ldind_I1 = new Opcode(OpcodeValue.Ldind_I1);
+    public static readonly Opcode Ldind_U1 = new Opcode(OpcodeValue.Ldind_U1);
+    public static readonly Opcode Ldind_I2 = new Opcode(OpcodeValue.Ldind_I2);
+    public static readonly Opcode Ldind_U2 = new Opcode(OpcodeValue.Ldind_U2);
+    public static readonly Opcode Ldind_I4 = new Opcode(OpcodeValue.Ldind_I4);
+    public static readonly Opcode Ldind_U4 = new Opcode(OpcodeValue.Ldind_U4);
+    public static readonly Opcode Ldind_I8 = new Opcode(OpcodeValue.Ldind_I8);
+    public static readonly Opcode Ldind_I = new Opcode(OpcodeValue.Ldind_I);
+    public static readonly Opcode Ldind_R4 = new Opcode(OpcodeValue.Ldind_R4);
+    public static readonly Opcode Ldind_R8 = new Opcode(OpcodeValue.Ldind_R8);
+    public static readonly Opcode Ldind_Ref = new Opcode(OpcodeValue.Ldind_Ref);
+    public static readonly Opcode Stind_Ref = new Opcode(OpcodeValue.Stind_Ref);
+    public static readonly Opcode Stind_I1 = new Opcode(OpcodeValue.Stind_I1);
+    public static readonly Opcode Stind_I2 = new Opcode(OpcodeValue.Stind_I2);
+    public static readonly Opcode Stind_I4 = new Opcode(OpcodeValue.Stind_I4);
+    public static readonly Opcode Stind_I8 = new Opcode(OpcodeValue.Stind_I8);
+    public static readonly Opcode Stind_R4 = new Opcode(OpcodeValue.Stind_R4);
+    public static readonly Opcode Stind_R8 = new Opcode(OpcodeValue.Stind_R8);
+    public static readonly Opcode Add = new Opcode(OpcodeValue.Add);
+    public static readonly Opcode Sub = new Opcode(OpcodeValue.Sub);
+    public static readonly Opcode Mul = new Opcode(OpcodeValue.Mul);
+    public static readonly Opcode Div = new Opcode(OpcodeValue.Div);
+    public static readonly Opcode Div_Un = new Opcode(OpcodeValue.Div_Un);
+    public static readonly Opcode Rem = new Opcode(OpcodeValue.Rem);
+    public static readonly Opcode Rem_Un = new Opcode(OpcodeValue.Rem_Un);
+    public static readonly Opcode And = new Opcode(OpcodeValue.And);
+    public static readonly Opcode Or = new Opcode(OpcodeValue.Or);
+    public static readonly Opcode Xor = new Opcode(OpcodeValue.Xor);
+    public static readonly Opcode Shl = new Opcode(OpcodeValue.Shl);
+    public static readonly Opcode Shr = new Opcode(OpcodeValue.Shr);
+    public static readonly Opcode Shr_Un = new Opcode(OpcodeValue.Shr_Un);
+    public static readonly Opcode Neg = new Opcode(OpcodeValue.Neg);
+    public static readonly Opcode Not = new Opcode(OpcodeValue.Not);
+    public static readonly Opcode Conv_I1 = new Opcode(OpcodeValue.Conv_I1);
+    public static readonly Opcode Conv_I2 = new Opcode(OpcodeValue.Conv_I2);
+    public static readonly Opcode Conv_I4 = new Opcode(OpcodeValue.Conv_I4);
+    public static readonly Opcode Conv_I8 = new Opcode(OpcodeValue.Conv_I8);
+    public static readonly Opcode Conv_R4 = new Opcode(OpcodeValue.Conv_R4);
+    public static readonly Opcode Conv_R8 = new Opcode(OpcodeValue.Conv_R8);
+    public static readonly Opcode Conv_U4 = new Opcode(OpcodeValue.Conv_U4);
+    public static readonly Opcode Conv_U8 = new Opcode(OpcodeValue.Conv_U8);
     public static readonly Opcode Callvirt = new Opcode(OpcodeValue.Callvirt);
+    public static readonly Opcode Cpobj = new Opcode(OpcodeValue.Cpobj);
+    public static readonly Opcode Ldobj = new Opcode(OpcodeValue.Ldobj);
+    public static readonly Opcode Ldstr = new Opcode(OpcodeValue.Ldstr);
+    public static readonly Opcode Newobj = new Opcode(OpcodeValue.Newobj);
+    public static readonly Opcode Castclass = new Opcode(OpcodeValue.Castclass);
+    public static readonly Opcode Isinst = new Opcode(OpcodeValue.Isinst);
+    public static readonly Opcode Conv_R_Un = new Opcode(OpcodeValue.Conv_R_Un);
+    public static readonly Opcode Unbox = new Opcode(OpcodeValue.Unbox);
+    public static readonly Opcode Throw = new Opcode(OpcodeValue.Throw);
+    public static readonly Opcode Ldfld = new Opcode(OpcodeValue.Ldfld);
+    public static readonly Opcode Ldflda = new Opcode(OpcodeValue.Ldflda);
+    public static readonly Opcode Stfld = new Opcode(OpcodeValue.Stfld);
+    public static readonly Opcode Ldsfld = new Opcode(OpcodeValue.Ldsfld);
+    public static readonly Opcode Ldsflda = new Opcode(OpcodeValue.Ldsflda);
+    public static readonly Opcode Stsfld = new Opcode(OpcodeValue.Stsfld);
+    public static readonly Opcode Stobj = new Opcode(OpcodeValue.Stobj);
+    public static readonly Opcode Conv_Ovf_I1_Un = new Opcode(OpcodeValue.Conv_Ovf_I1_Un);
+    public static readonly Opcode Conv_Ovf_I2_Un = new Opcode(OpcodeValue.Conv_Ovf_I2_Un);
+    public static readonly Opcode Conv_Ovf_I4_Un = new Opcode(OpcodeValue.Conv_Ovf_I4_Un);
+    public static readonly Opcode Conv_Ovf_I8_Un = new Opcode(OpcodeValue.Conv_Ovf_I8_Un);
+    public static readonly Opcode Conv_Ovf_U1_Un = new Opcode(OpcodeValue.Conv_Ovf_U1_Un);
+    public static readonly Opcode Conv_Ovf_U2_Un = new Opcode(OpcodeValue.Conv_Ovf_U2_Un);
+    public static readonly Opcode Conv_Ovf_U4_Un = new Opcode(OpcodeValue.Conv_Ovf_U4_Un);
+    public static readonly Opcode Conv_Ovf_U8_Un = new Opcode(OpcodeValue.Conv_Ovf_U8_Un);
+    public static readonly Opcode Conv_Ovf_I_Un = new Opcode(OpcodeValue.Conv_Ovf_I_Un);
+    public static readonly Opcode Conv_Ovf_U_Un = new Opcode(OpcodeValue.Conv_Ovf_U_Un);
+    public static readonly Opcode Box = new Opcode(OpcodeValue.Box);
+    public static readonly Opcode Newarr = new Opcode(OpcodeValue.Newarr);
+    public static readonly Opcode Ldlen = new Opcode(OpcodeValue.Ldlen);
+    public static readonly Opcode Ldelema = new Opcode(OpcodeValue.Ldelema);
+    public static readonly Opcode Ldelem_I1 = new Opcode(OpcodeValue.Ldelem_I1);
+    public static readonly Opcode Ldelem_U1 = new Opcode(OpcodeValue.Ldelem_U1);
+    public static readonly Opcode Ldelem_I2 = new Opcode(OpcodeValue.Ldelem_I2);
+    public static readonly Opcode Ldelem_U2 = new Opcode(OpcodeValue.Ldelem_U2);
+    public static readonly Opcode Ldelem_I4 = new Opcode(OpcodeValue.Ldelem_I4);
+    public static readonly Opcode Ldelem_U4 = new Opcode(OpcodeValue.Ldelem_U4);
+    public static readonly Opcode Ldelem_I8 = new Opcode(OpcodeValue.Ldelem_I8);
+    public static readonly Opcode Ldelem_I = new Opcode(OpcodeValue.Ldelem_I);
+    public static readonly Opcode Ldelem_R4 = new Opcode(OpcodeValue.Ldelem_R4);
+    public static readonly Opcode Ldelem_R8 = new Opcode(OpcodeValue.Ldelem_R8);
+    public static readonly Opcode Ldelem_Ref = new Opcode(OpcodeValue.Ldelem_Ref);
+    public static readonly Opcode Stelem_I = new Opcode(OpcodeValue.Stelem_I);
+    public static readonly Opcode Stelem_I1 = new Opcode(OpcodeValue.Stelem_I1);
+    public static readonly Opcode Stelem_I2 = new Opcode(OpcodeValue.Stelem_I2);
+    public static readonly Opcode Stelem_I4 = new Opcode(OpcodeValue.Stelem_I4);
+    public static readonly Opcode Stelem_I8 = new Opcode(OpcodeValue.Stelem_I8);
+    public static readonly Opcode Stelem_R4 = new Opcode(OpcodeValue.Stelem_R4);
+    public static readonly Opcode Stelem_R8 = new Opcode(OpcodeValue.Stelem_R8);
+    public static readonly Opcode Stelem_Ref = new Opcode(OpcodeValue.Stelem_Ref);
+    public static readonly Opcode Ldelem = new Opcode(OpcodeValue.Ldelem);
+    public static readonly Opcode Stelem = new Opcode(OpcodeValue.Stelem);
+    public static readonly Opcode Unbox_Any = new Opcode(OpcodeValue.Unbox_Any);
+    public static readonly Opcode Conv_Ovf_I1 = new Opcode(OpcodeValue.Conv_Ovf_I1);
+    public static readonly Opcode Conv_Ovf_U1 = new Opcode(OpcodeValue.Conv_Ovf_U1);
+    public static readonly Opcode Conv_Ovf_I2 = new Opcode(OpcodeValue.Conv_Ovf_I2);
+    public static readonly Opcode Conv_Ovf_U2 = new Opcode(OpcodeValue.Conv_Ovf_U2);
+    public static readonly Opcode Conv_Ovf_I4 = new Opcode(OpcodeValue.Conv_Ovf_I4);
+    public static readonly Opcode Conv_Ovf_U4 = new Opcode(OpcodeValue.Conv_Ovf_U4);
+    public static readonly Opcode Conv_Ovf_I8 = new Opcode(OpcodeValue.Conv_Ovf_I8);
+    public static readonly Opcode Conv_Ovf_U8 = new Opcode(OpcodeValue.Conv_Ovf_U8);
+    public static readonly Opcode Refanyval = new Opcode(OpcodeValue.Refanyval);
+    public static readonly Opcode Ckfinite = new Opcode(OpcodeValue.Ckfinite);
+    public static readonly Opcode Mkrefany = new Opcode(OpcodeValue.Mkrefany);
+    public static readonly Opcode Ldtoken = new Opcode(OpcodeValue.Ldtoken);
+    public static readonly Opcode Conv_U2 = new Opcode(OpcodeValue.Conv_U2);
+    public static readonly Opcode Conv_U1 = new Opcode(OpcodeValue.Conv_U1);
+    public static readonly Opcode Conv_I = new Opcode(OpcodeValue.Conv_I);
+    public static readonly Opcode Conv_Ovf_I = new Opcode(OpcodeValue.Conv_Ovf_I);
+    public static readonly Opcode Conv_Ovf_U = new Opcode(OpcodeValue.Conv_Ovf_U);
+    public static readonly Opcode Add_Ovf = new Opcode(OpcodeValue.Add_Ovf);
+    public static readonly Opcode Add_Ovf_Un = new Opcode(OpcodeValue.Add_Ovf_Un);
+    public static readonly Opcode Mul_Ovf = new Opcode(OpcodeValue.Mul_Ovf);
+    public static readonly Opcode Mul_Ovf_Un = new Opcode(OpcodeValue.Mul_Ovf_Un);
+    public static readonly Opcode Sub_Ovf = new Opcode(OpcodeValue.Sub_Ovf);
+    public static readonly Opcode Sub_Ovf_Un = new Opcode(OpcodeValue.Sub_Ovf_Un);
+    public static readonly Opcode Endfinally = new Opcode(OpcodeValue.Endfinally);
+    public static readonly Opcode Leave = new Opcode(OpcodeValue.Leave);
+    public static readonly Opcode Leave_S = new Opcode(OpcodeValue.Leave_S);
+    public static readonly Opcode Stind_I = new Opcode(OpcodeValue.Stind_I);
+    public static readonly Opcode Conv_U = new Opcode(OpcodeValue.Conv_U);
+    public static readonly Opcode Prefix7 = new Opcode(OpcodeValue.Prefix7);
+    public static readonly Opcode Prefix6 = new Opcode(OpcodeValue.Prefix6);
+    public static readonly Opcode Prefix5 = new Opcode(OpcodeValue.Prefix5);
+    public static readonly Opcode Prefix4 = new Opcode(OpcodeValue.Prefix4);
+    public static readonly Opcode Prefix3 = new Opcode(OpcodeValue.Prefix3);
+    public static readonly Opcode Prefix2 = new Opcode(OpcodeValue.Prefix2);
+    public static readonly Opcode Prefix1 = new Opcode(OpcodeValue.Prefix1);
+    public static readonly Opcode Prefixref = new Opcode(OpcodeValue.Prefixref);
+    public static readonly Opcode Arglist = new Opcode(OpcodeValue.Arglist);
+    public static readonly Opcode Ceq = new Opcode(OpcodeValue.Ceq);
+    public static readonly Opcode Cgt = new Opcode(OpcodeValue.Cgt);
+    public static readonly Opcode Cgt_Un = new Opcode(OpcodeValue.Cgt_Un);
+    public static readonly Opcode Clt = new Opcode(OpcodeValue.Clt);
+    public static readonly Opcode Clt_Un = new Opcode(OpcodeValue.Clt_Un);
+    public static readonly Opcode Ldftn = new Opcode(OpcodeValue.Ldftn);
+    public static readonly Opcode Ldvirtftn = new Opcode(OpcodeValue.Ldvirtftn);
+    public static readonly Opcode Ldarg = new Opcode(OpcodeValue.Ldarg);
+    public static readonly Opcode Ldarga = new Opcode(OpcodeValue.Ldarga);
+    public static readonly Opcode Starg = new Opcode(OpcodeValue.Starg);
+    public static readonly Opcode Ldloc = new Opcode(OpcodeValue.Ldloc);
+    public static readonly Opcode Ldloca = new Opcode(OpcodeValue.Ldloca);
+    public static readonly Opcode Stloc = new Opcode(OpcodeValue.Stloc);
+    public static readonly Opcode Localloc = new Opcode(OpcodeValue.Localloc);
+    public static readonly Opcode Endfilter = new Opcode(OpcodeValue.Endfilter);
+    public static readonly Opcode Unaligned = new Opcode(OpcodeValue.Unaligned);
+    public static readonly Opcode Volatile = new Opcode(OpcodeValue.Volatile);
+    public static readonly Opcode Tailcall = new Opcode(OpcodeValue.Tailcall);
+    public static readonly Opcode Initobj = new Opcode(OpcodeValue.Initobj);
+    public static readonly Opcode Constrained = new Opcode(OpcodeValue.Constrained);
+    public static readonly Opcode Cpblk = new Opcode(OpcodeValue.Cpblk);
+    public static readonly Opcode Initblk = new Opcode(OpcodeValue.Initblk);
+    public static readonly Opcode Rethrow = new Opcode(OpcodeValue.Rethrow);
+    public static readonly Opcode Sizeof = new Opcode(OpcodeValue.Sizeof);
+    public static readonly Opcode Refanytype = new Opcode(OpcodeValue.Refanytype);
+    public static readonly Opcode Readonly = new Opcode(OpcodeValue.Readonly);
+    public static readonly Opcode No = new Opcode(OpcodeValue.No);
+    public static readonly Opcode CallVirt = new Opcode(OpcodeValue.CallVirt);
   }
 
   public class Instruction
@@ -338,6 +568,12 @@ namespace JetBrains.Metadata.IL
 
     public FieldSpecification GetFieldSpecificationOperand() => (FieldSpecification) Operand;
 
+    /// <summary>The branch target offsets of a switch.</summary>
+    public int[] GetSwitchTargetsOperand() => (int[]) Operand;
+
+    /// <summary>The signature of a calli.</summary>
+    public MethodSignature GetMethodSignatureOperand() => (MethodSignature) Operand;
+
     /// <summary>The index, in the given instructions, of the instruction this branch jumps to.</summary>
     public int GetBranchTargetInstructionIndex(Instruction[] instructions) => GetInstructionIndex(instructions, (int) Operand);
 
@@ -357,7 +593,7 @@ namespace JetBrains.Metadata.IL
       switch (Operand)
       {
         case string s: return "\"" + s + "\"";
-        case int target when Code.OperandType == OperandType.InlineBrTarget || Code.OperandType == OperandType.ShortInlineBrTarget: return $"IL_{target:X4}";
+        case int target when Code.OperandType == OperandType.X: return $"IL_{target:X4}";
         case int[] targets: return "(" + string.Join(", ", targets.Select(x => $"IL_{x:X4}")) + ")";
         default: return Operand.ToString();
       }

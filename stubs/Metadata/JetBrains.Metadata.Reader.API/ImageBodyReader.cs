@@ -10,7 +10,7 @@ using JetBrains.Metadata.IL;
 
 namespace JetBrains.Metadata.Reader.API
 {
-  public class ImageBodyReader
+  public class ImageBodyReader : IImageBodyReader
   {
     public ImageBodyReader(IMetadataAssembly assembly)
     {
@@ -18,6 +18,11 @@ namespace JetBrains.Metadata.Reader.API
     }
 
     public IMetadataAssembly Assembly { get; }
+
+    /// <summary>The image belongs to the assembly, which its loader disposes.</summary>
+    public void Dispose()
+    {
+    }
 
     /// <summary>Null for a method without a body (abstract, extern, runtime-provided).</summary>
     public IMethodBody GetMethodBody(IMetadataMethod method)
@@ -30,7 +35,7 @@ namespace JetBrains.Metadata.Reader.API
         ? new IMetadataLocalVariable[0]
         : assembly.Reader.GetStandaloneSignature(block.LocalSignature).DecodeLocalSignature(assembly.SignatureProvider, context)
           .Select((type, i) => (IMetadataLocalVariable) new LocalVariable(i, type)).ToArray();
-      return new MethodBody(block.MaxStack, block.LocalVariablesInitialized, locals, Decode(assembly, block.GetILReader(), context));
+      return new MethodBody(method, block.MaxStack, block.LocalVariablesInitialized, locals, Decode(assembly, block.GetILReader(), context));
     }
 
     private static Instruction[] Decode(MetadataAssembly assembly, BlobReader il, GenericContext context)
@@ -43,20 +48,20 @@ namespace JetBrains.Metadata.Reader.API
         if (value == 0xFE) value = 0xFE00 | il.ReadByte();
         var code = new Opcode((OpcodeValue) value);
         object operand;
-        switch (code.OperandType)
+        switch (code.EmitOperandType)
         {
-          case OperandType.InlineNone: operand = null; break;
-          case OperandType.ShortInlineBrTarget: operand = il.ReadSByte() + il.Offset; break;
-          case OperandType.InlineBrTarget: operand = il.ReadInt32() + il.Offset; break;
-          case OperandType.ShortInlineI: operand = code.Value == OpcodeValue.Ldc_I4_S ? (object) (int) il.ReadSByte() : il.ReadByte(); break;
-          case OperandType.ShortInlineVar: operand = (int) il.ReadByte(); break;
-          case OperandType.InlineVar: operand = (int) il.ReadUInt16(); break;
-          case OperandType.InlineI: operand = il.ReadInt32(); break;
-          case OperandType.InlineI8: operand = il.ReadInt64(); break;
-          case OperandType.ShortInlineR: operand = il.ReadSingle(); break;
-          case OperandType.InlineR: operand = il.ReadDouble(); break;
-          case OperandType.InlineString: operand = assembly.Reader.GetUserString(MetadataTokens.UserStringHandle(il.ReadInt32() & 0xFFFFFF)); break;
-          case OperandType.InlineSwitch:
+          case System.Reflection.Emit.OperandType.InlineNone: operand = null; break;
+          case System.Reflection.Emit.OperandType.ShortInlineBrTarget: operand = il.ReadSByte() + il.Offset; break;
+          case System.Reflection.Emit.OperandType.InlineBrTarget: operand = il.ReadInt32() + il.Offset; break;
+          case System.Reflection.Emit.OperandType.ShortInlineI: operand = code.Value == OpcodeValue.Ldc_I4_S ? (object) (int) il.ReadSByte() : il.ReadByte(); break;
+          case System.Reflection.Emit.OperandType.ShortInlineVar: operand = (int) il.ReadByte(); break;
+          case System.Reflection.Emit.OperandType.InlineVar: operand = (int) il.ReadUInt16(); break;
+          case System.Reflection.Emit.OperandType.InlineI: operand = il.ReadInt32(); break;
+          case System.Reflection.Emit.OperandType.InlineI8: operand = il.ReadInt64(); break;
+          case System.Reflection.Emit.OperandType.ShortInlineR: operand = il.ReadSingle(); break;
+          case System.Reflection.Emit.OperandType.InlineR: operand = il.ReadDouble(); break;
+          case System.Reflection.Emit.OperandType.InlineString: operand = assembly.Reader.GetUserString(MetadataTokens.UserStringHandle(il.ReadInt32() & 0xFFFFFF)); break;
+          case System.Reflection.Emit.OperandType.InlineSwitch:
           {
             var count = il.ReadInt32();
             var targets = new int[count];
@@ -65,10 +70,14 @@ namespace JetBrains.Metadata.Reader.API
             operand = targets.Select(x => x + end).ToArray();
             break;
           }
-          case OperandType.InlineMethod: operand = assembly.ResolveMethod(MetadataTokens.EntityHandle(il.ReadInt32()), context); break;
-          case OperandType.InlineField: operand = assembly.ResolveField(MetadataTokens.EntityHandle(il.ReadInt32()), context); break;
-          case OperandType.InlineType: operand = assembly.DecodeType(MetadataTokens.EntityHandle(il.ReadInt32()), context); break;
-          case OperandType.InlineTok: operand = ResolveToken(assembly, MetadataTokens.EntityHandle(il.ReadInt32()), context); break;
+          case System.Reflection.Emit.OperandType.InlineMethod: operand = assembly.ResolveMethod(MetadataTokens.EntityHandle(il.ReadInt32()), context); break;
+          case System.Reflection.Emit.OperandType.InlineField: operand = assembly.ResolveField(MetadataTokens.EntityHandle(il.ReadInt32()), context); break;
+          case System.Reflection.Emit.OperandType.InlineType: operand = assembly.DecodeType(MetadataTokens.EntityHandle(il.ReadInt32()), context); break;
+          case System.Reflection.Emit.OperandType.InlineTok: operand = ResolveToken(assembly, MetadataTokens.EntityHandle(il.ReadInt32()), context); break;
+          case System.Reflection.Emit.OperandType.InlineSig:
+            operand = MetadataAssembly.ToSignature(assembly.Reader.GetStandaloneSignature(MetadataTokens.StandaloneSignatureHandle(il.ReadInt32() & 0xFFFFFF))
+              .DecodeMethodSignature(assembly.SignatureProvider, context));
+            break;
           default: operand = il.ReadInt32(); break;
         }
         result.Add(new Instruction(result.Count, offset, code, operand));
@@ -103,14 +112,16 @@ namespace JetBrains.Metadata.Reader.API
 
     private sealed class MethodBody : IMethodBody
     {
-      public MethodBody(int maxStack, bool initLocals, IMetadataLocalVariable[] localVariables, Instruction[] instructions)
+      public MethodBody(IMetadataMethod method, int maxStack, bool initLocals, IMetadataLocalVariable[] localVariables, Instruction[] instructions)
       {
+        Method = method;
         MaxStack = maxStack;
         InitLocals = initLocals;
         LocalVariables = localVariables;
         Instructions = instructions;
       }
 
+      public IMetadataMethod Method { get; }
       public int MaxStack { get; }
       public bool InitLocals { get; }
       public IMetadataLocalVariable[] LocalVariables { get; }

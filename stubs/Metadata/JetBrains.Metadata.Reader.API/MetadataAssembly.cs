@@ -220,7 +220,9 @@ namespace JetBrains.Metadata.Reader.API
         : DecodeType(parent, context);
 
     internal static MethodSignature ToSignature(MethodSignature<IMetadataType> signature) =>
-      new MethodSignature(signature.ReturnType, signature.ParameterTypes.ToArray(), signature.Header.IsInstance, signature.GenericParameterCount);
+      new MethodSignature(signature.ReturnType, signature.ParameterTypes.Take(signature.RequiredParameterCount).ToArray(), signature.Header.IsInstance,
+        signature.GenericParameterCount, signature.Header.CallingConvention == SignatureCallingConvention.VarArgs,
+        signature.ParameterTypes.Skip(signature.RequiredParameterCount).ToArray());
 
     /// <summary>Signatures match when their shapes agree; generic parameters match by kind and position.</summary>
     private static bool SignaturesMatch(MethodSignature definition, MethodSignature reference) => definition.Equals(reference);
@@ -274,7 +276,8 @@ namespace JetBrains.Metadata.Reader.API
       new MetadataGenericArgumentReferenceType(genericContext?.MethodParameters?[index] ?? new UnboundMethodParameter(index));
 
     public IMetadataType GetSZArrayType(IMetadataType elementType) => new MetadataArrayType(elementType, 1, true, myAssembly.Loader.GetWellKnownType(ElementType.Array));
-    public IMetadataType GetArrayType(IMetadataType elementType, ArrayShape shape) => new MetadataArrayType(elementType, (uint) shape.Rank, false, myAssembly.Loader.GetWellKnownType(ElementType.Array));
+    public IMetadataType GetArrayType(IMetadataType elementType, ArrayShape shape) =>
+      new MetadataArrayType(elementType, (uint) shape.Rank, false, myAssembly.Loader.GetWellKnownType(ElementType.Array), shape.Sizes.ToArray(), shape.LowerBounds.ToArray());
     public IMetadataType GetByReferenceType(IMetadataType elementType) => new MetadataReferenceType(elementType);
     public IMetadataType GetPointerType(IMetadataType elementType) => new MetadataPointerType(elementType);
     public IMetadataType GetPinnedType(IMetadataType elementType) => elementType;

@@ -21,6 +21,17 @@ namespace JetBrains.Metadata.Reader.API
       myDirectories.AddRange(searchDirectories.Select(x => x.FullPath));
     }
 
+    /// <summary>A loader that asks the resolver for the references it finds neither loaded nor in its folders. The
+    /// assemblies are always read from their files, with their members, so the provider and the flags change nothing
+    /// here.</summary>
+    public MetadataLoader(JetBrains.Metadata.Access.IMetadataProvider metadataProvider, IAssemblyResolver assemblyResolver,
+      bool ignoreRetargetability, bool loadTypeMembers)
+    {
+      myAssemblyResolver = assemblyResolver;
+    }
+
+    private readonly IAssemblyResolver myAssemblyResolver;
+
     public IReadOnlyList<IMetadataAssembly> LoadedAssemblies
     {
       get
@@ -82,6 +93,12 @@ namespace JetBrains.Metadata.Reader.API
         var file = Path.Combine(directory, name.Name + extension);
         if (File.Exists(file))
           return LoadFrom(FileSystemPath.Parse(file));
+      }
+      if (myAssemblyResolver != null)
+      {
+        myAssemblyResolver.ResolveAssembly(name, out var location, UniversalModuleReferenceContext.Instance);
+        if (location != null && location.ExistsFile)
+          return LoadFrom(location);
       }
       return null;
     }

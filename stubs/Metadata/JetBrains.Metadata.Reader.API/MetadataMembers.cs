@@ -128,6 +128,8 @@ namespace JetBrains.Metadata.Reader.API
     public bool IsRuntimeSpecialName => (myDefinition.Attributes & MethodAttributes.RTSpecialName) != 0;
     public bool IsPublic => (myDefinition.Attributes & MethodAttributes.MemberAccessMask) == MethodAttributes.Public;
     public MethodSpecification[] ImplementedMethods => ((TypeInfo) DeclaringType).GetImplementedMethods(myHandle);
+    public IMetadataCustomAttribute[] CustomAttributes => CustomAttributesReader.Read(myAssembly, myDefinition.GetCustomAttributes());
+    public MetadataTypeName[] CustomAttributesTypeNames => CustomAttributesReader.ReadTypeNames(myAssembly, myDefinition.GetCustomAttributes());
 
     public override string ToString() => DeclaringType.FullyQualifiedName + "." + Name;
 
@@ -171,6 +173,8 @@ namespace JetBrains.Metadata.Reader.API
     public bool IsRuntimeSpecialName => Name == ".ctor";
     public bool IsPublic => true;
     public MethodSpecification[] ImplementedMethods => new MethodSpecification[0];
+    public IMetadataCustomAttribute[] CustomAttributes => new IMetadataCustomAttribute[0];
+    public MetadataTypeName[] CustomAttributesTypeNames => new MetadataTypeName[0];
     public override string ToString() => ArrayType.FullName + "::" + Name;
   }
 

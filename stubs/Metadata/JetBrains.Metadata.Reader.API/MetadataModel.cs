@@ -73,6 +73,16 @@ namespace JetBrains.Metadata.Reader.API
     IMetadataType ElementType { get; }
     uint Rank { get; }
     bool IsVector { get; }
+
+    /// <summary>The sizes and the lower bounds the array shape gives, per dimension; empty for a vector.</summary>
+    int[] Sizes { get; }
+    int[] LBounds { get; }
+  }
+
+  /// <summary>The type info of an array type.</summary>
+  public interface IMetadataArrayTypeInfo : IMetadataTypeInfo
+  {
+    IMetadataArrayType ArrayType { get; }
   }
 
   public interface IMetadataPointerType : IMetadataType
@@ -88,6 +98,7 @@ namespace JetBrains.Metadata.Reader.API
   public interface IMetadataFunctionPointerType : IMetadataType
   {
     MethodSignature Signature { get; }
+    MethodSignature MethodSignature { get; }
   }
 
   public interface IMetadataGenericArgumentReferenceType : IMetadataType
@@ -141,6 +152,11 @@ namespace JetBrains.Metadata.Reader.API
 
     /// <summary>The interface methods this method implements explicitly (MethodImpl rows of its type).</summary>
     MethodSpecification[] ImplementedMethods { get; }
+
+    IMetadataCustomAttribute[] CustomAttributes { get; }
+
+    /// <summary>The attribute types of <see cref="CustomAttributes"/>, in the same order.</summary>
+    MetadataTypeName[] CustomAttributesTypeNames { get; }
   }
 
   /// <summary>A method the runtime gives array types (Get, Set, Address, constructors).</summary>
@@ -168,6 +184,7 @@ namespace JetBrains.Metadata.Reader.API
 
   public interface IMethodBody
   {
+    IMetadataMethod Method { get; }
     int MaxStack { get; }
     bool InitLocals { get; }
     IMetadataLocalVariable[] LocalVariables { get; }
@@ -176,8 +193,11 @@ namespace JetBrains.Metadata.Reader.API
 
   public sealed class MethodSignature : IEquatable<MethodSignature>
   {
-    public MethodSignature(IMetadataType returnType, IMetadataType[] parameterTypes, bool hasThis, int genericParameterCount)
+    public MethodSignature(IMetadataType returnType, IMetadataType[] parameterTypes, bool hasThis, int genericParameterCount,
+      bool isVararg = false, IMetadataType[] varargParameterTypes = null)
     {
+      IsVararg = isVararg;
+      VarargParameterTypes = varargParameterTypes ?? new IMetadataType[0];
       ReturnType = returnType;
       ParameterTypes = parameterTypes;
       HasThis = hasThis;
@@ -188,7 +208,12 @@ namespace JetBrains.Metadata.Reader.API
     public IMetadataType[] ParameterTypes { get; }
     public bool HasThis { get; }
     public int GenericParameterCount { get; }
+    public int MethodGenericArgumentsCount => GenericParameterCount;
     public int ParamCount => ParameterTypes.Length;
+
+    /// <summary>A varargs signature; the types after the sentinel (of a call site) are the vararg parameters.</summary>
+    public bool IsVararg { get; }
+    public IMetadataType[] VarargParameterTypes { get; }
 
     public MethodSignature SubstituteGenericArguments(IDictionary<IMetadataGenericArgument, IMetadataType> substitution) =>
       substitution == null || substitution.Count == 0

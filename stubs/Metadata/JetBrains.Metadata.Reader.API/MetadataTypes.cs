@@ -27,8 +27,11 @@ namespace JetBrains.Metadata.Reader.API
 
   public sealed class MetadataArrayType : IMetadataArrayType
   {
-    public MetadataArrayType(IMetadataType elementType, uint rank, bool isVector, IMetadataTypeInfo arrayTypeInfo = null)
+    public MetadataArrayType(IMetadataType elementType, uint rank, bool isVector, IMetadataTypeInfo arrayTypeInfo = null,
+      int[] sizes = null, int[] lowerBounds = null)
     {
+      Sizes = sizes ?? new int[0];
+      LBounds = lowerBounds ?? new int[0];
       ElementType = elementType;
       Rank = rank;
       IsVector = isVector;
@@ -38,6 +41,8 @@ namespace JetBrains.Metadata.Reader.API
     public IMetadataType ElementType { get; }
     public uint Rank { get; }
     public bool IsVector { get; }
+    public int[] Sizes { get; }
+    public int[] LBounds { get; }
 
     /// <summary>System.Array of the core library the element type comes from; null where it is not known.</summary>
     public IMetadataTypeInfo ArrayTypeInfo { get; }
@@ -88,6 +93,7 @@ namespace JetBrains.Metadata.Reader.API
     }
 
     public MethodSignature Signature { get; }
+    public MethodSignature MethodSignature => Signature;
     public string FullName => "method " + Signature;
     public override string ToString() => FullName;
   }

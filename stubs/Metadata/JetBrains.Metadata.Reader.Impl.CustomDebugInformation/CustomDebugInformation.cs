@@ -5,7 +5,8 @@ using JetBrains.Metadata.Access;
 
 namespace JetBrains.Metadata.Reader.Impl.CustomDebugInformation
 {
-  public struct StateMachineHoistedLocalScope
+  /// <summary>The IL range in which a hoisted local of a state machine is in scope.</summary>
+  public class StateMachineHoistedLocalScope
   {
     public StateMachineHoistedLocalScope(int startOffset, int endOffset)
     {
@@ -16,7 +17,6 @@ namespace JetBrains.Metadata.Reader.Impl.CustomDebugInformation
     public int StartOffset { get; }
     public int EndOffset { get; }
     public int Length => EndOffset - StartOffset;
-    public bool IsDefault => StartOffset == 0 && EndOffset == 0;
   }
 
   public class StateMachineHoistedLocalScopesData

@@ -4,5 +4,6 @@ namespace JetBrains.Metadata.Access
 {
   public interface IMetadataAccess
   {
+    System.Guid Mvid { get; }
   }
 }

@@ -8,6 +8,13 @@ namespace JetBrains.Util
 {
   public static class CollectionUtil
   {
+    /// <summary>The items followed by one more.</summary>
+    public static IEnumerable<T> Concat<T>(this IEnumerable<T> items, T item)
+    {
+      foreach (var x in items) yield return x;
+      yield return item;
+    }
+
     public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
     {
       foreach (var item in source)
@@ -90,6 +97,15 @@ namespace JetBrains.Util
     }
 
     public static bool IsNullOrEmpty<T>(this IEnumerable<T> source) => source == null || !source.Any();
+
+    /// <summary>The first item of each key, in order.</summary>
+    public static IEnumerable<T> Distinct<T, TKey>(this IEnumerable<T> source, Func<T, TKey> key)
+    {
+      var seen = new HashSet<TKey>();
+      foreach (var item in source)
+        if (seen.Add(key(item)))
+          yield return item;
+    }
 
     public static int IndexOf<T>(this IReadOnlyList<T> list, T item)
     {

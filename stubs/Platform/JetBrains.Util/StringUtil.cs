@@ -5,6 +5,8 @@ namespace JetBrains.Util
   {
     public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
 
+    public static bool Contains(this string value, char c) => value.IndexOf(c) >= 0;
+
     public static bool IsNullOrWhitespace(this string value) => string.IsNullOrWhiteSpace(value);
 
     /// <summary>The lines of the text, split at "\r\n", "\n" or "\r".</summary>

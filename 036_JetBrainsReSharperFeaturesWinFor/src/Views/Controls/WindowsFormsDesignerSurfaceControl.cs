@@ -55,7 +55,7 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Views.Controls
       // when the designer host has no message loop of its own.
       myDesignerHost.TransactionClosed += delegate(object sender, DesignerTransactionCloseEventArgs args)
       {
-        Application.RaiseIdle(args);
+        System.Windows.Forms.Application.RaiseIdle(args);
       };
 
       var selectionService = myDesignerHost.GetService<ISelectionService>().NotNull("myDesignerHost.GetService<ISelectionService>() != null");
@@ -166,6 +166,10 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Views.Controls
 
     protected override void Dispose(bool disposing)
     {
+      // The grid carries the selected component's site; disposed with it, it would remove that component from
+      // the designer.
+      if (disposing)
+        jetPropertyGrid.Site = null;
       if (disposing && components != null)
         components.Dispose();
 

@@ -19,6 +19,16 @@ namespace JetBrains.Application.UI.Icons.Images
       return new TiImage(values[0], values[1]);
     }
 
+    /// <summary>Reads a themed image from its SVG text; of the drawing only the size (width and height) is kept.</summary>
+    public static TiImage FromTiSvg(string svg)
+    {
+      var root = System.Xml.Linq.XElement.Parse(svg);
+      return new TiImage(ParseLength((string) root.Attribute("width")), ParseLength((string) root.Attribute("height")));
+    }
+
+    private static int ParseLength(string value) =>
+      (int) Math.Round(double.Parse(value ?? throw new FormatException("The image has no size"), CultureInfo.InvariantCulture));
+
     /// <summary>An atom as a string, a list as a list of expressions.</summary>
     private static object Read(string text, ref int index)
     {

@@ -1,7 +1,7 @@
 using System;
 using System.CodeDom;
 
-namespace JetBrains.MelbeTra.Features.WinForms.Designer.External.Surface.Services.PostProcessors
+namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Surface.Services.PostProcessors
 {
   /// <summary>
   /// Depth-first walker over a CodeDom tree. Each Visit method returns at once on null, reports the
