@@ -1,2 +1,2 @@
-namespace JetBrains.Metadata.Access.ILReader { internal class Placeholder0 {} }
-namespace JetBrains.Metadata.Utils.References { internal class Placeholder1 {} }
+// Stand-in namespace of the maker's metadata library that a given file imports without using any of its types.
+namespace JetBrains.Metadata.Utils.References { internal static class NamespaceMarker {} }

@@ -110,7 +110,7 @@ namespace DORSANEX.Plugin.Assembler
       EvSessionFinished?.Invoke();
     }
 
-    public JetBrains.DataFlow.ISignal<Suspicion> OnSuspicion => Builder.Build<ISuspicionFilterService>().OnSuspicion;
+    public JetBrains.DataFlow.ISignal<Model.Suspicion> OnSuspicion => Builder.Build<ISuspicionFilterService>().OnSuspicion;
     public ProcessInfo ProcessInfo => Builder.Build<ProcessInfo>();
   }
 }

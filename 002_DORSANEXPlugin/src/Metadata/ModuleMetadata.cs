@@ -7,6 +7,7 @@ using JetBrains.Metadata.Reader.API;
 using JetBrains.Metadata.Reader.Impl;
 using JetBrains.Util;
 using JetBrains.Util.Logging;
+using ActualIssuesService = DORSANEX.Plugin.Implementation.ActualIssuesService;
 
 namespace DORSANEX.Plugin.Metadata {
   /// <summary>

@@ -162,8 +162,12 @@ namespace JetBrains.Metadata.Debug.Pdb
       foreach (var import in scope.GetImports())
       {
         var alias = import.Alias.IsNil ? null : Encoding.UTF8.GetString(reader.GetBlobBytes(import.Alias));
-        var targetNamespace = import.TargetNamespace.IsNil ? null : Encoding.UTF8.GetString(reader.GetBlobBytes(import.TargetNamespace));
-        var targetType = import.TargetType.IsNil ? MetadataToken.Nil : new MetadataToken((uint) MetadataTokens.GetToken(import.TargetType));
+        // The target is a namespace or a type by the import's kind; the other accessor throws.
+        var importsType = import.Kind == ImportDefinitionKind.ImportType || import.Kind == ImportDefinitionKind.AliasType;
+        var importsNamespace = import.Kind == ImportDefinitionKind.ImportNamespace || import.Kind == ImportDefinitionKind.AliasNamespace ||
+                               import.Kind == ImportDefinitionKind.ImportAssemblyNamespace || import.Kind == ImportDefinitionKind.AliasAssemblyNamespace;
+        var targetNamespace = !importsNamespace || import.TargetNamespace.IsNil ? null : Encoding.UTF8.GetString(reader.GetBlobBytes(import.TargetNamespace));
+        var targetType = !importsType || import.TargetType.IsNil ? MetadataToken.Nil : new MetadataToken((uint) MetadataTokens.GetToken(import.TargetType));
         imports.Add(new Import(alias, targetNamespace, targetType));
       }
       return cache[handle] = new ImportScope(GetImportScope(reader, scope.Parent, cache), imports);

@@ -17,7 +17,16 @@ namespace JetBrains.Metadata.Reader.API
       Assembly = assembly;
     }
 
+    /// <summary>The image the assembly was read from; the bodies are read through the assembly, which holds the same
+    /// bytes.</summary>
+    public ImageBodyReader(IMetadataAssembly assembly, JetBrains.Metadata.Utils.UnmanagedBlob image) : this(assembly)
+    {
+      Image = image;
+    }
+
     public IMetadataAssembly Assembly { get; }
+
+    public JetBrains.Metadata.Utils.UnmanagedBlob Image { get; }
 
     /// <summary>The image belongs to the assembly, which its loader disposes.</summary>
     public void Dispose()

@@ -171,7 +171,10 @@ namespace JetBrains.Metadata.Reader.API
           var reference = Reader.GetMemberReference((MemberReferenceHandle) handle);
           var owner = DecodeParent(reference.Parent, context);
           var name = Reader.GetString(reference.Name);
-          var signature = reference.DecodeMethodSignature(SignatureProvider, context);
+          // A member reference's signature names the generic parameters of its owner type (!n) and of the
+          // method itself (!!n), not those of the method whose body refers to it.
+          var signature = reference.DecodeMethodSignature(SignatureProvider,
+            new GenericContext((owner as IMetadataClassType)?.Type.GenericParameters, null));
           var referenceSignature = ToSignature(signature);
           if (owner is IMetadataArrayType arrayType)
             return new MethodInstantiation(new MethodSpecification(new ArrayMethodInfo(name, referenceSignature, arrayType), null), null);

@@ -74,6 +74,29 @@ namespace JetBrains.Metadata.Reader.API
 
     public IMetadataAssembly LoadAssemblyModule(byte[] image) => LoadFrom(image);
 
+    /// <summary>Forgets the loaded assembly with the module version id (its module was unloaded).</summary>
+    public void RemoveAssemblyByMvid(Guid mvid)
+    {
+      lock (myAssemblies)
+        myAssemblies.RemoveAll(x => x.Mvid == mvid && x != myCoreLibrary);
+    }
+
+    /// <summary>
+    /// Loads a module from its metadata access (an in-memory image read by
+    /// <see cref="JetBrains.Metadata.Access.ILReader.ILReaderMetadataAccess"/>) or, failing that, from its file. The
+    /// module token, the reference predicate and the flag change nothing here: references are resolved on demand.
+    /// </summary>
+    public IMetadataAssembly LoadAssemblyModule(FileSystemPath location, JetBrains.Metadata.Access.IMetadataAccess access,
+      JetBrains.Metadata.Access.MetadataToken moduleToken, Func<AssemblyNameInfo, bool> loadReferencedAssemblies, bool readIntoMemory,
+      IModuleReferenceResolveContext context = null)
+    {
+      if (access is JetBrains.Metadata.Access.ILReader.ILReaderMetadataAccess inMemory)
+        return LoadFrom(inMemory.Image, location ?? inMemory.Location);
+      if (location != null && !location.IsEmpty)
+        return LoadFrom(location);
+      throw new ArgumentException("Neither an in-memory image nor a file location is given for the module");
+    }
+
     /// <summary>The loaded assembly with this name, else the first file of that name in the search folders.</summary>
     public IMetadataAssembly TryResolve(AssemblyNameInfo name)
     {

@@ -9,7 +9,9 @@ using JetBrains.Metadata.Utils;
 
 namespace JetBrains.Metadata.Reader.API
 {
-  internal sealed class TypeInfo : IMetadataTypeInfo
+  /// <summary>A type definition; it is also the class type naming the definition itself (its generic parameters as its
+  /// arguments), so a type found by name may be used as a type.</summary>
+  internal sealed class TypeInfo : IMetadataTypeInfo, IMetadataClassType
   {
     private readonly MetadataAssembly myAssembly;
     private readonly TypeDefinition myDefinition;
@@ -31,11 +33,16 @@ namespace JetBrains.Metadata.Reader.API
     }
 
     public string FullyQualifiedName { get; }
+    IMetadataTypeInfo IMetadataClassType.Type => this;
+    IMetadataType[] IMetadataClassType.Arguments => GenericParameters.Select(x => (IMetadataType) new MetadataGenericArgumentReferenceType(x)).ToArray();
+    bool IMetadataClassType.IsResolved => true;
+    string IMetadataType.FullName => FullyQualifiedName;
     public string AssemblyQualifiedName => FullyQualifiedName + ", " + myAssembly.AssemblyName.FullName;
     public string Name { get; }
     public string NamespaceName { get; }
     public MetadataToken Token { get; }
-    public IMetadataAssembly DeclaringAssembly => myAssembly;
+    public IMetadataAssembly Assembly => myAssembly;
+    public AssemblyNameInfo DeclaringAssemblyName => myAssembly.AssemblyName;
     public IMetadataTypeInfo DeclaringType { get; }
     public bool IsAbstract => (myDefinition.Attributes & TypeAttributes.Abstract) != 0;
     public bool IsSealed => (myDefinition.Attributes & TypeAttributes.Sealed) != 0;

@@ -42,7 +42,8 @@ namespace JetBrains.Metadata.Reader.API
     string Name { get; }
     string NamespaceName { get; }
     MetadataToken Token { get; }
-    IMetadataAssembly DeclaringAssembly { get; }
+    IMetadataAssembly Assembly { get; }
+    AssemblyNameInfo DeclaringAssemblyName { get; }
     IMetadataTypeInfo DeclaringType { get; }
     IMetadataClassType Base { get; }
     IMetadataClassType[] Interfaces { get; }
@@ -66,6 +67,9 @@ namespace JetBrains.Metadata.Reader.API
   {
     IMetadataTypeInfo Type { get; }
     IMetadataType[] Arguments { get; }
+
+    /// <summary>False for a reference to a type that no loaded or findable assembly defines.</summary>
+    bool IsResolved { get; }
   }
 
   public interface IMetadataArrayType : IMetadataType

@@ -15,6 +15,7 @@ namespace JetBrains.Metadata.Reader.API
 
     public IMetadataTypeInfo Type { get; }
     public IMetadataType[] Arguments { get; }
+    public bool IsResolved => Type != null;
 
     public string FullName => Arguments.Length == 0
       ? Type.FullyQualifiedName
@@ -50,7 +51,7 @@ namespace JetBrains.Metadata.Reader.API
     public string FullName => ElementType.FullName + (IsVector ? "[]" : "[" + new string(',', (int) Rank - 1) + "]");
 
     private static IMetadataTypeInfo FindArrayTypeInfo(IMetadataType elementType) =>
-      (elementType as IMetadataClassType)?.Type.DeclaringAssembly is MetadataAssembly assembly ? assembly.Loader.GetWellKnownType(API.ElementType.Array) : null;
+      (elementType as IMetadataClassType)?.Type.Assembly is MetadataAssembly assembly ? assembly.Loader.GetWellKnownType(API.ElementType.Array) : null;
 
     public override bool Equals(object obj) => obj is IMetadataType other && this.IsEqualTo(other);
     public override int GetHashCode() => ElementType.GetHashCode() ^ (int) Rank;

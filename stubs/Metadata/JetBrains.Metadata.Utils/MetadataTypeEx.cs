@@ -9,31 +9,7 @@ namespace JetBrains.Metadata.Utils
 {
   public static class MetadataTypeEx
   {
-    public static IMetadataType SubstituteGenericArguments(this IMetadataType type, IDictionary<IMetadataGenericArgument, IMetadataType> substitution)
-    {
-      if (type == null || substitution == null || substitution.Count == 0) return type;
-      switch (type)
-      {
-        case IMetadataGenericArgumentReferenceType reference:
-          return substitution.TryGetValue(reference.Argument, out var result) ? result : type;
-        case IMetadataClassType classType when classType.Arguments.Length > 0:
-          return new MetadataClassType(classType.Type, classType.Arguments.Select(x => x.SubstituteGenericArguments(substitution)).ToArray());
-        case IMetadataArrayType arrayType:
-          return new MetadataArrayType(arrayType.ElementType.SubstituteGenericArguments(substitution), arrayType.Rank, arrayType.IsVector);
-        case IMetadataPointerType pointerType:
-          return new MetadataPointerType(pointerType.Type.SubstituteGenericArguments(substitution));
-        case IMetadataReferenceType referenceType:
-          return new MetadataReferenceType(referenceType.Type.SubstituteGenericArguments(substitution));
-        default:
-          return type;
-      }
-    }
-
-    public static IMetadataType SubstituteGenericArguments(this IMetadataType type, IMetadataClassType owner) =>
-      owner == null ? type : type.SubstituteGenericArguments(owner.GetSubstitution());
-
-    public static IMetadataClassType SubstituteGenericArguments(this IMetadataClassType type, IDictionary<IMetadataGenericArgument, IMetadataType> substitution) =>
-      (IMetadataClassType) ((IMetadataType) type).SubstituteGenericArguments(substitution);
+    public static bool IsInt(this IMetadataType type) => type is IMetadataClassType classType && classType.Type.FullyQualifiedName == "System.Int32";
 
     /// <summary>The generic parameters of the class's type mapped to its arguments.</summary>
     public static Dictionary<IMetadataGenericArgument, IMetadataType> GetSubstitution(this IMetadataClassType owner)
@@ -59,7 +35,7 @@ namespace JetBrains.Metadata.Utils
       {
         case IMetadataClassType classType:
           return other is IMetadataClassType otherClass && classType.Type.FullyQualifiedName == otherClass.Type.FullyQualifiedName &&
-                 classType.Type.DeclaringAssembly?.AssemblyName?.Name == otherClass.Type.DeclaringAssembly?.AssemblyName?.Name &&
+                 classType.Type.Assembly?.AssemblyName?.Name == otherClass.Type.Assembly?.AssemblyName?.Name &&
                  classType.Arguments.Length == otherClass.Arguments.Length &&
                  classType.Arguments.Zip(otherClass.Arguments, (x, y) => x.IsEqualTo(y)).All(x => x);
         case IMetadataArrayType arrayType:
@@ -147,8 +123,8 @@ namespace JetBrains.Metadata.Utils
 
     /// <summary>True for types of the runtime's core library (the assembly that defines System.Object).</summary>
     public static bool IsRuntimeCoreLibType(this IMetadataType type) =>
-      type is IMetadataClassType classType && classType.Type.DeclaringAssembly?.GetTypeInfoFromQualifiedName("System.Object", false) != null &&
-      classType.Type.DeclaringAssembly.ReferencedAssembliesNames.Length == 0;
+      type is IMetadataClassType classType && classType.Type.Assembly?.GetTypeInfoFromQualifiedName("System.Object", false) != null &&
+      classType.Type.Assembly.ReferencedAssembliesNames.Length == 0;
 
     public static ElementType ToElementType(this IMetadataType type)
     {

@@ -1,10 +1,8 @@
 // Stand-in for the maker's metadata library (JetBrains.Metadata.Access.IMetadataProvider,
 // JetBrains.Metadata.Access.ILReader.ILReaderMetadataProvider): opens a module's metadata from its file, read
-// through System.Reflection.Metadata, until it is disposed.
+// through System.Reflection.Metadata (ILReaderMetadataAccess), until it is disposed.
 using System;
 using System.IO;
-using System.Reflection.Metadata;
-using System.Reflection.PortableExecutable;
 using JetBrains.Metadata.Reader.API;
 using JetBrains.Util;
 
@@ -25,26 +23,13 @@ namespace JetBrains.Metadata.Access.ILReader
   {
     public static readonly ILReaderMetadataProvider Instance = new ILReaderMetadataProvider();
 
-    public IMetadataAccess GetFromFile(FileSystemPath path, IModuleReferenceResolveContext context) =>
-      new MetadataAccess(new PEReader(File.OpenRead(path.FullPath)));
-
-    public void DisposeMetadataAccess(IMetadataAccess metadataAccess) => ((MetadataAccess) metadataAccess).Dispose();
-
-    private sealed class MetadataAccess : IMetadataAccess, IDisposable
+    public IMetadataAccess GetFromFile(FileSystemPath path, IModuleReferenceResolveContext context)
     {
-      private readonly PEReader myPeReader;
-
-      public MetadataAccess(PEReader peReader)
-      {
-        myPeReader = peReader;
-        var reader = peReader.GetMetadataReader();
-        Mvid = reader.GetGuid(reader.GetModuleDefinition().Mvid);
-      }
-
-      public Guid Mvid { get; }
-
-      public void Dispose() => myPeReader.Dispose();
+      using (var stream = File.OpenRead(path.FullPath))
+        return new ILReaderMetadataAccess(stream, path, path.FileModificationTimeUtc);
     }
+
+    public void DisposeMetadataAccess(IMetadataAccess metadataAccess) => ((IDisposable) metadataAccess).Dispose();
   }
 }
 

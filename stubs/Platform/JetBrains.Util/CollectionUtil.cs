@@ -58,6 +58,8 @@ namespace JetBrains.Util
     /// <summary>A new set of the items; a set keeps its comparer.</summary>
     public static HashSet<T> ToSet<T>(this IEnumerable<T> source) => source is HashSet<T> set ? new HashSet<T>(set, set.Comparer) : new HashSet<T>(source);
 
+    public static void AddItems<T>(this ICollection<T> collection, params T[] items) => collection.AddRange(items);
+
     public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
     {
       foreach (var item in items)

@@ -12,7 +12,11 @@ namespace JetBrains.Util
     External,
     OuterWorld,
     /// <summary>The operating system or the runtime.</summary>
-    System
+    System,
+    /// <summary>The code of the running product itself.</summary>
+    CurrentCodebase,
+    /// <summary>Input from outside that is not trusted to be well formed (a file the user gave).</summary>
+    ExternalUntrusted
   }
 
   public static class ExceptionOriginEx

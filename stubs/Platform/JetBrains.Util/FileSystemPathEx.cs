@@ -15,6 +15,9 @@ namespace JetBrains.Util
     /// <summary>Whether the path is a valid one and names a file that exists.</summary>
     public static bool IsValidAndExistFile(this FileSystemPath path) => !path.IsNullOrEmpty() && path.ExistsFile;
 
+    /// <summary>Whether the path is a valid one and names a file, asking the check given whether it exists.</summary>
+    public static bool IsValidAndExistFile(this FileSystemPath path, System.Func<FileSystemPath, bool> exists) => !path.IsNullOrEmpty() && exists(path);
+
     /// <summary>The path seen from the folder, with ".." where it leaves it; a relative path stays as it is.</summary>
     public static RelativePath MakeRelativeTo(this FileSystemPath path, FileSystemPath baseFolder)
     {

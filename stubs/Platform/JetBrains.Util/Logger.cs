@@ -175,6 +175,20 @@ namespace JetBrains.Util
       }
     }
 
+    /// <summary>The function's value; the default given where it throws (logged quietly).</summary>
+    public static T CatchSilent<T>(Func<T> action, T defaultValue)
+    {
+      try
+      {
+        return action();
+      }
+      catch (Exception e)
+      {
+        GetLogger("Exceptions").Verbose(e.ToString());
+        return defaultValue;
+      }
+    }
+
     public static void CatchSilent(Action action)
     {
       try

@@ -8,7 +8,16 @@ namespace JetBrains.Util
   public static class LoggerActivityEx
   {
     /// <summary>Logs at trace level how long the scope took, when it is disposed.</summary>
-    public static IDisposable StopwatchCookie(this ILogger logger, string name) => new StopwatchScope(logger, LoggingLevel.TRACE, name);
+    public static IDisposable StopwatchCookie(this ILogger logger, string name) =>
+      logger is LevelLogger levelLogger
+        ? new StopwatchScope(levelLogger.Inner, levelLogger.Level, name)
+        : new StopwatchScope(logger, LoggingLevel.TRACE, name);
+
+    /// <summary>The logger bound to the verbose level, for <see cref="StopwatchCookie"/>.</summary>
+    public static ILogger Verbose(this ILogger logger) => new LevelLogger(logger, LoggingLevel.VERBOSE);
+
+    /// <summary>The logger bound to the trace level, for <see cref="StopwatchCookie"/>.</summary>
+    public static ILogger Trace(this ILogger logger) => new LevelLogger(logger, LoggingLevel.TRACE);
 
     /// <summary>Runs the calculation, logging at verbose level its start and how long it took; its exception
     /// is logged and passed on.</summary>
@@ -38,6 +47,23 @@ namespace JetBrains.Util
       });
 
     public static void Trace(this ILogger logger, Exception exception, string message) => logger.Log(LoggingLevel.TRACE, message, exception);
+
+    public static void Trace(this ILogger logger, Exception exception) => logger.Log(LoggingLevel.TRACE, exception.Message, exception);
+
+    private sealed class LevelLogger : ILogger
+    {
+      public LevelLogger(ILogger inner, LoggingLevel level)
+      {
+        Inner = inner;
+        Level = level;
+      }
+
+      public ILogger Inner { get; }
+      public LoggingLevel Level { get; }
+      public string Category => Inner.Category;
+      public bool IsEnabled(LoggingLevel level) => Inner.IsEnabled(level);
+      public void Log(LoggingLevel level, string message, Exception exception = null) => Inner.Log(level, message, exception);
+    }
 
     private sealed class StopwatchScope : IDisposable
     {

@@ -5,7 +5,12 @@ namespace JetBrains.Util
   {
     public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
 
+    public static bool IsNotEmpty(this string value) => !string.IsNullOrEmpty(value);
+
     public static bool Contains(this string value, char c) => value.IndexOf(c) >= 0;
+
+    /// <summary>The last index of the character, compared as the comparison kind says.</summary>
+    public static int LastIndexOf(this string value, char c, System.StringComparison comparison) => value.LastIndexOf(c.ToString(), comparison);
 
     public static bool IsNullOrWhitespace(this string value) => string.IsNullOrWhiteSpace(value);
 

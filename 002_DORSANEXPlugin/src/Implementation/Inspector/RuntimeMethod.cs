@@ -29,7 +29,7 @@ namespace DORSANEX.Plugin.Implementation.Inspector
     {
       myRuntimeModule = runtimeModule ?? throw new ArgumentNullException(nameof(runtimeModule));
       Method = new Method(runtimeModule.Module, new MethodNameParts(methodLoad.NamespaceAndType, methodLoad.Name, methodLoad.Signature));
-      mySequencePoints = runtimeModule.ModulePdb.GetSequencePoints(methodLoad.Token);
+      mySequencePoints = runtimeModule.ModulePdb.GetSequencePoints(new MetadataToken(methodLoad.Token));
       Token = new MetadataToken(methodLoad.Token);
 
       // Registers itself with its module on construction.

@@ -13,7 +13,7 @@ namespace DORSANEX.Plugin.Implementation.Inspector
 {
   public class StackframeResolver : IStackframeResolver
   {
-    private static readonly ILogger ourLogger = JetBrains.Util.Logging.Logger.GetLogger(typeof(StackframeResolver));
+    private static readonly ILogger ourLogger = Logger.GetLogger(typeof(StackframeResolver));
     [NotNull]private readonly ISessionModules mySessionModules;
 
     public StackframeResolver(Lifetime lifetime, [NotNull]IEtwStreamingDataProvider etwStreamingDataProvider, [NotNull]ISessionModules sessionModules)

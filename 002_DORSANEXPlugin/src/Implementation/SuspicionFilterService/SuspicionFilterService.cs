@@ -22,7 +22,7 @@ namespace DORSANEX.Plugin.Implementation.SuspicionFilterService
 
         private readonly SuspicionPersistenceHelper mySuspicionPersistenceHelper;
 
-        private readonly IAsyncDataController<ProcessingState> myProcessingStateController = DataProviders.CreateAsync(ProcessingState.Processing);
+        private readonly IAsyncDataController<ProcessingState> myProcessingStateController = DataProviders.CreateAsync(Interfaces.ProcessingState.Processing);
 
         public SuspicionFilterService(Lifetime lifetime,
                                       SessionId sessionId,
@@ -42,7 +42,7 @@ namespace DORSANEX.Plugin.Implementation.SuspicionFilterService
 
             // Only the first Ready state triggers the flush, so held suspicions are published
             // once.
-            inspector.ProcessingState.SubscribeFirst(lifetime, f => f == ProcessingState.Ready, _ => OnInspectorReady());
+            inspector.ProcessingState.SubscribeFirst(lifetime, f => f == Interfaces.ProcessingState.Ready, _ => OnInspectorReady());
         }
 
         public IAsyncDataProvider<ProcessingState> ProcessingState => myProcessingStateController;
@@ -56,7 +56,7 @@ namespace DORSANEX.Plugin.Implementation.SuspicionFilterService
 
             // Set after the flush so observers of Ready see every held suspicion already persisted
             // and fired.
-            myProcessingStateController.Value = ProcessingState.Ready;
+            myProcessingStateController.Value = Interfaces.ProcessingState.Ready;
         }
 
         private void OnInspectionSuspicion(Suspicion suspicion)

@@ -54,8 +54,9 @@ namespace JetBrains.Common.MemoryMappedStorage
         throw new ObjectDisposedException("Storage");
 
       var payload = new MemoryStream();
-      using (var payloadWriter = new BinaryWriter(payload))
-        write(payloadWriter);
+      var payloadWriter = new BinaryWriter(payload);
+      write(payloadWriter);
+      payloadWriter.Flush();
 
       lock (myLock)
       {

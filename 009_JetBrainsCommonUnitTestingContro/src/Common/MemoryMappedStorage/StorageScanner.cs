@@ -176,10 +176,11 @@ namespace JetBrains.Common.MemoryMappedStorage
 
       myView?.Dispose();
       myMap?.Dispose();
-      myMap = MemoryMappedFile.CreateFromFile(myStream, null, fileLength, MemoryMappedFileAccess.Read, HandleInheritability.None, true);
-      myView = myMap.CreateViewAccessor(0, fileLength, MemoryMappedFileAccess.Read);
-      myMappedLength = fileLength;
-      return true;
+      // Capacity 0 maps the file as long as it is now, which may be longer than measured above.
+      myMap = MemoryMappedFile.CreateFromFile(myStream, null, 0, MemoryMappedFileAccess.Read, HandleInheritability.None, true);
+      myView = myMap.CreateViewAccessor(0, 0, MemoryMappedFileAccess.Read);
+      myMappedLength = Math.Min(myView.Capacity, myStream.Length);
+      return end <= myMappedLength;
     }
 
     public void Dispose()

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DORSANEX.Plugin.Metadata;
 using DORSANEX.Plugin.Model.Id;
+using JetBrains.Util;
 
 namespace DORSANEX.Plugin.Dal.Storage.Impl
 {

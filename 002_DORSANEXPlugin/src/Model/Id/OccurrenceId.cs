@@ -1,0 +1,35 @@
+using System;
+
+namespace DORSANEX.Plugin.Model.Id
+{
+  /// <summary>
+  /// Value identity of one Occurrence entry in the storages; ids are compared and ordered by their number.
+  /// </summary>
+  public struct OccurrenceId : IEquatable<OccurrenceId>, IComparable<OccurrenceId>
+  {
+    private readonly long myValue;
+
+    /// <summary>
+    /// The id before the first occurrence of an issue; generators never hand it out.
+    /// </summary>
+    public static readonly OccurrenceId Empty = default(OccurrenceId);
+
+    public OccurrenceId(long value)
+    {
+      myValue = value;
+    }
+
+    public bool Equals(OccurrenceId other) => myValue == other.myValue;
+    public override bool Equals(object obj) => obj is OccurrenceId other && Equals(other);
+    public override int GetHashCode() => myValue.GetHashCode();
+    public int CompareTo(OccurrenceId other) => myValue.CompareTo(other.myValue);
+    public override string ToString() => myValue.ToString();
+
+    public static bool operator ==(OccurrenceId left, OccurrenceId right) => left.myValue == right.myValue;
+    public static bool operator !=(OccurrenceId left, OccurrenceId right) => left.myValue != right.myValue;
+    public static bool operator <(OccurrenceId left, OccurrenceId right) => left.myValue < right.myValue;
+    public static bool operator >(OccurrenceId left, OccurrenceId right) => left.myValue > right.myValue;
+    public static explicit operator int(OccurrenceId id) => checked((int) id.myValue);
+    public static explicit operator long(OccurrenceId id) => id.myValue;
+  }
+}
