@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
 using JetBrains.Util;
-using Mono.Debugging.Utils;
+using Debugger.Common.Utils;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
   /// <summary>
   /// A sequence point built from one source point plus every later point whose first instruction
@@ -44,7 +44,7 @@ namespace Mono.Debugging.Client.ManagedSymbols
       if (sequencePoint.SequencePoint.IsHidden)
         return;
       if (!ManagedSymbolsUtil.NameEquals(Document, sequencePoint.SequencePoint.Document))
-        throw new InvalidOperationException($"Could not merge sequencePoint with URL {sequencePoint.SequencePoint.Document.OriginUrl} to sequencePoint with URL {Document.OriginUrl}");
+        throw new InvalidOperationException($"Could not merge sequencePoint with URL {sequencePoint.SequencePoint.Document.Url.OriginUrl} to sequencePoint with URL {Document.Url.OriginUrl}");
 
       // A hidden composite has no real position yet, so the first visible point replaces it
       // wholesale instead of being unioned.

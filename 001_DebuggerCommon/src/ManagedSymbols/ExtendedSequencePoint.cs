@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using JetBrains.Annotations;
 using JetBrains.Metadata.IL;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
   /// <summary>
   /// Pairs a symbol sequence point with the IL instructions it covers.

@@ -1,9 +1,10 @@
 using JetBrains.Annotations;
+using Debugger.Common.PathResolution;
 using JetBrains.Util;
 
 using System;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
     public interface IDebugDataProvider
     {
@@ -18,7 +19,7 @@ namespace Mono.Debugging.Client.ManagedSymbols
         FileSystemPath TryGetModulePath(Guid mvid);
 
         [CanBeNull]
-        Tuple<IManagedSymbolDocument, Guid> GetDocumentAndMvid(FileSystemPath url, bool canGetInfoFromHost);
+        Tuple<IManagedSymbolDocument, Guid> GetDocumentAndMvid(IUserDebugPath url, bool canGetInfoFromHost);
 
         /// <summary>
         /// Never null; an empty array means nothing is cached.

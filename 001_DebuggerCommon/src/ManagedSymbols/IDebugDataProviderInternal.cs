@@ -1,12 +1,13 @@
 using JetBrains.Annotations;
 using JetBrains.Metadata.Debug;
+using Debugger.Common.PathResolution;
 using JetBrains.Util;
 
-using Mono.Debugging.Client.ManagedSymbols.PdbSymbols;
+using Debugger.Common.ManagedSymbols.PdbSymbols;
 
 using System.Threading.Tasks;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
     public interface IDebugDataProviderInternal : IDebugDataProvider
     {
@@ -15,13 +16,13 @@ namespace Mono.Debugging.Client.ManagedSymbols
         /// </summary>
         Task<ExtendedDebugData> GetTypeDebugInfoForToken([NotNull] FileSystemPath modulePath, uint token);
 
-        Task<ExtendedDebugData> GetTypeDebugInfoForDocument([NotNull] FileSystemPath documentPath);
+        Task<ExtendedDebugData> GetTypeDebugInfoForDocument([NotNull] IUserDebugPath documentPath);
 
         /// <summary>
         /// Reads the cache only; null means no debug data is cached for url.
         /// </summary>
         [CanBeNull]
-        ExtendedDebugData GetDebugDataForDocumentFromCache([NotNull] FileSystemPath url);
+        ExtendedDebugData GetDebugDataForDocumentFromCache([NotNull] IUserDebugPath url);
 
         [NotNull]
         IManagedPdbSymbolReaderInternal GetInternalReader([NotNull] ExtendedDebugData data);

@@ -1,7 +1,7 @@
 using JetBrains.Annotations;
 using JetBrains.Metadata.Access;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
     /// <summary>
     /// Alias, namespace and type string may each be null, so check each before use.

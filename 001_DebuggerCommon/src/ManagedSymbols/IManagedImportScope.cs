@@ -2,7 +2,7 @@ using JetBrains.Annotations;
 
 using System.Collections.Generic;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
     public interface IManagedImportScope
     {

@@ -1,6 +1,6 @@
 using JetBrains.Annotations;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
     public interface IManagedLocalVariable
     {

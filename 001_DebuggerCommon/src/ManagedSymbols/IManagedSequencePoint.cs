@@ -2,7 +2,7 @@ using JetBrains.Annotations;
 
 using JetBrains.Util;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
     public interface IManagedSequencePoint
     {

@@ -5,21 +5,19 @@ using JetBrains.Util;
 using Microsoft.DiaSymReader;
 
 using System;
+using System.Collections.Generic;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
     public interface IManagedSymbolDocument
     {
         DebugDataOrigin Origin { get; }
 
         [NotNull]
-        FileSystemPath URL { get; }
+        IManagedSymbolUrl Url { get; }
 
         [NotNull]
-        string OriginUrl { get; }
-
-        [NotNull]
-        IManagedSymbolMethod[] Methods { get; }
+        IReadOnlyList<IManagedSymbolMethod> Methods { get; }
 
         /// <summary>
         /// Null when the symbols record no checksum; CheckSumAlgorithmId says how Checksum was

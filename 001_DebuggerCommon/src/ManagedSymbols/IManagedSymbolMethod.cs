@@ -3,7 +3,7 @@ using JetBrains.Metadata.Reader.Impl.CustomDebugInformation;
 
 using System.Collections.Generic;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
     public interface IManagedSymbolMethod
     {
@@ -17,10 +17,10 @@ namespace Mono.Debugging.Client.ManagedSymbols
         uint? KickoffMethod { get; }
 
         [NotNull]
-        IReadOnlyCollection<IManagedSymbolDocument> Documents { get; }
+        IReadOnlyList<IManagedSymbolDocument> Documents { get; }
 
         [NotNull]
-        IManagedSequencePoint[] SequencePoints { get; }
+        IReadOnlyList<IManagedSequencePoint> SequencePoints { get; }
 
         [NotNull]
         IManagedLocalScope RootScope { get; }

@@ -4,8 +4,10 @@ using JetBrains.Util;
 using Microsoft.DiaSymReader;
 
 using System;
+using System.Collections.Generic;
+using Debugger.Common.PathResolution;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
     /// <summary>
     /// Dispose when done; GetMethod returns null when a token has no symbol data.
@@ -16,10 +18,10 @@ namespace Mono.Debugging.Client.ManagedSymbols
         IManagedSymbolMethod GetMethod(uint token);
 
         [CanBeNull]
-        IManagedSymbolDocument GetDocument([NotNull] FileSystemPath url);
+        IManagedSymbolDocument GetDocument([NotNull] IUserDebugPath url);
 
         [NotNull]
-        IManagedSymbolDocument[] GetDocuments();
+        IReadOnlyList<IManagedSymbolDocument> GetDocuments();
 
         /// <summary>
         /// Null when the underlying reader is not of type T.

@@ -1,29 +1,26 @@
 using JetBrains.Annotations;
+using JetBrains.Lifetimes;
 using JetBrains.Util;
+using Debugger.Common.PathResolution;
+using Debugger.Common.SymReaders;
 
-using Mono.Debugging.Client.AppDomainsInfo;
-using Microsoft.DiaSymReader;
-using System;
-using System.IO;
-
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
     /// <summary>
-    /// Each create method returns null when no reader can be built.
+    /// Each create method returns null when no reader can be built. The reader lives as long as the lifetime.
     /// </summary>
-    public interface IManagedSymbolReaderFactory : IDisposable
+    public interface IManagedSymbolReaderFactory
     {
         /// <summary>
-        /// Starts from the assembly path, unlike the overloads below that take the symbol file or a
-        /// stream; metadata may be null.
+        /// Starts from the assembly path, unlike the overloads below that take the symbol file or its bytes.
         /// </summary>
         [CanBeNull]
-        IManagedSymbolReader CreateManagedSymbolReaderForAssembly([NotNull] FileSystemPath assemblyPath, DebuggerOptions.DebugSymbolsKind symbolsKind, [CanBeNull] ModuleMetadata metadata, [NotNull] IDebugPathConverter pathConverter);
+        SymbolsData CreateManagedSymbolReaderForAssembly(Lifetime lifetime, [NotNull] FileSystemPath assemblyPath, DebugSymbolsKind symbolsKind, [NotNull] IMetadataImportHolder metadataImportHolder, [NotNull] IPathResolutionManager pathConverter);
 
         [CanBeNull]
-        IManagedSymbolReader CreateManagedSymbolReader([NotNull] FileSystemPath symbolFilePath, DebuggerOptions.DebugSymbolsKind symbolsKind, [CanBeNull] ModuleMetadata metadata, [NotNull] IDebugPathConverter pathConverter);
+        SymbolsData CreateManagedSymbolReader(Lifetime lifetime, [NotNull] FileSystemPath symbolFilePath, DebugSymbolsKind symbolsKind, [NotNull] IMetadataImportHolder metadataImportHolder, [NotNull] IPathResolutionManager pathConverter);
 
         [CanBeNull]
-        IManagedSymbolReader CreateManagedSymbolReader([NotNull] Stream stream, DebuggerOptions.DebugSymbolsKind symbolsKind, [CanBeNull] ModuleMetadata metadata, [NotNull] IDebugPathConverter pathConverter);
+        SymbolsData CreateManagedSymbolReader(Lifetime lifetime, [NotNull] byte[] symbolsArray, DebugSymbolsKind symbolsKind, [NotNull] IMetadataImportHolder metadataImportHolder, [NotNull] IPathResolutionManager pathConverter);
     }
 }

@@ -1,6 +1,7 @@
+using Debugger.Common.PathResolution;
 using JetBrains.Annotations;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
     public interface IManagedSymbolReaderInternal : IManagedSymbolReader
     {
@@ -13,6 +14,6 @@ namespace Mono.Debugging.Client.ManagedSymbols
         [NotNull]
         IManagedSymbolMethod[] GetMethodsFromDocument(int index);
 
-        IDebugPathConverter PathConverter { get; }
+        IPathResolutionManager PathResolutionManager { get; }
     }
 }

@@ -1,8 +1,9 @@
 using JetBrains.Annotations;
 using JetBrains.Metadata.Debug;
+using Debugger.Common.PathResolution;
 using JetBrains.Util;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
     public interface IModuleDebugDataProviderInternal : IModuleDebugDataProvider
     {
@@ -14,10 +15,7 @@ namespace Mono.Debugging.Client.ManagedSymbols
         IManagedSymbolMethod GetMethod(uint token, bool canGetInfoFromHost);
 
         [CanBeNull]
-        IManagedSymbolDocument GetDocument(FileSystemPath url, bool canGetInfoFromHost);
-
-        [NotNull]
-        IManagedSymbolDocument[] GetDocuments();
+        IManagedSymbolDocument GetDocument(IUserDebugPath url, bool canGetInfoFromHost);
 
         void AddDebugData([NotNull] ExtendedDebugData data);
     }

@@ -1,7 +1,7 @@
 using JetBrains.Annotations;
 using JetBrains.Metadata.Access;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
   /// <summary>
   /// One import entry; TargetNamespace and TargetTypeString may each be null, and Alias is null for

@@ -2,7 +2,7 @@ using JetBrains.Annotations;
 using JetBrains.Metadata.Access;
 using JetBrains.Metadata.Reader.API;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
   public static class ManagedImportEx
   {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using JetBrains.Util;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
   /// <summary>
   /// Depth-first flattening: a scope's own variables come before those of its children, in child

@@ -1,4 +1,6 @@
-namespace Mono.Debugging.Client.ManagedSymbols
+using Debugger.Common.Utils;
+
+namespace Debugger.Common.ManagedSymbols
 {
   public abstract class ManagedSequencePoint : IManagedSequencePoint
   {
@@ -14,6 +16,6 @@ namespace Mono.Debugging.Client.ManagedSymbols
     /// Dereferences Document, so formatting throws if a subclass leaves it null.
     /// </summary>
     public override string ToString() =>
-      $"(DocumentPath = {Document.URL}, OriginUrl = {Document.OriginUrl}, Offset = {Offset}, StartLine = {StartLine}, StartColumn = {StartColumn}, EndLine = {EndLine}, EndColumn = {EndColumn})";
+      $"(DocumentPath = {Document.Url.ResolveUserPathOrConvertUrl().Path}, OriginUrl = {Document.Url.OriginUrl}, Offset = {Offset}, StartLine = {StartLine}, StartColumn = {StartColumn}, EndLine = {EndLine}, EndColumn = {EndColumn})";
   }
 }

@@ -7,10 +7,10 @@ using JetBrains.Annotations;
 using JetBrains.Util;
 using JetBrains.Util.Logging;
 using Microsoft.DiaSymReader;
-using Mono.Debugging.Client.ManagedSymbols.Caching;
-using Mono.Debugging.Utils;
+using Debugger.Common.PathResolution;
+using Debugger.Common.Utils;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
   /// <summary>
   /// Base reader that maps a requested source path to a symbol document by short file name,
@@ -36,7 +36,7 @@ namespace Mono.Debugging.Client.ManagedSymbols
     /// </summary>
     private bool myCanResolveFinalFilePathFromDisk = true;
 
-    protected ManagedSymbolReaderBase(ILogger logger, [NotNull] IEnumerable<string> urls, [NotNull] IDebugPathConverter converter)
+    protected ManagedSymbolReaderBase(ILogger logger, [NotNull] IEnumerable<string> urls, [NotNull] IPathResolutionManager converter)
     {
       Logger = logger;
       myShortToFullPath = new OneToListMap<ShortName, FileSystemPath>(ShortName.EqualityComparer.Instance);
@@ -48,7 +48,7 @@ namespace Mono.Debugging.Client.ManagedSymbols
         var shortName = ShortName.Create(url);
         // Keys are converted paths so lookups match local file system paths rather than the
         // build-time URLs.
-        var convertedUrl = converter.Convert(url);
+        var convertedUrl = FileSystemPath.TryParse(converter.ToManagedSymbolUrl(new SymbolUrl(url)).ResolveUserPathOrConvertUrl().Path);
         myShortToFullPath.Add(shortName, convertedUrl);
         myConvertedToOriginPath[convertedUrl] = url;
       }
@@ -59,58 +59,13 @@ namespace Mono.Debugging.Client.ManagedSymbols
     protected bool HasShortName(ShortName shortName) => myShortToFullPath.ContainsKey(shortName);
 
     /// <summary>
-    /// File name with its hash cached at creation, so repeated dictionary lookups don't rehash the
-    /// string.
-    /// </summary>
-    public readonly struct ShortName : IEquatable<ShortName>
-    {
-      public readonly string Name;
-      public readonly int HashCode;
-
-      // ReSharper disable once InconsistentNaming
-      private ShortName([NotNull] string shortName)
-      {
-        Name = shortName;
-        HashCode = shortName.GetHashCode();
-      }
-
-      public static ShortName Create([NotNull] FileSystemPath path) => new ShortName(path.Name);
-
-      public static ShortName Create([NotNull] string path, bool alreadyShort = false)
-      {
-        var shortName = alreadyShort ? path : PathUtil.GetShortNameWithoutCheckInvalidPathChars(path);
-        return new ShortName(shortName);
-      }
-
-      public override bool Equals(object obj)
-      {
-        if (obj == null)
-          return false;
-        return (obj is ShortName shortName) && Equals(shortName);
-      }
-
-      /// <summary>
-      /// Comparing the cached hash first rejects most mismatches before the ordinal string compare.
-      /// </summary>
-      public bool Equals(ShortName other) => HashCode == other.HashCode && string.Equals(Name, other.Name);
-      public override int GetHashCode() => HashCode;
-
-      public sealed class EqualityComparer : IEqualityComparer<ShortName>
-      {
-        public static IEqualityComparer<ShortName> Instance { get; } = new EqualityComparer();
-
-        public bool Equals(ShortName x, ShortName y) => x.Equals(y);
-        public int GetHashCode(ShortName obj) => obj.HashCode;
-      }
-    }
-
-    /// <summary>
     ///   Get <see cref="IManagedSymbolDocument" /> by specified <paramref name="url"/>.
-    ///   Document <see cref="IManagedSymbolDocument.URL" /> and <paramref name="url"/> may not match.
+    ///   Document <see cref="IManagedSymbolDocument.Url" /> and <paramref name="url"/> may not match.
     /// </summary>
     /// <returns><see langword="null" /> if symbols are not loaded or we couldn't find a document by url otherwise return <see cref="IManagedSymbolDocument" /></returns>
-    public IManagedSymbolDocument GetDocument(FileSystemPath url)
+    public IManagedSymbolDocument GetDocument(IUserDebugPath path)
     {
+      var url = FileSystemPath.TryParse(path.Path);
       var shortName = ShortName.Create(url);
       // Cheap pre-check: if no symbol document has this file name, no path or symlink form of it
       // can match.
@@ -189,7 +144,7 @@ namespace Mono.Debugging.Client.ManagedSymbols
 
     protected abstract IManagedSymbolDocument GetDocumentImpl(FileSystemPath url);
     public abstract IManagedSymbolMethod GetMethod(uint token);
-    public abstract IManagedSymbolDocument[] GetDocuments();
+    public abstract IReadOnlyList<IManagedSymbolDocument> GetDocuments();
     public abstract T TryGetUnmanagedReader<T>() where T : ISymUnmanagedReader;
 
     /// <summary>

@@ -1,19 +1,20 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
 using JetBrains.Util;
-using Mono.Debugging.Utils;
+using Debugger.Common.Utils;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
   public static class ManagedSymbolsUtil
   {
     [Pure]
-    public static RelativePosition GetRelativePositionOfPoint([NotNull] this IManagedSequencePoint sp, [NotNull] FileSystemPath fileUrl, int line, int column)
+    public static RelativePosition GetRelativePositionOfPoint([NotNull] this IManagedSequencePoint sp, [NotNull] IManagedSymbolUrl fileUrl, int line, int column)
     {
       // Points in another document or marked hidden have no position relative to the given
       // location, so callers must treat Unknown as "skip".
-      if (!sp.Document.NameEquals(fileUrl) || sp.IsHidden) return RelativePosition.Unknown;
+      if (!sp.Document.Url.Match(fileUrl) || sp.IsHidden) return RelativePosition.Unknown;
       // The start is inclusive: a location exactly at StartLine/StartColumn counts as Inside.
       if (line < sp.StartLine || (line == sp.StartLine && column < sp.StartColumn)) return RelativePosition.Before;
       // The end column is exclusive, so a location at EndLine/EndColumn falls After; for example a
@@ -23,7 +24,7 @@ namespace Mono.Debugging.Client.ManagedSymbols
     }
 
     [Pure]
-    public static bool IsInside([NotNull] this IManagedSequencePoint sp, [NotNull] FileSystemPath fileUrl, int line, int column)
+    public static bool IsInside([NotNull] this IManagedSequencePoint sp, [NotNull] IManagedSymbolUrl fileUrl, int line, int column)
     {
       return sp.GetRelativePositionOfPoint(fileUrl, line, column) == RelativePosition.Inside;
     }
@@ -41,7 +42,7 @@ namespace Mono.Debugging.Client.ManagedSymbols
     [Pure]
     public static bool IsBefore([NotNull] this IManagedSequencePoint thisSp, [NotNull] IManagedSequencePoint otherSp)
     {
-      return otherSp.GetRelativePositionOfPoint(thisSp.Document.URL, thisSp.StartLine, thisSp.StartColumn) == RelativePosition.Before;
+      return otherSp.GetRelativePositionOfPoint(thisSp.Document.Url, thisSp.StartLine, thisSp.StartColumn) == RelativePosition.Before;
     }
 
     [Pure]
@@ -89,12 +90,34 @@ namespace Mono.Debugging.Client.ManagedSymbols
       return (result == null || !result.IsHidden || !canNearestNonHidden) ? result : method.GetNearestSequencePoint(result);
     }
 
+    /// <summary>The point at an IL offset (isIL); the symbols map no native offsets.</summary>
+    [Pure]
+    [CanBeNull]
+    public static IManagedSequencePoint GetSequencePoint([NotNull] this IManagedSymbolMethod method, uint offset, bool canNearestNonHidden = false, bool isIL = true)
+    {
+      if (!isIL) throw new NotSupportedException("Sequence points are looked up by IL offset only");
+      return method.GetSequencePoint(offset, canNearestNonHidden);
+    }
+
+    /// <summary>The point with exactly this span, else the first visible point the span starts in.</summary>
+    [CanBeNull]
+    public static IManagedSequencePoint GetSequencePoint([NotNull] this IManagedSymbolMethod method, Debugger.Common.EnC.PositionSpan span, bool canBeHidden)
+    {
+      var points = method.SequencePoints.Where(x => canBeHidden || !x.IsHidden).ToList();
+      return points.FirstOrDefault(x => x.StartLine == span.StartLine && x.StartColumn == span.StartColumn && x.EndLine == span.EndLine && x.EndColumn == span.EndColumn)
+             ?? points.FirstOrDefault(x => (x.StartLine < span.StartLine || x.StartLine == span.StartLine && x.StartColumn <= span.StartColumn) &&
+                                           (x.EndLine > span.StartLine || x.EndLine == span.StartLine && x.EndColumn >= span.StartColumn));
+    }
+
+    public static Debugger.Common.EnC.PositionSpan ToPositionSpan([NotNull] this IManagedSequencePoint sequencePoint) =>
+      new Debugger.Common.EnC.PositionSpan(sequencePoint.StartLine, sequencePoint.StartColumn, sequencePoint.EndLine, sequencePoint.EndColumn);
+
     [CanBeNull]
     public static IManagedSequencePoint GetNearestSequencePoint([NotNull] this IManagedSymbolMethod method, [NotNull] IManagedSequencePoint sequencePoint)
     {
       // Hidden points get long.MaxValue so they lose to any visible point; if every point is
       // hidden, one of them is still returned.
-      return CollectionUtil.TakeMin(method.SequencePoints, point => point.IsHidden ? long.MaxValue : Math.Abs(point.Offset - sequencePoint.Offset));
+      return method.SequencePoints.TakeMin(point => point.IsHidden ? long.MaxValue : Math.Abs(point.Offset - sequencePoint.Offset));
     }
 
     [CanBeNull]
@@ -102,10 +125,10 @@ namespace Mono.Debugging.Client.ManagedSymbols
     {
       var sequencePoints = method.SequencePoints;
       // Points are assumed sorted by offset; an offset before the first point belongs to no point.
-      if (sequencePoints.Length == 0 || sequencePoints.First().Offset > offset)
+      if (sequencePoints.Count == 0 || sequencePoints.First().Offset > offset)
         return null;
 
-      for (var index = 1; index < sequencePoints.Length; ++index)
+      for (var index = 1; index < sequencePoints.Count; ++index)
       {
         // An exact match returns that point; otherwise the offset lies in the range of the
         // previous point, e.g. points at 0, 8 and 20 with offset 12 give the point at 8.
@@ -129,7 +152,7 @@ namespace Mono.Debugging.Client.ManagedSymbols
       // the point they passed in.
       if (currentIdx < 0)
         return currentSequencePoint;
-      if (currentIdx == points.Length - 1)
+      if (currentIdx == points.Count - 1)
         return currentSequencePoint;
       return points[currentIdx + 1];
     }
@@ -144,10 +167,10 @@ namespace Mono.Debugging.Client.ManagedSymbols
 
       var idx            = 0;
       IManagedSequencePoint current = null;
-      for (; idx < sequencePoints.Length; idx++)
+      for (; idx < sequencePoints.Count; idx++)
       {
         var p = sequencePoints[idx];
-        if (!p.IsInside(p.Document.URL, expressionRange.StartLine, expressionRange.StartColumn))
+        if (!p.IsInside(p.Document.Url, expressionRange.StartLine, expressionRange.StartColumn))
           continue;
         current = p;
         // Advancing here makes the second search start after the current point, so next is never
@@ -163,10 +186,10 @@ namespace Mono.Debugging.Client.ManagedSymbols
 
       // next is the first later point that starts after the end of the expression; without one, it
       // stays equal to current.
-      for (; idx < sequencePoints.Length; idx++)
+      for (; idx < sequencePoints.Count; idx++)
       {
         var p = sequencePoints[idx];
-        if (p.GetRelativePositionOfPoint(p.Document.URL, expressionRange.EndLine, expressionRange.EndColumn) != RelativePosition.Before)
+        if (p.GetRelativePositionOfPoint(p.Document.Url, expressionRange.EndLine, expressionRange.EndColumn) != RelativePosition.Before)
           continue;
 
         next = p;
@@ -177,7 +200,7 @@ namespace Mono.Debugging.Client.ManagedSymbols
     }
 
     [CanBeNull]
-    public static IManagedSequencePoint GetSequencePoint([NotNull] this IManagedSymbolMethod method, [NotNull] FileSystemPath fileName, int line, int column)
+    public static IManagedSequencePoint GetSequencePoint([NotNull] this IManagedSymbolMethod method, [NotNull] IManagedSymbolUrl fileName, int line, int column)
     {
       IManagedSequencePoint best            = null;
       IManagedSequencePoint bestInsideLine  = null;
@@ -246,17 +269,17 @@ namespace Mono.Debugging.Client.ManagedSymbols
     {
       // A string path is compared raw first, then parsed, because the origin URL may not parse as
       // a file system path.
-      return document.OriginUrl == path || document.NameEquals(FileSystemPath.TryParse(path));
+      return document.Url.OriginUrl == path || document.NameEquals(FileSystemPath.TryParse(path));
     }
     
     public static bool NameEquals([NotNull] this IManagedSymbolDocument document, [NotNull] FileSystemPath path)
     {
-      return document.URL == path || document.OriginUrl == path.FullPath;
+      return FileSystemPath.TryParse(document.Url.ResolveUserPathOrConvertUrl().Path) == path || document.Url.OriginUrl == path.FullPath;
     }
     
     public static bool NameEquals([NotNull] this IManagedSymbolDocument document, [NotNull] IManagedSymbolDocument other)
     {
-      return document.OriginUrl == other.OriginUrl;
+      return document.Url.OriginUrl == other.Url.OriginUrl;
     }
 
     public enum RelativePosition

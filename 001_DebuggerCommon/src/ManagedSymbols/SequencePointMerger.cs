@@ -3,7 +3,7 @@ using System.Linq;
 using JetBrains.Annotations;
 using JetBrains.Metadata.IL;
 
-namespace Mono.Debugging.Client.ManagedSymbols
+namespace Debugger.Common.ManagedSymbols
 {
   /// <summary>
   /// Folds each run of redirected sequence points into the point before it, in list order.

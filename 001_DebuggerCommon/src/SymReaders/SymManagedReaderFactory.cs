@@ -6,23 +6,33 @@ using JetBrains.Metadata.Debug.Pdb;
 using JetBrains.Metadata.Utils.PE.Directories;
 using JetBrains.Util;
 using JetBrains.Util.Logging;
-using Mono.Debugging.Utils;
+using Debugger.Common.ManagedSymbols;
+using Debugger.Common.ManagedSymbols.PdbSymbols;
+using Debugger.Common.PathResolution;
+using Debugger.Common.Utils;
+using JetBrains.Lifetimes;
 
-namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols;
+namespace Debugger.Common.SymReaders;
 
 /// <summary>
 /// Creates symbol readers from an assembly, a symbol file or a stream; every failure is logged and
 /// yields null.
 /// </summary>
-public class ManagedPdbSymbolReaderFactory : IManagedSymbolReaderFactory
+public class SymManagedReaderFactory : IManagedSymbolReaderFactory
 {
   [NotNull]
-  private readonly ILogger myLogger = Logger.GetLogger<ManagedPdbSymbolReaderFactory>();
+  private readonly ILogger myLogger = Logger.GetLogger<SymManagedReaderFactory>();
+  private readonly Lifetime myLifetime;
 
-  public IManagedSymbolReader CreateManagedSymbolReaderForAssembly(FileSystemPath assemblyPath, DebuggerOptions.DebugSymbolsKind symbolsKind, AppDomainsInfo.ModuleMetadata metadata = null, IDebugPathConverter pathConverter = null)
+  public SymManagedReaderFactory(Lifetime lifetime)
   {
-    // Only the All and PdbOnly options give a reader; any other kind returns null at once.
-    if (symbolsKind != DebuggerOptions.DebugSymbolsKind.All && symbolsKind != DebuggerOptions.DebugSymbolsKind.PdbOnly)
+    myLifetime = lifetime;
+  }
+
+  public SymbolsData CreateManagedSymbolReaderForAssembly(Lifetime lifetime, FileSystemPath assemblyPath, DebugSymbolsKind symbolsKind, IMetadataImportHolder metadataImportHolder, IPathResolutionManager pathConverter)
+  {
+    // Neither no symbols nor Mono's own format give a reader here; any other kind returns null at once.
+    if (!IsPdbKind(symbolsKind))
       return null;
 
     try
@@ -51,7 +61,7 @@ public class ManagedPdbSymbolReaderFactory : IManagedSymbolReaderFactory
       
       var reader = debugData != null ? new ManagedPdbSymbolReader(debugData, DebugDataOrigin.Symbols, debugInfoType, pathConverter) : null;
       myLogger.Verbose(reader != null ? $"The reader is successfully created for {assemblyPath}" : $"Could not create reader for {assemblyPath}");
-      return reader;
+      return ToSymbolsData(lifetime, reader, debugInfoType);
     }
     catch (Exception e)
     {
@@ -60,9 +70,9 @@ public class ManagedPdbSymbolReaderFactory : IManagedSymbolReaderFactory
     }
   }
 
-  public IManagedSymbolReader CreateManagedSymbolReader(FileSystemPath pdbFile, DebuggerOptions.DebugSymbolsKind symbolsKind, AppDomainsInfo.ModuleMetadata metadata, IDebugPathConverter pathConverter)
+  public SymbolsData CreateManagedSymbolReader(Lifetime lifetime, FileSystemPath pdbFile, DebugSymbolsKind symbolsKind, IMetadataImportHolder metadataImportHolder, IPathResolutionManager pathConverter)
   {
-    if (symbolsKind != DebuggerOptions.DebugSymbolsKind.All && symbolsKind != DebuggerOptions.DebugSymbolsKind.PdbOnly)
+    if (!IsPdbKind(symbolsKind))
       return null;
 
     try
@@ -77,7 +87,7 @@ public class ManagedPdbSymbolReaderFactory : IManagedSymbolReaderFactory
       var debugInfoType =PdbUtils.GetPdbType(pdbFile);
       var reader = debugData != null ? new ManagedPdbSymbolReader(debugData, DebugDataOrigin.Symbols, debugInfoType, pathConverter) : null;
       myLogger.Verbose(reader != null ? $"The reader is successfully created for {pdbFile}" : $"Could not create reader for {pdbFile}");
-      return reader;
+      return ToSymbolsData(lifetime, reader, debugInfoType);
     }
     catch (Exception e)
     {
@@ -86,10 +96,10 @@ public class ManagedPdbSymbolReaderFactory : IManagedSymbolReaderFactory
     }
   }
 
-  public IManagedSymbolReader CreateManagedSymbolReader(Stream stream, DebuggerOptions.DebugSymbolsKind symbolsKind, AppDomainsInfo.ModuleMetadata metadata = null, IDebugPathConverter pathConverter = null)
+  public SymbolsData CreateManagedSymbolReader(Lifetime lifetime, byte[] symbolsArray, DebugSymbolsKind symbolsKind, IMetadataImportHolder metadataImportHolder, IPathResolutionManager pathConverter)
   {
-    if (symbolsKind != DebuggerOptions.DebugSymbolsKind.All &&
-        symbolsKind != DebuggerOptions.DebugSymbolsKind.PdbOnly)
+    var stream = new MemoryStream(symbolsArray);
+    if (!IsPdbKind(symbolsKind))
       return null;
    
     try
@@ -112,7 +122,7 @@ public class ManagedPdbSymbolReaderFactory : IManagedSymbolReaderFactory
       }
       var reader = new ManagedPdbSymbolReader(debugData, DebugDataOrigin.Symbols, debugInfoType, pathConverter);
       myLogger.Verbose("The reader is successfully created for Stream");
-      return reader;
+      return ToSymbolsData(lifetime, reader, debugInfoType, symbolsArray);
     }
     catch (Exception e)
     {
@@ -123,5 +133,16 @@ public class ManagedPdbSymbolReaderFactory : IManagedSymbolReaderFactory
 
   
 
-  public void Dispose() { }
+  private static bool IsPdbKind(DebugSymbolsKind symbolsKind) => symbolsKind != DebugSymbolsKind.None && symbolsKind != DebugSymbolsKind.Mdb;
+
+  /// <summary>
+  /// The reader is disposed when the lifetime ends.
+  /// </summary>
+  private static SymbolsData ToSymbolsData(Lifetime lifetime, [CanBeNull] ManagedPdbSymbolReader reader, DebugInfoType type, byte[] bytes = null)
+  {
+    if (reader == null)
+      return null;
+    lifetime.OnTermination(reader);
+    return new SymbolsData(reader, bytes, type == DebugInfoType.IMAGE_DEBUG_TYPE_EMBEDDED ? SymbolsType.Embedded : SymbolsType.Pdb);
+  }
 }

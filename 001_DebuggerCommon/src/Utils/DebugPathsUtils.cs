@@ -65,7 +65,7 @@ namespace Debugger.Common.Utils
     public static IVirtualPathSymbolManager GetPathSymbolManager([NotNull] this IUserDebugPath userPath) => userPath.PathResolutionManager.GetPathSymbolManager(userPath);
 
     [CanBeNull, Pure]
-    public static string GetNearestPath([NotNull] string path, [NotNull, ItemNotNull] IEnumerable<string> candidates) =>
+    public static string GetNearestPath([NotNull] this string path, [NotNull, ItemNotNull] IEnumerable<string> candidates) =>
       GetNearestPath(path, candidates.Select(x => FileSystemPath.TryParse(x)))?.FullPath;
     
     [CanBeNull, Pure]
@@ -130,7 +130,7 @@ namespace Debugger.Common.Utils
     /// "C:/build/src/a.cs" to "D:/work/src/a.cs" gives "C:/build" and "D:/work". It stops early so
     /// that neither result becomes empty.
     /// </summary>
-    public static (FileSystemPath symbolPath, FileSystemPath userPath) GetPrefixMapping(string symbolPath, string userPath)
+    public static (FileSystemPath symbolPath, FileSystemPath userPath) GetPrefixMapping(this string symbolPath, string userPath)
     {
       var parsedSymbolPath = FileSystemPath.TryParse(symbolPath);
       var parsedUserPath = FileSystemPath.TryParse(userPath);

@@ -1,9 +1,9 @@
 using JetBrains.Annotations;
 using JetBrains.Metadata.Utils.PE.Directories;
-using Mono.Debugging.Client.ManagedSymbols;
-using Mono.Debugging.Client.ManagedSymbols.PdbSymbols;
+using Debugger.Common.ManagedSymbols;
+using Debugger.Common.ManagedSymbols.PdbSymbols;
 
-namespace Mono.Debugging.Utils
+namespace Debugger.Common.Utils
 {
   public static class ManagedSymbolReaderUtil
   {

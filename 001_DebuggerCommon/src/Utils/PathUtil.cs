@@ -1,7 +1,7 @@
 using System.IO;
 using JetBrains.Annotations;
 
-namespace Mono.Debugging.Utils
+namespace Debugger.Common.Utils
 {
   public static class PathUtil
   {

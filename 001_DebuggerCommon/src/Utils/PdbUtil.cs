@@ -2,12 +2,12 @@ using JetBrains.Annotations;
 using JetBrains.Metadata.Debug.Pdb;
 using JetBrains.Util;
 
-namespace Mono.Debugging.Utils
+namespace Debugger.Common.Utils
 {
   public static class PdbUtil
   {
     [NotNull] 
-    public static FileSystemPath ResolvePdb([NotNull] FileSystemPath assemblyPath)
+    public static FileSystemPath ResolvePdb([NotNull] this FileSystemPath assemblyPath)
     {
       var pdb = assemblyPath.ChangeExtension("pdb");
       if (pdb.ExistsFile) 

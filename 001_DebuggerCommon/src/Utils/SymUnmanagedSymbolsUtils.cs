@@ -1,8 +1,9 @@
 using System;
+using System.Runtime.InteropServices;
 using Microsoft.DiaSymReader;
 using JetBrains.Annotations;
 
-namespace Mono.Debugging.Utils
+namespace Debugger.Common.Utils
 {
   public static class SymUnmanagedSymbolsUtils
   {
@@ -12,13 +13,13 @@ namespace Mono.Debugging.Utils
       var symMethod = (ISymEncUnmanagedMethod) method;
       var documentsCount = method.GetDocumentsCount();
       var docs = new ISymUnmanagedDocument[documentsCount];
-      InteropUtilities.ThrowExceptionForHR(symMethod.GetDocumentsForMethod(documentsCount, out var resultCount, docs));
+      Marshal.ThrowExceptionForHR(symMethod.GetDocumentsForMethod(documentsCount, out var resultCount, docs));
       if (resultCount == documentsCount)
         return docs;
       // The same array is refilled on each retry, so a short read leaves no partial result behind.
       for (var i = 0; i < retryingCount; i++)
       {
-        InteropUtilities.ThrowExceptionForHR(symMethod.GetDocumentsForMethod(documentsCount, out var retryCount, docs));
+        Marshal.ThrowExceptionForHR(symMethod.GetDocumentsForMethod(documentsCount, out var retryCount, docs));
         if (retryCount == documentsCount)
           return docs;
       }
@@ -28,7 +29,7 @@ namespace Mono.Debugging.Utils
     public static int GetDocumentsCount([NotNull] this ISymUnmanagedMethod method)
     {
       var symMethod = (ISymEncUnmanagedMethod) method;
-      InteropUtilities.ThrowExceptionForHR(symMethod.GetDocumentsForMethodCount(out var count));
+      Marshal.ThrowExceptionForHR(symMethod.GetDocumentsForMethodCount(out var count));
       return count;
     }
   }

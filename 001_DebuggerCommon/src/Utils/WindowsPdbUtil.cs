@@ -1,9 +1,9 @@
 using System;
 using JetBrains.Annotations;
-using Mono.Debugging.Client.ManagedSymbols;
+using Debugger.Common.ManagedSymbols;
 using JetBrains.Metadata.Access;
 
-namespace Mono.Debugging.Utils
+namespace Debugger.Common.Utils
 {
   public static class WindowsPdbUtil
   {
@@ -11,7 +11,7 @@ namespace Mono.Debugging.Utils
     /// Expects "alias Tname" for a type import or "alias Uname" for a namespace import; anything
     /// else, including a single word, is kept whole as a namespace with no alias.
     /// </summary>
-    public static IManagedImport ParseNamespace([NotNull] string @namespace)
+    public static IManagedImport ParseNamespace([NotNull] this string @namespace)
     {
       var parts = @namespace.Split(new[] {' '}, StringSplitOptions.RemoveEmptyEntries);
       if (parts.Length < 2)

@@ -14,6 +14,12 @@ namespace Mono.Debugging.ExternalProviders
     /// </summary>
     [CanBeNull]
     DebuggerOutputAssemblyInfo TryGetProjectDirectory([NotNull] AssemblyNameInfo assemblyNameInfo);
+
+    [NotNull, ItemNotNull]
+    System.Collections.Generic.IEnumerable<DebuggerOutputAssemblyInfo> GetOutputAssemblies([NotNull] AssemblyNameInfo assemblyNameInfo);
+
+    [CanBeNull]
+    DebuggerOutputAssemblyInfo TryOutputAssemblyInfo([NotNull] AssemblyNameInfo assemblyNameInfo);
   }
 
   public interface IOutputAssembliesProvider {

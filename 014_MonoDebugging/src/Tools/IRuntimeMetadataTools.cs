@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using JetBrains.Annotations;
 using JetBrains.Metadata.Reader.API;
-using Mono.Debugging.Client.ManagedSymbols;
+using Debugger.Common.ManagedSymbols;
 using Mono.Debugging.Evaluation;
 
 namespace Mono.Debugging.Tools

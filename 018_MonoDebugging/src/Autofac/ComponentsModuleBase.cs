@@ -14,7 +14,7 @@ namespace Mono.Debugging.Autofac
   /// Registers classes from the given assemblies that the subclass accepts, with one instance per
   /// lifetime scope.
   /// </summary>
-  public abstract class ComponentsModuleBase : Module
+  public abstract class ComponentsModuleBase : global::Autofac.Module
   {
     protected Assembly[] Assemblies { get; }
 

@@ -10,5 +10,13 @@ namespace Mono.Debugging.Autofac
     protected DebuggerType()
     {
     }
+
+    /// <summary>For kinds that carry a name (the older back ends pass one).</summary>
+    protected DebuggerType(string name)
+    {
+      Name = name;
+    }
+
+    public string Name { get; }
   }
 }

@@ -8,7 +8,7 @@ using JetBrains.Util.Logging;
 
 namespace Mono.Debugging.Autofac
 {
-  public partial class JetLoggingModule : Module
+  public partial class JetLoggingModule : global::Autofac.Module
   {
     public static readonly JetLoggingModule Instance = new JetLoggingModule();
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using JetBrains.Annotations;
-using JetBrains.Debugger.Model2.Presentation;
 using JetBrains.Util;
 using Mono.Debugging.Client;
 
@@ -15,7 +14,7 @@ namespace Mono.Debugging.Backend
     /// </summary>
     public class PinToTopValuePresentation : ValuePresentation, IAttachableValuePresentation
     {
-        private static readonly ILogger ourLogger = Logging.Logger.GetLogger<PinToTopValuePresentation>();
+        private static readonly ILogger ourLogger = Logger.GetLogger<PinToTopValuePresentation>();
         private static readonly ValuePresentationPart ourSpacePresentationPart = new ValuePresentationPart("   ", StringPresentationKind.Raw);
         private string myCachedDisplayValue;
         private ObjectValue myAttachedObjectValue;

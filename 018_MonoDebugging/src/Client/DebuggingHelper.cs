@@ -393,7 +393,7 @@ namespace Mono.Debugging.Client
     /// reported as user evaluations.
     /// </summary>
     private T MakeHelperCall<T>(TContext context, Func<TContext, T> func) =>
-        context.Session.WithCustomNotificationsMode(mode: false, () => func(HelperContext(context)));
+        context.Session.WithCustomNotificationsMode(false, () => func(HelperContext(context)));
 
     private readonly char[] mySeparator = {'|'};
   }

@@ -6,6 +6,7 @@ using Debugger.Common.EnC;
 using Debugger.Common.ManagedSymbols;
 using Debugger.Common.MetadataAndPdb;
 using Debugger.Common.PathResolution;
+using JetBrains.Annotations;
 using Mono.Debugging.Client.Breakpoints;
 using Mono.Debugging.Client.DebuggerOptions;
 using Mono.Debugging.Client.Events;

@@ -169,7 +169,7 @@ namespace Mono.Debugging.Utils
                     // The stack trace is built by evaluating code in the debuggee; true asks for
                     // file and line information.
                     var stackTraceString =
-                        evaluateExpression(new EvaluationExpression($"new System.Diagnostics.StackTrace(true).ToString()"));
+                        evaluateExpression(new EvaluationExpression($"new System.Diagnostics.StackTrace(true).ToString()", new string[0]));
                     log += stackTraceString;
                 }
                 catch (Exception e)

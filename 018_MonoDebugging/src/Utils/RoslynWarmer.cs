@@ -1,4 +1,3 @@
-using Debugger.Common.Interop;
 using JetBrains.Util;
 using JetBrains.Util.Logging;
 using Autofac;

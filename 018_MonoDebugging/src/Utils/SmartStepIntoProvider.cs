@@ -28,7 +28,7 @@ namespace Mono.Debugging.Utils
 
     public abstract SmartStepIntoInfo GetSmartStepIntoInfo(long threadId);
 
-    protected void CustomizeSmartStepIntoElements(List<SmartStepIntoElement> elements, ManagedSymbols.IManagedSequencePoint currentSequencePoint)
+    protected void CustomizeSmartStepIntoElements(List<SmartStepIntoElement> elements, Debugger.Common.ManagedSymbols.IManagedSequencePoint currentSequencePoint)
     {
       // A provider without a range provider keeps the default element labels.
       var rangeProvider = RangeProvider;

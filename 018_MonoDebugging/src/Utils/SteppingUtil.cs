@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using static Debugger.Common.ManagedSymbols;
+using Debugger.Common.ManagedSymbols;
 using OpCodes = JetBrains.Metadata.IL.Opcodes;
 using OpCode = JetBrains.Metadata.IL.Opcode;
 

@@ -300,6 +300,9 @@ namespace JetBrains.Metadata.Reader.API
       public GenericArgumentKind Kind => GenericArgumentKind.Method;
       public IMetadataTypeInfo TypeOwner => null;
       public IMetadataMethod MethodOwner => null;
+      public bool IsCovariant => false;
+      public bool IsContravariant => false;
+      public bool HasClassConstraint => false;
     }
   }
 }

@@ -30,6 +30,11 @@ namespace JetBrains.Metadata.Reader.API
       myAssemblyResolver = assemblyResolver;
     }
 
+    public MetadataLoader(JetBrains.Metadata.Access.IMetadataProvider metadataProvider, IAssemblyResolver assemblyResolver)
+      : this(metadataProvider, assemblyResolver, false, true)
+    {
+    }
+
     private readonly IAssemblyResolver myAssemblyResolver;
 
     public IReadOnlyList<IMetadataAssembly> LoadedAssemblies

@@ -54,7 +54,7 @@ namespace JetBrains.Metadata.Reader.API
 
     public IMetadataGenericArgument[] GenericParameters =>
       myGenericParameters ?? (myGenericParameters = myDefinition.GetGenericParameters().Select(myAssembly.Reader.GetGenericParameter)
-        .Select(x => (IMetadataGenericArgument) new MetadataGenericArgument(myAssembly.Reader.GetString(x.Name), (uint) x.Index, this, null)).ToArray());
+        .Select(x => (IMetadataGenericArgument) new MetadataGenericArgument(myAssembly.Reader.GetString(x.Name), (uint) x.Index, this, null, x.Attributes)).ToArray());
 
     public IMetadataClassType Base
     {
@@ -74,6 +74,18 @@ namespace JetBrains.Metadata.Reader.API
     public IMetadataMethod[] GetMethods() => myDefinition.GetMethods().Select(x => (IMetadataMethod) myAssembly.GetMethodInfo(x)).ToArray();
     public IMetadataField[] GetFields() => myDefinition.GetFields().Select(x => (IMetadataField) myAssembly.GetFieldInfo(x)).ToArray();
     public IMetadataTypeInfo[] GetNestedTypes() => myDefinition.GetNestedTypes().Select(x => (IMetadataTypeInfo) myAssembly.GetTypeInfo(x)).ToArray();
+
+    internal MetadataTypeName[] CustomAttributesTypeNames => CustomAttributesReader.ReadTypeNames(myAssembly, myDefinition.GetCustomAttributes());
+
+    /// <summary>The type's properties with their accessors.</summary>
+    internal IMetadataProperty[] ReadProperties() => myDefinition.GetProperties().Select(handle =>
+    {
+      var definition = myAssembly.Reader.GetPropertyDefinition(handle);
+      var accessors = definition.GetAccessors();
+      var getter = accessors.Getter.IsNil ? null : (IMetadataMethod) myAssembly.GetMethodInfo(accessors.Getter);
+      var setter = accessors.Setter.IsNil ? null : (IMetadataMethod) myAssembly.GetMethodInfo(accessors.Setter);
+      return (IMetadataProperty) new MetadataProperty(myAssembly.Reader.GetString(definition.Name), this, getter, setter);
+    }).ToArray();
 
     /// <summary>The MethodImpl rows of the type: which interface method each of its methods implements.</summary>
     internal MethodSpecification[] GetImplementedMethods(MethodDefinitionHandle body) =>
@@ -111,7 +123,7 @@ namespace JetBrains.Metadata.Reader.API
 
     public IMetadataGenericArgument[] GenericArguments =>
       myGenericArguments ?? (myGenericArguments = myDefinition.GetGenericParameters().Select(myAssembly.Reader.GetGenericParameter)
-        .Select(x => (IMetadataGenericArgument) new MetadataGenericArgument(myAssembly.Reader.GetString(x.Name), (uint) x.Index, DeclaringType, this)).ToArray());
+        .Select(x => (IMetadataGenericArgument) new MetadataGenericArgument(myAssembly.Reader.GetString(x.Name), (uint) x.Index, DeclaringType, this, x.Attributes)).ToArray());
 
     public MethodSignature Signature => mySignature ?? (mySignature = MetadataAssembly.ToSignature(myDefinition.DecodeSignature(myAssembly.SignatureProvider, Context)));
 
@@ -119,9 +131,11 @@ namespace JetBrains.Metadata.Reader.API
     {
       get
       {
-        var names = myDefinition.GetParameters().Select(myAssembly.Reader.GetParameter).Where(x => x.SequenceNumber > 0)
-          .ToDictionary(x => x.SequenceNumber, x => myAssembly.Reader.GetString(x.Name));
-        return Signature.ParameterTypes.Select((type, i) => (IMetadataParameter) new Parameter(names.TryGetValue(i + 1, out var name) ? name : "arg" + i, type)).ToArray();
+        var rows = myDefinition.GetParameters().Select(myAssembly.Reader.GetParameter).Where(x => x.SequenceNumber > 0)
+          .ToDictionary(x => x.SequenceNumber);
+        return Signature.ParameterTypes.Select((type, i) => (IMetadataParameter) (rows.TryGetValue(i + 1, out var row)
+          ? new Parameter(myAssembly.Reader.GetString(row.Name), type, IsParamArray(row), row.GetDefaultValue().IsNil ? null : new System.Func<object>(() => ReadConstant(row.GetDefaultValue())), (row.Attributes & ParameterAttributes.HasDefault) != 0)
+          : new Parameter("arg" + i, type))).ToArray();
       }
     }
 
@@ -134,22 +148,38 @@ namespace JetBrains.Metadata.Reader.API
     public bool IsSpecialName => (myDefinition.Attributes & MethodAttributes.SpecialName) != 0;
     public bool IsRuntimeSpecialName => (myDefinition.Attributes & MethodAttributes.RTSpecialName) != 0;
     public bool IsPublic => (myDefinition.Attributes & MethodAttributes.MemberAccessMask) == MethodAttributes.Public;
+    public bool IsFamily => (myDefinition.Attributes & MethodAttributes.MemberAccessMask) == MethodAttributes.Family;
+    public bool IsFamilyOrAssembly => (myDefinition.Attributes & MethodAttributes.MemberAccessMask) == MethodAttributes.FamORAssem;
+    public bool IsFamilyAndAssembly => (myDefinition.Attributes & MethodAttributes.MemberAccessMask) == MethodAttributes.FamANDAssem;
     public MethodSpecification[] ImplementedMethods => ((TypeInfo) DeclaringType).GetImplementedMethods(myHandle);
     public IMetadataCustomAttribute[] CustomAttributes => CustomAttributesReader.Read(myAssembly, myDefinition.GetCustomAttributes());
     public MetadataTypeName[] CustomAttributesTypeNames => CustomAttributesReader.ReadTypeNames(myAssembly, myDefinition.GetCustomAttributes());
 
     public override string ToString() => DeclaringType.FullyQualifiedName + "." + Name;
 
+    private bool IsParamArray(System.Reflection.Metadata.Parameter row) =>
+      CustomAttributesReader.ReadTypeNames(myAssembly, row.GetCustomAttributes()).Any(n => n.FullName.GetText() == "System.ParamArrayAttribute");
+
+    private object ReadConstant(ConstantHandle handle) => FieldInfo.ReadConstant(myAssembly, handle);
+
     private sealed class Parameter : IMetadataParameter, IMetadataReturnValue
     {
-      public Parameter(string name, IMetadataType type)
+      private readonly System.Func<object> myDefaultValue;
+
+      public Parameter(string name, IMetadataType type, bool isParamArray = false, System.Func<object> defaultValue = null, bool hasDefault = false)
       {
         Name = name;
         Type = type;
+        IsParamArray = isParamArray;
+        myDefaultValue = defaultValue;
+        HasDefaultValue = hasDefault;
       }
 
       public string Name { get; }
       public IMetadataType Type { get; }
+      public bool IsParamArray { get; }
+      public bool HasDefaultValue { get; }
+      public object GetDefaultValue() => myDefaultValue?.Invoke();
     }
   }
 
@@ -179,6 +209,9 @@ namespace JetBrains.Metadata.Reader.API
     public bool IsSpecialName => Name == ".ctor";
     public bool IsRuntimeSpecialName => Name == ".ctor";
     public bool IsPublic => true;
+    public bool IsFamily => false;
+    public bool IsFamilyOrAssembly => false;
+    public bool IsFamilyAndAssembly => false;
     public MethodSpecification[] ImplementedMethods => new MethodSpecification[0];
     public IMetadataCustomAttribute[] CustomAttributes => new IMetadataCustomAttribute[0];
     public MetadataTypeName[] CustomAttributesTypeNames => new MetadataTypeName[0];
@@ -206,6 +239,34 @@ namespace JetBrains.Metadata.Reader.API
     public IMetadataType Type => myType ?? (myType = myDefinition.DecodeSignature(myAssembly.SignatureProvider, ((TypeInfo) DeclaringType).Context));
     public bool IsStatic => (myDefinition.Attributes & FieldAttributes.Static) != 0;
     public bool IsLiteral => (myDefinition.Attributes & FieldAttributes.Literal) != 0;
+    public bool IsPrivate => (myDefinition.Attributes & FieldAttributes.FieldAccessMask) == FieldAttributes.Private;
+
+    /// <summary>The value of a constant field, from its Constant row.</summary>
+    internal object ReadLiteralValue() => ReadConstant(myAssembly, myDefinition.GetDefaultValue());
+
+    internal static object ReadConstant(MetadataAssembly assembly, ConstantHandle handle)
+    {
+      if (handle.IsNil) return null;
+      var constant = assembly.Reader.GetConstant(handle);
+      var blob = assembly.Reader.GetBlobReader(constant.Value);
+      switch (constant.TypeCode)
+      {
+        case ConstantTypeCode.Boolean: return blob.ReadBoolean();
+        case ConstantTypeCode.Char: return blob.ReadChar();
+        case ConstantTypeCode.SByte: return blob.ReadSByte();
+        case ConstantTypeCode.Byte: return blob.ReadByte();
+        case ConstantTypeCode.Int16: return blob.ReadInt16();
+        case ConstantTypeCode.UInt16: return blob.ReadUInt16();
+        case ConstantTypeCode.Int32: return blob.ReadInt32();
+        case ConstantTypeCode.UInt32: return blob.ReadUInt32();
+        case ConstantTypeCode.Int64: return blob.ReadInt64();
+        case ConstantTypeCode.UInt64: return blob.ReadUInt64();
+        case ConstantTypeCode.Single: return blob.ReadSingle();
+        case ConstantTypeCode.Double: return blob.ReadDouble();
+        case ConstantTypeCode.String: return blob.ReadUTF16(blob.Length);
+        default: return null;
+      }
+    }
     public bool IsInitOnly => (myDefinition.Attributes & FieldAttributes.InitOnly) != 0;
     public override string ToString() => DeclaringType.FullyQualifiedName + "." + Name;
   }

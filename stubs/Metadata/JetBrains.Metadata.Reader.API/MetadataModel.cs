@@ -26,6 +26,10 @@ namespace JetBrains.Metadata.Reader.API
 
   public interface IMetadataAssemblyInternals
   {
+    Guid Mvid { get; }
+    AssemblyNameInfo AssemblyName { get; }
+    FileSystemPath Location { get; }
+    IMetadataTypeInfo[] GetTypes();
     IMetadataType GetTypeFromToken(MetadataToken token);
     IMetadataTypeInfo GetTypeInfoFromToken(MetadataToken token);
     IMetadataType GetTypeFromQualifiedName(string qualifiedName, bool searchReferencedAssemblies);
@@ -123,12 +127,18 @@ namespace JetBrains.Metadata.Reader.API
     GenericArgumentKind Kind { get; }
     IMetadataTypeInfo TypeOwner { get; }
     IMetadataMethod MethodOwner { get; }
+    bool IsCovariant { get; }
+    bool IsContravariant { get; }
+    bool HasClassConstraint { get; }
   }
 
   public interface IMetadataParameter
   {
     string Name { get; }
     IMetadataType Type { get; }
+    bool IsParamArray { get; }
+    bool HasDefaultValue { get; }
+    object GetDefaultValue();
   }
 
   public interface IMetadataReturnValue
@@ -136,7 +146,7 @@ namespace JetBrains.Metadata.Reader.API
     IMetadataType Type { get; }
   }
 
-  public interface IMetadataMethod
+  public interface IMetadataMethod : IMetadataTypeMember
   {
     string Name { get; }
     MetadataToken Token { get; }
@@ -153,6 +163,9 @@ namespace JetBrains.Metadata.Reader.API
     bool IsSpecialName { get; }
     bool IsRuntimeSpecialName { get; }
     bool IsPublic { get; }
+    bool IsFamily { get; }
+    bool IsFamilyOrAssembly { get; }
+    bool IsFamilyAndAssembly { get; }
 
     /// <summary>The interface methods this method implements explicitly (MethodImpl rows of its type).</summary>
     MethodSpecification[] ImplementedMethods { get; }
@@ -169,7 +182,7 @@ namespace JetBrains.Metadata.Reader.API
     IMetadataArrayType ArrayType { get; }
   }
 
-  public interface IMetadataField
+  public interface IMetadataField : IMetadataTypeMember
   {
     string Name { get; }
     MetadataToken Token { get; }
@@ -178,6 +191,7 @@ namespace JetBrains.Metadata.Reader.API
     bool IsStatic { get; }
     bool IsLiteral { get; }
     bool IsInitOnly { get; }
+    bool IsPrivate { get; }
   }
 
   public interface IMetadataLocalVariable
@@ -240,6 +254,10 @@ namespace JetBrains.Metadata.Reader.API
   /// <summary>A method together with the (possibly generic) type it is called on.</summary>
   public sealed class MethodSpecification
   {
+    public MethodSpecification(IMetadataMethod method) : this(method, (IMetadataType[]) null)
+    {
+    }
+
     public MethodSpecification(IMetadataMethod method, IMetadataType[] varargParameters)
       : this(method, method.DeclaringType?.AsOpenClassType(), varargParameters)
     {
@@ -261,6 +279,10 @@ namespace JetBrains.Metadata.Reader.API
   /// <summary>A method specification with the arguments of the method's own generic parameters.</summary>
   public sealed class MethodInstantiation
   {
+    public MethodInstantiation(MethodSpecification methodSpecification) : this(methodSpecification, null)
+    {
+    }
+
     public MethodInstantiation(MethodSpecification methodSpecification, IMetadataType[] genericArguments)
     {
       MethodSpecification = methodSpecification;

@@ -116,8 +116,12 @@ namespace JetBrains.Metadata.Reader.API
   /// <summary>A generic parameter of a type or method; one instance per parameter, so it can key a substitution.</summary>
   public sealed class MetadataGenericArgument : IMetadataGenericArgument
   {
-    public MetadataGenericArgument(string name, uint index, IMetadataTypeInfo typeOwner, IMetadataMethod methodOwner)
+    private readonly System.Reflection.GenericParameterAttributes myAttributes;
+
+    public MetadataGenericArgument(string name, uint index, IMetadataTypeInfo typeOwner, IMetadataMethod methodOwner,
+      System.Reflection.GenericParameterAttributes attributes = System.Reflection.GenericParameterAttributes.None)
     {
+      myAttributes = attributes;
       Name = name;
       Index = index;
       TypeOwner = typeOwner;
@@ -129,6 +133,9 @@ namespace JetBrains.Metadata.Reader.API
     public GenericArgumentKind Kind => MethodOwner != null ? GenericArgumentKind.Method : GenericArgumentKind.Type;
     public IMetadataTypeInfo TypeOwner { get; }
     public IMetadataMethod MethodOwner { get; }
+    public bool IsCovariant => (myAttributes & System.Reflection.GenericParameterAttributes.Covariant) != 0;
+    public bool IsContravariant => (myAttributes & System.Reflection.GenericParameterAttributes.Contravariant) != 0;
+    public bool HasClassConstraint => (myAttributes & System.Reflection.GenericParameterAttributes.ReferenceTypeConstraint) != 0;
     public override string ToString() => Name;
   }
 }

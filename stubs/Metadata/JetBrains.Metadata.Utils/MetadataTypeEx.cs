@@ -159,10 +159,29 @@ namespace JetBrains.Metadata.Utils
   {
     public static bool IsValueType(IMetadataType type) => type.IsValueType();
 
+    public static bool IsValueType(IMetadataTypeInfo typeInfo) => typeInfo != null && new MetadataClassType(typeInfo, new IMetadataType[0]).IsValueType();
+
     public static bool IsInt(IMetadataType type)
     {
       var elementType = type.ToElementType();
       return elementType == ElementType.I4 || elementType == ElementType.I;
     }
+
+    public static bool IsSByte(IMetadataType type) => type.ToElementType() == ElementType.I1;
+    public static bool IsShort(IMetadataType type) => type.ToElementType() == ElementType.I2;
+    public static bool IsLong(IMetadataType type) => type.ToElementType() == ElementType.I8;
+    public static bool IsByte(IMetadataType type) => type.ToElementType() == ElementType.U1;
+    public static bool IsUShort(IMetadataType type) => type.ToElementType() == ElementType.U2;
+    public static bool IsUInt(IMetadataType type) => type.ToElementType() == ElementType.U4 || type.ToElementType() == ElementType.U;
+    public static bool IsULong(IMetadataType type) => type.ToElementType() == ElementType.U8;
+    public static bool IsFloat(IMetadataType type) => type.ToElementType() == ElementType.R4;
+    public static bool IsDouble(IMetadataType type) => type.ToElementType() == ElementType.R8;
+    public static bool IsChar(IMetadataType type) => type.ToElementType() == ElementType.Char;
+    public static bool IsDecimal(IMetadataType type) => type is IMetadataClassType classType && classType.Type?.FullyQualifiedName == "System.Decimal";
+    public static bool IsNullable(IMetadataType type) => type.IsNullable();
+
+    /// <summary>T of a Nullable&lt;T&gt;; null for any other type.</summary>
+    public static IMetadataType GetUnderlyingNullableType(IMetadataType type) =>
+      type.IsNullable() && type is IMetadataClassType classType && classType.Arguments.Length == 1 ? classType.Arguments[0] : null;
   }
 }

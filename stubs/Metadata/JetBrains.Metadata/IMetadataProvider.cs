@@ -23,6 +23,19 @@ namespace JetBrains.Metadata.Access.ILReader
   {
     public static readonly ILReaderMetadataProvider Instance = new ILReaderMetadataProvider();
 
+    /// <summary>The file's metadata; null when it can't be read.</summary>
+    public IMetadataAccess TryGetFromFile(FileSystemPath path)
+    {
+      try
+      {
+        return GetFromFile(path, null);
+      }
+      catch (System.Exception)
+      {
+        return null;
+      }
+    }
+
     public IMetadataAccess GetFromFile(FileSystemPath path, IModuleReferenceResolveContext context)
     {
       using (var stream = File.OpenRead(path.FullPath))

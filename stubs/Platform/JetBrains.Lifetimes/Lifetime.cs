@@ -60,13 +60,16 @@ namespace JetBrains.Lifetimes
 
     /// <summary>Runs <paramref name="opening"/> and registers <paramref name="closing"/> if the lifetime lives;
     /// returns whether it did.</summary>
-    public bool TryBracket(Action opening, Action closing)
+    public ExecuteIfAliveCookie TryBracket(Action opening, Action closing)
     {
-      if (!IsAlive) return false;
+      if (!IsAlive) return new ExecuteIfAliveCookie(false);
       opening();
       OnTermination(closing);
-      return true;
+      return new ExecuteIfAliveCookie(true);
     }
+
+    /// <summary>Succeed tells whether the lifetime was alive when the section began.</summary>
+    public ExecuteIfAliveCookie UsingExecuteIfAlive() => new ExecuteIfAliveCookie(IsAlive);
 
     /// <summary>A lifetime that ends when either of the two ends.</summary>
     public static Lifetime Intersect(Lifetime a, Lifetime b)

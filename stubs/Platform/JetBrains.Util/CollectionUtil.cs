@@ -38,6 +38,17 @@ namespace JetBrains.Util
       return value;
     }
 
+    /// <summary>The value under the key; one made from the key by <paramref name="create"/> is stored first where there is none.</summary>
+    public static TValue GetOrCreateValue<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, Func<TKey, TValue> create)
+    {
+      if (!dictionary.TryGetValue(key, out var value))
+        dictionary[key] = value = create(key);
+      return value;
+    }
+
+    /// <summary>The items followed by the source.</summary>
+    public static IEnumerable<T> Prepend<T>(this IEnumerable<T> source, IEnumerable<T> items) => items.Concat(source);
+
     /// <summary>The value under the key, or the default one where there is none.</summary>
     public static TValue GetValueSafe<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key) =>
       dictionary.TryGetValue(key, out var value) ? value : default(TValue);

@@ -9,6 +9,7 @@ namespace JetBrains.Util
   public sealed class EmptySet<T> : ISet<T>, IReadOnlyCollection<T>
   {
     public static readonly EmptySet<T> Instance = new EmptySet<T>();
+    public static ISet<T> InstanceSet => Instance;
 
     private EmptySet()
     {

@@ -17,5 +17,7 @@ namespace JetBrains.Util
       directory.CreateDirectory();
       return directory;
     }
+
+    public static FileSystemPath GetTempPath() => FileSystemPath.Parse(System.IO.Path.GetTempPath());
   }
 }

@@ -61,13 +61,12 @@ namespace JetBrains.Util
 
     public FileSystemPath Parent => Directory;
 
-    public bool Exists => ExistsFile || ExistsDirectory;
+    public Existence Exists => ExistsFile ? Existence.File : ExistsDirectory ? Existence.Directory : Existence.Missing;
 
     public bool ExistsFile => !IsEmpty && File.Exists(FullPath);
 
     public bool ExistsDirectory => !IsEmpty && System.IO.Directory.Exists(FullPath);
 
-    public Existence GetExistence() => ExistsFile ? Existence.File : ExistsDirectory ? Existence.Directory : Existence.Missing;
 
     public static FileSystemPath Parse(string path, FileSystemPathInternStrategy strategy = FileSystemPathInternStrategy.INTERN)
     {

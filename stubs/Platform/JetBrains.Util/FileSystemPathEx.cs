@@ -33,6 +33,23 @@ namespace JetBrains.Util
       if (path.ExistsFile) File.Delete(path.FullPath);
       else if (path.ExistsDirectory) Directory.Delete(path.FullPath, true);
     }
+
+    public static string PathWithCurrentPlatformSeparators(this FileSystemPath path) =>
+      path.FullPath.Replace(System.IO.Path.AltDirectorySeparatorChar, System.IO.Path.DirectorySeparatorChar);
+
+    public static bool EndsWith(this FileSystemPath path, RelativePath suffix) =>
+      suffix != null && !path.IsNullOrEmpty() && (path.FullPath == suffix.FullPath ||
+        path.FullPath.EndsWith(FileSystemPath.PathSeparatorChar + suffix.FullPath, System.StringComparison.OrdinalIgnoreCase));
+
+    public static void AssertIsAbsolute(this FileSystemPath path)
+    {
+      if (!path.IsAbsolute) throw new System.InvalidOperationException($"The path {path} is not absolute");
+    }
+
+    public static void AssertIsOSCompatible(this FileSystemPath path)
+    {
+      if (!path.IsValidOnCurrentOS) throw new System.InvalidOperationException($"The path {path} is not valid on this system");
+    }
   }
 
   public static class FileSystemPathOpenEx

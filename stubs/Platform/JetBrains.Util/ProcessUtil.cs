@@ -17,5 +17,30 @@ namespace JetBrains.Util
         throw new Win32Exception(Marshal.GetLastWin32Error());
       return wow64 == 0;
     }
+
+    /// <summary>Resumes a suspended thread of another process (Windows).</summary>
+    public static void ResumeThread(uint threadId)
+    {
+      const uint threadSuspendResume = 0x2;
+      var handle = OpenThread(threadSuspendResume, false, threadId);
+      if (handle == System.IntPtr.Zero) throw new System.ComponentModel.Win32Exception();
+      try
+      {
+        if (ResumeThread(handle) == unchecked((uint) -1)) throw new System.ComponentModel.Win32Exception();
+      }
+      finally
+      {
+        CloseHandle(handle);
+      }
+    }
+
+    [System.Runtime.InteropServices.DllImport("kernel32", SetLastError = true)]
+    private static extern System.IntPtr OpenThread(uint desiredAccess, bool inheritHandle, uint threadId);
+
+    [System.Runtime.InteropServices.DllImport("kernel32", SetLastError = true)]
+    private static extern uint ResumeThread(System.IntPtr thread);
+
+    [System.Runtime.InteropServices.DllImport("kernel32", SetLastError = true)]
+    private static extern bool CloseHandle(System.IntPtr handle);
   }
 }

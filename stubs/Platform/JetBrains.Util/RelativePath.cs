@@ -15,5 +15,7 @@ namespace JetBrains.Util
     public static explicit operator RelativePath(string path) => Parse(path);
 
     public override string ToString() => FullPath;
+
+    public static RelativePath TryParse(string path) => string.IsNullOrEmpty(path) ? null : Parse(path);
   }
 }

@@ -7,6 +7,8 @@ namespace JetBrains.Util
 
     public static bool IsNotEmpty(this string value) => !string.IsNullOrEmpty(value);
 
+    public static bool IsEmpty(string value) => string.IsNullOrEmpty(value);
+
     public static bool Contains(this string value, char c) => value.IndexOf(c) >= 0;
 
     /// <summary>The last index of the character, compared as the comparison kind says.</summary>
@@ -24,5 +26,7 @@ namespace JetBrains.Util
     /// <summary>Wraps the text in double quotes when it is empty or holds a space or a tab.</summary>
     public static string QuoteIfNeeded(this string value) =>
       string.IsNullOrEmpty(value) || value.IndexOfAny(new[] {' ', '\t'}) >= 0 ? "\"" + value + "\"" : value;
+
+    public static string FormatWith(this string format, params object[] args) => string.Format(format, args);
   }
 }

@@ -1,6 +1,6 @@
 using JetBrains.Metadata.Utils.PE.Directories;
 
-namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols
+namespace Debugger.Common.ManagedSymbols.PdbSymbols
 {
     public interface IManagedPdbSymbolReaderInternal : IManagedSymbolReaderInternal
     {

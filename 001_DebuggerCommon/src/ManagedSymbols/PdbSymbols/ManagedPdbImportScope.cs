@@ -5,9 +5,9 @@ using JetBrains.Metadata.Access;
 using JetBrains.Metadata.Debug;
 using JetBrains.Metadata.Utils.PE.Directories;
 using JetBrains.Util;
-using Mono.Debugging.Utils;
+using Debugger.Common.Utils;
 
-namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols;
+namespace Debugger.Common.ManagedSymbols.PdbSymbols;
 
 /// <summary>
 /// Wraps an import scope, building the parent wrapper and the import list once and reusing them.

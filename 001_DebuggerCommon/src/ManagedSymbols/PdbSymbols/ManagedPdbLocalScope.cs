@@ -2,7 +2,7 @@ using System.Linq;
 using JetBrains.Annotations;
 using JetBrains.Metadata.Debug;
 
-namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols;
+namespace Debugger.Common.ManagedSymbols.PdbSymbols;
 
 /// <summary>
 /// Wraps a local scope, creating child, parent, method and import wrappers lazily and caching each.

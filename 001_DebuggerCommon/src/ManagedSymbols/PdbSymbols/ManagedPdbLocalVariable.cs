@@ -1,7 +1,7 @@
 using JetBrains.Annotations;
 using JetBrains.Metadata.Debug;
 
-namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols;
+namespace Debugger.Common.ManagedSymbols.PdbSymbols;
 
 /// <summary>
 /// Exposes a local variable's name and IL slot index unchanged.

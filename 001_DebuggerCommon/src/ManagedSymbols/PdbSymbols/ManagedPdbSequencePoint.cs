@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using JetBrains.Annotations;
 using JetBrains.Metadata.Debug;
 
-namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols;
+namespace Debugger.Common.ManagedSymbols.PdbSymbols;
 
 /// <summary>
 /// Sequence point whose positions come straight from the symbol data; its document is looked up by

@@ -1,8 +1,9 @@
+using System.Collections.Generic;
 using JetBrains.Annotations;
 using JetBrains.Metadata.Debug;
 using JetBrains.Util;
 
-namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols;
+namespace Debugger.Common.ManagedSymbols.PdbSymbols;
 
 /// <summary>
 /// Source document entry; its methods are fetched from the reader by the document's index on first
@@ -14,13 +15,11 @@ public class ManagedPdbSymbolDocument : IManagedSymbolDocument
   private readonly IManagedSymbolReaderInternal myInternalReader;
   private readonly int myIndex;
   [CanBeNull]
-  private IManagedSymbolMethod[] myMethods;
+  private IReadOnlyList<IManagedSymbolMethod> myMethods;
 
   public  DebugDataOrigin Origin { get; }
 
-  public FileSystemPath URL { get; }
-
-  public string OriginUrl { get; }
+  public IManagedSymbolUrl Url { get; }
   public System.Guid CheckSumAlgorithmId { get; }
   /// <summary>
   /// May be null when the symbol data has no checksum.
@@ -29,7 +28,6 @@ public class ManagedPdbSymbolDocument : IManagedSymbolDocument
 
   public ManagedPdbSymbolDocument(
     [NotNull] string originUrl,
-    [NotNull] FileSystemPath url,
     System.Guid checkSumAlgorithmId,
     [CanBeNull] byte[] checksum,
     [NotNull] IManagedSymbolReaderInternal internalReader,
@@ -37,8 +35,7 @@ public class ManagedPdbSymbolDocument : IManagedSymbolDocument
     DebugDataOrigin origin
   )
   {
-    OriginUrl =  originUrl;
-    URL = url;
+    Url = internalReader.PathResolutionManager.ToManagedSymbolUrl(new SymbolUrl(originUrl));
     CheckSumAlgorithmId = checkSumAlgorithmId;
     Checksum = checksum;
     myInternalReader = internalReader;
@@ -49,5 +46,5 @@ public class ManagedPdbSymbolDocument : IManagedSymbolDocument
   /// <summary>
   /// An index with no entry in the reader yields an empty array, which is then cached.
   /// </summary>
-  public IManagedSymbolMethod[] Methods => myMethods ?? (myMethods = myInternalReader.GetMethodsFromDocument(myIndex));
+  public IReadOnlyList<IManagedSymbolMethod> Methods => myMethods ?? (myMethods = myInternalReader.GetMethodsFromDocument(myIndex));
 }

@@ -5,7 +5,7 @@ using JetBrains.Metadata.Debug;
 using JetBrains.Metadata.Reader.Impl.CustomDebugInformation;
 using JetBrains.Util;
 
-namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols;
+namespace Debugger.Common.ManagedSymbols.PdbSymbols;
 
 /// <summary>
 /// Wraps a symbol method; documents, sequence points and root scope are each built once and cached.
@@ -41,7 +41,7 @@ public class ManagedPdbSymbolMethod : IManagedSymbolMethod
     }
   }
 
-  public IReadOnlyCollection<IManagedSymbolDocument> Documents
+  public IReadOnlyList<IManagedSymbolDocument> Documents
   {
     get
     {
@@ -56,7 +56,7 @@ public class ManagedPdbSymbolMethod : IManagedSymbolMethod
     }
   }
 
-  public IManagedSequencePoint[] SequencePoints => mySequencePoints ??
+  public IReadOnlyList<IManagedSequencePoint> SequencePoints => mySequencePoints ??
                                                (mySequencePoints = myMethod.SequencePoints
                                                  .Select(x => new ManagedPdbSequencePoint(x, myInternalReader))
                                                  .ToArray());

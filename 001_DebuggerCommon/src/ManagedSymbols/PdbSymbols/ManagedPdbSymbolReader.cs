@@ -7,9 +7,10 @@ using JetBrains.Util.Logging;
 using Microsoft.DiaSymReader;
 using System.Linq;
 using JetBrains.Metadata.Utils.PE.Directories;
-using Mono.Debugging.Utils;
+using Debugger.Common.PathResolution;
+using Debugger.Common.Utils;
 
-namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols;
+namespace Debugger.Common.ManagedSymbols.PdbSymbols;
 
 /// <summary>
 /// Indexes a symbol set once at construction: methods by token, documents by index and by converted
@@ -22,7 +23,7 @@ public class ManagedPdbSymbolReader : IManagedPdbSymbolReaderInternal
 
   private readonly DebugDataOrigin myOrigin;
   public DebugInfoType Type { get; }
-  public IDebugPathConverter PathConverter { get; }
+  public IPathResolutionManager PathResolutionManager { get; }
   [NotNull]
   private readonly Dictionary<int, (IManagedSymbolDocument, HashSet<IManagedSymbolMethod>)> myDebugInfo;
 
@@ -32,10 +33,10 @@ public class ManagedPdbSymbolReader : IManagedPdbSymbolReaderInternal
   [NotNull]
   private readonly Dictionary<FileSystemPath, IManagedSymbolDocument> myUrlToDocument;
 
-  public ManagedPdbSymbolReader([NotNull] DebugData debugData, DebugDataOrigin origin, DebugInfoType type, IDebugPathConverter pathConverter)
+  public ManagedPdbSymbolReader([NotNull] DebugData debugData, DebugDataOrigin origin, DebugInfoType type, IPathResolutionManager pathConverter)
   {
     Type = type;
-    PathConverter = pathConverter;
+    PathResolutionManager = pathConverter;
     myOrigin = origin;
     myUrlToDocument = new Dictionary<FileSystemPath, IManagedSymbolDocument>();
     myDebugInfo = new Dictionary<int, (IManagedSymbolDocument, HashSet<IManagedSymbolMethod>)>();
@@ -50,12 +51,15 @@ public class ManagedPdbSymbolReader : IManagedPdbSymbolReaderInternal
     return myMethods.TryGetValue(token);
   }
 
-  public IManagedSymbolDocument GetDocument(FileSystemPath url)
+  public IManagedSymbolDocument GetDocument(IUserDebugPath url)
   {
-    return myUrlToDocument.TryGetValue(url, out var document) ? document : null;
+    if (myUrlToDocument.TryGetValue(FileSystemPath.TryParse(url.Path), out var document))
+      return document;
+    // Sources moved since the build: the session's resolvers map a symbol path to the user's path.
+    return myUrlToDocument.Values.FirstOrDefault(x => url.Match(x.Url));
   }
 
-  public IManagedSymbolDocument[] GetDocuments()
+  public IReadOnlyList<IManagedSymbolDocument> GetDocuments()
   {
     return myUrlToDocument.Values.ToArray();
   }
@@ -103,13 +107,14 @@ public class ManagedPdbSymbolReader : IManagedPdbSymbolReaderInternal
 
         if (!myDebugInfo.TryGetValue(index, out var tuple))
         {
-          var fullPath = PathConverter.Convert(data.URL);
+          var fullPath = FileSystemPath.TryParse(PathResolutionManager.ToManagedSymbolUrl(new SymbolUrl(data.URL)).ResolveUserPathOrConvertUrl().Path);
           // A document whose path cannot be converted is still indexed by number but cannot be
           // found by path.
           if (fullPath.IsNullOrEmpty())
             myLogger.Warn("Could not resolve FullPath " + data.URL);
 
-          var documentDocument  = data.ToManagedPdbDocument(this, myOrigin, PathConverter.Convert);
+          var documentDocument  = data.ToManagedPdbDocument(this, myOrigin);
+          (PathResolutionManager as PathResolutionManager)?.AddDocument(documentDocument);
           var methods = new  HashSet<IManagedSymbolMethod>();
           myDebugInfo[index] = tuple = (documentDocument, methods);
           if (!fullPath.IsNullOrEmpty())

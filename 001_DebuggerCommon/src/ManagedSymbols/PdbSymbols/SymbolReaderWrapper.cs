@@ -1,7 +1,10 @@
+using System;
+using System.Collections.Generic;
+using Debugger.Common.PathResolution;
 using JetBrains.Annotations;
 using JetBrains.Util;
 
-namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols
+namespace Debugger.Common.ManagedSymbols.PdbSymbols
 {
   /// <summary>
   /// Routes every lookup to the provider, passing the host flag fixed at construction; exposes no
@@ -10,19 +13,24 @@ namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols
   public class SymbolReaderWrapper : IManagedSymbolReader
   {
     private readonly IModuleDebugDataProviderInternal myProvider;
+    private readonly IPathResolutionManager myPathResolutionManager;
     private readonly bool myCanGetInfoFromHost;
 
-    public SymbolReaderWrapper([NotNull] IModuleDebugDataProviderInternal provider, bool canGetInfoFromHost)
+    public SymbolReaderWrapper([NotNull] IModuleDebugDataProviderInternal provider, [NotNull] IPathResolutionManager pathResolutionManager, bool canGetInfoFromHost)
     {
       myProvider = provider;
+      myPathResolutionManager = pathResolutionManager;
       myCanGetInfoFromHost = canGetInfoFromHost;
     }
 
     public IManagedSymbolMethod GetMethod(uint token) => myProvider.GetMethod(token, myCanGetInfoFromHost);
 
-    public IManagedSymbolDocument GetDocument(FileSystemPath url) => myProvider.GetDocument(url, myCanGetInfoFromHost);
+    public IManagedSymbolDocument GetDocument(IUserDebugPath url) => myProvider.GetDocument(url, myCanGetInfoFromHost);
 
-    public IManagedSymbolDocument[] GetDocuments() => myProvider.GetDocuments();
+    /// <summary>
+    /// The provider serves lookups by token and path only, so listing every document is not supported.
+    /// </summary>
+    public IReadOnlyList<IManagedSymbolDocument> GetDocuments() => throw new NotSupportedException();
 
     /// <summary>
     /// Always the default of T, so callers needing an unmanaged reader get null here.

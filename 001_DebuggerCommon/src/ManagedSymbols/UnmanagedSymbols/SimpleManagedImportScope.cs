@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
 
-namespace Mono.Debugging.Client.ManagedSymbols.UnmanagedSymbols
+namespace Debugger.Common.ManagedSymbols.UnmangedSymbols
 {
   /// <summary>
   /// A root scope with no parent whose imports come from the given sequence.

@@ -1,10 +1,11 @@
 using System;
+using System.Collections.Generic;
 using JetBrains.Annotations;
 using JetBrains.Metadata.Debug;
 using JetBrains.Util;
 using Microsoft.DiaSymReader;
 
-namespace Mono.Debugging.Client.ManagedSymbols.UnmanagedSymbols
+namespace Debugger.Common.ManagedSymbols.UnmangedSymbols
 {
   /// <summary>
   /// Each value is read from the unmanaged document on first use and then cached.
@@ -14,7 +15,7 @@ namespace Mono.Debugging.Client.ManagedSymbols.UnmanagedSymbols
     private readonly ISymUnmanagedDocument myDocument;
     private readonly SymUnmanagedReaderImpl myReader;
     private string myName;
-    private FileSystemPath myTranslatedUrl;
+    private IManagedSymbolUrl myTranslatedUrl;
     private IManagedSymbolMethod[] myMethods;
     private byte[] myChecksum;
     private Guid? myAlgorithm;
@@ -31,16 +32,16 @@ namespace Mono.Debugging.Client.ManagedSymbols.UnmanagedSymbols
       myAlgorithm = algorithm;
     }
 
-    public string OriginUrl => myName ?? (myName = myDocument.GetName());
+    private string OriginUrl => myName ?? (myName = myDocument.GetName());
 
     /// <summary>
-    /// The path converter maps the name stored in the symbols to a local path.
+    /// The reader's path resolution maps the name stored in the symbols to a local path.
     /// </summary>
-    public FileSystemPath URL => myTranslatedUrl ?? (myTranslatedUrl = myReader.PathConverter.Convert(OriginUrl));
+    public IManagedSymbolUrl Url => myTranslatedUrl ?? (myTranslatedUrl = myReader.PathResolutionManager.ToManagedSymbolUrl(new SymbolUrl(OriginUrl)));
 
     public DebugDataOrigin Origin => DebugDataOrigin.NONE;
 
-    public IManagedSymbolMethod[] Methods => myMethods ?? (myMethods = myReader.GetMethodsForDocument(myDocument));
+    public IReadOnlyList<IManagedSymbolMethod> Methods => myMethods ?? (myMethods = myReader.GetMethodsForDocument(myDocument));
 
     /// <summary>
     /// Passing a checksum to the constructor skips the call to the unmanaged document.

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -15,7 +16,7 @@ using JetBrains.Util.Logging;
 using Microsoft.CodeAnalysis.Debugging;
 using Microsoft.DiaSymReader;
 
-namespace Mono.Debugging.Client.ManagedSymbols.UnmanagedSymbols
+namespace Debugger.Common.ManagedSymbols.UnmangedSymbols
 {
   /// <summary>
   /// Lazily wraps one unmanaged method; step info and hoisted scopes use a fetched flag so a null
@@ -49,11 +50,11 @@ namespace Mono.Debugging.Client.ManagedSymbols.UnmanagedSymbols
       KickoffMethod = (uint?)myMethod.AsAsyncMethod()?.GetKickoffMethod();
     }
 
-    public IReadOnlyCollection<IManagedSymbolDocument> Documents => myDocuments ?? GetOrFetchDocuments();
+    public IReadOnlyList<IManagedSymbolDocument> Documents => myDocuments ?? GetOrFetchDocuments();
 
     private IManagedSymbolDocument[] GetOrFetchDocuments() => myDocuments = Reader.GetDocumentsForMethod(Token).ToArray();
 
-    public IManagedSequencePoint[] SequencePoints =>
+    public IReadOnlyList<IManagedSequencePoint> SequencePoints =>
       mySequencePoints ?? (mySequencePoints = myMethod.GetSequencePoints().Select<SymUnmanagedSequencePoint, IManagedSequencePoint>(x => CreateSequencePointWrapper(x)).ToArray());
 
     private SymUnmanagedSequencePointWrapper CreateSequencePointWrapper(SymUnmanagedSequencePoint sequencePoint) =>
@@ -103,7 +104,7 @@ namespace Mono.Debugging.Client.ManagedSymbols.UnmanagedSymbols
       int hresult;
       var result = asyncMethod.GetAsyncStepInfoCount(out hresult);
       // A failing HRESULT throws before the count is used.
-      InteropUtilities.ThrowExceptionForHR(result);
+      Marshal.ThrowExceptionForHR(result);
       return hresult;
     }
 
@@ -115,7 +116,7 @@ namespace Mono.Debugging.Client.ManagedSymbols.UnmanagedSymbols
       var resumeOffsets = new int[count];
       var breakpointMethods = new int[count];
       var hr = asyncMethod.GetAsyncStepInfo(count, out count, yieldOffsets, resumeOffsets, breakpointMethods);
-      InteropUtilities.ThrowExceptionForHR(hr);
+      Marshal.ThrowExceptionForHR(hr);
       var catchHandlerOffset = asyncMethod.GetCatchHandlerILOffset();
       var rows = breakpointMethods.Select(x => new MetadataToken((uint)x));
       return new AsyncMethodSteppingInformationData(catchHandlerOffset, yieldOffsets, resumeOffsets, rows.ToArray());
@@ -141,7 +142,7 @@ namespace Mono.Debugging.Client.ManagedSymbols.UnmanagedSymbols
       ISymUnmanagedReader5 unmanagedReader, uint token)
     {
       var hr = unmanagedReader.GetPortableDebugMetadata(out var bytes, out var length);
-      InteropUtilities.ThrowExceptionForHR(hr);
+      Marshal.ThrowExceptionForHR(hr);
       // Any non-zero HRESULT that did not throw above still yields null.
       if (hr != 0)
         return null;

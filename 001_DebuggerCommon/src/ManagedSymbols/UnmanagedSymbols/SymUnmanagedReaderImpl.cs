@@ -6,9 +6,10 @@ using JetBrains.Annotations;
 using JetBrains.Metadata.Utils.PE.Directories;
 using JetBrains.Util;
 using Microsoft.DiaSymReader;
-using Mono.Debugging.Utils;
+using Debugger.Common.PathResolution;
+using Debugger.Common.Utils;
 
-namespace Mono.Debugging.Client.ManagedSymbols.UnmanagedSymbols
+namespace Debugger.Common.ManagedSymbols.UnmangedSymbols
 {
   /// <summary>
   /// Caches methods, documents and per-method document lists in concurrent dictionaries, so a
@@ -27,13 +28,13 @@ namespace Mono.Debugging.Client.ManagedSymbols.UnmanagedSymbols
 
     public DebugInfoType Type { get; }
     [NotNull]
-    public IDebugPathConverter PathConverter { get; }
+    public IPathResolutionManager PathResolutionManager { get; }
 
     public SymUnmanagedReaderImpl(
       ILogger logger,
       [NotNull] ISymUnmanagedReader5 reader,
       [NotNull] IEnumerable<string> documents,
-      [NotNull] IDebugPathConverter pathConverter,
+      [NotNull] IPathResolutionManager pathConverter,
       DebugInfoType type,
       Lazy<IManagedSymbolReader> lazyFallBackReader)
       : base(logger, documents, pathConverter)
@@ -41,7 +42,7 @@ namespace Mono.Debugging.Client.ManagedSymbols.UnmanagedSymbols
       myReader = reader;
       Type = type;
       myLazyFallBackReader = lazyFallBackReader;
-      PathConverter = pathConverter;
+      PathResolutionManager = pathConverter;
 
       myDocumentsInMethods = new ConcurrentDictionary<uint, IManagedSymbolDocument[]>();
       myNameToDocuments = new ConcurrentDictionary<string, SymUnmanagedDocumentWrapper>();
@@ -51,7 +52,7 @@ namespace Mono.Debugging.Client.ManagedSymbols.UnmanagedSymbols
     public static SymUnmanagedReaderImpl TryCreate(
       ILogger logger,
       [NotNull] ISymUnmanagedReader5 reader,
-      [NotNull] IDebugPathConverter converter,
+      [NotNull] IPathResolutionManager converter,
       DebugInfoType type,
       [NotNull] Lazy<IManagedSymbolReader> fallBackReader)
     {
@@ -88,7 +89,7 @@ namespace Mono.Debugging.Client.ManagedSymbols.UnmanagedSymbols
       });
     }
 
-    public override IManagedSymbolDocument[] GetDocuments() =>
+    public override IReadOnlyList<IManagedSymbolDocument> GetDocuments() =>
       myDocuments ?? (myDocuments = myReader.GetDocuments().Select(x => new SymUnmanagedDocumentWrapper(x, this)).ToArray());
     
     /// <summary>

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using JetBrains.Annotations;
+using JetBrains.Lifetimes;
 using JetBrains.Util;
 using JetBrains.Util.Concurrency;
 
@@ -17,8 +19,15 @@ namespace Mono.Debugging.Client.AppDomainsInfo
     protected Dictionary<TKey, TObjectInfo> ObjectsInfo { get; }
     protected ReaderWriterLockSlim ObjectInfoLock { get; }
 
-    protected ObjectInfoHolder()
+    private readonly Lifetime myLifetime;
+    private readonly Dictionary<TKey, LifetimeDefinition> myObjectLifetimes = new Dictionary<TKey, LifetimeDefinition>();
+
+    /// <summary>
+    /// Each object info lives in a lifetime nested in the holder's; it ends when the info is removed.
+    /// </summary>
+    protected ObjectInfoHolder(Lifetime lifetime)
     {
+      myLifetime = lifetime;
       ObjectInfoLock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
       ObjectsInfo = new Dictionary<TKey, TObjectInfo>();
     }
@@ -46,15 +55,17 @@ namespace Mono.Debugging.Client.AppDomainsInfo
 
         // Creation runs inside the write lock, so CreateObjectInfo must not block on other threads
         // that need this lock.
-        objectInfo = CreateObjectInfo(obj);
+        var objectLifetime = myLifetime.CreateNested();
+        objectInfo = CreateObjectInfo(objectLifetime.Lifetime, obj);
         ObjectsInfo.Add(key, objectInfo);
+        myObjectLifetimes.Add(key, objectLifetime);
 
         return objectInfo;
       }
     }
 
     [NotNull]
-    protected abstract TObjectInfo CreateObjectInfo([NotNull] TObject obj);
+    protected abstract TObjectInfo CreateObjectInfo(Lifetime lifetime, [NotNull] TObject obj);
 
     [CanBeNull]
     protected TObjectInfo TryGetObjectInfo([NotNull] TObject obj)
@@ -82,6 +93,11 @@ namespace Mono.Debugging.Client.AppDomainsInfo
         // The info is disposed before its entry is removed; a missing key yields false and
         // disposes nothing.
         objectInfo?.Dispose();
+        if (myObjectLifetimes.TryGetValue(key, out var objectLifetime))
+        {
+          myObjectLifetimes.Remove(key);
+          objectLifetime.Terminate();
+        }
 
         return ObjectsInfo.Remove(key);
       }
@@ -103,6 +119,9 @@ namespace Mono.Debugging.Client.AppDomainsInfo
           appDomainInfo?.Dispose();
 
         ObjectsInfo.Clear();
+        foreach (var objectLifetime in myObjectLifetimes.Values)
+          objectLifetime.Terminate();
+        myObjectLifetimes.Clear();
       }
 
       // The lock is released outside the write-lock block because a held lock cannot be disposed.

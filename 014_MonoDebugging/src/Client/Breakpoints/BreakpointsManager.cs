@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using JetBrains.Annotations;
-using JetBrains.DataFlow;
+using Debugger.Common.CallStacks;
+using Debugger.Common.PathResolution;
 using JetBrains.Util;
 using JetBrains.Util.Concurrency;
 using Mono.Debugging.Client.AppDomainsInfo;
-using Mono.Debugging.Client.ManagedSymbols;
+using Debugger.Common.ManagedSymbols;
+using Debugger.Common.Utils;
 using Mono.Debugging.Utils;
 
 namespace Mono.Debugging.Client.Breakpoints
@@ -35,12 +37,12 @@ namespace Mono.Debugging.Client.Breakpoints
 			myHeuristicPathResolver = heuristicPathResolver;
 		}
 
-		public void AddBreakpoint(Lifetime lifetime, FileSystemPath fileName, int line, int column, bool isSolutionFile,
+		public void AddBreakpoint(Lifetime lifetime, IUserDebugPath fileName, int line, int column, bool isSolutionFile,
 			bool isMultiMethodBreakpoint, Action<Breakpoint> beforeInsert, Action<Breakpoint, BreakEventStatus, string> statusChangedHandler)
 		{
 			ValidateLineAndColumn(line, column);
 
-			var breakpoint = new Breakpoint(fileName, line, column, isSolutionFile, isMultiMethodBreakpoint);
+			var breakpoint = new Breakpoint(lifetime, fileName, line, column, isSolutionFile, isMultiMethodBreakpoint);
 			AddBreakpoint(lifetime, breakpoint, beforeInsert, statusChangedHandler);
 		}
 
@@ -58,16 +60,16 @@ namespace Mono.Debugging.Client.Breakpoints
 			}
 		}
 
-		public void AddRunToCursorBreakpoint(Lifetime lifetime, FileSystemPath fileName, int line, int column)
+		public void AddRunToCursorBreakpoint(Lifetime lifetime, IUserDebugPath fileName, int line, int column)
 		{
-			var runToCursorBreakPoint = new RunToCursorBreakpoint(fileName, line, column);
+			var runToCursorBreakPoint = new RunToCursorBreakpoint(lifetime, fileName, line, column);
 			AddBreakpoint(lifetime, runToCursorBreakPoint, null, null);
 		}
 
 		public void AddCatchpoint(Lifetime lifetime, string exceptionName, bool includeSubclasses, bool justMyCode,
 			Action<Catchpoint> beforeInsert, Action<Catchpoint, BreakEventStatus, string> statusChangedHandler)
 		{
-			var catchpoint = new Catchpoint(exceptionName, includeSubclasses, justMyCode);
+			var catchpoint = new Catchpoint(exceptionName, includeSubclasses, justMyCode, lifetime);
 			using (myBreakEventsLock.UsingWriteLock())
 			{
 				InitializeBreakEvent(lifetime, catchpoint, beforeInsert, statusChangedHandler);
@@ -151,7 +153,7 @@ namespace Mono.Debugging.Client.Breakpoints
 			breakEvent.EnableStatusChanged += setDisabledStatus;
 			breakEvent.HitWhenDisabled += raiseDisabledHit;
 
-			lifetime?.AddAction(
+			lifetime.AddAction(
 				() =>
 				{
 					breakEvent.HitWhenDisabled -= raiseDisabledHit;
@@ -234,14 +236,21 @@ namespace Mono.Debugging.Client.Breakpoints
 			}
 		}
 
-		public void BindBreakEventsForPath(FileSystemPath path)
+		public void BindBreakEventsForPath(IUserDebugPath path)
 		{
 			using (myBreakEventsLock.UsingWriteLock())
 			{
-				var breakpoints = myBreakEvents.Keys.OfType<Breakpoint>().Where(x => x.FileName == path);
+				var breakpoints = myBreakEvents.Keys.OfType<Breakpoint>().Where(x => x.FileName.Equals(path));
 				foreach (var breakpoint in breakpoints)
 					InsertBreakpointAndProcessResults(breakpoint, InsertBreakpoint);
 			}
+		}
+
+		/// <summary>Binds the module's break events again, after its code changed (an edit-and-continue delta).</summary>
+		public void RebindBreakpointsForModule(TModule module)
+		{
+			UnbindBreakEventsForModule(module);
+			BindBreakEventsForModule(module);
 		}
 
 		public void UnbindBreakEventsForModule(TModule module)
@@ -285,7 +294,7 @@ namespace Mono.Debugging.Client.Breakpoints
 
 		public bool SourceLocationContainsBreakpoint(SourceLocation location)
 		{
-			return BreakEvents.OfType<Breakpoint>().Any(breakpoint => breakpoint.FileName == location.FileName && breakpoint.Line == location.Line);
+			return location.SymbolUrl != null && BreakEvents.OfType<Breakpoint>().Any(breakpoint => breakpoint.FileName.Match(location.SymbolUrl) && breakpoint.Line == location.Line);
 		}
 
 		/// <summary>
@@ -304,7 +313,7 @@ namespace Mono.Debugging.Client.Breakpoints
 				foreach (var location in breakpoints)
 				{
 					var breakpoint = location;
-					var translatedPath = mySession.FilePathTranslator.TranslateRealPath(breakpoint.FileName, fsp => GetSymbolDocument(fsp, moduleInfo) != null) ??
+					var translatedPath = TranslateRealPath(breakpoint.FileName, fsp => GetSymbolDocument(fsp, moduleInfo) != null) ??
 					                     breakpoint.FileName;
 					var document = GetSymbolDocument(translatedPath, moduleInfo);
 					if (document == null && !breakpoint.IsSolutionFile && mySession.Options.EnableExternalSourceDebug)
@@ -335,6 +344,17 @@ namespace Mono.Debugging.Client.Breakpoints
 						cookie.AddUnresolvedBreakpoint(location, document);
 				}
 			}
+		}
+
+		/// <summary>
+		/// The user's path, or its translation by the session's path roots, for which the condition holds; null when none does.
+		/// </summary>
+		[CanBeNull]
+		private IUserDebugPath TranslateRealPath([NotNull] IUserDebugPath path, [NotNull] Func<IUserDebugPath, bool> condition)
+		{
+			var translated = mySession.FilePathTranslator.TranslateRealPath(FileSystemPath.TryParse(path.Path),
+				fsp => condition(mySession.PathResolutionManager.CreateUserPathFrom(fsp.FullPath)));
+			return translated == null ? null : mySession.PathResolutionManager.CreateUserPathFrom(translated.FullPath);
 		}
 
 		// returns true if any breakpoint are inserted
@@ -375,9 +395,9 @@ namespace Mono.Debugging.Client.Breakpoints
 
 		private Breakpoint TryGetHeuristicConvertBreakpoint(Breakpoint breakpoint)
 		{
-			var newPath = myHeuristicPathResolver.GetNearestPath(breakpoint.FileName);
+			var newPath = myHeuristicPathResolver.GetNearestPath(breakpoint.FileName.Path);
 			return newPath != null
-				? new Breakpoint(newPath, breakpoint.Line, breakpoint.Column, breakpoint.IsSolutionFile, false)
+				? new Breakpoint(breakpoint.Lifetime, mySession.PathResolutionManager.CreateUserPathFrom(newPath), breakpoint.Line, breakpoint.Column, breakpoint.IsSolutionFile, false)
 				: null;
 		}
 
@@ -399,7 +419,7 @@ namespace Mono.Debugging.Client.Breakpoints
 		private InsertionResult<TModule>[] InsertBreakpoint([NotNull] Breakpoint breakpoint)
 		{
 			var results = new List<InsertionResult<TModule>>();
-			var translatedPath = mySession.FilePathTranslator.TranslateRealPath(breakpoint.FileName,
+			var translatedPath = TranslateRealPath(breakpoint.FileName,
 				fsp => !myAppDomainsManager.GetSymbolDocumentsWithModules(fsp).IsEmpty()) ?? breakpoint.FileName;
 			var pairs = GetSymbolDocumentsWithModules(translatedPath).ToList();
 
@@ -458,19 +478,19 @@ namespace Mono.Debugging.Client.Breakpoints
 
 		[NotNull]
 		protected virtual IEnumerable<Tuple<IManagedSymbolDocument, IModuleInfo<TModule>>> GetSymbolDocumentsWithModules(
-			[NotNull] FileSystemPath fileName)
+			[NotNull] IUserDebugPath fileName)
 		{
 			return myAppDomainsManager.GetSymbolDocumentsWithModules(fileName);
 		}
 
 		[CanBeNull]
-		protected virtual IManagedSymbolDocument GetSymbolDocument([NotNull] FileSystemPath fileName, IModuleInfo<TModule> moduleInfo)
+		protected virtual IManagedSymbolDocument GetSymbolDocument([NotNull] IUserDebugPath fileName, IModuleInfo<TModule> moduleInfo)
 		{
 			return moduleInfo.Reader?.GetDocument(fileName);
 		}
 
 		[NotNull]
-		private IEnumerable<Tuple<IManagedSymbolDocument, IModuleInfo<TModule>>> GetSymbolDocumentsWithModulesFromHost([NotNull] FileSystemPath fileName)
+		private IEnumerable<Tuple<IManagedSymbolDocument, IModuleInfo<TModule>>> GetSymbolDocumentsWithModulesFromHost([NotNull] IUserDebugPath fileName)
 		{
 			var debugDocument = mySession.DebugDataProvider.GetDocumentAndMvid(fileName, mySession.Options.EnableExternalSourceDebug);
 			if (debugDocument == null)
@@ -504,7 +524,7 @@ namespace Mono.Debugging.Client.Breakpoints
 					};
 					breakEventInfo.StatusChanged += onStatusChanged;
 
-					lifetime?.AddAction(() =>
+					lifetime.AddAction(() =>
 					{
 						breakEventInfo.StatusChanged -= onStatusChanged;
 						Remove(breakEvent);

@@ -1,4 +1,4 @@
-using Mono.Debugging.Client.ManagedSymbols;
+using Debugger.Common.ManagedSymbols;
 
 namespace Mono.Debugging.Client.Breakpoints
 {

@@ -1,5 +1,5 @@
 using JetBrains.Annotations;
-using Mono.Debugging.Client;
+using Debugger.Common.CallStacks;
 
 namespace Mono.Debugging.Evaluation.TypeResolution
 {

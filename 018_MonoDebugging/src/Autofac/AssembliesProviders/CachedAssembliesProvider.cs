@@ -10,6 +10,12 @@ namespace Mono.Debugging.Autofac.AssembliesProviders
   {
     private readonly Lazy<Assembly[]> myAssembliesLazy;
 
+    /// <summary>Asks the inner provider once, on the first call.</summary>
+    public CachedAssembliesProvider(IInjectableAssembliesProvider inner)
+    {
+      myAssembliesLazy = new Lazy<Assembly[]>(inner.GetAssemblies);
+    }
+
     public Assembly[] GetAssemblies()
     {
       return myAssembliesLazy.Value;

@@ -4,7 +4,6 @@ using JetBrains.Util;
 using Mono.Debugging.Autofac;
 using Mono.Debugging.Client;
 using Mono.Debugging.Client.DebuggerOptions;
-using Mono.Debugging.Client.Values;
 
 namespace Mono.Debugging.Backend.CallStacks
 {

@@ -91,7 +91,7 @@ namespace Mono.Debugging.Evaluation.Presentation
 
       // Only the eight integer types get a hex form. Negative values show their two's complement
       // at the type's width, so int -1 becomes "FFFFFFFF" and sbyte -1 becomes "FF".
-      if(ctx.Options.IntegerDisplayFormat == DebuggerOptions.IntegerDisplayFormat.Hexadecimal)
+      if(ctx.Options.IntegerDisplayFormat == Client.DebuggerOptions.IntegerDisplayFormat.Hexadecimal)
       {
         string hex = GetIntHexadecimalRepresentation(obj);
         if(hex != null)

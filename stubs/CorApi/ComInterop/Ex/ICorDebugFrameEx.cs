@@ -40,12 +40,17 @@ namespace JetBrains.Debugger.CorApi.ComInterop
       return token;
     }
 
-    /// <summary>The token of the frame's function.</summary>
-    public static uint GetToken(this ICorDebugFrame frame) => frame.GetFunctionToken();
-
     public static bool TryGetFunctionToken(this ICorDebugFrame frame, out uint token)
     {
       return frame.GetFunctionToken(out token) >= 0;
+    }
+
+    /// <summary>The thread the frame belongs to, through its chain.</summary>
+    public static ICorDebugThread GetThread(this ICorDebugFrame frame)
+    {
+      Native.Check(frame.GetChain(out var chain), "ICorDebugFrame.GetChain");
+      Native.Check(chain.GetThread(out var thread), "ICorDebugChain.GetThread");
+      return thread;
     }
 
     public static ICorDebugFrame GetCaller(this ICorDebugFrame frame)

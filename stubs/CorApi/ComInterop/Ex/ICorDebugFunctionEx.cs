@@ -80,3 +80,21 @@ namespace JetBrains.Debugger.CorApi.ComInterop
     }
   }
 }
+
+namespace JetBrains.Debugger.CorApi.ComInterop
+{
+  public static class ICorDebugBreakpointEx
+  {
+    public static bool IsActive(this ICorDebugBreakpoint breakpoint)
+    {
+      Native.Check(breakpoint.IsActive(out var active), "ICorDebugBreakpoint.IsActive");
+      return active;
+    }
+
+    public static ICorDebugFunction GetFunction(this ICorDebugFunctionBreakpoint breakpoint)
+    {
+      Native.Check(breakpoint.GetFunction(out var function), "ICorDebugFunctionBreakpoint.GetFunction");
+      return function;
+    }
+  }
+}

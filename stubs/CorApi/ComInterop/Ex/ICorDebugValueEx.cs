@@ -112,10 +112,10 @@ namespace JetBrains.Debugger.CorApi.ComInterop
     }
 
     /// <summary>The primitive held by the value, as the .NET type of its element type.</summary>
-    public static unsafe object GetValue(this ICorDebugGenericValue value)
+    public static unsafe ValueType GetValue(this ICorDebugGenericValue value)
     {
       var bytes = value.GetBytes();
-      return CorValueTypes.ToObject(value.Type(), bytes);
+      return (ValueType) CorValueTypes.ToObject(value.Type(), bytes);
     }
 
     public static unsafe void SetValue(this ICorDebugGenericValue value, object primitive)

@@ -11,6 +11,10 @@ using JetBrains.Util.Concurrency;
 using JetBrains.Util.Threading;
 using Mono.Debugging.Autofac;
 using Mono.Debugging.Utils;
+using Debugger.Common.ManagedSymbols;
+using Debugger.Common.ManagedSymbols.PdbSymbols;
+using Debugger.Common.PathResolution;
+using Debugger.Common.Utils;
 
 namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols
 {
@@ -89,7 +93,7 @@ namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols
     }
 
     [CanBeNull]
-    public Tuple<IManagedSymbolDocument, Guid> GetDocumentAndMvid(FileSystemPath url, bool canGetInfoFromHost)
+    public Tuple<IManagedSymbolDocument, Guid> GetDocumentAndMvid(IUserDebugPath url, bool canGetInfoFromHost)
     {
       var extData = GetDebugDataForDocumentFromCache(url);
       if (extData != null)
@@ -121,7 +125,7 @@ namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols
           documents.AddRange(data.DebugData.Documents.Select(
             document =>
             {
-              var managedPdbDocument = DebugDataUtil.ToManagedPdbDocument(document, GetInternalReader(data), data.Origin, null);
+              var managedPdbDocument = DebugDataUtil.ToManagedPdbDocument(document, GetInternalReader(data), data.Origin);
               return Tuple.Create((IManagedSymbolDocument)managedPdbDocument, data.Mvid);
             }));
         }
@@ -138,17 +142,17 @@ namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols
     }
 
     [NotNull]
-    public Task<ExtendedDebugData> GetTypeDebugInfoForDocument(FileSystemPath documentPath)
+    public Task<ExtendedDebugData> GetTypeDebugInfoForDocument(IUserDebugPath documentPath)
     {
-      var debugDataTask = myProvider.GetTypeDebugInfoFromDocument(documentPath);
+      var debugDataTask = myProvider.GetTypeDebugInfoFromDocument(FileSystemPath.TryParse(documentPath.Path));
       return ContinueWithUpdateCache(debugDataTask);
     }
 
     [CanBeNull]
-    public ExtendedDebugData GetDebugDataForDocumentFromCache([NotNull] FileSystemPath url)
+    public ExtendedDebugData GetDebugDataForDocumentFromCache([NotNull] IUserDebugPath url)
     {
       using (myDocumentDebugDataLock.UsingReadLock())
-        return myDocumentDebugData.TryGetValue(url, out var extDebugData) ? extDebugData : null;
+        return myDocumentDebugData.TryGetValue(FileSystemPath.TryParse(url.Path), out var extDebugData) ? extDebugData : null;
     }
     
     [NotNull]
@@ -165,7 +169,7 @@ namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols
       {
         if (myReaders.TryGetValue(data, out var reader))
           return reader;
-        var newReader = new ManagedPdbSymbolReader(data.DebugData, data.Origin, DebugInfoType.CV, FileSystemPathConverter.Instance);       
+        var newReader = new ManagedPdbSymbolReader(data.DebugData, data.Origin, DebugInfoType.CV, mySession.PathResolutionManager);       
         myReaders[data] = newReader;
         return newReader;
       }
@@ -264,16 +268,16 @@ namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols
     }
 
     [CanBeNull]
-    private Tuple<IManagedSymbolDocument, Guid> TryGetManagedDocumentAndMvid([NotNull] FileSystemPath url, [NotNull] ExtendedDebugData extData)
+    private Tuple<IManagedSymbolDocument, Guid> TryGetManagedDocumentAndMvid([NotNull] IUserDebugPath url, [NotNull] ExtendedDebugData extData)
     {
       var dbgData = extData.DebugData;
       // The cached data may be stored under another path spelling, so the document itself can
       // still be missing here.
-      var doc = dbgData.TryGetDocument(url.FullPath);
+      var doc = dbgData.TryGetDocument(url.Path);
       if (doc == null)
         return null;
 
-      var managedPdbDocument = DebugDataUtil.ToManagedPdbDocument(doc, GetInternalReader(extData), extData.Origin, null);
+      var managedPdbDocument = DebugDataUtil.ToManagedPdbDocument(doc, GetInternalReader(extData), extData.Origin);
       return Tuple.Create((IManagedSymbolDocument)managedPdbDocument, extData.Mvid);
     }
   }

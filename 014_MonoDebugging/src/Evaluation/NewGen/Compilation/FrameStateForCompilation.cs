@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using Mono.Debugging.Client.AppDomainsInfo;
-using Mono.Debugging.Client.ManagedSymbols;
+using Debugger.Common.ManagedSymbols;
+using Debugger.Common.MetadataAndPdb;
 
 namespace Mono.Debugging.Evaluation.NewGen.Compilation
 {
@@ -27,7 +27,7 @@ namespace Mono.Debugging.Evaluation.NewGen.Compilation
 	/// </summary>
 	public class FrameStateForCompilation
 	{
-		public ModuleMetadata ContextMethodModule { get; }
+		public DebuggerModuleMetadata ContextMethodModule { get; }
 		public int MethodToken { get; }
 		public int ILOffset { get; }
 		/// <summary>
@@ -39,7 +39,7 @@ namespace Mono.Debugging.Evaluation.NewGen.Compilation
 		public IReadOnlyList <UserObject> UserObjects { get; }
 		public int MethodVersion { get; }
 
-		public FrameStateForCompilation (ModuleMetadata contextMethodModule, int methodToken, int ilOffset, int? localSigToken,
+		public FrameStateForCompilation (DebuggerModuleMetadata contextMethodModule, int methodToken, int ilOffset, int? localSigToken,
 		                                 IManagedSymbolMethod symbolMethod, IManagedSymbolReader symbolReader,
 		                                 IReadOnlyList <UserObject> userObjects, int methodVersion = 1)
 		{

@@ -26,8 +26,27 @@ namespace Mono.Debugging.Evaluation.NewGen.Compilation
 
 
     /// <summary>
+    /// The references of the context's own assembly: itself and those of the domain that it references.
+    /// </summary>
+    public IReadOnlyCollection<MetadataReferenceForRoslyn> GetStaticReferences(TContext context, out MetadataReferenceForRoslyn currentAssembly)
+    {
+      var current = GetAssemblyInfo(context)?.MetadataReferenceForRoslyn;
+      currentAssembly = current;
+      var references = GetReferences(context);
+      if (current == null)
+        return references;
+      var referencedNames = new HashSet<string>(current.ReferencedAssemblyNames, System.StringComparer.OrdinalIgnoreCase);
+      return references.Where(x => x == current || x.Identity != null && referencedNames.Contains(x.Identity.Name)).ToArray();
+    }
+
+    /// <summary>
     /// Subclasses pick which app domain's references Roslyn compiles against for this context.
     /// </summary>
     protected abstract TAppDomain GetDomain(TContext context);
+
+    /// <summary>
+    /// The assembly of the code the context is in.
+    /// </summary>
+    protected abstract IAssemblyInfo<TAssembly, TModule> GetAssemblyInfo(TContext context);
   }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
+using JetBrains.Diagnostics;
 using JetBrains.Metadata.IL;
 using JetBrains.Metadata.Reader.API;
 using JetBrains.Metadata.Utils;
@@ -24,10 +25,25 @@ namespace Mono.Debugging.Evaluation.NewGen.VirtualExecution
       myArithmetic = interpreterContext.ClrArithmetic;
     }
 
-    public TValue ExecuteMethod([NotNull] IMetadataMethod metadataMethod, [NotNull] IMethodBody methodBody)
+    /// <summary>
+    /// Runs an evaluation method in the frame of the context method: its ldloc/ldarg reach the frame's locals and
+    /// arguments, and the frame's generic arguments stand for the generic parameters of both methods.
+    /// </summary>
+    public TValue ExecuteMethod([NotNull] IMetadataMethod metadataMethod, [NotNull] IMethodBody methodBody, [CanBeNull] IMetadataMethod contextMethod)
     {
       var singleMethodInterpreter = new SingleMethodInterpreter(metadataMethod, methodBody, this);
-      singleMethodInterpreter.Init();
+      singleMethodInterpreter.Init(contextMethod);
+      return singleMethodInterpreter.Execute();
+    }
+
+    /// <summary>
+    /// Runs an evaluation method on an object (a display string): its first argument is that object, and there are no
+    /// frame locals.
+    /// </summary>
+    public TValue ExecuteMethodInTypeContext([NotNull] IMetadataMethod metadataMethod, [NotNull] IMethodBody methodBody, [NotNull] TValue thisValue)
+    {
+      var singleMethodInterpreter = new SingleMethodInterpreter(metadataMethod, methodBody, this, thisValue);
+      singleMethodInterpreter.Init(null);
       return singleMethodInterpreter.Execute();
     }
 
@@ -51,8 +67,12 @@ namespace Mono.Debugging.Evaluation.NewGen.VirtualExecution
       private readonly IClrArithmetic myClrArithmetic;
       private Dictionary<IMetadataGenericArgument, IMetadataType> mySubstitution;
 
-      public SingleMethodInterpreter(IMetadataMethod metadataMethod, IMethodBody methodBody, ILCodeInterpreter<TValue> ilCodeInterpreter)
+      /// <summary>The object a type-context method runs on (its argument 0); null in a method context.</summary>
+      private readonly TValue myThisValue;
+
+      public SingleMethodInterpreter(IMetadataMethod metadataMethod, IMethodBody methodBody, ILCodeInterpreter<TValue> ilCodeInterpreter, TValue thisValue = null)
       {
+        myThisValue = thisValue;
         myMetadataMethod = metadataMethod;
         myMethodBody = methodBody;
         myInterpreterContext = ilCodeInterpreter.myInterpreterContext;
@@ -60,13 +80,13 @@ namespace Mono.Debugging.Evaluation.NewGen.VirtualExecution
         myClrArithmetic = ilCodeInterpreter.myArithmetic;
       }
 
-      public void Init()
+      public void Init(IMetadataMethod contextMethod)
       {
         myDebuggerStack = new IDebuggerStackValue[myMethodBody.MaxStack];
         sp = 0;
         ip = 0;
 
-        originFrameLocalsCount = myInterpreterContext.GetLocalsCount(); 
+        originFrameLocalsCount = myThisValue != null ? 0 : myInterpreterContext.GetLocalsCount(); 
 
         generatedLocalsCount = myMethodBody.LocalVariables.Length;
         instructions = myMethodBody.Instructions;
@@ -89,6 +109,13 @@ namespace Mono.Debugging.Evaluation.NewGen.VirtualExecution
           var argument = myMetadataMethod.GenericArguments[i];
           mySubstitution[argument] = frameGenericMethodArguments[i];
         }
+        if (contextMethod != null)
+        {
+          for (var i = 0; i < frameGenericTypeArguments.Length && i < contextMethod.DeclaringType.GenericParameters.Length; i++)
+            mySubstitution[contextMethod.DeclaringType.GenericParameters[i]] = frameGenericTypeArguments[i];
+          for (var i = 0; i < frameGenericMethodArguments.Length && i < contextMethod.GenericArguments.Length; i++)
+            mySubstitution[contextMethod.GenericArguments[i]] = frameGenericMethodArguments[i];
+        }
       }
 
       public TValue Execute()
@@ -106,7 +133,7 @@ namespace Mono.Debugging.Evaluation.NewGen.VirtualExecution
             case OpcodeValue.Ldarg:
               {
                 var variableIndex = instruction.GetVariableIndexOperand();
-                PushValue(myInterpreterContext.GetArgument(variableIndex));
+                PushValue(GetArgument(variableIndex));
                 break;
               }
             case OpcodeValue.Ldloc_0:
@@ -841,7 +868,10 @@ namespace Mono.Debugging.Evaluation.NewGen.VirtualExecution
         // Mismatched integral widths, such as ushort plus long, are widened to the larger type
         // before the arithmetic, so the op sees operands of one type. For example, a ushort 5 and
         // a long 7 both become long.
-        if (primitiveValue1Type.IsIntegral() && primitiveValue2Type.IsIntegral() &&
+        // A shift keeps its int32 amount: widening it to int64 makes invalid IL.
+        var isShift = instruction.Code.Value == OpcodeValue.Shl || instruction.Code.Value == OpcodeValue.Shr ||
+                      instruction.Code.Value == OpcodeValue.Shr_Un;
+        if (!isShift && primitiveValue1Type.IsIntegral() && primitiveValue2Type.IsIntegral() &&
             primitiveValue1Type != primitiveValue2Type)
         {
           if (primitiveValue1Type.Size() > primitiveValue2Type.Size())
@@ -1236,6 +1266,15 @@ namespace Mono.Debugging.Evaluation.NewGen.VirtualExecution
         return false;
       }
 
+      private TValue GetArgument(int index)
+      {
+        if (myThisValue == null)
+          return myInterpreterContext.GetArgument(index);
+        if (index == 0)
+          return myThisValue;
+        throw InterpreterErrors.ArgumentAccessError(index);
+      }
+
       private IDebuggerStackValue LoadLocal(int variableIndex)
       {
         // Indices below the real frame's local count map to debuggee locals. Indices up to the
@@ -1501,20 +1540,20 @@ namespace Mono.Debugging.Evaluation.NewGen.VirtualExecution
         // Pop2 returns the top value first, so the value to store comes before the address beneath
         // it.
         var (address, obj) = Pop2();
-        myInterpreterContext.SetReferenceToAddress(obj, address);
+        myInterpreterContext.WriteReferenceAddressToMemory(AsPrimitive<long>(obj, ElementType.I8), address);
       }
 
       private void StInd(ElementType elementType)
       {
         var (addressObj, obj) = Pop2();
-        myInterpreterContext.CopyValueToMemory(obj, addressObj,
+        myInterpreterContext.CopyValueToMemory(AsPrimitive<long>(obj, ElementType.I8), addressObj,
           elementType.ResolveNativeInt(myInterpreterContext.TargetIs64Bit));
       }
 
       private void StObj(IMetadataType metadataType)
       {
         var (addressObj, obj) = Pop2();
-        myInterpreterContext.CopyValueToMemory(obj, addressObj, metadataType, mySubstitution);
+        myInterpreterContext.CopyValueToMemory(AsPrimitive<long>(obj, ElementType.I8), addressObj, metadataType, mySubstitution);
       }
 
       /// <summary>
@@ -1565,7 +1604,7 @@ namespace Mono.Debugging.Evaluation.NewGen.VirtualExecution
       /// Computed on every read, so the address always reflects the origin's current value, for
       /// example after a synthetic local has been assigned.
       /// </summary>
-      public TValue Value => myContext.GetValueAddress(OriginValue.Value);
+      public TValue Value => myContext.CreatePrimitiveValue(myContext.GetValueAddress(OriginValue.Value));
     }
 
     /// <summary>

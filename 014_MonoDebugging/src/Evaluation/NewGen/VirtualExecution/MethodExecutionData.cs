@@ -1,29 +1,28 @@
+using Debugger.Common.MetadataAndPdb;
+using JetBrains.Metadata.Access;
 using JetBrains.Metadata.Reader.API;
-
-using Mono.Debugging.Client;
 
 namespace Mono.Debugging.Evaluation.NewGen.VirtualExecution {
   /// <summary>
   /// Holds what is needed to interpret one method: its metadata, body, the module and token of the
   /// calling context, and optional assembly bytes to load first.
   /// </summary>
-  public class MethodExecutionData {
+  public class MethodExecutionData : ExecutionDataBase {
     public MethodExecutionData(MetadataLoader metadataLoader, IMetadataMethod method,
       IMethodBody methodBody, byte[] additionalAssemblyToLoad,
-      AppDomainsInfo.ModuleMetadata contextMethodModule, int contextMethodToken) {
-      MetadataLoader = metadataLoader;
-      Method = method;
-      MethodBody = methodBody;
-      AdditionalAssemblyToLoad = additionalAssemblyToLoad;
-      ContextMethodModule = contextMethodModule;
+      DebuggerModuleMetadata contextMethodModule, int contextMethodToken)
+      : base(metadataLoader, method, methodBody, additionalAssemblyToLoad) {
+      ContextMethodDebuggerModule = contextMethodModule;
       ContextMethodToken = contextMethodToken;
     }
 
-    public MetadataLoader MetadataLoader { get; }
-    public IMetadataMethod Method { get; }
-    public IMethodBody MethodBody { get; }
-    public byte[] AdditionalAssemblyToLoad { get; }
-    public AppDomainsInfo.ModuleMetadata ContextMethodModule { get; }
+    public DebuggerModuleMetadata ContextMethodDebuggerModule { get; }
     public int ContextMethodToken { get; }
+
+    /// <summary>
+    /// The method of the frame the expression is evaluated in, read from its module by token.
+    /// </summary>
+    public IMetadataMethod ContextMethod =>
+      ContextMethodDebuggerModule.MetadataAssembly.Internals.GetMethodFromToken((MetadataToken) ContextMethodToken)?.Method;
   }
 }
