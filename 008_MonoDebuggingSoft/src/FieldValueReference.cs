@@ -65,11 +65,11 @@ namespace Mono.Debugging.Soft
 
     public override ObjectValueFlags Flags => flags;
 
-    public override string Name => vname ?? field.Name;
+    public override string Name => vname ?? this.field.Name;
 
-    public override TypeMirror Type => field.FieldType;
+    public override TypeMirror Type => this.field.FieldType;
 
-    public override TypeMirror DeclaringType => field.DeclaringType;
+    public override TypeMirror DeclaringType => this.field.DeclaringType;
 
     public override Value Value
     {
@@ -80,15 +80,15 @@ namespace Mono.Debugging.Soft
           Adapter.ForceLoadType(Context, declaringType);
           // Debuggees older than protocol 2.19 read the static value without a thread argument.
           return !Context.Session.VirtualMachine.Version.AtLeast(2, 19)
-            ? declaringType.GetValue(field)
-            : declaringType.GetValue(field, Context.Thread);
+            ? declaringType.GetValue(this.field)
+            : declaringType.GetValue(this.field, Context.Thread);
         }
 
         if (obj is ObjectMirror objectMirror)
         {
           return batch != null
-            ? batch.GetValue(field)
-            : objectMirror.GetValue(field);
+            ? batch.GetValue(this.field)
+            : objectMirror.GetValue(this.field);
         }
 
         if (obj is StructMirror structMirror)
@@ -101,7 +101,7 @@ namespace Mono.Debugging.Soft
           {
             if (elem.IsStatic)
               continue;
-            if (elem == field)
+            if (elem == this.field)
               break;
             idx++;
           }
@@ -112,7 +112,7 @@ namespace Mono.Debugging.Soft
         {
           // Strings and primitives are read by reflection on the local .NET type. The result is
           // then re-created as a value in the debuggee's domain.
-          var f = typeof(string).GetField(field.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+          var f = typeof(string).GetField(this.field.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
           return Context.Session.VirtualMachine.CreateValue(f.GetValue(stringMirror.Value), Context.Domain);
         }
 
@@ -122,7 +122,7 @@ namespace Mono.Debugging.Soft
           return null;
 
         var field2 = primitiveValue.Value.GetType().GetField(
-          field.Name,
+          this.field.Name,
           BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance
         );
         return Context.Session.VirtualMachine.CreateValue(field2.GetValue(primitiveValue.Value), Context.Domain);
@@ -131,14 +131,14 @@ namespace Mono.Debugging.Soft
       {
         if (obj == null)
         {
-          declaringType.SetValue(field, value);
+          declaringType.SetValue(this.field, value);
         }
         else if (obj is ObjectMirror objectMirror)
         {
           // Cached batch values are dropped before the write so that later reads do not return the
           // old value.
           batch?.Invalidate();
-          objectMirror.SetValue(field, value);
+          objectMirror.SetValue(this.field, value);
         }
         else if (obj is StructMirror structMirror)
         {
@@ -147,7 +147,7 @@ namespace Mono.Debugging.Soft
           {
             if (elem.IsStatic)
               continue;
-            if (elem == field)
+            if (elem == this.field)
               break;
             ind++;
           }

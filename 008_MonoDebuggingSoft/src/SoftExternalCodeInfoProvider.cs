@@ -30,7 +30,7 @@ namespace Mono.Debugging.Soft
         protected override bool IsJustMyCode(StackFrame frame)
         {
             var assemblyFilters = mySession.AssemblyFilters;
-            return frame.Method != null && !DebugPathsUtils.IsNullOrEmpty(frame.FileName) &&
+            return frame.Method != null && !DebugPathsUtils.IsNullOrEmpty(frame.GetSymbolUrl()) &&
                    (assemblyFilters == null || assemblyFilters.Contains(frame.Method.DeclaringType.Assembly));
         }
 

@@ -15,7 +15,7 @@ namespace Mono.Debugging.Soft
     private readonly SoftEvaluationContext ctx;
     private readonly MethodMirror function;
     private readonly Value[] args;
-    private readonly IInvocableMethodOwnerMirror obj;
+    private readonly Mirror obj;
     private readonly InvokeOptions options = InvokeOptions.DisableBreakpoints | InvokeOptions.SingleThreaded;
     
     private readonly TaskCompletionSource<OperationResult<Value>> tcs =
@@ -24,7 +24,7 @@ namespace Mono.Debugging.Soft
     private IInvokeAsyncResult invokeAsyncResult;
 
     public SoftMethodCall(ILogger logger, SoftEvaluationContext ctx, MethodMirror function,
-      IInvocableMethodOwnerMirror obj, Value[] args, bool enableOutArgs) : base(logger)
+      Mirror obj, Value[] args, bool enableOutArgs) : base(logger)
     {
       this.ctx = ctx;
       this.function = function;
@@ -34,12 +34,6 @@ namespace Mono.Debugging.Soft
       if (enableOutArgs)
       {
         options |= InvokeOptions.ReturnOutArgs;
-      }
-
-      // Child thread reporting needs agent protocol 2.40 or newer.
-      if (function.VirtualMachine.Version.AtLeast(2, 40))
-      {
-        options |= InvokeOptions.ReturnChildThreads;
       }
     }
 

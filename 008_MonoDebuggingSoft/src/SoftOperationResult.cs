@@ -15,5 +15,26 @@ namespace Mono.Debugging.Soft
     }
 
     public Value[] OutArgs { get; private set; }
+
+    /// <summary>
+    /// Throws where the call threw in the debuggee: the exception's type and message (read from it) become the
+    /// evaluation's error.
+    /// </summary>
+    public SoftOperationResult ThrowIfException(SoftDebuggerAdaptor adapter, SoftEvaluationContext ctx)
+    {
+      if (!ResultIsException)
+        return this;
+      var type = adapter.GetValueTypeName(ctx, Result);
+      string message;
+      try
+      {
+        message = adapter.CallToString(ctx, adapter.GetMember(ctx, null, Result, "Message")?.Value);
+      }
+      catch (EvaluatorException)
+      {
+        message = null;
+      }
+      throw new SyntheticEvaluatorExceptionThrownException(type, message ?? "Exception of type " + type);
+    }
   }
 }

@@ -36,7 +36,7 @@ namespace Mono.Debugging.Soft
         return true; // not a state machine
 
       var scopes = scopesData.Scopes;
-      if (fieldScopeIndex0Based < scopes.Length)
+      if (fieldScopeIndex0Based < scopes.Count)
       {
         var scope = scopes[fieldScopeIndex0Based];
         // Both ends are inclusive: an offset equal to the start or end still matches.

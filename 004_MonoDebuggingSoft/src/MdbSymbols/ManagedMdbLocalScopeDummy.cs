@@ -1,7 +1,7 @@
 using System.Linq;
 using JetBrains.Annotations;
 using JetBrains.Util;
-using Mono.Debugging.Client.ManagedSymbols;
+using Debugger.Common.ManagedSymbols;
 
 namespace Mono.Debugging.Soft.MdbSymbols;
 

@@ -3,7 +3,7 @@ using JetBrains.Annotations;
 using JetBrains.Metadata.Debug;
 using JetBrains.Util;
 using Mono.CompilerServices.SymbolWriter;
-using Mono.Debugging.Client.ManagedSymbols;
+using Debugger.Common.ManagedSymbols;
 
 namespace Mono.Debugging.Soft.MdbSymbols;
 

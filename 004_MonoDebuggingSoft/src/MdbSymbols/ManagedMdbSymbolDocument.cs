@@ -1,9 +1,10 @@
 using System;
+using System.Collections.Generic;
 using JetBrains.Annotations;
 using JetBrains.Metadata.Debug;
 using JetBrains.Util;
 using Mono.CompilerServices.SymbolWriter;
-using Mono.Debugging.Client.ManagedSymbols;
+using Debugger.Common.ManagedSymbols;
 
 namespace Mono.Debugging.Soft.MdbSymbols;
 
@@ -19,22 +20,18 @@ public class ManagedMdbSymbolDocument : IManagedSymbolDocument
   public ManagedMdbSymbolDocument([NotNull] SourceFileEntry sourceFileEntry, [NotNull] IManagedSymbolReaderInternal internalReader)
   {
     mySourceFileEntry = sourceFileEntry;
-    OriginUrl         = mySourceFileEntry.FileName;
-    // URL may fail to parse while OriginUrl always keeps the raw file name as stored in the symbol
-    // file.
-    URL               = FileSystemPath.TryParse(mySourceFileEntry.FileName);
+    Url               = internalReader.PathResolutionManager.ToManagedSymbolUrl(new SymbolUrl(mySourceFileEntry.FileName));
     myInternalReader  = internalReader;
   }
 
   public DebugDataOrigin Origin => DebugDataOrigin.MANAGED;
-  public FileSystemPath URL { get; }
-  public string OriginUrl { get; }
+  public IManagedSymbolUrl Url { get; }
   public Guid CheckSumAlgorithmId => Guid.Empty;
   public byte[] Checksum => mySourceFileEntry.Checksum;
 
   /// <summary>
   /// Not cached here; each read goes through the reader's document-to-method map.
   /// </summary>
-  public IManagedSymbolMethod[] Methods
+  public IReadOnlyList<IManagedSymbolMethod> Methods
     => myInternalReader.GetMethodsFromDocument(mySourceFileEntry.Index);
 }

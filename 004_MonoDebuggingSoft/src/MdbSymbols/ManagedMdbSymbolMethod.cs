@@ -9,8 +9,9 @@ using JetBrains.Metadata.Utils;
 using JetBrains.Util;
 using JetBrains.Util.Logging;
 using Mono.CompilerServices.SymbolWriter;
-using Mono.Debugging.Client;
-using Mono.Debugging.Client.ManagedSymbols;
+using Debugger.Common.PathResolution;
+using Debugger.Common.Utils;
+using Debugger.Common.ManagedSymbols;
 using Mono.Debugging.Utils;
 
 namespace Mono.Debugging.Soft.MdbSymbols;
@@ -24,8 +25,8 @@ public class ManagedMdbSymbolMethod : IManagedSymbolMethod
   public readonly MethodEntry                   MethodEntry;
   private readonly IManagedSymbolReaderInternal myInternalReader;
   private readonly Lazy<IManagedLocalScope>     myLazyRootScope;
-  private IManagedSymbolDocument[]              myDocuments;
-  private IManagedSequencePoint[]               mySequencePoints;
+  private IReadOnlyList<IManagedSymbolDocument>  myDocuments;
+  private IReadOnlyList<IManagedSequencePoint>   mySequencePoints;
 
   public ManagedMdbSymbolMethod([NotNull] MethodEntry methodEntry, [NotNull] IManagedSymbolReaderInternal internalReader)
   {
@@ -40,12 +41,12 @@ public class ManagedMdbSymbolMethod : IManagedSymbolMethod
         return localScopeProcessor.GetRootScope();
 
       }) ?? new ManagedMdbLocalScopeDummy(this),
-        this, internalReader.PathConverter));
+        this, internalReader.PathResolutionManager));
   }
 
   public uint Token => (uint) MethodEntry!.Token;
 
-  public IReadOnlyCollection<IManagedSymbolDocument> Documents
+  public IReadOnlyList<IManagedSymbolDocument> Documents
   {
     get
     {
@@ -58,14 +59,14 @@ public class ManagedMdbSymbolMethod : IManagedSymbolMethod
         throw new KeyNotFoundException($"Failed to GetDocument for index {documentIndex}");
       // Cached after the first lookup; an unknown document index throws instead of returning an
       // empty collection.
-      return myDocuments = Mono.Debugging.Utils.CollectionUtil.WrapInArray(document);
+      return myDocuments = global::Debugger.Common.Utils.CollectionUtil.WrapInArray(document);
     }
   }
 
   /// <summary>
   /// Built once from the line number table and cached; each entry resolves its document lazily.
   /// </summary>
-  public IManagedSequencePoint[] SequencePoints => mySequencePoints ??=
+  public IReadOnlyList<IManagedSequencePoint> SequencePoints => mySequencePoints ??=
     MethodEntry!.GetLineNumberTable().LineNumbers
       .Select(x => new ManagedMdbSequencePoint(x, myInternalReader)).ToArray<IManagedSequencePoint>();
 
@@ -84,7 +85,7 @@ public class ManagedMdbSymbolMethod : IManagedSymbolMethod
   {
     private readonly IManagedLocalScope myOriginScope;
 
-    public RootScopeWrapper(IManagedLocalScope originScope, IManagedSymbolMethod ownerMethod, IDebugPathConverter pathConverter)
+    public RootScopeWrapper(IManagedLocalScope originScope, IManagedSymbolMethod ownerMethod, IPathResolutionManager pathConverter)
     {
       myOriginScope = originScope;
       ImportScope   = myOriginScope.ImportScope ?? new ImportScopeOnFiles(ownerMethod, pathConverter);
@@ -102,10 +103,10 @@ public class ManagedMdbSymbolMethod : IManagedSymbolMethod
   private class ImportScopeOnFiles : IManagedImportScope
   {
     private readonly IManagedSymbolMethod myOwnerMethod;
-    private readonly IDebugPathConverter  myPathConverter;
+    private readonly IPathResolutionManager myPathConverter;
     private readonly Lazy<IReadOnlyList<IManagedImport>> myImports;
 
-    public ImportScopeOnFiles(IManagedSymbolMethod ownerMethod, IDebugPathConverter pathConverter)
+    public ImportScopeOnFiles(IManagedSymbolMethod ownerMethod, IPathResolutionManager pathConverter)
     {
       myOwnerMethod     = ownerMethod;
       myPathConverter   = pathConverter;
@@ -125,11 +126,11 @@ public class ManagedMdbSymbolMethod : IManagedSymbolMethod
         // with the same effect.
         var readAllLines = Logger.CatchSilent(() =>
         {
-          var file = symbolDocument.URL;
+          var file = FileSystemPath.TryParse(symbolDocument.Url.OriginUrl);
           // The recorded path is tried first, then the path translated by the converter, e.g. a
           // build machine path mapped to a local one.
           if (!file.ExistsFile)
-            file = myPathConverter.Convert(file.FullPath);
+            file = FileSystemPath.TryParse(symbolDocument.Url.ResolveUserPathOrConvertUrl(myPathConverter).Path);
           if (!file.ExistsFile)
             return EmptyArray<string>.Instance;
           var lines = File.ReadAllLines(file.FileAccessPath);

@@ -7,8 +7,9 @@ using JetBrains.Util;
 using JetBrains.Util.Concurrency;
 using JetBrains.Util.Logging;
 using Mono.CompilerServices.SymbolWriter;
-using Mono.Debugging.Client;
-using Mono.Debugging.Client.ManagedSymbols;
+using Debugger.Common.PathResolution;
+using Debugger.Common.SymReaders;
+using Debugger.Common.ManagedSymbols;
 
 namespace Mono.Debugging.Soft.MdbSymbols
 {
@@ -18,8 +19,8 @@ namespace Mono.Debugging.Soft.MdbSymbols
   public class ManagedMdbSymbolReader : ManagedSymbolReaderBase, IManagedSymbolReaderInternal
   {
     private readonly MonoSymbolFile myMdb;
-    private IManagedSymbolDocument[] myDocuments;
-    private readonly ILogger myLogger = Logger.GetLogger<ManagedMdbSymbolReader>();
+    private IReadOnlyList<IManagedSymbolDocument> myDocuments;
+    private readonly ILogger myLogger = JetBrains.Util.Logger.GetLogger<ManagedMdbSymbolReader>();
 
     private readonly Dictionary<int, List<IManagedSymbolMethod>> myDocumentToMethods =
       new Dictionary<int, List<IManagedSymbolMethod>>();
@@ -28,12 +29,13 @@ namespace Mono.Debugging.Soft.MdbSymbols
       new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
 
     public
-      ManagedMdbSymbolReader([NotNull] ILogger logger, [NotNull] MonoSymbolFile mdb,
-        [NotNull] IDebugPathConverter converter)
+      ManagedMdbSymbolReader([NotNull] MonoSymbolFile mdb, [NotNull] IPathResolutionManager converter, Lifetime lifetime,
+        [NotNull] ILogger logger, [CanBeNull] IMetadataImportHolder metadataImportHolder)
       : base(logger, mdb.Sources.Select(x => x.FileName), converter)
     {
       myMdb = mdb;
-      PathConverter = converter;
+      PathResolutionManager = converter;
+      lifetime.OnTermination(this);
     }
 
     public override IManagedSymbolMethod GetMethod(uint token)
@@ -57,7 +59,7 @@ namespace Mono.Debugging.Soft.MdbSymbols
     /// <summary>
     /// Cached on first call; GetDocument, by contrast, creates a new wrapper on every call.
     /// </summary>
-    public override IManagedSymbolDocument[] GetDocuments() =>
+    public override IReadOnlyList<IManagedSymbolDocument> GetDocuments() =>
       myDocuments ??= myMdb.Sources.Select(x => (IManagedSymbolDocument) new ManagedMdbSymbolDocument(x, this))
         .ToArray();
 
@@ -93,7 +95,7 @@ namespace Mono.Debugging.Soft.MdbSymbols
       }
     }
 
-    public IDebugPathConverter PathConverter { get; }
+    public IPathResolutionManager PathResolutionManager { get; }
 
     private void BuildMyDocumentToMethods()
     {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Util;
 using Mono.CompilerServices.SymbolWriter;
-using Mono.Debugging.Client.ManagedSymbols;
+using Debugger.Common.ManagedSymbols;
 
 namespace Mono.Debugging.Soft.MdbSymbols
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using Debugger.Common.MetadataAndPdb;
 using JetBrains.Annotations;
 using JetBrains.Metadata.Access;
 using JetBrains.Metadata.Reader.API;
@@ -59,7 +60,7 @@ namespace Mono.Debugging.Soft.Metadata
     public MetadataLoader MetadataLoader { get; }
     private readonly AssemblyResolverOnFolders myAssemblyResolverOnFolders = new AssemblyResolverOnFolders();
     private readonly CachedAssembliesResolverByName myAssembliesResolverByName = new CachedAssembliesResolverByName();
-    private readonly Dictionary<long, ModuleMetadata> myIdToMetadata = new Dictionary<long, ModuleMetadata>();
+    private readonly Dictionary<long, DebuggerModuleMetadata> myIdToMetadata = new Dictionary<long, DebuggerModuleMetadata>();
     private readonly ReaderWriterLockSlim myMetadataLock = new ReaderWriterLockSlim();
 
     public SoftMetadataStorage(ILogger logger)
@@ -79,7 +80,7 @@ namespace Mono.Debugging.Soft.Metadata
     }
 
     [CanBeNull]
-    public ModuleMetadata GetModuleMetadata([NotNull] ModuleMirror module)
+    public DebuggerModuleMetadata GetModuleMetadata([NotNull] ModuleMirror module)
     {
       // Fast path under the read lock; a cache hit never takes the write lock.
       using (myMetadataLock.UsingReadLock())
@@ -122,7 +123,7 @@ namespace Mono.Debugging.Soft.Metadata
       }
     }
 
-    private ModuleMetadata TryGetMetadata(FileSystemPath path)
+    private DebuggerModuleMetadata TryGetMetadata(FileSystemPath path)
     {
       try
       {
@@ -142,7 +143,7 @@ namespace Mono.Debugging.Soft.Metadata
 
         // The file bytes are read after loading; an exception from either step is logged and turns
         // into null.
-        return new ModuleMetadata(assembly, path.ReadAllBytes(), true);
+        return new DebuggerModuleMetadata(assembly, path.ReadAllBytes(), true, path);
       }
       catch (Exception ex)
       {

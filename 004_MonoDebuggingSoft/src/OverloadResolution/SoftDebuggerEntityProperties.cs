@@ -26,23 +26,23 @@ namespace Mono.Debugging.Soft.OverloadResolution
     public override ISet<Mono.Debugger.Soft.TypeMirror> NewTypeSet()
     {
       // Full equality, so two instantiations of one generic definition stay distinct entries.
-      return new HashSet<Mono.Debugger.Soft.TypeMirror>(Mono.Debugger.Soft.TypeMirror.EqualityComparer);
+      return new HashSet<Mono.Debugger.Soft.TypeMirror>(TypeMirrorUtil.EqualityComparer);
     }
 
     public override ISet<Mono.Debugger.Soft.TypeMirror> NewTypeSetIgnoreSubstitution()
     {
       // Compares definitions only, so List<int> and List<string> collapse into one entry.
-      return new HashSet<Mono.Debugger.Soft.TypeMirror>(Mono.Debugger.Soft.TypeMirror.OnlyDefinitionEqualityComparer);
+      return new HashSet<Mono.Debugger.Soft.TypeMirror>(TypeMirrorUtil.OnlyDefinitionEqualityComparer);
     }
 
     public override bool Equals(Mono.Debugger.Soft.TypeMirror t1, Mono.Debugger.Soft.TypeMirror t2)
     {
-      return Mono.Debugger.Soft.TypeMirror.EqualityComparer.Equals(t1, t2);
+      return TypeMirrorUtil.EqualityComparer.Equals(t1, t2);
     }
 
     public override bool TypeDefinitionEquals(Mono.Debugger.Soft.TypeMirror t1, Mono.Debugger.Soft.TypeMirror t2)
     {
-      return Mono.Debugger.Soft.TypeMirror.OnlyDefinitionEqualityComparer.Equals(t1, t2);
+      return TypeMirrorUtil.OnlyDefinitionEqualityComparer.Equals(t1, t2);
     }
 
     public override string GetTypeName(Mono.Debugger.Soft.TypeMirror type)
@@ -393,7 +393,7 @@ namespace Mono.Debugging.Soft.OverloadResolution
       for (var index = 0; index < methodDefinition.GetGenericArguments().Length; index++)
       {
         var typeParam = methodDefinition.GetGenericArguments()[index];
-        if (Mono.Debugger.Soft.TypeMirror.EqualityComparer.Equals(typeParam, type))
+        if (TypeMirrorUtil.EqualityComparer.Equals(typeParam, type))
           return index;
       }
 

@@ -7,6 +7,7 @@ using Mono.Debugging.Soft.Utils;
 using Mono.Debugging.Utils;
 using Debugger.Common.ManagedSymbols;
 using Debugger.Common.Utils;
+using JetBrains.Metadata.Debug;
 
 namespace Mono.Debugging.Soft.CallStacks
 {
@@ -63,7 +64,11 @@ namespace Mono.Debugging.Soft.CallStacks
 
 		private StackFrameOrigin GetFrameOrigin(StackFrame frame, IManagedSequencePoint currentSequencePoint)
 		{
-			var origin = currentSequencePoint?.Document.Origin.ToFrameOrigin();
+			// Only symbols the host gave (decompiled or downloaded) say where the code comes from; the module's own
+			// symbols don't, and external-code info decides for them.
+			var documentOrigin = currentSequencePoint?.Document.Origin;
+			var origin = documentOrigin is DebugDataOrigin.AVAILABLE_EXACT or DebugDataOrigin.AVAILABLE_WRONG_SOURCE_TIMESTAMP or DebugDataOrigin.AVAILABLE_WRONG_BUILD
+				? documentOrigin.Value.ToFrameOrigin() : (StackFrameOrigin?) null;
 			// A document origin equal to the default value counts as no origin, so external-code
 			// info decides instead.
 			if (origin == default(StackFrameOrigin))
@@ -81,13 +86,13 @@ namespace Mono.Debugging.Soft.CallStacks
 
 			var symUrl = currentSequencePoint.Document.Url;
 
-			var location = new Location(
+			var location = new FrameLocation(
 				frame.VirtualMachine,
 				frame.Method, -1, frame.ILOffset,
 				symUrl, currentSequencePoint.StartLine,
 				currentSequencePoint.StartColumn, currentSequencePoint.EndLine,
 				currentSequencePoint.EndColumn, currentSequencePoint.Document.Checksum);
-			frame.Location = location;
+			frame.SetLocation(location);
 		}
 
 		private IManagedSequencePoint GetCurrentSequencePoint(StackFrame frame, bool canGetDebugInfoFromHost)

@@ -1,3 +1,4 @@
+using System.Linq;
 using JetBrains.Util;
 using Mono.Debugger.Soft;
 using Mono.Debugging.Autofac;

@@ -50,7 +50,7 @@ public class SoftRuntimeMetadataTools :
         // Methods in the global namespace add no import.
         if (!StringUtil.IsNotEmpty(ns))
           return null;
-        return new ManagedImport(null, ns);
+        return new ManagedImport(null, ns, null, MetadataToken.Nil);
       })
       .ToArray();
     var set = new HashSet<IManagedImport>(metadataMethodInfos);

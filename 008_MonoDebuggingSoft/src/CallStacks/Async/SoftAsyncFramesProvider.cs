@@ -10,8 +10,16 @@ namespace Mono.Debugging.Soft.CallStacks.Async
 	[DebuggerSessionComponent(typeof(SoftDebuggerType))]
 	public class SoftAsyncFramesProvider : AsyncFramesProviderBase<StackFrame, SoftEvaluationContext, TypeMirror, Value>
 	{
-		public SoftAsyncFramesProvider(ILogger logger) : base(logger)
+		private readonly SoftDebuggerSession mySession;
+
+		public SoftAsyncFramesProvider(ILogger logger, SoftDebuggerSession session) : base(logger)
 		{
+			mySession = session;
+		}
+
+		protected override SoftEvaluationContext CreateEvaluationContext(IStackFrame<StackFrame> frame)
+		{
+			return new SoftEvaluationContext(mySession, frame, mySession.EvaluationOptions);
 		}
 
 		/// <summary>

@@ -6,7 +6,7 @@ using JetBrains.Metadata.Reader.API;
 using JetBrains.Util;
 using Mono.Debugger.Soft;
 using Mono.Debugging.Autofac;
-using Mono.Debugging.Client.AppDomains;
+using Debugger.Common.ManagedSymbols;
 using Mono.Debugging.Client.AppDomainsInfo;
 using Mono.Debugging.Client.CallStacks;
 using Mono.Debugging.Soft.Metadata;
@@ -81,7 +81,7 @@ namespace Mono.Debugging.Soft.Tools.JetMetadataImpl
       
       // Namespaces are collected into a set, so each name appears once however many types share
       // it.
-      return metadata?.GetTypes().Select(x => x.NamespaceName).ToSet() ?? EmptySet<string>.Instance;
+      return (ISet<string>) metadata?.GetTypes().Select(x => x.NamespaceName).ToSet() ?? EmptySet<string>.Instance;
     }
   }
 }

@@ -3,6 +3,7 @@ using Mono.Debugging.Autofac;
 using Mono.Debugging.Evaluation;
 using Mono.Debugging.Evaluation.NewGen.Compilation;
 using Mono.Debugging.Soft.Breakpoints;
+using JetBrains.Metadata.Reader.API;
 using JetBrains.Util;
 
 namespace Mono.Debugging.Soft.Evaluation.NewGen.Compilation

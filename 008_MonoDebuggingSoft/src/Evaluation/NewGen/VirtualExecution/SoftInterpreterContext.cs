@@ -229,13 +229,13 @@ namespace Mono.Debugging.Soft.Evaluation.NewGen.VirtualExecution
 
     public override Value CreateNullReference()
     {
-      var nullValue = new PrimitiveValue(null, EvaluationContext.Domain);
+      var nullValue = new PrimitiveValue(EvaluationContext.Domain.VirtualMachine, null);
       return nullValue;
     }
 
     public override Value CreatePrimitiveValue(object value)
     {
-      return new PrimitiveValue(value, EvaluationContext.Domain);
+      return new PrimitiveValue(EvaluationContext.Domain.VirtualMachine, value);
     }
 
     public override object AsPrimitive(Value value, out bool isPointerAddress)
@@ -291,7 +291,7 @@ namespace Mono.Debugging.Soft.Evaluation.NewGen.VirtualExecution
     {
       var substituted = type.SubstituteGenericArguments(substitution);
       TypeMirror typeMirror = ConstructTypeForceLoadAssembly(substituted);
-      var nullValue = new PrimitiveValue(null, typeMirror);
+      var nullValue = new PrimitiveValue(typeMirror.VirtualMachine, null);
       return nullValue;
     }
 
@@ -553,7 +553,7 @@ namespace Mono.Debugging.Soft.Evaluation.NewGen.VirtualExecution
                                      [NotNull] Value[] args)
     {
       var (methodMirror, ownerTypeMirror) = ConstructMethod(methodInstantiation.MethodSpecification, substitution, methodInstantiation.GenericArguments);
-      IInvocableMethodOwnerMirror methodOwnerMirror;
+      Mirror methodOwnerMirror;
       Value[] argumentsExceptThis;
       if (methodInstantiation.MethodSpecification.Method.IsStatic)
       {
@@ -566,7 +566,7 @@ namespace Mono.Debugging.Soft.Evaluation.NewGen.VirtualExecution
         // primitives and enums become invocable mirrors. The remaining args become the parameters.
         var invocationTarget = args[0];
         invocationTarget = ConvertIfNeeded(methodInstantiation.MethodSpecification.OwnerType, invocationTarget);
-        methodOwnerMirror = invocationTarget as IInvocableMethodOwnerMirror;
+        methodOwnerMirror = invocationTarget.IsInvocable() ? invocationTarget : null;
         if (methodOwnerMirror == null)
           throw InterpreterErrors.VerificationError("Invocable object is expected as first argument");
         argumentsExceptThis = args.Skip(1).ToArray();
@@ -671,14 +671,14 @@ namespace Mono.Debugging.Soft.Evaluation.NewGen.VirtualExecution
         var value1 = ClrArithmetic.Conv(primValue, elementType);
 
         var typeMirror = ConstructTypeForceLoadAssembly(targetType);
-        return EvaluationContext.Domain.VirtualMachine.CreateEnumMirror(typeMirror, new PrimitiveValue(value1, EvaluationContext.Domain));
+        return EvaluationContext.Domain.VirtualMachine.CreateEnumMirror(typeMirror, new PrimitiveValue(EvaluationContext.Domain.VirtualMachine, value1));
       }
 
       var targetElementType = GetElementType(targetType);
       if (targetElementType >= ElementType.Boolean && targetElementType <= ElementType.R8 || targetElementType is ElementType.I or ElementType.U)
       {
         var preparedValue = ClrArithmetic.Conv(primValue, targetElementType);
-        return new PrimitiveValue(preparedValue, EvaluationContext.Domain);
+        return new PrimitiveValue(EvaluationContext.Domain.VirtualMachine, preparedValue);
       }
 
       return value;
@@ -696,7 +696,7 @@ namespace Mono.Debugging.Soft.Evaluation.NewGen.VirtualExecution
     public override Value GetArrayElement(Value arrayReference, params int[] indices)
     {
       if (arrayReference is ArrayMirror arrayMirror)
-        return arrayMirror[indices];
+        return arrayMirror.GetValues(arrayMirror.GetAbsoluteIndex(indices), 1)[0];
 
       throw InterpreterErrors.VerificationError("Array reference is expected");
     }
@@ -705,7 +705,7 @@ namespace Mono.Debugging.Soft.Evaluation.NewGen.VirtualExecution
     {
       if (arrayReference is ArrayMirror arrayMirror)
       {
-        arrayMirror[indices] = newValue;
+        arrayMirror.SetValues(arrayMirror.GetAbsoluteIndex(indices), new[] { newValue });
         return;
       }
 

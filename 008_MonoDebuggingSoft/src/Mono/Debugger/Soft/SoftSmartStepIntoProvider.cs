@@ -46,7 +46,7 @@ namespace Mono.Debugger.Soft
 
       var moduleInfo = mySession.AppDomainsManager.GetOrCreateModuleInfo(topFrameMethod.DeclaringType.Module);
 
-      var topFramePath = topFrame.FileName;
+      var topFramePath = topFrame.GetSymbolUrl();
       var topFramePathSymbolManager = topFramePath != null ? DebugPathsUtils.GetPathSymbolManager(topFramePath, mySession.PathResolutionManager) : null;
 
       var document = topFramePathSymbolManager?.TryGetDocumentForModule(moduleInfo);
