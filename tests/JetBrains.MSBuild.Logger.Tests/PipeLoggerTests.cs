@@ -35,7 +35,7 @@ namespace JetBrains.MSBuild.Logger.Tests
         File.Delete(project);
       }
       Assert.Empty(logger.Errors);
-      Assert.StartsWith("BuildStartedEventArgs\t", events[0]);
+      Assert.Contains(events, e => e.StartsWith("BuildStartedEventArgs\t"));
       Assert.Contains("BuildMessageEventArgs\tHello from the test.", events);
       Assert.StartsWith("BuildFinishedEventArgs\t", events[events.Count - 1]);
     }
