@@ -55,7 +55,7 @@ namespace Mono.Debugging.Win32
             if (handle == null) return null;
 
             var ctx = objectValue.Source.Context;
-            var reference = new CorUserVariableReference(Adaptor, ctx, name, CorValueExtensionsShared.GetExactType(handle));
+            var reference = new CorUserVariableReference(Adaptor, (CorEvaluationContext) ctx, name, CorValueExtensionsShared.GetExactType(handle));
 
             reference.Value = SimpleCorValue.Create(handle);
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Debugger.Common.ManagedSymbols;
 using Debugger.Common.Utils;
 using JetBrains.Debugger.CorApi.ComInterop;
 using JetBrains.Debugger.CorApi.SharpGenUtil;
@@ -126,7 +127,7 @@ namespace Mono.Debugging.Win32
               string methodName = methodSpec.Method.GetMethodNameForSmartStepInto();
               // Stored offsets are absolute IL offsets: for example currentOffset 0x10 plus
               // position 5 gives 0x15, which can then be compared with ip.
-              elements.Add(new SmartStepIntoElement(methodName, methodSpec.Method.Token.Value, currentOffset + ipStart,
+              elements.Add(new SmartStepIntoElement(methodName, methodSpec.Method.Token.Value, (int) (currentOffset + ipStart),
                 methodSpec.ToCallType()));
             }
             catch (Exception e)

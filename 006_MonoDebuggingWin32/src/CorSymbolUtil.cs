@@ -11,7 +11,7 @@ namespace Mono.Debugging.Win32
     /// Returns null when no symbol reader is available for the function's module.
     /// </summary>
     [CanBeNull]
-    public static IManagedSymbolMethod GetSymbolMethod(this ICorDebugFunction func, CorDebuggerSession session, bool canGetDebugInfoFromHost)
+    public static IManagedSymbolMethod GetSymbolMethod(this ICorDebugFunction func, CorDebuggerSession session, bool canGetDebugInfoFromHost = false)
     {
       var module = func.GetModule();
       var symbolReader = session.GetReaderForModule(module, canGetDebugInfoFromHost, false);

@@ -8,7 +8,7 @@ namespace Mono.Debugging.Win32
   public static class DebuggerStartInfoUtil
   {
     [NotNull]
-    public static FileSystemPath PrepareWorkingDirectory([NotNull] DebuggerStartInfo startInfo)
+    public static FileSystemPath PrepareWorkingDirectory([NotNull] this DebuggerStartInfo startInfo)
     {
       if (startInfo == null)
         throw new ArgumentNullException(nameof (startInfo));

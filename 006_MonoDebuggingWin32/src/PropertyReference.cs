@@ -200,6 +200,6 @@ namespace Mono.Debugging.Win32
     /// <summary>
     /// Evaluation needs both permission to invoke code in the target and SafeToEvaluate.
     /// </summary>
-    protected override bool CanEvaluate(DebuggerOptions.IEvaluationOptions options) => options.AllowTargetInvoke && this.SafeToEvaluate;
+    protected override bool CanEvaluate(Client.DebuggerOptions.IEvaluationOptions options) => options.AllowTargetInvoke && this.SafeToEvaluate;
   }
 }

@@ -4,6 +4,7 @@ using JetBrains.Debugger.CorApi.ComInterop;
 using JetBrains.Debugger.CorApi.Pinvoke;
 using JetBrains.Debugger.CorApi.SharpGenUtil;
 using JetBrains.Lifetimes;
+using JetBrains.Metadata.Debug;
 using JetBrains.UI.Interop;
 using JetBrains.Util;
 using Mono.Debugging.Autofac;

@@ -1,13 +1,15 @@
 using Autofac;
 using JetBrains.Debugger.CorApi.ComInterop;
+using JetBrains.Debugger.CorApi.SharpGenUtil;
 using JetBrains.Diagnostics;
 using JetBrains.Interop.WinApi;
 using JetBrains.Metadata.Reader.API;
+using JetBrains.Metadata.Utils;
 using JetBrains.Metadata.Reader.Impl.CustomDebugInformation;
 using JetBrains.Util;
 using Mono.Debugging.Autofac;
 using Mono.Debugging.Client;
-using Mono.Debugging.Client.ManagedSymbols;
+using Debugger.Common.ManagedSymbols;
 using Mono.Debugging.Evaluation;
 using Mono.Debugging.Utils;
 using Mono.Debugging.Win32.ClrDebugging;
@@ -35,7 +37,7 @@ namespace Mono.Debugging.Win32
     unsafe protected override bool FieldScopeMatchesCurrentIP(CorEvaluationContext ctx, int fieldScopeIndex0Based)
     {
       ICorDebugFrame frame = ctx.Frame;
-      var iLFrame = frame as ICorDebugILFrame;
+      var iLFrame = frame.QI<ICorDebugILFrame>();
       if (iLFrame == null)
       {
         return true;
@@ -45,9 +47,9 @@ namespace Mono.Debugging.Win32
       uint ipPtr;
       // Without usable IL mapping the offset in ipPtr is meaningless, so no scope comparison is
       // attempted.
-      if (HResultHelpers.FAILED(iLFrame.GetIP(&ipPtr, &mappingResult)) ||
-          mappingResult == CorDebugMappingResult.MappingNoInfo ||
-          mappingResult == CorDebugMappingResult.MappingUnmapped_Address)
+      if (HResultHelpers.FAILED(iLFrame.GetIP(out ipPtr, out mappingResult)) ||
+          mappingResult == CorDebugMappingResult.MAPPING_NO_INFO ||
+          mappingResult == CorDebugMappingResult.MAPPING_UNMAPPED_ADDRESS)
       {
         return true;
       }
@@ -62,7 +64,7 @@ namespace Mono.Debugging.Win32
 
       var stateMachineHoistedLocalScopesData = methodBeingDebugged.StateMachineHoistedLocalScopes;
       // An index past the end of the scope table is treated as in scope, not as an error.
-      if (stateMachineHoistedLocalScopesData == null || fieldScopeIndex0Based >= stateMachineHoistedLocalScopesData.Scopes.Length)
+      if (stateMachineHoistedLocalScopesData == null || fieldScopeIndex0Based >= stateMachineHoistedLocalScopesData.Scopes.Count)
       {
         return true;
       }

@@ -5,7 +5,9 @@ using Autofac;
 using JetBrains.Annotations;
 using JetBrains.DataFlow;
 using JetBrains.Debugger.CorApi.ComInterop;
+using Debugger.Common;
 using JetBrains.Interop.WinApi;
+using JetBrains.Metadata.Debug;
 using JetBrains.Util;
 using Microsoft.Diagnostics.Runtime;
 using Mono.Debugging.Autofac;
@@ -29,7 +31,7 @@ namespace Mono.Debugging.Win32
       IRazorFilePathResolverManager razorPathResolverManager,
       Mono.Debugging.Win32.CorDebugThreadTools.IStackWalkerFactory stackWalkerFactory,
       CorDebuggingHelper debuggingHelper) :
-      base(lifetime,logger,expressionRangeProvider,hashCheckerProvider,razorPathResolverManager,stackWalkerFactory,debuggingHelper)
+      base(lifetime,logger,expressionRangeProvider,hashCheckerProvider,razorPathResolverManager,stackWalkerFactory)
     {
     }
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Autofac;
+using Debugger.Common.MetadataAndPdb;
 using JetBrains.Annotations;
 using JetBrains.Debugger.CorApi.ComInterop;
 using JetBrains.Diagnostics;
@@ -33,7 +34,7 @@ namespace Mono.Debugging.Win32
   {
     private readonly AssemblyResolverOnFolders assemblyResolverOnFolders = new AssemblyResolverOnFolders(new FileSystemPath[0]);
     private readonly CachedAssembliesResolverByName assembliesResolverByName = new CachedAssembliesResolverByName();
-    private readonly Dictionary<ICorDebugModule, ModuleMetadata> metadata = new Dictionary<ICorDebugModule, ModuleMetadata>();
+    private readonly Dictionary<ICorDebugModule, DebuggerModuleMetadata> metadata = new Dictionary<ICorDebugModule, DebuggerModuleMetadata>();
     private readonly Dictionary<ICorDebugModule, MethodTable> methodTables = new Dictionary<ICorDebugModule, MethodTable>();
 
     private readonly Dictionary<ICorDebugAppDomain, HashSet<string>> appDomainExMethodNamespaces =
@@ -99,11 +100,11 @@ namespace Mono.Debugging.Win32
     /// GetOrCreateMetadataAssembly rechecks, since another thread may have filled the entry in
     /// between.
     /// </summary>
-    public ModuleMetadata GetModuleMetadata(ICorDebugModule module)
+    public DebuggerModuleMetadata GetModuleMetadata(ICorDebugModule module)
     {
       using (metadataLock.UsingReadLock())
       {
-        if (metadata.TryGetValue(module, out ModuleMetadata result))
+        if (metadata.TryGetValue(module, out DebuggerModuleMetadata result))
         {
           return result;
         }
@@ -195,7 +196,7 @@ namespace Mono.Debugging.Win32
 
     private void ClearMetadata(ICorDebugModule module)
     {
-      if (metadata.TryGetValue(module, out ModuleMetadata assembly))
+      if (metadata.TryGetValue(module, out DebuggerModuleMetadata assembly))
       {
         Loader.RemoveAssemblyByMvid(assembly.MetadataAssembly.Mvid);
       }
@@ -227,9 +228,9 @@ namespace Mono.Debugging.Win32
     }
 
     [CanBeNull]
-    private ModuleMetadata GetOrCreateMetadataAssembly(ICorDebugModule module)
+    private DebuggerModuleMetadata GetOrCreateMetadataAssembly(ICorDebugModule module)
     {
-      if (metadata.TryGetValue(module, out ModuleMetadata result))
+      if (metadata.TryGetValue(module, out DebuggerModuleMetadata result))
       {
         return result;
       }
@@ -242,7 +243,7 @@ namespace Mono.Debugging.Win32
     }
 
     [CanBeNull]
-    private ModuleMetadata GetMetadataAssembly(ICorDebugModule module)
+    private DebuggerModuleMetadata GetMetadataAssembly(ICorDebugModule module)
     {
       string name = null;
       try
@@ -275,7 +276,7 @@ namespace Mono.Debugging.Win32
             assembliesResolverByName.AddAssembly(metadataAssembly.AssemblyName, metadataAccess);
           }
 
-          return new ModuleMetadata(metadataAssembly, data, disposeData);
+          return new DebuggerModuleMetadata((IMetadataAssembly) metadataAssembly, data, disposeData, path.IsAbsolute ? path : null);
         }
       }
       catch (Exception e)

@@ -1,6 +1,9 @@
+using System.Runtime.InteropServices;
 using JetBrains.Annotations;
 using JetBrains.Debugger.CorApi.ComInterop;
+using JetBrains.Interop.WinApi;
 using JetBrains.Lifetimes;
+using JetBrains.UI.Interop;
 using JetBrains.Util;
 using Mono.Debugging.Backend;
 using Mono.Debugging.Client.Breakpoints;
@@ -35,6 +38,45 @@ namespace Mono.Debugging.Win32.Breakpoints
 
     [NotNull] protected ILogger Logger { get; }
     public ICorDebugFunctionBreakpoint Breakpoint { get; }
+
+    /// <summary>
+    /// Errors are never thrown out: if the process has terminated, the getter reports false
+    /// quietly, and other COM failures are logged and also return false.
+    /// </summary>
+    public bool Enabled
+    {
+      get
+      {
+        try
+        {
+          return Breakpoint.IsActive();
+        }
+        catch (COMException ex)
+        {
+          if ((HResults) ex.HResult == HResults.CORDBG_E_PROCESS_TERMINATED)
+            return false;
+
+          Logger.Error(ex, $"Failed to IsActive breakpoint, {myModule.GetName()}, methodToken {myMethodToken}, offset {myOffset}");
+          return false;
+        }
+      }
+      set
+      {
+        try
+        {
+          Breakpoint.Activate(value).AssertSucceeded("breakpoint.Activate(value)");
+        }
+        catch (COMException ex)
+        {
+          if ((HResults) ex.HResult == HResults.CORDBG_E_PROCESS_TERMINATED)
+            return;
+
+          Logger.Error(ex, $"Failed to Activate breakpoint, {myModule.GetName()}, methodToken {myMethodToken}, offset {myOffset}");
+        }
+      }
+    }
+
+    public void Dispose() => DisableBreakpointSafe(Breakpoint);
 
     private IDebuggerBreakEvent myDebuggerBreakEvent;
     /// <summary>

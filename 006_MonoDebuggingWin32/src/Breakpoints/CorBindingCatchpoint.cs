@@ -64,6 +64,8 @@ namespace Mono.Debugging.Win32.Breakpoints
 
     public bool IsInternalBreakevent => true;
 
+    public void Dispose() => Enabled = false;
+
     /// <summary>
     /// Equality ignores the enabled state and compares only the exception filter settings.
     /// </summary>

@@ -1,9 +1,9 @@
 using System;
 using JetBrains.Debugger.CorApi.ComInterop;
+using JetBrains.Metadata.Reader.API;
 using JetBrains.UI.Interop;
 using Mono.Debugging.Backend;
 using Mono.Debugging.Client;
-using Mono.Debugging.Client.AssemblyInfo;
 using Mono.Debugging.Client.DebuggerOptions;
 using Mono.Debugging.Evaluation;
 using Mono.Debugging.Utils;
@@ -84,7 +84,7 @@ namespace Mono.Debugging.Win32.MemoryView
 
     private CorEvaluationContext GetChildrenContext(IEvaluationOptions options)
     {
-      var ctx = Context.WithOptions(options);
+      var ctx = (CorEvaluationContext) Context.WithOptions(options);
       return ctx.WithModifiedOptions(evaluationOptions =>
       {
         // Options may be null; the timeout is then left as the context had it.

@@ -5,6 +5,7 @@ using JetBrains.Debugger.CorApi.ComInterop;
 using JetBrains.Diagnostics;
 using JetBrains.Metadata.Reader.API;
 using JetBrains.UI.Interop;
+using JetBrains.Util;
 using Mono.Debugging.Backend;
 using Mono.Debugging.Client;
 using Mono.Debugging.Client.DebuggerOptions;

@@ -82,7 +82,7 @@ namespace Mono.Debugging.Win32.Metadata
             var metadataAssembly = corLibAssembly?.Metadata?.MetadataAssembly;
             // Namespaces repeat across types and collapse into a set; a missing core library
             // yields an empty set.
-            return metadataAssembly?.GetTypes().Select(x => x.NamespaceName).ToSet() ?? EmptySet<string>.Instance;
+            return (ISet<string>) metadataAssembly?.GetTypes().Select(x => x.NamespaceName).ToSet() ?? EmptySet<string>.Instance;
         }
     }
 }

@@ -191,7 +191,7 @@ namespace Mono.Debugging.Win32.RuntimeEventProcessing
         // Only Run sessions resume here, and only when the handler left Continue set; handlers
         // that clear it leave the process stopped until the session continues it explicitly, for
         // example after a queued breakpoint decision.
-        if (Session.Options.DebugKind == DebuggerOptions.DebugKind.Run && args.Continue)
+        if (Session.Options.DebugKind == Client.DebuggerOptions.DebugKind.Run && args.Continue)
         {
           HResultsEx.AssertSucceeded(
             args.Controller.Continue(0), "Could not Continue debugger after processing a debugger managed event callback " +
@@ -324,7 +324,7 @@ namespace Mono.Debugging.Win32.RuntimeEventProcessing
 
       // Log messages are enabled only in Run sessions, so OnLogMessage receives events only in
       // that mode.
-      if (Session.Options.DebugKind == DebuggerOptions.DebugKind.Run)
+      if (Session.Options.DebugKind == Client.DebuggerOptions.DebugKind.Run)
       {
         e.Process.EnableLogMessages(1).AssertSucceeded(
           "Could not enable log messages on the process.");
@@ -436,7 +436,7 @@ namespace Mono.Debugging.Win32.RuntimeEventProcessing
       var moduleFullPath = FileSystemPath.TryParse(corModule.GetName());
       // Edit-and-continue JIT flags are requested only in Run sessions with the option on.
       // Precompiled (ZAP) modules reject the request with a known HRESULT, which is only traced.
-      if (Session.Options.DebugKind == DebuggerOptions.DebugKind.Run && Session.Options.DisableJitOptimizationOnModuleLoad)
+      if (Session.Options.DebugKind == Client.DebuggerOptions.DebugKind.Run && Session.Options.DisableJitOptimizationOnModuleLoad)
       {
         var flags = CorDebugJITCompilerFlags.CORDEBUG_JIT_ENABLE_ENC;
         var hr = corModule.QueryInterface<ICorDebugModule2>().SetJITCompilerFlags(flags);
@@ -474,7 +474,7 @@ namespace Mono.Debugging.Win32.RuntimeEventProcessing
 
       // Just My Code is enabled only for modules whose symbols were read, so stepping skips
       // modules without a PDB.
-      if(Session.Options.DebugKind == DebuggerOptions.DebugKind.Run)
+      if(Session.Options.DebugKind == Client.DebuggerOptions.DebugKind.Run)
         corModule.SetJustMyCode(readerLoaded);
 
       var metadata = moduleInfo.Metadata;

@@ -5,6 +5,7 @@ using JetBrains.Debugger.CorApi.SharpGenUtil;
 using JetBrains.Metadata.Reader.API;
 using JetBrains.Metadata.Utils;
 using JetBrains.Util;
+using JetBrains.Util.Logging;
 using Mono.Debugging.Autofac;
 using Mono.Debugging.Evaluation;
 using Mono.Debugging.Evaluation.OverloadResolution;
@@ -86,7 +87,7 @@ namespace Mono.Debugging.Win32.RuntimeInvocation
     /// </summary>
     private void CreateDefaultParameters(CorEvaluationContext ctx, InvocationInfo<ICorValue> invocationInfo, ICorValue[] argValues, IMetadataParameter[] parameters, ResolutionResult<IMetadataType, IMetadataMethod> resolutionResult, IMetadataType[] parameterTypes)
     {
-      for (int index = invocationInfo.Arguments.Count; index < argValues.Length; index++)
+      for (int index = invocationInfo.Arguments.Length; index < argValues.Length; index++)
       {
         if (invocationInfo.ParamsInvocation && index == argValues.Length - 1)
           continue;
@@ -135,18 +136,18 @@ namespace Mono.Debugging.Win32.RuntimeInvocation
       var result = new ICorValue[parameters.Length];
       if (!info.ParamsInvocation)
       {
-        for (int i = 0; i < info.Arguments.Count; i++)
+        for (int i = 0; i < info.Arguments.Length; i++)
           result[i] = info.Arguments[i];
         return result;
       }
 
-      for (int i = 0; i < Math.Min(info.Arguments.Count, parameters.Length - 1); i++)
+      for (int i = 0; i < Math.Min(info.Arguments.Length, parameters.Length - 1); i++)
         result[i] = info.Arguments[i];
 
       // Max keeps the size at zero when fewer arguments than parameters were given, producing an
       // empty params array.
-      var paramArray = new ICorValue[Math.Max(0, info.Arguments.Count - parameters.Length + 1)];
-      for (int i = parameters.Length - 1; i < info.Arguments.Count; i++)
+      var paramArray = new ICorValue[Math.Max(0, info.Arguments.Length - parameters.Length + 1)];
+      for (int i = parameters.Length - 1; i < info.Arguments.Length; i++)
         paramArray[i - parameters.Length + 1] = info.Arguments[i];
 
       var paramArrayType = (parameters[parameters.Length - 1].Type as IMetadataArrayType)?.ElementType

@@ -20,7 +20,7 @@ namespace Mono.Debugging.Win32.Utils
 {
 	public static class ICorDebugThreadUtil
 	{
-		public static ILogger Log = JetBrains.Util.Logging.Logger.GetLogger(typeof(ICorDebugThreadUtil));
+		public static ILogger Log = JetBrains.Util.Logger.GetLogger(typeof(ICorDebugThreadUtil));
 		
 		/// <summary>
 		/// Throws through the assertion when the call fails, instead of returning a default state.

@@ -40,21 +40,19 @@ namespace Mono.Debugging.Win32.ClrDebugging
       };
 
       var riid = typeof(ICorDebugProcess).GUID;
-      CLR_DEBUGGING_PROCESS_FLAGS pdwFlags;
-      void* phProcess;
       // Any failing HRESULT is turned into an exception here, so a null process is never returned.
       HResultsEx.AssertSucceeded(
         clrDebugging.OpenVirtualProcess(
           moduleBaseAddress,
           pDataTarget,
           pLibraryProvider,
-          &iid,
-          &riid,
-          &phProcess,
-          &flags,
-          &pdwFlags), "Could not Open Virtual Process");
+          ref iid,
+          ref riid,
+          out var phProcess,
+          ref flags,
+          out var pdwFlags), "Could not Open Virtual Process");
 
-      return Com.QueryInteface<ICorDebugProcess>(phProcess);
+      return new ICorDebugProcess(phProcess);
     }
   }
 }

@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using JetBrains.Annotations;
 using JetBrains.Debugger.CorApi.ComInterop;
 using JetBrains.Debugger.CorApi.Pinvoke;
+using JetBrains.Debugger.CorApi.SharpGenUtil;
 using JetBrains.UI.Interop;
 using JetBrains.Util.Interop;
 
@@ -17,18 +18,14 @@ namespace Mono.Debugging.Win32.ClrDebugging
     public unsafe ICLRDebugging CreateClrDebugging()
     {
       void* ptr = null;
-      // The release token frees the raw reference to ptr when the block ends; QueryInteface takes
-      // its own reference first, so the returned object outlives it.
-      using (Com.ReleaseToken releaseToken = Com.UsingReference((void**)&ptr))
-      {
-        // Fixed CLSID passed to CLRCreateInstance to request the ICLRDebugging object.
-        Guid clrDebuggingClsid =
-           new Guid("BACC578D-FBDD-48a4-969F-02D932B74634");
-        Guid iCorDebugProcessGuid = typeof(ICLRDebugging).GUID;
-        HResultsEx.AssertSucceeded(CLRCreateInstance(&clrDebuggingClsid, &iCorDebugProcessGuid, (void**)&ptr), "Failed to create the CLR Meta Host instance.");
+      // Fixed CLSID passed to CLRCreateInstance to request the ICLRDebugging object.
+      Guid clrDebuggingClsid =
+         new Guid("BACC578D-FBDD-48a4-969F-02D932B74634");
+      Guid iCorDebugProcessGuid = typeof(ICLRDebugging).GUID;
+      HResultsEx.AssertSucceeded(CLRCreateInstance(&clrDebuggingClsid, &iCorDebugProcessGuid, (void**)&ptr), "Failed to create the CLR Meta Host instance.");
 
-        return Com.QueryInteface<ICLRDebugging>((void*)(IntPtr)ptr);
-      }
+      // The wrapper takes over the reference returned in ptr.
+      return new ICLRDebugging((IntPtr)ptr).TakeOwning();
     }
 
     public abstract unsafe int CLRCreateInstance(

@@ -14,7 +14,7 @@ namespace Mono.Debugging.Win32.ComInterfacesImpl
   {
     [NotNull] private readonly Lifetime myLifeTime;
     [NotNull] private readonly IRuntimeEnumerator myRuntimeEnumerator;
-    [NotNull] private readonly ILogger myLogger = JetBrains.Util.Logging.Logger.GetLogger<CLRDebuggingLibraryProviderImpl>();
+    [NotNull] private readonly ILogger myLogger = JetBrains.Util.Logger.GetLogger<CLRDebuggingLibraryProviderImpl>();
 
     public CLRDebuggingLibraryProviderImpl([NotNull] Lifetime lifeTime, [NotNull] IRuntimeEnumerator runtimeEnumerator)
     {

@@ -1,9 +1,14 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using Debugger.Common.ManagedSymbols;
+using Debugger.Common.PathResolution;
 using JetBrains.Annotations;
 using JetBrains.Debugger.CorApi.ComInterop;
 using Mono.Debugging.Autofac;
 using Mono.Debugging.Client;
 using Mono.Debugging.Client.AppDomainsInfo;
+using Mono.Debugging.Win32.Utils;
 
 namespace Mono.Debugging.Win32.CorAppDomainsInfo
 {
@@ -20,7 +25,7 @@ namespace Mono.Debugging.Win32.CorAppDomainsInfo
 
     IDebuggerSession IAppDomainsManager<ICorDebugAppDomain, ICorDebugAssembly, ICorDebugModule>.Session => Session;
 
-    public CorAppDomainsManager([NotNull] CorDebuggerSession session)
+    public CorAppDomainsManager(Lifetime lifetime, [NotNull] CorDebuggerSession session) : base(lifetime)
     {
       Session = session;
     }
@@ -152,9 +157,19 @@ namespace Mono.Debugging.Win32.CorAppDomainsInfo
       return appDomain.GetID();
     }
 
-    protected override CorAppDomainInfo CreateObjectInfo(ICorDebugAppDomain appDomain)
+    protected override CorAppDomainInfo CreateObjectInfo(Lifetime lifetime, ICorDebugAppDomain appDomain)
     {
-      return new CorAppDomainInfo(appDomain, Session);
+      return new CorAppDomainInfo(lifetime, appDomain, Session);
     }
+
+    /// <summary>
+    /// Every loaded module whose symbols hold a document for the path, with that document.
+    /// </summary>
+    public IEnumerable<Tuple<IManagedSymbolDocument, IModuleInfo<ICorDebugModule>>> GetSymbolDocumentsWithModules(IUserDebugPath path) =>
+      this.GetAllModules().Select(x => Tuple.Create(x.Reader?.GetDocument(path), (IModuleInfo<ICorDebugModule>) x)).Where(x => x.Item1 != null).ToList();
+
+    public IEnumerable<Tuple<IManagedSymbolDocument, IModuleInfo<ICorDebugModule>>> GetSymbolDocumentsWithModules(ISymbolUrl url) =>
+      this.GetAllModules().Select(x => Tuple.Create(x.Reader?.GetDocuments().FirstOrDefault(document => document.Url?.OriginUrl == url.OriginUrl),
+        (IModuleInfo<ICorDebugModule>) x)).Where(x => x.Item1 != null).ToList();
   }
 }

@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
+using Debugger.Common.MetadataAndPdb;
 using JetBrains.Annotations;
 using JetBrains.Debugger.CorApi.ComInterop;
+using JetBrains.Metadata.Reader.API;
 using JetBrains.Util;
 using Mono.Debugging.Client;
 using Mono.Debugging.Client.AppDomainsInfo;
 using Mono.Debugging.Utils;
+using Mono.Debugging.Win32.Utils;
 
 namespace Mono.Debugging.Win32.CorAppDomainsInfo
 {
@@ -22,7 +25,7 @@ namespace Mono.Debugging.Win32.CorAppDomainsInfo
 
     public MetadataReferenceForRoslyn MetadataReferenceForRoslyn { get; set; }
 
-    public CorAssemblyInfo([NotNull] CorDebuggerSession session, [NotNull] ICorDebugAssembly assembly)
+    public CorAssemblyInfo(Lifetime lifetime, [NotNull] CorDebuggerSession session, [NotNull] ICorDebugAssembly assembly) : base(lifetime)
     {
       Session = session;
       Assembly = assembly;
@@ -76,21 +79,22 @@ namespace Mono.Debugging.Win32.CorAppDomainsInfo
       return obj;
     }
 
-    protected override CorModuleInfo CreateObjectInfo(ICorDebugModule module)
+    protected override CorModuleInfo CreateObjectInfo(Lifetime lifetime, ICorDebugModule module)
     {
       var name = module.GetName();
       var moduleFileName = FileSystemPath.TryParse(name);
 
-      ModuleMetadata moduleMetadata = Session.MetadataStorage.GetModuleMetadata(module);
+      DebuggerModuleMetadata moduleMetadata = Session.MetadataStorage.GetModuleMetadata(module);
       var reader =
         Session.SymbolReaderFactory.CreateManagedSymbolReaderForAssembly(
+          lifetime,
           moduleFileName,
           Session.SymbolsKind,
-          moduleMetadata,
-          Session.PathConverter);
+          MetadataImportHolderUtil.CreateMetadataImportHolderSafe(lifetime, module, moduleMetadata, Session.Logger),
+          Session.PathResolutionManager)?.Reader;
 
-      bool isCorLib = MetadataUtil.IsRuntimeCoreLibAssembly(moduleFileName);
-      CorModuleInfo info = new CorModuleInfo(Session, module, reader, isCorLib);
+      bool isCorLib = MetadataUtil.IsRuntimeCoreLibAssembly(name);
+      CorModuleInfo info = new CorModuleInfo(lifetime, Session, module, reader, isCorLib);
 
       if (isCorLib)
       {

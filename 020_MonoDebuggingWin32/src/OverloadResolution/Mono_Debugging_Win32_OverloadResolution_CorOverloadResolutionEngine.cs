@@ -243,7 +243,7 @@ namespace Mono.Debugging.Win32.OverloadResolution
     {
       // Any method that implements another method through a method implementation counts as
       // explicit.
-      return method.ImplementedMethods.Count > 0;
+      return method.ImplementedMethods.Length > 0;
     }
 
     public override bool IsTypeParameter(IMetadataType type)
@@ -290,12 +290,12 @@ namespace Mono.Debugging.Win32.OverloadResolution
 
     public override bool IsCovariant(IMetadataGenericArgument genericArgument)
     {
-      return genericArgument.IsCovariant();
+      return genericArgument.IsCovariant;
     }
 
     public override bool IsContravariant(IMetadataGenericArgument genericArgument)
     {
-      return genericArgument.IsContravariant();
+      return genericArgument.IsContravariant;
     }
 
     public override bool IsPointerType(IMetadataType type)
@@ -369,7 +369,7 @@ namespace Mono.Debugging.Win32.OverloadResolution
     public override bool IsReferenceType(IMetadataType type)
     {
       var dvType = type as IMetadataGenericArgumentReferenceType;
-      if (dvType != null) return dvType.Argument.HasClassConstraint();
+      if (dvType != null) return dvType.Argument.HasClassConstraint;
       var classType = type as IMetadataClassType;
       return classType != null && !MetadataHelpers.IsValueType(classType.Type);
     }
@@ -377,6 +377,9 @@ namespace Mono.Debugging.Win32.OverloadResolution
   
   internal class CorResolutionArgumentInfo : ResolutionArgumentInfo<IMetadataType>
   {
+    public CorResolutionArgumentInfo(IMetadataType type, bool isByRef = false, string name = null) : base(type, isByRef, name)
+    {
+    }
 
   }
 }

@@ -25,11 +25,11 @@ namespace Mono.Debugging.Win32.RazorPathResolution
       myPathResolvers = new ConcurrentList<IRazorFilePathResolver>();
     }
 
-    public FileSystemPath ResolveFileFullPath(FileSystemPath path)
+    public string ResolveFileFullPath(string path)
     {
       // Absolute paths pass through unchanged, and anything that is not a Razor file gets null
       // without asking any resolver.
-      if (path.IsAbsolute) return path;
+      if (FileSystemPath.TryParse(path).IsAbsolute) return path;
       if (!path.IsRazorFile()) return null;
       
       myLogger.Verbose($"Resolve FullPath for {path} started");

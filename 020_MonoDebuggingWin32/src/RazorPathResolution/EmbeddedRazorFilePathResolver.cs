@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using Debugger.Common.MetadataAndPdb;
 using Mono.Debugging.Autofac;
 using Mono.Debugging.Backend;
 using Mono.Debugging.Client.AppDomainsInfo;
@@ -19,24 +20,24 @@ namespace Mono.Debugging.Win32.RazorPathResolution
   /// </summary>
   public class EmbeddedRazorFilePathResolver : IRazorFilePathResolver
   {
-    private static readonly char ourPathSeparatorChar = FileSystemPath.PathSeparatorChar[0];
+    private static readonly char ourPathSeparatorChar = FileSystemPath.PathSeparatorChar;
     
     private readonly IOutputAssembliesProvider myOutputAssembliesProvider;
-    private readonly ModuleMetadata myAssembly;
+    private readonly DebuggerModuleMetadata myAssembly;
     private readonly ILogger myLogger = Logger.GetLogger<EmbeddedRazorFilePathResolver>();
     private string myBaseNamespace;
     private FileSystemPath myProjectDirectory;
     private IOutputAssembliesInfo myOutputAssembliesInfo;
 
-    public EmbeddedRazorFilePathResolver([NotNull] ModuleMetadata assembly, [NotNull] IOutputAssembliesProvider outputAssembliesProvider)
+    public EmbeddedRazorFilePathResolver([NotNull] DebuggerModuleMetadata assembly, [NotNull] IOutputAssembliesProvider outputAssembliesProvider)
     {
       myAssembly = assembly;
       myOutputAssembliesProvider = outputAssembliesProvider;
     }
 
-    public FileSystemPath ResolveFileFullPath(FileSystemPath path)
+    public string ResolveFileFullPath(string path)
     {
-      if (path.IsAbsolute) return path;
+      if (FileSystemPath.TryParse(path).IsAbsolute) return path;
       if (!path.IsRazorFile()) return null;
 
       // The project directory is looked up before the resource check, so nothing is probed when
@@ -44,7 +45,7 @@ namespace Mono.Debugging.Win32.RazorPathResolution
       var projectDirectory = GetProjectDirectory();
       if (projectDirectory == null) return null;
 
-      var razorFilePath = path.FullPath;
+      var razorFilePath = path;
       var expectedBaseNamespace = GetBaseNamespace();
       
       // Builds the resource name as the assembly name plus the relative path. For example,
@@ -53,7 +54,7 @@ namespace Mono.Debugging.Win32.RazorPathResolution
       builder.Append(expectedBaseNamespace);
       // A leading separator is dropped so the name does not get a doubled dot right after the
       // prefix.
-      if (razorFilePath.StartsWith(FileSystemPath.PathSeparatorChar, StringComparison.Ordinal))
+      if (razorFilePath.StartsWith(FileSystemPath.PathSeparatorChar.ToString(), StringComparison.Ordinal))
         builder.Append(razorFilePath, 1, razorFilePath.Length - 1);
       else
         builder.Append(razorFilePath);
@@ -68,7 +69,7 @@ namespace Mono.Debugging.Win32.RazorPathResolution
       if (TryGetManifestResource(namespace_) == null) return null;
       
       // The original relative path is appended, not the dotted resource name.
-      return projectDirectory.AddSuffix(razorFilePath);
+      return projectDirectory.Combine(razorFilePath.TrimStart(ourPathSeparatorChar)).FullPath;
     }
 
     [CanBeNull]
@@ -94,7 +95,7 @@ namespace Mono.Debugging.Win32.RazorPathResolution
       {
         var assemblyName = myAssembly?.MetadataAssembly?.AssemblyName;
         if (assemblyName == null) return null;
-        myProjectDirectory = outputAssembliesInfo.TryGetProjectDirectory(assemblyName).ProjectDirectory;
+        myProjectDirectory = FileSystemPath.TryParse(outputAssembliesInfo.TryGetProjectDirectory(assemblyName).ProjectDirectory);
         // A null or empty directory may still be stored in the field. The null returned here makes
         // the caller give up on this path.
         if (myProjectDirectory.IsNullOrEmpty()) return null;

@@ -1,3 +1,4 @@
+using Debugger.Common.MetadataAndPdb;
 using Mono.Debugging.Autofac;
 using Mono.Debugging.Client.AppDomainsInfo;
 using Mono.Debugging.ExternalProviders;
@@ -24,14 +25,14 @@ namespace Mono.Debugging.Win32.RazorPathResolution
     /// <summary>
     /// The new resolver is also returned, so the caller can keep a reference to it.
     /// </summary>
-    public IRazorFilePathResolver CreateAndAddResolver(ModuleMetadata assembly)
+    public IRazorFilePathResolver CreateAndAddResolver(DebuggerModuleMetadata assembly)
     {
       var resolver = CreateResolver(assembly);
       AddResolver(resolver);
       return resolver;
     }
 
-    public IRazorFilePathResolver CreateResolver(ModuleMetadata assembly)
+    public IRazorFilePathResolver CreateResolver(DebuggerModuleMetadata assembly)
     {
       return new EmbeddedRazorFilePathResolver(assembly, myOutputAssembliesProvider);
     }

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using JetBrains.Interop.WinApi;
-using JetBrains.Util.Extension;
+using JetBrains.Util;
 
 namespace Mono.Debugging.Win32.Utils
 {

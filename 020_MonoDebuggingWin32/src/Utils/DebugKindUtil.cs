@@ -12,7 +12,8 @@ namespace Mono.Debugging.Win32.Utils
     {
       switch (kind)
       {
-        case DebugKind.Live:
+        case DebugKind.Run:
+        case DebugKind.Attach:
           return CorDebugThreadTools.StackWalkerType.Live;
         case DebugKind.Dump:
           return CorDebugThreadTools.StackWalkerType.Dump;

@@ -3,6 +3,7 @@ using Debugger.Common.ManagedSymbols;
 using JetBrains.Annotations;
 using JetBrains.Debugger.CorApi.ComInterop;
 using JetBrains.Debugger.CorApi.SharpGenUtil;
+using JetBrains.Metadata.Access;
 using JetBrains.Metadata.Reader.API;
 using JetBrains.Util;
 using Mono.Debugging.Client.Steppers;
@@ -47,6 +48,8 @@ namespace Mono.Debugging.Win32.Steppers.Impl
     public readonly uint CurrentIlOffset;
 
     public readonly COR_DEBUG_STEP_RANGE? CurrentSequencePoint;
+
+    private static readonly ILogger ourLogger = JetBrains.Util.Logger.GetLogger<CorAfterStepState>();
 
     [NotNull] private readonly CorDebuggerSession mySession;
 

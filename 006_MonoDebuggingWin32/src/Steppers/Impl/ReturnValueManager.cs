@@ -259,10 +259,10 @@ namespace Mono.Debugging.Win32.Steppers.Impl
       }
     }
 
-    public Evaluation.AdditionalLocal<ICorValue>[] GetAdditionalLocals(CorEvaluationContext ctx)
+    public Mono.Debugging.Evaluation.AdditionalLocal<ICorValue>[] GetAdditionalLocals(CorEvaluationContext ctx)
     {
       if (!IsEnabled)
-        return EmptyArray<Evaluation.AdditionalLocal<ICorValue>>.Instance;
+        return EmptyArray<Mono.Debugging.Evaluation.AdditionalLocal<ICorValue>>.Instance;
 
       using (myLogger.Trace().StopwatchCookie("Collect return values"))
       {
@@ -281,7 +281,7 @@ namespace Mono.Debugging.Win32.Steppers.Impl
             // For example, a call site "Foo()" appears as the local "Foo() returned".
             string name = functionName + " returned"; 
             var value = CorValue.Create(() => holder.Value);
-            return new Evaluation.AdditionalLocal<ICorValue>(name, value, ObjectValueFlags.LocalVariable | ObjectValueFlags.ReadOnly);
+            return new Mono.Debugging.Evaluation.AdditionalLocal<ICorValue>(name, value, ObjectValueFlags.LocalVariable | ObjectValueFlags.ReadOnly);
           })
           .ToArray();
       }

@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using JetBrains.Debugger.CorApi.ComInterop;
 using JetBrains.Debugger.CorApi.SharpGenUtil;
+using JetBrains.Metadata.Reader.API;
 using JetBrains.UI.Interop;
 using JetBrains.Util;
 using Mono.Debugging.Autofac;

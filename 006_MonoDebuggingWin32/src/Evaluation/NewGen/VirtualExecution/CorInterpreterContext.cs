@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using JetBrains.Annotations;
-using JetBrains.Application.Diagnostics;
 using JetBrains.Debugger.CorApi;
 using JetBrains.Debugger.CorApi.ComInterop;
 using JetBrains.Debugger.CorApi.SharpGenUtil;
@@ -447,7 +446,7 @@ namespace Mono.Debugging.Win32.Evaluation.NewGen.VirtualExecution
     public override ICorDebugValue NewSzArray(IMetadataType elementType, IDictionary<IMetadataGenericArgument, IMetadataType> substitution, int size)
     {
       elementType = elementType.SubstituteGenericArguments(substitution);
-      var expectedElementType = GetElementType(elementType);
+      var expectedElementType = (CorElementType) GetElementType(elementType);
       switch (expectedElementType)
       {
         case CorElementType.ELEMENT_TYPE_BOOLEAN:
@@ -628,7 +627,7 @@ namespace Mono.Debugging.Win32.Evaluation.NewGen.VirtualExecution
     private ICorDebugGenericValue ConvertIfNeeded(ICorDebugGenericValue value, IMetadataType asType, out ICorDebugValue boxed)
     {
       boxed = null;
-      var expectedElementType = GetElementType(asType); // the required conversion type
+      var expectedElementType = (CorElementType) GetElementType(asType); // the required conversion type
       var valueType = value.Type(); // The current value type
       if (expectedElementType == valueType && expectedElementType != CorElementType.ELEMENT_TYPE_VALUETYPE) return value;
 
@@ -673,7 +672,7 @@ namespace Mono.Debugging.Win32.Evaluation.NewGen.VirtualExecution
 
             var enumType = fields[0].Type;
 
-            expectedElementType = GetElementType(enumType);
+            expectedElementType = (CorElementType) GetElementType(enumType);
 
             // This ConstructCorType call has no assembly-load callback, so the enum type must
             // already be loadable in the debuggee.
@@ -848,7 +847,7 @@ namespace Mono.Debugging.Win32.Evaluation.NewGen.VirtualExecution
     public override ICorDebugValue CreatePrimitiveValue(object value)
     {
       var type = value.GetType();
-      var corElementType = type.ToElementType();
+      var corElementType = (CorElementType) type.ToElementType();
 
       // Same primitive range check as in ConvertIfNeeded; other CLR types such as decimal or
       // string are rejected.
