@@ -1,9 +1,6 @@
 using System;
-using System.CodeDom;
-using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Drawing;
-using System.Drawing.Design;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
@@ -24,8 +21,9 @@ using JetBrains.Util;
 namespace WinFormsDesigner
 {
   /// <summary>
-  /// The designer's end as the program's endpoint builds it, with a WinForms window and message loop where the
-  /// program has its WPF ones (Mono has no WPF): the same services on the same surface classes.
+  /// The designer's end, wired as the program's endpoint wires it (that type can't load on Mono: its base names WPF),
+  /// with a WinForms window and message loop where the program has its WPF ones, and only the services that loading a
+  /// form and sending its code back use.
   /// </summary>
   internal class ExampleDesignerEndPoint : ProtocolEndPoint<WinFormsProcessModel, WinFormsScheduler>
   {
@@ -47,16 +45,8 @@ namespace WinFormsDesigner
     protected override WinFormsProcessModel InitModel(Lifetime lifetime, JetBrains.Rd.Protocol protocol)
     {
       var model = new WinFormsProcessModel(lifetime, protocol);
-      model.Environment.View(lifetime, (environmentLifetime, environment) =>
-      {
-        TypeDescriptor.AddAttributes(typeof(Image), new EditorAttribute(typeof(JetResourceEditor), typeof(UITypeEditor)));
-        mySurfaceManager.AddService<ILogger>(Logger);
-        var typeResolutionService = new JetTypeResolutionService(environment.AssembliesPaths.Select(file => file.ToFileSystemPath()), model.ReferenceAssembly, Logger);
-        mySurfaceManager.AddService(typeResolutionService);
-        mySurfaceManager.AddService(new JetProjectResourceService(environment.ProjectResources, environment.ProjectFolderPath.Path, model.AddProjectResourceItem));
-        mySurfaceManager.AddService<IToolboxService>(new JetToolboxService(mySurfaceManager));
-        mySurfaceManager.AddService<ITypeDiscoveryService>(new JetTypeDiscoveryService(typeResolutionService));
-      });
+      model.Environment.View(lifetime, (environmentLifetime, environment) => mySurfaceManager.AddService(
+        new JetTypeResolutionService(environment.AssembliesPaths.Select(file => file.ToFileSystemPath()), model.ReferenceAssembly, Logger)));
       model.ActiveDesigners.View(lifetime, OnDesignerInfoDelivered);
       model.ExitProcess.Advise(lifetime, Terminate);
       return model;
@@ -87,10 +77,7 @@ namespace WinFormsDesigner
 
       try
       {
-        designSurface.AddService<WindowsFormsDesignerSurfaceControl>(control);
         designerModel.DesignerState.Value = ExternalDesignerState.LOADING;
-        designSurface.AddService<IEventBindingService>(new JetDefaultEventBindingService(designSurface, designerModel.ExistingHandlers,
-          designerModel.GenerateEventHandler, designerModel.ShowEventHandler, Logger));
         var typeResolutionService = designSurface.GetService<JetTypeResolutionService>();
         designSurface.AddService<ITypeResolutionService>(new InnerTypeResolutionService(typeResolutionService, designerModel.TypeToAssemblyCache,
           new ViewableProperty<ExternalException>(null), Logger));
@@ -99,7 +86,6 @@ namespace WinFormsDesigner
         var postProcessor = new CodeObjectProcessor();
         postProcessor.AddProcessor(o => o.UserData.Clear());
         designSurface.AddService<IJetDesignerUnitPostProcessor>(new JetDesignerCompileUnitPostProcessor(postProcessor));
-        designSurface.AddService<IMenuCommandService>(new MenuCommandService(designSurface));
         designSurface.AddService(new JetDesignerLoader(designSurface, designerModel.UpdateDesignerInfo, designerModel.DesignerState));
         window.Show();
         control.BuildSurface(compileUnit);

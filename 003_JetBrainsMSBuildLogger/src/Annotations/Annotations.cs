@@ -31,10 +31,6 @@ namespace JetBrains.MSBuild.Logger.Annotations
 	{
 		internal ContractAnnotationAttribute([NotNull] string contract)
 		{
-			Contract = contract;
 		}
-
-		[NotNull]
-		internal string Contract { get; }
 	}
 }

@@ -76,8 +76,6 @@ namespace Mono.Debugging.Win32.Breakpoints
       }
     }
 
-    public void Dispose() => DisableBreakpointSafe(Breakpoint);
-
     private IDebuggerBreakEvent myDebuggerBreakEvent;
     /// <summary>
     /// Built lazily and cached, so every call returns the same wrapper around Breakpoint.

@@ -64,8 +64,6 @@ namespace Mono.Debugging.Win32.Breakpoints
 
     public bool IsInternalBreakevent => true;
 
-    public void Dispose() => Enabled = false;
-
     /// <summary>
     /// Equality ignores the enabled state and compares only the exception filter settings.
     /// </summary>

@@ -21,26 +21,18 @@ namespace Mono.Debugging.Soft
     public FrameLocation([NotNull] VirtualMachine vm, [NotNull] MethodMirror method, long nativeOffset, int ilOffset, [CanBeNull] ISymbolUrl sourceFile,
       int lineNumber, int columnNumber, int endLineNumber, int endColumnNumber, [CanBeNull] byte[] sourceFileHash)
     {
-      VirtualMachine = vm;
-      Method = method;
-      ILOffset = ilOffset;
       SourceFile = sourceFile;
       LineNumber = lineNumber;
       ColumnNumber = columnNumber;
       EndLineNumber = endLineNumber;
       EndColumnNumber = endColumnNumber;
-      SourceFileHash = sourceFileHash;
     }
 
-    public VirtualMachine VirtualMachine { get; }
-    public MethodMirror Method { get; }
-    public int ILOffset { get; }
     [CanBeNull] public ISymbolUrl SourceFile { get; }
     public int LineNumber { get; }
     public int ColumnNumber { get; }
     public int EndLineNumber { get; }
     public int EndColumnNumber { get; }
-    [CanBeNull] public byte[] SourceFileHash { get; }
   }
 
   /// <summary>

@@ -16,10 +16,7 @@ namespace JetBrains.Common.UnitTesting.ClientController
 
     protected TaskRunnerClientControllerBase(IRemoteTaskServer remoteTaskServer)
     {
-      RemoteTaskServer = remoteTaskServer;
     }
-
-    protected IRemoteTaskServer RemoteTaskServer { get; }
 
     public abstract void HandleRunStarted();
     public abstract void HandleRunFinished();

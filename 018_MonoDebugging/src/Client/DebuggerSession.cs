@@ -139,8 +139,6 @@ namespace Mono.Debugging.Client
 
     public void RaiseModuleUnloaded([NotNull] ModuleLoadedEventArgs args) => ModuleUnloaded?.Invoke(this, args);
 
-    public void RaiseBusyStateChanged([NotNull] BusyStateEventArgs args) => BusyStateChanged?.Invoke(this, args);
-
     protected void RaiseTargetStarted() => TargetStarted?.Invoke(this, EventArgs.Empty);
 
     /// <summary>Records the debuggee's new state and raises TargetEvent and the event of the kind.</summary>

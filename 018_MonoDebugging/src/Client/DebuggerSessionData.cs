@@ -222,10 +222,5 @@ namespace Mono.Debugging.Client
     [CanBeNull] public string NameDisplayString { get; }
     public bool IsCompilerGenerated { get; }
     [CanBeNull] public Dictionary<string, System.Diagnostics.DebuggerBrowsableState> MemberData { get; }
-
-    public bool IsProxyType => ProxyType != null;
-
-    public System.Diagnostics.DebuggerBrowsableState? GetMemberBrowsableState([NotNull] string name) =>
-      MemberData != null && MemberData.TryGetValue(name, out var state) ? state : (System.Diagnostics.DebuggerBrowsableState?) null;
   }
 }

@@ -13,9 +13,6 @@ namespace Mono.Debugging.Client
     [CanBeNull] public string WorkingDirectory { get; set; }
     [NotNull] public IDictionary<string, string> EnvironmentVariables { get; } = new Dictionary<string, string>();
 
-    /// <summary>The debuggee is started by someone else; the debugger only waits for it.</summary>
-    public bool RequiresManualStart { get; set; }
-
     public bool UseExternalConsole { get; set; }
   }
 

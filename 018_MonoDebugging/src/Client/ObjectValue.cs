@@ -65,8 +65,6 @@ namespace Mono.Debugging.Client
 
     public ObjectPath Append(string name) => new ObjectPath(myPath.Concat(new[] {name}).ToArray());
 
-    public ObjectPath GetSubpath(int start) => new ObjectPath(myPath.Skip(start).ToArray());
-
     /// <summary>The names of the source and its parents, outermost first.</summary>
     public static ObjectPath CreatePath([NotNull] IDebuggerHierarchicalObject source)
     {
@@ -211,9 +209,6 @@ namespace Mono.Debugging.Client
 
     public static ObjectValue CreateImplicitNotSupported(IObjectValueSource source, ObjectPath path, TypePresentation type, ObjectValueFlags flags) =>
       Create(source, path, type, new SimpleValuePresentation("Implicit evaluation is disabled", StringPresentationKind.Error), flags | ObjectValueFlags.ImplicitNotSupported, new ObjectValue[0]);
-
-    public static ObjectValue CreateEvaluating(IObjectValueSource source, ObjectPath path, ObjectValueFlags flags) =>
-      Create(source, path, null, new SimpleValuePresentation("Evaluating...", StringPresentationKind.Comment), flags | ObjectValueFlags.Evaluating, new ObjectValue[0]);
 
     public static ObjectValue CreateFrameEvaluationNotSupportedError([NotNull] string expression) =>
       CreateNotSupported(null, new ObjectPath(expression), null, "Expressions cannot be evaluated in this frame", ObjectValueFlags.None);

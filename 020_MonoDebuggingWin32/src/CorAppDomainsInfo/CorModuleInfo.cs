@@ -42,8 +42,17 @@ namespace Mono.Debugging.Win32.CorAppDomainsInfo
     public uint CurrentVersion { get; private set; }
 
     private DebuggerModuleMetadata myMetadata;
+
+    /// <summary>
+    /// Guid.Empty doubles as "not yet computed", so a module with no metadata is looked up again on
+    /// every read.
+    /// </summary>
     private Guid myMvid = Guid.Empty;
 
+    /// <summary>
+    /// Falls back to Guid.Empty when metadata or its assembly is missing, and caches only a
+    /// non-empty value.
+    /// </summary>
     public Guid Mvid =>
       myMvid != Guid.Empty
         ? myMvid
@@ -83,6 +92,9 @@ namespace Mono.Debugging.Win32.CorAppDomainsInfo
       myMetadata = null;
     }
 
+    /// <summary>
+    /// Only the symbol reader is released; the COM module is not.
+    /// </summary>
     public void Dispose()
     {
       Reader?.Dispose();

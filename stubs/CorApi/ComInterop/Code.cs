@@ -14,7 +14,6 @@ namespace JetBrains.Debugger.CorApi.ComInterop
     public virtual int GetToken(out uint pMethodDef) { pMethodDef = default; return Native.NotImplemented; }
     public virtual int GetILCode(out ICorDebugCode ppCode) { ppCode = default; return Native.NotImplemented; }
     public virtual int GetNativeCode(out ICorDebugCode ppCode) { ppCode = default; return Native.NotImplemented; }
-    public virtual int CreateBreakpoint(out ICorDebugFunctionBreakpoint ppBreakpoint) { ppBreakpoint = default; return Native.NotImplemented; }
     public virtual int GetLocalVarSigToken(out uint pmdSig) { pmdSig = default; return Native.NotImplemented; }
     public virtual int GetCurrentVersionNumber(out uint pnCurrentVersion) { pnCurrentVersion = default; return Native.NotImplemented; }
   }
@@ -29,8 +28,6 @@ namespace JetBrains.Debugger.CorApi.ComInterop
   public partial class ICorDebugCode : ComObject
   {
     public ICorDebugCode(IntPtr nativePtr) : base(nativePtr) { }
-    public virtual int IsIL(out bool pbIL) { pbIL = default; return Native.NotImplemented; }
-    public virtual int GetFunction(out ICorDebugFunction ppFunction) { ppFunction = default; return Native.NotImplemented; }
     public virtual int GetSize(out uint pcBytes) { pcBytes = default; return Native.NotImplemented; }
     public virtual int CreateBreakpoint(uint offset, out ICorDebugFunctionBreakpoint ppBreakpoint) { ppBreakpoint = default; return Native.NotImplemented; }
     public virtual int GetCode(uint startOffset, uint endOffset, uint cBufferAlloc, byte[] buffer, out uint pcBufferSize) { pcBufferSize = default; return Native.NotImplemented; }
@@ -47,7 +44,6 @@ namespace JetBrains.Debugger.CorApi.ComInterop
     public ICorDebugClass(IntPtr nativePtr) : base(nativePtr) { }
     public virtual int GetModule(out ICorDebugModule pModule) { pModule = default; return Native.NotImplemented; }
     public virtual int GetToken(out uint pTypeDef) { pTypeDef = default; return Native.NotImplemented; }
-    public virtual int GetStaticFieldValue(uint fieldDef, ICorDebugFrame pFrame, out ICorDebugValue ppValue) { ppValue = default; return Native.NotImplemented; }
   }
 
   public partial class ICorDebugClass2 : ComObject
@@ -67,6 +63,5 @@ namespace JetBrains.Debugger.CorApi.ComInterop
   {
     public ICorDebugFunctionBreakpoint(IntPtr nativePtr) : base(nativePtr) { }
     public virtual int GetFunction(out ICorDebugFunction ppFunction) { ppFunction = default; return Native.NotImplemented; }
-    public virtual int GetOffset(out uint pnOffset) { pnOffset = default; return Native.NotImplemented; }
   }
 }

@@ -10,12 +10,10 @@ namespace JetBrains.Debugger.CorApi.ComInterop
   {
     public ICorDebugFrame(IntPtr nativePtr) : base(nativePtr) { }
     public virtual int GetChain(out ICorDebugChain ppChain) { ppChain = default; return Native.NotImplemented; }
-    public virtual int GetCode(out ICorDebugCode ppCode) { ppCode = default; return Native.NotImplemented; }
     public virtual int GetFunction(out ICorDebugFunction ppFunction) { ppFunction = default; return Native.NotImplemented; }
     public virtual int GetFunctionToken(out uint pToken) { pToken = default; return Native.NotImplemented; }
     public virtual int GetCaller(out ICorDebugFrame ppFrame) { ppFrame = default; return Native.NotImplemented; }
     public virtual int GetCallee(out ICorDebugFrame ppFrame) { ppFrame = default; return Native.NotImplemented; }
-    public virtual int CreateStepper(out ICorDebugStepper ppStepper) { ppStepper = default; return Native.NotImplemented; }
   }
 
   public partial class ICorDebugILFrame : ICorDebugFrame
@@ -26,7 +24,6 @@ namespace JetBrains.Debugger.CorApi.ComInterop
     public virtual int GetLocalVariable(int dwIndex, out ICorDebugValue ppValue) { ppValue = default; return Native.NotImplemented; }
     public virtual int GetArgument(int dwIndex, out ICorDebugValue ppValue) { ppValue = default; return Native.NotImplemented; }
     public virtual int EnumerateLocalVariables(out ICorDebugValueEnum ppValueEnum) { ppValueEnum = default; return Native.NotImplemented; }
-    public virtual int EnumerateArguments(out ICorDebugValueEnum ppValueEnum) { ppValueEnum = default; return Native.NotImplemented; }
   }
 
   public partial class ICorDebugILFrame2 : ComObject
@@ -57,7 +54,6 @@ namespace JetBrains.Debugger.CorApi.ComInterop
   public partial class ICorDebugValueEnum : ComObject
   {
     public ICorDebugValueEnum(IntPtr nativePtr) : base(nativePtr) { }
-    public virtual int Next(uint celt, ICorDebugValue[] values, out uint pceltFetched) { pceltFetched = default; return Native.NotImplemented; }
     public virtual int GetCount(out uint pcelt) { pcelt = default; return Native.NotImplemented; }
   }
 }

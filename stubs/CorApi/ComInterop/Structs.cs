@@ -24,7 +24,6 @@ namespace JetBrains.Debugger.CorApi.ComInterop
     public COR_TYPEID parentID;
     public uint objectSize;
     public uint numFields;
-    public uint boxOffset;
     public CorElementType type;
   }
 
@@ -62,10 +61,6 @@ namespace JetBrains.Debugger.CorApi.ComInterop
   public struct COR_HEAPINFO
   {
     public int areGCStructuresValid;
-    public uint pointerSize;
-    public uint numHeaps;
-    public int concurrent;
-    public CorDebugGCType gcType;
   }
 
   [StructLayout(LayoutKind.Sequential)]

@@ -83,11 +83,7 @@ namespace JetBrains.Debugger.CorApi.ComInterop
   public partial class ICorDebugEval : ComObject
   {
     public ICorDebugEval(IntPtr nativePtr) : base(nativePtr) { }
-    public virtual int CallFunction(ICorDebugFunction pFunction, uint nArgs, ICorDebugValue[] ppArgs) { return Native.NotImplemented; }
-    public virtual int NewObjectNoConstructor(ICorDebugClass pClass) { return Native.NotImplemented; }
-    public virtual int NewString(string @string) { return Native.NotImplemented; }
     public virtual int NewArray(CorElementType elementType, ICorDebugClass pElementClass, uint rank, uint[] dims, uint[] lowBounds) { return Native.NotImplemented; }
-    public virtual int IsActive(out bool pbActive) { pbActive = default; return Native.NotImplemented; }
     public virtual int Abort() { return Native.NotImplemented; }
     public virtual int GetResult(out ICorDebugValue ppResult) { ppResult = default; return Native.NotImplemented; }
     public virtual int GetThread(out ICorDebugThread ppThread) { ppThread = default; return Native.NotImplemented; }
@@ -99,10 +95,8 @@ namespace JetBrains.Debugger.CorApi.ComInterop
     public ICorDebugEval2(IntPtr nativePtr) : base(nativePtr) { }
     public virtual int CallParameterizedFunction(ICorDebugFunction pFunction, uint nTypeArgs, ICorDebugType[] ppTypeArgs, uint nArgs, ICorDebugValue[] ppArgs) { return Native.NotImplemented; }
     public virtual int CreateValueForType(ICorDebugType pType, out ICorDebugValue ppValue) { ppValue = default; return Native.NotImplemented; }
-    public virtual int NewParameterizedObject(ICorDebugFunction pConstructor, uint nTypeArgs, ICorDebugType[] ppTypeArgs, uint nArgs, ICorDebugValue[] ppArgs) { return Native.NotImplemented; }
     public virtual int NewParameterizedObjectNoConstructor(ICorDebugClass pClass, uint nTypeArgs, ICorDebugType[] ppTypeArgs) { return Native.NotImplemented; }
     public virtual int NewParameterizedArray(ICorDebugType pElementType, uint rank, uint[] dims, uint[] lowBounds) { return Native.NotImplemented; }
     public virtual int NewStringWithLength(string @string, uint uiLength) { return Native.NotImplemented; }
-    public virtual int RudeAbort() { return Native.NotImplemented; }
   }
 }

@@ -64,7 +64,6 @@ namespace JetBrains.Debugger.CorApi.ComInterop
   public partial class ICorDebugHeapValue : ICorDebugValue
   {
     public ICorDebugHeapValue(IntPtr nativePtr) : base(nativePtr) { }
-    public virtual int IsValid(out bool pbValid) { pbValid = default; return Native.NotImplemented; }
   }
 
   public partial class ICorDebugHeapValue2 : ComObject
@@ -97,7 +96,6 @@ namespace JetBrains.Debugger.CorApi.ComInterop
   public partial class ICorDebugArrayValue : ICorDebugHeapValue
   {
     public ICorDebugArrayValue(IntPtr nativePtr) : base(nativePtr) { }
-    public virtual int GetElementType(out CorElementType pType) { pType = default; return Native.NotImplemented; }
     public virtual int GetRank(out uint pnRank) { pnRank = default; return Native.NotImplemented; }
     public virtual int GetCount(out uint pnCount) { pnCount = default; return Native.NotImplemented; }
     public virtual int GetDimensions(uint cdim, uint[] dims) { return Native.NotImplemented; }
@@ -108,7 +106,6 @@ namespace JetBrains.Debugger.CorApi.ComInterop
   public partial class ICorDebugHandleValue : ICorDebugReferenceValue
   {
     public ICorDebugHandleValue(IntPtr nativePtr) : base(nativePtr) { }
-    public virtual int GetHandleType(out CorDebugHandleType pType) { pType = default; return Native.NotImplemented; }
   }
 
   public partial class ICorDebugComObjectValue : ComObject

@@ -25,10 +25,7 @@ namespace JetBrains.Metadata.Access
     public bool IsTypeDef => Table == 0x02;
     public bool IsTypeRef => Table == 0x01;
     public bool IsTypeSpec => Table == 0x1B;
-    public bool IsMethodDef => Table == 0x06;
-    public bool IsMemberRef => Table == 0x0A;
     public bool IsMethodSpec => Table == 0x2B;
-    public bool IsFieldDef => Table == 0x04;
     public bool IsString => Table == 0x70;
 
     public static explicit operator MetadataToken(uint value) => new MetadataToken(value);

@@ -238,10 +238,10 @@ namespace JetBrains.Metadata.Debug.Pdb
           if (entry.Type == DebugDirectoryEntryType.CodeView)
           {
             var data = peReader.ReadCodeViewDebugDirectoryData(entry);
-            result.Add(new DebugInfo(DebugInfoType.CODEVIEW, data.Path, data.Guid, data.Age));
+            result.Add(new DebugInfo(DebugInfoType.CODEVIEW, data.Path, data.Guid));
           }
           else if (entry.Type == DebugDirectoryEntryType.EmbeddedPortablePdb)
-            result.Add(new DebugInfo(DebugInfoType.IMAGE_DEBUG_TYPE_EMBEDDED, null, Guid.Empty, 0));
+            result.Add(new DebugInfo(DebugInfoType.IMAGE_DEBUG_TYPE_EMBEDDED, null, Guid.Empty));
         }
         return result;
       }
@@ -259,7 +259,7 @@ namespace JetBrains.Metadata.Debug.Pdb
           using (var provider = MetadataReaderProvider.FromPortablePdbStream(stream))
           {
             var id = new BlobContentId(provider.GetMetadataReader().DebugMetadataHeader.Id);
-            return new DebugInfo(DebugInfoType.CODEVIEW, pdbPath.FullPath, id.Guid, 1);
+            return new DebugInfo(DebugInfoType.CODEVIEW, pdbPath.FullPath, id.Guid);
           }
         }
       }

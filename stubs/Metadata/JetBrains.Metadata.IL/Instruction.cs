@@ -270,13 +270,9 @@ namespace JetBrains.Metadata.IL
     public static implicit operator Opcode(OpcodeValue value) => new Opcode(value);
   }
 
-  /// <summary>Named opcodes, as the interpreter's messages print them.</summary>
-  /// <summary>One <see cref="Opcode"/> per <see cref="OpcodeValue"/>, named as the instruction is spelled (ldc.i4.s gives
-  /// Ldc_i4_s).</summary>
+  /// <summary>The named opcodes the debugger uses, named as the instruction is spelled (ldc.i4.s gives Ldc_i4_s).</summary>
   public static class Opcodes
   {
-    public static readonly Opcode Nop = new Opcode(OpcodeValue.Nop);
-    public static readonly Opcode Break = new Opcode(OpcodeValue.Break);
     public static readonly Opcode Ldarg_0 = new Opcode(OpcodeValue.Ldarg_0);
     public static readonly Opcode Ldarg_1 = new Opcode(OpcodeValue.Ldarg_1);
     public static readonly Opcode Ldarg_2 = new Opcode(OpcodeValue.Ldarg_2);
@@ -291,11 +287,9 @@ namespace JetBrains.Metadata.IL
     public static readonly Opcode Stloc_3 = new Opcode(OpcodeValue.Stloc_3);
     public static readonly Opcode Ldarg_s = new Opcode(OpcodeValue.Ldarg_S);
     public static readonly Opcode Ldarga_s = new Opcode(OpcodeValue.Ldarga_S);
-    public static readonly Opcode Starg_s = new Opcode(OpcodeValue.Starg_S);
     public static readonly Opcode Ldloc_s = new Opcode(OpcodeValue.Ldloc_S);
     public static readonly Opcode Ldloca_s = new Opcode(OpcodeValue.Ldloca_S);
     public static readonly Opcode Stloc_s = new Opcode(OpcodeValue.Stloc_S);
-    public static readonly Opcode Ldnull = new Opcode(OpcodeValue.Ldnull);
     public static readonly Opcode Ldc_i4_m1 = new Opcode(OpcodeValue.Ldc_I4_M1);
     public static readonly Opcode Ldc_i4_0 = new Opcode(OpcodeValue.Ldc_I4_0);
     public static readonly Opcode Ldc_i4_1 = new Opcode(OpcodeValue.Ldc_I4_1);
@@ -308,75 +302,8 @@ namespace JetBrains.Metadata.IL
     public static readonly Opcode Ldc_i4_8 = new Opcode(OpcodeValue.Ldc_I4_8);
     public static readonly Opcode Ldc_i4_s = new Opcode(OpcodeValue.Ldc_I4_S);
     public static readonly Opcode Ldc_i4 = new Opcode(OpcodeValue.Ldc_I4);
-    public static readonly Opcode Ldc_i8 = new Opcode(OpcodeValue.Ldc_I8);
     public static readonly Opcode Ldc_r4 = new Opcode(OpcodeValue.Ldc_R4);
     public static readonly Opcode Ldc_r8 = new Opcode(OpcodeValue.Ldc_R8);
-    public static readonly Opcode Dup = new Opcode(OpcodeValue.Dup);
-    public static readonly Opcode Pop = new Opcode(OpcodeValue.Pop);
-    public static readonly Opcode Jmp = new Opcode(OpcodeValue.Jmp);
-    public static readonly Opcode Call = new Opcode(OpcodeValue.Call);
-    public static readonly Opcode Calli = new Opcode(OpcodeValue.Calli);
-    public static readonly Opcode Ret = new Opcode(OpcodeValue.Ret);
-    public static readonly Opcode Br_s = new Opcode(OpcodeValue.Br_S);
-    public static readonly Opcode Brfalse_s = new Opcode(OpcodeValue.Brfalse_S);
-    public static readonly Opcode Brtrue_s = new Opcode(OpcodeValue.Brtrue_S);
-    public static readonly Opcode Beq_s = new Opcode(OpcodeValue.Beq_S);
-    public static readonly Opcode Bge_s = new Opcode(OpcodeValue.Bge_S);
-    public static readonly Opcode Bgt_s = new Opcode(OpcodeValue.Bgt_S);
-    public static readonly Opcode Ble_s = new Opcode(OpcodeValue.Ble_S);
-    public static readonly Opcode Blt_s = new Opcode(OpcodeValue.Blt_S);
-    public static readonly Opcode Bne_un_s = new Opcode(OpcodeValue.Bne_Un_S);
-    public static readonly Opcode Bge_un_s = new Opcode(OpcodeValue.Bge_Un_S);
-    public static readonly Opcode Bgt_un_s = new Opcode(OpcodeValue.Bgt_Un_S);
-    public static readonly Opcode Ble_un_s = new Opcode(OpcodeValue.Ble_Un_S);
-    public static readonly Opcode Blt_un_s = new Opcode(OpcodeValue.Blt_Un_S);
-    public static readonly Opcode Br = new Opcode(OpcodeValue.Br);
-    public static readonly Opcode Brfalse = new Opcode(OpcodeValue.Brfalse);
-    public static readonly Opcode Brtrue = new Opcode(OpcodeValue.Brtrue);
-    public static readonly Opcode Beq = new Opcode(OpcodeValue.Beq);
-    public static readonly Opcode Bge = new Opcode(OpcodeValue.Bge);
-    public static readonly Opcode Bgt = new Opcode(OpcodeValue.Bgt);
-    public static readonly Opcode Ble = new Opcode(OpcodeValue.Ble);
-    public static readonly Opcode Blt = new Opcode(OpcodeValue.Blt);
-    public static readonly Opcode Bne_un = new Opcode(OpcodeValue.Bne_Un);
-    public static readonly Opcode Bge_un = new Opcode(OpcodeValue.Bge_Un);
-    public static readonly Opcode Bgt_un = new Opcode(OpcodeValue.Bgt_Un);
-    public static readonly Opcode Ble_un = new Opcode(OpcodeValue.Ble_Un);
-    public static readonly Opcode Blt_un = new Opcode(OpcodeValue.Blt_Un);
-    public static readonly Opcode Switch = new Opcode(OpcodeValue.Switch);
-    public static readonly Opcode Ldind_i1 = new Opcode(OpcodeValue.Ldind_I1);
-    public static readonly Opcode Ldind_u1 = new Opcode(OpcodeValue.Ldind_U1);
-    public static readonly Opcode Ldind_i2 = new Opcode(OpcodeValue.Ldind_I2);
-    public static readonly Opcode Ldind_u2 = new Opcode(OpcodeValue.Ldind_U2);
-    public static readonly Opcode Ldind_i4 = new Opcode(OpcodeValue.Ldind_I4);
-    public static readonly Opcode Ldind_u4 = new Opcode(OpcodeValue.Ldind_U4);
-    public static readonly Opcode Ldind_i8 = new Opcode(OpcodeValue.Ldind_I8);
-    public static readonly Opcode Ldind_i = new Opcode(OpcodeValue.Ldind_I);
-    public static readonly Opcode Ldind_r4 = new Opcode(OpcodeValue.Ldind_R4);
-    public static readonly Opcode Ldind_r8 = new Opcode(OpcodeValue.Ldind_R8);
-    public static readonly Opcode Ldind_ref = new Opcode(OpcodeValue.Ldind_Ref);
-    public static readonly Opcode Stind_ref = new Opcode(OpcodeValue.Stind_Ref);
-    public static readonly Opcode Stind_i1 = new Opcode(OpcodeValue.Stind_I1);
-    public static readonly Opcode Stind_i2 = new Opcode(OpcodeValue.Stind_I2);
-    public static readonly Opcode Stind_i4 = new Opcode(OpcodeValue.Stind_I4);
-    public static readonly Opcode Stind_i8 = new Opcode(OpcodeValue.Stind_I8);
-    public static readonly Opcode Stind_r4 = new Opcode(OpcodeValue.Stind_R4);
-    public static readonly Opcode Stind_r8 = new Opcode(OpcodeValue.Stind_R8);
-    public static readonly Opcode Add = new Opcode(OpcodeValue.Add);
-    public static readonly Opcode Sub = new Opcode(OpcodeValue.Sub);
-    public static readonly Opcode Mul = new Opcode(OpcodeValue.Mul);
-    public static readonly Opcode Div = new Opcode(OpcodeValue.Div);
-    public static readonly Opcode Div_un = new Opcode(OpcodeValue.Div_Un);
-    public static readonly Opcode Rem = new Opcode(OpcodeValue.Rem);
-    public static readonly Opcode Rem_un = new Opcode(OpcodeValue.Rem_Un);
-    public static readonly Opcode And = new Opcode(OpcodeValue.And);
-    public static readonly Opcode Or = new Opcode(OpcodeValue.Or);
-    public static readonly Opcode Xor = new Opcode(OpcodeValue.Xor);
-    public static readonly Opcode Shl = new Opcode(OpcodeValue.Shl);
-    public static readonly Opcode Shr = new Opcode(OpcodeValue.Shr);
-    public static readonly Opcode Shr_un = new Opcode(OpcodeValue.Shr_Un);
-    public static readonly Opcode Neg = new Opcode(OpcodeValue.Neg);
-    public static readonly Opcode Not = new Opcode(OpcodeValue.Not);
     public static readonly Opcode Conv_i1 = new Opcode(OpcodeValue.Conv_I1);
     public static readonly Opcode Conv_i2 = new Opcode(OpcodeValue.Conv_I2);
     public static readonly Opcode Conv_i4 = new Opcode(OpcodeValue.Conv_I4);
@@ -385,23 +312,9 @@ namespace JetBrains.Metadata.IL
     public static readonly Opcode Conv_r8 = new Opcode(OpcodeValue.Conv_R8);
     public static readonly Opcode Conv_u4 = new Opcode(OpcodeValue.Conv_U4);
     public static readonly Opcode Conv_u8 = new Opcode(OpcodeValue.Conv_U8);
-    public static readonly Opcode Callvirt = new Opcode(OpcodeValue.Callvirt);
-    public static readonly Opcode Cpobj = new Opcode(OpcodeValue.Cpobj);
-    public static readonly Opcode Ldobj = new Opcode(OpcodeValue.Ldobj);
     public static readonly Opcode Ldstr = new Opcode(OpcodeValue.Ldstr);
-    public static readonly Opcode Newobj = new Opcode(OpcodeValue.Newobj);
-    public static readonly Opcode Castclass = new Opcode(OpcodeValue.Castclass);
-    public static readonly Opcode Isinst = new Opcode(OpcodeValue.Isinst);
     public static readonly Opcode Conv_r_un = new Opcode(OpcodeValue.Conv_R_Un);
     public static readonly Opcode Unbox = new Opcode(OpcodeValue.Unbox);
-    public static readonly Opcode Throw = new Opcode(OpcodeValue.Throw);
-    public static readonly Opcode Ldfld = new Opcode(OpcodeValue.Ldfld);
-    public static readonly Opcode Ldflda = new Opcode(OpcodeValue.Ldflda);
-    public static readonly Opcode Stfld = new Opcode(OpcodeValue.Stfld);
-    public static readonly Opcode Ldsfld = new Opcode(OpcodeValue.Ldsfld);
-    public static readonly Opcode Ldsflda = new Opcode(OpcodeValue.Ldsflda);
-    public static readonly Opcode Stsfld = new Opcode(OpcodeValue.Stsfld);
-    public static readonly Opcode Stobj = new Opcode(OpcodeValue.Stobj);
     public static readonly Opcode Conv_ovf_i1_un = new Opcode(OpcodeValue.Conv_Ovf_I1_Un);
     public static readonly Opcode Conv_ovf_i2_un = new Opcode(OpcodeValue.Conv_Ovf_I2_Un);
     public static readonly Opcode Conv_ovf_i4_un = new Opcode(OpcodeValue.Conv_Ovf_I4_Un);
@@ -413,30 +326,6 @@ namespace JetBrains.Metadata.IL
     public static readonly Opcode Conv_ovf_i_un = new Opcode(OpcodeValue.Conv_Ovf_I_Un);
     public static readonly Opcode Conv_ovf_u_un = new Opcode(OpcodeValue.Conv_Ovf_U_Un);
     public static readonly Opcode Box = new Opcode(OpcodeValue.Box);
-    public static readonly Opcode Newarr = new Opcode(OpcodeValue.Newarr);
-    public static readonly Opcode Ldlen = new Opcode(OpcodeValue.Ldlen);
-    public static readonly Opcode Ldelema = new Opcode(OpcodeValue.Ldelema);
-    public static readonly Opcode Ldelem_i1 = new Opcode(OpcodeValue.Ldelem_I1);
-    public static readonly Opcode Ldelem_u1 = new Opcode(OpcodeValue.Ldelem_U1);
-    public static readonly Opcode Ldelem_i2 = new Opcode(OpcodeValue.Ldelem_I2);
-    public static readonly Opcode Ldelem_u2 = new Opcode(OpcodeValue.Ldelem_U2);
-    public static readonly Opcode Ldelem_i4 = new Opcode(OpcodeValue.Ldelem_I4);
-    public static readonly Opcode Ldelem_u4 = new Opcode(OpcodeValue.Ldelem_U4);
-    public static readonly Opcode Ldelem_i8 = new Opcode(OpcodeValue.Ldelem_I8);
-    public static readonly Opcode Ldelem_i = new Opcode(OpcodeValue.Ldelem_I);
-    public static readonly Opcode Ldelem_r4 = new Opcode(OpcodeValue.Ldelem_R4);
-    public static readonly Opcode Ldelem_r8 = new Opcode(OpcodeValue.Ldelem_R8);
-    public static readonly Opcode Ldelem_ref = new Opcode(OpcodeValue.Ldelem_Ref);
-    public static readonly Opcode Stelem_i = new Opcode(OpcodeValue.Stelem_I);
-    public static readonly Opcode Stelem_i1 = new Opcode(OpcodeValue.Stelem_I1);
-    public static readonly Opcode Stelem_i2 = new Opcode(OpcodeValue.Stelem_I2);
-    public static readonly Opcode Stelem_i4 = new Opcode(OpcodeValue.Stelem_I4);
-    public static readonly Opcode Stelem_i8 = new Opcode(OpcodeValue.Stelem_I8);
-    public static readonly Opcode Stelem_r4 = new Opcode(OpcodeValue.Stelem_R4);
-    public static readonly Opcode Stelem_r8 = new Opcode(OpcodeValue.Stelem_R8);
-    public static readonly Opcode Stelem_ref = new Opcode(OpcodeValue.Stelem_Ref);
-    public static readonly Opcode Ldelem = new Opcode(OpcodeValue.Ldelem);
-    public static readonly Opcode Stelem = new Opcode(OpcodeValue.Stelem);
     public static readonly Opcode Unbox_any = new Opcode(OpcodeValue.Unbox_Any);
     public static readonly Opcode Conv_ovf_i1 = new Opcode(OpcodeValue.Conv_Ovf_I1);
     public static readonly Opcode Conv_ovf_u1 = new Opcode(OpcodeValue.Conv_Ovf_U1);
@@ -446,62 +335,16 @@ namespace JetBrains.Metadata.IL
     public static readonly Opcode Conv_ovf_u4 = new Opcode(OpcodeValue.Conv_Ovf_U4);
     public static readonly Opcode Conv_ovf_i8 = new Opcode(OpcodeValue.Conv_Ovf_I8);
     public static readonly Opcode Conv_ovf_u8 = new Opcode(OpcodeValue.Conv_Ovf_U8);
-    public static readonly Opcode Refanyval = new Opcode(OpcodeValue.Refanyval);
-    public static readonly Opcode Ckfinite = new Opcode(OpcodeValue.Ckfinite);
-    public static readonly Opcode Mkrefany = new Opcode(OpcodeValue.Mkrefany);
-    public static readonly Opcode Ldtoken = new Opcode(OpcodeValue.Ldtoken);
     public static readonly Opcode Conv_u2 = new Opcode(OpcodeValue.Conv_U2);
     public static readonly Opcode Conv_u1 = new Opcode(OpcodeValue.Conv_U1);
     public static readonly Opcode Conv_i = new Opcode(OpcodeValue.Conv_I);
     public static readonly Opcode Conv_ovf_i = new Opcode(OpcodeValue.Conv_Ovf_I);
     public static readonly Opcode Conv_ovf_u = new Opcode(OpcodeValue.Conv_Ovf_U);
-    public static readonly Opcode Add_ovf = new Opcode(OpcodeValue.Add_Ovf);
-    public static readonly Opcode Add_ovf_un = new Opcode(OpcodeValue.Add_Ovf_Un);
-    public static readonly Opcode Mul_ovf = new Opcode(OpcodeValue.Mul_Ovf);
-    public static readonly Opcode Mul_ovf_un = new Opcode(OpcodeValue.Mul_Ovf_Un);
-    public static readonly Opcode Sub_ovf = new Opcode(OpcodeValue.Sub_Ovf);
-    public static readonly Opcode Sub_ovf_un = new Opcode(OpcodeValue.Sub_Ovf_Un);
-    public static readonly Opcode Endfinally = new Opcode(OpcodeValue.Endfinally);
-    public static readonly Opcode Leave = new Opcode(OpcodeValue.Leave);
-    public static readonly Opcode Leave_s = new Opcode(OpcodeValue.Leave_S);
-    public static readonly Opcode Stind_i = new Opcode(OpcodeValue.Stind_I);
     public static readonly Opcode Conv_u = new Opcode(OpcodeValue.Conv_U);
-    public static readonly Opcode Prefix7 = new Opcode(OpcodeValue.Prefix7);
-    public static readonly Opcode Prefix6 = new Opcode(OpcodeValue.Prefix6);
-    public static readonly Opcode Prefix5 = new Opcode(OpcodeValue.Prefix5);
-    public static readonly Opcode Prefix4 = new Opcode(OpcodeValue.Prefix4);
-    public static readonly Opcode Prefix3 = new Opcode(OpcodeValue.Prefix3);
-    public static readonly Opcode Prefix2 = new Opcode(OpcodeValue.Prefix2);
-    public static readonly Opcode Prefix1 = new Opcode(OpcodeValue.Prefix1);
-    public static readonly Opcode Prefixref = new Opcode(OpcodeValue.Prefixref);
-    public static readonly Opcode Arglist = new Opcode(OpcodeValue.Arglist);
-    public static readonly Opcode Ceq = new Opcode(OpcodeValue.Ceq);
-    public static readonly Opcode Cgt = new Opcode(OpcodeValue.Cgt);
-    public static readonly Opcode Cgt_un = new Opcode(OpcodeValue.Cgt_Un);
-    public static readonly Opcode Clt = new Opcode(OpcodeValue.Clt);
-    public static readonly Opcode Clt_un = new Opcode(OpcodeValue.Clt_Un);
     public static readonly Opcode Ldftn = new Opcode(OpcodeValue.Ldftn);
-    public static readonly Opcode Ldvirtftn = new Opcode(OpcodeValue.Ldvirtftn);
     public static readonly Opcode Ldarg = new Opcode(OpcodeValue.Ldarg);
     public static readonly Opcode Ldarga = new Opcode(OpcodeValue.Ldarga);
-    public static readonly Opcode Starg = new Opcode(OpcodeValue.Starg);
-    public static readonly Opcode Ldloc = new Opcode(OpcodeValue.Ldloc);
     public static readonly Opcode Ldloca = new Opcode(OpcodeValue.Ldloca);
-    public static readonly Opcode Stloc = new Opcode(OpcodeValue.Stloc);
-    public static readonly Opcode Localloc = new Opcode(OpcodeValue.Localloc);
-    public static readonly Opcode Endfilter = new Opcode(OpcodeValue.Endfilter);
-    public static readonly Opcode Unaligned = new Opcode(OpcodeValue.Unaligned);
-    public static readonly Opcode Volatile = new Opcode(OpcodeValue.Volatile);
-    public static readonly Opcode Tailcall = new Opcode(OpcodeValue.Tailcall);
-    public static readonly Opcode Initobj = new Opcode(OpcodeValue.Initobj);
-    public static readonly Opcode Constrained = new Opcode(OpcodeValue.Constrained);
-    public static readonly Opcode Cpblk = new Opcode(OpcodeValue.Cpblk);
-    public static readonly Opcode Initblk = new Opcode(OpcodeValue.Initblk);
-    public static readonly Opcode Rethrow = new Opcode(OpcodeValue.Rethrow);
-    public static readonly Opcode Sizeof = new Opcode(OpcodeValue.Sizeof);
-    public static readonly Opcode Refanytype = new Opcode(OpcodeValue.Refanytype);
-    public static readonly Opcode Readonly = new Opcode(OpcodeValue.Readonly);
-    public static readonly Opcode No = new Opcode(OpcodeValue.No);
   }
 
   public class Instruction
@@ -576,8 +419,6 @@ namespace JetBrains.Metadata.IL
 
     /// <summary>The index, in the given instructions, of the instruction this branch jumps to.</summary>
     public int GetBranchTargetInstructionIndex(Instruction[] instructions) => GetInstructionIndex(instructions, (int) Operand);
-
-    public int[] GetSwitchTargetInstructionIndices(Instruction[] instructions) => ((int[]) Operand).Select(x => GetInstructionIndex(instructions, x)).ToArray();
 
     private static int GetInstructionIndex(Instruction[] instructions, int offset)
     {

@@ -71,10 +71,6 @@ namespace JetBrains.Metadata.Reader.API
       }
     }
 
-    public static bool IsUnsigned(this ElementType type) =>
-      type == ElementType.U1 || type == ElementType.U2 || type == ElementType.U4 || type == ElementType.U8 || type == ElementType.U ||
-      type == ElementType.Char || type == ElementType.Boolean;
-
     /// <summary>Size in bytes; native ints count as the process's pointer size.</summary>
     public static int Size(this ElementType type)
     {

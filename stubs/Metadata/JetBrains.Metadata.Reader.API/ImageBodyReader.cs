@@ -44,7 +44,7 @@ namespace JetBrains.Metadata.Reader.API
         ? new IMetadataLocalVariable[0]
         : assembly.Reader.GetStandaloneSignature(block.LocalSignature).DecodeLocalSignature(assembly.SignatureProvider, context)
           .Select((type, i) => (IMetadataLocalVariable) new LocalVariable(i, type)).ToArray();
-      return new MethodBody(method, block.MaxStack, block.LocalVariablesInitialized, locals, Decode(assembly, block.GetILReader(), context));
+      return new MethodBody(method, block.MaxStack, locals, Decode(assembly, block.GetILReader(), context));
     }
 
     private static Instruction[] Decode(MetadataAssembly assembly, BlobReader il, GenericContext context)
@@ -121,18 +121,16 @@ namespace JetBrains.Metadata.Reader.API
 
     private sealed class MethodBody : IMethodBody
     {
-      public MethodBody(IMetadataMethod method, int maxStack, bool initLocals, IMetadataLocalVariable[] localVariables, Instruction[] instructions)
+      public MethodBody(IMetadataMethod method, int maxStack, IMetadataLocalVariable[] localVariables, Instruction[] instructions)
       {
         Method = method;
         MaxStack = maxStack;
-        InitLocals = initLocals;
         LocalVariables = localVariables;
         Instructions = instructions;
       }
 
       public IMetadataMethod Method { get; }
       public int MaxStack { get; }
-      public bool InitLocals { get; }
       public IMetadataLocalVariable[] LocalVariables { get; }
       public Instruction[] Instructions { get; }
     }

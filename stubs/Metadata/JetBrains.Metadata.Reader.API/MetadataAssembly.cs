@@ -102,10 +102,6 @@ namespace JetBrains.Metadata.Reader.API
     public MethodSpecification GetMethodFromToken(MetadataToken token) =>
       ResolveMethod(MetadataTokens.EntityHandle((int) token.Value), GenericContext.Empty)?.MethodSpecification;
 
-    public FieldSpecification GetFieldFromToken(MetadataToken token) => ResolveField(MetadataTokens.EntityHandle((int) token.Value), GenericContext.Empty);
-
-    public string GetUserString(MetadataToken token) => Reader.GetUserString(MetadataTokens.UserStringHandle((int) token.Rid));
-
     internal IMetadataType DecodeType(EntityHandle handle, GenericContext context)
     {
       switch (handle.Kind)
@@ -299,7 +295,6 @@ namespace JetBrains.Metadata.Reader.API
       public uint Index { get; }
       public GenericArgumentKind Kind => GenericArgumentKind.Method;
       public IMetadataTypeInfo TypeOwner => null;
-      public IMetadataMethod MethodOwner => null;
       public bool IsCovariant => false;
       public bool IsContravariant => false;
       public bool HasClassConstraint => false;

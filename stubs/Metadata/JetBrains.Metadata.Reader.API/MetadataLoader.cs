@@ -37,15 +37,6 @@ namespace JetBrains.Metadata.Reader.API
 
     private readonly IAssemblyResolver myAssemblyResolver;
 
-    public IReadOnlyList<IMetadataAssembly> LoadedAssemblies
-    {
-      get
-      {
-        lock (myAssemblies)
-          return myAssemblies.ToArray();
-      }
-    }
-
     public IMetadataAssembly LoadFrom(FileSystemPath path, Func<AssemblyNameInfo, bool> loadReferencedAssemblies = null)
     {
       lock (myAssemblies)

@@ -143,7 +143,6 @@ namespace JetBrains.Metadata.Reader.API
     public bool IsStatic => (myDefinition.Attributes & MethodAttributes.Static) != 0;
     public bool IsVirtual => (myDefinition.Attributes & MethodAttributes.Virtual) != 0;
     public bool IsAbstract => (myDefinition.Attributes & MethodAttributes.Abstract) != 0;
-    public bool IsFinal => (myDefinition.Attributes & MethodAttributes.Final) != 0;
     public bool IsNewSlot => (myDefinition.Attributes & MethodAttributes.NewSlot) != 0;
     public bool IsSpecialName => (myDefinition.Attributes & MethodAttributes.SpecialName) != 0;
     public bool IsRuntimeSpecialName => (myDefinition.Attributes & MethodAttributes.RTSpecialName) != 0;
@@ -204,7 +203,6 @@ namespace JetBrains.Metadata.Reader.API
     public bool IsStatic => false;
     public bool IsVirtual => false;
     public bool IsAbstract => false;
-    public bool IsFinal => false;
     public bool IsNewSlot => false;
     public bool IsSpecialName => Name == ".ctor";
     public bool IsRuntimeSpecialName => Name == ".ctor";
@@ -267,7 +265,6 @@ namespace JetBrains.Metadata.Reader.API
         default: return null;
       }
     }
-    public bool IsInitOnly => (myDefinition.Attributes & FieldAttributes.InitOnly) != 0;
     public override string ToString() => DeclaringType.FullyQualifiedName + "." + Name;
   }
 }

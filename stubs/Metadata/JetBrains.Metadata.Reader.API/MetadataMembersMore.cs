@@ -92,8 +92,6 @@ namespace JetBrains.Metadata.Reader.API
   {
     public static IMetadataClassType CreateClassType(IMetadataTypeInfo type, IMetadataType[] arguments) => new MetadataClassType(type, arguments);
 
-    public static IMetadataArrayType CreateArrayType(IMetadataType elementType, uint rank) => new MetadataArrayType(elementType, rank, rank == 1);
-
     public static IMetadataPointerType CreatePointerType(IMetadataType type) => new MetadataPointerType(type);
   }
 }

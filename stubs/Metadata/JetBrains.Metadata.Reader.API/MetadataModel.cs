@@ -34,8 +34,6 @@ namespace JetBrains.Metadata.Reader.API
     IMetadataTypeInfo GetTypeInfoFromToken(MetadataToken token);
     IMetadataType GetTypeFromQualifiedName(string qualifiedName, bool searchReferencedAssemblies);
     MethodSpecification GetMethodFromToken(MetadataToken token);
-    FieldSpecification GetFieldFromToken(MetadataToken token);
-    string GetUserString(MetadataToken token);
   }
 
   public interface IMetadataTypeInfo
@@ -126,7 +124,6 @@ namespace JetBrains.Metadata.Reader.API
     uint Index { get; }
     GenericArgumentKind Kind { get; }
     IMetadataTypeInfo TypeOwner { get; }
-    IMetadataMethod MethodOwner { get; }
     bool IsCovariant { get; }
     bool IsContravariant { get; }
     bool HasClassConstraint { get; }
@@ -158,7 +155,6 @@ namespace JetBrains.Metadata.Reader.API
     bool IsStatic { get; }
     bool IsVirtual { get; }
     bool IsAbstract { get; }
-    bool IsFinal { get; }
     bool IsNewSlot { get; }
     bool IsSpecialName { get; }
     bool IsRuntimeSpecialName { get; }
@@ -190,7 +186,6 @@ namespace JetBrains.Metadata.Reader.API
     IMetadataTypeInfo DeclaringType { get; }
     bool IsStatic { get; }
     bool IsLiteral { get; }
-    bool IsInitOnly { get; }
     bool IsPrivate { get; }
   }
 
@@ -204,7 +199,6 @@ namespace JetBrains.Metadata.Reader.API
   {
     IMetadataMethod Method { get; }
     int MaxStack { get; }
-    bool InitLocals { get; }
     IMetadataLocalVariable[] LocalVariables { get; }
     Instruction[] Instructions { get; }
   }

@@ -12,7 +12,7 @@ namespace JetBrains.Metadata.Reader.API
     /// <summary>Whether the type is declared in the runtime's core library (the assembly that defines System.Object).</summary>
     public static bool IsRuntimeCoreLibType(IMetadataType type) => MetadataTypeEx.IsRuntimeCoreLibType(type);
 
-    /// <summary>Whether the module file is a runtime core library (mscorlib, System.Private.CoreLib, netstandard).</summary>
+    /// <summary>Whether the module file is a runtime core library (mscorlib, System.Private.CoreLib).</summary>
     public static bool IsRuntimeCoreLibAssembly(string moduleFileName)
     {
       if (string.IsNullOrEmpty(moduleFileName)) return false;

@@ -18,18 +18,16 @@ namespace JetBrains.Metadata.Utils.PE.Directories
   /// <summary>A CodeView entry of the debug directory: the PDB it names and the signature that ties them.</summary>
   public class DebugInfo : IEquatable<DebugInfo>
   {
-    public DebugInfo(DebugInfoType type, string pdbFile, Guid signature, int age)
+    public DebugInfo(DebugInfoType type, string pdbFile, Guid signature)
     {
       Type = type;
       PdbFile = pdbFile;
       Signature = signature;
-      Age = age;
     }
 
     public DebugInfoType Type { get; }
     public string PdbFile { get; }
     public Guid Signature { get; }
-    public int Age { get; }
 
     public bool Equals(DebugInfo other) => other != null && Signature == other.Signature;
     public override bool Equals(object obj) => Equals(obj as DebugInfo);

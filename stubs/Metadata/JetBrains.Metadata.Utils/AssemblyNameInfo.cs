@@ -35,9 +35,6 @@ namespace JetBrains.Metadata.Utils
     public static AssemblyNameInfo Create(AssemblyName name) =>
       new AssemblyNameInfo(name.Name, name.Version, name.CultureName, name.GetPublicKeyToken());
 
-    /// <summary>Hex digits of the public key token; empty where the name gives none.</summary>
-    public string PublicKeyTokenString => BitConverter.ToString(PublicKeyToken ?? new byte[0]).Replace("-", "").ToLowerInvariant();
-
     /// <summary>Reads a display name such as "Lib, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null"; throws where
     /// the text is no assembly display name.</summary>
     public static AssemblyNameInfo Parse(string displayName) => Create(new AssemblyName(displayName));

@@ -58,7 +58,6 @@ namespace JetBrains.Metadata.Reader.Impl
 
   public enum OnError
   {
-    Ignore,
     LogException,
     Throw
   }

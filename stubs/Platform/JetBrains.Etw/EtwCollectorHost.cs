@@ -36,15 +36,13 @@ namespace JetBrains.Etw.EtwControllerApi
 {
   public enum HostLaunchMode
   {
-    Elevated,
-    NotElevated
+    Elevated
   }
 
   [Flags]
   public enum HostDeleteOptions
   {
-    None = 0,
-    DeleteOnExit = 1
+    None = 0
   }
 }
 

@@ -29,7 +29,6 @@ namespace JetBrains.Interop.WinApi
     [Flags]
     public enum DUPLICATE : uint
     {
-      DUPLICATE_CLOSE_SOURCE = 1,
       DUPLICATE_SAME_ACCESS = 2
     }
   }

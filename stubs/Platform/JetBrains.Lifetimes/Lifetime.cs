@@ -17,8 +17,6 @@ namespace JetBrains.Lifetimes
 
     public static Lifetime Terminated => LifetimeDefinition.Terminated.Lifetime;
 
-    internal LifetimeDefinition Definition => myDefinition;
-
     public bool IsEternal => myDefinition == null;
 
     public bool IsAlive => myDefinition == null || myDefinition.IsAlive;

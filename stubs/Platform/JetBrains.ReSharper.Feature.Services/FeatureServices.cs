@@ -57,17 +57,13 @@ namespace JetBrains.ReSharper.Feature.Services.Intentions
     public static readonly IAnchor QuickFixesAnchor = new InvisibleAnchor(null);
   }
 
-  /// <summary>A bulb action placed under an anchor of the bulb menu.</summary>
+  /// <summary>A bulb action placed under an anchor of the bulb menu. Plain: the bulb menu that reads it is not
+  /// rebuilt.</summary>
   public class IntentionAction
   {
     public IntentionAction(IBulbAction bulbAction, IAnchor anchor)
     {
-      BulbAction = bulbAction;
-      Anchor = anchor;
     }
-
-    public IBulbAction BulbAction { get; }
-    public IAnchor Anchor { get; }
   }
 
   public static class IntentionActionEx
@@ -97,12 +93,10 @@ namespace JetBrains.ReSharper.Feature.Services.Navigation.FqnNavigation
     public string Fqn { get; }
   }
 
-  /// <summary>Plain: remembers where it was asked to go.</summary>
   public class FqnNavigator
   {
-    public List<Element> Navigated { get; } = new List<Element>();
-
-    public void NavigateTo(Element element) => Navigated.Add(element);
+    /// <summary>Plain: where to go goes to the log, there being no editor to open.</summary>
+    public void NavigateTo(Element element) => JetBrains.Util.Logger.LogMessage($"Navigate to {element.Kind} {element.Fqn}");
   }
 }
 

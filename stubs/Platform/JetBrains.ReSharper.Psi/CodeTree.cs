@@ -1,6 +1,6 @@
 // Stand-in for the IDE's code model (JetBrains.ReSharper.Psi.Files, .Tree, .Util, .CSharp, .CSharp.Tree): syntax
 // trees of source files, C# member declarations and attributes. Plain: the stand-in parses no source, so no document
-// has a syntax tree unless one is given to the PSI files.
+// has a syntax tree.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -80,22 +80,13 @@ namespace JetBrains.ReSharper.Psi.Files
 
   public class PsiFiles : IPsiFiles
   {
-    private readonly Dictionary<(IDocument, Type), IFile> myFiles = new Dictionary<(IDocument, Type), IFile>();
-
-    /// <summary>Documents are committed as soon as they are given here.</summary>
+    /// <summary>No document is parsed, so none has changes waiting for its syntax tree.</summary>
     public void AssertAllDocumentAreCommitted()
     {
     }
 
-    public void AddFile(IDocument document, Type language, IFile file)
-    {
-      lock (myFiles) myFiles[(document, language)] = file;
-    }
-
-    public IFile GetDocumentFile(IDocument document, Type language)
-    {
-      lock (myFiles) return myFiles.TryGetValue((document, language), out var file) ? file : null;
-    }
+    /// <summary>Null: no document has a syntax tree here.</summary>
+    public IFile GetDocumentFile(IDocument document, Type language) => null;
   }
 
   public static class PsiFilesEx

@@ -207,20 +207,14 @@ namespace JetBrains.ReSharper.Psi
   {
   }
 
-  /// <summary>Sets the module context references are resolved in, while it is held.</summary>
+  /// <summary>Sets the module context references are resolved in, while it is held. Plain: nothing here resolves
+  /// references.</summary>
   public sealed class CompilationContextCookie : IDisposable
   {
-    [ThreadStatic] private static object ourContext;
-    private readonly object myPrevious;
+    public static IDisposable GetOrCreate<TContext>(TContext context) => new CompilationContextCookie();
 
-    private CompilationContextCookie(object context)
+    public void Dispose()
     {
-      myPrevious = ourContext;
-      ourContext = context;
     }
-
-    public static IDisposable GetOrCreate<TContext>(TContext context) => new CompilationContextCookie(context);
-
-    public void Dispose() => ourContext = myPrevious;
   }
 }

@@ -8,14 +8,11 @@ namespace JetBrains.Util
   /// <summary>Where a target falls in a list sorted by key.</summary>
   public struct BinarySearchResult
   {
-    public BinarySearchResult(int lastNotAbove, int firstNotBelow, int count)
+    public BinarySearchResult(int lastNotAbove, int firstNotBelow)
     {
       NearestIndexNotAboveTargetOrMinus1 = lastNotAbove;
       NearestIndexNotBelowTargetOrCount = firstNotBelow;
-      Count = count;
     }
-
-    public int Count { get; }
 
     /// <summary>The last index whose key is not above the target, or -1.</summary>
     public int NearestIndexNotAboveTargetOrMinus1 { get; }
@@ -53,7 +50,7 @@ namespace JetBrains.Util
         else high = middle;
       }
 
-      return new BinarySearchResult(firstAbove - 1, low, list.Count);
+      return new BinarySearchResult(firstAbove - 1, low);
     }
 
     /// <summary><paramref name="compare"/> tells how an item compares with the target: negative when it comes before.

@@ -1,14 +1,11 @@
 // Stand-in for the maker's utility library (JetBrains.Util.ExceptionOrigin, exception data and logging extensions):
 // where an exception comes from, data attached to it, and the logging calls that take it.
 using System;
-using System.Diagnostics;
 
 namespace JetBrains.Util
 {
   public enum ExceptionOrigin
   {
-    Assertion,
-    Algorithmic,
     External,
     OuterWorld,
     /// <summary>The operating system or the runtime.</summary>
@@ -46,21 +43,6 @@ namespace JetBrains.Util
     }
 
     /// <summary>Logs, when disposed, how long it was held.</summary>
-    public static IDisposable PerformanceCookie(this ILogger logger, string name) => new PerformanceCookieImpl(logger, name);
-
-    private sealed class PerformanceCookieImpl : IDisposable
-    {
-      private readonly ILogger myLogger;
-      private readonly string myName;
-      private readonly Stopwatch myStopwatch = Stopwatch.StartNew();
-
-      public PerformanceCookieImpl(ILogger logger, string name)
-      {
-        myLogger = logger;
-        myName = name;
-      }
-
-      public void Dispose() => myLogger.Verbose("{0} took {1} ms", myName, myStopwatch.ElapsedMilliseconds);
-    }
+    public static IDisposable PerformanceCookie(this ILogger logger, string name) => logger.Verbose().StopwatchCookie(name);
   }
 }

@@ -10,16 +10,13 @@ namespace JetBrains.Util
   public enum FileSystemPathInternStrategy
   {
     INTERN,
-    TRY_GET_INTERNED_BUT_DO_NOT_INTERN,
-    DO_NOT_INTERN,
   }
 
   public sealed class FileSystemPath : IEquatable<FileSystemPath>, IComparable<FileSystemPath>
   {
     public static readonly FileSystemPath Empty = new FileSystemPath("");
 
-    private static readonly StringComparer ourComparer =
-      Path.DirectorySeparatorChar == '\\' ? StringComparer.OrdinalIgnoreCase : StringComparer.Ordinal;
+    private static readonly StringComparer ourComparer = FileSystemDefinition.PathStringEquality;
 
     private FileSystemPath(string path)
     {
@@ -166,7 +163,8 @@ namespace JetBrains.Util
     public IList<FileSystemPath> GetChildren(string mask = "*") =>
       ExistsDirectory ? System.IO.Directory.GetFileSystemEntries(FullPath, mask).Select(p => new FileSystemPath(p)).ToList() : new List<FileSystemPath>();
 
-    public FileSystemPath GetAbsolutePath() => this;
+    /// <summary>A relative path is taken from the current folder.</summary>
+    public FileSystemPath GetAbsolutePath() => IsEmpty || IsAbsolute ? this : TryParse(Path.GetFullPath(FullPath));
 
     /// <summary>Moves the file or folder to <paramref name="destination"/>.</summary>
     public void Move(FileSystemPath destination)

@@ -137,7 +137,6 @@ namespace JetBrains.Util
 
     public static void Fail(string message) => GetLogger("Assertions").Error("Assertion failed: " + message);
 
-    /// <summary>Runs the action and logs what it throws.</summary>
     /// <summary>Runs the action; an exception is dropped.</summary>
     public static void CatchIgnore(Action action)
     {

@@ -71,10 +71,7 @@ namespace JetBrains.Profiler.Windows.RemoteApi
   {
     public AlertArgs(Exception exception)
     {
-      Exception = exception;
     }
-
-    public Exception Exception { get; }
   }
 
   public interface IRemoteProfileCallbacks

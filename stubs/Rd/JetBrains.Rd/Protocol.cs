@@ -39,7 +39,6 @@ namespace JetBrains.Rd
     IScheduler Scheduler { get; }
     IWire Wire { get; }
     SerializationCtx SerializationContext { get; }
-    Lifetime Lifetime { get; }
   }
 
   public class Protocol : IProtocol
@@ -51,7 +50,6 @@ namespace JetBrains.Rd
       Identities = identities;
       Scheduler = scheduler;
       Wire = wire;
-      Lifetime = lifetime;
       SerializationContext = new SerializationCtx(serializers);
     }
 
@@ -67,7 +65,6 @@ namespace JetBrains.Rd
     public IIdentities Identities { get; }
     public IScheduler Scheduler { get; }
     public IWire Wire { get; }
-    public Lifetime Lifetime { get; }
     public SerializationCtx SerializationContext { get; }
 
     public IProtocol Proto => this;

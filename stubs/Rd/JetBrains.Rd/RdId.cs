@@ -33,8 +33,6 @@ namespace JetBrains.Rd
       return new RdId(unchecked((long) hash));
     }
 
-    public RdId Mix(long tail) => Mix(tail.ToString());
-
     public static RdId Read(UnsafeReader reader) => new RdId(reader.ReadLong());
     public void Write(UnsafeWriter writer) => writer.Write(Value);
 
@@ -64,11 +62,8 @@ namespace JetBrains.Rd
 
     public Identities(IdKind kind)
     {
-      Kind = kind;
       myCounter = kind == IdKind.Client ? 1 : 2;
     }
-
-    public IdKind Kind { get; }
 
     public RdId Next(RdId parent) => new RdId(DynamicBase + Interlocked.Add(ref myCounter, 2));
   }

@@ -9,8 +9,6 @@ namespace JetBrains.Serialization
     private byte[] myData = new byte[256];
     private int myCount;
 
-    public int Count => myCount;
-
     public byte[] ToArray()
     {
       var result = new byte[myCount];
@@ -28,19 +26,10 @@ namespace JetBrains.Serialization
 
     public void Write(bool value) => Put(value ? 1UL : 0UL, 1);
     public void Write(byte value) => Put(value, 1);
-    public void Write(sbyte value) => Put((byte) value, 1);
     public void Write(char value) => Put(value, 2);
-    public void Write(short value) => Put((ushort) value, 2);
-    public void Write(ushort value) => Put(value, 2);
     public void Write(int value) => Put((uint) value, 4);
-    public void Write(uint value) => Put(value, 4);
     public void Write(long value) => Put((ulong) value, 8);
-    public void Write(ulong value) => Put(value, 8);
-    public void Write(float value) => Write(BitConverter.ToInt32(BitConverter.GetBytes(value), 0));
-    public void Write(double value) => Write(BitConverter.DoubleToInt64Bits(value));
     public void Write(DateTime value) => Write(value.ToBinary());
-    public void Write(TimeSpan value) => Write(value.Ticks);
-    public void Write(Guid value) => Write(value.ToByteArray());
 
     public void Write(string value)
     {

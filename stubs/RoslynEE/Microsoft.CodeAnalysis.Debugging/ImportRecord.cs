@@ -6,13 +6,6 @@ namespace Microsoft.CodeAnalysis.Debugging
   {
     Namespace,
     Type,
-    NamespaceOrType,
-    Assembly,
-    XmlNamespace,
-    MethodToken,
-    CurrentNamespace,
-    DefaultNamespace,
-    Defunct,
   }
 
   public struct ImportRecord

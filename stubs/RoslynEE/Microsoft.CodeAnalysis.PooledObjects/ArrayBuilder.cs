@@ -10,14 +10,5 @@ namespace Microsoft.CodeAnalysis.PooledObjects
     public static ArrayBuilder<T> GetInstance() => new ArrayBuilder<T>();
 
     public ImmutableArray<T> ToImmutable() => this.ToImmutableArray();
-
-    public ImmutableArray<T> ToImmutableAndFree()
-    {
-      var result = this.ToImmutableArray();
-      Clear();
-      return result;
-    }
-
-    public void Free() => Clear();
   }
 }

@@ -27,11 +27,6 @@ namespace Microsoft.CodeAnalysis
       lock (myDiagnostics) return myDiagnostics.Any(x => x.Severity == DiagnosticSeverity.Error);
     }
 
-    public ImmutableArray<Diagnostic> ToReadOnly()
-    {
-      lock (myDiagnostics) return myDiagnostics.ToImmutableArray();
-    }
-
     /// <summary>The diagnostics, after which the bag is emptied.</summary>
     public ImmutableArray<Diagnostic> ToReadOnlyAndFree()
     {

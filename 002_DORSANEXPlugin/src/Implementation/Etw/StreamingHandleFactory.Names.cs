@@ -5,7 +5,7 @@ namespace DORSANEX.Plugin.Implementation.Etw
     /// <summary>
     /// Eight random lower-case letters and digits for a file name.
     /// </summary>
-    private static string GenerateRandomString()
+    internal static string GenerateRandomString()
     {
       const string alphabet = "abcdefghijklmnopqrstuvwxyz0123456789";
       var chars = new char[8];

@@ -3,9 +3,9 @@ using System;
 namespace DORSANEX.Plugin.Model.Id
 {
   /// <summary>
-  /// Value identity of one Issue entry in the storages; ids are compared and ordered by their number.
+  /// Value identity of one Issue entry in the storages; ids are compared by their number.
   /// </summary>
-  public struct IssueId : IEquatable<IssueId>, IComparable<IssueId>
+  public struct IssueId : IEquatable<IssueId>
   {
     private readonly long myValue;
 
@@ -17,14 +17,9 @@ namespace DORSANEX.Plugin.Model.Id
     public bool Equals(IssueId other) => myValue == other.myValue;
     public override bool Equals(object obj) => obj is IssueId other && Equals(other);
     public override int GetHashCode() => myValue.GetHashCode();
-    public int CompareTo(IssueId other) => myValue.CompareTo(other.myValue);
     public override string ToString() => myValue.ToString();
 
     public static bool operator ==(IssueId left, IssueId right) => left.myValue == right.myValue;
     public static bool operator !=(IssueId left, IssueId right) => left.myValue != right.myValue;
-    public static bool operator <(IssueId left, IssueId right) => left.myValue < right.myValue;
-    public static bool operator >(IssueId left, IssueId right) => left.myValue > right.myValue;
-    public static explicit operator int(IssueId id) => checked((int) id.myValue);
-    public static explicit operator long(IssueId id) => id.myValue;
   }
 }

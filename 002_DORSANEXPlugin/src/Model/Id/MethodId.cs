@@ -3,9 +3,9 @@ using System;
 namespace DORSANEX.Plugin.Model.Id
 {
   /// <summary>
-  /// Value identity of one Method entry in the storages; ids are compared and ordered by their number.
+  /// Value identity of one Method entry in the storages; ids are compared by their number.
   /// </summary>
-  public struct MethodId : IEquatable<MethodId>, IComparable<MethodId>
+  public struct MethodId : IEquatable<MethodId>
   {
     private readonly long myValue;
 
@@ -17,14 +17,9 @@ namespace DORSANEX.Plugin.Model.Id
     public bool Equals(MethodId other) => myValue == other.myValue;
     public override bool Equals(object obj) => obj is MethodId other && Equals(other);
     public override int GetHashCode() => myValue.GetHashCode();
-    public int CompareTo(MethodId other) => myValue.CompareTo(other.myValue);
     public override string ToString() => myValue.ToString();
 
     public static bool operator ==(MethodId left, MethodId right) => left.myValue == right.myValue;
     public static bool operator !=(MethodId left, MethodId right) => left.myValue != right.myValue;
-    public static bool operator <(MethodId left, MethodId right) => left.myValue < right.myValue;
-    public static bool operator >(MethodId left, MethodId right) => left.myValue > right.myValue;
-    public static explicit operator int(MethodId id) => checked((int) id.myValue);
-    public static explicit operator long(MethodId id) => id.myValue;
   }
 }

@@ -3,9 +3,9 @@ using System;
 namespace DORSANEX.Plugin.Model.Id
 {
   /// <summary>
-  /// Value identity of one MethodNameParts entry in the storages; ids are compared and ordered by their number.
+  /// Value identity of one MethodNameParts entry in the storages; ids are compared by their number.
   /// </summary>
-  public struct MethodNamePartsId : IEquatable<MethodNamePartsId>, IComparable<MethodNamePartsId>
+  public struct MethodNamePartsId : IEquatable<MethodNamePartsId>
   {
     private readonly long myValue;
 
@@ -17,14 +17,9 @@ namespace DORSANEX.Plugin.Model.Id
     public bool Equals(MethodNamePartsId other) => myValue == other.myValue;
     public override bool Equals(object obj) => obj is MethodNamePartsId other && Equals(other);
     public override int GetHashCode() => myValue.GetHashCode();
-    public int CompareTo(MethodNamePartsId other) => myValue.CompareTo(other.myValue);
     public override string ToString() => myValue.ToString();
 
     public static bool operator ==(MethodNamePartsId left, MethodNamePartsId right) => left.myValue == right.myValue;
     public static bool operator !=(MethodNamePartsId left, MethodNamePartsId right) => left.myValue != right.myValue;
-    public static bool operator <(MethodNamePartsId left, MethodNamePartsId right) => left.myValue < right.myValue;
-    public static bool operator >(MethodNamePartsId left, MethodNamePartsId right) => left.myValue > right.myValue;
-    public static explicit operator int(MethodNamePartsId id) => checked((int) id.myValue);
-    public static explicit operator long(MethodNamePartsId id) => id.myValue;
   }
 }

@@ -3,9 +3,9 @@ using System;
 namespace DORSANEX.Plugin.Model.Id
 {
   /// <summary>
-  /// Value identity of one Occurrence entry in the storages; ids are compared and ordered by their number.
+  /// Value identity of one Occurrence entry in the storages; ids are compared by their number.
   /// </summary>
-  public struct OccurrenceId : IEquatable<OccurrenceId>, IComparable<OccurrenceId>
+  public struct OccurrenceId : IEquatable<OccurrenceId>
   {
     private readonly long myValue;
 
@@ -22,14 +22,9 @@ namespace DORSANEX.Plugin.Model.Id
     public bool Equals(OccurrenceId other) => myValue == other.myValue;
     public override bool Equals(object obj) => obj is OccurrenceId other && Equals(other);
     public override int GetHashCode() => myValue.GetHashCode();
-    public int CompareTo(OccurrenceId other) => myValue.CompareTo(other.myValue);
     public override string ToString() => myValue.ToString();
 
     public static bool operator ==(OccurrenceId left, OccurrenceId right) => left.myValue == right.myValue;
     public static bool operator !=(OccurrenceId left, OccurrenceId right) => left.myValue != right.myValue;
-    public static bool operator <(OccurrenceId left, OccurrenceId right) => left.myValue < right.myValue;
-    public static bool operator >(OccurrenceId left, OccurrenceId right) => left.myValue > right.myValue;
-    public static explicit operator int(OccurrenceId id) => checked((int) id.myValue);
-    public static explicit operator long(OccurrenceId id) => id.myValue;
   }
 }

@@ -3,9 +3,9 @@ using System;
 namespace DORSANEX.Plugin.Model.Id
 {
   /// <summary>
-  /// Value identity of one SequencePoint entry in the storages; ids are compared and ordered by their number.
+  /// Value identity of one SequencePoint entry in the storages; ids are compared by their number.
   /// </summary>
-  public struct SequencePointId : IEquatable<SequencePointId>, IComparable<SequencePointId>
+  public struct SequencePointId : IEquatable<SequencePointId>
   {
     private readonly long myValue;
 
@@ -17,14 +17,9 @@ namespace DORSANEX.Plugin.Model.Id
     public bool Equals(SequencePointId other) => myValue == other.myValue;
     public override bool Equals(object obj) => obj is SequencePointId other && Equals(other);
     public override int GetHashCode() => myValue.GetHashCode();
-    public int CompareTo(SequencePointId other) => myValue.CompareTo(other.myValue);
     public override string ToString() => myValue.ToString();
 
     public static bool operator ==(SequencePointId left, SequencePointId right) => left.myValue == right.myValue;
     public static bool operator !=(SequencePointId left, SequencePointId right) => left.myValue != right.myValue;
-    public static bool operator <(SequencePointId left, SequencePointId right) => left.myValue < right.myValue;
-    public static bool operator >(SequencePointId left, SequencePointId right) => left.myValue > right.myValue;
-    public static explicit operator int(SequencePointId id) => checked((int) id.myValue);
-    public static explicit operator long(SequencePointId id) => id.myValue;
   }
 }

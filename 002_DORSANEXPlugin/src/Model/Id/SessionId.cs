@@ -5,7 +5,7 @@ namespace DORSANEX.Plugin.Model.Id
   /// <summary>
   /// Value identity of one Session entry in the storages; ids are compared and ordered by their number.
   /// </summary>
-  public struct SessionId : IEquatable<SessionId>, IComparable<SessionId>
+  public struct SessionId : IEquatable<SessionId>
   {
     private readonly long myValue;
 
@@ -17,7 +17,6 @@ namespace DORSANEX.Plugin.Model.Id
     public bool Equals(SessionId other) => myValue == other.myValue;
     public override bool Equals(object obj) => obj is SessionId other && Equals(other);
     public override int GetHashCode() => myValue.GetHashCode();
-    public int CompareTo(SessionId other) => myValue.CompareTo(other.myValue);
     public override string ToString() => myValue.ToString();
 
     public static bool operator ==(SessionId left, SessionId right) => left.myValue == right.myValue;
@@ -25,6 +24,5 @@ namespace DORSANEX.Plugin.Model.Id
     public static bool operator <(SessionId left, SessionId right) => left.myValue < right.myValue;
     public static bool operator >(SessionId left, SessionId right) => left.myValue > right.myValue;
     public static explicit operator int(SessionId id) => checked((int) id.myValue);
-    public static explicit operator long(SessionId id) => id.myValue;
   }
 }

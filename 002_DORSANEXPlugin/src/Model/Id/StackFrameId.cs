@@ -3,9 +3,9 @@ using System;
 namespace DORSANEX.Plugin.Model.Id
 {
   /// <summary>
-  /// Value identity of one StackFrame entry in the storages; ids are compared and ordered by their number.
+  /// Value identity of one StackFrame entry in the storages; ids are compared by their number.
   /// </summary>
-  public struct StackFrameId : IEquatable<StackFrameId>, IComparable<StackFrameId>
+  public struct StackFrameId : IEquatable<StackFrameId>
   {
     private readonly long myValue;
 
@@ -17,14 +17,9 @@ namespace DORSANEX.Plugin.Model.Id
     public bool Equals(StackFrameId other) => myValue == other.myValue;
     public override bool Equals(object obj) => obj is StackFrameId other && Equals(other);
     public override int GetHashCode() => myValue.GetHashCode();
-    public int CompareTo(StackFrameId other) => myValue.CompareTo(other.myValue);
     public override string ToString() => myValue.ToString();
 
     public static bool operator ==(StackFrameId left, StackFrameId right) => left.myValue == right.myValue;
     public static bool operator !=(StackFrameId left, StackFrameId right) => left.myValue != right.myValue;
-    public static bool operator <(StackFrameId left, StackFrameId right) => left.myValue < right.myValue;
-    public static bool operator >(StackFrameId left, StackFrameId right) => left.myValue > right.myValue;
-    public static explicit operator int(StackFrameId id) => checked((int) id.myValue);
-    public static explicit operator long(StackFrameId id) => id.myValue;
   }
 }

@@ -3,9 +3,9 @@ using System;
 namespace DORSANEX.Plugin.Model.Id
 {
   /// <summary>
-  /// Value identity of one StackTrace entry in the storages; ids are compared and ordered by their number.
+  /// Value identity of one StackTrace entry in the storages; ids are compared by their number.
   /// </summary>
-  public struct StackTraceId : IEquatable<StackTraceId>, IComparable<StackTraceId>
+  public struct StackTraceId : IEquatable<StackTraceId>
   {
     private readonly long myValue;
 
@@ -17,14 +17,9 @@ namespace DORSANEX.Plugin.Model.Id
     public bool Equals(StackTraceId other) => myValue == other.myValue;
     public override bool Equals(object obj) => obj is StackTraceId other && Equals(other);
     public override int GetHashCode() => myValue.GetHashCode();
-    public int CompareTo(StackTraceId other) => myValue.CompareTo(other.myValue);
     public override string ToString() => myValue.ToString();
 
     public static bool operator ==(StackTraceId left, StackTraceId right) => left.myValue == right.myValue;
     public static bool operator !=(StackTraceId left, StackTraceId right) => left.myValue != right.myValue;
-    public static bool operator <(StackTraceId left, StackTraceId right) => left.myValue < right.myValue;
-    public static bool operator >(StackTraceId left, StackTraceId right) => left.myValue > right.myValue;
-    public static explicit operator int(StackTraceId id) => checked((int) id.myValue);
-    public static explicit operator long(StackTraceId id) => id.myValue;
   }
 }

@@ -5,11 +5,5 @@ namespace JetBrains.Common.UnitTesting.ControlKindProviders.RemoteApi.Measure
   /// </summary>
   public interface IMeasureRemoteController
   {
-    string ConnectionString { get; }
-    void Measure(string groupName = null);
-    void StopDropSnapshot();
-    void StopSaveSnapshot();
-    void StopContinueSnapshot();
-    void KillAll();
   }
 }

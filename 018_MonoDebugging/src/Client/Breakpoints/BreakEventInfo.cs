@@ -80,8 +80,6 @@ namespace Mono.Debugging.Client.Breakpoints
 
     public void IncrementHitCount() => CurrentHitCount++;
 
-    public void ResetHitCount() => CurrentHitCount = 0;
-
     /// <summary>Whether the count of hits so far satisfies the break event's hit count rule.</summary>
     public bool HitCountReached
     {

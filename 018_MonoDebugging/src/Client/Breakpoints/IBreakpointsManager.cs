@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Debugger.Common.CallStacks;
 using Debugger.Common.PathResolution;
 using JetBrains.Annotations;
 using JetBrains.Lifetimes;
@@ -18,23 +17,13 @@ namespace Mono.Debugging.Client.Breakpoints
     void AddBreakpoint(Lifetime lifetime, [NotNull] IUserDebugPath fileName, int line, int column, bool isSolutionFile, bool isMultiMethodBreakpoint,
       [CanBeNull] Action<Breakpoint> beforeInsert, [CanBeNull] Action<Breakpoint, BreakEventStatus, string> statusChangedHandler);
 
-    void AddRunToCursorBreakpoint(Lifetime lifetime, [NotNull] IUserDebugPath fileName, int line, int column);
-
     void AddCatchpoint(Lifetime lifetime, [NotNull] string exceptionName, bool includeSubclasses, bool justMyCode,
       [CanBeNull] Action<Catchpoint> beforeInsert, [CanBeNull] Action<Catchpoint, BreakEventStatus, string> statusChangedHandler);
 
     bool Remove([NotNull] BreakEvent breakEvent);
 
-    BreakEventStatus GetStatus([NotNull] BreakEvent breakEvent);
-
     void Clear();
 
     void DeactivateBreakEvents();
-
-    void EnableAllNonInternalBreakEvents();
-
-    void DisableAllNonInternalBreakEvents();
-
-    bool SourceLocationContainsBreakpoint([NotNull] SourceLocation location);
   }
 }

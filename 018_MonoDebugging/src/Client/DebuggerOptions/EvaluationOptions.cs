@@ -19,7 +19,6 @@ namespace Mono.Debugging.Client.DebuggerOptions
     bool AllowMethodEvaluation { get; set; }
     bool AllowInvokeWithCrossThreadDependency { get; set; }
     bool AllowToStringCalls { get; set; }
-    bool AllowDisplayStringEvaluation { get; set; }
 
     /// <summary>Milliseconds an evaluation may run.</summary>
     int EvaluationTimeout { get; set; }
@@ -27,7 +26,6 @@ namespace Mono.Debugging.Client.DebuggerOptions
     int MemberEvaluationTimeout { get; set; }
     IntegerDisplayFormat IntegerDisplayFormat { get; set; }
     bool GroupStaticMembers { get; set; }
-    bool FlattenHierarchy { get; set; }
 
     /// <summary>Namespaces an expression may use without qualification.</summary>
     [NotNull, ItemNotNull] string[] NamespaceImports { get; set; }
@@ -44,12 +42,10 @@ namespace Mono.Debugging.Client.DebuggerOptions
     public bool AllowMethodEvaluation { get; set; } = true;
     public bool AllowInvokeWithCrossThreadDependency { get; set; }
     public bool AllowToStringCalls { get; set; } = true;
-    public bool AllowDisplayStringEvaluation { get; set; } = true;
     public int EvaluationTimeout { get; set; } = 5000;
     public int MemberEvaluationTimeout { get; set; } = 5000;
     public IntegerDisplayFormat IntegerDisplayFormat { get; set; }
     public bool GroupStaticMembers { get; set; } = true;
-    public bool FlattenHierarchy { get; set; }
     public string[] NamespaceImports { get; set; } = new string[0];
     public string[] FormatSpecifiers { get; set; } = new string[0];
 

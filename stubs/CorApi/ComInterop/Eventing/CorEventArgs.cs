@@ -7,11 +7,9 @@ namespace JetBrains.Debugger.CorApi.ComInterop.Eventing
 {
   public enum ManagedCallbackType
   {
-    Breakpoint, StepComplete, Break, Exception, EvalComplete, EvalException, CreateProcess, ExitProcess,
-    CreateThread, ExitThread, LoadModule, UnloadModule, LoadClass, UnloadClass, DebuggerError, LogMessage,
-    LogSwitch, CreateAppDomain, ExitAppDomain, LoadAssembly, UnloadAssembly, ControlCTrap, NameChange,
-    UpdateModuleSymbols, EditAndContinueRemap, BreakpointSetError, FunctionRemapOpportunity, CreateConnection,
-    ChangeConnection, DestroyConnection, Exception2, ExceptionUnwind, FunctionRemapComplete, MDANotification,
+    Breakpoint, StepComplete, Break, EvalComplete, EvalException, CreateProcess, ExitProcess, CreateThread, ExitThread,
+    LoadModule, UnloadModule, LoadClass, DebuggerError, LogMessage, CreateAppDomain, ExitAppDomain, LoadAssembly,
+    UnloadAssembly, NameChange, UpdateModuleSymbols, FunctionRemapOpportunity, Exception2, FunctionRemapComplete,
     CustomNotification
   }
 

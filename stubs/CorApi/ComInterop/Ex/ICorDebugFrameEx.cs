@@ -59,12 +59,6 @@ namespace JetBrains.Debugger.CorApi.ComInterop
       return caller;
     }
 
-    public static ICorDebugFrame GetCallee(this ICorDebugFrame frame)
-    {
-      Native.Check(frame.GetCallee(out var callee), "ICorDebugFrame.GetCallee");
-      return callee;
-    }
-
     public static ICorDebugFrame GetCalleeSafe(this ICorDebugFrame frame)
     {
       return frame.GetCallee(out var callee) < 0 ? null : callee;

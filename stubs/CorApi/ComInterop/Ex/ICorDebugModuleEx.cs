@@ -25,12 +25,6 @@ namespace JetBrains.Debugger.CorApi.ComInterop
       return function;
     }
 
-    public static ICorDebugClass GetClassFromToken(this ICorDebugModule module, uint typeDef)
-    {
-      Native.Check(module.GetClassFromToken(typeDef, out var @class), "ICorDebugModule.GetClassFromToken");
-      return @class;
-    }
-
     public static bool IsInMemory(this ICorDebugModule module)
     {
       Native.Check(module.IsInMemory(out var inMemory), "ICorDebugModule.IsInMemory");

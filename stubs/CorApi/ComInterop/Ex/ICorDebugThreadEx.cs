@@ -117,11 +117,5 @@ namespace JetBrains.Debugger.CorApi.ComInterop
       Native.Check(eval.GetThread(out var thread), "ICorDebugEval.GetThread");
       return thread;
     }
-
-    public static ICorDebugValue GetResult(this ICorDebugEval eval)
-    {
-      Native.Check(eval.GetResult(out var result), "ICorDebugEval.GetResult");
-      return result;
-    }
   }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the IDE platform's build script (JetBrains.Application.BuildScript.*): what a build step is
-// handed by the build pipeline. Plain: data objects that keep what they are given.
+// handed by the build pipeline. Plain: data objects that keep what is read of them.
 using System.Collections.Generic;
 using JetBrains.Util;
 
@@ -26,21 +26,13 @@ namespace JetBrains.Application.BuildScript.Helpers
 
 namespace JetBrains.Application.BuildScript.PreCompile.ManagedProjectsStuffing.DevKit
 {
-  /// <summary>The company and product names and the version that a file's version resource carries.</summary>
+  /// <summary>The company and product names and the version that a file's version resource carries. Plain: the
+  /// launcher stuffing that would write them is not rebuilt, so nothing reads them.</summary>
   public sealed class ProductNameAndVersionArtifact
   {
     public ProductNameAndVersionArtifact(string companyName, string companyFullName, string productName, string version)
     {
-      CompanyName = companyName;
-      CompanyFullName = companyFullName;
-      ProductName = productName;
-      Version = version;
     }
-
-    public string CompanyName { get; }
-    public string CompanyFullName { get; }
-    public string ProductName { get; }
-    public string Version { get; }
   }
 }
 
@@ -79,18 +71,12 @@ namespace JetBrains.Application.BuildScript.Solution
     BINARY
   }
 
-  /// <summary>A file that a subplatform's package installs, and its role.</summary>
+  /// <summary>A file that a subplatform's package installs, and its role. Plain: the packaging that would read
+  /// them is not rebuilt.</summary>
   public sealed class SubplatformFileForPackagingFast
   {
     public SubplatformFileForPackagingFast(SubplatformName subplatform, FileSystemPath file, PackageFileRole role)
     {
-      Subplatform = subplatform;
-      File = file;
-      Role = role;
     }
-
-    public SubplatformName Subplatform { get; }
-    public FileSystemPath File { get; }
-    public PackageFileRole Role { get; }
   }
 }

@@ -1,16 +1,8 @@
-// Stand-in for the IDE platform's optional component (JetBrains.Application.Components.Optional): holds a value
-// that may be absent.
+// Stand-in for the IDE platform's optional component (JetBrains.Application.Components.Optional): a component that
+// may be absent. Plain: only named as a type; the component container that fills it is not rebuilt.
 namespace JetBrains.Application.Components
 {
   public struct Optional<T> where T : class
   {
-    public Optional(T value)
-    {
-      CanBeNull = value;
-    }
-
-    public T CanBeNull { get; }
-
-    public bool HasValue => CanBeNull != null;
   }
 }

@@ -39,17 +39,14 @@ namespace JetBrains.Application.Threading.Tasks
 
   public enum GroupingEventProlongation
   {
-    None,
-    Prolong
+    None
   }
 
-  /// <summary>Fires Outgoing once for a burst of incoming firings, the given interval after the first of them
-  /// (or after the latest, when prolonged).</summary>
+  /// <summary>Fires Outgoing once for a burst of incoming firings, the given interval after the first of them.</summary>
   public class FreeThreadedGroupingEvent
   {
     private readonly object myLock = new object();
     private readonly Lifetime myLifetime;
-    private readonly GroupingEventProlongation myProlongation;
     private readonly TimeSpan myInterval;
     private readonly Signal<Unit> myOutgoing;
     private Timer myTimer;
@@ -57,7 +54,6 @@ namespace JetBrains.Application.Threading.Tasks
     public FreeThreadedGroupingEvent(Lifetime lifetime, ITaskHost tasks, GroupingEventProlongation prolongation, TimeSpan interval)
     {
       myLifetime = lifetime;
-      myProlongation = prolongation;
       myInterval = interval;
       myOutgoing = new Signal<Unit>(lifetime, nameof(FreeThreadedGroupingEvent));
       lifetime.OnTermination(() =>
@@ -79,8 +75,6 @@ namespace JetBrains.Application.Threading.Tasks
         if (!myLifetime.IsAlive) return;
         if (myTimer == null)
           myTimer = new Timer(_ => FireOutgoing(), null, myInterval, Timeout.InfiniteTimeSpan);
-        else if (myProlongation == GroupingEventProlongation.Prolong)
-          myTimer.Change(myInterval, Timeout.InfiniteTimeSpan);
       }
     }
 

@@ -45,8 +45,7 @@ namespace JetBrains.TextControl.DocumentMarkup
 
   public enum AreaType
   {
-    EXACT_RANGE,
-    LINES_IN_RANGE
+    EXACT_RANGE
   }
 
   public sealed class ErrorStripeAttributes

@@ -22,7 +22,6 @@ namespace JetBrains.UI.Interop
 
     public static bool Succeeded(this HResults hr) => HResultHelpers.SUCCEEDED((int) hr);
 
-
     public static string GetFullMessageForHr(this int hr) => HResultHelpers.GetFullMessageForHr((HResults) hr);
   }
 }

@@ -36,14 +36,5 @@ namespace JetBrains.Util.Caches
       }
       return value;
     }
-
-    public void Clear()
-    {
-      lock (myLock)
-      {
-        Array.Clear(myEntries, 0, myEntries.Length);
-        Array.Clear(myFilled, 0, myFilled.Length);
-      }
-    }
   }
 }

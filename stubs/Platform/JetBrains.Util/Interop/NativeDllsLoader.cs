@@ -26,7 +26,7 @@ namespace JetBrains.Util.Interop
     /// <summary>The exported function as a delegate; throws when the library has no such export.</summary>
     public TDelegate ImportFunction<TDelegate>(string name) where TDelegate : Delegate
     {
-      var address = NativeDllsLoader.IsWindows ? NativeDllsLoader.GetProcAddress(myHandle, name) : NativeDllsLoader.dlsym(myHandle, name);
+      var address = PlatformUtil.IsRunningUnderWindows ? NativeDllsLoader.GetProcAddress(myHandle, name) : NativeDllsLoader.dlsym(myHandle, name);
       if (address == IntPtr.Zero)
         throw new EntryPointNotFoundException($"{name} is not exported by {Path}");
       return (TDelegate) Marshal.GetDelegateForFunctionPointer(address, typeof(TDelegate));
@@ -35,18 +35,16 @@ namespace JetBrains.Util.Interop
 
   public static class NativeDllsLoader
   {
-    internal static bool IsWindows => Environment.OSVersion.Platform == PlatformID.Win32NT;
-
     public static NativeDll LoadDllExact(Lifetime lifetime, FileSystemPath path)
     {
       const int loadWithAlteredSearchPath = 0x8;
       const int rtldNow = 2;
-      var handle = IsWindows ? LoadLibraryEx(path.FullPath, IntPtr.Zero, loadWithAlteredSearchPath) : dlopen(path.FullPath, rtldNow);
+      var handle = PlatformUtil.IsRunningUnderWindows ? LoadLibraryEx(path.FullPath, IntPtr.Zero, loadWithAlteredSearchPath) : dlopen(path.FullPath, rtldNow);
       if (handle == IntPtr.Zero)
-        throw IsWindows ? (Exception) new Win32Exception() : new DllNotFoundException($"Could not load {path}: {Marshal.PtrToStringAnsi(dlerror())}");
+        throw PlatformUtil.IsRunningUnderWindows ? (Exception) new Win32Exception() : new DllNotFoundException($"Could not load {path}: {Marshal.PtrToStringAnsi(dlerror())}");
       lifetime.OnTermination(() =>
       {
-        if (IsWindows) FreeLibrary(handle);
+        if (PlatformUtil.IsRunningUnderWindows) FreeLibrary(handle);
         else dlclose(handle);
       });
       return new NativeDll(path, handle);

@@ -1,5 +1,6 @@
 // Stand-in for the maker's logging library (JetBrains.Util.Logging.LogManager): the process-wide log
-// configuration and the listeners that receive every logger's messages.
+// configuration and the listeners that receive every logger's messages. Plain in one point: a configuration file
+// is not read (its format is not known here), so loggers keep the listeners that the code attaches.
 using System;
 using JetBrains.Lifetimes;
 
@@ -13,15 +14,15 @@ namespace JetBrains.Util.Logging
     {
     }
 
-    public LogConfigModel Config { get; private set; } = new LogConfigModel();
-
+    /// <summary>The configurations given here hold no listeners, so there is nothing to apply.</summary>
     public void SetConfig(LogConfigModel config, bool omnipresentOnly)
     {
-      Config = config;
     }
 
-    /// <summary>Takes the configuration file as the configuration. Plain: the file's contents are not read.</summary>
-    public void Initialize(FileSystemPath configFile) => SetConfig(new XmlLogConfigModel {File = configFile}, false);
+    /// <summary>Plain: the configuration file is not read.</summary>
+    public void Initialize(FileSystemPath configFile)
+    {
+    }
 
     /// <summary>Applies the change to the configuration while the lifetime lives; the description is logged.</summary>
     public void ApplyTransformation(Lifetime lifetime, string description, LogConfigTransformation transformation)
@@ -74,6 +75,5 @@ namespace JetBrains.Util.Logging
   /// <summary>A log configuration read from the XML configuration file.</summary>
   public class XmlLogConfigModel : LogConfigModel
   {
-    public FileSystemPath File { get; set; }
   }
 }

@@ -10,14 +10,14 @@ namespace JetBrains.Util.Logging
   {
     private static readonly Regex ourToken = new Regex(@"%(-?\d+)?([dlcMn])(\{([^}]*)\})?");
 
+    private readonly string myPattern;
+
     public PatternLayout(string pattern)
     {
-      Pattern = pattern;
+      myPattern = pattern;
     }
 
-    public string Pattern { get; }
-
-    public string Format(DateTime time, LoggingLevel level, string category, string message) => ourToken.Replace(Pattern, match =>
+    public string Format(DateTime time, LoggingLevel level, string category, string message) => ourToken.Replace(myPattern, match =>
     {
       var option = match.Groups[4].Value;
       string value;

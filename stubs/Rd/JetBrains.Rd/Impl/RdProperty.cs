@@ -1,4 +1,4 @@
-// Stand-in for the maker's protocol library (IRdProperty, RdProperty, RdOptionalProperty): a viewable property
+// Stand-in for the maker's protocol library (IRdProperty, RdProperty): a viewable property
 // whose value, set on either side, is sent to the other; a value that is itself a protocol node is identified
 // and bound under the property, and unbound when it is replaced.
 using System;
@@ -37,12 +37,6 @@ namespace JetBrains.Rd.Impl
     {
       ReadValueDelegate = readValue;
       WriteValueDelegate = writeValue;
-    }
-
-    /// <summary>Both sides start with the default value, so it is not sent.</summary>
-    public RdProperty(CtxReadDelegate<T> readValue, CtxWriteDelegate<T> writeValue, T defaultValue) : this(readValue, writeValue)
-    {
-      myProperty.Value = defaultValue;
     }
 
     public CtxReadDelegate<T> ReadValueDelegate { get; }
@@ -104,16 +98,5 @@ namespace JetBrains.Rd.Impl
       new RdProperty<T>(readValue, writeValue).WithId(RdId.Read(reader));
 
     public static void Write(SerializationCtx ctx, UnsafeWriter writer, RdProperty<T> value) => value.RdId.Write(writer);
-  }
-
-  /// <summary>A property that may have no value until one side sets it.</summary>
-  public class RdOptionalProperty<T> : RdProperty<T>
-  {
-    public RdOptionalProperty(CtxReadDelegate<T> readValue, CtxWriteDelegate<T> writeValue) : base(readValue, writeValue)
-    {
-    }
-
-    public new static RdOptionalProperty<T> Read(SerializationCtx ctx, UnsafeReader reader, CtxReadDelegate<T> readValue, CtxWriteDelegate<T> writeValue) =>
-      new RdOptionalProperty<T>(readValue, writeValue).WithId(RdId.Read(reader));
   }
 }

@@ -24,11 +24,9 @@ namespace JetBrains.Rd.Impl
     {
       myLifetime = lifetime;
       myLogger = logger;
-      Id = id;
       lifetime.OnTermination(() => { lock (myQueue) Monitor.PulseAll(myQueue); });
     }
 
-    public string Id { get; }
     public bool IsActive => myThread == Thread.CurrentThread;
     public bool OutOfOrderExecution => false;
 

@@ -58,26 +58,10 @@ namespace JetBrains.Rd.Impl
     public static readonly CtxWriteDelegate<VoidValue> WriteVoid = (ctx, writer, value) => { };
     public static readonly CtxReadDelegate<bool> ReadBool = (ctx, reader) => reader.ReadBool();
     public static readonly CtxWriteDelegate<bool> WriteBool = (ctx, writer, value) => writer.Write(value);
-    public static readonly CtxReadDelegate<byte> ReadByte = (ctx, reader) => reader.ReadByte();
-    public static readonly CtxWriteDelegate<byte> WriteByte = (ctx, writer, value) => writer.Write(value);
-    public static readonly CtxReadDelegate<char> ReadChar = (ctx, reader) => reader.ReadChar();
-    public static readonly CtxWriteDelegate<char> WriteChar = (ctx, writer, value) => writer.Write(value);
-    public static readonly CtxReadDelegate<short> ReadShort = (ctx, reader) => reader.ReadShort();
-    public static readonly CtxWriteDelegate<short> WriteShort = (ctx, writer, value) => writer.Write(value);
     public static readonly CtxReadDelegate<int> ReadInt = (ctx, reader) => reader.ReadInt();
     public static readonly CtxWriteDelegate<int> WriteInt = (ctx, writer, value) => writer.Write(value);
-    public static readonly CtxReadDelegate<long> ReadLong = (ctx, reader) => reader.ReadLong();
-    public static readonly CtxWriteDelegate<long> WriteLong = (ctx, writer, value) => writer.Write(value);
-    public static readonly CtxReadDelegate<float> ReadFloat = (ctx, reader) => reader.ReadFloat();
-    public static readonly CtxWriteDelegate<float> WriteFloat = (ctx, writer, value) => writer.Write(value);
-    public static readonly CtxReadDelegate<double> ReadDouble = (ctx, reader) => reader.ReadDouble();
-    public static readonly CtxWriteDelegate<double> WriteDouble = (ctx, writer, value) => writer.Write(value);
     public static readonly CtxReadDelegate<string> ReadString = (ctx, reader) => reader.ReadString();
     public static readonly CtxWriteDelegate<string> WriteString = (ctx, writer, value) => writer.Write(value);
-    public static readonly CtxReadDelegate<DateTime> ReadDateTime = (ctx, reader) => reader.ReadDateTime();
-    public static readonly CtxWriteDelegate<DateTime> WriteDateTime = (ctx, writer, value) => writer.Write(value);
-    public static readonly CtxReadDelegate<Guid> ReadGuid = (ctx, reader) => reader.ReadGuid();
-    public static readonly CtxWriteDelegate<Guid> WriteGuid = (ctx, writer, value) => writer.Write(value);
     public static readonly CtxReadDelegate<int[]> ReadIntArray = SerializersEx.Array(ReadInt);
     public static readonly CtxWriteDelegate<int[]> WriteIntArray = SerializersEx.Array(WriteInt);
 

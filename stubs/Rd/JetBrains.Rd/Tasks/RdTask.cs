@@ -22,12 +22,7 @@ namespace JetBrains.Rd.Tasks
   {
     public RdFault(string reasonTypeFqn, string reasonMessage) : base(reasonTypeFqn + ": " + reasonMessage)
     {
-      ReasonTypeFqn = reasonTypeFqn;
-      ReasonMessage = reasonMessage;
     }
-
-    public string ReasonTypeFqn { get; }
-    public string ReasonMessage { get; }
   }
 
   public class RdTaskResult<T>
@@ -66,7 +61,6 @@ namespace JetBrains.Rd.Tasks
     private int mySet;
 
     public IReadonlyProperty<RdTaskResult<T>> Result => myResult;
-    public bool IsCompleted => myDone.IsSet;
 
     /// <summary>Only the first result counts.</summary>
     private void SetResult(RdTaskResult<T> result)
@@ -93,13 +87,6 @@ namespace JetBrains.Rd.Tasks
     {
       var task = new RdTask<T>();
       task.Set(error);
-      return task;
-    }
-
-    public static RdTask<T> Cancelled()
-    {
-      var task = new RdTask<T>();
-      task.SetCancelled();
       return task;
     }
   }

@@ -15,7 +15,7 @@ namespace JetBrains.Rd.Util
     private bool myAtLineStart = true;
     private int myIndent;
 
-    public int Step { get; set; } = 2;
+    private const int Step = 2;
 
     public void Print(string text)
     {
