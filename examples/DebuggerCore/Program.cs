@@ -126,7 +126,9 @@ namespace DebuggerCore
       public override IDebuggerSessionInternal Session => null;
     }
 
-    /// <summary>The references an expression compiles against: the assembly and those it references, found by the loader.</summary>
+    /// <summary>The references an expression compiles against: the assembly and those it references, found by the loader,
+    /// with, as a debuggee's app domain would have them loaded, the targets of a facade that forwards all its types
+    /// (e.g. netstandard.dll).</summary>
     private sealed class References : IRoslynReferencesProvider<ExampleContext>, IImportedNamespacesProvider<ExampleContext>
     {
       private readonly MetadataReferenceForRoslyn myCurrent;
@@ -135,8 +137,10 @@ namespace DebuggerCore
       public References(MetadataLoader loader, IMetadataAssembly assembly)
       {
         myCurrent = new MetadataReferenceForRoslyn(assembly.Location);
-        myReferenced = assembly.ReferencedAssembliesNames.Select(loader.TryResolve).Where(x => x != null && !x.Location.IsEmpty)
-          .Select(x => new MetadataReferenceForRoslyn(x.Location)).ToArray();
+        var direct = assembly.ReferencedAssembliesNames.Select(loader.TryResolve).Where(x => x != null && !x.Location.IsEmpty).ToArray();
+        var forwardedTo = direct.Where(x => x.GetTypes().Length == 0).SelectMany(x => x.ReferencedAssembliesNames).Select(loader.TryResolve)
+          .Where(x => x != null && !x.Location.IsEmpty);
+        myReferenced = direct.Concat(forwardedTo).GroupBy(x => x.Location.FullPath).Select(x => new MetadataReferenceForRoslyn(x.First().Location)).ToArray();
       }
 
       public IReadOnlyCollection<MetadataReferenceForRoslyn> GetReferences(ExampleContext context) => myReferenced.Concat(new[] {myCurrent}).ToArray();
