@@ -1,5 +1,6 @@
 // Stand-in for the maker's protocol library (SerializersEx): readers and writers of lists, arrays and values that
-// may be null, made from those of the element (a count, -1 for null; or a presence flag before the value).
+// may be null, made from those of the element (a count, -1 for null; or a presence flag before the value); also
+// called as extensions of the element's reader or writer (read.List().NullableClass()).
 using System.Collections.Generic;
 
 #if RD_OLD_NAMES
@@ -10,7 +11,7 @@ namespace JetBrains.Rd.Impl
 {
   public static class SerializersEx
   {
-    public static CtxReadDelegate<List<T>> List<T>(CtxReadDelegate<T> read) => (ctx, reader) =>
+    public static CtxReadDelegate<List<T>> List<T>(this CtxReadDelegate<T> read) => (ctx, reader) =>
     {
       var count = reader.ReadInt();
       if (count < 0) return null;
@@ -20,7 +21,7 @@ namespace JetBrains.Rd.Impl
       return result;
     };
 
-    public static CtxWriteDelegate<List<T>> List<T>(CtxWriteDelegate<T> write) => (ctx, writer, value) =>
+    public static CtxWriteDelegate<List<T>> List<T>(this CtxWriteDelegate<T> write) => (ctx, writer, value) =>
     {
       writer.Write(value?.Count ?? -1);
       if (value == null) return;
@@ -40,19 +41,19 @@ namespace JetBrains.Rd.Impl
       return (ctx, writer, value) => writeList(ctx, writer, value == null ? null : new List<T>(value));
     }
 
-    public static CtxReadDelegate<T> NullableClass<T>(CtxReadDelegate<T> read) where T : class =>
+    public static CtxReadDelegate<T> NullableClass<T>(this CtxReadDelegate<T> read) where T : class =>
       (ctx, reader) => reader.ReadBool() ? read(ctx, reader) : null;
 
-    public static CtxWriteDelegate<T> NullableClass<T>(CtxWriteDelegate<T> write) where T : class => (ctx, writer, value) =>
+    public static CtxWriteDelegate<T> NullableClass<T>(this CtxWriteDelegate<T> write) where T : class => (ctx, writer, value) =>
     {
       writer.Write(value != null);
       if (value != null) write(ctx, writer, value);
     };
 
-    public static CtxReadDelegate<T?> NullableStruct<T>(CtxReadDelegate<T> read) where T : struct =>
+    public static CtxReadDelegate<T?> NullableStruct<T>(this CtxReadDelegate<T> read) where T : struct =>
       (ctx, reader) => reader.ReadBool() ? read(ctx, reader) : (T?) null;
 
-    public static CtxWriteDelegate<T?> NullableStruct<T>(CtxWriteDelegate<T> write) where T : struct => (ctx, writer, value) =>
+    public static CtxWriteDelegate<T?> NullableStruct<T>(this CtxWriteDelegate<T> write) where T : struct => (ctx, writer, value) =>
     {
       writer.Write(value.HasValue);
       if (value.HasValue) write(ctx, writer, value.Value);

@@ -49,6 +49,9 @@ namespace JetBrains.Rd.Tasks
       WriteResponseDelegate = writeResponse;
     }
 
+    /// <summary>Kept for the generated models: a result that may be null is written by its nullable writer.</summary>
+    public bool ValueCanBeNull { get; set; }
+
     public CtxReadDelegate<TReq> ReadRequestDelegate { get; }
     public CtxWriteDelegate<TReq> WriteRequestDelegate { get; }
     public CtxReadDelegate<TRes> ReadResponseDelegate { get; }
