@@ -1,0 +1,84 @@
+// Stand-in for the yFiles geometry (yWorks.Canvas.Geometry.Structs, yWorks.Canvas.Geometry): points, sizes,
+// rectangles and insets in double precision, and the rectangle interface of a node's layout.
+using System;
+
+namespace yWorks.Canvas.Geometry.Structs
+{
+  public struct PointD
+  {
+    public PointD(double x, double y) { X = x; Y = y; }
+    public double X { get; set; }
+    public double Y { get; set; }
+    public static PointD operator +(PointD a, PointD b) => new PointD(a.X + b.X, a.Y + b.Y);
+    public static PointD operator -(PointD a, PointD b) => new PointD(a.X - b.X, a.Y - b.Y);
+    public override string ToString() => $"({X}, {Y})";
+  }
+
+  public struct SizeD
+  {
+    public SizeD(double width, double height) { Width = width; Height = height; }
+    public double Width { get; set; }
+    public double Height { get; set; }
+    public static SizeD Empty => new SizeD(0, 0);
+    public override string ToString() => $"{Width} x {Height}";
+  }
+
+  public struct InsetsD
+  {
+    public InsetsD(double all) : this(all, all, all, all) { }
+    public InsetsD(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+    public double Left { get; set; }
+    public double Top { get; set; }
+    public double Right { get; set; }
+    public double Bottom { get; set; }
+  }
+
+  public struct RectD
+  {
+    public RectD(double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
+    public RectD(PointD location, SizeD size) : this(location.X, location.Y, size.Width, size.Height) { }
+    public double X { get; set; }
+    public double Y { get; set; }
+    public double Width { get; set; }
+    public double Height { get; set; }
+    public double MaxX => X + Width;
+    public double MaxY => Y + Height;
+    public double CenterX => X + Width / 2;
+    public double CenterY => Y + Height / 2;
+    public PointD Center => new PointD(CenterX, CenterY);
+    public PointD TopLeft => new PointD(X, Y);
+    public SizeD Size => new SizeD(Width, Height);
+    public bool IsEmpty => Width < 0 || Height < 0;
+    public static RectD Empty => new RectD(0, 0, -1, -1);
+    public bool Contains(PointD p) => p.X >= X && p.Y >= Y && p.X <= MaxX && p.Y <= MaxY;
+
+    public static RectD Add(RectD a, RectD b)
+    {
+      if (a.IsEmpty) return b;
+      if (b.IsEmpty) return a;
+      var x = Math.Min(a.X, b.X);
+      var y = Math.Min(a.Y, b.Y);
+      return new RectD(x, y, Math.Max(a.MaxX, b.MaxX) - x, Math.Max(a.MaxY, b.MaxY) - y);
+    }
+
+    public override string ToString() => $"[{X}, {Y}, {Width}, {Height}]";
+  }
+}
+
+namespace yWorks.Canvas.Geometry
+{
+  /// <summary>A rectangle's current values.</summary>
+  public interface IRectangle
+  {
+    double X { get; }
+    double Y { get; }
+    double Width { get; }
+    double Height { get; }
+  }
+
+  public static class RectangleExtensions
+  {
+    public static Structs.RectD ToRectD(this IRectangle rectangle) => new Structs.RectD(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
+    public static Structs.PointD GetCenter(this IRectangle rectangle) => rectangle.ToRectD().Center;
+  }
+}

@@ -1,0 +1,209 @@
+// Stand-in for yFiles folding (yWorks.yFiles.UI.Model): a folding manager over a master graph and its views. A view
+// shows the master's nodes whose group ancestors are all expanded (the same node objects), the master's edges between
+// shown nodes, and one dummy edge for each master edge that ends inside a collapsed group, drawn between the shown
+// representatives. Expanding and collapsing a group changes only the view.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using yWorks.Canvas.Geometry.Structs;
+using yWorks.Canvas.Model;
+using yWorks.yFiles.UI.Drawing;
+using yWorks.yFiles.UI.LabelModels;
+
+namespace yWorks.yFiles.UI.Model
+{
+  public class YItemEventArgs<T> : EventArgs
+  {
+    public YItemEventArgs(T item) { Item = item; }
+    public T Item { get; }
+  }
+
+  public interface IFolderNodeConverter { }
+
+  public class DefaultFolderNodeConverter : IFolderNodeConverter
+  {
+    public INodeStyle GroupNodeTemplate { get; set; }
+    public bool AutoAdjustGroupBounds { get; set; } = true;
+    public SizeD MinimumGroupSize { get; set; }
+  }
+
+  public interface IDummyEdgeConverter { }
+
+  public class DefaultDummyEdgeConverter : IDummyEdgeConverter
+  {
+    public IEdgeStyle DummyEdgeStyle { get; set; }
+  }
+
+  public class FoldingManager
+  {
+    public FoldingManager(IGraph masterGraph) { MasterGraph = masterGraph; }
+
+    public IGraph MasterGraph { get; }
+    public IFolderNodeConverter FolderNodeConverter { get; set; } = new DefaultFolderNodeConverter();
+    public IDummyEdgeConverter DummyEdgeConverter { get; set; } = new DefaultDummyEdgeConverter();
+
+    public IFoldingView CreateFoldingView() => new FoldingView(this);
+  }
+
+  public interface IFoldingView
+  {
+    FoldingManager Manager { get; }
+    IGraph Graph { get; }
+    IGroupedGraph FoldingGraph { get; }
+    INodeHierarchy<INode> Hierarchy { get; }
+    void Expand(INode groupNode);
+    void Collapse(INode groupNode);
+    bool IsExpanded(INode groupNode);
+    bool IsGroupNode(INode node);
+    INode GetFoldedNode(INode masterNode);
+    T GetMasterItem<T>(T viewItem) where T : class, IModelItem;
+    event EventHandler<YItemEventArgs<INode>> GroupCollapsed;
+    event EventHandler<YItemEventArgs<INode>> GroupExpanded;
+  }
+
+  internal sealed class FoldingView : IFoldingView
+  {
+    private readonly HashSet<INode> myCollapsed = new HashSet<INode>();
+    private readonly FoldingViewGraph myGraph;
+
+    public FoldingView(FoldingManager manager)
+    {
+      Manager = manager;
+      myGraph = new FoldingViewGraph(this);
+    }
+
+    public FoldingManager Manager { get; }
+    public IGraph Graph => myGraph;
+    internal IGroupedGraph MasterGrouping => Manager.MasterGraph.GetGroupedGraph();
+    public IGroupedGraph FoldingGraph => MasterGrouping;
+    public INodeHierarchy<INode> Hierarchy => MasterGrouping.Hierarchy;
+    public event EventHandler<YItemEventArgs<INode>> GroupCollapsed;
+    public event EventHandler<YItemEventArgs<INode>> GroupExpanded;
+
+    public void Expand(INode groupNode)
+    {
+      if (!myCollapsed.Remove(groupNode)) return;
+      GroupExpanded?.Invoke(this, new YItemEventArgs<INode>(groupNode));
+    }
+
+    public void Collapse(INode groupNode)
+    {
+      if (!IsGroupNode(groupNode) || !myCollapsed.Add(groupNode)) return;
+      GroupCollapsed?.Invoke(this, new YItemEventArgs<INode>(groupNode));
+    }
+
+    public bool IsExpanded(INode groupNode) => !myCollapsed.Contains(groupNode);
+    public bool IsGroupNode(INode node) => MasterGrouping.IsGroupNode(node);
+
+    /// <summary>The node that stands for a master node in this view: itself, or its outermost collapsed group.</summary>
+    public INode GetFoldedNode(INode masterNode)
+    {
+      if (masterNode == null || !Manager.MasterGraph.Contains(masterNode)) return null;
+      INode representative = masterNode;
+      for (var parent = MasterGrouping.Hierarchy.GetParent(masterNode); parent != null; parent = MasterGrouping.Hierarchy.GetParent(parent))
+        if (myCollapsed.Contains(parent)) representative = parent;
+      return representative;
+    }
+
+    public T GetMasterItem<T>(T viewItem) where T : class, IModelItem => viewItem is DummyEdge dummy ? dummy.Master as T : viewItem;
+
+    internal bool IsShown(INode node) => GetFoldedNode(node) == node;
+  }
+
+  internal sealed class DummyEdge : IEdge
+  {
+    public DummyEdge(IEdge master, IPort source, IPort target, IEdgeStyle style)
+    {
+      Master = master;
+      SourcePort = source;
+      TargetPort = target;
+      Style = style;
+    }
+
+    public IEdge Master { get; }
+    public IPort SourcePort { get; set; }
+    public IPort TargetPort { get; set; }
+    public IEdgeStyle Style { get; set; }
+    public object Tag { get => Master.Tag; set => Master.Tag = value; }
+    public IList<ILabel> Labels => Master.Labels;
+    public IList<IPort> Ports => new IPort[0];
+  }
+
+  /// <summary>The graph a folding view shows; changes to master items go to the master graph.</summary>
+  internal sealed class FoldingViewGraph : IGraph
+  {
+    private readonly FoldingView myView;
+    private readonly Dictionary<IEdge, DummyEdge> myDummies = new Dictionary<IEdge, DummyEdge>();
+
+    public FoldingViewGraph(FoldingView view) { myView = view; }
+
+    private IGraph Master => myView.Manager.MasterGraph;
+    internal IGroupedGraph Grouping => myView.MasterGrouping;
+    public IMapperRegistry MapperRegistry { get; } = new MapperRegistry();
+    public event EventHandler<ItemEventArgs<IModelItem>> ItemRemoved { add => Master.ItemRemoved += value; remove => Master.ItemRemoved -= value; }
+
+    public IEnumerable<INode> Nodes => Master.Nodes.Where(myView.IsShown).ToList();
+
+    public IEnumerable<IEdge> Edges
+    {
+      get
+      {
+        var result = new List<IEdge>();
+        foreach (var edge in Master.Edges)
+        {
+          var source = myView.GetFoldedNode(edge.GetSourceNode());
+          var target = myView.GetFoldedNode(edge.GetTargetNode());
+          if (source == edge.GetSourceNode() && target == edge.GetTargetNode()) result.Add(edge);
+          else if (source != target) result.Add(GetDummy(edge, source, target));
+        }
+        return result;
+      }
+    }
+
+    private DummyEdge GetDummy(IEdge master, INode source, INode target)
+    {
+      if (!myDummies.TryGetValue(master, out var dummy))
+        myDummies[master] = dummy = new DummyEdge(master, new SimplePort(source), new SimplePort(target),
+          (myView.Manager.DummyEdgeConverter as DefaultDummyEdgeConverter)?.DummyEdgeStyle ?? master.Style);
+      if (dummy.SourcePort.Owner != source) dummy.SourcePort = new SimplePort(source);
+      if (dummy.TargetPort.Owner != target) dummy.TargetPort = new SimplePort(target);
+      return dummy;
+    }
+
+    public INode CreateNode() => Master.CreateNode();
+    public INode CreateNode(RectD bounds, INodeStyle style = null, object tag = null) => Master.CreateNode(bounds, style, tag);
+    public IEdge CreateEdge(INode source, INode target, IEdgeStyle style = null, object tag = null) => Master.CreateEdge(source, target, style, tag);
+    public ILabel AddLabel(ILabelOwner owner, string text) => Master.AddLabel(MasterOf(owner), text);
+    public ILabel AddLabel(ILabelOwner owner, ILabelModelParameter parameter, ILabelStyle style, string text, object tag = null) => Master.AddLabel(MasterOf(owner), parameter, style, text, tag);
+    public void SetBounds(INode node, RectD bounds) => Master.SetBounds(node, bounds);
+    public void SetLabelText(ILabel label, string text) => Master.SetLabelText(label, text);
+    public void SetStyle(INode node, INodeStyle style) => Master.SetStyle(node, style);
+    public void SetStyle(ILabel label, ILabelStyle style) => Master.SetStyle(label, style);
+
+    public void SetStyle(IEdge edge, IEdgeStyle style)
+    {
+      if (edge is DummyEdge dummy) dummy.Style = style;
+      else Master.SetStyle(edge, style);
+    }
+
+    public void Remove(IModelItem item) => Master.Remove(item is DummyEdge dummy ? dummy.Master : item);
+    public void Clear() => Master.Clear();
+
+    public bool Contains(IModelItem item)
+    {
+      switch (item)
+      {
+        case INode node: return Master.Contains(node) && myView.IsShown(node);
+        case IEdge edge: return Edges.Contains(edge);
+        case ILabel label: return Contains(label.Owner);
+        default: return false;
+      }
+    }
+
+    public IEnumerable<IEdge> EdgesAt(IPortOwner owner, AdjacencyTypes types = AdjacencyTypes.ALL) =>
+      Edges.Where(e => (types & AdjacencyTypes.OUTGOING) != 0 && e.SourcePort.Owner == owner ||
+                       (types & AdjacencyTypes.INCOMING) != 0 && e.TargetPort.Owner == owner).ToList();
+
+    private static ILabelOwner MasterOf(ILabelOwner owner) => owner is DummyEdge dummy ? dummy.Master : owner;
+  }
+}
