@@ -176,6 +176,8 @@ namespace UnitTestingControl
       public IUnitTestLaunch Launch => this;
       public IUnitTestRunStrategy RunStrategy => this;
       public IRuntimeEnvironment RuntimeEnvironment => this;
+      public JetBrains.Util.Dotnet.TargetFrameworkIds.TargetFrameworkId TargetFrameworkId => JetBrains.Util.Dotnet.TargetFrameworkIds.TargetFrameworkId.Create("net10.0");
+      public JetBrains.ProjectModel.ISolution Solution => null;
       public void Error(string message) => Console.Error.WriteLine(message);
     }
   }

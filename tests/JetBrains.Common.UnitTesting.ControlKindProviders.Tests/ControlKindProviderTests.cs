@@ -71,6 +71,7 @@ namespace JetBrains.Common.UnitTesting.ControlKindProviders.Tests
       public IProperty<UnitTestLaunchStageStatus> StageStatus { get; } = new Property<UnitTestLaunchStageStatus>("StageStatus");
       public System.Collections.Generic.IReadOnlyCollection<IUnitTestRun> Runs => myRuns;
       public ILaunchOutput Output => null;
+      public JetBrains.ProjectModel.ISolution Solution => null;
 
       public IUnitTestRun Add(string id, IUnitTestRunStrategy strategy, IRuntimeEnvironment runtime)
       {
@@ -95,6 +96,7 @@ namespace JetBrains.Common.UnitTesting.ControlKindProviders.Tests
 
     private class InProcDataCollectorRuntime : IRuntimeEnvironment, IRequireInProcDataCollectorForProfiling
     {
+      public JetBrains.Util.Dotnet.TargetFrameworkIds.TargetFrameworkId TargetFrameworkId => null;
     }
   }
 }

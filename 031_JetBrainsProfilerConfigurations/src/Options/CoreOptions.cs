@@ -16,11 +16,32 @@ namespace JetBrains.Profiler.Configuration.Options
   }
 
   /// <summary>
+  /// How the profiler core of a configuration is controlled.
+  /// </summary>
+  public interface ICoreOptions
+  {
+    ControlKind ControlKind { get; set; }
+
+    /// <summary>Where the controlling process listens, for <see cref="Options.ControlKind.OtherProcess"/>.</summary>
+    string RemoteEndPoint { get; set; }
+
+    ICoreOptions Clone();
+  }
+
+  /// <summary>
   /// The options of the profiler core that the option tree binds to by name.
   /// </summary>
-  public class CoreOptions
+  public class CoreOptions : ICoreOptions
   {
     public ControlKind ControlKind { get; set; }
     public string RemoteEndPoint { get; set; }
+
+    /// <summary>Set in the profiled process's environment besides what it inherits.</summary>
+    public JetBrains.Profiler.Windows.KeyValueItem[] AdditionalEnvironmentVariables { get; set; }
+
+    /// <summary>Another profiler that the core loads after itself into the profiled process.</summary>
+    public System.Guid? ChainProfiler { get; set; }
+
+    public ICoreOptions Clone() => (ICoreOptions) MemberwiseClone();
   }
 }

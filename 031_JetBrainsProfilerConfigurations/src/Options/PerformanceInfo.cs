@@ -1,3 +1,5 @@
+using JetBrains.Profiler.Configuration.Info;
+
 namespace JetBrains.Profiler.Windows.Info
 {
   /// <summary>
@@ -13,22 +15,26 @@ namespace JetBrains.Profiler.Windows.Info
   /// <summary>
   /// The settings of a performance profile that the option tree binds to by name.
   /// </summary>
-  public class PerformanceInfo
+  public class PerformanceInfo : IInfo
   {
     public MeterKind MeterKind { get; set; }
     public bool EnableJitInlining { get; set; }
     public bool PrecisionMode { get; set; }
     public bool StartImmediately { get; set; } = true;
+
+    public IInfo Clone() => (IInfo) MemberwiseClone();
   }
 
   /// <summary>
   /// The settings of a timeline profile that the option tree binds to by name.
   /// </summary>
-  public class TimelineInfo
+  public class TimelineInfo : IInfo
   {
     public bool EnableNativeAllocations { get; set; }
     public bool EnableTpl { get; set; }
     public bool EnableDebugOutput { get; set; }
     public bool StartImmediately { get; set; } = true;
+
+    public IInfo Clone() => (IInfo) MemberwiseClone();
   }
 }

@@ -91,7 +91,7 @@ namespace JetBrains.DataFlow
     }
   }
 
-  public class ListEvents<T> : IListEvents<T>
+  public class ListEvents<T> : IListEvents<T>, ICollectionEvents<T>
   {
     private readonly object myLock = new object();
     private readonly List<T> myItems = new List<T>();

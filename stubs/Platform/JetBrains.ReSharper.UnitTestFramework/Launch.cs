@@ -3,7 +3,9 @@
 using System.Collections.Generic;
 using JetBrains.DataFlow;
 using JetBrains.Lifetimes;
+using JetBrains.ProjectModel;
 using JetBrains.ReSharper.UnitTestFramework.Strategy;
+using JetBrains.Util.Dotnet.TargetFrameworkIds;
 
 namespace JetBrains.ReSharper.UnitTestFramework.Launch
 {
@@ -20,6 +22,7 @@ namespace JetBrains.ReSharper.UnitTestFramework.Launch
     IProperty<UnitTestLaunchStageStatus> StageStatus { get; }
     IReadOnlyCollection<IUnitTestRun> Runs { get; }
     ILaunchOutput Output { get; }
+    ISolution Solution { get; }
   }
 
   /// <summary>The launch's output pane.</summary>
@@ -40,6 +43,7 @@ namespace JetBrains.ReSharper.UnitTestFramework.Launch
   /// <summary>The runtime a run's tests execute in (framework, .NET, Mono).</summary>
   public interface IRuntimeEnvironment
   {
+    TargetFrameworkId TargetFrameworkId { get; }
   }
 
   public interface IGroupIdGenerator

@@ -14,6 +14,10 @@ namespace JetBrains.Util
 
     public static explicit operator RelativePath(string path) => Parse(path);
 
+    /// <summary>The path with a name added below it.</summary>
+    public static RelativePath operator /(RelativePath path, string name) =>
+      new RelativePath(path.FullPath.Length == 0 ? name : path.FullPath + FileSystemPath.PathSeparatorChar + name);
+
     public override string ToString() => FullPath;
 
     public static RelativePath TryParse(string path) => string.IsNullOrEmpty(path) ? null : Parse(path);

@@ -7,5 +7,7 @@ namespace JetBrains.Application.BuildScript
     public static string SemanticVersion => typeof(GlobalDefines).Assembly.GetName().Version.ToString(3);
 
     public static string FullMarketingVersionStringWithoutSpaces => SemanticVersion;
+
+    public static string FullMarketingVersionString => SemanticVersion;
   }
 }

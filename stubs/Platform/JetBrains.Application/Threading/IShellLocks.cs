@@ -19,7 +19,7 @@ namespace JetBrains.Application.Threading
     void ExecuteOrQueue(Lifetime lifetime, string name, Action action);
   }
 
-  public class ShellLocks : IShellLocks
+  public class ShellLocks : IShellLocks, IThreading
   {
     private readonly object myLock = new object();
 

@@ -1,7 +1,8 @@
 // Stand-in for the IDE platform's threading (JetBrains.Application.Threading.Tasks.ITaskHost, TaskHost, StartMainRead,
 // FreeThreadedGroupingEvent): running work for a lifetime, and an event that groups bursts of firings. Plain: work
-// for the main thread runs at once on the calling thread.
+// for the main thread runs at once on the calling thread; free-threaded work runs on the pool.
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using JetBrains.Core;
@@ -12,10 +13,55 @@ namespace JetBrains.Application.Threading.Tasks
 {
   public interface ITaskHost
   {
+    /// <summary>Runs the work as the scheduling says; the task fails with whatever the work throws, an
+    /// OperationCanceledException included, and is cancelled when the lifetime has ended before.</summary>
+    Task StartNew(Lifetime lifetime, Scheduling scheduling, Func<Task> action);
+
+    /// <summary>Runs continuations as main-thread work.</summary>
+    TaskScheduler GuardedMainThreadScheduler { get; }
   }
 
   public class TaskHost : ITaskHost
   {
+    public TaskScheduler GuardedMainThreadScheduler { get; } = new MainThreadScheduler();
+
+    public Task StartNew(Lifetime lifetime, Scheduling scheduling, Func<Task> action)
+    {
+      if (!lifetime.IsAlive)
+        return Task.FromCanceled(new CancellationToken(true));
+      var result = new TaskCompletionSource<bool>();
+      Task.Run(async () =>
+      {
+        try
+        {
+          await action();
+          result.SetResult(true);
+        }
+        catch (Exception e)
+        {
+          result.SetException(e);
+        }
+      });
+      return result.Task;
+    }
+
+    /// <summary>There is no message loop here: a task runs at once on the thread that queues it, one at a time.</summary>
+    private sealed class MainThreadScheduler : TaskScheduler
+    {
+      private readonly object myLock = new object();
+
+      protected override void QueueTask(Task task)
+      {
+        lock (myLock) TryExecuteTask(task);
+      }
+
+      protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued)
+      {
+        lock (myLock) return TryExecuteTask(task);
+      }
+
+      protected override IEnumerable<Task> GetScheduledTasks() => new Task[0];
+    }
   }
 
   public static class MainReadEx

@@ -5,7 +5,7 @@ using JetBrains.Lifetimes;
 
 namespace JetBrains.Common.Util.DataPipes
 {
-  public static class DataProviders
+  public static partial class DataProviders
   {
     public static IDataController<T> Create<T>(T value) => new DataController<T>(value);
 

@@ -13,8 +13,19 @@ namespace JetBrains.Application.UI.ActionsRevised.Menu
       Text = text;
     }
 
+    public ActionAttribute(string actionId, string text)
+    {
+      ActionId = actionId;
+      Text = text;
+    }
+
+    public string ActionId { get; }
     public string Text { get; }
     public string DefaultShortcutText { get; set; }
+    public int Id { get; set; }
+
+    /// <summary>The class of the action's compiled icon.</summary>
+    public Type Icon { get; set; }
   }
 
   public interface IExecutableAction

@@ -1,0 +1,28 @@
+// Stand-in for the IDE platform's action system (JetBrains.Application.UI.ActionsRevised.Menu.ActionGroupAttribute,
+// ActionGroupInsertStyles): marks a group of actions in a menu. Plain: it keeps what it is given.
+using System;
+
+namespace JetBrains.Application.UI.ActionsRevised.Menu
+{
+  [AttributeUsage(AttributeTargets.Class)]
+  public sealed class ActionGroupAttribute : Attribute
+  {
+    public ActionGroupAttribute(string actionId, ActionGroupInsertStyles insertStyles)
+    {
+      ActionId = actionId;
+      InsertStyles = insertStyles;
+    }
+
+    public string ActionId { get; }
+    public ActionGroupInsertStyles InsertStyles { get; }
+    public int Id { get; set; }
+    public string Text { get; set; }
+    public string Description { get; set; }
+    public Type Icon { get; set; }
+  }
+
+  public enum ActionGroupInsertStyles
+  {
+    Separated,
+  }
+}
