@@ -116,7 +116,7 @@ namespace ProfileUnitTests
   /// <summary>
   /// A profiling whose end is told by the caller, as the profiler core tells it.
   /// </summary>
-  public class ProfilingInstance : IMeasureProfilingInstance
+  public class MeasureProfilingInstance : IMeasureProfilingInstance
   {
     private readonly List<IProfilerResultsHandler> myHandlers = new List<IProfilerResultsHandler>();
 
@@ -140,7 +140,7 @@ namespace ProfileUnitTests
   /// A profiled program started from a configuration's standalone argument and additional environment; its exit ends
   /// the profiling.
   /// </summary>
-  public class ProcessProfilingInstance : ProfilingInstance
+  public class ProcessProfilingInstance : MeasureProfilingInstance
   {
     public ProcessProfilingInstance(ProfileConfiguration configuration, Action<string> output)
     {
