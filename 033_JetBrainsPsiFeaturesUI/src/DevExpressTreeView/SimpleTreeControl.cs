@@ -315,7 +315,7 @@ namespace JetBrains.Psi.Features.UI.DevExpressTreeView
           }
           catch (Exception exception)
           {
-            Logger.LogException(exception);
+            JetBrains.Util.Logger.LogException(exception);
           }
         }
       }
@@ -345,7 +345,7 @@ namespace JetBrains.Psi.Features.UI.DevExpressTreeView
         }
         catch (Exception exception)
         {
-          Logger.LogException(exception);
+          JetBrains.Util.Logger.LogException(exception);
         }
       }
     }

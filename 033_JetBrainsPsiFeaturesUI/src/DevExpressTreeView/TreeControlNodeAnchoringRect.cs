@@ -97,7 +97,7 @@ namespace JetBrains.Psi.Features.UI.DevExpressTreeView
 				throw new ObjectDisposedException(GetType().AssemblyQualifiedName);
 
 			// The nested rect lives only while both this rect and the caller's lifetime are alive.
-			Lifetime lifetimeNested = Lifetimes.CreateIntersection(myLifetime, lifetime);
+			Lifetime lifetimeNested = DataFlow.Lifetimes.CreateIntersection(myLifetime, lifetime);
 			return new NestedAnchoringRect(
 				lifetimeNested,
 				this,

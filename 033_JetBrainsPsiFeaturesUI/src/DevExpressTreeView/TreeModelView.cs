@@ -88,7 +88,7 @@ namespace JetBrains.Psi.Features.UI.DevExpressTreeView
     private readonly ITooltipManager myTooltipManager;
     private int myDefaultExpandLevels = 10;
     private readonly IList<IDataRule> myDataRules;
-    private readonly LifetimeDefinition myDisposables = Lifetimes.Define(EternalLifetime.Instance);
+    private readonly LifetimeDefinition myDisposables = DataFlow.Lifetimes.Define(EternalLifetime.Instance);
     private TreeModelViewColorScheme myColorScheme;
     private readonly IWindowsHookManager myWindowsHookManager;
     private readonly IActionManager myActionManager;

@@ -157,7 +157,7 @@ namespace JetBrains.Psi.Features.UI.DevExpressTreeView
         throw new ObjectDisposedException(GetType().AssemblyQualifiedName);
       // The nested rectangle lives only while both this anchor and the caller's lifetime are
       // alive.
-      var intersectionLifetime = Lifetimes.CreateIntersection(myLifetime, lifetime);
+      var intersectionLifetime = DataFlow.Lifetimes.CreateIntersection(myLifetime, lifetime);
       return new NestedAnchoringRect(intersectionLifetime, this,
         new WindowAnchoringRect(intersectionLifetime, myTreeModelView, hookman));
     }

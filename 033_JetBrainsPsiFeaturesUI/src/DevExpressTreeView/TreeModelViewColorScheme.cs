@@ -191,7 +191,7 @@ namespace JetBrains.Psi.Features.UI.DevExpressTreeView
   {
     readonly private ITheming myThemeManager;
 
-    public TreeModelViewToolWindowColorScheme(JetBrains.DataFlow.Lifetime lifetime, [JetBrains.Annotations.NotNull] ITheming themeManager)
+    public TreeModelViewToolWindowColorScheme(Lifetime lifetime, [JetBrains.Annotations.NotNull] ITheming themeManager)
     {
       if (themeManager == null)
       {

@@ -20,7 +20,7 @@ namespace JetBrains.Psi.Features.UI.SolutionTree
   /// Browser descriptor that shows a SolutionProjectsModel, with a presenter for solutions and
   /// projects and quick search by project name.
   /// </summary>
-  public sealed class SolutionProjectsViewDescriptor : TreeModelBrowserDescriptor
+  public sealed class SolutionProjectsViewDescriptor : TreeModelBrowserDescriptor, DevExpressTreeView.IExportableDescriptor
   {
     [NotNull]
     private readonly TreeModel myModel;
@@ -85,6 +85,12 @@ namespace JetBrains.Psi.Features.UI.SolutionTree
     public override StructuredPresenter<TreeModelNode, IPresentableItem> Presenter
     {
       get { return myPresenter; }
+    }
+
+    public void ExportTreeView(DevExpressTreeView.TreeModelView modelView, Application.UI.TreeBrowser.ExportTreeViewFormat format,
+      bool onlySelection, System.IO.Stream output, Application.Progress.IProgressIndicator progress)
+    {
+      DevExpressTreeView.TreeModelViewExport.ExportTreeView(modelView, format, onlySelection, output, progress);
     }
   }
 }

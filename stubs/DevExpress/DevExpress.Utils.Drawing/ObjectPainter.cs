@@ -55,6 +55,7 @@ namespace DevExpress.Utils.Drawing
   {
     public CheckObjectInfoArgs(AppearanceObject appearance) : base(appearance) { }
     public CheckState CheckState { get; set; }
+    public DevExpress.XtraEditors.Controls.CheckStyles CheckStyle { get; set; }
     public Rectangle GlyphRect { get; set; }
     public string Caption { get; set; }
   }

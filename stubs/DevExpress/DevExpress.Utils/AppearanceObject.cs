@@ -77,3 +77,11 @@ namespace DevExpress.Utils
   public enum VertAlignment { Default, Top, Center, Bottom }
   public enum DefaultBoolean { True, False, Default }
 }
+
+namespace DevExpress.Utils
+{
+  /// <summary>A control's named styles (appearances), by name.</summary>
+  public class ViewStyleHashtable : System.Collections.Hashtable
+  {
+  }
+}

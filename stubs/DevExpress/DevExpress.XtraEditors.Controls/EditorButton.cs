@@ -1,5 +1,5 @@
-// Stand-in for DevExpress XtraEditors controls (DevExpress.XtraEditors.Controls): editor buttons, border styles and
-// the combo box's item list.
+// Stand-in for DevExpress XtraEditors controls (DevExpress.XtraEditors.Controls): editor buttons, border and check
+// styles and the combo box's item list.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -8,6 +8,8 @@ namespace DevExpress.XtraEditors.Controls
   public enum BorderStyles { Default, NoBorder, Simple, Flat, HotFlat, UltraFlat, Style3D, Office2003 }
 
   public enum TextEditStyles { Standard, DisableTextEditor, HideTextEditor }
+
+  public enum CheckStyles { Standard, Radio, Style1, Style2, Style3, Style4, Style5, Style6, UserDefined }
 
   public enum ButtonPredefines { Glyph, Close, Right, Left, Up, Down, OK, Plus, Minus, Undo, Redo, Delete, Ellipsis, Combo, DropDown, Search, Clear }
 

@@ -8,3 +8,11 @@ namespace DevExpress.XtraTreeList.Handler
     public TreeList TreeList { get; }
   }
 }
+
+namespace DevExpress.XtraTreeList.Painter
+{
+  /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type.</summary>
+  internal static class NamespaceMarker
+  {
+  }
+}

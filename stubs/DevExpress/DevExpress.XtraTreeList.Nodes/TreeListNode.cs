@@ -54,7 +54,16 @@ namespace DevExpress.XtraTreeList.Nodes
     }
 
     public bool Focused => TreeList != null && TreeList.FocusedNode == this;
-    public bool Selected => TreeList != null && TreeList.Selection.Contains(this);
+    public bool Selected
+    {
+      get => TreeList != null && TreeList.Selection.Contains(this);
+      set
+      {
+        if (TreeList == null) return;
+        if (value) TreeList.Selection.Add(this);
+        else TreeList.Selection.Remove(this);
+      }
+    }
 
     public object this[object columnId]
     {

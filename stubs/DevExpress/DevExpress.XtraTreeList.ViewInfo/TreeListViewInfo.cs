@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using DevExpress.Utils;
+using DevExpress.Utils.Drawing;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraTreeList.Columns;
 using DevExpress.XtraTreeList.Nodes;
@@ -17,6 +18,7 @@ namespace DevExpress.XtraTreeList.ViewInfo
   {
     // Fields, as the callers set parts of them (e.g. ColumnPanel.Height).
     public Rectangle Window, Client, ColumnPanel, Rows, Footer, ClipRectangle;
+    public int IndicatorWidth;
   }
 
   public class GraphicsInfo
@@ -25,7 +27,22 @@ namespace DevExpress.XtraTreeList.ViewInfo
     private Graphics myGraphics;
 
     /// <summary>A graphics to measure with, kept for the view's life.</summary>
-    public Graphics Graphics => myGraphics ?? (myGraphics = Graphics.FromImage(ourMeasureBitmap));
+    public Graphics Graphics => myAdded ?? myGraphics ?? (myGraphics = Graphics.FromImage(ourMeasureBitmap));
+    private Graphics myAdded;
+    private int myAddCount;
+
+    public GraphicsCache Cache => new GraphicsCache(Graphics);
+
+    /// <summary>Uses the given graphics (null: the measuring one) until the matching release.</summary>
+    public void AddGraphics(Graphics graphics)
+    {
+      if (myAddCount++ == 0) myAdded = graphics;
+    }
+
+    public void ReleaseGraphics()
+    {
+      if (myAddCount > 0 && --myAddCount == 0) myAdded = null;
+    }
   }
 
   public class IndentInfo
@@ -80,6 +97,9 @@ namespace DevExpress.XtraTreeList.ViewInfo
     public Rectangle Bounds;
     public Rectangle ButtonBounds;
     public Rectangle StateImageBounds;
+
+    /// <summary>The part of the row right of the indent and state image, where the cells are.</summary>
+    public Rectangle DataBounds => Cells.Count == 0 ? Bounds : Rectangle.FromLTRB(Cells[0].Bounds.Left, Bounds.Top, Bounds.Right, Bounds.Bottom);
     public List<CellInfo> Cells { get; } = new List<CellInfo>();
     public IndentInfo IndentInfo { get; } = new IndentInfo();
     public AppearanceObject Appearance { get; } = new AppearanceObject();
@@ -167,6 +187,7 @@ namespace DevExpress.XtraTreeList.ViewInfo
       ViewRects.Footer.Y = ViewRects.Client.Bottom - FooterPanelHeight;
       ViewRects.Footer.Height = FooterPanelHeight;
       ViewRects.ClipRectangle = CalcClipRect(ViewRects.Client);
+      ViewRects.IndicatorWidth = TreeList.OptionsView.ShowIndicator ? TreeList.IndicatorWidth : 0;
     }
 
     public virtual CellInfo CreateCellInfo(ColumnInfo column, RowInfo row) => new CellInfo(column, row);

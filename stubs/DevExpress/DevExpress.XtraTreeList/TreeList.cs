@@ -21,7 +21,7 @@ using DevExpress.XtraTreeList.ViewInfo;
 
 namespace DevExpress.XtraTreeList
 {
-  public class TreeList : Control
+  public class TreeList : Control, ISupportInitialize
   {
     private readonly Dictionary<TreeListNode, int> myAutoHeights = new Dictionary<TreeListNode, int>();
     private TreeListColumnCollection myColumns;
@@ -31,6 +31,7 @@ namespace DevExpress.XtraTreeList
     private TreeListNode myFocusedNode;
     private TreeListNode topVisibleNode;
     private int myTopVisibleIndex;
+    private int myLeftCoord;
     private int myNextNodeId;
     private int myLockUpdate;
     private int myUnboundLoad;
@@ -61,7 +62,35 @@ namespace DevExpress.XtraTreeList
     public ImageList SelectImageList { get; set; }
     public int TreeLevelWidth { get; set; } = 18;
     public int RowHeight { get; set; } = -1;
-    public int LeftCoord { get; set; }
+    public int LeftCoord
+    {
+      get => myLeftCoord;
+      set
+      {
+        if (myLeftCoord == value) return;
+        myLeftCoord = value;
+        LayoutChanged();
+        LeftCoordChanged?.Invoke(this, EventArgs.Empty);
+      }
+    }
+
+    public int IndicatorWidth { get; set; } = 12;
+    public int ClientHeight => ViewInfo.ViewRects.Client.Height;
+    public int RowCount => VisibleNodesCount;
+    public bool HasFocus => ContainsFocus;
+    public ViewStyleHashtable Styles { get; } = new ViewStyleHashtable();
+    public DevExpress.LookAndFeel.UserLookAndFeel LookAndFeel { get; } = new DevExpress.LookAndFeel.UserLookAndFeel();
+
+    /// <summary>The in-place editor of the focused cell while one is open; cells are not edited in place here.</summary>
+    public Control ActiveEditor { get; private set; }
+
+    public void CancelCurrentEdit() => ActiveEditor = null;
+
+    /// <summary>The layout of a column's editor in a cell: its repository item.</summary>
+    public object CreateColumnEditViewInfo(TreeListColumn column) => column?.ColumnEdit;
+
+    public void BeginInit() => BeginUpdate();
+    public void EndInit() => EndUpdate();
     public int ClientWidth => ViewInfo.ViewRects.Client.Width;
     public bool IsLockUpdate => myLockUpdate > 0;
     public bool IsUnboundLoad => myUnboundLoad > 0;
@@ -79,10 +108,12 @@ namespace DevExpress.XtraTreeList
     public event CalcNodeHeightEventHandler CalcNodeHeight;
     public event CustomDrawNodeCellEventHandler CustomDrawNodeCell;
     public event CustomDrawColumnHeaderEventHandler CustomDrawColumnHeader;
+    public event CustomDrawNodeImagesEventHandler CustomDrawNodeImages;
     public event GetNodeDisplayValueEventHandler GetNodeDisplayValue;
     public event GetCustomNodeCellEditEventHandler GetCustomNodeCellEdit, CustomNodeCellEdit;
     public event CellValueChangedEventHandler CellValueChanged;
     public event EventHandler NodesReloaded;
+    public event EventHandler TopVisibleNodeIndexChanged, LeftCoordChanged;
 
     protected virtual TreeListColumnCollection CreateColumns() => new TreeListColumnCollection(this);
     protected virtual TreeListViewInfo CreateViewInfo() => new TreeListViewInfo(this);
@@ -192,7 +223,22 @@ namespace DevExpress.XtraTreeList
       }
     }
 
-    public int FocusedRowIndex => GetVisibleIndexByNode(myFocusedNode);
+    public int FocusedRowIndex
+    {
+      get => GetVisibleIndexByNode(myFocusedNode);
+      set => FocusedNode = GetNodeByVisibleIndex(value);
+    }
+
+    /// <summary>Whether focus may move from one node to another; any shown node may get it.</summary>
+    protected virtual bool CanFocusNode(TreeListNode oldNode, TreeListNode newNode) => newNode != null && newNode.Visible;
+
+    /// <summary>Paints the node's row again.</summary>
+    public void InvalidateNode(TreeListNode node)
+    {
+      var row = myViewInfo != null && myViewInfo.IsValid ? myViewInfo.RowsInfo[node] : null;
+      if (row != null) Invalidate(row.Bounds);
+      else Invalidate();
+    }
 
     private void SetFocusedNodeCore(TreeListNode node)
     {
@@ -284,9 +330,11 @@ namespace DevExpress.XtraTreeList
       get => topVisibleNode != null && GetVisibleIndexByNode(topVisibleNode) >= 0 ? GetVisibleIndexByNode(topVisibleNode) : Math.Min(myTopVisibleIndex, Math.Max(0, VisibleNodes.Count - 1));
       set
       {
+        var old = TopVisibleNodeIndex;
         myTopVisibleIndex = Math.Max(0, value);
         topVisibleNode = GetNodeByVisibleIndex(myTopVisibleIndex);
         LayoutChanged();
+        if (old != TopVisibleNodeIndex) TopVisibleNodeIndexChanged?.Invoke(this, EventArgs.Empty);
       }
     }
 
@@ -402,8 +450,13 @@ namespace DevExpress.XtraTreeList
           e.Graphics.DrawLine(SystemPens.ControlText, b.Left + 2, b.Top + b.Height / 2, b.Right - 2, b.Top + b.Height / 2);
           if (!row.Node.Expanded) e.Graphics.DrawLine(SystemPens.ControlText, b.Left + b.Width / 2, b.Top + 2, b.Left + b.Width / 2, b.Bottom - 2);
         }
-        if (!row.StateImageBounds.IsEmpty && row.Node.StateImageIndex < StateImageList.Images.Count)
-          e.Graphics.DrawImage(StateImageList.Images[row.Node.StateImageIndex], row.StateImageBounds.Location);
+        if (!row.StateImageBounds.IsEmpty)
+        {
+          var images = new CustomDrawNodeImagesEventArgs(cache, row.Node, row.StateImageBounds, Rectangle.Empty);
+          RaiseCustomDrawNodeImages(images);
+          if (!images.Handled && row.Node.StateImageIndex < StateImageList.Images.Count)
+            e.Graphics.DrawImage(StateImageList.Images[row.Node.StateImageIndex], row.StateImageBounds.Location);
+        }
         foreach (var cell in row.Cells)
         {
           var draw = new CustomDrawNodeCellEventArgs(cache, cell.Bounds, row.Node, cell.Column, row.Appearance,
@@ -416,6 +469,7 @@ namespace DevExpress.XtraTreeList
 
     protected virtual void RaiseCustomDrawNodeCell(CustomDrawNodeCellEventArgs e) => CustomDrawNodeCell?.Invoke(this, e);
     protected virtual void RaiseCustomDrawColumnHeader(CustomDrawColumnHeaderEventArgs e) => CustomDrawColumnHeader?.Invoke(this, e);
+    protected virtual void RaiseCustomDrawNodeImages(CustomDrawNodeImagesEventArgs e) => CustomDrawNodeImages?.Invoke(this, e);
 
     protected override void OnMouseDown(MouseEventArgs e)
     {
@@ -435,7 +489,8 @@ namespace DevExpress.XtraTreeList
     {
       base.OnDoubleClick(e);
       var hit = CalcHitInfo(PointToClient(MousePosition));
-      if (hit.Node != null && hit.Node.HasChildren && hit.HitInfoType == HitInfoType.Cell) hit.Node.Expanded = !hit.Node.Expanded;
+      if (OptionsBehavior.AllowExpandOnDblClick && hit.Node != null && hit.Node.HasChildren && hit.HitInfoType == HitInfoType.Cell)
+        hit.Node.Expanded = !hit.Node.Expanded;
     }
 
     private void SelectNode(TreeListNode node, bool add)
@@ -497,7 +552,7 @@ namespace DevExpress.XtraTreeList
     internal void Remove(int nodeId) => myValues.Remove(nodeId);
   }
 
-  public class TreeListMultiSelection : IEnumerable
+  public class TreeListMultiSelection : ICollection
   {
     private readonly TreeList myTreeList;
     private readonly List<TreeListNode> myNodes = new List<TreeListNode>();
@@ -521,6 +576,22 @@ namespace DevExpress.XtraTreeList
     }
 
     internal void RemoveSilently(TreeListNode node) => myNodes.Remove(node);
+
+    public void Add(IEnumerable<TreeListNode> nodes)
+    {
+      var added = false;
+      foreach (var node in nodes)
+        if (node != null && !myNodes.Contains(node))
+        {
+          myNodes.Add(node);
+          added = true;
+        }
+      if (added) myTreeList.OnSelectionChanged();
+    }
+
+    public void CopyTo(Array array, int index) => ((ICollection) myNodes).CopyTo(array, index);
+    public object SyncRoot => myNodes;
+    public bool IsSynchronized => false;
 
     public void Set(TreeListNode node)
     {
@@ -600,6 +671,7 @@ namespace DevExpress.XtraTreeList
     public bool EnableAppearanceFocusedCell { get; set; } = true;
     public bool EnableAppearanceFocusedRow { get; set; } = true;
     public bool InvertSelection { get; set; }
+    public bool UseIndicatorForSelection { get; set; } = true;
   }
 
   public class TreeListOptionsBehavior
@@ -612,5 +684,13 @@ namespace DevExpress.XtraTreeList
     public bool AllowIncrementalSearch { get; set; }
     public bool ResizeNodes { get; set; } = true;
     public bool CloseEditorOnLostFocus { get; set; } = true;
+    public bool MoveOnEdit { get; set; } = true;
+    public bool ExpandNodeOnDrag { get; set; } = true;
+    public bool ShowToolTips { get; set; } = true;
+    public bool AutoSelectAllInEditor { get; set; } = true;
+    public bool AutoChangeParent { get; set; } = true;
+    public bool SmartMouseHover { get; set; } = true;
+    public bool AllowExpandOnDblClick { get; set; } = true;
+    public bool KeepSelectedOnClick { get; set; }
   }
 }

@@ -17,6 +17,7 @@ namespace DevExpress.XtraTreeList
   public delegate void CalcNodeHeightEventHandler(object sender, CalcNodeHeightEventArgs e);
   public delegate void CustomDrawNodeCellEventHandler(object sender, CustomDrawNodeCellEventArgs e);
   public delegate void CustomDrawColumnHeaderEventHandler(object sender, CustomDrawColumnHeaderEventArgs e);
+  public delegate void CustomDrawNodeImagesEventHandler(object sender, CustomDrawNodeImagesEventArgs e);
   public delegate void GetNodeDisplayValueEventHandler(object sender, GetNodeDisplayValueEventArgs e);
   public delegate void GetCustomNodeCellEditEventHandler(object sender, GetCustomNodeCellEditEventArgs e);
   public delegate void CellValueChangedEventHandler(object sender, CellValueChangedEventArgs e);
@@ -123,12 +124,39 @@ namespace DevExpress.XtraTreeList
       Selected = selected;
     }
 
+    /// <summary>The arguments of another cell drawing, moved to other bounds (e.g. past a check box).</summary>
+    public CustomDrawNodeCellEventArgs(GraphicsCache cache, Rectangle bounds, AppearanceObject appearance, object editPainter,
+      TreeListColumn column, TreeListNode node, object editViewInfo, bool focused)
+      : this(cache, bounds, node, column, appearance, node?.GetDisplayText(column), focused, node != null && node.Selected)
+    {
+      EditPainter = editPainter;
+      EditViewInfo = editViewInfo;
+    }
+
     public TreeListNode Node { get; }
     public TreeListColumn Column { get; }
+    public object EditPainter { get; }
+    public object EditViewInfo { get; }
     public string CellText { get; set; }
     public object CellValue => Node.GetValue(Column);
     public bool Focused { get; }
     public bool Selected { get; }
+  }
+
+  /// <summary>Drawing a node's state and select images; a handler that draws them itself sets Handled.</summary>
+  public class CustomDrawNodeImagesEventArgs : CustomDrawEventArgs
+  {
+    public CustomDrawNodeImagesEventArgs(GraphicsCache cache, TreeListNode node, Rectangle stateRect, Rectangle selectRect)
+      : base(cache, Rectangle.Union(stateRect, selectRect), new AppearanceObject())
+    {
+      Node = node;
+      StateRect = stateRect;
+      SelectRect = selectRect;
+    }
+
+    public TreeListNode Node { get; }
+    public Rectangle StateRect { get; }
+    public Rectangle SelectRect { get; }
   }
 
   public class CustomDrawColumnHeaderEventArgs : CustomDrawEventArgs

@@ -1,4 +1,5 @@
-// Stand-in for the maker's data-flow library (JetBrains.DataFlow.Lifetimes): the older static entry to lifetimes.
+// Stand-in for the maker's data-flow library (JetBrains.DataFlow.Lifetimes, EternalLifetime): the older static entry to
+// lifetimes.
 using System;
 using JetBrains.Lifetimes;
 
@@ -8,5 +9,23 @@ namespace JetBrains.DataFlow
   {
     /// <summary>Runs the action with a lifetime that ends when the action returns.</summary>
     public static void Using(Action<Lifetime> action) => Lifetime.Using(action);
+
+    /// <summary>A lifetime nested in the parent: it ends when terminated or when the parent ends.</summary>
+    public static LifetimeDefinition Define(Lifetime parent) => Lifetime.Define(parent);
+
+    /// <summary>A lifetime that ends when either of the two ends.</summary>
+    public static Lifetime CreateIntersection(Lifetime a, Lifetime b) => Lifetime.Intersect(a, b);
+  }
+
+  /// <summary>The lifetime that never ends.</summary>
+  public static class EternalLifetime
+  {
+    public static Lifetime Instance => Lifetime.Eternal;
+  }
+
+  public static class LifetimeBracketEx
+  {
+    /// <summary>Runs <paramref name="opening"/> now and <paramref name="closing"/> when the lifetime ends.</summary>
+    public static void AddBracket(this Lifetime lifetime, Action opening, Action closing) => lifetime.Bracket(opening, closing);
   }
 }

@@ -8,5 +8,7 @@ namespace JetBrains.Interop.WinApi
     WM_PARENTNOTIFY = 0x0210,
     WM_KEYDOWN = 0x0100,
     WM_LBUTTONDOWN = 0x0201,
+    WM_SIZE = 0x0005,
+    WM_SIZING = 0x0214,
   }
 }

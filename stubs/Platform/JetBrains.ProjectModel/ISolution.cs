@@ -1,14 +1,15 @@
 // Stand-in for the IDE platform's project model (JetBrains.ProjectModel.ISolution, Solution, IProjectFile,
-// IProjectModelZone): the open solution, a container of solution components. Plain: it holds what it is given.
+// IProjectModelZone): the open solution, a container of solution components and the top folder of its projects.
+// Plain: it holds what it is given.
+using System.Collections.Generic;
 using JetBrains.Application.BuildScript.Application.Zones;
 using JetBrains.Application.Components;
 using JetBrains.Util;
 
 namespace JetBrains.ProjectModel
 {
-  public interface ISolution : IComponentContainer
+  public interface ISolution : IComponentContainer, IProjectFolder
   {
-    string Name { get; }
   }
 
   public class Solution : ComponentContainer, ISolution
@@ -19,6 +20,13 @@ namespace JetBrains.ProjectModel
     }
 
     public string Name { get; }
+
+    private readonly List<IProjectModelElement> myItems = new List<IProjectModelElement>();
+
+    /// <summary>The solution's top-level solution folders and projects.</summary>
+    public IList<IProjectModelElement> GetSubItems() => myItems;
+
+    public override string ToString() => Name;
   }
 
   public interface IProjectFile

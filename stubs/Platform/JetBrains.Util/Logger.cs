@@ -137,6 +137,8 @@ namespace JetBrains.Util
 
     public static void Fail(string message) => GetLogger("Assertions").Error("Assertion failed: " + message);
 
+    public static void Fail(string format, params object[] args) => Fail(string.Format(format, args));
+
     /// <summary>Runs the action; an exception is dropped.</summary>
     public static void CatchIgnore(Action action)
     {

@@ -1,5 +1,5 @@
 // Stand-in for the maker's utility library (JetBrains.Util.OneToListMap): several values under a key; a key
-// without values gives an empty list.
+// without values gives an empty list; values are added and removed one by one.
 using System.Collections.Generic;
 
 namespace JetBrains.Util
@@ -40,6 +40,25 @@ namespace JetBrains.Util
       values.Add(value);
     }
 
-    public IList<TValue> this[TKey key] => myMap.TryGetValue(key, out var values) ? values : (IList<TValue>) new TValue[0];
+    public ValueCollection this[TKey key] => new ValueCollection(myMap.TryGetValue(key, out var values) ? values : new List<TValue>());
+
+    public void AddValue(TKey key, TValue value) => Add(key, value);
+
+    public bool RemoveValue(TKey key, TValue value)
+    {
+      if (!myMap.TryGetValue(key, out var values) || !values.Remove(value)) return false;
+      if (values.Count == 0) myMap.Remove(key);
+      return true;
+    }
+
+    public bool RemoveKey(TKey key) => myMap.Remove(key);
+
+    /// <summary>A key's values.</summary>
+    public class ValueCollection : System.Collections.ObjectModel.Collection<TValue>
+    {
+      public ValueCollection(IList<TValue> values) : base(values)
+      {
+      }
+    }
   }
 }

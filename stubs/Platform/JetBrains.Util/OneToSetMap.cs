@@ -19,5 +19,16 @@ namespace JetBrains.Util
     public ICollection<TValue> GetValuesSafe(TKey key) => myMap.TryGetValue(key, out var values) ? values : (ICollection<TValue>) new TValue[0];
 
     public ICollection<TValue> this[TKey key] => GetValuesSafe(key);
+
+    public ICollection<TKey> Keys => myMap.Keys;
+
+    public bool Remove(TKey key, TValue value)
+    {
+      if (!myMap.TryGetValue(key, out var values) || !values.Remove(value)) return false;
+      if (values.Count == 0) myMap.Remove(key);
+      return true;
+    }
+
+    public void Clear() => myMap.Clear();
   }
 }

@@ -5,6 +5,7 @@ namespace JetBrains.Util.Interop
   public readonly struct DpiResolution
   {
     public static readonly DpiResolution DeviceIndependent96Dpi = new DpiResolution(96, 96);
+    public static readonly DpiResolution NotSure = DeviceIndependent96Dpi;
 
     public DpiResolution(double dpiX, double dpiY)
     {

@@ -1,0 +1,83 @@
+// Stand-in for the IDE platform's component model (JetBrains.Application.ShellComponentAttribute,
+// JetBrains.Application.Parts.InstantiationRequirement, JetBrains.Components.AssemblyReferenceClass_ComponentModel):
+// the mark of a class the shell creates once, whether it is created at start, and the marker class that ties an
+// assembly into the component model. Plain markers: the host that creates components is not rebuilt.
+using System;
+using JetBrains.Application.Parts;
+
+namespace JetBrains.Application
+{
+  [AttributeUsage(AttributeTargets.Class)]
+  public sealed class ShellComponentAttribute : Attribute
+  {
+    public InstantiationRequirement Requirement { get; set; } = InstantiationRequirement.DeadlockSafe;
+  }
+}
+
+namespace JetBrains.Application.Parts
+{
+  public enum InstantiationRequirement { DeadlockSafe, Instantiate, InstantiateOnDemand }
+}
+
+namespace JetBrains.Components
+{
+  public class AssemblyReferenceClass_ComponentModel
+  {
+  }
+}
+
+namespace JetBrains.Application.Logging
+{
+  /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type.</summary>
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace JetBrains.Application.Resources.Shell
+{
+  /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type.</summary>
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace JetBrains.Application.ExternalIntegration
+{
+  /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type.</summary>
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace JetBrains.Application.Threading.Dispatcher
+{
+  /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type.</summary>
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace JetBrains.Util.Extension
+{
+  /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type.</summary>
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace JetBrains.UI.Controls.TreeView
+{
+  /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type.</summary>
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace JetBrains.Application.UI.ToolWindowManagement
+{
+  /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type.</summary>
+  internal static class NamespaceMarker
+  {
+  }
+}

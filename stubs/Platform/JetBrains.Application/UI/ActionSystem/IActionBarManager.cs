@@ -1,0 +1,49 @@
+// Stand-in for the IDE platform's action bars (JetBrains.Application.UI.ActionSystem.ActionBar.IActionBarManager):
+// tool bars and context menus of action groups. Plain: a shown menu is recorded, not drawn.
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using JetBrains.Application.Threading;
+using JetBrains.Application.UI.Actions.ActionManager;
+using JetBrains.Lifetimes;
+
+namespace JetBrains.Application.UI.ActionSystem.ActionBar
+{
+  public interface IActionBarManager
+  {
+    IActionManager ActionManager { get; }
+
+    void ShowPopupMenuInWinFormsControl(Lifetime lifetime, IThreading threading, Control owner, Control dataContextControl,
+      string actionGroupId, Point location);
+  }
+
+  public class ActionBarManager : IActionBarManager
+  {
+    public ActionBarManager(IActionManager actionManager) { ActionManager = actionManager; }
+
+    public IActionManager ActionManager { get; }
+
+    /// <summary>The menus shown, as "group id at location".</summary>
+    public List<string> ShownMenus { get; } = new List<string>();
+
+    public void ShowPopupMenuInWinFormsControl(Lifetime lifetime, IThreading threading, Control owner, Control dataContextControl,
+      string actionGroupId, Point location) =>
+      ShownMenus.Add(actionGroupId + " at " + location);
+  }
+}
+
+namespace JetBrains.Application.UI.ActionSystem.ActionList
+{
+  /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type.</summary>
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace JetBrains.Application.UI.ActionSystem.Text
+{
+  /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type.</summary>
+  internal static class NamespaceMarker
+  {
+  }
+}

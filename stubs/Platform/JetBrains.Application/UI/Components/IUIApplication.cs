@@ -1,0 +1,31 @@
+// Stand-in for the IDE platform's UI application (JetBrains.Application.UI.Components.IUIApplication,
+// IUIApplicationSimple, UIApplication): what the UI controls reach the IDE through — theming, settings, locks and
+// threading. Plain: it holds the services given to it.
+using JetBrains.Application.Settings;
+using JetBrains.Application.Threading;
+using JetBrains.Application.UI.Components.Theming;
+
+namespace JetBrains.Application.UI.Components
+{
+  public interface IUIApplicationSimple
+  {
+    ITheming Theming { get; }
+    IThreading Threading { get; }
+  }
+
+  public interface IUIApplication : IUIApplicationSimple
+  {
+    ISettingsStore Settings { get; }
+    IShellLocks ShellLocks { get; }
+    bool IsInternalMode { get; }
+  }
+
+  public class UIApplication : IUIApplication
+  {
+    public ITheming Theming { get; set; } = new UITheming();
+    public IThreading Threading { get; set; } = new ShellThreading();
+    public ISettingsStore Settings { get; set; } = new SettingsStore();
+    public IShellLocks ShellLocks { get; set; } = new ShellLocks();
+    public bool IsInternalMode { get; set; }
+  }
+}

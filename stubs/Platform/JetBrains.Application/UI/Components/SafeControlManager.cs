@@ -1,0 +1,52 @@
+// Stand-in for the IDE platform's control tracking (JetBrains.Application.UI.Components.SafeControlManager,
+// SafeUserControl, ITopLevelOwner): the live controls of the UI application, registered when made and forgotten
+// when disposed, and a user control that registers itself.
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+namespace JetBrains.Application.UI.Components
+{
+  public interface ITopLevelOwner
+  {
+    bool GetTopLevel();
+  }
+
+  public static class SafeControlManager
+  {
+    private static readonly HashSet<Control> ourControls = new HashSet<Control>();
+
+    public static IEnumerable<Control> LiveControls
+    {
+      get { lock (ourControls) return new List<Control>(ourControls); }
+    }
+
+    public static void Register(Control control, IUIApplicationSimple environment)
+    {
+      lock (ourControls) ourControls.Add(control);
+    }
+
+    public static void ControlDisposed(Control control, bool disposing, IUIApplicationSimple environment)
+    {
+      lock (ourControls) ourControls.Remove(control);
+    }
+  }
+
+  public class SafeUserControl : UserControl, ITopLevelOwner
+  {
+    public SafeUserControl(IUIApplication environment)
+    {
+      Environment = environment;
+      SafeControlManager.Register(this, environment);
+    }
+
+    public IUIApplication Environment { get; }
+
+    protected override void Dispose(bool disposing)
+    {
+      base.Dispose(disposing);
+      SafeControlManager.ControlDisposed(this, disposing, Environment);
+    }
+
+    bool ITopLevelOwner.GetTopLevel() => GetTopLevel();
+  }
+}
