@@ -83,11 +83,13 @@ namespace JetBrains.ProjectModel
   /// <summary>Walks a solution's folders depth-first and visits each project in them.</summary>
   public class RecursiveProjectVisitor
   {
-    public virtual void VisitSolution(ISolution solution) => VisitProjectFolder(solution);
+    public virtual void VisitSolution(ISolution solution) => VisitItems(solution.GetSubItems());
 
-    public virtual void VisitProjectFolder(IProjectFolder folder)
+    public virtual void VisitProjectFolder(IProjectFolder folder) => VisitItems(folder.GetSubItems());
+
+    private void VisitItems(IEnumerable<IProjectModelElement> items)
     {
-      foreach (var item in folder.GetSubItems())
+      foreach (var item in items)
       {
         if (item is IProject project)
           VisitProject(project);

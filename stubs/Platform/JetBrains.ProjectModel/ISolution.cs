@@ -8,8 +8,10 @@ using JetBrains.Util;
 
 namespace JetBrains.ProjectModel
 {
-  public interface ISolution : IComponentContainer, IProjectFolder
+  public interface ISolution : IComponentContainer, IProjectModelElement
   {
+    /// <summary>The solution's top-level solution folders and projects.</summary>
+    IList<IProjectModelElement> GetSubItems();
   }
 
   public class Solution : ComponentContainer, ISolution
@@ -23,7 +25,6 @@ namespace JetBrains.ProjectModel
 
     private readonly List<IProjectModelElement> myItems = new List<IProjectModelElement>();
 
-    /// <summary>The solution's top-level solution folders and projects.</summary>
     public IList<IProjectModelElement> GetSubItems() => myItems;
 
     public override string ToString() => Name;
