@@ -13,6 +13,7 @@ using JetBrains.Application.UI.TreeModels;
 using JetBrains.IDE.ResultList;
 using JetBrains.Lifetimes;
 using JetBrains.Psi.Features.UI.DevExpressTreeView;
+using TreeModelViewExample;
 using Xunit;
 
 namespace JetBrains.Psi.Features.UI.Tests
@@ -34,7 +35,7 @@ namespace JetBrains.Psi.Features.UI.Tests
       var host = new Host().WithFruits();
       var results = new ResultListManager();
       var panel = new Panel(host, results);
-      var view = (View) panel.Tree;
+      var view = (ExampleView) panel.Tree;
       IResultListHandler handler = panel;
       var context = new ActionManager(type => type == typeof(IShellLocks) ? host.Environment.ShellLocks : null).DataContexts
         .CreateWithDataRules(Lifetime.Eternal, new IDataRule[0]);
@@ -51,8 +52,7 @@ namespace JetBrains.Psi.Features.UI.Tests
       Assert.Equal(new[] { host.Node("Apples") }, panelContext.GetData(TreeModelBrowser.TREE_MODEL_NODES));
 
       // Opening an item publishes the panel as the current result list.
-      typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-        .Invoke(view, new object[] { new KeyEventArgs(Keys.Return) });
+      Host.Press(view, Keys.Return);
       Assert.Same(panel, results.Current);
     }
   }

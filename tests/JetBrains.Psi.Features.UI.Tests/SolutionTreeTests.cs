@@ -37,7 +37,7 @@ namespace JetBrains.Psi.Features.UI.Tests
       Assert.True(descriptor.QuickSearchSupported);
       Assert.Equal(new[] { "Core", "MyCore.Tests" }, root.Children.Where(x => descriptor.QuickSearchMatches(x, "CORE"))
         .Cast<SolutionProjectsModel.ProjectNode>().Select(x => x.Element.Name));
-      Assert.False(descriptor.QuickSearchMatches(new Node(model, null, "Core"), "core"));
+      Assert.False(descriptor.QuickSearchMatches(new TreeModelViewExample.ExampleNode(model, null, "Core"), "core"));
     }
 
     [Fact]

@@ -7,6 +7,7 @@ using JetBrains.Application.UI.Progress;
 using JetBrains.Application.UI.TreeBrowser;
 using JetBrains.Lifetimes;
 using JetBrains.Psi.Features.UI.DevExpressTreeView;
+using TreeModelViewExample;
 using Xunit;
 
 namespace JetBrains.Psi.Features.UI.Tests
@@ -20,18 +21,18 @@ namespace JetBrains.Psi.Features.UI.Tests
       using (var view = host.CreateView())
       {
         // Top-level nodes are expanded initially, the rest are built when expanded.
-        Assert.Equal("Fruits|  Apples|  Pears|Vegetables|  Carrots|  Leeks|", view.Rows);
+        Assert.Equal("Fruits|  Apples|  Pears|Vegetables|  Carrots|  Leeks|", Host.Rows(view));
 
         view.ExpandAll(view.ModelToView(host.Node("Apples")));
         view.FocusedNode = view.ModelToView(host.Node("Pears"));
         using (host.Model.UpdateCookie())
         {
-          host.Model.Add((Node) host.Node("Apples"), "Fuji");
-          ((Node) host.Node("Fruits")).Items.Remove(host.Node("Pears"));
+          host.Model.Add((ExampleNode) host.Node("Apples"), "Fuji");
+          host.Model.Remove((ExampleNode) host.Node("Pears"));
         }
 
         // Rebuilt with the saved state: Apples stays expanded; focus falls back to the last child of Fruits.
-        Assert.Equal("Fruits|  Apples|    Gala|    Granny Smith|    Fuji|Vegetables|  Carrots|  Leeks|", view.Rows);
+        Assert.Equal("Fruits|  Apples|    Gala|    Granny Smith|    Fuji|Vegetables|  Carrots|  Leeks|", Host.Rows(view));
         Assert.Equal("Apples", view.FocusedNode.ToModel().DataValue);
       }
     }
@@ -73,7 +74,7 @@ namespace JetBrains.Psi.Features.UI.Tests
         var other = new Host().WithFruits();
         view.Model = other.Model;
 
-        Assert.Equal("Fruits|  Apples|    Gala|    Granny Smith|  Pears|Vegetables|  Carrots|  Leeks|", view.Rows);
+        Assert.Equal("Fruits|  Apples|    Gala|    Granny Smith|  Pears|Vegetables|  Carrots|  Leeks|", Host.Rows(view));
         Assert.Same(other.Node("Gala"), view.ModelFocusedNode);
         Assert.Equal(CheckState.Checked, view.GetNodeState(other.Node("Granny Smith")));
         Assert.Equal(CheckState.Indeterminate, view.GetNodeState(other.Node("Apples")));
@@ -89,20 +90,20 @@ namespace JetBrains.Psi.Features.UI.Tests
         view.Type("ar");
         Assert.True(view.QuickSearch.Visible);
         Assert.Equal("Pears", view.FocusedNode.ToModel().DataValue);
-        view.Press(Keys.Down);
+        Host.Press(view, Keys.Down);
         Assert.Equal("Carrots", view.FocusedNode.ToModel().DataValue);
-        view.Press(Keys.Down);
+        Host.Press(view, Keys.Down);
         Assert.Equal("Carrots", view.FocusedNode.ToModel().DataValue);
 
         view.QuickSearch.FilterChecked = true;
-        Assert.Equal("Fruits|  Pears|Vegetables|  Carrots|", view.Rows);
+        Assert.Equal("Fruits|  Pears|Vegetables|  Carrots|", Host.Rows(view));
 
         // Backspace widens the search; Escape ends it and shows every row again.
-        view.Press(Keys.Back);
+        Host.Press(view, Keys.Back);
         Assert.Equal("a", view.QuickSearch.SearchText);
-        view.Press(Keys.Escape);
+        Host.Press(view, Keys.Escape);
         Assert.False(view.QuickSearch.Visible);
-        Assert.Equal("Fruits|  Apples|  Pears|Vegetables|  Carrots|  Leeks|", view.Rows);
+        Assert.Equal("Fruits|  Apples|  Pears|Vegetables|  Carrots|  Leeks|", Host.Rows(view));
         view.QuickSearch.FilterChecked = false;
       }
     }
