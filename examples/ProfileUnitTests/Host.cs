@@ -237,12 +237,12 @@ namespace ProfileUnitTests
   /// <summary>
   /// A test of the user's project, found by a test framework's provider that runs its tests with any host.
   /// </summary>
-  public class TestElement : IUnitTestElement, IUnitTestProvider, IProject
+  public class TestElement : IUnitTestElement, IUnitTestProvider
   {
     public TestElement(string project, string targetFramework)
     {
       Name = project;
-      Id = new UnitTestElementId(this, this, TargetFrameworkId.Create(targetFramework));
+      Id = new UnitTestElementId(this, new Project(project, null, new ProjectProperties(ProjectKind.PHYSICAL)), TargetFrameworkId.Create(targetFramework));
     }
 
     public UnitTestElementId Id { get; }

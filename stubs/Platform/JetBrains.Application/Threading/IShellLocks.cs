@@ -24,6 +24,7 @@ namespace JetBrains.Application.Threading
     private readonly object myLock = new object();
 
     public ITaskHost Tasks { get; } = new TaskHost();
+    public JetBrains.Threading.ReentrancyGuard ReentrancyGuard { get; } = new JetBrains.Threading.ReentrancyGuard();
 
     public void AssertMainThread()
     {

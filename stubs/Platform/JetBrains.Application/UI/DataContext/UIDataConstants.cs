@@ -1,5 +1,5 @@
-// Stand-in for the IDE platform's UI data constants (JetBrains.Application.UI.DataContext.UIDataConstants): the keys of
-// UI data in a data context.
+// Stand-in for the IDE platform's UI data keys (JetBrains.Application.UI.DataContext.UIDataConstants): the source of
+// the popup context an action shows its popups in.
 using JetBrains.Application.DataContext;
 using JetBrains.Application.UI.PopupLayout;
 

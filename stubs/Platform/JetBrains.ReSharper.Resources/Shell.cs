@@ -1,0 +1,25 @@
+// Stand-in for the IDE's shell (JetBrains.ReSharper.Resources.Shell.Shell, ReadLockCookie): the running shell with
+// its components, and the read lock taken around reading the project model. Plain: the components are the ones
+// registered with it; the read lock is the shell's IShellLocks lock when one is registered.
+using System;
+using JetBrains.Application.Components;
+using JetBrains.Application.Threading;
+
+namespace JetBrains.ReSharper.Resources.Shell
+{
+  public class Shell : ComponentContainer
+  {
+    public static Shell Instance { get; } = new Shell();
+  }
+
+  public sealed class ReadLockCookie : IDisposable
+  {
+    private readonly IDisposable myLock;
+
+    private ReadLockCookie(IDisposable @lock) { myLock = @lock; }
+
+    public static ReadLockCookie Create() => new ReadLockCookie(Shell.Instance.TryGetComponent<IShellLocks>()?.UsingReadLock());
+
+    public void Dispose() => myLock?.Dispose();
+  }
+}
