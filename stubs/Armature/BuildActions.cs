@@ -114,4 +114,28 @@ namespace Armature.Core.BuildActions
     {
     }
   }
+
+  /// <summary>Creates the unit by a factory from another unit, built first.</summary>
+  public class CreateWithFactoryBuildAction : IBuildAction
+  {
+    private readonly System.Type myArgumentType;
+    private readonly System.Func<object, object> myFactory;
+
+    public CreateWithFactoryBuildAction(System.Type argumentType, System.Func<object, object> factory)
+    {
+      myArgumentType = argumentType;
+      myFactory = factory;
+    }
+
+    public void Process(IBuildSession session)
+    {
+      var argument = session.BuildUnit(new UnitInfo(myArgumentType, null));
+      if (argument.HasValue)
+        session.BuildResult = new BuildResult(myFactory(argument.Value));
+    }
+
+    public void PostProcess(IBuildSession session)
+    {
+    }
+  }
 }

@@ -69,5 +69,12 @@ namespace Armature
     }
 
     public void AsInstance(T instance) => Plan.AddBuildAction(BuildStage.Cache, new InstanceBuildAction(instance));
+
+    /// <summary>Creates the unit by the factory from a unit of <typeparamref name="TArgument"/>, built first.</summary>
+    public Tuner AsCreatedWith<TArgument>(Func<TArgument, T> factory)
+    {
+      Plan.AddBuildAction(BuildStage.Create, new CreateWithFactoryBuildAction(typeof(TArgument), argument => factory((TArgument) argument)));
+      return this;
+    }
   }
 }

@@ -50,6 +50,8 @@ namespace DORSANEX.Plugin.Assembler
       // The merged issues of all sessions; what is shown is the part over the thresholds.
       Builder.Treat<ActualIssuesService>().AsIs().AsSingleton();
       Builder.Treat<IActualIssuesService>().AsCreated<ActualIssuesOverThreshold>().AsSingleton();
+      // Whether the analysis of the sessions is in progress, for the status shown in the IDE.
+      Builder.Treat<IDataProvider<ProcessingState>>().AsCreatedWith<IActualIssuesService>(issues => issues.State);
       Builder.Treat<ICodebaseFilterService>().AsCreated<CodebaseFilterService>().AsSingleton();
 
       Builder.Treat<SequencePointAggregator>().AsIs().AsSingleton();

@@ -56,19 +56,19 @@ namespace JetBrains.DORSANEX.Ide.Rider.IdeEvents
     }
 
     /// <summary>
-    /// Only InProgress and Finished are handled; any other state throws.
+    /// Only Processing and Ready are handled; any other state throws.
     /// </summary>
     private static string GetTooltip(ProcessingState state, int issuesCount)
     {
       switch (state)
       {
-        case ProcessingState.InProgress:
+        case ProcessingState.Processing:
         {
           // Once issues appear during a run, the tooltip shows the count instead of the plain
           // progress text.
           return issuesCount > 0 ? IssuesFound(issuesCount) : InProgress();
         }
-        case ProcessingState.Finished:
+        case ProcessingState.Ready:
         {
           return IssuesFound(issuesCount);
         }
@@ -88,11 +88,11 @@ namespace JetBrains.DORSANEX.Ide.Rider.IdeEvents
     {
       switch (state)
       {
-        case ProcessingState.InProgress:
+        case ProcessingState.Processing:
         {
           return DorsanexIndicatorRoundImages.ourProgressAnimationImages;
         }
-        case ProcessingState.Finished:
+        case ProcessingState.Ready:
         {
           // A finished run with any issue shows the error icon, otherwise the success icon.
           return new[] {hasIssues ? DorsanexIndicatorRoundImages.ourFinsihedErrorsImage : DorsanexIndicatorRoundImages.ourFinsihedNoErrorsImage};

@@ -1,7 +1,8 @@
 // Stand-in for the maker's ETW collector host (JetBrains.Etw.EtwFiles, JetBrains.Etw.ControllerApi.ProcessElevatorApi,
 // JetBrains.Etw.EtwControllerApi): the native collector files and the launch of the elevated host that collects ETW
 // events, which exist on Windows only and are not rebuilt. Plain: the files are named where an installation would
-// put them, and launching the host reports through the error callback that it cannot be started here.
+// put them, and launching the host reports through the error callback that it cannot be started here, unless a
+// program that plays the host on this machine is set (LocalHost).
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -56,12 +57,31 @@ namespace JetBrains.Etw.ControllerApi
 
   public static class ProcessElevatorApi
   {
+    /// <summary>
+    /// A collector host that runs on this machine in place of the elevated one, where a program plays it (as the
+    /// allocation-analysis example does): given the host's lifetime, it serves its pipe and returns the pipe's name.
+    /// Unset, launching fails as the file comment says.
+    /// </summary>
+    public static Func<Lifetime, string> LocalHost { get; set; }
+
     public static IProcessElevatorController Create(Lifetime lifetime, Action<string, uint> onError, bool waitForHost,
       HostLaunchMode launchMode, HostDeleteOptions deleteOptions, FileSystemPath hostExe, FileSystemPath module,
       string arguments, string title, string description, string workingDirectory)
     {
+      if (LocalHost != null)
+        return new Controller(LocalHost(lifetime));
       onError($"The elevated collector host {hostExe.Name} can't be started: it needs Windows ETW and the collector installation", 0x32 /* ERROR_NOT_SUPPORTED */);
       return null;
+    }
+
+    private sealed class Controller : IProcessElevatorController
+    {
+      public Controller(string pipeName)
+      {
+        PipeName = pipeName;
+      }
+
+      public string PipeName { get; }
     }
   }
 }

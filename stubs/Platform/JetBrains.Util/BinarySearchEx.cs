@@ -68,5 +68,9 @@ namespace JetBrains.Util
       }
       return ~low;
     }
+
+    /// <summary><paramref name="comparison"/> compares an item with the target, as in the form above.</summary>
+    public static int BinarySearch<T>(this IList<T> list, T target, Comparison<T> comparison) =>
+      list.BinarySearch(item => comparison(item, target));
   }
 }

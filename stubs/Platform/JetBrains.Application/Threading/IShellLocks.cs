@@ -12,6 +12,8 @@ namespace JetBrains.Application.Threading
   {
     ITaskHost Tasks { get; }
 
+    GroupingEventHosts GroupingEvents { get; }
+
     void AssertMainThread();
 
     IDisposable UsingReadLock();
@@ -24,6 +26,8 @@ namespace JetBrains.Application.Threading
     private readonly object myLock = new object();
 
     public ITaskHost Tasks { get; } = new TaskHost();
+
+    public GroupingEventHosts GroupingEvents => new GroupingEventHosts(Tasks);
 
     public void AssertMainThread()
     {

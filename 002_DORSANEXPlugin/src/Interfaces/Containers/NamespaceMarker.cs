@@ -1,0 +1,9 @@
+namespace DORSANEX.Plugin.Interfaces.Containers
+{
+  /// <summary>
+  /// Files import this namespace but use nothing from it; it holds no other type.
+  /// </summary>
+  internal static class NamespaceMarker
+  {
+  }
+}
