@@ -1,97 +1,93 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using System.Threading;
-using Armature;
-using DORSANEX.Plugin.Assembler;
-using DORSANEX.Plugin.Interfaces;
-using DORSANEX.Plugin.Interfaces.IdeEvents;
-using DORSANEX.Plugin.Interfaces.Services;
+using DORSANEX.Plugin.Actions;
 using DORSANEX.Plugin.Model;
-using DORSANEX.Plugin.Model.Id;
-using DORSANEX.Plugin.Presentation;
-using DORSANEX.Plugin.SolutionComponents;
-using JetBrains.Application.Threading;
-using JetBrains.Common.Util.DataPipes;
-using JetBrains.DataFlow;
+using JetBrains.DORSANEX.Ide.Rider.Actions;
+using JetBrains.Application.UI.Actions;
 using JetBrains.Lifetimes;
+using JetBrains.Rider.Model;
+using JetBrains.Rider.Model.UIAutomation;
+using Microsoft.Win32.SafeHandles;
 
 namespace Dorsanex.Example
 {
   /// <summary>
-  /// Does the IDE's part: creates the analysis scopes, starts a session for a run and shows the issues
-  /// found over the thresholds. It also does the collector's part for that run: it streams the module,
-  /// method and allocation events of a run of <see cref="Workload"/> into the session's file.
-  /// Argument: the small object heap threshold, in MB, to lower to at the end (default 10).
+  /// Does the IDE's part: creates the solution's entry point of the analysis with the IDE's components,
+  /// switches the analysis on and prepares a run as the front end does, and shows what the analysis
+  /// found: the status bar, the issues tool window, a search in it, the summary an action copies and the
+  /// issues after a threshold is lowered in the thresholds tab. It also does the collector's part for that
+  /// run: it streams the module, method and allocation events of a run of <see cref="Workload"/> into the
+  /// session's file. Argument: the small object heap threshold, in MB, to lower to at the end (default 10).
   /// </summary>
   public static class Program
   {
-    private const long MB = 1024 * 1024;
-
     public static int Main(string[] args)
     {
       var lowerSohThresholdMB = args.Length > 0 ? int.Parse(args[0]) : 10;
-      using (var lifetimeDefinition = new LifetimeDefinition())
+      using (var ide = new IdeHost())
       {
-        var lifetime = lifetimeDefinition.Lifetime;
+        ide.SetEnabled(true);
+        Console.WriteLine("status bar: {0}", ide.FrontEnd.StatusBarState.Value);
 
-        // The IDE: the root scope with the shell's locks, the thresholds component, the scope of the build
-        // configuration the run is made with.
-        var scope = new DorsanexScope(lifetime, new BuildMonitor(), new ShellLocks());
-        var thresholds = new ThresholdSettings();
-        scope.Builder.Treat<ThresholdSettings>().AsInstance(thresholds);
-        var configuration = (BuildConfigurationScope) scope.GetBuildConfigurationScope(
-          new BuildConfigurationInfo {Identity = new BuildConfigurationId("Debug"), Name = "Debug"});
-        var issues = configuration.Builder.Build<IActualIssuesService>();
+        var run = ide.PrepareForRun("Debug");
+        Console.WriteLine("session {0} prepared: handle {1} of process {2}, detach event '{3}'", run.SessionId, run.Handle, run.Pid, run.DetachEventName);
+        StreamRun(ide.Lifetime, new SafeFileHandle(new IntPtr(run.Handle), false));
+        var state = ide.WaitForAnalysis();
+        Console.WriteLine("status bar: {0}, {1} issues", state, state.IssuesCount);
 
-        var started = configuration.StartSession(new ProcessInfo("Dorsanex.exe", Process.GetCurrentProcess().Id), false);
-        Console.WriteLine("session {0} started, detach event '{1}'", started.SessionId, started.DetachEventName);
+        var issues = ide.BackEnd.MemoryTab.Value;
+        var grid = IdeHost.Find<BeTreeGrid>(issues);
+        PrintRows("issues tool window", grid);
 
-        var ready = new ManualResetEventSlim();
-        issues.State.SubscribeFirst(lifetime, state => state == ProcessingState.Ready, _ => ready.Set());
+        var search = IdeHost.Find<BeSearchBox>(issues);
+        search.Text.Value = "Byte";
+        PrintRows("search 'Byte'", grid);
+        search.Text.Value = "";
 
-        StreamRun(lifetime, started);
-        if (!ready.Wait(TimeSpan.FromSeconds(60)))
-        {
-          Console.WriteLine("the session did not finish");
-          return 1;
-        }
+        grid.SelectRows(0);
+        var sequencePoint = grid.CreateDataContext().GetData(DorsanexDataConstants.StackTrace).FirstUserFrame.SequencePoint.Id;
+        search.Text.Value = "Sequence Point Id: " + sequencePoint;
+        PrintRows($"search '{search.Text.Value}'", grid);
+        search.Text.Value = "";
 
-        Print(issues, thresholds);
-        Console.WriteLine();
-        Console.WriteLine("lowering the {0} threshold to {1} MB", IssueType.TopSoh.Present(), lowerSohThresholdMB);
-        thresholds.SetThreshold(IssueType.TopSoh, ThresholdSettings.MBToBytes(lowerSohThresholdMB));
-        Print(issues, thresholds);
+        grid.SelectRows(0);
+        var copy = new CopySummaryWithCallStackAction();
+        var context = grid.CreateDataContext();
+        if (copy.Update(context, new ActionPresentation(), null))
+          copy.Execute(context, null);
+        Console.WriteLine("copied summary with call stack:");
+        Console.WriteLine(ide.Clipboard.Text);
+
+        var spinner = ide.ThresholdSpinner(IssueType.TopSoh);
+        Console.WriteLine("thresholds tab: {0} MB for {1}; lowered to {2} MB", spinner.Value.Value, IssueType.TopSoh.Present(), lowerSohThresholdMB);
+        spinner.Value.Value = lowerSohThresholdMB;
+        var before = state;
+        state = ide.WaitForAnalysis(shown => shown.IssuesCount != before.IssuesCount);
+        Console.WriteLine("status bar: {0}, {1} issues", state, state.IssuesCount);
+        PrintRows("issues tool window", grid);
+
+        ide.SetEnabled(false);
+        Console.WriteLine("status bar: {0}", ide.FrontEnd.StatusBarState.Value);
       }
 
       return 0;
     }
 
-    private static void Print(IActualIssuesService issues, ThresholdSettings thresholds)
+    private static void PrintRows(string title, BeTreeGrid grid)
     {
-      Console.WriteLine("thresholds: {0}", string.Join(", ",
-        thresholds.Sink.Value.OrderBy(t => t.Key).Select(t => $"{t.Key.Present()} {ThresholdSettings.BytesToMBCeiling(t.Value)} MB")));
-      foreach (var issue in issues.ActualIssues.OrderByDescending(i => i.Occurrence.TotalAmount))
-      {
-        var frame = issue.StackTrace.FirstUserFrame;
-        var where = frame?.SequencePoint == null
-          ? "no source"
-          : $"{frame.Document.Path}:line {frame.SequencePoint.DocumentPosition.StartLine} column {frame.SequencePoint.DocumentPosition.StartColumn}";
-        Console.WriteLine("issue {0}: {1}, {2} of {3} in {4}, at {5}", issue.IssueId, issue.Type.Present(),
-          SizeText(issue.Occurrence.TotalAmount), IssueTypeNameConverter.Convert(issue.Occurrence.AllocatedTypeName, true),
-          issue.Occurrence.MethodNameParts.Fqn, where);
-      }
+      Console.WriteLine("{0}:", title);
+      foreach (var row in IdeHost.RowTexts(grid))
+        Console.WriteLine("  " + row);
     }
-
-    private static string SizeText(long bytes) => $"{bytes / (double) MB:0.0} MB";
 
     /// <summary>
     /// A run of the workload as the collector streams it: its two modules, the methods on the call
     /// stacks, the JIT's offsets of the allocating lines, and the sampled allocations.
     /// </summary>
-    private static void StreamRun(Lifetime lifetime, StartedSessionInfo started)
+    public static void StreamRun(Lifetime lifetime, SafeFileHandle handle)
     {
-      var stream = new EventStreamWriter(lifetime, started.Handle);
+      var stream = new EventStreamWriter(lifetime, handle);
       stream.Header(Process.GetCurrentProcess().Id);
 
       var self = typeof(Workload).Assembly;
@@ -121,11 +117,6 @@ namespace Dorsanex.Example
       for (var i = 0; i < 200; i++)
         stream.AllocationTick(tick, false, "System.Collections.Generic.List`1[System.String]", lines, run);
       stream.StreamingFinished();
-    }
-
-    private sealed class BuildMonitor : IBuildMonitor
-    {
-      public ISimpleSignal BuildStartingSignal { get; } = new SimpleSignal("BuildStarting");
     }
   }
 }

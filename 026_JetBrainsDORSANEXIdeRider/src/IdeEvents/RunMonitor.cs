@@ -23,6 +23,8 @@ namespace JetBrains.DORSANEX.Ide.Rider.IdeEvents
       // process id and the detach event name so the launched process can attach.
       dorsanexModel.PrepareForRun.Set((lf, args) =>
       {
+        if (!lifetime.IsAlive)
+          return RdTask<PrepareForRunResult>.Faulted(new System.InvalidOperationException("Dynamic program analysis is disabled"));
         var configurationScope = dorsanexScope.GetBuildConfigurationScope(new BuildConfigurationInfo {Identity = new BuildConfigurationId(args.BuildConfigurationId), Name = args.BuildConfigurationId});
 
         var startedSessionInfo = configurationScope.StartSession(new ProcessInfo("commandLine", null), true);
