@@ -141,7 +141,7 @@ namespace Dorsanex.Example
     /// The controls of a tab of the tool window, the tab's own first.
     /// </summary>
     public static IEnumerable<BeControl> Controls(BeControl control) =>
-      new[] {control}.Concat((control as BeGrid)?.Items.SelectMany(Controls) ?? (control is BeToggleButton toggle ? new[] {toggle.Content} : new BeControl[0]));
+      new[] {control}.Concat((control as BeGrid)?.Items.SelectMany(Controls) ?? Enumerable.Empty<BeControl>());
 
     public static T Find<T>(BeControl tab) where T : BeControl => Controls(tab).OfType<T>().First();
 

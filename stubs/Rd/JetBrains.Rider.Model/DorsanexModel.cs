@@ -47,8 +47,7 @@ namespace JetBrains.Rider.Model
     public IViewableProperty<BeControl> MemoryTab { get; } = new ViewableProperty<BeControl>();
     public IViewableProperty<BeControl> ThresholdsTab { get; } = new ViewableProperty<BeControl>();
 
-    /// <summary>The front end's end of the requests below.</summary>
-    public ISource<bool> ToolWindowActivations => myActivateToolWindow;
+    /// <summary>The front end's end of ShowStacktrace below.</summary>
     public ISource<StacktraceRequest> StacktraceRequests => myShowStacktrace;
 
     public void ActivateToolWindow(bool focus) => myActivateToolWindow.Fire(focus);
