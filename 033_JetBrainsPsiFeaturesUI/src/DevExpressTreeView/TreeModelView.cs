@@ -1801,7 +1801,7 @@ namespace JetBrains.Psi.Features.UI.DevExpressTreeView
     {
       // Pasted text goes to quick search. When no search box exists or there is no text,
       // HandlePaste returns false.
-      var text = Clipboard.GetData(DataFormats.Text) as string;
+      var text = System.Windows.Forms.Clipboard.GetData(DataFormats.Text) as string;
       if (text != null && myQuickSearchBox != null)
       {
         myQuickSearchBox.ProcessPaste(text);

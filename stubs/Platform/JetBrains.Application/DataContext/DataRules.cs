@@ -1,8 +1,11 @@
 // Stand-in for the IDE platform's data rules (JetBrains.Application.DataContext: IDataRule, IDataRuleProvider,
 // DataRules, DataContextEx): a rule gives the data under one key, as a value or computed from the context; a control
-// that provides rules adds them to the contexts made on it; lists of rules are built by chaining AddRule.
+// that provides rules adds them to the contexts made on it; lists of rules are built by chaining AddRule; a context
+// made of rules answers from the first rule of a key and gets components from the container.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using JetBrains.Application.Components;
 
 namespace JetBrains.Application.DataContext
 {
@@ -55,6 +58,22 @@ namespace JetBrains.Application.DataContext
       rules.Add(new DataRule<T>(name, constant, evaluate));
       return rules;
     }
+  }
+
+  public class RulesDataContext : IDataRulesContext
+  {
+    private readonly IDataRule[] myRules;
+    private readonly ComponentContainer myComponents;
+
+    public RulesDataContext(IEnumerable<IDataRule> rules, ComponentContainer components)
+    {
+      myRules = rules.ToArray();
+      myComponents = components;
+    }
+
+    public object GetDataByConstant(object constant) => myRules.FirstOrDefault(rule => ReferenceEquals(rule.DataConstant, constant))?.Evaluate(this);
+    public T GetData<T>(DataConstant<T> key) where T : class => GetDataByConstant(key) as T;
+    public T TryGetComponent<T>() where T : class => myComponents?.TryGetComponent<T>();
   }
 
   public static class DataContextEx

@@ -1,10 +1,15 @@
-// Stand-in for the IDE platform's settings (JetBrains.Application.Settings): settings keys (classes whose fields are
-// entries with defaults), a store that keeps the entries' values, and its view bound to a context. Plain: one
-// in-memory layer; every context range reads and writes it.
+// Stand-in for the IDE platform's settings (JetBrains.Application.Settings: SettingsKeyAttribute,
+// SettingsEntryAttribute, ContextRange, ISettingsStore, IContextBoundSettingsStore(Live)): settings keys (classes whose
+// fields are entries with defaults), a store that keeps the entries' values, and its views bound to a context, plain
+// or live. Plain: one in-memory layer that every context range reads and writes; an entry starts at its attribute's
+// default (else its type's); the live property of an entry is shared, so a change is seen by every reader and
+// written to the store.
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Reflection;
+using JetBrains.DataFlow;
+using JetBrains.Lifetimes;
 
 namespace JetBrains.Application.Settings
 {
@@ -40,11 +45,24 @@ namespace JetBrains.Application.Settings
   {
   }
 
-  public enum ContextRange { ApplicationWide, ManuallyRestrictWritesToOneContext, Smart }
+  public sealed class ContextRange
+  {
+    public static readonly ContextRange ApplicationWide = new ContextRange(nameof(ApplicationWide));
+
+    private ContextRange(string name)
+    {
+      Name = name;
+    }
+
+    public string Name { get; }
+
+    public override string ToString() => Name;
+  }
 
   public interface ISettingsStore
   {
     IContextBoundSettingsStore BindToContextTransient(ContextRange contextRange);
+    IContextBoundSettingsStoreLive BindToContextLive(Lifetime lifetime, ContextRange contextRange);
   }
 
   public interface IContextBoundSettingsStore
@@ -53,11 +71,18 @@ namespace JetBrains.Application.Settings
     void SetValue<TKey, TValue>(Expression<Func<TKey, TValue>> entry, TValue value);
   }
 
-  public class SettingsStore : ISettingsStore, IContextBoundSettingsStore
+  public interface IContextBoundSettingsStoreLive : IContextBoundSettingsStore
+  {
+    IProperty<TValue> GetValueProperty<TKey, TValue>(Lifetime lifetime, Expression<Func<TKey, TValue>> entry);
+  }
+
+  public class SettingsStore : ISettingsStore, IContextBoundSettingsStoreLive
   {
     private readonly Dictionary<MemberInfo, object> myValues = new Dictionary<MemberInfo, object>();
+    private readonly Dictionary<MemberInfo, object> myProperties = new Dictionary<MemberInfo, object>();
 
     public IContextBoundSettingsStore BindToContextTransient(ContextRange contextRange) => this;
+    public IContextBoundSettingsStoreLive BindToContextLive(Lifetime lifetime, ContextRange contextRange) => this;
 
     public TValue GetValue<TKey, TValue>(Expression<Func<TKey, TValue>> entry)
     {
@@ -71,10 +96,36 @@ namespace JetBrains.Application.Settings
 
     public void SetValue<TKey, TValue>(Expression<Func<TKey, TValue>> entry, TValue value)
     {
-      lock (myValues) myValues[Entry(entry)] = value;
+      var member = Entry(entry);
+      object property;
+      lock (myValues)
+      {
+        myValues[member] = value;
+        myProperties.TryGetValue(member, out property);
+      }
+      if (property != null) ((IProperty<TValue>) property).Value = value;
+    }
+
+    public IProperty<TValue> GetValueProperty<TKey, TValue>(Lifetime lifetime, Expression<Func<TKey, TValue>> entry)
+    {
+      var member = Entry(entry);
+      lock (myValues)
+        if (myProperties.TryGetValue(member, out var existing))
+          return (IProperty<TValue>) existing;
+      var property = new Property<TValue>(Lifetime.Eternal, member.DeclaringType?.Name + "." + member.Name, GetValue(entry));
+      lock (myValues)
+      {
+        if (myProperties.TryGetValue(member, out var raced)) return (IProperty<TValue>) raced;
+        myProperties[member] = property;
+      }
+      property.Change.Advise(Lifetime.Eternal, args =>
+      {
+        lock (myValues) myValues[member] = property.Value;
+      });
+      return property;
     }
 
     private static MemberInfo Entry(LambdaExpression entry) =>
-      (entry.Body as MemberExpression)?.Member ?? throw new ArgumentException("A settings entry is a field or property of a settings key", nameof(entry));
+      (entry.Body as MemberExpression)?.Member ?? throw new ArgumentException($"{entry} names no settings entry", nameof(entry));
   }
 }

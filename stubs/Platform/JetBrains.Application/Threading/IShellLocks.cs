@@ -12,6 +12,8 @@ namespace JetBrains.Application.Threading
   {
     ITaskHost Tasks { get; }
 
+    GroupingEventHosts GroupingEvents { get; }
+
     void AssertMainThread();
 
     IDisposable UsingReadLock();
@@ -25,6 +27,8 @@ namespace JetBrains.Application.Threading
 
     public ITaskHost Tasks { get; } = new TaskHost();
     public JetBrains.Threading.ReentrancyGuard ReentrancyGuard { get; } = new JetBrains.Threading.ReentrancyGuard();
+
+    public GroupingEventHosts GroupingEvents => new GroupingEventHosts(Tasks);
 
     public void AssertMainThread()
     {

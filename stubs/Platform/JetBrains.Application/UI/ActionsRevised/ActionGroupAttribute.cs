@@ -13,6 +13,11 @@ namespace JetBrains.Application.UI.ActionsRevised.Menu
       InsertStyles = insertStyles;
     }
 
+    public ActionGroupAttribute(ActionGroupInsertStyles insertStyles)
+    {
+      InsertStyles = insertStyles;
+    }
+
     public string ActionId { get; }
     public ActionGroupInsertStyles InsertStyles { get; }
     public int Id { get; set; }
@@ -23,6 +28,9 @@ namespace JetBrains.Application.UI.ActionsRevised.Menu
 
   public enum ActionGroupInsertStyles
   {
+    None,
+    Embedded,
+    Submenu,
     Separated,
   }
 }
