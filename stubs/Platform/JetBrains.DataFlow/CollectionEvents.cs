@@ -53,6 +53,12 @@ namespace JetBrains.DataFlow
     new int Count { get; }
   }
 
+  /// <summary>A list that only its owner, who holds its read-only token, may change.</summary>
+  public interface IReadonlyListEvents<T> : IReadonlyCollectionEvents<T>
+  {
+    T this[int index] { get; }
+  }
+
   public interface IDictionaryEvents<TKey, TValue> : IDictionary<TKey, TValue>, IReadonlyCollectionEvents<KeyValuePair<TKey, TValue>>
   {
     new int Count { get; }
@@ -91,11 +97,12 @@ namespace JetBrains.DataFlow
     }
   }
 
-  public class ListEvents<T> : IListEvents<T>
+  public class ListEvents<T> : IListEvents<T>, IReadonlyListEvents<T>
   {
     private readonly object myLock = new object();
     private readonly List<T> myItems = new List<T>();
     private readonly CollectionAddRemoveSignal<T> myAddRemove;
+    private object myReadonlyToken;
 
     public ListEvents() : this(Lifetime.Eternal, nameof(ListEvents<T>))
     {
@@ -138,15 +145,44 @@ namespace JetBrains.DataFlow
       }
     }
 
+    /// <summary>From now on only the calls given the token change the list.</summary>
+    public ListEvents<T> EnsureReadonly(object readonlyToken)
+    {
+      myReadonlyToken = readonlyToken;
+      return this;
+    }
+
+    public void Add(T item, object readonlyToken) => Insert(Count, item, readonlyToken);
+
+    public bool Remove(T item, object readonlyToken)
+    {
+      CheckToken(readonlyToken);
+      return RemoveItem(item);
+    }
+
+    private void CheckToken(object readonlyToken)
+    {
+      if (myReadonlyToken != readonlyToken) throw new InvalidOperationException(Id + " is read-only");
+    }
+
     public void Add(T item) => Insert(Count, item);
 
-    public void Insert(int index, T item)
+    public void Insert(int index, T item) => Insert(index, item, null);
+
+    private void Insert(int index, T item, object readonlyToken)
     {
+      CheckToken(readonlyToken);
       lock (myLock) myItems.Insert(Math.Min(index, myItems.Count), item);
       myAddRemove.Fire(new AddRemoveEventArgs<T>(Collections.Viewable.AddRemove.Add, item, false));
     }
 
     public bool Remove(T item)
+    {
+      CheckToken(null);
+      return RemoveItem(item);
+    }
+
+    private bool RemoveItem(T item)
     {
       lock (myLock)
         if (!myItems.Remove(item)) return false;

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 
 namespace JetBrains.DataFlow
 {
-  public interface ICollectionEvents<T> : ICollection<T>
+  public interface ICollectionEvents<T> : ICollection<T>, IReadonlyCollectionEvents<T>
   {
+    new int Count { get; }
   }
 }

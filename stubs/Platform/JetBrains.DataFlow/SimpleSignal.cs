@@ -1,13 +1,13 @@
 // Stand-in for the maker's data-flow library (JetBrains.DataFlow.ISimpleSignal, SimpleSignal): an event without a
-// value whose handlers are advised for a lifetime.
+// value (a signal of Unit) whose handlers are advised for a lifetime.
 using System;
+using JetBrains.Core;
 using JetBrains.Lifetimes;
 
 namespace JetBrains.DataFlow
 {
-  public interface ISimpleSignal
+  public interface ISimpleSignal : ISignal<Unit>
   {
-    string Id { get; }
     void Fire();
     void Advise(Lifetime lifetime, Action handler);
   }
@@ -30,7 +30,11 @@ namespace JetBrains.DataFlow
 
     public void Fire() => mySignal.Fire(true);
 
+    public void Fire(Unit value) => Fire();
+
     public void Advise(Lifetime lifetime, Action handler) => mySignal.Advise(lifetime, _ => handler());
+
+    public void Advise(Lifetime lifetime, Action<Unit> handler) => mySignal.Advise(lifetime, _ => handler(Unit.Instance));
 
     public override string ToString() => Id;
   }

@@ -38,6 +38,10 @@ namespace JetBrains.Diagnostics
     }
 
     [ContractAnnotation("value:null => halt")]
+    /// <summary>The value of the nullable; throws when it has none.</summary>
+    public static T NotNull<T>(this T? value, string message = null) where T : struct =>
+      value ?? throw new InvalidOperationException(message ?? "Value is null");
+
     public static T NotNull<T>(this T value, string message = null) where T : class
     {
       if (value == null) throw new AssertionException(message ?? "Value of type " + typeof(T).Name + " is null");

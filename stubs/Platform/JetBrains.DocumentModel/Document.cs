@@ -22,6 +22,12 @@ namespace JetBrains.DocumentModel
 
     int GetTextLength();
 
+    /// <summary>The text as it is now.</summary>
+    JetBrains.Text.IBuffer Buffer { get; }
+
+    /// <summary>Grows with each edit.</summary>
+    int LastModificationStamp { get; }
+
     int GetLineStartOffset(Int32<DocLine> line);
 
     DocumentCoords GetCoordsByOffset(int offset);
@@ -69,6 +75,13 @@ namespace JetBrains.DocumentModel
       Document = document;
       TextRange = textRange;
     }
+
+    /// <summary>The empty range at the offset.</summary>
+    public DocumentRange(IDocument document, int offset) : this(document, new TextRange(offset, offset))
+    {
+    }
+
+    public DocumentRange Shift(int delta) => new DocumentRange(Document, new TextRange(TextRange.StartOffset + delta, TextRange.EndOffset + delta));
 
     public IDocument Document { get; }
     public TextRange TextRange { get; }

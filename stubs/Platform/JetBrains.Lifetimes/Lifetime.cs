@@ -25,9 +25,22 @@ namespace JetBrains.Lifetimes
 
     public bool IsTerminated => !IsAlive;
 
+    public void AssertIsAlive()
+    {
+      if (!IsAlive) throw new InvalidOperationException(this + " is not alive");
+    }
+
     public static LifetimeDefinition Define(Lifetime parent) => new LifetimeDefinition(parent);
 
     public static LifetimeDefinition Define() => new LifetimeDefinition();
+
+    /// <summary>A definition nested in the parent, named by the id; the action, if any, runs with it at once.</summary>
+    public static LifetimeDefinition Define(Lifetime parent, string id, Action<LifetimeDefinition> atomicAction)
+    {
+      var definition = new LifetimeDefinition(parent) {Id = id};
+      atomicAction?.Invoke(definition);
+      return definition;
+    }
 
     public LifetimeDefinition CreateNested() => new LifetimeDefinition(this);
 
@@ -39,6 +52,18 @@ namespace JetBrains.Lifetimes
     }
 
     public void OnTermination(IDisposable disposable) => OnTermination(disposable.Dispose);
+
+    /// <summary>Runs the action if the lifetime lives; Succeed tells whether it ran.</summary>
+    public ExecuteIfAliveCookie TryExecute(Action action)
+    {
+      if (!IsAlive) return new ExecuteIfAliveCookie(false);
+      action();
+      return new ExecuteIfAliveCookie(true);
+    }
+
+    /// <summary>A token cancelled when the lifetime ends; never for the eternal lifetime.</summary>
+    public static implicit operator System.Threading.CancellationToken(Lifetime lifetime) =>
+      lifetime.myDefinition?.CancellationToken ?? System.Threading.CancellationToken.None;
 
     public void AddAction(Action action) => OnTermination(action);
 

@@ -31,6 +31,24 @@ namespace JetBrains.Lifetimes
 
     public Lifetime Lifetime => new Lifetime(this);
 
+    private System.Threading.CancellationTokenSource myCancellation;
+
+    internal System.Threading.CancellationToken CancellationToken
+    {
+      get
+      {
+        lock (myLock)
+        {
+          if (myCancellation == null)
+          {
+            myCancellation = new System.Threading.CancellationTokenSource();
+            if (!myIsAlive) myCancellation.Cancel();
+          }
+          return myCancellation.Token;
+        }
+      }
+    }
+
     public bool IsAlive
     {
       get { lock (myLock) return myIsAlive; }
@@ -56,6 +74,7 @@ namespace JetBrains.Lifetimes
       {
         if (!myIsAlive) return;
         myIsAlive = false;
+        myCancellation?.Cancel();
         actions = myActions.ToArray();
         myActions.Clear();
       }

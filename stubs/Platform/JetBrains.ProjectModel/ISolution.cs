@@ -13,12 +13,27 @@ namespace JetBrains.ProjectModel
 
   public class Solution : ComponentContainer, ISolution
   {
+    private readonly System.Collections.Generic.List<IProject> myProjects = new System.Collections.Generic.List<IProject>();
+
     public Solution(string name)
     {
       Name = name;
     }
 
+    /// <summary>A solution of the file, open for the lifetime.</summary>
+    public Solution(string name, FileSystemPath solutionFilePath, Lifetimes.Lifetime lifetime) : this(name)
+    {
+      SolutionFilePath = solutionFilePath;
+      Lifetime = lifetime;
+    }
+
     public string Name { get; }
+    public FileSystemPath SolutionFilePath { get; }
+    public FileSystemPath SolutionDirectory => SolutionFilePath?.Directory;
+    public Lifetimes.Lifetime Lifetime { get; }
+    public System.Collections.Generic.IReadOnlyList<IProject> Projects => myProjects;
+
+    public void AddProject(IProject project) => myProjects.Add(project);
   }
 
   public interface IProjectFile

@@ -1,6 +1,6 @@
 // Stand-in for the IDE's code model (JetBrains.ReSharper.Psi.Files, .Tree, .Util, .CSharp, .CSharp.Tree): syntax
-// trees of source files, C# member declarations and attributes. Plain: the stand-in parses no source, so no document
-// has a syntax tree.
+// trees of source files, C# member declarations and attributes. Plain: the stand-in parses no source; a document has
+// the syntax tree the host gives it (PsiFiles.AddDocumentFile).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,6 +36,9 @@ namespace JetBrains.ReSharper.Psi.Tree
 
   public interface ITreeNode
   {
+    /// <summary>Null for the root of a tree.</summary>
+    ITreeNode Parent { get; }
+
     IPsiServices GetPsiServices();
     TreeTextRange GetTreeTextRange();
     IEnumerable<ITreeNode> Children();
@@ -80,13 +83,24 @@ namespace JetBrains.ReSharper.Psi.Files
 
   public class PsiFiles : IPsiFiles
   {
+    private readonly Dictionary<IDocument, IFile> myFiles = new Dictionary<IDocument, IFile>();
+
     /// <summary>No document is parsed, so none has changes waiting for its syntax tree.</summary>
     public void AssertAllDocumentAreCommitted()
     {
     }
 
-    /// <summary>Null: no document has a syntax tree here.</summary>
-    public IFile GetDocumentFile(IDocument document, Type language) => null;
+    /// <summary>Gives the document its syntax tree, as the host's parser would.</summary>
+    public void AddDocumentFile(IDocument document, IFile file)
+    {
+      lock (myFiles) myFiles[document] = file;
+    }
+
+    /// <summary>The syntax tree given to the document, or null.</summary>
+    public IFile GetDocumentFile(IDocument document, Type language)
+    {
+      lock (myFiles) return myFiles.TryGetValue(document, out var file) ? file : null;
+    }
   }
 
   public static class PsiFilesEx
@@ -135,6 +149,7 @@ namespace JetBrains.ReSharper.Psi.CSharp
       }
 
       public IAttributeInstance Instance { get; }
+      public ITreeNode Parent => null;
       public IPsiServices GetPsiServices() => myServices;
       public TreeTextRange GetTreeTextRange() => default(TreeTextRange);
       public IEnumerable<ITreeNode> Children() => Enumerable.Empty<ITreeNode>();

@@ -13,6 +13,9 @@ namespace JetBrains.ReSharper.Psi
   public interface IDeclaredElement
   {
     string ShortName { get; }
+
+    /// <summary>The syntax nodes that declare the element.</summary>
+    IList<Tree.IDeclaration> GetDeclarations();
   }
 
   public enum AttributesSource
@@ -29,14 +32,17 @@ namespace JetBrains.ReSharper.Psi
 
   public interface ITypeMember : IDeclaredElement, IAttributesOwner
   {
+    ITypeElement GetContainingType();
   }
 
   public interface IParameter
   {
     string ShortName { get; }
+    IType Type { get; }
+    ParameterKind Kind { get; }
   }
 
-  public interface IMethod : ITypeMember
+  public interface IMethod : IFunction
   {
     IList<IParameter> Parameters { get; }
   }
@@ -45,6 +51,8 @@ namespace JetBrains.ReSharper.Psi
   {
     IClrTypeName GetClrName();
     IEnumerable<ITypeMember> GetMembers();
+    IPsiModule Module { get; }
+    IEnumerable<IConstructor> Constructors { get; }
   }
 
   public interface IAttributeInstance
@@ -106,26 +114,19 @@ namespace JetBrains.ReSharper.Psi
   }
 
   /// <summary>A method with the parameters and attribute instances given to it.</summary>
-  public class PsiMethod : IMethod
+  public class PsiMethod : PsiTypeMemberBase, IMethod, ITypeParametersOwner
   {
-    private readonly List<IAttributeInstance> myAttributes;
-
-    public PsiMethod(string shortName, IList<IParameter> parameters, params IAttributeInstance[] attributes)
+    public PsiMethod(string shortName, IList<IParameter> parameters, params IAttributeInstance[] attributes) : base(shortName, attributes)
     {
-      ShortName = shortName;
       Parameters = parameters;
-      myAttributes = attributes.ToList();
     }
 
-    public string ShortName { get; }
     public IList<IParameter> Parameters { get; }
+    public IType ReturnType { get; set; } = PredefinedType.VoidType;
+    public IList<string> TypeParameters { get; set; } = new string[0];
 
-    public IList<IAttributeInstance> GetAttributeInstances(AttributesSource attributesSource) => myAttributes.ToList();
-
-    public IList<IAttributeInstance> GetAttributeInstances(IClrTypeName attributeClrName, AttributesSource attributesSource) =>
-      myAttributes.Where(a => a.GetClrName().FullName == attributeClrName.FullName).ToList();
-
-    public override string ToString() => ShortName;
+    /// <summary>The interface of an explicit implementation, or null.</summary>
+    public IType ExplicitlyImplementedInterface { get; set; }
   }
 
   public class PsiParameter : IParameter
@@ -135,25 +136,36 @@ namespace JetBrains.ReSharper.Psi
       ShortName = shortName;
     }
 
+    public PsiParameter(string shortName, IType type, ParameterKind kind = ParameterKind.VALUE) : this(shortName)
+    {
+      Type = type;
+      Kind = kind;
+    }
+
     public string ShortName { get; }
+    public IType Type { get; }
+    public ParameterKind Kind { get; }
   }
 
   /// <summary>A type with the members given to it.</summary>
-  public class PsiTypeElement : ITypeElement
+  public class PsiTypeElement : PsiDeclaredElementBase, ITypeElement, ITypeParametersOwner
   {
     private readonly IClrTypeName myClrName;
     private readonly List<ITypeMember> myMembers;
 
-    public PsiTypeElement(IClrTypeName clrName, params ITypeMember[] members)
+    public PsiTypeElement(IClrTypeName clrName, params ITypeMember[] members) : base(clrName.ShortName)
     {
       myClrName = clrName;
       myMembers = members.ToList();
+      foreach (var member in members.OfType<PsiTypeMemberBase>())
+        member.ContainingType = this;
     }
 
-    public string ShortName => myClrName.ShortName;
     public IClrTypeName GetClrName() => myClrName;
     public IEnumerable<ITypeMember> GetMembers() => myMembers;
-
+    public IPsiModule Module { get; set; }
+    public IEnumerable<IConstructor> Constructors => myMembers.OfType<IConstructor>();
+    public IList<string> TypeParameters { get; set; } = new string[0];
     public override string ToString() => myClrName.FullName;
   }
 

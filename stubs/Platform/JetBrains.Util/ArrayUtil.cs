@@ -7,7 +7,7 @@ namespace JetBrains.Util
   public static class ArrayUtil
   {
     /// <summary>Two hex digits (upper case) per byte.</summary>
-    public static string ToHexString(byte[] bytes)
+    public static string ToHexString(this byte[] bytes)
     {
       var sb = new StringBuilder(bytes.Length * 2);
       foreach (var b in bytes)

@@ -23,6 +23,13 @@ namespace JetBrains.Util
 
     public static bool IsEmpty<T>(this IEnumerable<T> source) => !source.Any();
 
+    /// <summary>Adds the items and returns the list.</summary>
+    public static List<T> AddRangeFluent<T>(this List<T> list, IEnumerable<T> items)
+    {
+      list.AddRange(items);
+      return list;
+    }
+
     public static bool IsNullOrEmpty<T>(this ICollection<T> collection) => collection == null || collection.Count == 0;
 
     /// <summary>Orders the items by their default comparer.</summary>

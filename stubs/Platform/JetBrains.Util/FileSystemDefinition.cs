@@ -1,10 +1,12 @@
-// Stand-in for the maker's utility library (JetBrains.Util.FileSystemDefinition): temporary folders.
+// Stand-in for the maker's utility library (JetBrains.Util.FileSystemDefinition): the path separator, temporary folders.
 using System;
 
 namespace JetBrains.Util
 {
   public static class FileSystemDefinition
   {
+    public static char DirectorySeparatorChar => System.IO.Path.DirectorySeparatorChar;
+
     /// <summary>How path strings compare on this system: ignoring case on Windows, exactly elsewhere.</summary>
     public static StringComparer PathStringEquality { get; } =
       System.IO.Path.DirectorySeparatorChar == '\\' ? StringComparer.OrdinalIgnoreCase : StringComparer.Ordinal;

@@ -27,6 +27,20 @@ namespace JetBrains.Util
       return RelativePath.Parse(Uri.UnescapeDataString(baseUri.MakeRelativeUri(new Uri(path.FullPath)).ToString()));
     }
 
+    /// <summary>The reader's result on the file's content.</summary>
+    public static T ReadStream<T>(this FileSystemPath path, Func<Stream, T> reader)
+    {
+      using (var stream = File.OpenRead(path.FullPath))
+        return reader(stream);
+    }
+
+    /// <summary>Deletes the files and folders in the folder, which stays.</summary>
+    public static void DeleteChildren(this FileSystemPath path)
+    {
+      foreach (var file in Directory.GetFiles(path.FullPath)) File.Delete(file);
+      foreach (var folder in Directory.GetDirectories(path.FullPath)) Directory.Delete(folder, true);
+    }
+
     /// <summary>Deletes the file, or the folder with all it holds; nothing where the path is missing.</summary>
     public static void Delete(this FileSystemPath path)
     {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace JetBrains.Util
 {
-  public class JetHashSet<T> : HashSet<T>
+  public class JetHashSet<T> : HashSet<T>, IReadOnlySet<T>
   {
     /// <summary>An empty set for reading; nothing should be added to it.</summary>
     public static readonly JetHashSet<T> Empty = new JetHashSet<T>();

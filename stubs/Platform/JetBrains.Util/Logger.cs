@@ -235,6 +235,8 @@ namespace JetBrains.Util
     public static void Verbose(this ILogger logger, string format, params object[] args) => Write(logger, LoggingLevel.VERBOSE, format, args);
     public static void Info(this ILogger logger, string message) => logger.Log(LoggingLevel.INFO, message);
     public static void Info(this ILogger logger, string format, params object[] args) => Write(logger, LoggingLevel.INFO, format, args);
+    public static void Info<T>(this ILogger logger, string format, T arg) => Write(logger, LoggingLevel.INFO, format, new object[] {arg});
+    public static void Info<T1, T2>(this ILogger logger, string format, T1 arg1, T2 arg2) => Write(logger, LoggingLevel.INFO, format, new object[] {arg1, arg2});
     public static void Warn(this ILogger logger, string message) => logger.Log(LoggingLevel.WARN, message);
     public static void Warn(this ILogger logger, string format, params object[] args) => Write(logger, LoggingLevel.WARN, format, args);
     public static void Warn(this ILogger logger, Exception exception, string message = null) => logger.Log(LoggingLevel.WARN, message ?? exception.Message, exception);

@@ -16,6 +16,20 @@ namespace JetBrains.Util
 
     public bool ContainsKey(TKey key) => myMap.ContainsKey(key);
 
+    public bool ContainsPair(TKey key, TValue value) => myMap.TryGetValue(key, out var values) && values.Contains(value);
+
+    /// <summary>A key whose last value goes is removed.</summary>
+    public bool Remove(TKey key, TValue value)
+    {
+      if (!myMap.TryGetValue(key, out var values) || !values.Remove(value)) return false;
+      if (values.Count == 0) myMap.Remove(key);
+      return true;
+    }
+
+    public void Clear() => myMap.Clear();
+
+    public ICollection<TKey> Keys => myMap.Keys;
+
     public ICollection<TValue> GetValuesSafe(TKey key) => myMap.TryGetValue(key, out var values) ? values : (ICollection<TValue>) new TValue[0];
 
     public ICollection<TValue> this[TKey key] => GetValuesSafe(key);

@@ -25,6 +25,12 @@ namespace JetBrains.Util
     public override int GetHashCode() =>
       (EqualityComparer<TFirst>.Default.GetHashCode(First) * 397) ^ EqualityComparer<TSecond>.Default.GetHashCode(Second);
 
+    public void Deconstruct(out TFirst first, out TSecond second)
+    {
+      first = First;
+      second = Second;
+    }
+
     public override string ToString() => "(" + First + ", " + Second + ")";
   }
 

@@ -8,11 +8,22 @@ namespace JetBrains.Util
       FullPath = path;
     }
 
+    public static readonly RelativePath Empty = new RelativePath("");
+
     public string FullPath { get; }
+
+    /// <summary>The last name of the path.</summary>
+    public string Name => System.IO.Path.GetFileName(FullPath);
+
+    public RelativePath Combine(string name) => this / name;
 
     public static RelativePath Parse(string path) => new RelativePath(path.Replace(FileSystemPath.PathSeparatorChar == '/' ? '\\' : '/', FileSystemPath.PathSeparatorChar));
 
     public static explicit operator RelativePath(string path) => Parse(path);
+
+    /// <summary>The path with a name added below it.</summary>
+    public static RelativePath operator /(RelativePath path, string name) =>
+      new RelativePath(path.FullPath.Length == 0 ? name : path.FullPath + FileSystemPath.PathSeparatorChar + name);
 
     public override string ToString() => FullPath;
 

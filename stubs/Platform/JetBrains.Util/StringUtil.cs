@@ -5,6 +5,18 @@ namespace JetBrains.Util
   {
     public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
 
+    /// <summary>A hash of the text that is the same on every platform and run (FNV-1a over its characters).</summary>
+    public static int GetPlatformIndependentHashCode(this string value)
+    {
+      unchecked
+      {
+        var hash = (int) 2166136261;
+        foreach (var c in value)
+          hash = (hash ^ c) * 16777619;
+        return hash;
+      }
+    }
+
     public static bool IsNotEmpty(this string value) => !string.IsNullOrEmpty(value);
 
     public static bool IsEmpty(string value) => string.IsNullOrEmpty(value);

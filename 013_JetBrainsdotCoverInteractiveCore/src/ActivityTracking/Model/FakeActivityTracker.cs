@@ -3,6 +3,7 @@ namespace JetBrains.dotCover.Interactive.Core.ActivityTracking.Model
   using Application;
   using DataFlow;
   using Interface;
+  using JetBrains.Lifetimes;
 
   /// <summary>
   /// No-op tracker used when the real ActivityTrackingManager is not in place. Every call is

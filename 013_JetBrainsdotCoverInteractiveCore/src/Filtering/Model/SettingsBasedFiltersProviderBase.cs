@@ -41,6 +41,8 @@ namespace JetBrains.dotCover.Interactive.Core.Filtering.Model
         }
       }
 
+      includeCoverageFilters.AddRange(GetAdditionalIncludeCoverageFilters());
+
       // Disabled include filters count as absent. A set holding only disabled includes still gets
       // the defaults added.
       if (!includeCoverageFilters.Any(filter => filter.IsEnabled))
@@ -82,6 +84,11 @@ namespace JetBrains.dotCover.Interactive.Core.Filtering.Model
     protected virtual IEnumerable<CoverageFilter> GetDefaultIncludeCoverageFilters()
     {
       return new[] { new CoverageFilter() };
+    }
+
+    protected virtual IEnumerable<CoverageFilter> GetAdditionalIncludeCoverageFilters()
+    {
+      return EmptyArray<CoverageFilter>.Instance;
     }
 
     protected virtual IEnumerable<CoverageFilter> GetAdditionalExcludeCoverageFilters()

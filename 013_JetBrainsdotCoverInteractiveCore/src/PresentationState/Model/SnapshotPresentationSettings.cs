@@ -1,3 +1,4 @@
+using System.Reflection;
 using JetBrains.Application.Settings;
 
 namespace JetBrains.dotCover.Interactive.Core.PresentationState.Model

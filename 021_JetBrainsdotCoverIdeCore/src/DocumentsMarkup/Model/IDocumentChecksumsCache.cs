@@ -3,7 +3,7 @@ namespace JetBrains.dotCover.Ide.Core.DocumentsMarkup.Model
   using System;
   using DocumentModel;
 
-  public interface IDocumentChecksumsCache
+  public interface IDocumentChecksumsCache : Common.Ide.Core.DocumentsMarkup.IDocumentChecksumsCache
   {
     /// <summary>
     /// Returns a cached checksum for the document and algorithm, computing it if absent.
@@ -14,5 +14,6 @@ namespace JetBrains.dotCover.Ide.Core.DocumentsMarkup.Model
   public interface IDocumentChecksumsCalculator
   {
     byte[] Checksum(IDocument document, Guid algorithmId);
+    byte[] Checksum(System.IO.Stream stream, Guid algorithmId);
   }
 }

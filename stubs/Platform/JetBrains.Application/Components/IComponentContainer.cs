@@ -32,6 +32,11 @@ namespace JetBrains.Application.Components
       }
     }
 
+    public IReadOnlyList<object> GetAllComponents()
+    {
+      lock (myComponents) return myComponents.ToArray();
+    }
+
     /// <summary>The component of the type, or null.</summary>
     public T TryGetComponent<T>() where T : class
     {

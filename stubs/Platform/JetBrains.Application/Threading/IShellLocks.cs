@@ -8,9 +8,11 @@ using JetBrains.Lifetimes;
 
 namespace JetBrains.Application.Threading
 {
-  public interface IShellLocks
+  public interface IShellLocks : IThreading
   {
-    ITaskHost Tasks { get; }
+    new ITaskHost Tasks { get; }
+
+    ReentrancyGuard ReentrancyGuard { get; }
 
     void AssertMainThread();
 
@@ -19,11 +21,20 @@ namespace JetBrains.Application.Threading
     void ExecuteOrQueue(Lifetime lifetime, string name, Action action);
   }
 
-  public class ShellLocks : IShellLocks
+  public class ShellLocks : IShellLocks, IThreading
   {
     private readonly object myLock = new object();
 
     public ITaskHost Tasks { get; } = new TaskHost();
+
+    public ThreadingDispatcher Dispatcher { get; } = new ThreadingDispatcher();
+
+    public ReentrancyGuard ReentrancyGuard { get; } = new ReentrancyGuard();
+
+    public void ExecuteOrQueue(string name, Action action) => ((TaskHost) Tasks).ExecuteOnMainThread(action);
+
+    public GroupingEvent CreateGroupingEvent(Lifetime lifetime, string name, TimeSpan interval, Action action = null) =>
+      new GroupingEvent(lifetime, name, interval, this, action);
 
     public void AssertMainThread()
     {

@@ -1,7 +1,8 @@
 // Stand-in for the IDE platform's threading (JetBrains.Application.Threading.Tasks.ITaskHost, TaskHost, StartMainRead,
 // FreeThreadedGroupingEvent): running work for a lifetime, and an event that groups bursts of firings. Plain: work
-// for the main thread runs at once on the calling thread.
+// for the main thread runs at once on the calling thread; free-threaded work runs on the pool.
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using JetBrains.Core;
@@ -12,10 +13,93 @@ namespace JetBrains.Application.Threading.Tasks
 {
   public interface ITaskHost
   {
+    /// <summary>Runs the work as the scheduling says; the task fails with whatever the work throws, an
+    /// OperationCanceledException included, and is cancelled when the lifetime has ended before.</summary>
+    Task StartNew(Lifetime lifetime, Scheduling scheduling, Func<Task> action);
+
+    /// <summary>Runs continuations as main-thread work.</summary>
+    TaskScheduler GuardedMainThreadScheduler { get; }
+
+    /// <summary>The pool's scheduler.</summary>
+    TaskScheduler Scheduler { get; }
+
+    TaskFactory Factory { get; }
+
+    /// <summary>Runs the action as the scheduling says (main-thread work at once); cancelled when the lifetime has
+    /// ended before. Tasks the action starts may attach to it.</summary>
+    Task StartNew(Lifetime lifetime, Scheduling scheduling, Action action);
+
+    Task<T> StartNew<T>(Lifetime lifetime, Scheduling scheduling, Func<T> function);
   }
 
   public class TaskHost : ITaskHost
   {
+    public TaskScheduler GuardedMainThreadScheduler { get; } = new MainThreadScheduler();
+
+    public TaskScheduler Scheduler => TaskScheduler.Default;
+
+    public TaskFactory Factory => Task.Factory;
+
+    public Task StartNew(Lifetime lifetime, Scheduling scheduling, Action action) =>
+      StartNew(lifetime, scheduling, () =>
+      {
+        action();
+        return true;
+      });
+
+    public Task<T> StartNew<T>(Lifetime lifetime, Scheduling scheduling, Func<T> function)
+    {
+      if (!lifetime.IsAlive)
+        return Task.FromCanceled<T>(new CancellationToken(true));
+      return Task.Factory.StartNew(function, CancellationToken.None, TaskCreationOptions.None,
+        scheduling == Scheduling.FreeThreaded ? TaskScheduler.Default : GuardedMainThreadScheduler);
+    }
+
+    /// <summary>Runs the action at once as main-thread work.</summary>
+    public void ExecuteOnMainThread(Action action) => ((MainThreadScheduler) GuardedMainThreadScheduler).Execute(action);
+
+    public Task StartNew(Lifetime lifetime, Scheduling scheduling, Func<Task> action)
+    {
+      if (!lifetime.IsAlive)
+        return Task.FromCanceled(new CancellationToken(true));
+      var result = new TaskCompletionSource<bool>();
+      Task.Run(async () =>
+      {
+        try
+        {
+          await action();
+          result.SetResult(true);
+        }
+        catch (Exception e)
+        {
+          result.SetException(e);
+        }
+      });
+      return result.Task;
+    }
+
+    /// <summary>There is no message loop here: a task runs at once on the thread that queues it, one at a time.</summary>
+    private sealed class MainThreadScheduler : TaskScheduler
+    {
+      private readonly object myLock = new object();
+
+      public void Execute(Action action)
+      {
+        lock (myLock) action();
+      }
+
+      protected override void QueueTask(Task task)
+      {
+        lock (myLock) TryExecuteTask(task);
+      }
+
+      protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued)
+      {
+        lock (myLock) return TryExecuteTask(task);
+      }
+
+      protected override IEnumerable<Task> GetScheduledTasks() => new Task[0];
+    }
   }
 
   public static class MainReadEx

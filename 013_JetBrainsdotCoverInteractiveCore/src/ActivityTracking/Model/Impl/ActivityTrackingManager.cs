@@ -10,6 +10,7 @@ namespace JetBrains.dotCover.Interactive.Core.ActivityTracking.Model.Impl
   using System.Diagnostics;
   using System.Threading;
   using JetBrains.Annotations;
+  using JetBrains.Lifetimes;
   using JetBrains.dotCover.Interactive.Core.ActivityTracking.Model.Interface;
   using JetBrains.dotCover.Interactive.Core.Settings.Model.Interface;
   using UsageStatistics;

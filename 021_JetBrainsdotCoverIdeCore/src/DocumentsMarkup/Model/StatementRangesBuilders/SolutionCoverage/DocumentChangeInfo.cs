@@ -1,3 +1,4 @@
+using JetBrains.DocumentModel;
 using JetBrains.Util;
 
 namespace JetBrains.dotCover.Ide.Core.DocumentsMarkup.Model.StatementRangesBuilders.SolutionCoverage

@@ -128,7 +128,7 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model.ContinuousTesting.HostPr
       // The logger name matches the controller type, so its output is grouped under that name.
       return new ContinuousTestingCoverageTaskRunnerHostController(
         ID,
-        Logger.GetLogger("ContinuousTestingCoverageTaskRunnerHostController"),
+        JetBrains.Util.Logger.GetLogger("ContinuousTestingCoverageTaskRunnerHostController"),
         launch,
         profilerPacketHandler,
         unitTestingFiltersProvider,

@@ -1,0 +1,9 @@
+using JetBrains.Util;
+
+namespace JetBrains.dotCover.Shared.Logging
+{
+  public interface ILoggerProvider
+  {
+    ILogger GetLogger(string category);
+  }
+}

@@ -1,0 +1,12 @@
+using JetBrains.Util;
+
+namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model.Interface.SolutionCoverage
+{
+  public interface ISolutionCoverageDataLocationProvider
+  {
+    /// <summary>
+    /// The folder of the solution's coverage data.
+    /// </summary>
+    FileSystemPath GetDirectory();
+  }
+}

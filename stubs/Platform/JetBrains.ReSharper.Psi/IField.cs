@@ -1,0 +1,8 @@
+// Stand-in for the IDE's code model (JetBrains.ReSharper.Psi.IField).
+namespace JetBrains.ReSharper.Psi
+{
+  public interface IField : ITypeMember
+  {
+    bool IsStatic { get; }
+  }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the IDE's code model (JetBrains.ReSharper.Psi.IPsiModule): the project or assembly code belongs to.
+using JetBrains.Util.Dotnet.TargetFrameworkIds;
+
+namespace JetBrains.ReSharper.Psi
+{
+  public interface IPsiModule
+  {
+    /// <summary>The name of the assembly it builds.</summary>
+    string Name { get; }
+
+    TargetFrameworkId TargetFrameworkId { get; }
+  }
+}

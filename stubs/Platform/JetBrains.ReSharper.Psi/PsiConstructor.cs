@@ -1,0 +1,23 @@
+// Stand-in for the IDE's code model (JetBrains.ReSharper.Psi.IConstructor). Plain: a constructor with the parameters given to it.
+using System.Collections.Generic;
+
+namespace JetBrains.ReSharper.Psi
+{
+  public class PsiConstructor : PsiTypeMemberBase, IConstructor
+  {
+    private readonly bool myHasThisInitializer;
+
+    public PsiConstructor(bool isStatic, IList<IParameter> parameters, bool hasThisInitializer = false)
+      : base(isStatic ? ".cctor" : ".ctor", new IAttributeInstance[0])
+    {
+      IsStatic = isStatic;
+      Parameters = parameters;
+      myHasThisInitializer = hasThisInitializer;
+    }
+
+    public bool IsStatic { get; }
+    public IList<IParameter> Parameters { get; }
+    public IType ReturnType => PredefinedType.VoidType;
+    public bool HasThisInitializer() => myHasThisInitializer;
+  }
+}
