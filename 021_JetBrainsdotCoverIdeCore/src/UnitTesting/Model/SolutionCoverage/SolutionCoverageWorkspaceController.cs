@@ -83,7 +83,14 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model.SolutionCoverage
                 throw new ApplicationException("Failed to create external storage for coverage results");
               return new WorkspaceBindingResult(workspace, lifetimeDefinition);
             })
-            .ContinueWith(t => { { myWorkspace = null; myWorkspaceLifetimeDefinition = null; } },
+            .ContinueWith(t =>
+              {
+                var result = t.Result;
+                myWorkspace = result.Workspace;
+                myWorkspaceLifetimeDefinition = result.WorkspaceLifetimeDefinition;
+                myWorkspaceLifetimeDefinition.Lifetime.OnTermination(() => { myWorkspace = null; myWorkspaceLifetimeDefinition = null; myWorkspaceBindingTask = null; });
+                BoundToWorkspace.Fire(myWorkspace);
+              },
               CancellationToken.None, TaskContinuationOptions.AttachedToParent,
               myThreading.Tasks.GuardedMainThreadScheduler);
           // Errors from earlier attempts are cleared before the new attempt is shown.
@@ -91,6 +98,7 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model.SolutionCoverage
           myNotificationsSink.AddOperationNotification("Initializing external storage", myWorkspaceBindingTask);
           myWorkspaceBindingTask.ContinueWith(t =>
           {
+            myWorkspaceBindingTask = null;
             if (t.Exception == null) return;
             var innerException = t.Exception.GetBaseException();
             // Cancellation is not reported as an error to the user.
