@@ -141,7 +141,7 @@ namespace Coverage
         {
           Console.WriteLine("workspace bound; cumulative snapshot: " + Path.GetFileName(Path.GetDirectoryName(Path.GetDirectoryName(host.Workspace.SnapshotIndexFile.Replace('\\', '/')))) +
                             "/Snapshot/" + Path.GetFileName(host.Workspace.SnapshotIndexFile));
-          CoverageHost.WaitUntil(() => host.MissingCoverage.CoverageInfoExists.Value);
+          CoverageHost.WaitUntil(() => host.MissingCoverage.CoverageInfoExists.Value && host.MissingCoverage.TestCoverageInfoIsMissing(session, twice));
           Console.WriteLine("tests missing coverage: " + string.Join(", ", new[] {add, twice}.Where(t => host.MissingCoverage.TestCoverageInfoIsMissing(session, t))));
           Console.WriteLine("snapshot group -> test ids:");
           foreach (var group in host.GroupsInfo.GetRawSnapshotGroupNamesToElementIdsMap(run))

@@ -4,37 +4,10 @@ using JetBrains.Util;
 
 namespace JetBrains.Application
 {
-  public enum HostFolderLifetime
-  {
-    TempFolder,
-    PersistentFolder
-  }
-
-  public enum ApplicationHostDetails
-  {
-    PerHost,
-    PerHostAndWave
-  }
-
   public interface IApplicationHost
   {
     FileSystemPath GetHostFolder();
 
     FileSystemPath GetHostFolder(HostFolderLifetime lifetime, ApplicationHostDetails details);
-  }
-
-  public class ApplicationHost : IApplicationHost
-  {
-    private readonly FileSystemPath myRoot;
-
-    public ApplicationHost(FileSystemPath root)
-    {
-      myRoot = root;
-    }
-
-    public FileSystemPath GetHostFolder() => myRoot;
-
-    public FileSystemPath GetHostFolder(HostFolderLifetime lifetime, ApplicationHostDetails details) =>
-      lifetime == HostFolderLifetime.TempFolder ? myRoot / "Temp" : myRoot;
   }
 }

@@ -15,13 +15,4 @@ namespace JetBrains.ProjectModel
 
     public override string ToString() => Name;
   }
-
-  public static class ProjectEx
-  {
-    /// <summary>The name of the assembly the project builds; its name for another project.</summary>
-    public static string GetOutputAssemblyName(this IProject project) => (project as Project)?.OutputAssemblyName ?? project.Name;
-
-    /// <summary>Whether the project is still in the solution.</summary>
-    public static bool IsValid(this IProject project) => project != null && (project as Project)?.IsValid != false;
-  }
 }

@@ -12,29 +12,4 @@ namespace JetBrains.ReSharper.Psi
     /// <summary>The tree of the language that holds the range, or null.</summary>
     IFile GetPsiFile(PsiLanguageType language, DocumentRange range);
   }
-
-  public static class PsiSourceFileEx
-  {
-    /// <summary>The document's source file, or null when the code model has no tree of it.</summary>
-    public static IPsiSourceFile GetPsiSourceFile(this IDocument document, ISolution solution)
-    {
-      var files = solution.GetPsiServices().Files;
-      return files.GetDocumentFile(document, null) == null ? null : new PsiSourceFile(document, files);
-    }
-
-    private sealed class PsiSourceFile : IPsiSourceFile
-    {
-      private readonly Files.IPsiFiles myFiles;
-
-      public PsiSourceFile(IDocument document, Files.IPsiFiles files)
-      {
-        Document = document;
-        myFiles = files;
-      }
-
-      public IDocument Document { get; }
-
-      public IFile GetPsiFile(PsiLanguageType language, DocumentRange range) => myFiles.GetDocumentFile(Document, null);
-    }
-  }
 }

@@ -5,18 +5,4 @@ namespace JetBrains.ReSharper.Psi
   {
     string GetPresentableName();
   }
-
-  public sealed class PsiType : IType
-  {
-    private readonly string myName;
-
-    public PsiType(string name)
-    {
-      myName = name;
-    }
-
-    public string GetPresentableName() => myName;
-
-    public override string ToString() => myName;
-  }
 }

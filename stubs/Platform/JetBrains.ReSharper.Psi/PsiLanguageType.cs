@@ -10,10 +10,4 @@ namespace JetBrains.ReSharper.Psi
 
     public string Name { get; }
   }
-
-  public static class KnownLanguage
-  {
-    /// <summary>Any language the file has a tree of.</summary>
-    public static readonly PsiLanguageType ANY = new PsiLanguageType("ANY");
-  }
 }

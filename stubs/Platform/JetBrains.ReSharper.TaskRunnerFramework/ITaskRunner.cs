@@ -5,12 +5,6 @@ using JetBrains.Util.Dotnet.TargetFrameworkIds;
 
 namespace JetBrains.ReSharper.TaskRunnerFramework
 {
-  public enum PlatformMonoPreference
-  {
-    Native,
-    Mono
-  }
-
   public interface ITaskRunner
   {
     FileSystemPath GetExecutablePath(TargetFrameworkId targetFrameworkId, TargetPlatform targetPlatform, PlatformMonoPreference monoPreference);

@@ -7,18 +7,4 @@ namespace JetBrains.Text
 
     string GetText();
   }
-
-  public sealed class StringBuffer : IBuffer
-  {
-    private readonly string myText;
-
-    public StringBuffer(string text)
-    {
-      myText = text;
-    }
-
-    public int Length => myText.Length;
-
-    public string GetText() => myText;
-  }
 }

@@ -8,16 +8,4 @@ namespace JetBrains.ProjectModel.Caches
   {
     FileSystemPath GetCacheFolder();
   }
-
-  public class SolutionCaches : ISolutionCaches
-  {
-    private readonly FileSystemPath myCacheFolder;
-
-    public SolutionCaches(FileSystemPath cacheFolder)
-    {
-      myCacheFolder = cacheFolder;
-    }
-
-    public FileSystemPath GetCacheFolder() => myCacheFolder;
-  }
 }

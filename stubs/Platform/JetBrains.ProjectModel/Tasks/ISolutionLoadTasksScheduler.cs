@@ -6,62 +6,8 @@ using System.Collections.Generic;
 
 namespace JetBrains.ProjectModel.Tasks
 {
-  public enum SolutionLoadTaskKinds
-  {
-    Done,
-    AfterDone
-  }
-
-  public class SolutionLoadTask
-  {
-    public SolutionLoadTask(string name, SolutionLoadTaskKinds kind, Action action)
-    {
-      Name = name;
-      Kind = kind;
-      Action = action;
-    }
-
-    public string Name { get; }
-    public SolutionLoadTaskKinds Kind { get; }
-    public Action Action { get; }
-  }
-
   public interface ISolutionLoadTasksScheduler
   {
     void EnqueueTask(SolutionLoadTask task);
-  }
-
-  public class SolutionLoadTasksScheduler : ISolutionLoadTasksScheduler
-  {
-    private readonly List<SolutionLoadTask> myTasks = new List<SolutionLoadTask>();
-    private bool myLoaded;
-
-    public void EnqueueTask(SolutionLoadTask task)
-    {
-      lock (myTasks)
-      {
-        if (!myLoaded)
-        {
-          myTasks.Add(task);
-          return;
-        }
-      }
-      task.Action();
-    }
-
-    /// <summary>Runs the queued tasks, those of Done before those of AfterDone.</summary>
-    public void OnSolutionLoaded()
-    {
-      List<SolutionLoadTask> tasks;
-      lock (myTasks)
-      {
-        myLoaded = true;
-        tasks = new List<SolutionLoadTask>(myTasks);
-        myTasks.Clear();
-      }
-      tasks.Sort((a, b) => a.Kind.CompareTo(b.Kind));
-      foreach (var task in tasks)
-        task.Action();
-    }
   }
 }

@@ -41,39 +41,4 @@ namespace JetBrains.ReSharper.UnitTestFramework.Launch
       return run;
     }
   }
-
-  public class UnitTestRun : IUnitTestRun
-  {
-    public UnitTestRun(string id, UnitTestLaunch launch, IUnitTestRunStrategy runStrategy, IRuntimeEnvironment runtimeEnvironment,
-      IReadOnlyCollection<IUnitTestElement> elements)
-    {
-      Id = id;
-      Launch = launch;
-      RunStrategy = runStrategy;
-      RuntimeEnvironment = runtimeEnvironment;
-      Elements = elements;
-    }
-
-    public string Id { get; }
-    public Lifetime Lifetime => Launch.Lifetime;
-    public IUnitTestLaunch Launch { get; }
-    public IUnitTestRunStrategy RunStrategy { get; }
-    public IRuntimeEnvironment RuntimeEnvironment { get; }
-    public IReadOnlyCollection<IUnitTestElement> Elements { get; }
-
-    /// <summary>The runner's task of an element of the run, named by the element's id; null for another element.</summary>
-    public TaskRunnerFramework.RemoteTask GetRemoteTask(IUnitTestElement element) =>
-      System.Linq.Enumerable.Contains(Elements, element) ? new TaskRunnerFramework.RemoteTask(element.Id.Id, true) : null;
-  }
-
-  /// <summary>Keeps the messages written to it.</summary>
-  public class LaunchOutput : ILaunchOutput
-  {
-    public List<string> Messages { get; } = new List<string>();
-
-    public void Error(string message)
-    {
-      lock (Messages) Messages.Add("ERROR: " + message);
-    }
-  }
 }

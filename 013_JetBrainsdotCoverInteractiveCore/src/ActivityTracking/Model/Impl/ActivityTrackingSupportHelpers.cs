@@ -17,9 +17,9 @@ namespace JetBrains.dotCover.Interactive.Core.ActivityTracking.Model.Interface
 
 
     /// <summary>
-    /// Max defaults to long.MaxValue when only a lower bound is given.
+    /// Max defaults to ulong.MaxValue, an open interval, when only a lower bound is given.
     /// </summary>
-    public CountableParameterValueInterval(ulong min, ulong max = long.MaxValue)
+    public CountableParameterValueInterval(ulong min, ulong max = ulong.MaxValue)
     {
       Min = min;
       Max = max;

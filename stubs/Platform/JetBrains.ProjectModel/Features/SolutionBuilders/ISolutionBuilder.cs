@@ -8,77 +8,8 @@ using JetBrains.Lifetimes;
 
 namespace JetBrains.ProjectModel.Features.SolutionBuilders
 {
-  public class SolutionBuilderRequest
-  {
-    private readonly List<KeyValuePair<Lifetime, Action<SolutionBuilderRequest>>> myContinuations = new List<KeyValuePair<Lifetime, Action<SolutionBuilderRequest>>>();
-
-    public SolutionBuilderRequest(Lifetime lifetime, bool buildWholeSolution)
-    {
-      BuildWholeSolution = buildWholeSolution;
-      HasErrors = new Property<bool>(lifetime, "SolutionBuilderRequest.HasErrors", false);
-      HasCancelled = new Property<bool>(lifetime, "SolutionBuilderRequest.HasCancelled", false);
-      Skipped = new Property<bool>(lifetime, "SolutionBuilderRequest.Skipped", false);
-    }
-
-    public bool BuildWholeSolution { get; }
-    public IProperty<bool> HasErrors { get; }
-    public IProperty<bool> HasCancelled { get; }
-    public IProperty<bool> Skipped { get; }
-    public bool IsFinished { get; private set; }
-
-    /// <summary>Calls the action when the build has ended, if the lifetime lives then.</summary>
-    public void ContinueWith(Lifetime lifetime, Action<SolutionBuilderRequest> action)
-    {
-      lock (myContinuations) myContinuations.Add(new KeyValuePair<Lifetime, Action<SolutionBuilderRequest>>(lifetime, action));
-    }
-
-    internal void Finish()
-    {
-      KeyValuePair<Lifetime, Action<SolutionBuilderRequest>>[] continuations;
-      lock (myContinuations)
-      {
-        IsFinished = true;
-        continuations = myContinuations.ToArray();
-      }
-      foreach (var continuation in continuations)
-        if (continuation.Key.IsAlive)
-          continuation.Value(this);
-    }
-  }
-
   public interface ISolutionBuilder
   {
     IProperty<SolutionBuilderRequest> RunningRequest { get; }
-  }
-
-  public class SolutionBuilder : ISolutionBuilder
-  {
-    private readonly Lifetime myLifetime;
-
-    public SolutionBuilder(Lifetime lifetime)
-    {
-      myLifetime = lifetime;
-      RunningRequest = new Property<SolutionBuilderRequest>(lifetime, "SolutionBuilder.RunningRequest", null);
-    }
-
-    public IProperty<SolutionBuilderRequest> RunningRequest { get; }
-
-    public SolutionBuilderRequest StartBuild(bool buildWholeSolution)
-    {
-      var request = new SolutionBuilderRequest(myLifetime, buildWholeSolution);
-      RunningRequest.Value = request;
-      return request;
-    }
-
-    /// <summary>Ends the running build with the outcome given.</summary>
-    public void FinishBuild(bool hasErrors, bool cancelled = false, bool skipped = false)
-    {
-      var request = RunningRequest.Value;
-      request.HasErrors.Value = hasErrors;
-      request.HasCancelled.Value = cancelled;
-      request.Skipped.Value = skipped;
-      request.Finish();
-      RunningRequest.Value = null;
-    }
   }
 }

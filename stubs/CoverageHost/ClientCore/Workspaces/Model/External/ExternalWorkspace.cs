@@ -70,8 +70,13 @@ namespace JetBrains.dotCover.ClientCore.Workspaces.Model.External
     /// <summary>Session id → the tests of the session with coverage data, and whether it is up to date.</summary>
     public Dictionary<string, Dictionary<UnitTestPersistentElementId, bool>> Sessions { get; } = new Dictionary<string, Dictionary<UnitTestPersistentElementId, bool>>();
 
+    private readonly List<string> myLog = new List<string>();
+
     /// <summary>What each update did, in order.</summary>
-    public List<string> Log { get; } = new List<string>();
+    public IReadOnlyList<string> Log
+    {
+      get { lock (myLock) return myLog.ToArray(); }
+    }
 
     public T GetComponent<T>() => this is T component ? component : throw new InvalidOperationException($"No component {typeof(T)}");
 
@@ -103,7 +108,7 @@ namespace JetBrains.dotCover.ClientCore.Workspaces.Model.External
           lock (myLock)
           {
             action();
-            Log.Add(operation);
+            myLog.Add(operation);
           }
           afterwards?.Invoke();
         }, TaskScheduler.Default);

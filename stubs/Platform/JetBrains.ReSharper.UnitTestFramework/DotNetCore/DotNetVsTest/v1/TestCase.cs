@@ -11,11 +11,4 @@ namespace JetBrains.ReSharper.UnitTestFramework.DotNetCore.DotNetVsTest.v1
 
     public string FullyQualifiedName => Properties.TryGetValue("TestCase.FullyQualifiedName", out var name) ? (string) name : null;
   }
-
-  public static class Properties
-  {
-    /// <summary>The property's value, or the default when it is not there.</summary>
-    public static T Get<T>(IDictionary<string, object> properties, string name) =>
-      properties.TryGetValue(name, out var value) && value is T typed ? typed : default(T);
-  }
 }

@@ -1,0 +1,17 @@
+// Stand-in for the maker's text library (JetBrains.Text.IBuffer, StringBuffer): the text of a document.
+namespace JetBrains.Text
+{
+  public sealed class StringBuffer : IBuffer
+  {
+    private readonly string myText;
+
+    public StringBuffer(string text)
+    {
+      myText = text;
+    }
+
+    public int Length => myText.Length;
+
+    public string GetText() => myText;
+  }
+}
