@@ -128,6 +128,8 @@ namespace Coverage
       UnitTestingFilters = Register(new UnitTestingFiltersProvider(solutionLifetime, FilterSettings, new SolutionAssemblyNamesTracker(Solution, Locks)));
       new SolutionCoverageSnapshotFiltersSynchronizer(solutionLifetime, logger, UnitTestingFilters, WorkspaceController, threading, NotificationsSink,
         LoadTasks, Locks);
+      new SolutionCoverageSnapshotAssembliesSynchronizer(solutionLifetime, logger, Solution, Builder, UnitTestingFilters, ChangeManager, Sessions,
+        WorkspaceController, NotificationsSink, threading, LoadTasks, Locks);
       BrowserActivator = new SolutionCoverageBrowserActivator(solutionLifetime, Sessions, Locks);
       GroupsInfo = Register(new UnitTestSessionSnapshotGroupsInfoProvider(logger, Locks, VsTestCases, MsTestCases));
       SnapshotLocation = new UnitTestSessionSnapshotLocationProvider(Solution, ApplicationHost);

@@ -61,7 +61,7 @@ namespace Coverage
         {
           lock (notifications) notifications.Add((args.IsAdding ? "+ " : "- ") + args.Value.First + ": " + args.Value.Second);
         });
-        host.Solution.AddProject(new Project("Calc", "Calc"));
+        host.Solution.AddProject(new Project("Calc", "Calc", FileSystemPath.Parse(typeof(Program).Assembly.Location)));
         host.Solution.AddProject(new Project("Calc.Tests", "Calc.Tests"));
         ShowUsageTracking(host);
         ShowFilters(host);

@@ -29,9 +29,10 @@ namespace JetBrains.dotCover.Ide.Core.Tests
 {
   public class SolutionCoverageTests
   {
-    private static string SnapshotFolder(TestHost test) =>
-      Path.Combine(test.Host.Folder.FullPath, "Host", "CoverageData",
-        "_Calc." + StringUtil.GetPlatformIndependentHashCode(test.Host.Solution.SolutionFilePath.FullPath), "Snapshot");
+    private static string SnapshotFolder(string folder) =>
+      Path.Combine(folder, "Host", "CoverageData", "_Calc." + StringUtil.GetPlatformIndependentHashCode(Path.Combine(folder, "Calc.sln")), "Snapshot");
+
+    private static string SnapshotFolder(TestHost test) => SnapshotFolder(test.Host.Folder.FullPath);
 
     [Fact]
     public void BindingCreatesTheCumulativeSnapshotInTheSolutionsDataFolder()
@@ -56,12 +57,14 @@ namespace JetBrains.dotCover.Ide.Core.Tests
     [Fact]
     public void ACorruptSnapshotIsDeletedAndCreatedAgain()
     {
-      using (var test = new TestHost())
+      using (var test = new TestHost(folder =>
       {
-        Directory.CreateDirectory(SnapshotFolder(test));
-        File.WriteAllText(Path.Combine(SnapshotFolder(test), "snapshot.utdcvr"), "garbage");
-        File.WriteAllText(Path.Combine(SnapshotFolder(test), "snapshot.data"), "garbage");
-        test.Bind();
+        Directory.CreateDirectory(SnapshotFolder(folder));
+        File.WriteAllText(Path.Combine(SnapshotFolder(folder), "snapshot.utdcvr"), "garbage");
+        File.WriteAllText(Path.Combine(SnapshotFolder(folder), "snapshot.data"), "garbage");
+      }))
+      {
+        test.WaitForSnapshot();
         Assert.True(CoverageHost.WaitUntil(() => test.Host.Workspace.Log.Any(entry => entry.StartsWith("created"))));
         Assert.Equal(new[] {"snapshot.utdcvr"}, Directory.GetFiles(SnapshotFolder(test)).Select(Path.GetFileName));
         Assert.StartsWith(ExternalWorkspace.SnapshotHeader, File.ReadAllText(Path.Combine(SnapshotFolder(test), "snapshot.utdcvr")));
@@ -104,10 +107,11 @@ namespace JetBrains.dotCover.Ide.Core.Tests
     }
 
     [Fact]
-    public void SynchronizersApplyFilterChangesAndRemovedElementsAndSessions()
+    public void SynchronizersApplyFilterChangesBuiltAssembliesAndRemovedElementsAndSessions()
     {
       using (var test = new TestHost())
       {
+        test.Host.Solution.AddProject(new JetBrains.ProjectModel.Project("Built", "Built", test.SourceFile));
         var element = TestHost.Element("T.A", UnitTestElementKind.Test);
         var session = test.Host.Sessions.CreateSession("s", "S");
         session.Elements.Add(element);
@@ -120,6 +124,13 @@ namespace JetBrains.dotCover.Ide.Core.Tests
 
         test.Host.Settings.BindToContextTransient(ContextRange.ApplicationWide).SetValue((CoverageFilterSettings s) => s.CoverageFilters, "+Calc;*;*");
         Assert.True(CoverageHost.WaitUntil(() => test.Host.Workspace.CoverageFilters.IncludeFilters.Any(f => f.ModuleMask == "Calc" && f.ClassMask == "*" && f.IsEnabled)));
+
+        foreach (var errors in new[] {true, false})
+        {
+          test.Host.Builder.StartBuild(false);
+          test.Host.Builder.FinishBuild(errors);
+        }
+        Assert.True(CoverageHost.WaitUntil(() => test.Host.Workspace.Log.Count(e => e == "added assemblies " + test.SourceFile.FullPath) == 2));
 
         session.Elements.Remove(element);
         test.Host.Sessions.CloseSession(stale);

@@ -16,12 +16,14 @@ namespace JetBrains.dotCover.Ide.Core.Tests
   /// </summary>
   public sealed class TestHost : IDisposable
   {
-    public TestHost()
+    /// <param name="prepare">Called with the folder before the host starts.</param>
+    public TestHost(Action<string> prepare = null)
     {
       var folder = Path.Combine(Path.GetTempPath(), "coverage-test-" + Guid.NewGuid().ToString("N"));
       SourceFile = FileSystemPath.Parse(Path.Combine(folder, "src", "Calc.cs"));
       Directory.CreateDirectory(SourceFile.Directory.FullPath);
       File.WriteAllText(SourceFile.FullPath, Program.SourceText);
+      prepare?.Invoke(folder);
       Host = new CoverageHost(folder, "Calc");
       Host.Solution.AddProject(new Project("Calc", "Calc"));
     }
@@ -34,6 +36,11 @@ namespace JetBrains.dotCover.Ide.Core.Tests
     public void Bind()
     {
       Host.WorkspaceController.BindToWorkspaceAsync(Host.WorkspaceFactory).Wait();
+      WaitForSnapshot();
+    }
+
+    public void WaitForSnapshot()
+    {
       Assert(CoverageHost.WaitUntil(() => Host.Workspace?.SnapshotContainer.Value != null), "snapshot opened");
     }
 

@@ -6,6 +6,9 @@ namespace JetBrains.ProjectModel
     /// <summary>The name of the assembly the project builds; its name for another project.</summary>
     public static string GetOutputAssemblyName(this IProject project) => (project as Project)?.OutputAssemblyName ?? project.Name;
 
+    /// <summary>The assembly file the project builds; null when not known.</summary>
+    public static Util.FileSystemPath GetOutputFilePath(this IProject project) => (project as Project)?.OutputFilePath;
+
     /// <summary>Whether the project is still in the solution.</summary>
     public static bool IsValid(this IProject project) => project != null && (project as Project)?.IsValid != false;
   }
