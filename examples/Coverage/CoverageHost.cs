@@ -205,6 +205,9 @@ namespace Coverage
         Solution.Register(component);
     }
 
+    /// <summary>Edits a document as the IDE does: as main-thread work.</summary>
+    public void Edit(Action edit) => Locks.ExecuteOrQueue("Edit document", edit);
+
     /// <summary>Waits until the condition holds; false when it does not within the timeout.</summary>
     public static bool WaitUntil(Func<bool> condition, int timeoutMilliseconds = 10000)
     {

@@ -224,7 +224,7 @@ namespace Coverage
       }));
       var document = (DocumentImpl) host.DocumentManager.GetOrCreateDocument(new ProjectFile(sourceFile));
       Console.WriteLine("tracking edits: " + host.ChangesTracker.IsTracking.Value);
-      document.InsertText(0, "// Calculator\n");
+      host.Edit(() => document.InsertText(0, "// Calculator\n"));
       host.ChangesTracker.TryGetLastSavedState(document, out var savedStamp, out var savedLines);
       Console.WriteLine("saved state: stamp {0}, {1} lines; edits since: {2}", savedStamp, savedLines.Length,
         string.Join(", ", host.ChangesTracker.GetChanges(document, savedStamp.Value).Select(c => $"{c.OldRange}->{c.NewRangeLength} chars")));
@@ -244,8 +244,8 @@ namespace Coverage
       StatementRangesChangedEventArgs changed = null;
       ranges.StatementRangesChanged.Advise(Lifetime.Eternal, args => changed = args);
       var text = document.Buffer.GetText();
-      document.InsertText(text.IndexOf("a + b", StringComparison.Ordinal) + 5, " + 1");
-      document.InsertText(text.IndexOf("    public int Twice", StringComparison.Ordinal) + 4, "int Zero() => 0;\n    ");
+      host.Edit(() => document.InsertText(text.IndexOf("a + b", StringComparison.Ordinal) + 5, " + 1"));
+      host.Edit(() => document.InsertText(text.IndexOf("    public int Twice", StringComparison.Ordinal) + 4, "int Zero() => 0;\n    "));
       CoverageHost.WaitUntil(() => changed != null);
       Console.WriteLine("after two more edits, changed: {0}", string.Join(", ", changed.ChangedStatements.Select(id => id.ToString())));
       foreach (var statement in ranges.GetStatementRanges())

@@ -41,7 +41,7 @@ namespace JetBrains.dotCover.Ide.Core.Tests
         var tracker = test.Host.ChangesTracker;
         tracker.StartTracking(tracking.Lifetime);
         var document = test.OpenDocument();
-        document.InsertText(0, "// c\n");
+        test.Host.Edit(() => document.InsertText(0, "// c\n"));
 
         foreach (var algorithm in new[] {HashAlgorithms.Md5, HashAlgorithms.Sha1, HashAlgorithms.Sha256})
         {
@@ -54,7 +54,7 @@ namespace JetBrains.dotCover.Ide.Core.Tests
         Assert.Equal(new TextRange(0, 0), change.OldRange);
         Assert.Equal(5, change.NewRangeLength);
         Assert.False(tracker.HasChanges(document, 1));
-        document.InsertText(0, " ");
+        test.Host.Edit(() => document.InsertText(0, " "));
         Assert.True(tracker.HasChanges(document, 1));
         Assert.True(change.NewModificationStamp == 1 && tracker.GetChanges(document, 1).Single().NewTextIsEmpty);
       }
@@ -69,7 +69,7 @@ namespace JetBrains.dotCover.Ide.Core.Tests
         test.Host.ChangesTracker.StartTracking(tracking.Lifetime);
         var document = test.OpenDocument();
         File.AppendAllText(test.SourceFile.FullPath, "// changed on disk\n");
-        document.InsertText(0, "x");
+        test.Host.Edit(() => document.InsertText(0, "x"));
         Assert.False(test.Host.ChangesTracker.TryGetLastSavedState(document, out _, out _));
         Assert.True(test.Host.ChangesTracker.HasChanges(document, 0));
       }
@@ -82,7 +82,7 @@ namespace JetBrains.dotCover.Ide.Core.Tests
       {
         test.Bind();
         var document = test.OpenDocument();
-        document.InsertText(0, "// c\n");
+        test.Host.Edit(() => document.InsertText(0, "// c\n"));
         var builder = test.Host.Builder;
         foreach (var (whole, errors) in new[] {(true, true), (false, false), (true, false)})
         {
@@ -118,7 +118,7 @@ namespace JetBrains.dotCover.Ide.Core.Tests
         test.Host.Workspace.AddDocumentStatements(test.SourceFile,
           new DocumentStatementsInfo(FileChecksum(test, HashAlgorithms.Sha1), new[] {Statement(0, "var total = a + b;"), Statement(1, "return total;")}));
         var document = test.OpenDocument();
-        document.InsertText(0, "// c\n");
+        test.Host.Edit(() => document.InsertText(0, "// c\n"));
 
         var ranges = test.Host.RangesBuilder.TryBuildStatementRanges(test.Host.SolutionLifetime.Lifetime, document, test.Host.Workspace);
         string Text(StatementTextRange s) => document.Buffer.GetText().Substring(s.Range.StartOffset, s.Range.Length);
@@ -127,7 +127,7 @@ namespace JetBrains.dotCover.Ide.Core.Tests
 
         StatementRangesChangedEventArgs changed = null;
         ranges.StatementRangesChanged.Advise(Lifetime.Eternal, args => changed = args);
-        document.InsertText(document.Buffer.GetText().IndexOf("a + b", System.StringComparison.Ordinal) + 5, " + 1");
+        test.Host.Edit(() => document.InsertText(document.Buffer.GetText().IndexOf("a + b", System.StringComparison.Ordinal) + 5, " + 1"));
         Assert.True(CoverageHost.WaitUntil(() => changed != null));
         Assert.Equal(new StatementId(0), changed.ChangedStatements.Single());
         Assert.Equal(new[] {"// c\n", "var total = a + b + 1;", "return total;"}, ranges.GetStatementRanges().Select(Text));

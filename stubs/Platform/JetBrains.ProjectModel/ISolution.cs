@@ -1,19 +1,22 @@
 // Stand-in for the IDE platform's project model (JetBrains.ProjectModel.ISolution, Solution, IProjectFile,
-// IProjectModelZone): the open solution, a container of solution components. Plain: it holds what it is given.
+// IProjectModelZone): the open solution, a container of solution components and the top folder of its projects.
+// Plain: it holds what it is given.
+using System.Collections.Generic;
 using JetBrains.Application.BuildScript.Application.Zones;
 using JetBrains.Application.Components;
 using JetBrains.Util;
 
 namespace JetBrains.ProjectModel
 {
-  public interface ISolution : IComponentContainer
+  public interface ISolution : IComponentContainer, IProjectModelElement
   {
-    string Name { get; }
+    /// <summary>The solution's top-level solution folders and projects.</summary>
+    IList<IProjectModelElement> GetSubItems();
   }
 
   public class Solution : ComponentContainer, ISolution
   {
-    private readonly System.Collections.Generic.List<IProject> myProjects = new System.Collections.Generic.List<IProject>();
+    private readonly List<IProjectModelElement> myItems = new List<IProjectModelElement>();
 
     public Solution(string name)
     {
@@ -31,9 +34,25 @@ namespace JetBrains.ProjectModel
     public FileSystemPath SolutionFilePath { get; }
     public FileSystemPath SolutionDirectory => SolutionFilePath?.Directory;
     public Lifetimes.Lifetime Lifetime { get; }
-    public System.Collections.Generic.IReadOnlyList<IProject> Projects => myProjects;
 
-    public void AddProject(IProject project) => myProjects.Add(project);
+    public IList<IProjectModelElement> GetSubItems() => myItems;
+
+    /// <summary>The projects of the solution and of its folders.</summary>
+    public IEnumerable<IProject> Projects => Flatten(myItems);
+
+    private static IEnumerable<IProject> Flatten(IEnumerable<IProjectModelElement> items)
+    {
+      foreach (var item in items)
+        if (item is IProject project)
+          yield return project;
+        else if (item is IProjectFolder folder)
+          foreach (var nested in Flatten(folder.GetSubItems()))
+            yield return nested;
+    }
+
+    public void AddProject(IProject project) => myItems.Add(project);
+
+    public override string ToString() => Name;
   }
 
   public interface IProjectFile

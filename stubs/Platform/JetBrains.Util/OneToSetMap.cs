@@ -16,9 +16,12 @@ namespace JetBrains.Util
 
     public bool ContainsKey(TKey key) => myMap.ContainsKey(key);
 
-    public bool ContainsPair(TKey key, TValue value) => myMap.TryGetValue(key, out var values) && values.Contains(value);
+    public ICollection<TValue> GetValuesSafe(TKey key) => myMap.TryGetValue(key, out var values) ? values : (ICollection<TValue>) new TValue[0];
 
-    /// <summary>A key whose last value goes is removed.</summary>
+    public ICollection<TValue> this[TKey key] => GetValuesSafe(key);
+
+    public ICollection<TKey> Keys => myMap.Keys;
+
     public bool Remove(TKey key, TValue value)
     {
       if (!myMap.TryGetValue(key, out var values) || !values.Remove(value)) return false;
@@ -28,10 +31,6 @@ namespace JetBrains.Util
 
     public void Clear() => myMap.Clear();
 
-    public ICollection<TKey> Keys => myMap.Keys;
-
-    public ICollection<TValue> GetValuesSafe(TKey key) => myMap.TryGetValue(key, out var values) ? values : (ICollection<TValue>) new TValue[0];
-
-    public ICollection<TValue> this[TKey key] => GetValuesSafe(key);
+    public bool ContainsPair(TKey key, TValue value) => myMap.TryGetValue(key, out var values) && values.Contains(value);
   }
 }

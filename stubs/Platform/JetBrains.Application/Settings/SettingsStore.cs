@@ -1,77 +1,141 @@
-// Stand-in for the IDE platform's settings store (JetBrains.Application.Settings.SettingsStore): a working in-memory
-// store of one layer. An entry is named by its key class and member; it gives its SettingsEntry default until set.
+// Stand-in for the IDE platform's settings (JetBrains.Application.Settings: SettingsKeyAttribute,
+// SettingsEntryAttribute, ContextRange, BindToContextFlags, ISettingsStore, IContextBoundSettingsStore(Live)): settings keys (classes whose
+// fields are entries with defaults), a store that keeps the entries' values, and its views bound to a context, plain
+// or live. Plain: one in-memory layer that every context range reads and writes; an entry starts at its attribute's
+// default (else its type's); the live property of an entry is shared, so a change is seen by every reader and
+// written to the store.
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Reflection;
+using JetBrains.Application.DataContext;
 using JetBrains.DataFlow;
 using JetBrains.Lifetimes;
 
 namespace JetBrains.Application.Settings
 {
-  public class SettingsStore : ISettingsStore
+  [AttributeUsage(AttributeTargets.Class)]
+  public sealed class SettingsKeyAttribute : Attribute
   {
-    private readonly object myLock = new object();
-    private readonly Dictionary<string, object> myValues = new Dictionary<string, object>();
-    private readonly Signal<string> myChanged = new Signal<string>("SettingsStore.Changed");
-
-    public IContextBoundSettingsStore BindToContextTransient(ContextRange context, BindToContextFlags flags = BindToContextFlags.Normal) =>
-      new Binding(this);
-
-    public IContextBoundSettingsStoreLive BindToContextLive(Lifetime lifetime, ContextRange context, BindToContextFlags flags = BindToContextFlags.Normal) =>
-      new Binding(this);
-
-    private static MemberInfo GetEntryMember(LambdaExpression entry)
+    public SettingsKeyAttribute(Type parent, string description)
     {
-      var body = entry.Body is UnaryExpression unary ? unary.Operand : entry.Body;
-      return ((MemberExpression) body).Member;
+      Parent = parent;
+      Description = description;
     }
 
-    private static string GetEntryName(LambdaExpression entry)
+    public Type Parent { get; }
+    public string Description { get; }
+    public string KeyNameOverride { get; set; }
+  }
+
+  [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+  public sealed class SettingsEntryAttribute : Attribute
+  {
+    public SettingsEntryAttribute(object defaultValue, string description)
     {
-      var member = GetEntryMember(entry);
-      return member.DeclaringType.FullName + "." + member.Name;
+      DefaultValue = defaultValue;
+      Description = description;
     }
 
-    private sealed class Binding : IContextBoundSettingsStoreLive
+    public object DefaultValue { get; }
+    public string Description { get; }
+  }
+
+  /// <summary>The root key of the IDE's environment settings.</summary>
+  [SettingsKey(typeof(object), "Environment")]
+  public class EnvironmentSettings
+  {
+  }
+
+  public sealed class ContextRange
+  {
+    public static readonly ContextRange ApplicationWide = new ContextRange(nameof(ApplicationWide));
+
+    private ContextRange(string name)
     {
-      private readonly SettingsStore myStore;
-
-      public Binding(SettingsStore store)
-      {
-        myStore = store;
-      }
-
-      public TValue GetValue<TKey, TValue>(Expression<Func<TKey, TValue>> entry)
-      {
-        lock (myStore.myLock)
-        {
-          if (myStore.myValues.TryGetValue(GetEntryName(entry), out var value))
-            return (TValue) value;
-        }
-        var defaultValue = GetEntryMember(entry).GetCustomAttribute<SettingsEntryAttribute>()?.DefaultValue;
-        return defaultValue == null ? default(TValue) : (TValue) defaultValue;
-      }
-
-      public void SetValue<TKey, TValue>(Expression<Func<TKey, TValue>> entry, TValue value)
-      {
-        var name = GetEntryName(entry);
-        lock (myStore.myLock)
-        {
-          if (myStore.myValues.TryGetValue(name, out var old) && Equals(old, value)) return;
-          myStore.myValues[name] = value;
-        }
-        myStore.myChanged.Fire(name);
-      }
-
-      public IProperty<TValue> GetValueProperty<TKey, TValue>(Lifetime lifetime, Expression<Func<TKey, TValue>> entry)
-      {
-        var name = GetEntryName(entry);
-        var property = new Property<TValue>(lifetime, name, GetValue(entry));
-        myStore.myChanged.Advise(lifetime, changed => { if (changed == name) property.Value = GetValue(entry); });
-        property.Change.Advise(lifetime, args => SetValue(entry, args.New));
-        return property;
-      }
+      Name = name;
     }
+
+    public string Name { get; }
+
+    /// <summary>The layers that apply where the data context points (a solution, a project).</summary>
+    public static ContextRange Smart(IDataContext dataContext) => new ContextRange(nameof(Smart));
+
+    public override string ToString() => Name;
+  }
+
+  public enum BindToContextFlags
+  {
+    Normal
+  }
+
+  public interface ISettingsStore
+  {
+    IContextBoundSettingsStore BindToContextTransient(ContextRange contextRange, BindToContextFlags flags = BindToContextFlags.Normal);
+    IContextBoundSettingsStoreLive BindToContextLive(Lifetime lifetime, ContextRange contextRange, BindToContextFlags flags = BindToContextFlags.Normal);
+  }
+
+  public interface IContextBoundSettingsStore
+  {
+    TValue GetValue<TKey, TValue>(Expression<Func<TKey, TValue>> entry);
+    void SetValue<TKey, TValue>(Expression<Func<TKey, TValue>> entry, TValue value);
+  }
+
+  public interface IContextBoundSettingsStoreLive : IContextBoundSettingsStore
+  {
+    IProperty<TValue> GetValueProperty<TKey, TValue>(Lifetime lifetime, Expression<Func<TKey, TValue>> entry);
+  }
+
+  public class SettingsStore : ISettingsStore, IContextBoundSettingsStoreLive
+  {
+    private readonly Dictionary<MemberInfo, object> myValues = new Dictionary<MemberInfo, object>();
+    private readonly Dictionary<MemberInfo, object> myProperties = new Dictionary<MemberInfo, object>();
+
+    public IContextBoundSettingsStore BindToContextTransient(ContextRange contextRange, BindToContextFlags flags = BindToContextFlags.Normal) => this;
+    public IContextBoundSettingsStoreLive BindToContextLive(Lifetime lifetime, ContextRange contextRange, BindToContextFlags flags = BindToContextFlags.Normal) => this;
+
+    public TValue GetValue<TKey, TValue>(Expression<Func<TKey, TValue>> entry)
+    {
+      var member = Entry(entry);
+      lock (myValues)
+        if (myValues.TryGetValue(member, out var value))
+          return (TValue) value;
+      var attribute = member.GetCustomAttribute<SettingsEntryAttribute>();
+      return attribute?.DefaultValue is TValue defaultValue ? defaultValue : default(TValue);
+    }
+
+    public void SetValue<TKey, TValue>(Expression<Func<TKey, TValue>> entry, TValue value)
+    {
+      var member = Entry(entry);
+      object property;
+      lock (myValues)
+      {
+        myValues[member] = value;
+        myProperties.TryGetValue(member, out property);
+      }
+      if (property != null) ((IProperty<TValue>) property).Value = value;
+    }
+
+    public IProperty<TValue> GetValueProperty<TKey, TValue>(Lifetime lifetime, Expression<Func<TKey, TValue>> entry)
+    {
+      var member = Entry(entry);
+      lock (myValues)
+        if (myProperties.TryGetValue(member, out var existing))
+          return (IProperty<TValue>) existing;
+      var property = new Property<TValue>(Lifetime.Eternal, member.DeclaringType?.Name + "." + member.Name, GetValue(entry));
+      lock (myValues)
+      {
+        if (myProperties.TryGetValue(member, out var raced)) return (IProperty<TValue>) raced;
+        myProperties[member] = property;
+      }
+      property.Change.Advise(Lifetime.Eternal, args =>
+      {
+        lock (myValues) myValues[member] = property.Value;
+      });
+      return property;
+    }
+
+    private static MemberInfo Entry(LambdaExpression entry) =>
+      (entry.Body as MemberExpression)?.Member ?? throw new ArgumentException($"{entry} names no settings entry", nameof(entry));
   }
 }

@@ -12,8 +12,6 @@ namespace JetBrains.Application.Threading
   {
     new ITaskHost Tasks { get; }
 
-    ReentrancyGuard ReentrancyGuard { get; }
-
     void AssertMainThread();
 
     IDisposable UsingReadLock();
@@ -26,15 +24,7 @@ namespace JetBrains.Application.Threading
     private readonly object myLock = new object();
 
     public ITaskHost Tasks { get; } = new TaskHost();
-
-    public ThreadingDispatcher Dispatcher { get; } = new ThreadingDispatcher();
-
-    public ReentrancyGuard ReentrancyGuard { get; } = new ReentrancyGuard();
-
-    public void ExecuteOrQueue(string name, Action action) => ((TaskHost) Tasks).ExecuteOnMainThread(action);
-
-    public GroupingEvent CreateGroupingEvent(Lifetime lifetime, string name, TimeSpan interval, Action action = null) =>
-      new GroupingEvent(lifetime, name, interval, this, action);
+    public JetBrains.Threading.ReentrancyGuard ReentrancyGuard { get; } = new JetBrains.Threading.ReentrancyGuard();
 
     public void AssertMainThread()
     {

@@ -4,6 +4,8 @@ namespace JetBrains.Application.Threading
 {
   public sealed class ThreadingDispatcher
   {
+    public static readonly ThreadingDispatcher Instance = new ThreadingDispatcher();
+
     public void AssertAccess()
     {
     }
