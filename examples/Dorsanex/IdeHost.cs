@@ -57,7 +57,7 @@ namespace Dorsanex.Example
       foreach (var component in new object[]
                {
                  Solution, solutionModel, new ShellLocks(), Clipboard, Thresholds, new ActionGroupHost(), new ActionDefs(),
-                 new BeControlsDataRuleProvider(Solution), new IconHostBase(), new DocumentManager(), new DocumentMarkupManager(),
+                 new BeControlsDataRuleProvider(Solution), new IconHostBase(), new DocumentManager(new JetBrains.Application.changes.ChangeManager()), new DocumentMarkupManager(),
                  new TextControlManager(), new StackTracePathResolverCache(), Settings, new DocumentChecksumsCache(),
                  new AsyncCommitService(), new PsiServices()
                })

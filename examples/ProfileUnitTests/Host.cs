@@ -126,6 +126,7 @@ namespace ProfileUnitTests
     }
 
     public virtual void KillAllCores() => Finish(-1);
+    public int? ProcessId => null;
 
     public void Finish(int exitCode)
     {

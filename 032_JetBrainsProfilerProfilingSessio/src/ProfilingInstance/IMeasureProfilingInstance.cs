@@ -16,5 +16,10 @@ namespace JetBrains.ProfilingInstance
     /// Ends the profiled processes.
     /// </summary>
     void KillAllCores();
+
+    /// <summary>
+    /// The profiled program's process; null before it has started.
+    /// </summary>
+    int? ProcessId { get; }
   }
 }

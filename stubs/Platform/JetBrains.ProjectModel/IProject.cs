@@ -55,9 +55,22 @@ namespace JetBrains.ProjectModel
       ProjectProperties = properties;
     }
 
+    /// <summary>A project without a file that builds the assembly of the name, to the file (null when not known).</summary>
+    public Project(string name, string outputAssemblyName, FileSystemPath outputFilePath = null)
+      : this(name, FileSystemPath.Empty, new ProjectProperties(ProjectKind.PHYSICAL))
+    {
+      OutputAssemblyName = outputAssemblyName;
+      OutputFilePath = outputFilePath;
+    }
+
     public string Name { get; }
     public ProjectProperties ProjectProperties { get; }
     public FileSystemPath ProjectFileLocation { get; }
+    public string OutputAssemblyName { get; }
+    public FileSystemPath OutputFilePath { get; }
+
+    /// <summary>False once the project has left the solution.</summary>
+    public bool IsValid { get; set; } = true;
     public IProjectFile ProjectFile => ProjectFileLocation.IsEmpty ? null : this;
     FileSystemPath IProjectFile.Location => ProjectFileLocation;
     public IList<IProjectModelElement> GetSubItems() => myItems;

@@ -20,8 +20,22 @@ namespace JetBrains.ReSharper.UnitTestFramework
       TargetFrameworkId = targetFrameworkId;
     }
 
+    public UnitTestElementId(IUnitTestProvider provider, IProject project, TargetFrameworkId targetFrameworkId, string id)
+      : this(provider, project, targetFrameworkId)
+    {
+      Id = id;
+    }
+
     public IUnitTestProvider Provider { get; }
     public IProject Project { get; }
     public TargetFrameworkId TargetFrameworkId { get; }
+
+    /// <summary>The element's id within its project and framework.</summary>
+    public string Id { get; }
+
+    /// <summary>The id that stays the same across sessions and restarts.</summary>
+    public UnitTestPersistentElementId ToPersistent() => new UnitTestPersistentElementId(Project?.Name, TargetFrameworkId?.Moniker, Id);
+
+    public override string ToString() => Id;
   }
 }

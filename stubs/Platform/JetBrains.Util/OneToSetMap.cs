@@ -30,5 +30,7 @@ namespace JetBrains.Util
     }
 
     public void Clear() => myMap.Clear();
+
+    public bool ContainsPair(TKey key, TValue value) => myMap.TryGetValue(key, out var values) && values.Contains(value);
   }
 }

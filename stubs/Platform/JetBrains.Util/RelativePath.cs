@@ -8,7 +8,14 @@ namespace JetBrains.Util
       FullPath = path;
     }
 
+    public static readonly RelativePath Empty = new RelativePath("");
+
     public string FullPath { get; }
+
+    /// <summary>The last name of the path.</summary>
+    public string Name => System.IO.Path.GetFileName(FullPath);
+
+    public RelativePath Combine(string name) => this / name;
 
     public static RelativePath Parse(string path) => new RelativePath(path.Replace(FileSystemPath.PathSeparatorChar == '/' ? '\\' : '/', FileSystemPath.PathSeparatorChar));
 

@@ -1,3 +1,5 @@
+using System.Linq;
+
 namespace JetBrains.Common.SignatureDefinitions
 {
   /// <summary>
@@ -6,7 +8,7 @@ namespace JetBrains.Common.SignatureDefinitions
   public sealed class SignaturePresenter
   {
     /// <summary>
-    /// Full type names of the parameters, as the runtime writes them.
+    /// Full type names of the parameters, as the runtime writes them: "ReturnType&lt;T&gt;(ref P1, P2)".
     /// </summary>
     public static readonly SignaturePresenter Full = new SignaturePresenter("Full");
 
@@ -16,6 +18,23 @@ namespace JetBrains.Common.SignatureDefinitions
     }
 
     public string Name { get; }
+
+    /// <summary>
+    /// Null for null; the same signature always gives the same text.
+    /// </summary>
+    public string GetPresentation(MethodSignature signature)
+    {
+      if (signature == null) return null;
+      var function = signature.Function.Get();
+      var typeParameters = signature.TypeParameters.Get();
+      var parameters = function.Parameters.Get().Select(parameter =>
+        (parameter.Kind == ParameterKind.Value ? "" : parameter.Kind.ToString().ToLowerInvariant() + " ") + GetPresentation(parameter.Type.Get()));
+      return GetPresentation(function.ReturnType.Get()) +
+             (typeParameters.Length == 0 ? "" : "<" + string.Join(",", typeParameters) + ">") +
+             "(" + string.Join(", ", parameters) + ")";
+    }
+
+    public string GetPresentation(TypeSignature signature) => signature?.FullName;
 
     public override string ToString() => Name;
   }

@@ -1,5 +1,5 @@
 // Stand-in for the IDE platform's settings (JetBrains.Application.Settings: SettingsKeyAttribute,
-// SettingsEntryAttribute, ContextRange, ISettingsStore, IContextBoundSettingsStore(Live)): settings keys (classes whose
+// SettingsEntryAttribute, ContextRange, BindToContextFlags, ISettingsStore, IContextBoundSettingsStore(Live)): settings keys (classes whose
 // fields are entries with defaults), a store that keeps the entries' values, and its views bound to a context, plain
 // or live. Plain: one in-memory layer that every context range reads and writes; an entry starts at its attribute's
 // default (else its type's); the live property of an entry is shared, so a change is seen by every reader and
@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Reflection;
+using JetBrains.Application.DataContext;
 using JetBrains.DataFlow;
 using JetBrains.Lifetimes;
 
@@ -24,6 +25,7 @@ namespace JetBrains.Application.Settings
 
     public Type Parent { get; }
     public string Description { get; }
+    public string KeyNameOverride { get; set; }
   }
 
   [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
@@ -56,13 +58,21 @@ namespace JetBrains.Application.Settings
 
     public string Name { get; }
 
+    /// <summary>The layers that apply where the data context points (a solution, a project).</summary>
+    public static ContextRange Smart(IDataContext dataContext) => new ContextRange(nameof(Smart));
+
     public override string ToString() => Name;
+  }
+
+  public enum BindToContextFlags
+  {
+    Normal
   }
 
   public interface ISettingsStore
   {
-    IContextBoundSettingsStore BindToContextTransient(ContextRange contextRange);
-    IContextBoundSettingsStoreLive BindToContextLive(Lifetime lifetime, ContextRange contextRange);
+    IContextBoundSettingsStore BindToContextTransient(ContextRange contextRange, BindToContextFlags flags = BindToContextFlags.Normal);
+    IContextBoundSettingsStoreLive BindToContextLive(Lifetime lifetime, ContextRange contextRange, BindToContextFlags flags = BindToContextFlags.Normal);
   }
 
   public interface IContextBoundSettingsStore
@@ -81,8 +91,8 @@ namespace JetBrains.Application.Settings
     private readonly Dictionary<MemberInfo, object> myValues = new Dictionary<MemberInfo, object>();
     private readonly Dictionary<MemberInfo, object> myProperties = new Dictionary<MemberInfo, object>();
 
-    public IContextBoundSettingsStore BindToContextTransient(ContextRange contextRange) => this;
-    public IContextBoundSettingsStoreLive BindToContextLive(Lifetime lifetime, ContextRange contextRange) => this;
+    public IContextBoundSettingsStore BindToContextTransient(ContextRange contextRange, BindToContextFlags flags = BindToContextFlags.Normal) => this;
+    public IContextBoundSettingsStoreLive BindToContextLive(Lifetime lifetime, ContextRange contextRange, BindToContextFlags flags = BindToContextFlags.Normal) => this;
 
     public TValue GetValue<TKey, TValue>(Expression<Func<TKey, TValue>> entry)
     {

@@ -8,9 +8,9 @@ using JetBrains.Lifetimes;
 
 namespace JetBrains.Application.Threading
 {
-  public interface IShellLocks
+  public interface IShellLocks : IThreading
   {
-    ITaskHost Tasks { get; }
+    new ITaskHost Tasks { get; }
 
     GroupingEventHosts GroupingEvents { get; }
 

@@ -19,11 +19,44 @@ namespace JetBrains.Application.Threading.Tasks
 
     /// <summary>Runs continuations as main-thread work.</summary>
     TaskScheduler GuardedMainThreadScheduler { get; }
+
+    /// <summary>The pool's scheduler.</summary>
+    TaskScheduler Scheduler { get; }
+
+    TaskFactory Factory { get; }
+
+    /// <summary>Runs the action as the scheduling says (main-thread work at once); cancelled when the lifetime has
+    /// ended before. Tasks the action starts may attach to it.</summary>
+    Task StartNew(Lifetime lifetime, Scheduling scheduling, Action action);
+
+    Task<T> StartNew<T>(Lifetime lifetime, Scheduling scheduling, Func<T> function);
   }
 
   public class TaskHost : ITaskHost
   {
     public TaskScheduler GuardedMainThreadScheduler { get; } = new MainThreadScheduler();
+
+    public TaskScheduler Scheduler => TaskScheduler.Default;
+
+    public TaskFactory Factory => Task.Factory;
+
+    public Task StartNew(Lifetime lifetime, Scheduling scheduling, Action action) =>
+      StartNew(lifetime, scheduling, () =>
+      {
+        action();
+        return true;
+      });
+
+    public Task<T> StartNew<T>(Lifetime lifetime, Scheduling scheduling, Func<T> function)
+    {
+      if (!lifetime.IsAlive)
+        return Task.FromCanceled<T>(new CancellationToken(true));
+      return Task.Factory.StartNew(function, CancellationToken.None, TaskCreationOptions.None,
+        scheduling == Scheduling.FreeThreaded ? TaskScheduler.Default : GuardedMainThreadScheduler);
+    }
+
+    /// <summary>Runs the action at once as main-thread work.</summary>
+    public void ExecuteOnMainThread(Action action) => ((MainThreadScheduler) GuardedMainThreadScheduler).Execute(action);
 
     public Task StartNew(Lifetime lifetime, Scheduling scheduling, Func<Task> action)
     {
@@ -49,6 +82,11 @@ namespace JetBrains.Application.Threading.Tasks
     private sealed class MainThreadScheduler : TaskScheduler
     {
       private readonly object myLock = new object();
+
+      public void Execute(Action action)
+      {
+        lock (myLock) action();
+      }
 
       protected override void QueueTask(Task task)
       {

@@ -6,5 +6,8 @@ namespace JetBrains.Application.Threading.Tasks
   {
     /// <summary>On a pool thread.</summary>
     FreeThreaded,
+
+    /// <summary>As main-thread work, outside any guarded section.</summary>
+    MainGuard,
   }
 }

@@ -31,6 +31,9 @@ namespace JetBrains.Util.Dotnet.TargetFrameworkIds
 
     public string Moniker { get; }
 
+    /// <summary>The name that tells the framework apart from every other.</summary>
+    public string UniqueString => Moniker;
+
     public Version Version { get; }
 
     /// <summary>The .NET Framework: net11 to net481.</summary>

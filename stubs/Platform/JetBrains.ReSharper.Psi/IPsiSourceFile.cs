@@ -1,0 +1,15 @@
+// Stand-in for the IDE's code model (JetBrains.ReSharper.Psi.IPsiSourceFile): a document as the code model knows it, with its syntax trees.
+using JetBrains.DocumentModel;
+using JetBrains.ProjectModel;
+using JetBrains.ReSharper.Psi.Tree;
+
+namespace JetBrains.ReSharper.Psi
+{
+  public interface IPsiSourceFile
+  {
+    IDocument Document { get; }
+
+    /// <summary>The tree of the language that holds the range, or null.</summary>
+    IFile GetPsiFile(PsiLanguageType language, DocumentRange range);
+  }
+}
