@@ -30,7 +30,7 @@ namespace JetBrains.DotTrace.Ide.Rider
   /// Turns profiler connection, state and snapshot events into calls on the active session model
   /// for the front end.
   /// </summary>
-  public class RiderProfilingController : ICustomProfilingViewer
+  public partial class RiderProfilingController : ICustomProfilingViewer
   {
     private readonly ILogger myLogger = Logger.GetLogger<RiderProfilingController>();
     private ConnectionsManager myConnections;

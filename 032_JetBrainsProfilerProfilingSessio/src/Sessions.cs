@@ -3,21 +3,21 @@ namespace JetBrains.Profiler.ProfilingSessions.Sessions
   /// <summary>
   /// One profiling session with its snapshots, as the contracts hand it on.
   /// </summary>
-  public class SessionData
+  public partial class SessionData
   {
   }
 
   /// <summary>
   /// One snapshot of a session.
   /// </summary>
-  public class Artefact
+  public partial class Artefact
   {
   }
 
   /// <summary>
   /// The configuration a session was started with.
   /// </summary>
-  public class SessionConfiguration
+  public partial class SessionConfiguration
   {
   }
 
@@ -31,7 +31,7 @@ namespace JetBrains.Profiler.ProfilingSessions.Sessions
   /// <summary>
   /// The UI components that <see cref="IUIComponentsBuilder"/> builds.
   /// </summary>
-  public class UIComponents
+  public partial class UIComponents
   {
   }
 }

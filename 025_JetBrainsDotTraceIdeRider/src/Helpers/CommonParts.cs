@@ -13,7 +13,6 @@ using JetBrains.Rider.Model;
 using JetBrains.Rider.Model.UIAutomation;
 using JetBrains.UI.PropertyGrid.RdControls.BoundControl;
 using JetBrains.UI.RichText;
-using Path = JetBrains.Util.Path;
 
 namespace JetBrains.DotTrace.Ide.Rider.Helpers
 {

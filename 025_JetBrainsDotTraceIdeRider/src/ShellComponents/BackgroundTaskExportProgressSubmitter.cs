@@ -1,4 +1,5 @@
 using JetBrains.Annotations;
+using JetBrains.Application;
 using JetBrains.Application.Components;
 using JetBrains.Application.Progress;
 using JetBrains.DotTrace.Features.Export;

@@ -22,7 +22,7 @@ namespace JetBrains.Profiler.Windows.Argument
   /// <summary>
   /// The settings of a launched program's profile that the option tree binds to by name.
   /// </summary>
-  public class StandaloneArgument : IArgument
+  public partial class StandaloneArgument : IArgument
   {
     public bool ProfileChildProcesses { get; set; }
     public ScopeArgument Scope { get; set; }
@@ -38,7 +38,7 @@ namespace JetBrains.Profiler.Windows.Argument
   /// <summary>
   /// A .NET program to start under the profiler.
   /// </summary>
-  public class CoreClrArgument : IArgument
+  public partial class CoreClrArgument : IArgument
   {
     public bool ProfileChildProcesses { get; set; }
     public ScopeArgument Scope { get; set; }
@@ -49,7 +49,7 @@ namespace JetBrains.Profiler.Windows.Argument
   /// <summary>
   /// A Mono program to start under the profiler.
   /// </summary>
-  public class MonoArgument : IArgument
+  public partial class MonoArgument : IArgument
   {
     public bool ProfileChildProcesses { get; set; }
     public ScopeArgument Scope { get; set; }
@@ -60,7 +60,7 @@ namespace JetBrains.Profiler.Windows.Argument
   /// <summary>
   /// A Unity editor or player to profile.
   /// </summary>
-  public class UnityArgument : IArgument
+  public partial class UnityArgument : IArgument
   {
     public bool ProfileChildProcesses { get; set; }
     public ScopeArgument Scope { get; set; }

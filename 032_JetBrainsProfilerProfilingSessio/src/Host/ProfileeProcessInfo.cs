@@ -3,7 +3,7 @@ namespace JetBrains.Profiler.Host
   /// <summary>
   /// The profiled process that a snapshot was taken of.
   /// </summary>
-  public class ProfileeProcessInfo
+  public partial class ProfileeProcessInfo
   {
   }
 }

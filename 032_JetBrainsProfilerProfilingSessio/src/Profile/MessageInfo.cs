@@ -3,7 +3,7 @@ namespace JetBrains.Profiler.Profile
   /// <summary>
   /// One message of a profiling session's log.
   /// </summary>
-  public class MessageInfo
+  public partial class MessageInfo
   {
   }
 }

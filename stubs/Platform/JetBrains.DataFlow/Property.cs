@@ -46,6 +46,12 @@ namespace JetBrains.DataFlow
       myChange = new Signal<PropertyChangedEventArgs<T>>(lifetime, id + "::Change");
     }
 
+    public Property(string id, T value) : this(id)
+    {
+      myValue = value;
+      myHasValue = true;
+    }
+
     public Property(Lifetime lifetime, string id, T value) : this(lifetime, id)
     {
       myValue = value;

@@ -31,6 +31,8 @@ namespace JetBrains.Lifetimes
 
     public Lifetime Lifetime => new Lifetime(this);
 
+    public bool IsTerminated => !IsAlive;
+
     public bool IsAlive
     {
       get { lock (myLock) return myIsAlive; }

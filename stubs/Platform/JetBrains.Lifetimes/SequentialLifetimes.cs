@@ -13,6 +13,21 @@ namespace JetBrains.Lifetimes
       myParent = parent;
     }
 
+    /// <summary>Ends the current lifetime and starts the next one, handing it to the action.</summary>
+    public void Next(System.Action<Lifetime> action) => action(Next());
+
+    /// <summary>Ends the current lifetime; none is current until the next.</summary>
+    public void TerminateCurrent()
+    {
+      LifetimeDefinition current;
+      lock (myLock)
+      {
+        current = myCurrent;
+        myCurrent = null;
+      }
+      current?.Terminate();
+    }
+
     /// <summary>Ends the current lifetime and starts the next one.</summary>
     public Lifetime Next()
     {

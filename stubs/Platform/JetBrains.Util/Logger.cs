@@ -122,6 +122,9 @@ namespace JetBrains.Util
 
     public static void LogException(Exception exception) => GetLogger("Exceptions").Error(exception);
 
+    /// <summary>Logs the exception at verbose level only.</summary>
+    public static void LogExceptionSilently(Exception exception) => GetLogger("Exceptions").Verbose(exception.ToString());
+
     public static void LogException(string message, Exception exception) => GetLogger("Exceptions").Error(exception, message);
 
     public static void LogError(string message) => GetLogger("Errors").Error(message);

@@ -4,5 +4,9 @@ namespace JetBrains.Util
   public static class NumberEx
   {
     public static bool ToBool(this int value) => value != 0;
+
+    public static System.TimeSpan Milliseconds(this int value) => System.TimeSpan.FromMilliseconds(value);
+
+    public static T? ToNullable<T>(this T value) where T : struct => value;
   }
 }

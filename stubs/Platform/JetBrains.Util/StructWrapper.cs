@@ -11,6 +11,11 @@ namespace JetBrains.Util
 
     public T Value { get; }
 
+    public static implicit operator StructWrapper<T>(T value) => new StructWrapper<T>(value);
+
+    /// <summary>Null for no value.</summary>
+    public static implicit operator StructWrapper<T>(T? value) => value.HasValue ? new StructWrapper<T>(value.Value) : null;
+
     public override string ToString() => Value.ToString();
   }
 }

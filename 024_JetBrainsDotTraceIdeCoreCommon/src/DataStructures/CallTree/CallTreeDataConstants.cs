@@ -6,7 +6,7 @@ namespace JetBrains.DotTrace.DataStructures.CallTree
   /// <summary>
   /// The keys under which a call-tree view puts its selection into the data context.
   /// </summary>
-  public static class CallTreeDataConstants
+  public static partial class CallTreeDataConstants
   {
     /// <summary>
     /// The selected function; absent when nothing is selected.

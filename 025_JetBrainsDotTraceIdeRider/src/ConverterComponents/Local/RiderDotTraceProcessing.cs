@@ -44,7 +44,7 @@ namespace JetBrains.DotTrace.Ide.Rider.ConverterComponents.Local
       var model = snapshotProcessorComponent.ProcessingPipe;
 
       var detailsStyle = TextStyle.Default;
-      detailsStyle.FontStyle = FontStyle.Italic;
+      detailsStyle.FontStyle = System.Drawing.FontStyle.Italic;
       var detailsLabel = new RichText("Select message on the left to see details", detailsStyle)
         .GetBeRichText(null, true);
 

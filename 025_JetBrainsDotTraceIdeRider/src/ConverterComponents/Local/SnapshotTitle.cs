@@ -11,7 +11,7 @@ namespace JetBrains.DotTrace.Ide.Rider.ConverterComponents.Local
   /// Registered as a snapshot converter component that provides the snapshot tab name.
   /// </summary>
   [SnapshotConvertorComponent]
-  public class SnapshotTitle : ISnapshotTabName
+  public partial class SnapshotTitle : ISnapshotTabName
   {
     private readonly Lifetime myLifetime;
 

@@ -130,7 +130,7 @@ namespace JetBrains.DotTrace.Ide.Rider.SolutionComponents.Local
       var lifetime = session.Lifetime;
       var logKeeper = new LogKeeper(session.Lifetime);
       var coresController = new MeasureProfilerCoresController();
-      var riderController = new RiderProfilingController(myDispatcher, onProfilingLifetimeReady, logKeeper);
+      var riderController = new RiderProfilingController(session.Source, sessionController, logKeeper, myThreading, myDispatcher) {ProfilingLifetimeReady = onProfilingLifetimeReady};
       // When the session ends, CloseTargetApplication is sent, or queued if no core is connected
       // yet.
       lifetime.OnTermination(() => coresController.ExecuteOrQueueCommand(ToCoreCommand(ProfilerCoreCommand.CloseTargetApplication)));

@@ -17,6 +17,9 @@ namespace JetBrains.Application.Threading
     IDisposable UsingReadLock();
 
     void ExecuteOrQueue(Lifetime lifetime, string name, Action action);
+
+    /// <summary>The shell's grouping events (GroupingEvents.cs).</summary>
+    GroupingEventHosts GroupingEvents { get; }
   }
 
   public class ShellLocks : IShellLocks, IThreading
@@ -24,6 +27,10 @@ namespace JetBrains.Application.Threading
     private readonly object myLock = new object();
 
     public ITaskHost Tasks { get; } = new TaskHost();
+
+    public GroupingEventHosts GroupingEvents { get; } = new GroupingEventHosts();
+
+    public ThreadingDispatcher Dispatcher { get; } = new ThreadingDispatcher();
 
     public void AssertMainThread()
     {

@@ -6,5 +6,11 @@ namespace JetBrains.Profiler.Host
   {
     /// <summary>The Windows Store packages installed on the host's machine.</summary>
     PackageInfo[] GetMetroPackages();
+
+    /// <summary>Starts profiling with the configuration given as XML.</summary>
+    IHostProfile StartProfile(string configurationXml);
+
+    /// <summary>The running processes with a runtime the profiler can attach to.</summary>
+    System.Collections.Generic.IEnumerable<ProcessToAttach> GetProcessesToAttach();
   }
 }

@@ -19,6 +19,7 @@ using JetBrains.DotTrace.Features.SnapshotComponents.Local.Common.CallTree;
 using JetBrains.DotTrace.Features.Util;
 using JetBrains.DotTrace.Ide.Rider.CallTree;
 using JetBrains.DotTrace.Ide.Rider.Helpers;
+using JetBrains.DotTrace.Ide.Rider.Helpers.Actions;
 using JetBrains.DotTrace.Ide.Rider.ShellComponents;
 using JetBrains.IDE.UI;
 using JetBrains.IDE.UI.Extensions;

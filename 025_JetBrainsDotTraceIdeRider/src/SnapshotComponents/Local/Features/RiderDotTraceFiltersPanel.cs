@@ -317,7 +317,7 @@ namespace JetBrains.DotTrace.Ide.Rider.SnapshotComponents.Local.Features
     {
       var descriptor = new MenuItemDescriptor(ourEtcItemKey)
       {
-        Text = new RichText("Too many items, list truncated", new TextStyle(FontStyle.Bold)),
+        Text = new RichText("Too many items, list truncated", new TextStyle(System.Drawing.FontStyle.Bold)),
         Icon = CommonThemedIcons.Warning.Id,
         Style = MenuItemStyle.DontDeactivateOnClick | MenuItemStyle.Enabled
       };
@@ -381,7 +381,7 @@ namespace JetBrains.DotTrace.Ide.Rider.SnapshotComponents.Local.Features
         result.Append(payloadValue, TextStyle.FromForeColor(TimelineThemeColor.PayloadForeground.LightColor.ToGDIColor()));
 
       if (percents.HasValue)
-        result.Append(percents.ToString().PadLeft(8), new TextStyle(FontStyle.Bold, percentsColor)).Append(@"%");
+        result.Append(percents.ToString().PadLeft(8), new TextStyle(System.Drawing.FontStyle.Bold, percentsColor)).Append(@"%");
 
       if (!result.IsEmpty)
         result.Append(string.Empty.PadRight(3));

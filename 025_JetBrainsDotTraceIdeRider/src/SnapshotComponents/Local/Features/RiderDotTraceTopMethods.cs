@@ -23,6 +23,7 @@ using JetBrains.DotTrace.Features.Util;
 using JetBrains.DotTrace.Ide.Rider.CallTree;
 using JetBrains.DotTrace.Ide.Rider.Features.Util;
 using JetBrains.DotTrace.Ide.Rider.Helpers;
+using JetBrains.DotTrace.Ide.Rider.Helpers.Actions;
 using JetBrains.DotTrace.Ide.Rider.ShellComponents;
 using JetBrains.IDE.UI;
 using JetBrains.IDE.UI.Extensions;
@@ -96,7 +97,7 @@ public class RiderDotTraceTopMethods
       .AddElement(topMethodsPanel, BeSizingType.FACTION_FIXED);
     mainGrid.AddElement(headerGrid, BeSizingType.FILL_SIZE_PROPORTIONALLY);
     
-    BeBorder topMethodsTableHeader = CommonParts.TableHeader(lifetime, topMethodsModel.RootMethodName, content: "Top Methods");
+    BeBorder topMethodsTableHeader = CommonParts.TableHeader(lifetime, topMethodsModel.RootMethodName, DataProviders.False, "Top Methods");
     mainGrid.AddElement(topMethodsTableHeader, BeSizingType.FILL_SIZE_PROPORTIONALLY);
 
     var beList = new ListEvents<MethodsListItemModel>(lifetime, BeControlId);
@@ -166,15 +167,15 @@ public class RiderDotTraceTopMethods
       var second = sortByTotal ? own : total;
       parts.Add(new RichStringModel(first.First, first.Second, fontStyle: FontStyle.BOLD));
       if (isMouseOver)
-        parts.AppendPlainText(" ⇄ ", globalEffectStyle: EffectStyle.NONE);
+        parts.AppendPlainText(" ⇄ ", effectStyle: EffectStyle.NONE);
       else
       {
         parts.Add(new RichStringModel("↓", fontStyle: FontStyle.BOLD));
-        parts.AppendPlainText(" / ", globalEffectStyle: EffectStyle.NONE);
+        parts.AppendPlainText(" / ", effectStyle: EffectStyle.NONE);
       }
 
       parts.Add(new RichStringModel(second.First, second.Second));
-      parts.AppendPlainText(" time", globalEffectStyle: EffectStyle.NONE);
+      parts.AppendPlainText(" time", effectStyle: EffectStyle.NONE);
       return new RichTextModel(parts);
     });
     

@@ -8,6 +8,7 @@ using JetBrains.Profiler.Windows;
 using JetBrains.Profiler.Windows.Argument;
 using JetBrains.Profiler.Windows.Argument.Utils;
 using JetBrains.Profiler.Windows.Options;
+using JetBrains.Profiler.Configuration.Options;
 using JetBrains.Rider.Model;
 using JetBrains.Lifetimes;
 using JetBrains.DotTrace.Ide.Core.Common.Interfaces;
@@ -88,10 +89,10 @@ namespace JetBrains.DotTrace.Ide.Rider.SolutionComponents.Local.Controller
     /// config path.
     /// </summary>
     [CanBeNull]
-    private IArgument CreateArgument([CanBeNull] ProjectProperties projectProperties, Model.Runtime runtime, string arguments,
+    private IArgument CreateArgument([CanBeNull] ProjectProperties projectProperties, Runtime runtime, string arguments,
       bool useExternalConsole, string workDir, string exePath)
     {
-      if (runtime == Model.Runtime.Mono)
+      if (runtime == Runtime.Mono)
       {
         return new MonoArgument
         {
@@ -102,7 +103,7 @@ namespace JetBrains.DotTrace.Ide.Rider.SolutionComponents.Local.Controller
           MonoRuntimePath = myRiderSolutionToolset?.GetMonoRuntime()?.ExePath?.ToString()
         };
       }
-      if (runtime == Model.Runtime.Unity)
+      if (runtime == Runtime.Unity)
       {
         return new UnityArgument()
         {

@@ -93,7 +93,7 @@ namespace JetBrains.DotTrace.Ide.Rider.SolutionComponents.Local.Snapshot
 
 
       // Default order is column 0, the date, newest first.
-      mySnapshotsView.SortKeys.Value = new SortKey[]
+      mySnapshotsView.SortKeys.Value = new JetBrains.Rider.Model.SortKey[]
       {
         new(0, OrderBy.Descending)
       };

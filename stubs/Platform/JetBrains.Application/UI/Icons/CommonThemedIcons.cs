@@ -1,0 +1,35 @@
+// Stand-in for the IDE platform's common icons (JetBrains.Application.UI.Icons.CommonThemedIcons.CommonThemedIcons):
+// one nested class an icon. They carry no images here: a theme without an image shows none.
+using JetBrains.Application.Icons.CompiledIconsCs;
+using JetBrains.Application.UI.Icons.Images;
+using JetBrains.UI.Icons;
+
+namespace JetBrains.Application.UI.Icons.CommonThemedIcons
+{
+  public sealed class CommonThemedIcons
+  {
+    public sealed class ErrorOn : CompiledIconCsClass
+    {
+      public static IconId Id = new CompiledIconCsId(typeof(ErrorOn));
+      public override ThemedIconThemeImage[] GetThemeImages() => new ThemedIconThemeImage[0];
+    }
+
+    public sealed class Warning : CompiledIconCsClass
+    {
+      public static IconId Id = new CompiledIconCsId(typeof(Warning));
+      public override ThemedIconThemeImage[] GetThemeImages() => new ThemedIconThemeImage[0];
+    }
+
+    public sealed class MessageInfo : CompiledIconCsClass
+    {
+      public static IconId Id = new CompiledIconCsId(typeof(MessageInfo));
+      public override ThemedIconThemeImage[] GetThemeImages() => new ThemedIconThemeImage[0];
+    }
+
+    public sealed class TransparentNothing : CompiledIconCsClass
+    {
+      public static IconId Id = new CompiledIconCsId(typeof(TransparentNothing));
+      public override ThemedIconThemeImage[] GetThemeImages() => new ThemedIconThemeImage[0];
+    }
+  }
+}

@@ -1,0 +1,54 @@
+// Stand-in for the IDE front end's protocol model (JetBrains.Rider.Model.UIAutomation.BeTreeGrid): a list or tree of
+// the back end's nodes. Plain: it keeps its content (a tree's root, a list's items) and the presenter the back end
+// gave; the front end (here, a reader) asks it to present a node as it shows it.
+using System;
+using System.Collections.Generic;
+using JetBrains.Collections.Viewable;
+using JetBrains.IDE.UI.Extensions.Properties;
+using JetBrains.Lifetimes;
+
+namespace JetBrains.Rider.Model.UIAutomation
+{
+  public class BeTreeGrid : BeControl
+  {
+    private readonly Func<Lifetime, object, BeTreeNode> myPresenter;
+
+    public BeTreeGrid(string id, object configuration, Func<Lifetime, object, BeTreeNode> presenter)
+    {
+      ControlId.Value = id;
+      Configuration = configuration;
+      myPresenter = presenter;
+    }
+
+    public object Configuration { get; }
+    public IViewableProperty<RichTextModel> EmptyText { get; } = new ViewableProperty<RichTextModel>();
+    public IViewableProperty<BeIndefiniteProgress> Progress { get; } = new ViewableProperty<BeIndefiniteProgress>();
+
+    /// <summary>A tree's root node, or a list's items.</summary>
+    public IViewableProperty<object> Content { get; } = new ViewableProperty<object>();
+
+    /// <summary>Shows the node for as long as the lifetime lives: the presenter builds its controls.</summary>
+    public BeTreeNode Present(Lifetime nodeLifetime, object node) => myPresenter(nodeLifetime, node);
+
+    public override string ToString() => "TreeGrid " + ControlId.Value;
+  }
+
+  /// <summary>A shown node: its controls and the properties the front end and the presenter share.</summary>
+  public class BeTreeNode
+  {
+    public BeTreeNode(object node, List<BeControl> controls, ListNodeProperties listProperties, TreeNodePropertiesWithChildren<object> treeProperties)
+    {
+      Node = node;
+      Controls = controls;
+      ListProperties = listProperties;
+      TreeProperties = treeProperties;
+    }
+
+    public object Node { get; }
+    public List<BeControl> Controls { get; }
+    public ListNodeProperties ListProperties { get; }
+
+    /// <summary>Null for a list's node.</summary>
+    public TreeNodePropertiesWithChildren<object> TreeProperties { get; }
+  }
+}
