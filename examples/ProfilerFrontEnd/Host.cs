@@ -36,9 +36,9 @@ namespace ProfilerFrontEnd
   /// The IDE's shell and one open solution with the profiler bridge's components, made as the IDE's containers make
   /// them: the shell's first, then the solution's, each by its constructor with the components it takes.
   /// </summary>
-  public class Ide
+  public class IdeShell
   {
-    public Ide(Lifetime lifetime, string solutionName, MonoRuntime monoRuntime = null)
+    public IdeShell(Lifetime lifetime, string solutionName, MonoRuntime monoRuntime = null)
     {
       Lifetime = lifetime;
 

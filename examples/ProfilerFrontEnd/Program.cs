@@ -35,7 +35,7 @@ namespace ProfilerFrontEnd
       var self = typeof(Program).Assembly.Location;
       Lifetime.Using(lifetime =>
       {
-        var ide = new Ide(lifetime, "Calculator", new MonoRuntime(FileSystemPath.Parse("/usr/bin/mono")));
+        var ide = new IdeShell(lifetime, "Calculator", new MonoRuntime(FileSystemPath.Parse("/usr/bin/mono")));
         Profile(ide, self);
         Unity(ide);
         SnapshotList(ide, folder);
@@ -45,7 +45,7 @@ namespace ProfilerFrontEnd
       return 0;
     }
 
-    private static void Profile(Ide ide, string self)
+    private static void Profile(IdeShell ide, string self)
     {
       Console.WriteLine("== Profile requests");
       Console.WriteLine("can start profiling: " + ide.Model.CanStartProfiling.Value);
@@ -64,7 +64,7 @@ namespace ProfilerFrontEnd
       Console.WriteLine("active session: " + ide.Model.ActiveSession.Value?.WaitingForText.Value);
     }
 
-    private static void Unity(Ide ide)
+    private static void Unity(IdeShell ide)
     {
       Console.WriteLine("== Unity requests");
       foreach (var version in new[] {"2017.4.1f1", "2019.2.5f1"})
@@ -81,7 +81,7 @@ namespace ProfilerFrontEnd
     }
 
     /// <summary>The argument and environment of the last profiling the host started, from the configuration it got.</summary>
-    private static void PrintStarted(Ide ide)
+    private static void PrintStarted(IdeShell ide)
     {
       var configuration = XElement.Parse(ide.HostManager.StartedProfiles.Last().ConfigurationXml);
       var argument = configuration.Element("Argument");
@@ -92,7 +92,7 @@ namespace ProfilerFrontEnd
       Console.WriteLine("  environment: " + string.Join(", ", environment ?? new string[0]));
     }
 
-    private static void SnapshotList(Ide ide, string folder)
+    private static void SnapshotList(IdeShell ide, string folder)
     {
       Console.WriteLine("== Snapshot list");
       AddSession(ide, folder, "Calculator", ProfilingType.Performance, new[] {"Calculator", "Calculator.Core"}, ("Calculator-1.dtp", 3000, -60), ("Calculator-2.dtp", 1200, -10));
@@ -106,7 +106,7 @@ namespace ProfilerFrontEnd
       PrintRows(ide, "all snapshots, smallest first");
     }
 
-    private static void AddSession(Ide ide, string folder, string program, ProfilingType type, string[] modules,
+    private static void AddSession(IdeShell ide, string folder, string program, ProfilingType type, string[] modules,
       params (string File, int Size, int MinutesAgo)[] snapshots)
     {
       var sessionFolder = FileSystemPath.Parse(Path.Combine(folder, program));
@@ -125,7 +125,7 @@ namespace ProfilerFrontEnd
       ide.Sessions.Register(session);
     }
 
-    private static void PrintRows(Ide ide, string title)
+    private static void PrintRows(IdeShell ide, string title)
     {
       Thread.Sleep(400); // the list takes its rows in batches, 100 ms after a change
       Console.WriteLine(title + ":");
@@ -133,7 +133,7 @@ namespace ProfilerFrontEnd
         Console.WriteLine($"  {row.Date:yyyy-MM-dd HH:mm}  {row.Application,-10} {row.SnapshotType,-9} {row.SizeText,-9} {Path.GetFileName(row.Path)}");
     }
 
-    private static void Views(Ide ide, string folder)
+    private static void Views(IdeShell ide, string folder)
     {
       Console.WriteLine("== Snapshot tabs");
       var rows = ide.SnapshotRows.Where(r => r.Application == "Calculator").ToList();
@@ -183,7 +183,7 @@ namespace ProfilerFrontEnd
       PrintRows(ide, "snapshot list");
     }
 
-    private static void Editor(Ide ide)
+    private static void Editor(IdeShell ide)
     {
       Console.WriteLine("== Configuration editor");
       ide.Model.OsAndRuntime.Value = new OsAndRuntime(Os.Windows, JetBrains.Rider.Model.Runtime.Net);
