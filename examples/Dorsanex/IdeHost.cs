@@ -140,8 +140,18 @@ namespace Dorsanex.Example
     /// <summary>
     /// The controls of a tab of the tool window, the tab's own first.
     /// </summary>
-    public static IEnumerable<BeControl> Controls(BeControl control) =>
-      new[] {control}.Concat((control as BeGrid)?.Items.SelectMany(Controls) ?? Enumerable.Empty<BeControl>());
+    public static IEnumerable<BeControl> Controls(BeControl control) => new[] {control}.Concat(Children(control).SelectMany(Controls));
+
+    private static IEnumerable<BeControl> Children(BeControl control)
+    {
+      switch (control)
+      {
+        case BeGrid grid: return grid.Elements.Select(element => element.Control);
+        case BeToolbar toolbar: return new BeControl[] {toolbar.Content}.Concat(toolbar.ToolbarItems);
+        case BeSpanGrid spanGrid: return spanGrid.Rows.SelectMany(row => row);
+        default: return Enumerable.Empty<BeControl>();
+      }
+    }
 
     public static T Find<T>(BeControl tab) where T : BeControl => Controls(tab).OfType<T>().First();
 
@@ -150,14 +160,14 @@ namespace Dorsanex.Example
     /// </summary>
     public BeSpinner ThresholdSpinner(IssueType issueType) =>
       Controls(BackEnd.ThresholdsTab.Value).OfType<BeGrid>()
-        .First(row => row.Items.OfType<BeLabel>().Any(label => label.Text.StartsWith(issueType.Present())))
-        .Items.OfType<BeSpinner>().Single();
+        .First(row => Children(row).OfType<BeLabel>().Any(label => label.Text.Value.StartsWith(issueType.Present())))
+        .Elements.Select(element => element.Control).OfType<BeSpinner>().Single();
 
     /// <summary>
     /// The cells of each row of the grid, their texts joined.
     /// </summary>
     public static string[] RowTexts(BeTreeGrid grid) =>
-      grid.Rows.Select(row => string.Join(" | ", row.Select(cell => cell.ToString()))).ToArray();
+      grid.Rows.Select(row => string.Join(" | ", row.Select(cell => (cell as BeRichText)?.Text.Value.ToString() ?? cell.ToString()))).ToArray();
 
     private static void WaitFor<T>(IViewableProperty<T> property, Func<T, bool> condition, string failure)
     {

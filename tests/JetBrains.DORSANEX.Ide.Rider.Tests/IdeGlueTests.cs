@@ -10,6 +10,7 @@ using DORSANEX.Plugin.Settings;
 using DORSANEX.Plugin.SolutionComponents;
 using JetBrains.Application.Settings;
 using JetBrains.Application.UI.Actions;
+using JetBrains.Collections.Viewable;
 using JetBrains.DORSANEX.Ide.Rider.Actions;
 using JetBrains.Rd.Tasks;
 using JetBrains.Rider.Model;
@@ -132,7 +133,7 @@ namespace JetBrains.DORSANEX.Ide.Rider.Tests
         var tab = ide.BackEnd.MemoryTab.Value;
         var grid = IdeHost.Find<BeTreeGrid>(tab);
         var search = IdeHost.Find<BeSearchBox>(tab);
-        var lohToggle = IdeHost.Controls(tab).OfType<BeToggleButton>().Single(toggle => toggle.Content.ToString() == IssueType.Loh.Present());
+        var lohToggle = IdeHost.Controls(tab).OfType<BeToggleButton>().Single(toggle => ((BeLabel) toggle.Content).Text.Value == IssueType.Loh.Present());
         grid.SelectRows(1);
         var lohSequencePoint = grid.CreateDataContext().GetData(DorsanexDataConstants.StackTrace).FirstUserFrame.SequencePoint.Id;
 

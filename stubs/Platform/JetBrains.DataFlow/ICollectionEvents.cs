@@ -1,4 +1,5 @@
-// Stand-in for the maker's data-flow library (JetBrains.DataFlow.ICollectionEvents): an observable collection.
+// Stand-in for the maker's data-flow library (JetBrains.DataFlow.ICollectionEvents): an observable collection; its
+// AddRemove signal is that of IReadonlyCollectionEvents (CollectionEvents.cs).
 using System.Collections.Generic;
 
 namespace JetBrains.DataFlow

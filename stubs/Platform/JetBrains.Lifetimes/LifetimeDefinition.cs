@@ -49,6 +49,8 @@ namespace JetBrains.Lifetimes
       }
     }
 
+    public bool IsTerminated => !IsAlive;
+
     public bool IsAlive
     {
       get { lock (myLock) return myIsAlive; }

@@ -1,7 +1,5 @@
-// Stand-in for the IDE front end's protocol model (JetBrains.Rider.Model.IconModel, IRiderModelZone): an icon as
-// the front end gets it, and the zone of the front end's model. Plain: the icon is its name.
-using JetBrains.Application.BuildScript.Application.Zones;
-
+// Stand-in for the IDE front end's protocol model (JetBrains.Rider.Model.IconModel): an icon as the front end gets it,
+// by the name of the back end's icon. Plain: the icon is its name.
 namespace JetBrains.Rider.Model
 {
   public class IconModel
@@ -16,10 +14,5 @@ namespace JetBrains.Rider.Model
     public override bool Equals(object obj) => obj is IconModel other && other.Name == Name;
     public override int GetHashCode() => Name?.GetHashCode() ?? 0;
     public override string ToString() => Name;
-  }
-
-  [ZoneDefinition]
-  public interface IRiderModelZone : IZone
-  {
   }
 }

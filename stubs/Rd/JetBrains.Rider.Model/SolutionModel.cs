@@ -1,6 +1,7 @@
 // Stand-in for the root of the IDE front end's protocol model (JetBrains.Rider.Model.SolutionModel, Solution): the
 // solution open in the front end, which the parts' models extend. Plain: one solution per protocol end; an
-// extension is made and bound on first request, under a name both ends derive alike.
+// extension is made and bound on first request, under a name both ends derive alike; one that the protocol does not
+// carry is made once, by its type.
 using System;
 using System.Collections.Generic;
 using JetBrains.Lifetimes;
@@ -38,6 +39,17 @@ namespace JetBrains.Rider.Model
       {
         if (!myExtensions.TryGetValue(name, out var extension))
           myExtensions.Add(name, extension = create(myLifetime, myProtocol, "Solution." + name));
+        return (T) extension;
+      }
+    }
+
+    /// <summary>An extension the protocol does not carry (a model of working properties, signals and calls), made once.</summary>
+    public T GetOrCreateExtension<T>(Func<T> create) where T : class
+    {
+      lock (myExtensions)
+      {
+        if (!myExtensions.TryGetValue(typeof(T).FullName, out var extension))
+          myExtensions.Add(typeof(T).FullName, extension = create());
         return (T) extension;
       }
     }

@@ -1,5 +1,6 @@
-// Stand-in for the IDE platform's grouping events (JetBrains.Application.Threading.GroupingEventHosts, Rgc): the
-// events that group bursts of firings, made per thread kind. Plain: every kind makes a free-threaded grouping event.
+// Stand-in for the IDE platform's grouping events (JetBrains.Application.Threading.GroupingEventHosts, Rgc, BeLt): the
+// events that group bursts of firings, made per thread kind or lifetime kind. Plain: every kind makes a free-threaded
+// grouping event.
 using System;
 using JetBrains.Application.Threading.Tasks;
 using JetBrains.Lifetimes;
@@ -13,6 +14,12 @@ namespace JetBrains.Application.Threading
     public static readonly Rgc Guarded = new Rgc();
   }
 
+  /// <summary>The kinds of lifetime the grouping events of the shell are kept for.</summary>
+  public enum BeLt
+  {
+    Global,
+  }
+
   public class GroupingEventHosts
   {
     private readonly ITaskHost myTasks;
@@ -23,6 +30,8 @@ namespace JetBrains.Application.Threading
     }
 
     public GroupingEventHost this[Rgc kind] => new GroupingEventHost(myTasks);
+
+    public GroupingEventHost this[BeLt kind] => new GroupingEventHost(myTasks);
   }
 
   public class GroupingEventHost

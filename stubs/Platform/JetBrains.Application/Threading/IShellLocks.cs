@@ -30,6 +30,8 @@ namespace JetBrains.Application.Threading
 
     public GroupingEventHosts GroupingEvents => new GroupingEventHosts(Tasks);
 
+    public ThreadingDispatcher Dispatcher => ThreadingDispatcher.Instance;
+
     public void AssertMainThread()
     {
     }

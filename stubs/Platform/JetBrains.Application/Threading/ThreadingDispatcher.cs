@@ -6,8 +6,16 @@ namespace JetBrains.Application.Threading
   {
     public static readonly ThreadingDispatcher Instance = new ThreadingDispatcher();
 
+    private readonly object myLock = new object();
+
     public void AssertAccess()
     {
+    }
+
+    /// <summary>Runs the action on the main thread: at once here, one at a time.</summary>
+    public void Invoke(string name, System.Action action)
+    {
+      lock (myLock) action();
     }
   }
 }

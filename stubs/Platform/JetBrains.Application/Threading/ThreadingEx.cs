@@ -1,5 +1,5 @@
-// Stand-in for the IDE platform's threading (what IThreading offers besides its task host and reentrancy guard: the
-// main thread's dispatcher, main-thread work, grouping events). Plain: there is no message loop here, so main-thread
+// Stand-in for the IDE platform's threading (what IThreading offers besides its task host, reentrancy guard and
+// dispatcher: main-thread work, grouping events). Plain: there is no message loop here, so main-thread
 // work runs at once on the calling thread, under the task host's main-thread lock and the reentrancy guard.
 using System;
 using JetBrains.Application.Threading.Tasks;
@@ -9,11 +9,6 @@ namespace JetBrains.Application.Threading
 {
   public static class ThreadingEx
   {
-    extension(IThreading threading)
-    {
-      public ThreadingDispatcher Dispatcher => ThreadingDispatcher.Instance;
-    }
-
     /// <summary>Runs the action as main-thread work: at once, here.</summary>
     public static void ExecuteOrQueue(this IThreading threading, string name, Action action)
     {

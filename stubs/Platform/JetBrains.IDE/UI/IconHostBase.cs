@@ -1,5 +1,5 @@
-// Stand-in for the IDE's icon host (JetBrains.IDE.UI.IconHostBase): turns an icon of the back end into the icon
-// model the front end shows. Plain: the model is the icon's name.
+// Stand-in for the IDE's front-end icon host (JetBrains.IDE.UI.IconHostBase): turns the back end's icon ids into the
+// front end's icon models. Plain: an icon model carries the icon's name.
 using JetBrains.Application.Icons.CompiledIconsCs;
 using JetBrains.Rider.Model;
 using JetBrains.UI.Icons;
@@ -8,7 +8,12 @@ namespace JetBrains.IDE.UI
 {
   public class IconHostBase
   {
-    public IconModel Transform(IconId icon) =>
-      new IconModel(icon is CompiledIconCsId compiled ? compiled.SimpleName.ToString() : icon?.ToString());
+    /// <summary>Null for no icon.</summary>
+    public IconModel Transform(IconId iconId)
+    {
+      if (iconId == null)
+        return null;
+      return new IconModel(iconId is CompiledIconCsId compiled ? compiled.Type.Name : iconId.ToString());
+    }
   }
 }

@@ -1,43 +1,61 @@
-// Stand-in for the IDE front end's UI model (JetBrains.Rider.Model.UIAutomation: BeControl and the Be* controls,
-// sizes, margins and orientations): the controls a back-end part builds and the front end shows. Plain: each
-// control keeps what it is given (texts, properties, child controls, actions), so a caller can read what was built.
-using System;
+// Stand-in for the IDE front end's protocol model (JetBrains.Rider.Model.UIAutomation controls): the controls that
+// the back end builds and the front end shows. Plain: each control keeps what it is given in its properties, so a
+// caller can read back what was built; nothing is drawn.
 using System.Collections.Generic;
-using JetBrains.DataFlow;
-using JetBrains.Lifetimes;
+using JetBrains.Collections.Viewable;
+using JetBrains.Core;
 
 namespace JetBrains.Rider.Model.UIAutomation
 {
   public abstract class BeControl
   {
+    public IViewableProperty<string> ControlId { get; } = new ViewableProperty<string>();
+    public IViewableProperty<bool> Enabled { get; } = new ViewableProperty<bool>(true);
+    public IViewableProperty<ControlVisibility> Visible { get; } = new ViewableProperty<ControlVisibility>(ControlVisibility.Visible);
+    public IViewableProperty<string> Tooltip { get; } = new ViewableProperty<string>();
+
+    /// <summary>Set by the creation helpers' WithMargin; null without.</summary>
     public BeMargin Margin { get; set; }
+
+    /// <summary>Set by the creation helpers' WithColor; null without.</summary>
+    public AbstractColor Color { get; set; }
+
+    /// <summary>Set by the creation helpers' WithFixedSize; null without.</summary>
     public BeControlSize FixedSize { get; set; }
+
+    /// <summary>The control's kind and what it shows, for a reader of what was built.</summary>
+    public override string ToString() => GetType().Name;
   }
 
   public class BeLabel : BeControl
   {
-    public BeLabel(string text, bool isHeader = false)
+    public BeLabel(string text, IconModel icon = null, bool isMultiline = false)
     {
-      Text = text;
-      IsHeader = isHeader;
+      Text.Value = text;
+      Icon.Value = icon;
+      IsMultiline = isMultiline;
     }
 
-    public string Text { get; }
-    public bool IsHeader { get; }
+    public IViewableProperty<string> Text { get; } = new ViewableProperty<string>();
+    public IViewableProperty<IconModel> Icon { get; } = new ViewableProperty<IconModel>();
+    public bool IsMultiline { get; }
 
-    public override string ToString() => Text;
+    public override string ToString() => "Label \"" + Text.Value + "\"";
   }
 
   public class BeRichText : BeControl
   {
-    public BeRichText(string text)
+    public BeRichText(RichTextModel text, bool isMultiline = false)
     {
-      Text = text;
+      Text.Value = text;
+      IsMultiline = isMultiline;
     }
 
-    public string Text { get; }
+    public IViewableProperty<RichTextModel> Text { get; } = new ViewableProperty<RichTextModel>();
+    public IViewableProperty<IconModel> Icon { get; } = new ViewableProperty<IconModel>();
+    public bool IsMultiline { get; }
 
-    public override string ToString() => Text;
+    public override string ToString() => "RichText \"" + Text.Value + "\"";
   }
 
   public class BeIcon : BeControl
@@ -48,65 +66,24 @@ namespace JetBrains.Rider.Model.UIAutomation
     }
 
     public IconModel Icon { get; }
+
+    public override string ToString() => "Icon " + Icon?.Name;
   }
 
-  public class BeButton : BeControl
+  public class BeSpacer : BeControl
   {
-    private readonly Lifetime myLifetime;
-    private readonly Action myAction;
-
-    public BeButton(BeControl content, Lifetime lifetime, Action action, string tooltip)
-    {
-      Content = content;
-      myLifetime = lifetime;
-      myAction = action;
-      Tooltip = tooltip;
-    }
-
-    public BeControl Content { get; }
-    public string Tooltip { get; }
-
-    /// <summary>What the front end does when the button is pressed: the action runs while its lifetime lives.</summary>
-    public void Click()
-    {
-      if (myLifetime.IsAlive) myAction();
-    }
   }
 
-  /// <summary>A button that is pressed or not: its state is the property it was made with.</summary>
-  public class BeToggleButton : BeControl
+  public class BeHeader : BeControl
   {
-    public BeToggleButton(IProperty<bool> isChecked, BeControl content)
+    public BeHeader(string text = null)
     {
-      IsChecked = isChecked;
-      Content = content;
+      Text = text;
     }
 
-    public IProperty<bool> IsChecked { get; }
-    public BeControl Content { get; }
-  }
+    public string Text { get; }
 
-  /// <summary>A number field with arrows: its value is the property it was made with; the bounds are for the front end.</summary>
-  public class BeSpinner : BeControl
-  {
-    public BeSpinner(IProperty<int> value, int minimum, int maximum)
-    {
-      Value = value;
-      Minimum = minimum;
-      Maximum = maximum;
-    }
-
-    public IProperty<int> Value { get; }
-    public int Minimum { get; }
-    public int Maximum { get; }
-  }
-
-  public class BeSearchBox : BeControl
-  {
-    public IProperty<string> Text { get; } = new Property<string>(Lifetime.Eternal, "BeSearchBox.Text", "");
-
-    /// <summary>Fired to move the keyboard focus into the box.</summary>
-    public ISimpleSignal Focus { get; } = new SimpleSignal("BeSearchBox.Focus");
+    public override string ToString() => "Header \"" + Text + "\"";
   }
 
   public class BeSeparator : BeControl
@@ -117,145 +94,139 @@ namespace JetBrains.Rider.Model.UIAutomation
     }
 
     public GridOrientation Orientation { get; }
+
+    public override string ToString() => "Separator";
   }
 
-  public class BeSpacer : BeControl
+  public class BeButton : BeControl
   {
-  }
-
-  /// <summary>Controls in a row or a column; a toolbar when it is shown as one.</summary>
-  public class BeGrid : BeControl
-  {
-    public BeGrid(GridOrientation orientation)
+    public BeButton(BeControl content)
     {
-      Orientation = orientation;
+      Content = content;
     }
 
-    public GridOrientation Orientation { get; }
-    public bool IsToolbar { get; set; }
-    public List<BeControl> Items { get; } = new List<BeControl>();
-    public List<BeSizingType> Sizes { get; } = new List<BeSizingType>();
+    public BeControl Content { get; }
+    public IViewableProperty<bool> IsMouseOver { get; } = new ViewableProperty<bool>(false);
 
-    public BeGrid AddItem(BeControl item, BeSizingType size = BeSizingType.Fit)
-    {
-      Items.Add(item);
-      Sizes.Add(size);
-      return this;
-    }
+    /// <summary>Fired by the front end when the button is pressed.</summary>
+    public ISignal<Unit> Click { get; } = new Signal<Unit>();
+
+    public override string ToString() => "Button " + Content;
   }
 
-  /// <summary>A grid of rows whose cells span the given numbers of columns (sized as the column text says).</summary>
-  public class BeSpanGrid : BeGrid
+  public class BeToggleButton : BeControl
   {
-    public BeSpanGrid(string columns) : base(GridOrientation.Vertical)
+    public BeToggleButton(BeControl content)
     {
-      Columns = columns;
+      Content = content;
     }
 
-    public string Columns { get; }
-    public List<List<(BeControl Control, int Span)>> Rows { get; } = new List<List<(BeControl, int)>>();
+    public BeControl Content { get; }
+    public IViewableProperty<bool> IsChecked { get; } = new ViewableProperty<bool>(false);
+    public IViewableProperty<bool> UseLabelRenderer { get; } = new ViewableProperty<bool>(false);
 
-    public void AddColumnElementToNewRow(BeControl element) => AddColumnElementsToNewRow(BeSizingType.Fit, false, (element, 1));
+    public override string ToString() => "ToggleButton " + Content + (IsChecked.Value ? " [on]" : " [off]");
+  }
 
-    public void AddColumnElementsToNewRow(BeSizingType size, bool fillRow, params (BeControl Control, int Span)[] elements)
+  public class BeCheckbox : BeControl
+  {
+    public BeCheckbox(string text, bool value)
     {
-      Rows.Add(new List<(BeControl, int)>(elements));
-      foreach (var element in elements)
-        AddItem(element.Control, size);
-    }
-  }
-
-  /// <summary>A table of rows under column headers.</summary>
-  public abstract class BeTreeGrid : BeControl
-  {
-    /// <summary>The nodes in the order shown.</summary>
-    public abstract IReadOnlyList<object> Nodes { get; }
-
-    /// <summary>The cells of each node, in the order shown.</summary>
-    public abstract IReadOnlyList<IReadOnlyList<BeControl>> Rows { get; }
-
-    public abstract void SelectRows(params int[] indices);
-
-    /// <summary>The data of the selected rows, for the actions of the grid.</summary>
-    public abstract JetBrains.Application.DataContext.IDataContext CreateDataContext();
-  }
-
-  public enum GridOrientation
-  {
-    Horizontal,
-    Vertical
-  }
-
-  public enum BeSizingType
-  {
-    Fit,
-    Fill
-  }
-
-  public enum BeAlignment
-  {
-    BeLeft,
-    BeCenter,
-    BeRight
-  }
-
-  public enum BeTreeSelection
-  {
-    Single,
-    Multiple
-  }
-
-  public struct BeUnitSize
-  {
-    public BeUnitSize(BeSizingType sizingType, int value)
-    {
-      SizingType = sizingType;
-      Value = value;
+      Text = text;
+      Property.Value = value;
     }
 
-    public BeSizingType SizingType { get; }
-    public int Value { get; }
+    public string Text { get; }
+    public IViewableProperty<bool> Property { get; } = new ViewableProperty<bool>();
+
+    public override string ToString() => "CheckBox \"" + Text + "\" " + (Property.Value ? "[x]" : "[ ]") + (Enabled.Value ? "" : " (disabled)");
   }
 
-  public enum BeMarginType
+  public class BeRadioButton : BeControl
   {
-    MarginIn,
-    Top,
-    Bottom,
-    Left,
-    Right
-  }
-
-  public struct BeMarginItem
-  {
-    public BeMarginItem(BeMarginType type, int value)
+    public BeRadioButton(string text, bool value)
     {
-      Type = type;
-      Value = value;
+      Text = text;
+      Property.Value = value;
     }
 
-    public BeMarginType Type { get; }
-    public int Value { get; }
+    public string Text { get; }
+    public IViewableProperty<bool> Property { get; } = new ViewableProperty<bool>();
+
+    public override string ToString() => "RadioButton \"" + Text + "\" " + (Property.Value ? "(o)" : "( )");
   }
 
-  public class BeMargin
+  public class BeTextBox : BeControl
   {
-    public BeMargin(params BeMarginItem[] items)
+    public IViewableProperty<string> Text { get; } = new ViewableProperty<string>();
+
+    public override string ToString() => "TextBox \"" + Text.Value + "\"";
+  }
+
+  public class BeSearchBox : BeControl
+  {
+    public BeSearchBox(Place place = Place.LEFT)
+    {
+      Place = place;
+    }
+
+    public Place Place { get; }
+
+    /// <summary>Empty until the user types.</summary>
+    public IViewableProperty<string> Text { get; } = new ViewableProperty<string>("");
+
+    /// <summary>Fired by the back end to move the keyboard focus into the box.</summary>
+    public ISignal<Unit> Focus { get; } = new Signal<Unit>();
+
+    public override string ToString() => "SearchBox \"" + Text.Value + "\"";
+  }
+
+  /// <summary>A number field with arrows; the bounds are for the front end.</summary>
+  public class BeSpinner : BeControl
+  {
+    public BeSpinner(int minimum, int maximum)
+    {
+      Minimum = minimum;
+      Maximum = maximum;
+    }
+
+    public IViewableProperty<int> Value { get; } = new ViewableProperty<int>();
+    public int Minimum { get; }
+    public int Maximum { get; }
+
+    public override string ToString() => "Spinner " + Value.Value;
+  }
+
+  /// <summary>A choice of one of its items; <see cref="Presentations"/> holds each item's control.</summary>
+  public class BeComboBox : BeControl
+  {
+    public BeComboBox(IReadOnlyList<object> items, IReadOnlyList<BeControl> presentations, object selected)
     {
       Items = items;
+      Presentations = presentations;
+      Selected.Value = selected;
     }
 
-    public BeMarginItem[] Items { get; }
+    public IReadOnlyList<object> Items { get; }
+    public IReadOnlyList<BeControl> Presentations { get; }
+    public IViewableProperty<object> Selected { get; } = new ViewableProperty<object>();
+
+    public override string ToString() => "ComboBox [" + string.Join(", ", Presentations) + "] = " + Selected.Value;
   }
 
-  public enum BeControlSizeType
+  public class BeProgressBar : BeControl
   {
-    Small,
-    Medium,
-    Medium2,
-    Large
+    /// <summary>From 0 to 1.</summary>
+    public IViewableProperty<double> Value { get; } = new ViewableProperty<double>(0);
   }
 
+  /// <summary>A spinner shown while something is in progress.</summary>
+  public class BeIndefiniteProgress : BeControl
+  {
+    public IViewableProperty<bool> InProgress { get; } = new ViewableProperty<bool>(false);
+  }
+
+  /// <summary>The fixed width and height of a control, set by WithFixedSize.</summary>
   public class BeControlSize
   {
     public BeControlSize(BeControlSizeType width, BeControlSizeType height)
@@ -266,5 +237,34 @@ namespace JetBrains.Rider.Model.UIAutomation
 
     public BeControlSizeType Width { get; }
     public BeControlSizeType Height { get; }
+  }
+
+  /// <summary>The front end's context menu of a control, by the id of the action group the back end sent.</summary>
+  public class BeBackendContextMenu
+  {
+    public BeBackendContextMenu(string actionGroupId)
+    {
+      ActionGroupId = actionGroupId;
+    }
+
+    public string ActionGroupId { get; }
+  }
+}
+
+namespace JetBrains.Rider.Model.UIAutomation
+{
+  /// <summary>A button of the front end that runs an action of an action group the back end sent.</summary>
+  public class BeActionButton : BeControl
+  {
+    public BeActionButton(string actionGroupId, string actionId)
+    {
+      ActionGroupId = actionGroupId;
+      ActionId = actionId;
+    }
+
+    public string ActionGroupId { get; }
+    public string ActionId { get; }
+
+    public override string ToString() => "ActionButton " + ActionId;
   }
 }

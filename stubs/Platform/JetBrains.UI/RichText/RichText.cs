@@ -1,5 +1,6 @@
 // Stand-in for the IDE platform's rich text (JetBrains.UI.RichText.RichText, RichString, TextStyle): text made of
-// styled parts, measured and drawn with GDI+ in the font and colours of the render parameters.
+// styled parts, each with its font style and colour, measured and drawn with GDI+ in the font and colours of the
+// render parameters.
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
@@ -17,8 +18,19 @@ namespace JetBrains.UI.RichText
       ForegroundColor = foreColor;
     }
 
-    public FontStyle FontStyle { get; }
-    public Color ForegroundColor { get; }
+    public FontStyle FontStyle { get; set; }
+
+    /// <summary><see cref="Color.Empty"/> for the default colour.</summary>
+    public Color ForegroundColor { get; set; }
+
+    public static TextStyle Default => new TextStyle();
+
+    public static TextStyle Create() => Default;
+
+    public static TextStyle FromForeColor(Color color) => new TextStyle(FontStyle.Regular, color);
+
+    /// <summary>This style, bold or not.</summary>
+    public TextStyle Bold(bool bold) => new TextStyle(bold ? FontStyle | FontStyle.Bold : FontStyle & ~FontStyle.Bold, ForegroundColor);
   }
 
   /// <summary>A run of text in one style.</summary>
@@ -45,6 +57,7 @@ namespace JetBrains.UI.RichText
     public static implicit operator RichText(string text) => new RichText(text);
 
     public IList<RichString> GetFormattedParts() => myParts;
+    public IReadOnlyList<RichString> Parts => myParts;
     public string Text => string.Concat(myParts.Select(x => x.Text));
     public bool IsEmpty => Text.Length == 0;
 

@@ -2,13 +2,6 @@ using System;
 
 namespace JetBrains.Profiler.Profile
 {
-  public enum AlertSeverity
-  {
-    Info,
-    Warning,
-    Error
-  }
-
   public class AlertEventArgs : EventArgs
   {
     public AlertEventArgs(string message, AlertSeverity severity)

@@ -80,7 +80,8 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Model
         IProfilerResultsHandler[] handlers;
         lock (myHandlers) handlers = myHandlers.ToArray();
         foreach (var handler in handlers)
-          (handler as ICoverageResultsHandler)?.OnSnapshotDone(new SnapshotDoneEventArgs(snapshot), new ProfileeProcessInfo());
+          (handler as ICoverageResultsHandler)?.OnSnapshotDone(new SnapshotDoneEventArgs(snapshot),
+            new ProfileeProcessInfo(myProcess.Id, myProcess.StartInfo.FileName, myProcess.StartInfo.Arguments));
         var exitCode = myProcess.ExitCode;
         foreach (var handler in handlers)
           handler.OnProfilingFinished(() => exitCode);

@@ -1,5 +1,6 @@
 using JetBrains.Application.Progress;
 using JetBrains.Profiler.Host;
+using JetBrains.Profiler.Profile;
 using JetBrains.ProfilingInstance;
 
 namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Model.Interface

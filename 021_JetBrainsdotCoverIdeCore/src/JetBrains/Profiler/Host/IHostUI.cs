@@ -1,9 +1,0 @@
-namespace JetBrains.Profiler.Host
-{
-  /// <summary>
-  /// Where the profiler's host shows its questions and messages.
-  /// </summary>
-  public interface IHostUI
-  {
-  }
-}
