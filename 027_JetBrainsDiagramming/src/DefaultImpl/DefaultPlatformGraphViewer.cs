@@ -60,7 +60,7 @@ namespace JetBrains.Diagramming.DefaultImpl
 
       // The descriptor gets a nested lifetime, so it ends when the caller's lifetime ends, or
       // earlier if the descriptor terminates its own definition.
-      LifetimeDefinition definition = Lifetimes.Define(lifetime);
+      LifetimeDefinition definition = Lifetime.Define(lifetime);
       AnyGraphDescriptor descriptor = CreateGraphDescriptor(definition, graph, myActionBarManager.ActionManager, wrapper, myActionBarManager);
 
       // The same descriptor is registered on both the window control and the graph control, so

@@ -48,6 +48,8 @@ namespace JetBrains.Lifetimes
       return disposable;
     }
 
+    public void AddBracket(Action opening, Action closing) => Bracket(opening, closing);
+
     /// <summary>Runs <paramref name="opening"/> now and <paramref name="closing"/> when the lifetime ends.</summary>
     public void Bracket(Action opening, Action closing)
     {

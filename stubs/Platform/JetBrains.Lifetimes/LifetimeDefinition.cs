@@ -36,6 +36,8 @@ namespace JetBrains.Lifetimes
       get { lock (myLock) return myIsAlive; }
     }
 
+    public bool IsTerminated => !IsAlive;
+
     internal void Add(Action action)
     {
       lock (myLock)

@@ -24,5 +24,8 @@ namespace JetBrains.Util
 
     /// <summary>The source itself when it is a set already.</summary>
     public static ISet<T> AsSet<T>(this IEnumerable<T> source) => source as ISet<T> ?? new HashSet<T>(source);
+
+    /// <summary>The source without the item.</summary>
+    public static IEnumerable<T> Except<T>(this IEnumerable<T> source, T item) => source.Where(x => !EqualityComparer<T>.Default.Equals(x, item));
   }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the yFiles geometry (yWorks.Canvas.Geometry.Structs, yWorks.Canvas.Geometry): points, sizes,
-// rectangles and insets in double precision, and the rectangle interface of a node's layout.
+// rectangles and insets in double precision, and the point and rectangle interfaces of layouts.
 using System;
 
 namespace yWorks.Canvas.Geometry.Structs
@@ -7,6 +7,7 @@ namespace yWorks.Canvas.Geometry.Structs
   public struct PointD
   {
     public PointD(double x, double y) { X = x; Y = y; }
+    public PointD(IPoint point) : this(point.X, point.Y) { }
     public double X { get; set; }
     public double Y { get; set; }
     public static PointD operator +(PointD a, PointD b) => new PointD(a.X + b.X, a.Y + b.Y);
@@ -67,6 +68,15 @@ namespace yWorks.Canvas.Geometry.Structs
 
 namespace yWorks.Canvas.Geometry
 {
+  using Structs;
+
+  /// <summary>A point's current values.</summary>
+  public interface IPoint
+  {
+    double X { get; }
+    double Y { get; }
+  }
+
   /// <summary>A rectangle's current values.</summary>
   public interface IRectangle
   {
@@ -76,9 +86,28 @@ namespace yWorks.Canvas.Geometry
     double Height { get; }
   }
 
+  /// <summary>A rectangle that keeps the values it is given.</summary>
+  public class Rectangle : IRectangle
+  {
+    public Rectangle(double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
+    public Rectangle(PointD location, SizeD size) : this(location.X, location.Y, size.Width, size.Height) { }
+    public double X { get; set; }
+    public double Y { get; set; }
+    public double Width { get; set; }
+    public double Height { get; set; }
+    public bool Contains(PointD point) => new RectD(X, Y, Width, Height).Contains(point);
+  }
+}
+
+namespace yWorks.Support.Extensions
+{
+  using yWorks.Canvas.Geometry;
+  using yWorks.Canvas.Geometry.Structs;
+
   public static class RectangleExtensions
   {
-    public static Structs.RectD ToRectD(this IRectangle rectangle) => new Structs.RectD(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
-    public static Structs.PointD GetCenter(this IRectangle rectangle) => rectangle.ToRectD().Center;
+    public static RectD ToRectD(this IRectangle rectangle) => new RectD(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
+    public static PointD GetCenter(this IRectangle rectangle) => rectangle.ToRectD().Center;
+    public static bool Contains(this IRectangle rectangle, PointD point) => rectangle.ToRectD().Contains(point);
   }
 }

@@ -1,6 +1,6 @@
-// Stand-in for the yFiles layout engine (yWorks.yFiles.Layout): a layouter works on a layout graph copied from a
-// graph, and the result is written back. The engine is not rebuilt: layouters keep their settings, and a layout
-// keeps the nodes where they are.
+// Stand-in for the yFiles layout engine (yWorks.yFiles.Layout and its hierarchic, partial, router, organic and
+// orthogonal layouters): a layouter works on a layout graph copied from a graph, and the result is written back.
+// The engine is not rebuilt: layouters keep their settings, and a layout keeps the nodes where they are.
 using yWorks.yFiles.UI.Model;
 
 namespace yWorks.yFiles.Layout
@@ -9,6 +9,16 @@ namespace yWorks.yFiles.Layout
   {
     bool CanLayout(LayoutGraph graph);
     void DoLayout(LayoutGraph graph);
+  }
+
+  /// <summary>A layouter that keeps everything in place.</summary>
+  public abstract class LayouterBase : ILayouter
+  {
+    public virtual bool CanLayout(LayoutGraph graph) => true;
+
+    public virtual void DoLayout(LayoutGraph graph)
+    {
+    }
   }
 
   /// <summary>The graph a layouter runs on.</summary>
@@ -41,5 +51,143 @@ namespace yWorks.yFiles.Layout
       if (layouter.CanLayout(copy)) layouter.DoLayout(copy);
       copy.CommitLayoutToOriginalGraph();
     }
+  }
+}
+
+namespace yWorks.yFiles.Layout.Hierarchic
+{
+  public enum LayoutMode
+  {
+    FromScratch, FROM_SCRATCH = FromScratch,
+    Incremental, INCREMENTAL = Incremental
+  }
+
+  public interface INodePlacer
+  {
+  }
+
+  public class IncrementalHintsFactory
+  {
+    public object CreateLayerIncrementallyHint(object item) => item;
+    public object CreateSequenceIncrementallyHint(object item) => item;
+  }
+
+  public class HierarchicLayouter : LayouterBase
+  {
+    public static readonly object IncrementalHintsDpKey = "IncrementalHintsDpKey";
+
+    public LayoutOrientation LayoutOrientation { get; set; }
+    public LayoutMode LayoutMode { get; set; }
+    public bool OrthogonalRouting { get; set; }
+    public bool BackLoopRouting { get; set; }
+    public double NodeToNodeDistance { get; set; }
+    public double MinimumLayerDistance { get; set; }
+    public double EdgeToEdgeDistance { get; set; }
+    public INodePlacer NodePlacer { get; set; }
+
+    public IncrementalHintsFactory CreateIncrementalHintsFactory() => new IncrementalHintsFactory();
+  }
+}
+
+namespace yWorks.yFiles.Layout.Hierarchic.Incremental
+{
+  public class SimplexNodePlacer : Hierarchic.INodePlacer
+  {
+    public bool BaryCenterMode { get; set; }
+    public bool BreakLongSegments { get; set; }
+  }
+}
+
+namespace yWorks.yFiles.Layout.Partial
+{
+  public enum PartialLayoutOrientation
+  {
+    None, NONE = None,
+    TopToBottom, TOP_TO_BOTTOM = TopToBottom,
+    BottomToTop, BOTTOM_TO_TOP = BottomToTop,
+    LeftToRight, LEFT_TO_RIGHT = LeftToRight,
+    RightToLeft, RIGHT_TO_LEFT = RightToLeft
+  }
+
+  public enum EdgeRoutingStrategy
+  {
+    Automatic, AUTOMATIC = Automatic,
+    Orthogonal, ORTHOGONAL = Orthogonal,
+    Straightline, STRAIGHTLINE = Straightline
+  }
+
+  /// <summary>Lays out the items marked in the graph's partial-node and partial-edge mappers.</summary>
+  public class PartialLayouter : LayouterBase
+  {
+    public static readonly object PartialNodesDpKey = "PartialNodesDpKey";
+    public static readonly object PartialEdgesDpKey = "PartialEdgesDpKey";
+
+    public bool FromSketchMode { get; set; }
+    public bool AllowAlgorithmSwitching { get; set; }
+    public long MaximumDuration { get; set; }
+    public EdgeRoutingStrategy EdgeRoutingStrategy { get; set; }
+    public PartialLayoutOrientation LayoutOrientation { get; set; }
+  }
+}
+
+namespace yWorks.yFiles.Layout.Router
+{
+  public enum Scope
+  {
+    RouteAllEdges, ROUTE_ALL_EDGES = RouteAllEdges,
+    RouteAffectedEdges, ROUTE_AFFECTED_EDGES = RouteAffectedEdges
+  }
+}
+
+namespace yWorks.yFiles.Layout.Router.Polyline
+{
+  using Router;
+
+  public enum RoutingStyle
+  {
+    Default, ROUTING_STYLE_DEFAULT = Default,
+    Orthogonal, ROUTING_STYLE_ORTHOGONAL = Orthogonal
+  }
+
+  public enum BendReductionLevel
+  {
+    Low, LOW_BEND_REDUCTION = Low,
+    Medium, MEDIUM_BEND_REDUCTION = Medium,
+    High, HIGH_BEND_REDUCTION = High
+  }
+
+  public class AestheticCriteria
+  {
+    public double LocalSpacingCostReduction { get; set; }
+    public double TurningsCostWeight { get; set; }
+  }
+
+  /// <summary>Which edges the router routes, and how.</summary>
+  public class PolylineEdgeRouterScope
+  {
+    public Scope Mode { get; set; }
+    public AestheticCriteria AestheticCriteria { get; } = new AestheticCriteria();
+    public double MinimumFirstSegmentLength { get; set; }
+    public double MinimumLastSegmentLength { get; set; }
+    public double MinimumSourceGap { get; set; }
+    public double MinimumTargetGap { get; set; }
+    public BendReductionLevel BendReductionLevel { get; set; }
+
+    public static implicit operator PolylineEdgeRouterScope(Scope mode) => new PolylineEdgeRouterScope {Mode = mode};
+  }
+
+  public class Grid
+  {
+  }
+
+  public class EdgeRouter : LayouterBase
+  {
+    public RoutingStyle RoutingStyle { get; set; }
+    public PolylineEdgeRouterScope Scope { get; set; } = new PolylineEdgeRouterScope();
+    public double MinimumDistance { get; set; }
+    public Grid Grid { get; set; }
+    public bool IsOptimizing { get; set; }
+    public bool OptimizeLayoutOnly { get; set; }
+    public int Threads { get; set; }
   }
 }

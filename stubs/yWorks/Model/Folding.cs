@@ -56,7 +56,14 @@ namespace yWorks.yFiles.UI.Model
     bool IsExpanded(INode groupNode);
     bool IsGroupNode(INode node);
     INode GetFoldedNode(INode masterNode);
+
+    /// <summary>The view's item for a master node or edge (a dummy edge for an edge that ends in a collapsed group),
+    /// or null when the view doesn't show it.</summary>
+    IModelItem GetFoldedNode(IModelItem masterItem);
     T GetMasterItem<T>(T viewItem) where T : class, IModelItem;
+
+    /// <summary>Whether the view's edge stands for a master edge that ends inside a collapsed group.</summary>
+    bool IsForeshortened(IEdge viewEdge);
     event EventHandler<YItemEventArgs<INode>> GroupCollapsed;
     event EventHandler<YItemEventArgs<INode>> GroupExpanded;
   }
@@ -105,7 +112,19 @@ namespace yWorks.yFiles.UI.Model
       return representative;
     }
 
+    public IModelItem GetFoldedNode(IModelItem masterItem)
+    {
+      switch (masterItem)
+      {
+        case INode node: return GetFoldedNode(node);
+        case IEdge edge: return myGraph.Edges.FirstOrDefault(viewEdge => ReferenceEquals(viewEdge, edge) || viewEdge is DummyEdge dummy && ReferenceEquals(dummy.Master, edge));
+        default: return null;
+      }
+    }
+
     public T GetMasterItem<T>(T viewItem) where T : class, IModelItem => viewItem is DummyEdge dummy ? dummy.Master as T : viewItem;
+
+    public bool IsForeshortened(IEdge viewEdge) => viewEdge is DummyEdge;
 
     internal bool IsShown(INode node) => GetFoldedNode(node) == node;
   }
@@ -140,6 +159,10 @@ namespace yWorks.yFiles.UI.Model
     private IGraph Master => myView.Manager.MasterGraph;
     internal IGroupedGraph Grouping => myView.MasterGrouping;
     public IMapperRegistry MapperRegistry { get; } = new MapperRegistry();
+    public NodeDefaults NodeDefaults => Master.NodeDefaults;
+    public EdgeDefaults EdgeDefaults => Master.EdgeDefaults;
+    public IEnumerable<ILabel> Labels => Nodes.Cast<ILabelOwner>().Concat(Edges).SelectMany(x => x.Labels).ToList();
+    public IEnumerable<IModelItem> CollectionModel => Nodes.Cast<IModelItem>().Concat(Edges).Concat(Labels).ToList();
     public event EventHandler<ItemEventArgs<IModelItem>> ItemRemoved { add => Master.ItemRemoved += value; remove => Master.ItemRemoved -= value; }
 
     public IEnumerable<INode> Nodes => Master.Nodes.Where(myView.IsShown).ToList();

@@ -48,6 +48,25 @@ namespace yWorks.yFiles.UI.Model
     IPortOwner Owner { get; }
   }
 
+  /// <summary>A bend of an edge; the graphs here make none.</summary>
+  public interface IBend : IModelItem
+  {
+    IEdge Owner { get; }
+    yWorks.Canvas.Geometry.IPoint Location { get; }
+  }
+
+  /// <summary>The style new items of a kind get.</summary>
+  public class NodeDefaults
+  {
+    public INodeStyle Style { get; set; }
+    public SizeD Size { get; set; } = new SizeD(30, 30);
+  }
+
+  public class EdgeDefaults
+  {
+    public IEdgeStyle Style { get; set; }
+  }
+
   public interface ILabel : IModelItem
   {
     ILabelOwner Owner { get; }
@@ -118,6 +137,12 @@ namespace yWorks.yFiles.UI.Model
   {
     IEnumerable<INode> Nodes { get; }
     IEnumerable<IEdge> Edges { get; }
+    IEnumerable<ILabel> Labels { get; }
+
+    /// <summary>Nodes, edges and labels.</summary>
+    IEnumerable<IModelItem> CollectionModel { get; }
+    NodeDefaults NodeDefaults { get; }
+    EdgeDefaults EdgeDefaults { get; }
     IMapperRegistry MapperRegistry { get; }
     INode CreateNode();
     INode CreateNode(RectD bounds, INodeStyle style = null, object tag = null);
@@ -154,17 +179,18 @@ namespace yWorks.yFiles.UI.Model
     public bool Undoable { get; set; }
     public IEnumerable<INode> Nodes => myNodes.ToList();
     public IEnumerable<IEdge> Edges => myEdges.ToList();
+    public IEnumerable<ILabel> Labels => myNodes.Cast<ILabelOwner>().Concat(myEdges).SelectMany(x => x.Labels).ToList();
+    public IEnumerable<IModelItem> CollectionModel => myNodes.Cast<IModelItem>().Concat(myEdges).Concat(Labels).ToList();
     public IMapperRegistry MapperRegistry { get; } = new MapperRegistry();
-    public INodeStyle DefaultNodeStyle { get; set; }
-    public IEdgeStyle DefaultEdgeStyle { get; set; }
-    public SizeD DefaultNodeSize { get; set; } = new SizeD(30, 30);
+    public NodeDefaults NodeDefaults { get; } = new NodeDefaults();
+    public EdgeDefaults EdgeDefaults { get; } = new EdgeDefaults();
     public event EventHandler<ItemEventArgs<IModelItem>> ItemRemoved;
 
-    public INode CreateNode() => CreateNode(new RectD(0, 0, DefaultNodeSize.Width, DefaultNodeSize.Height));
+    public INode CreateNode() => CreateNode(new RectD(0, 0, NodeDefaults.Size.Width, NodeDefaults.Size.Height));
 
     public INode CreateNode(RectD bounds, INodeStyle style = null, object tag = null)
     {
-      var node = new SimpleNode {Style = style ?? DefaultNodeStyle, Tag = tag};
+      var node = new SimpleNode {Style = style ?? NodeDefaults.Style, Tag = tag};
       node.Bounds.Set(bounds);
       myNodes.Add(node);
       return node;
@@ -176,7 +202,7 @@ namespace yWorks.yFiles.UI.Model
       var targetPort = new SimplePort(target);
       ((ModelItem) source).PortList.Add(sourcePort);
       ((ModelItem) target).PortList.Add(targetPort);
-      var edge = new SimpleEdge(sourcePort, targetPort) {Style = style ?? DefaultEdgeStyle, Tag = tag};
+      var edge = new SimpleEdge(sourcePort, targetPort) {Style = style ?? EdgeDefaults.Style, Tag = tag};
       myEdges.Add(edge);
       return edge;
     }
@@ -264,6 +290,8 @@ namespace yWorks.yFiles.UI.Model
   {
     private readonly Dictionary<TKey, TValue> myValues = new Dictionary<TKey, TValue>();
     public TValue DefaultValue { get; set; }
+    public void SetValue(TKey key, TValue value) => this[key] = value;
+    public void Clear() => myValues.Clear();
 
     public TValue this[TKey key]
     {
@@ -278,6 +306,9 @@ namespace yWorks.yFiles.UI.Model
   {
     IMapper<TKey, TValue> GetMapper<TKey, TValue>(object tag);
     void AddMapper<TKey, TValue>(object tag, IMapper<TKey, TValue> mapper);
+
+    /// <summary>Registers a new mapper under the tag and returns it.</summary>
+    IMapper<TKey, TValue> AddMapper<TKey, TValue>(object tag);
     void RemoveMapper(object tag);
   }
 
@@ -286,6 +317,13 @@ namespace yWorks.yFiles.UI.Model
     private readonly Dictionary<object, object> myMappers = new Dictionary<object, object>();
     public IMapper<TKey, TValue> GetMapper<TKey, TValue>(object tag) => myMappers.TryGetValue(tag, out var mapper) ? mapper as IMapper<TKey, TValue> : null;
     public void AddMapper<TKey, TValue>(object tag, IMapper<TKey, TValue> mapper) => myMappers[tag] = mapper;
+
+    public IMapper<TKey, TValue> AddMapper<TKey, TValue>(object tag)
+    {
+      var mapper = new Mapper<TKey, TValue>();
+      myMappers[tag] = mapper;
+      return mapper;
+    }
     public void RemoveMapper(object tag) => myMappers.Remove(tag);
   }
 

@@ -1,5 +1,6 @@
 // Stand-in for the yFiles styles and label models (yWorks.yFiles.UI.Drawing, yWorks.yFiles.UI.LabelModels): how
 // nodes, edges and labels look. A style keeps the values it is given; nothing is rendered here.
+using System.Windows.Controls;
 using System.Windows.Media;
 
 namespace yWorks.yFiles.UI.Drawing
@@ -8,46 +9,96 @@ namespace yWorks.yFiles.UI.Drawing
   public interface IEdgeStyle { }
   public interface ILabelStyle { }
 
-  public enum ShapeNodeShape { Rectangle, RoundRectangle, Ellipse, Triangle, Diamond }
+  public enum ShapeNodeShape
+  {
+    Rectangle, RECTANGLE = Rectangle,
+    RoundRectangle, ROUND_RECTANGLE = RoundRectangle,
+    Ellipse, ELLIPSE = Ellipse,
+    Triangle, TRIANGLE = Triangle,
+    Diamond, DIAMOND = Diamond
+  }
 
   public class ShapeNodeStyle : INodeStyle
   {
+    public ShapeNodeStyle() { }
+
+    public ShapeNodeStyle(ShapeNodeShape shape, Pen pen, Brush brush)
+    {
+      Shape = shape;
+      Pen = pen;
+      Brush = brush;
+    }
+
     public ShapeNodeShape Shape { get; set; }
     public Pen Pen { get; set; }
     public Brush Brush { get; set; }
   }
 
-  public enum ArrowType { None, Default, DefaultLight, Simple, Short, Diamond, Circle, Triangle, Transparent }
+  public enum ArrowType
+  {
+    None, NONE = None,
+    Default, DEFAULT = Default,
+    DefaultLight,
+    Simple, SIMPLE = Simple,
+    Short, SHORT = Short,
+    Diamond, DIAMOND = Diamond,
+    Circle, CIRCLE = Circle,
+    Triangle, TRIANGLE = Triangle,
+    Transparent
+  }
 
   public interface IArrow { }
 
   public class DefaultArrow : IArrow
   {
     public static IArrow None { get; } = new DefaultArrow {Type = ArrowType.None};
+    public static IArrow Triangle { get; } = new DefaultArrow {Type = ArrowType.Triangle};
+    public static IArrow Default { get; } = new DefaultArrow {Type = ArrowType.Default};
     public ArrowType Type { get; set; }
     public Pen Pen { get; set; }
     public Brush Brush { get; set; }
     public double CropLength { get; set; }
+    public double Scale { get; set; } = 1;
 
     public static IArrow Create(ArrowType type, Brush brush) => new DefaultArrow {Type = type, Brush = brush};
-    public static IArrow Create(ArrowType type, Pen pen, Brush brush) => new DefaultArrow {Type = type, Pen = pen, Brush = brush};
+
+    public static IArrow Create(ArrowType type, Pen pen, Brush brush, double cropLength = 0, double scale = 1) =>
+      new DefaultArrow {Type = type, Pen = pen, Brush = brush, CropLength = cropLength, Scale = scale};
   }
 
   public class PolylineEdgeStyle : IEdgeStyle
   {
+    public PolylineEdgeStyle() { }
+    public PolylineEdgeStyle(Pen pen) { Pen = pen; }
+
     public Pen Pen { get; set; }
     public IArrow SourceArrow { get; set; } = DefaultArrow.None;
     public IArrow TargetArrow { get; set; } = DefaultArrow.None;
     public double SmoothBends { get; set; }
+    public object Clone() => MemberwiseClone();
   }
 
   public class SimpleLabelStyle : ILabelStyle
   {
+    public SimpleLabelStyle() { }
+
+    public SimpleLabelStyle(Typeface typeface, double fontSize, Brush textBrush)
+    {
+      Typeface = typeface;
+      FontSize = fontSize;
+      TextBrush = textBrush;
+    }
+
     public Typeface Typeface { get; set; }
     public double FontSize { get; set; } = 12;
     public Brush TextBrush { get; set; }
     public Brush BackgroundBrush { get; set; }
     public Pen BackgroundPen { get; set; }
+  }
+
+  /// <summary>The WPF control that shows a node of a template style.</summary>
+  public class NodeControl : ContentControl
+  {
   }
 }
 

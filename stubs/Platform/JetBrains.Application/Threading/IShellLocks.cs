@@ -8,7 +8,7 @@ using JetBrains.Lifetimes;
 
 namespace JetBrains.Application.Threading
 {
-  public interface IShellLocks
+  public interface IShellLocks : IThreading
   {
     ITaskHost Tasks { get; }
 
@@ -24,6 +24,10 @@ namespace JetBrains.Application.Threading
     private readonly object myLock = new object();
 
     public ITaskHost Tasks { get; } = new TaskHost();
+    public ReentrancyGuard ReentrancyGuard { get; } = new ReentrancyGuard();
+    public GroupingEvents GroupingEvents { get; } = new GroupingEvents();
+    public ContentModelLocks ContentModelLocks { get; } = new ContentModelLocks();
+    public JetBrains.Threading.JetDispatcher Dispatcher { get; } = new JetBrains.Threading.JetDispatcher();
 
     public void AssertMainThread()
     {

@@ -24,7 +24,7 @@ namespace JetBrains.Application.BuildScript.Application.Zones
     }
   }
 
-  [AttributeUsage(AttributeTargets.Interface)]
+  [AttributeUsage(AttributeTargets.Interface | AttributeTargets.Class)]
   public sealed class ZoneDefinitionAttribute : Attribute
   {
   }

@@ -13,8 +13,17 @@ namespace JetBrains.Application.UI.ActionsRevised.Menu
       Text = text;
     }
 
+    public ActionAttribute(string id, string text)
+    {
+      ActionId = id;
+      Text = text;
+    }
+
+    public string ActionId { get; }
     public string Text { get; }
     public string DefaultShortcutText { get; set; }
+    public System.Type Icon { get; set; }
+    public int Id { get; set; }
   }
 
   public interface IExecutableAction
@@ -44,6 +53,38 @@ namespace JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu
   /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type.</summary>
   internal static class NamespaceMarker
   {
+  }
+
+  /// <summary>An action or an action group: a class the action system creates.</summary>
+  public interface IAction
+  {
+  }
+
+  public enum ActionGroupInsertStyles
+  {
+    Embedded,
+    Submenu,
+    Separated
+  }
+
+  /// <summary>Marks a group of actions; the group's constructor parameters are its actions, in order.</summary>
+  [AttributeUsage(AttributeTargets.Class)]
+  public sealed class ActionGroupAttribute : Attribute
+  {
+    public ActionGroupAttribute(ActionGroupInsertStyles insertStyles)
+    {
+      InsertStyles = insertStyles;
+    }
+
+    public ActionGroupAttribute(string id, ActionGroupInsertStyles insertStyles) : this(insertStyles)
+    {
+      ActionId = id;
+    }
+
+    public string ActionId { get; }
+    public ActionGroupInsertStyles InsertStyles { get; }
+    public string Text { get; set; }
+    public int Id { get; set; }
   }
 }
 

@@ -1,0 +1,23 @@
+// Stand-in for the IDE platform's UI application and color themes (JetBrains.Application.UI.Components.IUIApplication,
+// .Theming.IColorThemeManager): the interactive application's locks, activity and theme. Interfaces only: the host
+// that implements them is not rebuilt.
+using JetBrains.Application.Threading;
+using JetBrains.DataFlow;
+using JetBrains.Lifetimes;
+
+namespace JetBrains.Application.UI.Components
+{
+  public interface IUIApplication
+  {
+    IShellLocks ShellLocks { get; }
+    IProperty<bool> IsApplicationActive { get; }
+  }
+}
+
+namespace JetBrains.Application.UI.Components.Theming
+{
+  public interface IColorThemeManager
+  {
+    IProperty<bool> IsDarkTheme(Lifetime lifetime);
+  }
+}

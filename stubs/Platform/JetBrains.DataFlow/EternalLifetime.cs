@@ -1,0 +1,21 @@
+// Stand-in for the maker's data-flow library (JetBrains.DataFlow.EternalLifetime, the definitions' free-threaded
+// helpers): the lifetime that never ends.
+using JetBrains.Lifetimes;
+
+namespace JetBrains.DataFlow
+{
+  public static class EternalLifetime
+  {
+    public static Lifetime Instance => Lifetime.Eternal;
+  }
+
+  public static class LifetimeDefinitionEx
+  {
+    /// <summary>The definition itself: it is terminated by its owner or with its parent.</summary>
+    public static LifetimeDefinition EnsureEverTerminated_FreeThreaded(this LifetimeDefinition definition, string name)
+    {
+      definition.Id = definition.Id ?? name;
+      return definition;
+    }
+  }
+}

@@ -1,0 +1,42 @@
+// Stand-in for the IDE platform's WPF element helpers (JetBrains.UI.Extensions): finding a descendant, adding a child
+// to a panel, an element's bounds on screen.
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace JetBrains.UI.Extensions
+{
+  public static class UIElementEx
+  {
+    /// <summary>The first descendant of the type in the visual tree, breadth first, or null.</summary>
+    public static T FindDescendant<T>(this DependencyObject root) where T : DependencyObject
+    {
+      var pending = new System.Collections.Generic.Queue<DependencyObject>();
+      pending.Enqueue(root);
+      while (pending.Count > 0)
+      {
+        var current = pending.Dequeue();
+        for (var i = 0; i < VisualTreeHelper.GetChildrenCount(current); i++)
+        {
+          var child = VisualTreeHelper.GetChild(current, i);
+          if (child is T found) return found;
+          pending.Enqueue(child);
+        }
+      }
+      return null;
+    }
+
+    public static void AddChild(this Panel panel, UIElement child) => panel.Children.Add(child);
+
+    public static Rect GetElementBoundsInScreenPixels(this FrameworkElement element) =>
+      new Rect(element.PointToScreen(new Point(0, 0)), new Size(element.ActualWidth, element.ActualHeight));
+  }
+}
+
+namespace JetBrains.UI.Extensions.AvalonEx
+{
+  /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type.</summary>
+  internal static class NamespaceMarker
+  {
+  }
+}
