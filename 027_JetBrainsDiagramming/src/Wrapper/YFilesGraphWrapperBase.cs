@@ -2226,5 +2226,16 @@ namespace JetBrains.Diagramming.Wrapper
 
 
     protected static Color LightGroupInDark = Color.FromRgb(0x33, 0x33, 0x33);
+
+    protected virtual Color GetLevelBackgroundColor(int level, int maxLevel)
+    {
+      var darker = (maxLevel - level) % 2 == 1;
+      return IsDarkTheme ? (darker ? DarkGroupInDark : LightGroupInDark) : (darker ? DarkGroupInLight : LightGroupInLight);
+    }
+
+    protected virtual Color GetLevelBorderColor(int level, int maxLevel)
+    {
+      return IsDarkTheme ? DarkGroupInDark : DarkGroupInLight;
+    }
   }
 }

@@ -74,7 +74,6 @@ using IDiagramGraphNode = JetBrains.Application.UI.Diagramming.API.IDiagramGraph
 using IDiagramGroupNode = JetBrains.Application.UI.Diagramming.API.IDiagramGroupNode;
 using IEdge = yWorks.yFiles.UI.Model.IEdge;
 using INode = yWorks.yFiles.UI.Model.INode;
-using MouseEventArgs = yWorks.Canvas.Input.MouseEventArgs;
 using PolylineEdgeStyle = yWorks.yFiles.UI.Drawing.PolylineEdgeStyle;
 using RectD = yWorks.Canvas.Geometry.Structs.RectD;
 

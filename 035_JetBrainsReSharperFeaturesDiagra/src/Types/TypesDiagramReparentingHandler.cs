@@ -29,7 +29,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
     /// The diagram is reparented first. The file or folder move is only queued afterwards, under a
     /// read lock, and runs 100 ms later for the solution's lifetime.
     /// </summary>
-    public override void Reparent(ILocation context, INode node, INode newParent)
+    public override void Reparent(IInputModeContext context, INode node, INode newParent)
     {
       base.Reparent(context, node, newParent);
       var groupNode = newParent.Tag as IDiagramGroupNode;
@@ -54,7 +54,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
     /// Only valid project folder group nodes can be drop targets, and only for nodes that map to a
     /// project item.
     /// </summary>
-    public override bool IsValidParent(ILocation context, INode node, INode newParent)
+    public override bool IsValidParent(IInputModeContext context, INode node, INode newParent)
     {
       if (!base.IsValidParent(context, node, newParent)) return false;
 
@@ -71,7 +71,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
     /// Only type nodes with a valid source file, and valid folder groups that are not projects, can
     /// be dragged. Any exception counts as false.
     /// </summary>
-    public override bool CanReparent(ILocation context, INode node)
+    public override bool CanReparent(IInputModeContext context, INode node)
     {
       bool res = false;
       Logger.CatchIgnore(() => {

@@ -47,6 +47,7 @@ namespace JetBrains.Metadata.Reader.API
     public FileSystemPath Location { get; }
     public IMetadataAssemblyInternals Internals => this;
     public AssemblyNameInfo[] ReferencedAssembliesNames { get; }
+    public AssemblyReference[] ReferencedAssemblies => ReferencedAssembliesNames.Select(name => new AssemblyReference(name)).ToArray();
 
     public IMetadataTypeInfo[] GetTypes() => Reader.TypeDefinitions.Select(GetTypeInfo).Where(x => x.Name != "<Module>").ToArray();
 

@@ -37,6 +37,23 @@ namespace JetBrains.Metadata.Reader.API
 
     private readonly IAssemblyResolver myAssemblyResolver;
 
+    public MetadataLoader(IAssemblyResolver assemblyResolver) : this(null, assemblyResolver)
+    {
+    }
+
+    /// <summary>The assembly at the path, or null where the file is no readable assembly.</summary>
+    public IMetadataAssembly TryLoadFrom(FileSystemPath path, Func<AssemblyNameInfo, bool> loadReferencedAssemblies)
+    {
+      try
+      {
+        return LoadFrom(path, loadReferencedAssemblies);
+      }
+      catch (Exception e) when (e is IOException || e is BadImageFormatException || e is UnauthorizedAccessException || e is InvalidOperationException)
+      {
+        return null;
+      }
+    }
+
     public IMetadataAssembly LoadFrom(FileSystemPath path, Func<AssemblyNameInfo, bool> loadReferencedAssemblies = null)
     {
       lock (myAssemblies)

@@ -24,8 +24,21 @@ namespace JetBrains.Metadata.Reader.API
     IMetadataTypeInfo GetTypeFromQualifiedName(string qualifiedName, bool ignoreCase);
   }
 
+  /// <summary>A reference of an assembly's manifest to another assembly.</summary>
+  public class AssemblyReference
+  {
+    public AssemblyReference(AssemblyNameInfo assemblyName)
+    {
+      AssemblyName = assemblyName;
+    }
+
+    public AssemblyNameInfo AssemblyName { get; }
+  }
+
   public interface IMetadataAssemblyInternals
   {
+    /// <summary>The assemblies the manifest references.</summary>
+    AssemblyReference[] ReferencedAssemblies { get; }
     Guid Mvid { get; }
     AssemblyNameInfo AssemblyName { get; }
     FileSystemPath Location { get; }

@@ -72,7 +72,7 @@ namespace JetBrains.DocumentModel
 
     public IDocument Document { get; }
     public TextRange TextRange { get; }
-    public bool IsValid => Document != null && TextRange.IsValid;
+    public bool IsValid() => Document != null && TextRange.IsValid;
   }
 
   /// <summary>A range that follows the edits of its document.</summary>
@@ -95,7 +95,7 @@ namespace JetBrains.DocumentModel
     public bool IsGreedyToLeft { get; set; }
     public bool IsGreedyToRight { get; set; }
     public bool ReallyGreedy { get; set; }
-    public bool IsValid => DocumentRange.IsValid;
+    public bool IsValid => DocumentRange.IsValid();
     public DocumentRange DocumentRange { get; }
   }
 }

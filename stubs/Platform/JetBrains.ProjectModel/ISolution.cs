@@ -9,6 +9,8 @@ namespace JetBrains.ProjectModel
   public interface ISolution : IComponentContainer
   {
     string Name { get; }
+    FileSystemPath SolutionFilePath { get; }
+    JetBrains.Application.Threading.IShellLocks Locks { get; }
   }
 
   public class Solution : ComponentContainer, ISolution
@@ -19,6 +21,8 @@ namespace JetBrains.ProjectModel
     }
 
     public string Name { get; }
+    public FileSystemPath SolutionFilePath { get; set; } = FileSystemPath.Empty;
+    public JetBrains.Application.Threading.IShellLocks Locks { get; set; } = new JetBrains.Application.Threading.ShellLocks();
   }
 
   public interface IProjectFile

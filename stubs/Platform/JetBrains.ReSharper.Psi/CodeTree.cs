@@ -76,6 +76,9 @@ namespace JetBrains.ReSharper.Psi.Files
     void AssertAllDocumentAreCommitted();
 
     IFile GetDocumentFile(IDocument document, Type language);
+
+    /// <summary>The source file's syntax tree, or null.</summary>
+    IFile GetPrimaryPsiFile(IPsiSourceFile sourceFile);
   }
 
   public class PsiFiles : IPsiFiles
@@ -87,6 +90,8 @@ namespace JetBrains.ReSharper.Psi.Files
 
     /// <summary>Null: no document has a syntax tree here.</summary>
     public IFile GetDocumentFile(IDocument document, Type language) => null;
+
+    public IFile GetPrimaryPsiFile(IPsiSourceFile sourceFile) => (sourceFile as PsiSourceFile)?.PrimaryFile;
   }
 
   public static class PsiFilesEx

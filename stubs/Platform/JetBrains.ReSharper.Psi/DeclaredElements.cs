@@ -13,6 +13,9 @@ namespace JetBrains.ReSharper.Psi
   public interface IDeclaredElement
   {
     string ShortName { get; }
+    bool IsValid();
+    IList<JetBrains.ReSharper.Psi.Tree.IDeclaration> GetDeclarations();
+    IList<IPsiSourceFile> GetSourceFiles();
   }
 
   public enum AttributesSource
@@ -27,24 +30,30 @@ namespace JetBrains.ReSharper.Psi
     IList<IAttributeInstance> GetAttributeInstances(IClrTypeName attributeClrName, AttributesSource attributesSource);
   }
 
-  public interface ITypeMember : IDeclaredElement, IAttributesOwner
+  public interface ITypeMember : IClrDeclaredElement, IAttributesOwner
   {
   }
 
   public interface IParameter
   {
     string ShortName { get; }
+    IType Type { get; }
   }
 
   public interface IMethod : ITypeMember
   {
     IList<IParameter> Parameters { get; }
+    IType ReturnType { get; }
   }
 
-  public interface ITypeElement : IDeclaredElement
+  public interface ITypeElement : IClrDeclaredElement, IAttributesOwner
   {
     IClrTypeName GetClrName();
     IEnumerable<ITypeMember> GetMembers();
+
+    /// <summary>The base class and the interfaces the type names itself.</summary>
+    IList<IDeclaredType> GetSuperTypes();
+    INamespace GetContainingNamespace();
   }
 
   public interface IAttributeInstance
@@ -52,6 +61,9 @@ namespace JetBrains.ReSharper.Psi
     IClrTypeName GetClrName();
     AttributeValue PositionParameter(int index);
     AttributeValue NamedParameter(string name);
+    IDeclaredType GetAttributeType();
+    IEnumerable<AttributeValue> PositionParameters();
+    IEnumerable<JetBrains.Util.Pair<string, AttributeValue>> NamedParameters();
   }
 
   public class ConstantValue
@@ -71,12 +83,31 @@ namespace JetBrains.ReSharper.Psi
   public class AttributeValue
   {
     /// <summary>The value of an argument that is not there.</summary>
-    public static readonly AttributeValue BAD_VALUE = new AttributeValue(null);
+    public static readonly AttributeValue BAD_VALUE = new AttributeValue((ConstantValue) null);
 
     public AttributeValue(ConstantValue constantValue)
     {
       ConstantValue = constantValue;
     }
+
+    /// <summary>A typeof argument.</summary>
+    public AttributeValue(IType typeValue)
+    {
+      TypeValue = typeValue;
+    }
+
+    /// <summary>An array argument of the array type.</summary>
+    public AttributeValue(IArrayType arrayType, AttributeValue[] arrayValue)
+    {
+      ArrayType = arrayType;
+      ArrayValue = arrayValue;
+    }
+
+    public bool IsType => TypeValue != null;
+    public IType TypeValue { get; }
+    public bool IsArray => ArrayType != null;
+    public IArrayType ArrayType { get; }
+    public AttributeValue[] ArrayValue { get; }
 
     public bool IsConstant => ConstantValue != null;
     public ConstantValue ConstantValue { get; }
@@ -96,63 +127,81 @@ namespace JetBrains.ReSharper.Psi
       myNamedParameters = namedParameters ?? new Dictionary<string, object>();
     }
 
+    /// <summary>An instance of the attribute type; an argument that is an <see cref="AttributeValue"/> is taken as
+    /// it is, any other as a constant.</summary>
+    public AttributeInstance(IDeclaredType attributeType, object[] positionParameters, IDictionary<string, object> namedParameters = null)
+      : this(attributeType.GetTypeElement()?.GetClrName(), positionParameters, namedParameters)
+    {
+      AttributeType = attributeType;
+    }
+
+    public IDeclaredType AttributeType { get; }
     public IClrTypeName GetClrName() => myClrName;
+    public IDeclaredType GetAttributeType() => AttributeType;
+    public IEnumerable<AttributeValue> PositionParameters() => myPositionParameters.Select(ToValue).ToList();
+
+    public IEnumerable<JetBrains.Util.Pair<string, AttributeValue>> NamedParameters() =>
+      myNamedParameters.Select(pair => new JetBrains.Util.Pair<string, AttributeValue>(pair.Key, ToValue(pair.Value))).ToList();
+
+    private static AttributeValue ToValue(object value) => value as AttributeValue ?? new AttributeValue(new ConstantValue(value));
 
     public AttributeValue PositionParameter(int index) =>
-      index < myPositionParameters.Length ? new AttributeValue(new ConstantValue(myPositionParameters[index])) : AttributeValue.BAD_VALUE;
+      index < myPositionParameters.Length ? ToValue(myPositionParameters[index]) : AttributeValue.BAD_VALUE;
 
     public AttributeValue NamedParameter(string name) =>
-      myNamedParameters.TryGetValue(name, out var value) ? new AttributeValue(new ConstantValue(value)) : AttributeValue.BAD_VALUE;
+      myNamedParameters.TryGetValue(name, out var value) ? ToValue(value) : AttributeValue.BAD_VALUE;
   }
 
   /// <summary>A method with the parameters and attribute instances given to it.</summary>
-  public class PsiMethod : IMethod
+  public class PsiMethod : PsiDeclaredElement, IMethod
   {
-    private readonly List<IAttributeInstance> myAttributes;
-
-    public PsiMethod(string shortName, IList<IParameter> parameters, params IAttributeInstance[] attributes)
+    public PsiMethod(string shortName, IList<IParameter> parameters, params IAttributeInstance[] attributes) : base(shortName)
     {
-      ShortName = shortName;
       Parameters = parameters;
-      myAttributes = attributes.ToList();
+      Attributes.AddRange(attributes);
     }
 
-    public string ShortName { get; }
     public IList<IParameter> Parameters { get; }
-
-    public IList<IAttributeInstance> GetAttributeInstances(AttributesSource attributesSource) => myAttributes.ToList();
-
-    public IList<IAttributeInstance> GetAttributeInstances(IClrTypeName attributeClrName, AttributesSource attributesSource) =>
-      myAttributes.Where(a => a.GetClrName().FullName == attributeClrName.FullName).ToList();
-
-    public override string ToString() => ShortName;
+    public IType ReturnType { get; set; }
   }
 
   public class PsiParameter : IParameter
   {
-    public PsiParameter(string shortName)
+    public PsiParameter(string shortName, IType type = null)
     {
       ShortName = shortName;
+      Type = type;
     }
 
     public string ShortName { get; }
+    public IType Type { get; }
   }
 
-  /// <summary>A type with the members given to it.</summary>
-  public class PsiTypeElement : ITypeElement
+  /// <summary>A type with the members, base types and attribute instances given to it.</summary>
+  public class PsiTypeElement : PsiDeclaredElement, ITypeElement
   {
     private readonly IClrTypeName myClrName;
-    private readonly List<ITypeMember> myMembers;
+    private readonly List<ITypeMember> myMembers = new List<ITypeMember>();
 
-    public PsiTypeElement(IClrTypeName clrName, params ITypeMember[] members)
+    public PsiTypeElement(IClrTypeName clrName, params ITypeMember[] members) : base(clrName.ShortName)
     {
       myClrName = clrName;
-      myMembers = members.ToList();
+      foreach (var member in members) AddMember(member);
     }
 
-    public string ShortName => myClrName.ShortName;
+    public List<IDeclaredType> SuperTypes { get; } = new List<IDeclaredType>();
+    public INamespace Namespace { get; set; }
     public IClrTypeName GetClrName() => myClrName;
     public IEnumerable<ITypeMember> GetMembers() => myMembers;
+    public IList<IDeclaredType> GetSuperTypes() => SuperTypes.ToList();
+    public INamespace GetContainingNamespace() => Namespace;
+
+    public T AddMember<T>(T member) where T : ITypeMember
+    {
+      myMembers.Add(member);
+      if (member is PsiDeclaredElement element) element.ContainingType = this;
+      return member;
+    }
 
     public override string ToString() => myClrName.FullName;
   }
@@ -168,6 +217,7 @@ namespace JetBrains.ReSharper.Psi
   {
     IPsiFiles Files { get; }
     ISymbolScope Symbols { get; }
+    JetBrains.ReSharper.Psi.Search.IFinder AsyncFinder { get; }
   }
 
   /// <summary>The code model of a solution: the types added to it.</summary>
@@ -175,9 +225,24 @@ namespace JetBrains.ReSharper.Psi
   {
     private readonly List<ITypeElement> myTypeElements = new List<ITypeElement>();
 
+    private readonly List<PsiSourceFile> mySourceFiles = new List<PsiSourceFile>();
+
     public IPsiFiles Files { get; } = new PsiFiles();
 
     public ISymbolScope Symbols => this;
+    public JetBrains.ReSharper.Psi.Search.IFinder AsyncFinder { get; } = new JetBrains.ReSharper.Psi.Search.Finder();
+
+    public PsiSourceFile AddSourceFile(PsiSourceFile sourceFile)
+    {
+      lock (mySourceFiles) mySourceFiles.Add(sourceFile);
+      return sourceFile;
+    }
+
+    /// <summary>The source file of the project file, or null.</summary>
+    public IPsiSourceFile GetSourceFile(IProjectFile projectFile)
+    {
+      lock (mySourceFiles) return mySourceFiles.FirstOrDefault(file => file.ProjectFile == projectFile);
+    }
 
     public void AddTypeElement(ITypeElement typeElement)
     {

@@ -19,5 +19,18 @@ namespace JetBrains.Util
     public ICollection<TValue> GetValuesSafe(TKey key) => myMap.TryGetValue(key, out var values) ? values : (ICollection<TValue>) new TValue[0];
 
     public ICollection<TValue> this[TKey key] => GetValuesSafe(key);
+
+    public ICollection<TKey> Keys => myMap.Keys;
+
+    /// <summary>The values under all keys.</summary>
+    public IList<TValue> Values
+    {
+      get
+      {
+        var result = new List<TValue>();
+        foreach (var values in myMap.Values) result.AddRange(values);
+        return result;
+      }
+    }
   }
 }

@@ -281,3 +281,30 @@ namespace yWorks.yFiles.UI.Input
     public static GraphSelection GetSelection(this IInputModeContext context) => (context.Canvas as GraphControl)?.Selection ?? new GraphSelection();
   }
 }
+
+namespace yWorks.Canvas.Input
+{
+  public class ItemClickedEventArgs<T> : EventArgs
+  {
+    public ItemClickedEventArgs(T item, PointD location)
+    {
+      Item = item;
+      Location = location;
+    }
+
+    public T Item { get; }
+    public PointD Location { get; }
+    public bool Handled { get; set; }
+  }
+}
+
+namespace yWorks.yFiles.UI.Input
+{
+  /// <summary>The editing of an orthogonal edge's segments while dragged; edges here have no bends to clean up.</summary>
+  public class DraggingOrthogonalSegmentEditingContext
+  {
+    protected virtual void CleanUpEdgePath(IGraph graph, IEdge modifiedEdge)
+    {
+    }
+  }
+}

@@ -22,13 +22,13 @@ namespace yWorks.yFiles.Layout
   }
 
   /// <summary>The graph a layouter runs on.</summary>
-  public class LayoutGraph
+  public partial class LayoutGraph
   {
     public LayoutGraph(IGraph graph) { Graph = graph; }
     public IGraph Graph { get; }
   }
 
-  public class CopiedLayoutIGraph : LayoutGraph
+  public partial class CopiedLayoutIGraph : LayoutGraph
   {
     public CopiedLayoutIGraph(IGraph graph) : base(graph) { }
     public void CommitLayoutToOriginalGraph() { }

@@ -106,6 +106,13 @@ namespace yWorks.yFiles.UI.LabelModels
 {
   public interface ILabelModelParameter { }
 
+  /// <summary>Places a label above or below its node.</summary>
+  public class SandwichLabelModel
+  {
+    public double TopOffset { get; set; }
+    public double BottomOffset { get; set; }
+  }
+
   /// <summary>Places a label at a position inside its node.</summary>
   public class InteriorLabelModel
   {

@@ -28,10 +28,3 @@ namespace yWorks.Support.Annotations
   {
   }
 }
-
-namespace yWorks.Canvas.Drawing
-{
-  internal static class NamespaceMarker
-  {
-  }
-}

@@ -2,6 +2,7 @@ using JetBrains.ProjectModel;
 using JetBrains.ProjectModel.Impl;
 using JetBrains.ProjectModel.Model2.Assemblies.Interfaces;
 using JetBrains.ProjectModel.References.Impl;
+using JetBrains.Util;
 
 namespace JetBrains.ReSharper.Features.Diagramming.Architecture.Util
 {

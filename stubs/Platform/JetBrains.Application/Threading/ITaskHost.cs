@@ -12,10 +12,38 @@ namespace JetBrains.Application.Threading.Tasks
 {
   public interface ITaskHost
   {
+    /// <summary>A barrier for jobs of the lifetime; disposing it waits for them.</summary>
+    ITaskBarrier CreateBarrier(Lifetime lifetime);
+  }
+
+  public interface ITaskBarrier : IDisposable
+  {
+    void EnqueueJob(Action job, object resolveContext = null);
   }
 
   public class TaskHost : ITaskHost
   {
+    public ITaskBarrier CreateBarrier(Lifetime lifetime) => new Barrier(lifetime);
+
+    /// <summary>Runs each job at once on the calling thread, while the lifetime lives.</summary>
+    private sealed class Barrier : ITaskBarrier
+    {
+      private readonly Lifetime myLifetime;
+
+      public Barrier(Lifetime lifetime)
+      {
+        myLifetime = lifetime;
+      }
+
+      public void EnqueueJob(Action job, object resolveContext = null)
+      {
+        if (myLifetime.IsAlive) job();
+      }
+
+      public void Dispose()
+      {
+      }
+    }
   }
 
   public static class MainReadEx

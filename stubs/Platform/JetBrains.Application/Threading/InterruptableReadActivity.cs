@@ -41,7 +41,7 @@ namespace JetBrains.Application.Threading
     [ThreadStatic] private static Func<bool> ourIsInterrupted;
     private readonly Func<bool> myPrevious;
 
-    private InterruptableActivityCookie(Func<bool> isInterrupted)
+    public InterruptableActivityCookie(Func<bool> isInterrupted)
     {
       myPrevious = ourIsInterrupted;
       ourIsInterrupted = isInterrupted;

@@ -40,31 +40,6 @@ namespace JetBrains.Application.Threading
       new GroupingEvent(lifetime, name, action);
   }
 
-  /// <summary>An event that groups bursts of firings into one; here each firing passes at once.</summary>
-  public class GroupingEvent
-  {
-    private readonly Lifetime myLifetime;
-    private readonly Action myAction;
-
-    public GroupingEvent(Lifetime lifetime, string name, Action action)
-    {
-      myLifetime = lifetime;
-      myAction = action;
-      Outgoing = new SimpleSignal(lifetime, name);
-    }
-
-    public ISimpleSignal Outgoing { get; }
-
-    public void FireIncoming()
-    {
-      if (!myLifetime.IsAlive) return;
-      myAction?.Invoke();
-      Outgoing.Fire();
-    }
-
-    public void FireIncomingDontProlongate() => FireIncoming();
-  }
-
   public static class ShellLocksEx
   {
     public static void AssertReadAccessAllowed(this IShellLocks locks)
@@ -113,11 +88,39 @@ namespace JetBrains.Application.Threading
 
 namespace JetBrains.Threading
 {
+  using JetBrains.DataFlow;
+  using JetBrains.Lifetimes;
+
   /// <summary>The thread kinds grouping events run on.</summary>
   public enum Rgc
   {
     Guarded,
     Invariant
+  }
+
+  /// <summary>An event that groups bursts of firings into one; here each firing passes at once.</summary>
+  public class GroupingEvent
+  {
+    private readonly Lifetime myLifetime;
+    private readonly Action myAction;
+
+    public GroupingEvent(Lifetime lifetime, string name, Action action)
+    {
+      myLifetime = lifetime;
+      myAction = action;
+      Outgoing = new SimpleSignal(lifetime, name);
+    }
+
+    public ISimpleSignal Outgoing { get; }
+
+    public void FireIncoming()
+    {
+      if (!myLifetime.IsAlive) return;
+      myAction?.Invoke();
+      Outgoing.Fire();
+    }
+
+    public void FireIncomingDontProlongate() => FireIncoming();
   }
 
   /// <summary>The main thread's dispatcher; here work runs at once on the caller's thread.</summary>

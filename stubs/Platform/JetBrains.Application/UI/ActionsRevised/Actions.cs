@@ -34,6 +34,13 @@ namespace JetBrains.Application.UI.ActionsRevised.Menu
 
     void Execute(IDataContext context, JetBrains.Application.UI.Actions.DelegateExecute nextExecute);
   }
+
+  /// <summary>An action that shows a checked state.</summary>
+  public interface ICheckableAction
+  {
+    bool Update(IDataContext context, JetBrains.Application.UI.Actions.CheckedActionPresentation presentation);
+    void Execute(IDataContext context);
+  }
 }
 
 namespace JetBrains.Application.UI.Actions
@@ -41,6 +48,14 @@ namespace JetBrains.Application.UI.Actions
   public class ActionPresentation
   {
     public string Text { get; set; }
+    public string Description { get; set; }
+    public bool Visible { get; set; } = true;
+    public JetBrains.UI.Icons.IconId Image { get; set; }
+  }
+
+  public class CheckedActionPresentation : ActionPresentation
+  {
+    public bool Checked { get; set; }
   }
 
   public delegate bool DelegateUpdate();
@@ -62,9 +77,26 @@ namespace JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu
 
   public enum ActionGroupInsertStyles
   {
+    None,
     Embedded,
     Submenu,
-    Separated
+    Separated,
+    Adjoined
+  }
+
+  /// <summary>Puts the action first into the group <typeparamref name="TGroup"/>.</summary>
+  public interface IInsertFirst<TGroup>
+  {
+  }
+
+  /// <summary>Puts the action last into the group <typeparamref name="TGroup"/>.</summary>
+  public interface IInsertLast<TGroup>
+  {
+  }
+
+  /// <summary>A separator between the actions of a group.</summary>
+  public sealed class Separator : IAction
+  {
   }
 
   /// <summary>Marks a group of actions; the group's constructor parameters are its actions, in order.</summary>
@@ -84,6 +116,7 @@ namespace JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu
     public string ActionId { get; }
     public ActionGroupInsertStyles InsertStyles { get; }
     public string Text { get; set; }
+    public System.Type Icon { get; set; }
     public int Id { get; set; }
   }
 }

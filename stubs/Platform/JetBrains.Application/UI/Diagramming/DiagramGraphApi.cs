@@ -58,3 +58,11 @@ namespace JetBrains.Application.UI.Diagramming.API
   {
   }
 }
+
+namespace JetBrains.Application.UI.Diagramming.API
+{
+  /// <summary>A change of a diagram graph (the parts name it but make none).</summary>
+  public class GraphChange
+  {
+  }
+}

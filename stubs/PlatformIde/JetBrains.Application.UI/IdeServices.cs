@@ -1,0 +1,312 @@
+// Stand-in for the IDE's services that the diagram parts call and that a host gives them: data constants of the code
+// model, drag and drop, action requirements, documents and text controls, the solution explorer, change tracking,
+// commit clients, the container's component descriptions, presentation of symbols and documentation, icon packs,
+// and the host's action groups the diagram actions are put into. Plain: each holds what it is given; the host's
+// menus, editors and windows are not rebuilt.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Xml;
+using JetBrains.Application.DataContext;
+using JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu;
+using JetBrains.DocumentModel;
+using JetBrains.Lifetimes;
+using JetBrains.ProjectModel;
+using JetBrains.ReSharper.Psi;
+using JetBrains.TextControl;
+using JetBrains.UI.Icons;
+using JetBrains.UI.Icons.CompiledIcons;
+using JetBrains.UI.RichText;
+
+namespace JetBrains.ReSharper.Psi.DataContext
+{
+  public static class PsiDataConstants
+  {
+    public static readonly DataConstant<ICollection<IDeclaredElement>> DECLARED_ELEMENTS = new DataConstant<ICollection<IDeclaredElement>>("DECLARED_ELEMENTS");
+  }
+}
+
+namespace JetBrains.UI.WpfEx
+{
+  /// <summary>Reads what was dropped on a WPF element.</summary>
+  public interface IDragDropHelper
+  {
+    ICollection<string> GetDroppedFiles(string format, IDataObject data);
+  }
+
+  public class DefaultDragDropHelper : IDragDropHelper
+  {
+    public const string CF_VSSTGPROJECTITEMS = "CF_VSSTGPROJECTITEMS";
+
+    public ICollection<string> GetDroppedFiles(string format, IDataObject data) =>
+      data != null && data.GetDataPresent(DataFormats.FileDrop) ? (string[]) data.GetData(DataFormats.FileDrop) : new string[0];
+  }
+}
+
+namespace JetBrains.ReSharper.Feature.Services.Gestures
+{
+  /// <summary>A feature part that carries out a drop.</summary>
+  public interface IDragDropExecutor
+  {
+  }
+}
+
+namespace JetBrains.Application.UI.ActionSystem.ActionsRevised
+{
+  /// <summary>What an action needs before it can run (a committed file, say).</summary>
+  public interface IActionRequirement
+  {
+  }
+}
+
+namespace JetBrains.ReSharper.Feature.Services.Actions
+{
+  using JetBrains.Application.UI.ActionSystem.ActionsRevised;
+
+  public sealed class CurrentPsiFileRequirement : IActionRequirement
+  {
+    public static IActionRequirement FromDataContext(IDataContext context) => new CurrentPsiFileRequirement();
+  }
+
+  /// <summary>The host's group "Hierarchies" of a solution item's menu, and its project part.</summary>
+  [ActionGroup(ActionGroupInsertStyles.Embedded)]
+  public class IntoSolutionItemGroup_Hierarchies : IAction
+  {
+  }
+
+  [ActionGroup(ActionGroupInsertStyles.Embedded)]
+  public class IntoSolutionItemGroup_Hierarchies_Project : IAction
+  {
+  }
+}
+
+namespace JetBrains.Application.UI.ActionsRevised.Handlers
+{
+  /// <summary>Checks action requirements.</summary>
+  public class RequirementsManager
+  {
+  }
+}
+
+namespace JetBrains.DocumentManagers
+{
+  /// <summary>The documents of project files.</summary>
+  public class DocumentManager
+  {
+    public IDocument GetOrCreateDocument(IProjectFile projectFile) => null;
+  }
+}
+
+namespace JetBrains.TextControl.TextControlsManagement
+{
+  /// <summary>The editors of the IDE.</summary>
+  public class TextControlManager
+  {
+  }
+
+  public static class TextControlManagerEx
+  {
+    /// <summary>An editor of the document outside any window; here none is made.</summary>
+    public static ITextControl CreateSimpleTextControl(this ITextControlManager manager, IDocument document) => null;
+  }
+}
+
+namespace JetBrains.IDE
+{
+  /// <summary>The solution explorer tool window.</summary>
+  public interface ISolutionExplorer
+  {
+    void ShowInSolutionExplorer(IProjectModelElement element, bool activate);
+  }
+}
+
+namespace JetBrains.Application.changes
+{
+  /// <summary>The changes of one transaction, by the object they happened to.</summary>
+  public interface IChangeMap
+  {
+    T GetChange<T>(object source) where T : class;
+  }
+
+  /// <summary>Something that hears the changes of the objects it depends on.</summary>
+  public interface IChangeProvider
+  {
+    object Execute(IChangeMap changeMap);
+  }
+
+  /// <summary>Passes changes to the providers that depend on where they happened.</summary>
+  public class ChangeManager
+  {
+    private readonly List<IChangeProvider> myProviders = new List<IChangeProvider>();
+    private readonly List<KeyValuePair<IChangeProvider, object>> myDependencies = new List<KeyValuePair<IChangeProvider, object>>();
+
+    public void RegisterChangeProvider(Lifetime lifetime, IChangeProvider provider)
+    {
+      myProviders.Add(provider);
+      lifetime.OnTermination(() => myProviders.Remove(provider));
+    }
+
+    public void AddDependency(IChangeProvider provider, object source) => myDependencies.Add(new KeyValuePair<IChangeProvider, object>(provider, source));
+
+    /// <summary>Hands the change of the source to each provider depending on it.</summary>
+    public void OnProviderChanged(object source, object change)
+    {
+      var map = new ChangeMap(source, change);
+      foreach (var provider in myProviders.ToList())
+        if (myDependencies.Any(pair => pair.Key == provider && Equals(pair.Value, source)))
+          provider.Execute(map);
+    }
+
+    private sealed class ChangeMap : IChangeMap
+    {
+      private readonly object mySource;
+      private readonly object myChange;
+
+      public ChangeMap(object source, object change)
+      {
+        mySource = source;
+        myChange = change;
+      }
+
+      public T GetChange<T>(object source) where T : class => Equals(source, mySource) ? myChange as T : null;
+    }
+  }
+}
+
+namespace JetBrains.ReSharper.Psi
+{
+  /// <summary>Work that runs once the documents are committed.</summary>
+  public interface IAsyncCommitClient
+  {
+    Action BeforeCommit();
+    void OnInterrupt();
+  }
+
+  /// <summary>The icons of declared elements.</summary>
+  public class PsiIconManager
+  {
+    public IconId GetImage(IDeclaredElement element, KnownLanguage language, bool withModifiers) => null;
+  }
+}
+
+namespace JetBrains.ReSharper.Feature.Services.Descriptions
+{
+  /// <summary>Describes declared elements in popups.</summary>
+  public interface IDeclaredElementDescriptionPresenter
+  {
+  }
+
+  /// <summary>Turns XML documentation into rich text: the text of the summary.</summary>
+  public static class XmlDocRichTextPresenter
+  {
+    public static RichText Run(XmlNode node, bool inline, KnownLanguage language, IPsiModule module) => new RichText(node?.InnerText?.Trim() ?? "");
+  }
+}
+
+namespace JetBrains.ReSharper.Feature.Services.IoC
+{
+  public enum IoCType
+  {
+    Component,
+    Service,
+    Other
+  }
+
+  /// <summary>A type registered in a container.</summary>
+  public interface IComponentDescription
+  {
+    IoCType Type { get; }
+  }
+
+  /// <summary>The container registrations of types; the host fills it.</summary>
+  public class InversionOfControlService
+  {
+    private readonly Dictionary<ITypeElement, List<IComponentDescription>> myComponents = new Dictionary<ITypeElement, List<IComponentDescription>>();
+
+    public void Register(ITypeElement typeElement, IComponentDescription description)
+    {
+      if (!myComponents.TryGetValue(typeElement, out var list)) myComponents[typeElement] = list = new List<IComponentDescription>();
+      list.Add(description);
+    }
+
+    public IEnumerable<IComponentDescription> GetComponentInfos(ITypeElement typeElement) =>
+      myComponents.TryGetValue(typeElement, out var list) ? list.ToList() : new List<IComponentDescription>();
+  }
+}
+
+namespace JetBrains.Application.Extensibility
+{
+  /// <summary>The feature parts of a solution.</summary>
+  public class SolutionFeaturePartsContainer : FeaturePartsContainer
+  {
+  }
+}
+
+namespace JetBrains.Application.UI.Utils
+{
+  /// <summary>The root of the user interface settings.</summary>
+  [JetBrains.Application.Settings.SettingsKey(null, "User interface")]
+  public class UserInterfaceSettings
+  {
+  }
+}
+
+namespace JetBrains.Util
+{
+  /// <summary>A named value of a set of values; equal when the names are.</summary>
+  public abstract class EnumPattern
+  {
+    protected EnumPattern(string name)
+    {
+      Name = name;
+    }
+
+    public string Name { get; }
+    public override string ToString() => Name;
+    public override bool Equals(object obj) => obj is EnumPattern other && other.GetType() == GetType() && other.Name == Name;
+    public override int GetHashCode() => Name.GetHashCode();
+  }
+}
+
+namespace JetBrains.Application.Environment.RunsProducts
+{
+  /// <summary>The products the IDE runs.</summary>
+  public class ProductConfigurations
+  {
+  }
+}
+
+namespace JetBrains.ReSharper.Psi
+{
+  public enum NameStyle
+  {
+    SHORT,
+    QUALIFIED,
+    FQN
+  }
+
+  public enum TypeStyle
+  {
+    NONE,
+    Default,
+    Qualified
+  }
+
+  public enum TypeParameterStyle
+  {
+    NONE,
+    Declaration,
+    Full
+  }
+
+  /// <summary>How a declared element is written out (name, types, parameters).</summary>
+  public class DeclaredElementPresenterStyle
+  {
+    public NameStyle ShowName { get; set; }
+    public bool ShowParameterTypes { get; set; }
+    public bool ShowParameterNames { get; set; }
+    public TypeStyle ShowType { get; set; }
+    public TypeParameterStyle ShowTypeParameters { get; set; }
+  }
+}

@@ -1,0 +1,209 @@
+// Stand-in for the IDE's go-to controllers and type chooser (JetBrains.ReSharper.Feature.Services.Navigation.Goto.*,
+// .UI.CompletionPicker, JetBrains.Application.UI.Controls.JetPopupMenu.Detail, JetBrains.Text): the completion list of
+// a go-to popup, its items, the picker settings and identifier matching. Plain: a controller keeps its settings; the
+// popup and its completion list are the host's.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Controls;
+using JetBrains.Application.Threading;
+using JetBrains.Application.UI.Controls.JetPopupMenu.Detail;
+using JetBrains.Application.UI.PopupLayout;
+using JetBrains.DataFlow;
+using JetBrains.Lifetimes;
+using JetBrains.ProjectModel;
+using JetBrains.ReSharper.Feature.Services.Navigation.Goto.ProvidersAPI;
+using JetBrains.ReSharper.Feature.Services.Occurrences;
+using JetBrains.ReSharper.Psi;
+using JetBrains.UI.RichText;
+using JetBrains.Util;
+
+namespace JetBrains.Application.UI.Controls.JetPopupMenu.Detail
+{
+  /// <summary>How an item of a popup menu is shown.</summary>
+  public class JetPopupMenuItemDescriptor
+  {
+    public JetPopupMenuItemDescriptor(RichText text)
+    {
+      Text = text;
+    }
+
+    public RichText Text { get; }
+  }
+
+  public class JetPopupMenuItem
+  {
+    public JetPopupMenuItem(object key, JetPopupMenuItemDescriptor descriptor)
+    {
+      Key = key;
+      Tag = key;
+      Descriptor = descriptor;
+    }
+
+    public object Key { get; }
+    public object Tag { get; set; }
+    public JetPopupMenuItemDescriptor Descriptor { get; }
+  }
+}
+
+namespace JetBrains.ReSharper.Feature.Services.Navigation.Goto.ProvidersAPI
+{
+  /// <summary>Which characters of an item matched what the user typed.</summary>
+  public class MatchingInfo
+  {
+  }
+}
+
+namespace JetBrains.ReSharper.Feature.Services.Occurrences
+{
+  public class OccurrencePresentationOptions
+  {
+  }
+
+  /// <summary>Makes the presentation of occurrences.</summary>
+  public class OccurrencePresentationManager
+  {
+    public static readonly OccurrencePresentationManager Instance = new OccurrencePresentationManager();
+
+    public JetPopupMenuItemDescriptor DescribeOccurrenceWithMatchingChars(IOccurrence occurrence, OccurrencePresentationOptions options, MatchingInfo matchingInfo) =>
+      new JetPopupMenuItemDescriptor(new RichText(occurrence.ToString()));
+  }
+}
+
+namespace JetBrains.ReSharper.Feature.Services.Navigation.Goto.Controllers
+{
+  /// <summary>The controller of a go-to popup with completion.</summary>
+  public interface ICompletionGotoController
+  {
+    bool LibrariesFlagAutoSwitch { get; set; }
+    object Model { get; }
+  }
+
+  /// <summary>The go-to-type popup's controller: describes the types found and executes the one chosen.</summary>
+  public abstract class GotoTypeController : ICompletionGotoController
+  {
+    protected GotoTypeController(Lifetime lifetime, ISolution solution, LibrariesFlag librariesFlag, string itemKind, IShellLocks locks,
+      IMainWindowPopupWindowContext popupWindowContext, bool enableMulticore)
+    {
+      Lifetime = lifetime;
+      Solution = solution;
+      LibrariesFlag = librariesFlag;
+    }
+
+    public Lifetime Lifetime { get; }
+    public ISolution Solution { get; }
+    public LibrariesFlag LibrariesFlag { get; }
+    public bool LibrariesFlagAutoSwitch { get; set; } = true;
+    public object Model => this;
+
+    protected abstract bool ExecuteItem(JetPopupMenuItem item, ISignal<bool> closeBeforeExecute);
+    protected abstract JetPopupMenuItem Describe(IOccurrence occurrence, MatchingInfo matchingInfo);
+    protected OccurrencePresentationOptions GetPresentationOptions() => new OccurrencePresentationOptions();
+
+    /// <summary>Describes and executes the occurrence chosen in the popup (the host's popup).</summary>
+    public bool Choose(IOccurrence occurrence) => ExecuteItem(Describe(occurrence, new MatchingInfo()), new Signal<bool>("close"));
+  }
+}
+
+namespace JetBrains.ReSharper.Feature.Services.UI.CompletionPicker
+{
+  using JetBrains.ReSharper.Feature.Services.Navigation.Goto.Controllers;
+
+  /// <summary>An item the picker turns into text: <see cref="In"/> is the chosen item, <see cref="Out"/> the text.</summary>
+  public class TranslateArgs
+  {
+    public TranslateArgs(KeyValuePair<object, object> @in)
+    {
+      In = @in;
+    }
+
+    public KeyValuePair<object, object> In { get; }
+    public string Out { get; set; }
+  }
+
+  public class CompletionPickerSettings
+  {
+    public CompletionPickerSettings(Lifetime lifetime)
+    {
+      CompletionModel = new Property<object>(lifetime, "CompletionModel");
+      TranslateCompletionItem = new Signal<TranslateArgs>(lifetime, "TranslateCompletionItem");
+    }
+
+    public IProperty<object> CompletionModel { get; }
+    public ISignal<TranslateArgs> TranslateCompletionItem { get; }
+  }
+
+  /// <summary>Chooses a declared element by completion.</summary>
+  public abstract class DeclaredElementChooser
+  {
+    protected ICompletionGotoController myCompletionController;
+
+    protected DeclaredElementChooser(Lifetime lifetime, ISolution solution, KnownLanguage language, Func<ICompletionGotoController> createCompletionController)
+    {
+      Lifetime = lifetime;
+      Solution = solution;
+      Language = language;
+      Settings = new CompletionPickerSettings(lifetime);
+      CompletionItemsPassFilter = new Property<Func<IDeclaredElement, bool>>(lifetime, "CompletionItemsPassFilter", element => true);
+      InitCompletion(createCompletionController);
+    }
+
+    public Lifetime Lifetime { get; }
+    public ISolution Solution { get; }
+    public KnownLanguage Language { get; }
+    public CompletionPickerSettings Settings { get; }
+    public IProperty<Func<IDeclaredElement, bool>> CompletionItemsPassFilter { get; }
+
+    protected abstract bool Filter(IDeclaredElement element);
+    protected abstract void InitCompletion(Func<ICompletionGotoController> createCompletionController);
+    protected ISymbolScope GetDeclarationsCache() => Solution.GetPsiServices().Symbols;
+
+    /// <summary>The types of the namespace that pass the filter.</summary>
+    protected IEnumerable<IDeclaredElement> GetItems(INamespace ns) =>
+      GetDeclarationsCache().GetAllTypeElements().Where(type => Equals(type.GetContainingNamespace(), ns) && Filter(type)).ToList();
+  }
+
+  public class CompletionPickerEditComponents
+  {
+  }
+
+  /// <summary>The WPF text box with completion that a chooser drives.</summary>
+  public class CompletionPickerEditWpf : ContentControl
+  {
+    public CompletionPickerEditWpf(CompletionPickerEditComponents components, ISolution solution)
+    {
+      Settings = new Property<CompletionPickerSettings>("Settings");
+    }
+
+    public IProperty<CompletionPickerSettings> Settings { get; }
+
+    public void HideTreeButton()
+    {
+    }
+  }
+}
+
+namespace JetBrains.Text
+{
+  /// <summary>Matches identifiers against a typed filter: the filter's characters, in order, case-insensitively.</summary>
+  public class IdentifierMatcher
+  {
+    private readonly string myFilter;
+
+    public IdentifierMatcher(string filter)
+    {
+      myFilter = filter ?? "";
+    }
+
+    public string Filter => myFilter;
+
+    public bool Matches(string text)
+    {
+      var position = 0;
+      foreach (var c in text ?? "")
+        if (position < myFilter.Length && char.ToLowerInvariant(c) == char.ToLowerInvariant(myFilter[position]))
+          position++;
+      return position == myFilter.Length;
+    }
+  }
+}

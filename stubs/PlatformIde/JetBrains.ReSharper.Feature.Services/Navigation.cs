@@ -1,0 +1,272 @@
+// Stand-in for the IDE's navigation and search features (JetBrains.ReSharper.Feature.Services.Navigation.*,
+// JetBrains.ReSharper.Features.Navigation.Features.*, JetBrains.ReSharper.Psi.Search): search requests, context
+// searches, "navigate from here" providers, referenced-code search, the go-to-type controller and the type chooser.
+// Plain: requests and providers keep what they are given; searches find nothing the code model wasn't given; popups
+// are not shown.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using JetBrains.Application.DataContext;
+using JetBrains.Application.Progress;
+using JetBrains.Application.Threading;
+using JetBrains.DataFlow;
+using JetBrains.Lifetimes;
+using JetBrains.ProjectModel;
+using JetBrains.ReSharper.Feature.Services.Occurrences;
+using JetBrains.ReSharper.Psi;
+using JetBrains.ReSharper.Psi.Resolve;
+using JetBrains.ReSharper.Psi.Search;
+
+namespace JetBrains.ReSharper.Psi.Search
+{
+  /// <summary>Where a search looks (a solution, some files).</summary>
+  public interface ISearchDomain
+  {
+  }
+
+  public interface ISearchReferenceVisitor
+  {
+  }
+
+  [Flags]
+  public enum SearchPattern
+  {
+    REFERENCES = 1,
+    FIND_USAGES = 2,
+    FIND_RELATED_ELEMENTS = 4,
+    REDUNDANT = 8
+  }
+
+  /// <summary>A reference found by a search.</summary>
+  public class FindResult
+  {
+    public FindResult(IReference reference)
+    {
+      Reference = reference;
+    }
+
+    public IReference Reference { get; }
+  }
+}
+
+namespace JetBrains.ReSharper.Psi
+{
+  public enum LibrariesFlag
+  {
+    SOLUTION_ONLY,
+    APPLICATION,
+    SOLUTION_AND_LIBRARIES
+  }
+
+  /// <summary>A language of the code model.</summary>
+  public class KnownLanguage
+  {
+    public static readonly KnownLanguage ANY = new KnownLanguage("ANY");
+
+    public KnownLanguage(string name)
+    {
+      Name = name;
+    }
+
+    public string Name { get; }
+  }
+
+  /// <summary>The services of each language; the stand-in's languages offer none.</summary>
+  public class LanguageManager
+  {
+    public static readonly LanguageManager Instance = new LanguageManager();
+
+    public TService GetService<TService>(KnownLanguage language) where TService : class => null;
+
+    public TService GetService<TService, TLanguage>() where TService : class => null;
+  }
+}
+
+namespace JetBrains.ReSharper.Feature.Services.Navigation.Requests
+{
+  public interface ITaskExecutor
+  {
+  }
+
+  public sealed class SimpleTaskExecutor : ITaskExecutor
+  {
+    public static readonly SimpleTaskExecutor Instance = new SimpleTaskExecutor();
+  }
+
+  public class SearchReferencesContext
+  {
+  }
+
+  /// <summary>The results of a search as they come, and the callback told when it is done.</summary>
+  public class AsyncSearchResult
+  {
+    private readonly List<IOccurrence> myOccurrences = new List<IOccurrence>();
+
+    public SearchCallback Callback { get; } = new SearchCallback();
+    public IList<IOccurrence> Occurrences => myOccurrences;
+    public void Add(IEnumerable<IOccurrence> occurrences) => myOccurrences.AddRange(occurrences);
+
+    public class SearchCallback
+    {
+      public bool IsComplete { get; private set; }
+      public void Complete() => IsComplete = true;
+    }
+  }
+
+  /// <summary>A search whose results are shown as usages.</summary>
+  public abstract class SearchUsagesRequest
+  {
+    protected SearchUsagesRequest(ISolution solution, ISearchDomain searchDomain)
+    {
+      Solution = solution;
+      SearchDomain = searchDomain;
+    }
+
+    public ISolution Solution { get; }
+    public ISearchDomain SearchDomain { get; }
+    public abstract string Title { get; }
+    public abstract ICollection SearchTargets { get; }
+    protected abstract ITaskExecutor CreateTaskExecutor();
+    public abstract ICollection<IOccurrence> Search(IProgressIndicator progressIndicator);
+  }
+
+  /// <summary>The search for the usages of a declared element.</summary>
+  public class SearchDeclaredElementUsagesRequest
+  {
+    public SearchDeclaredElementUsagesRequest(IDeclaredElement target, SearchPattern pattern, ISearchDomain searchDomain)
+    {
+      Target = target;
+      Pattern = pattern;
+      SearchDomain = searchDomain;
+    }
+
+    public IDeclaredElement Target { get; }
+    public SearchPattern Pattern { get; }
+    public ISearchDomain SearchDomain { get; }
+
+    public virtual ICollection<IOccurrence> Search(IProgressIndicator progressIndicator)
+    {
+      var result = new AsyncSearchResult();
+      SearchReferencesAsync(new SearchReferencesContext(), Target?.GetSolution()?.GetPsiServices().AsyncFinder, result);
+      return result.Occurrences;
+    }
+
+    protected virtual void SearchReferencesAsync(SearchReferencesContext context, IFinder finder, AsyncSearchResult result) => result.Callback.Complete();
+  }
+
+  /// <summary>Turns the references a search finds into occurrences.</summary>
+  public class SearchResultsConsumer
+  {
+    public SearchResultsConsumer(object owner, object filter)
+    {
+    }
+
+    public virtual IOccurrence Build(FindResult result) => new ReferenceOccurrence(result.Reference, result.Reference.Resolve().DeclaredElement, OccurrenceType.Occurrence);
+  }
+}
+
+namespace JetBrains.ReSharper.Feature.Services.Navigation.ReferencedCode
+{
+  using JetBrains.ReSharper.Feature.Services.Navigation.Requests;
+
+  /// <summary>Finds the code other projects use in files: hands each reference out of the files to the consumer.</summary>
+  public class ReferencedCodeSearcher
+  {
+    public static ReferencedCodeSearcher GetInstance(ISolution solution) => new ReferencedCodeSearcher();
+
+    public void ConsumeReferencedCodeUsages(IEnumerable<IPsiSourceFile> files, SearchResultsConsumer consumer, IProgressIndicator progress,
+      bool includeCompilerGenerated, bool searchInLibraries, bool consumeAll)
+    {
+      foreach (var file in files)
+      {
+        var tree = file.GetPrimaryPsiFile();
+        if (tree == null) continue;
+        new RecursiveReferenceProcessor(reference => consumer.Build(new FindResult(reference))).Process(tree);
+      }
+    }
+  }
+}
+
+namespace JetBrains.ReSharper.Feature.Services.Navigation.ContextNavigation
+{
+  public enum NavigationActionGroup
+  {
+    Blessed,
+    Important,
+    Other
+  }
+
+  /// <summary>An entry of the "navigate to" menu.</summary>
+  public class ContextNavigation
+  {
+    public ContextNavigation(string text, string description, NavigationActionGroup group, Action execution)
+    {
+      Text = text;
+      Description = description;
+      Group = group;
+      Execution = execution;
+    }
+
+    public string Text { get; }
+    public string Description { get; }
+    public NavigationActionGroup Group { get; }
+    public Action Execution { get; }
+  }
+
+  [AttributeUsage(AttributeTargets.Class)]
+  public sealed class ContextNavigationProviderAttribute : Attribute
+  {
+  }
+
+  public interface INavigateFromHereProvider
+  {
+    IEnumerable<ContextNavigation> CreateWorkflow(IDataContext dataContext);
+  }
+
+  public interface IFindUsagesProvider : INavigateFromHereProvider
+  {
+  }
+
+  /// <summary>A search the context offers (go to implementation, find usages, …).</summary>
+  public abstract class ContextSearchBase
+  {
+    public abstract bool IsContextApplicable(IDataContext dataContext);
+    protected virtual bool IsAvailableInternal(IDataContext context) => true;
+    public bool IsAvailable(IDataContext context) => IsContextApplicable(context) && IsAvailableInternal(context);
+  }
+
+  public abstract class ImplementationContextSearch : ContextSearchBase
+  {
+  }
+}
+
+namespace JetBrains.ReSharper.Feature.Services.Navigation.ExecutionHosting
+{
+  public interface INavigationExecutionHost
+  {
+  }
+
+  public class DefaultNavigationExecutionHost : INavigationExecutionHost
+  {
+    public static INavigationExecutionHost GetInstance(ISolution solution) => new DefaultNavigationExecutionHost();
+  }
+}
+
+namespace JetBrains.ReSharper.Features.Navigation.Features.FindUsages
+{
+  using JetBrains.ReSharper.Feature.Services.Navigation.ContextNavigation;
+
+  public abstract class FindUsagesProjectModelElementsContextSearch : ContextSearchBase
+  {
+  }
+}
+
+namespace JetBrains.ReSharper.Features.Navigation.Features.FindDependentCode
+{
+  using JetBrains.ReSharper.Feature.Services.Navigation.ContextNavigation;
+
+  public abstract class FindUsagesOfModuleReferenceContextSearch : ContextSearchBase
+  {
+  }
+}

@@ -1,0 +1,152 @@
+// Stand-in for the yFiles graph algorithms and geometry of layouts (yWorks.yFiles.Algorithms, .Algorithms.Util,
+// .Algorithms.Geometry, yWorks.yFiles.Util.Geom) and the layouters that use them (orthogonal, organic, recursive
+// group, group bounds): the layout graph's nodes, node maps and data providers, rectangles. The engine is not
+// rebuilt: data providers answer what they are asked, layouters keep their settings and leave nodes in place.
+using System.Collections.Generic;
+using yWorks.yFiles.Algorithms;
+using yWorks.yFiles.Algorithms.Geometry;
+using yWorks.yFiles.Util.Geom;
+
+namespace yWorks.yFiles.Algorithms
+{
+  /// <summary>A graph of the layout engine.</summary>
+  public class Graph
+  {
+  }
+
+  /// <summary>A node of a layout graph.</summary>
+  public class Node
+  {
+  }
+
+  public class NodeList : List<Node>
+  {
+  }
+
+  /// <summary>A value per item of a layout graph.</summary>
+  public interface IDataProvider
+  {
+    object Get(object dataHolder);
+    bool GetBool(object dataHolder);
+  }
+
+  /// <summary>A map from the layout graph's items to other values (here, the original graph's items).</summary>
+  public interface INodeMap
+  {
+    object Get(object key);
+  }
+}
+
+namespace yWorks.yFiles.Algorithms.Util
+{
+  public abstract class DataProviderAdapter : IDataProvider
+  {
+    public virtual object Get(object dataHolder) => null;
+    public virtual bool GetBool(object dataHolder) => false;
+  }
+}
+
+namespace yWorks.yFiles.Algorithms.Geometry
+{
+  public class YRectangle
+  {
+    public YRectangle(double x, double y, double width, double height)
+    {
+      X = x;
+      Y = y;
+      Width = width;
+      Height = height;
+    }
+
+    public double X { get; }
+    public double Y { get; }
+    public double Width { get; }
+    public double Height { get; }
+  }
+}
+
+namespace yWorks.yFiles.Util.Geom
+{
+  public abstract class Rectangle2D
+  {
+    public abstract double X { get; }
+    public abstract double Y { get; }
+    public abstract double Width { get; }
+    public abstract double Height { get; }
+
+    public class Double : Rectangle2D
+    {
+      public Double(double x, double y, double width, double height)
+      {
+        X = x;
+        Y = y;
+        Width = width;
+        Height = height;
+      }
+
+      public override double X { get; }
+      public override double Y { get; }
+      public override double Width { get; }
+      public override double Height { get; }
+    }
+  }
+}
+
+namespace yWorks.yFiles.Layout
+{
+  /// <summary>The layout of a label: its box.</summary>
+  public interface ILabelLayout
+  {
+    object Box { get; }
+  }
+
+  public partial class LayoutGraph
+  {
+    /// <summary>The label layouts of the node; the plain layout graph has none.</summary>
+    public object[] GetLabelLayout(Node node) => new object[0];
+  }
+
+  public partial class CopiedLayoutIGraph
+  {
+    private readonly Dictionary<object, IDataProvider> myDataProviders = new Dictionary<object, IDataProvider>();
+
+    /// <summary>The maps from this graph's items to the original graph's.</summary>
+    public INodeMap[] RegisteredNodeMaps => new INodeMap[0];
+
+    public void AddDataProvider(object key, IDataProvider provider) => myDataProviders[key] = provider;
+
+    public IDataProvider GetDataProvider(object key) => myDataProviders.TryGetValue(key, out var provider) ? provider : null;
+  }
+}
+
+namespace yWorks.yFiles.Layout.Grouping
+{
+  /// <summary>Computes a group's bounds from its children's: here the group's own, as nothing moves.</summary>
+  public class DefaultGroupBoundsCalculator
+  {
+    public virtual Rectangle2D CalculateBounds(LayoutGraph graph, Node groupNode, NodeList children) => new Rectangle2D.Double(0, 0, 0, 0);
+  }
+
+  public class RecursiveGroupLayouter : LayouterBase
+  {
+    public RecursiveGroupLayouter(ILayouter coreLayouter)
+    {
+      CoreLayouter = coreLayouter;
+    }
+
+    public ILayouter CoreLayouter { get; set; }
+    public DefaultGroupBoundsCalculator GroupBoundsCalculator { get; set; }
+  }
+}
+
+namespace yWorks.yFiles.Layout.Orthogonal
+{
+  public class DirectedOrthogonalLayouter : LayouterBase
+  {
+    public static readonly object DirectedEdgeDpKey = "DirectedEdgeDpKey";
+
+    public LayoutOrientation LayoutOrientation { get; set; }
+    public bool AlignDegreeOneNodes { get; set; }
+    public int Grid { get; set; }
+  }
+}

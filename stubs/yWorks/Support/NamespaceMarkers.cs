@@ -1,0 +1,113 @@
+// Stand-in for namespaces of the graph library that parts 027 and 035 import but call none of the members of, so they
+// hold no stand-in type.
+namespace yWorks.Canvas.Animation
+{
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace yWorks.Canvas.Styles
+{
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace yWorks.GraphML
+{
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace yWorks.yFiles.Algorithms
+{
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace yWorks.yFiles.Algorithms.Geometry
+{
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace yWorks.yFiles.Algorithms.Util
+{
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace yWorks.yFiles.Layout.Grouping
+{
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace yWorks.yFiles.Layout.Organic
+{
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace yWorks.yFiles.Layout.Orthogonal
+{
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace yWorks.yFiles.UI.Animation
+{
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace yWorks.yFiles.UI.Input.Handles
+{
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace yWorks.yFiles.UI.Input.Handles.Details
+{
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace yWorks.yFiles.UI.Labels
+{
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace yWorks.yFiles.UI.Options
+{
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace yWorks.yFiles.Util.Geom
+{
+  internal static class NamespaceMarker
+  {
+  }
+}
+
+namespace yWorks.Canvas.Drawing
+{
+  internal static class NamespaceMarker
+  {
+  }
+}
