@@ -14,13 +14,6 @@ namespace JetBrains.Application.Icons
   }
 }
 
-namespace JetBrains.Application.Interop.NativeHook
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
 namespace JetBrains.Application.UI.ActionSystem.ActionsRevised
 {
   internal static class NamespaceMarker
@@ -36,13 +29,6 @@ namespace JetBrains.Application.UI.ActionsRevised
 }
 
 namespace JetBrains.Application.UI.ActionsRevised.Handlers
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-namespace JetBrains.Application.UI.Commands
 {
   internal static class NamespaceMarker
   {
@@ -280,13 +266,6 @@ namespace JetBrains.IDE
   }
 }
 
-namespace JetBrains.IDE.ResultList
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
 namespace JetBrains.IDE.TreeBrowser
 {
   internal static class NamespaceMarker
@@ -448,13 +427,6 @@ namespace JetBrains.ReSharper.Feature.Services.Menu
   }
 }
 
-namespace JetBrains.ReSharper.Feature.Services.Navigation
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
 namespace JetBrains.ReSharper.Feature.Services.Navigation.Builders
 {
   internal static class NamespaceMarker
@@ -463,13 +435,6 @@ namespace JetBrains.ReSharper.Feature.Services.Navigation.Builders
 }
 
 namespace JetBrains.ReSharper.Feature.Services.Navigation.ContextNavigation
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-namespace JetBrains.ReSharper.Feature.Services.Navigation.Descriptors
 {
   internal static class NamespaceMarker
   {
@@ -491,13 +456,6 @@ namespace JetBrains.ReSharper.Feature.Services.Navigation.FindUsages
 }
 
 namespace JetBrains.ReSharper.Feature.Services.Navigation.Goto.Controllers
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-namespace JetBrains.ReSharper.Feature.Services.Navigation.Goto.Misc
 {
   internal static class NamespaceMarker
   {
@@ -554,20 +512,6 @@ namespace JetBrains.ReSharper.Feature.Services.Navigation.Requests
 }
 
 namespace JetBrains.ReSharper.Feature.Services.Occurrences
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-namespace JetBrains.ReSharper.Feature.Services.Occurrences.OccurrenceInformation
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-namespace JetBrains.ReSharper.Feature.Services.Presentation
 {
   internal static class NamespaceMarker
   {
@@ -665,21 +609,7 @@ namespace JetBrains.ReSharper.Features.Navigation.Features.FindDependentCode
   }
 }
 
-namespace JetBrains.ReSharper.Features.Navigation.Features.FindReferencedCode
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
 namespace JetBrains.ReSharper.Features.Navigation.Features.FindUsages
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-namespace JetBrains.ReSharper.Features.Navigation.Features.HighlightUsages
 {
   internal static class NamespaceMarker
   {
@@ -708,13 +638,6 @@ namespace JetBrains.ReSharper.Psi.CodeAnnotations
 }
 
 namespace JetBrains.ReSharper.Psi.DataContext
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-namespace JetBrains.ReSharper.Psi.ExtensionsAPI.Caches2
 {
   internal static class NamespaceMarker
   {
@@ -785,13 +708,6 @@ namespace JetBrains.Text
 }
 
 namespace JetBrains.TextControl.TextControlsManagement
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-namespace JetBrains.UI.Controls
 {
   internal static class NamespaceMarker
   {

@@ -58,7 +58,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Architecture
     {
       // Bound to the eternal lifetime rather than a solution's, so this view outlives any solution
       // and ends only when its own definition is terminated.
-      var definition = Lifetimes.Define(EternalLifetime.Instance, "ArchitectureGraphDescriptor");
+      var definition = Lifetime.Define(EternalLifetime.Instance, "ArchitectureGraphDescriptor");
 
       var yFilesGraphWrapperBase = CreateArchitectureWrapper(new SimpleWrapperView(persistentGraph), definition.Lifetime, null);
 
@@ -84,7 +84,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Architecture
     {
       // Nested in the solution lifetime, so closing the solution also tears down this diagram's
       // handlers.
-      var definition = Lifetimes.Define(solution.GetLifetime(), "ArchitectureGraphDescriptor");
+      var definition = Lifetime.Define(solution.GetLifetime(), "ArchitectureGraphDescriptor");
 
       var yFilesGraphWrapperBase = CreateArchitectureWrapper(new ArchitectureViewModelGraph(solution, persistentGraph, true, false), solution.GetLifetime(), solution);
 

@@ -27,6 +27,15 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
   /// </summary>
   public class DiagramTypeChooser : DeclaredElementChooser
   {
+    public DiagramTypeChooser(TypeDependenciesDiagramDescriptor typeDependenciesDiagramDescriptor, Lifetime lifetime, ISolution solution,
+                              LibrariesFlag librariesFlag, KnownLanguage language, IShellLocks locks,
+                              IMainWindowPopupWindowContext mainWindowPopupWindowContext)
+      : base(lifetime, solution, language,
+             () => CreateCompletionController(lifetime, solution, librariesFlag, locks, typeDependenciesDiagramDescriptor, mainWindowPopupWindowContext))
+    {
+      myTypeDependenciesDiagramDescriptor = typeDependenciesDiagramDescriptor;
+    }
+
     [CanBeNull]
     public ITypeElement TryGetTypeElement([NotNull] string sFqName)
     {

@@ -2,6 +2,7 @@ using JetBrains.Util.Logging;
 using yWorks.Canvas.Drawing;
 using yWorks.yFiles.UI.Input;
 using yWorks.yFiles.UI.Model;
+using JetBrains.Util;
 
 namespace JetBrains.ReSharper.Features.Diagramming.Types
 {

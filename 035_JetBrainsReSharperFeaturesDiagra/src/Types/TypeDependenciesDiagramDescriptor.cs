@@ -329,7 +329,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
 				myDisplayedElements
 					.Except(typeElementsToShow)
 					.SelectNotNull(element => TypeDependenciesGraph.GetTypeElementNode(element))
-					.ToList();
+					.ToList<IDiagramGraphElement>();
 			if (elementsToRemove.Any())
 			{
 				var removeAction = new RemoveTypeElementAction(elementsToRemove, this);

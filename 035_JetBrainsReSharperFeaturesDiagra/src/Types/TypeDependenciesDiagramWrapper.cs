@@ -157,7 +157,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
         OptimizeOrientation = true,
         ConsiderNodeAlignment = true,
         MinimalNodeDistance = 20,
-        LayoutOrientation = yWorks.yFiles.Layout.Partial.LayoutOrientation.BottomToTop
+        LayoutOrientation = PartialLayoutOrientation.BottomToTop
       };
       myIsLayouting = true;
       // The layout runs on a copy away from the UI thread; the live graph is changed only by the
@@ -476,7 +476,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
                 {
                   // Each popup gets its own lifetime nested in the wrapper's lifetime, so its
                   // content is released when the wrapper ends.
-                  var lifetimeDef = Lifetimes.Define(Lifetime, "Popup lifetime definition");
+                  var lifetimeDef = Lifetime.Define(Lifetime, "Popup lifetime definition");
                   MouseHoverInputMode.CurrentPopupDefinition = lifetimeDef;
                   // Edge popups use a hold of 500 and node popups use 200.
                   MouseHoverInputMode.HoldOnStart = 500;
@@ -492,7 +492,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
                 {
                   mySolution.Locks.ExecuteOrQueueReadLockEx(Lifetime, "Fill Edge Popup", () =>
                   {
-                    var lifetimeDef = Lifetimes.Define(Lifetime, "Popup lifetime definition");
+                    var lifetimeDef = Lifetime.Define(Lifetime, "Popup lifetime definition");
                     MouseHoverInputMode.CurrentPopupDefinition = lifetimeDef;
                     MouseHoverInputMode.HoldOnStart = 500;
                     MouseHoverInputMode.Popup.Child = myPopupHelper.GetToolTipContent(typesRelationEdge, lifetimeDef.Lifetime);
@@ -508,7 +508,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
             {
               mySolution.Locks.ExecuteOrQueueReadLockEx(Lifetime, "Fill Node Popup", () =>
               {
-                var lifetimeDef = Lifetimes.Define(Lifetime, "Popup lifetime definition");
+                var lifetimeDef = Lifetime.Define(Lifetime, "Popup lifetime definition");
                 MouseHoverInputMode.HoldOnStart = 200;
 
                 MouseHoverInputMode.CurrentPopupDefinition = lifetimeDef;
@@ -527,7 +527,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
             {
               mySolution.Locks.ExecuteOrQueueReadLockEx(Lifetime, "Fill Node Popup", () =>
               {
-                var lifetimeDef = Lifetimes.Define(Lifetime, "Popup lifetime definition");
+                var lifetimeDef = Lifetime.Define(Lifetime, "Popup lifetime definition");
                 MouseHoverInputMode.CurrentPopupDefinition = lifetimeDef;
                 MouseHoverInputMode.HoldOnStart = 200;
                 var popupContent = myPopupHelper.GetToolTipContent(groupNode, lifetimeDef.Lifetime);
@@ -1242,7 +1242,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
         ConsiderNodeAlignment = true,
         MinimalNodeDistance = 5,
         EdgeRouter = PolylineEdgeRouter(),
-        LayoutOrientation = yWorks.yFiles.Layout.Partial.LayoutOrientation.BottomToTop,
+        LayoutOrientation = PartialLayoutOrientation.BottomToTop,
       };
       partialLayouter.CoreLayouter = layouter;
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using JetBrains.Util.Logging;
 using yWorks.yFiles.UI.Drawing;
 using yWorks.yFiles.UI.Model;
+using JetBrains.Util;
 
 namespace JetBrains.ReSharper.Features.Diagramming.Types
 {

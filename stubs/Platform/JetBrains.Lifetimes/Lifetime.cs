@@ -29,6 +29,9 @@ namespace JetBrains.Lifetimes
 
     public static LifetimeDefinition Define() => new LifetimeDefinition();
 
+    /// <summary>A nested definition; the name is for diagnostics only.</summary>
+    public static LifetimeDefinition Define(Lifetime parent, string name) => new LifetimeDefinition(parent);
+
     public LifetimeDefinition CreateNested() => new LifetimeDefinition(this);
 
     /// <summary>Runs the action when this lifetime ends; at once if it has already ended.</summary>

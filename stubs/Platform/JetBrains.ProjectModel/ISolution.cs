@@ -25,9 +25,8 @@ namespace JetBrains.ProjectModel
     public JetBrains.Application.Threading.IShellLocks Locks { get; set; } = new JetBrains.Application.Threading.ShellLocks();
   }
 
-  public interface IProjectFile
+  public interface IProjectFile : IProjectItem
   {
-    FileSystemPath Location { get; }
   }
 
   public interface IProjectModelZone : IZone

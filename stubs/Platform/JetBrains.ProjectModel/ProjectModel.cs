@@ -57,9 +57,20 @@ namespace JetBrains.ProjectModel
     MISC_FILES_PROJECT
   }
 
+  public enum ProjectLanguage
+  {
+    UNKNOWN,
+    CSHARP,
+    VBASIC,
+    CPP,
+    JAVASCRIPT,
+    FSHARP
+  }
+
   public interface IProjectProperties
   {
     ProjectKind ProjectKind { get; }
+    ProjectLanguage DefaultLanguage { get; }
   }
 
   public interface IProject : IProjectFolder, IModule
@@ -88,6 +99,10 @@ namespace JetBrains.ProjectModel
   /// the method of the more general kind (a project is a folder, a folder an item).</summary>
   public abstract class ProjectVisitor
   {
+    public virtual void VisitSolution(ISolution solution)
+    {
+    }
+
     public virtual void VisitProjectItem(IProjectItem projectItem)
     {
     }
@@ -121,6 +136,14 @@ namespace JetBrains.ProjectModel
   /// <summary>Visits an element and everything under it: a folder's items, a project's items and references.</summary>
   public class RecursiveProjectVisitor : ProjectVisitor
   {
+    /// <summary>Visits the top-level projects (those in no solution folder); they visit the rest.</summary>
+    public override void VisitSolution(ISolution solution)
+    {
+      foreach (var project in solution.GetAllProjects())
+        if (project.ParentFolder == null)
+          project.Accept(this);
+    }
+
     public override void VisitProjectItem(IProjectItem projectItem)
     {
       if (projectItem is IProjectFolder folder)
@@ -137,6 +160,25 @@ namespace JetBrains.ProjectModel
     /// <summary>Whether the user sees the project as a project of the solution: a regular project or a web site.</summary>
     public static bool IsProjectFromUserView(this IProject project) =>
       project != null && (project.ProjectProperties.ProjectKind == ProjectKind.REGULAR_PROJECT || project.ProjectProperties.ProjectKind == ProjectKind.WEB_SITE);
+
+    /// <summary>Whether the project has no code model: a solution folder, or a project of no known language.</summary>
+    public static bool IsProjectWithoutPsi(this IProject project) =>
+      project.ProjectProperties.ProjectKind == ProjectKind.SOLUTION_FOLDER || project.ProjectProperties.DefaultLanguage == ProjectLanguage.UNKNOWN;
+
+    public static bool IsWinJSProjectKind(this IProject project) => project.ProjectProperties.DefaultLanguage == ProjectLanguage.JAVASCRIPT;
+
+    /// <summary>The project of an item or a reference (a project is its own).</summary>
+    public static IProject GetProject(this IProjectElement element) =>
+      element is IProjectItem item ? item.GetProject() : (element as IProjectToModuleReference)?.OwnerModule;
+
+    /// <summary>The path of an item as the user sees it: the project's name and the folders down to the item.</summary>
+    public static string GetPresentableProjectPath(this IProjectItem item)
+    {
+      var names = new List<string>();
+      for (IProjectItem current = item; current != null; current = current is IProject ? null : current.ParentFolder)
+        names.Insert(0, current.Name);
+      return string.Join("\\", names);
+    }
   }
 }
 

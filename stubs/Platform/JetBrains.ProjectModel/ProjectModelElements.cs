@@ -8,6 +8,7 @@ using System.Linq;
 using JetBrains.Application.DataContext;
 using JetBrains.Application.Components;
 using JetBrains.Lifetimes;
+using JetBrains.ProjectModel.Impl;
 using JetBrains.Util;
 
 namespace JetBrains.ProjectModel
@@ -90,16 +91,18 @@ namespace JetBrains.ProjectModel
 
   public class ProjectProperties : IProjectProperties
   {
-    public ProjectProperties(ProjectKind kind)
+    public ProjectProperties(ProjectKind kind, ProjectLanguage language = ProjectLanguage.CSHARP)
     {
       ProjectKind = kind;
+      DefaultLanguage = kind == ProjectKind.SOLUTION_FOLDER ? ProjectLanguage.UNKNOWN : language;
     }
 
     public ProjectKind ProjectKind { get; }
+    public ProjectLanguage DefaultLanguage { get; }
   }
 
   /// <summary>A solution that holds its projects (solution folders included).</summary>
-  public class ProjectModelSolution : Solution
+  public class ProjectModelSolution : SolutionElement
   {
     private readonly List<IProject> myProjects = new List<IProject>();
 
@@ -124,55 +127,14 @@ namespace JetBrains.ProjectModel
     }
   }
 
-  /// <summary>A project (or a solution folder) of a <see cref="ProjectModelSolution"/>; it is valid while the solution
-  /// holds it.</summary>
-  public class Project : ProjectFolder, IProject
-  {
-    private readonly List<IProjectToModuleReference> myReferences = new List<IProjectToModuleReference>();
-
-    public Project(ISolution solution, string name, FileSystemPath projectFile = null, ProjectKind kind = ProjectKind.REGULAR_PROJECT)
-      : base(solution, name, projectFile)
-    {
-      ProjectProperties = new ProjectProperties(kind);
-      Guid = Guid.NewGuid();
-      OutputAssemblyName = name;
-    }
-
-    public Guid Guid { get; set; }
-    public IProjectProperties ProjectProperties { get; }
-    public string OutputAssemblyName { get; set; }
-    public override IProject GetProject() => this;
-    public override bool IsValid() => Solution.GetAllProjects().Contains(this);
-    public override string GetPersistentID() => Location.IsEmpty ? "Project:" + Name : Location.FullPath;
-    public IEnumerable<IProjectToModuleReference> GetAllModuleReferences() => myReferences.ToList();
-
-    public ProjectToProjectReference AddProjectReference(string targetProjectName)
-    {
-      var reference = new ProjectToProjectReference(this, targetProjectName);
-      myReferences.Add(reference);
-      return reference;
-    }
-
-    public ProjectToAssemblyReference AddAssemblyReference(IModule assembly)
-    {
-      var reference = new ProjectToAssemblyReference(this, assembly);
-      myReferences.Add(reference);
-      return reference;
-    }
-
-    public bool RemoveReference(IProjectToModuleReference reference) => myReferences.Remove(reference);
-
-    public override void Accept(ProjectVisitor visitor) => visitor.VisitProject(this);
-  }
-
   public abstract class ProjectToModuleReferenceBase : ProjectElementBase, IProjectToModuleReference
   {
-    protected ProjectToModuleReferenceBase(Project owner, string name) : base(owner.Solution, name)
+    protected ProjectToModuleReferenceBase(ProjectImpl owner, string name) : base(owner.Solution, name)
     {
       Owner = owner;
     }
 
-    protected Project Owner { get; }
+    protected ProjectImpl Owner { get; }
     public IProject OwnerModule => Owner;
     public IModule ResolveResult() => ResolveModule();
     protected abstract IModule ResolveModule();
@@ -183,7 +145,7 @@ namespace JetBrains.ProjectModel
   /// <summary>A reference to the project of the given name, resolved in the solution each time.</summary>
   public class ProjectToProjectReference : ProjectToModuleReferenceBase, IProjectToProjectReference
   {
-    public ProjectToProjectReference(Project owner, string targetProjectName) : base(owner, targetProjectName)
+    public ProjectToProjectReference(ProjectImpl owner, string targetProjectName) : base(owner, targetProjectName)
     {
     }
 
@@ -196,7 +158,7 @@ namespace JetBrains.ProjectModel
   {
     private readonly IModule myAssembly;
 
-    public ProjectToAssemblyReference(Project owner, IModule assembly) : base(owner, assembly.Name)
+    public ProjectToAssemblyReference(ProjectImpl owner, IModule assembly) : base(owner, assembly.Name)
     {
       myAssembly = assembly;
     }
@@ -207,6 +169,9 @@ namespace JetBrains.ProjectModel
 
   public static class SolutionEx
   {
+    public static T TryGetComponent<T>(this ISolution solution) where T : class =>
+      JetBrains.Application.Components.ComponentContainerEx.TryGetComponent<T>(solution);
+
     /// <summary>Every project of the solution, solution folders included.</summary>
     public static ICollection<IProject> GetAllProjects(this ISolution solution) =>
       (solution as ProjectModelSolution)?.Projects ?? new List<IProject>();
@@ -260,3 +225,72 @@ namespace JetBrains.ProjectModel
   }
 }
 
+
+namespace JetBrains.ProjectModel.Impl
+{
+  using System;
+  using System.Collections.Generic;
+  using System.Linq;
+  using JetBrains.Util;
+
+  /// <summary>The solution as an element of the project model: it is valid always and its pointer finds the solution
+  /// it is asked in.</summary>
+  public class SolutionElement : Solution, IProjectModelElement
+  {
+    public SolutionElement(string name) : base(name)
+    {
+    }
+
+    public ISolution GetSolution() => this;
+    public bool IsValid() => true;
+    public IProjectModelElementPointer CreatePointer() => new SolutionPointer();
+    public void Accept(ProjectVisitor visitor) => visitor.VisitSolution(this);
+
+    private sealed class SolutionPointer : IProjectModelElementPointer
+    {
+      public IProjectModelElement GetValidProjectElement(ISolution solution) => solution as IProjectModelElement;
+    }
+  }
+
+  /// <summary>A project (or a solution folder) of a <see cref="ProjectModelSolution"/>; it is valid while the solution
+  /// holds it.</summary>
+  public class ProjectImpl : ProjectFolder, IProject
+  {
+    private readonly List<IProjectToModuleReference> myReferences = new List<IProjectToModuleReference>();
+
+    public ProjectImpl(ISolution solution, string name, FileSystemPath projectFile = null, ProjectKind kind = ProjectKind.REGULAR_PROJECT)
+      : base(solution, name, projectFile)
+    {
+      ProjectProperties = new ProjectProperties(kind);
+      Guid = Guid.NewGuid();
+      OutputAssemblyName = name;
+    }
+
+    public Guid Guid { get; set; }
+    public IProjectProperties ProjectProperties { get; }
+    public string OutputAssemblyName { get; set; }
+    public override IProject GetProject() => this;
+    public override bool IsValid() => Solution.GetAllProjects().Contains(this);
+    public override string GetPersistentID() => Location.IsEmpty ? "Project:" + Name : Location.FullPath;
+    public IEnumerable<IProjectToModuleReference> GetAllModuleReferences() => myReferences.ToList();
+
+    public ProjectToProjectReference AddProjectReference(string targetProjectName)
+    {
+      var reference = new ProjectToProjectReference(this, targetProjectName);
+      myReferences.Add(reference);
+      return reference;
+    }
+
+    public ProjectToAssemblyReference AddAssemblyReference(IModule assembly)
+    {
+      var reference = new ProjectToAssemblyReference(this, assembly);
+      myReferences.Add(reference);
+      return reference;
+    }
+
+    public bool RemoveReference(IProjectToModuleReference reference) => myReferences.Remove(reference);
+
+    public override void Accept(ProjectVisitor visitor) => visitor.VisitProject(this);
+  }
+
+}

@@ -162,3 +162,32 @@ namespace JetBrains.ReSharper.Psi.CSharp.Tree
     IAttribute AddAttributeAfter(IAttribute attribute, IAttribute anchor);
   }
 }
+
+namespace JetBrains.ReSharper.Psi
+{
+  using System;
+  using JetBrains.ProjectModel;
+  using JetBrains.ReSharper.Psi.Files;
+
+  public static class PsiFilesEx
+  {
+    /// <summary>Runs the action once the documents are committed; here they always are, so at once.</summary>
+    public static void ExecuteAfterCommitAllDocuments(this IPsiFiles files, Action action) => action();
+  }
+
+  /// <summary>Asserts the documents are committed and waits for the caches; here both are always ready.</summary>
+  public sealed class CommitCookie : IDisposable
+  {
+    private CommitCookie()
+    {
+    }
+
+    public static CommitCookie AssertCommitted(ISolution solution) => new CommitCookie();
+
+    public IDisposable WaitForCaches(string title, string cancelText) => this;
+
+    public void Dispose()
+    {
+    }
+  }
+}

@@ -218,6 +218,9 @@ namespace JetBrains.ReSharper.Psi
     IPsiFiles Files { get; }
     ISymbolScope Symbols { get; }
     JetBrains.ReSharper.Psi.Search.IFinder AsyncFinder { get; }
+    JetBrains.ReSharper.Psi.Search.IFinder Finder { get; }
+    JetBrains.ReSharper.Psi.Search.SearchDomainFactory SearchDomainFactory { get; }
+    JetBrains.Application.Threading.IShellLocks Locks { get; }
   }
 
   /// <summary>The code model of a solution: the types added to it.</summary>
@@ -230,12 +233,31 @@ namespace JetBrains.ReSharper.Psi
     public IPsiFiles Files { get; } = new PsiFiles();
 
     public ISymbolScope Symbols => this;
-    public JetBrains.ReSharper.Psi.Search.IFinder AsyncFinder { get; } = new JetBrains.ReSharper.Psi.Search.Finder();
+    public PsiServices()
+    {
+      Finder = new JetBrains.ReSharper.Psi.Search.Finder(this);
+    }
+
+    public JetBrains.ReSharper.Psi.Search.IFinder AsyncFinder => Finder;
+    public JetBrains.ReSharper.Psi.Search.IFinder Finder { get; }
+    public JetBrains.ReSharper.Psi.Search.SearchDomainFactory SearchDomainFactory => JetBrains.ReSharper.Psi.Search.SearchDomainFactory.Instance;
+
+    /// <summary>The solution of the code model, when the host set it.</summary>
+    public ISolution Solution { get; set; }
+
+    public JetBrains.Application.Threading.IShellLocks Locks => Solution?.Locks ?? JetBrains.ReSharper.Resources.Shell.Shell.Instance.Locks;
 
     public PsiSourceFile AddSourceFile(PsiSourceFile sourceFile)
     {
       lock (mySourceFiles) mySourceFiles.Add(sourceFile);
       return sourceFile;
+    }
+
+    /// <summary>The source file whose syntax tree is the file, or null.</summary>
+    public IPsiSourceFile FindSourceFileOf(JetBrains.ReSharper.Psi.Tree.IFile file)
+    {
+      if (file == null) return null;
+      lock (mySourceFiles) return mySourceFiles.FirstOrDefault(sourceFile => ReferenceEquals(Files.GetPrimaryPsiFile(sourceFile), file));
     }
 
     /// <summary>The source file of the project file, or null.</summary>
@@ -260,10 +282,41 @@ namespace JetBrains.ReSharper.Psi
     }
   }
 
+  /// <summary>Which libraries a symbol scope includes.</summary>
+  public enum LibrarySymbolScope
+  {
+    NONE,
+    REFERENCED,
+    FULL
+  }
+
+  public static class SymbolScopeEx
+  {
+    /// <summary>The scope with the libraries; the stand-in's code model has one scope.</summary>
+    public static ISymbolScope GetSymbolScope(this ISymbolScope symbols, LibrarySymbolScope libraries, bool caseSensitive) => symbols;
+
+    /// <summary>The types (and their members) of the short name.</summary>
+    public static IList<IClrDeclaredElement> GetElementsByShortName(this ISymbolScope symbols, string shortName)
+    {
+      var result = new List<IClrDeclaredElement>();
+      foreach (var type in symbols.GetAllTypeElements())
+      {
+        if (type.ShortName == shortName) result.Add(type);
+        result.AddRange(type.GetMembers().Where(member => member.ShortName == shortName));
+      }
+      return result;
+    }
+  }
+
   public static class PsiServicesEx
   {
     /// <summary>The solution's PSI services component.</summary>
     public static IPsiServices GetPsiServices(this ISolution solution) => solution.GetComponent<IPsiServices>();
+
+    /// <summary>A component of the code model's solution, else of the shell.</summary>
+    public static T GetComponent<T>(this IPsiServices services) where T : class =>
+      ((services as PsiServices)?.Solution as JetBrains.Application.Components.ComponentContainer)?.TryGetComponent<T>() ??
+      JetBrains.ReSharper.Resources.Shell.Shell.Instance.GetComponent<T>();
   }
 
   /// <summary>Marks a component shared by the solutions of the process.</summary>
@@ -277,6 +330,12 @@ namespace JetBrains.ReSharper.Psi
   public sealed class CompilationContextCookie : IDisposable
   {
     public static IDisposable GetOrCreate<TContext>(TContext context) => new CompilationContextCookie();
+
+    /// <summary>Sets the context that resolves in every module, unless one is set.</summary>
+    public static IDisposable GetExplicitUniversalContextIfNotSet() => new CompilationContextCookie();
+
+    /// <summary>The context set on this thread; none here.</summary>
+    public static object GetContext() => null;
 
     public void Dispose()
     {

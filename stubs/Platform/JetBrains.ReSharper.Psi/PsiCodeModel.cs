@@ -39,7 +39,13 @@ namespace JetBrains.ReSharper.Psi
   public interface INamespace : IDeclaredElement
   {
     string QualifiedName { get; }
+    bool IsRootNamespace { get; }
     INamespace GetContainingNamespace();
+  }
+
+  /// <summary>An element read from a compiled assembly rather than from source.</summary>
+  public interface ICompiledElement : IClrDeclaredElement
+  {
   }
 
   public interface IModifiersOwner
@@ -72,6 +78,20 @@ namespace JetBrains.ReSharper.Psi
   }
 
   public interface IConstructor : IMethod { }
+
+  /// <summary>A property's or event's accessor.</summary>
+  public interface IAccessor : IMethod { }
+
+  /// <summary>An element with the substitution of its type parameters (none here).</summary>
+  public class DeclaredElementInstance
+  {
+    public DeclaredElementInstance(IDeclaredElement element)
+    {
+      Element = element;
+    }
+
+    public IDeclaredElement Element { get; }
+  }
 
   public interface IType
   {
@@ -155,6 +175,19 @@ namespace JetBrains.ReSharper.Psi
     public static bool HasAttributeInstance(this IAttributesOwner owner, IClrTypeName clrName, bool inherit) =>
       owner.GetAttributeInstances(clrName, inherit ? AttributesSource.All : AttributesSource.Self).Count > 0;
 
+    /// <summary>The code model the element is in.</summary>
+    public static IPsiServices GetPsiServices(this IDeclaredElement element) => element.GetSolution()?.GetPsiServices();
+
+    /// <summary>Where to search for the element's usages: its solution.</summary>
+    public static JetBrains.ReSharper.Psi.Search.ISearchDomain GetSearchDomain(this IDeclaredElement element) =>
+      JetBrains.ReSharper.Psi.Search.SearchDomainFactory.Instance.CreateSearchDomain(element.GetSolution(), false);
+
+    /// <summary>The element's XML documentation; the stand-in's elements have none.</summary>
+    public static System.Xml.XmlNode GetXMLDoc(this IDeclaredElement element, bool inherit) => null;
+
+    /// <summary>The declarations to navigate to: the element's declarations.</summary>
+    public static IList<IDeclaration> GetNavigationDeclarations(this IDeclaredElement element) => element.GetDeclarations();
+
     public static ISolution GetSolution(this IDeclaredElement element) =>
       ((element as IClrDeclaredElement)?.Module?.ContainingProjectModule ?? (element as IClrDeclaredElement)?.GetContainingType()?.Module?.ContainingProjectModule)?.GetSolution();
   }
@@ -180,20 +213,24 @@ namespace JetBrains.ReSharper.Psi
     }
   }
 
-  public sealed class DeclaredElementEqualityComparer : IEqualityComparer<IDeclaredElement>, IEqualityComparer<ITypeElement>
+  public sealed class DeclaredElementEqualityComparer : IEqualityComparer<IDeclaredElement>, IEqualityComparer<ITypeElement>, IEqualityComparer<ITypeMember>
   {
     public static readonly DeclaredElementEqualityComparer ElementComparer = new DeclaredElementEqualityComparer();
     public static readonly DeclaredElementEqualityComparer TypeElementComparer = ElementComparer;
+    public static readonly DeclaredElementEqualityComparer MemberComparer = ElementComparer;
 
     public bool Equals(IDeclaredElement x, IDeclaredElement y) => Equals((object) x, y);
     public bool Equals(ITypeElement x, ITypeElement y) => Equals((object) x, y);
     public int GetHashCode(IDeclaredElement obj) => obj?.GetHashCode() ?? 0;
     public int GetHashCode(ITypeElement obj) => obj?.GetHashCode() ?? 0;
+    public bool Equals(ITypeMember x, ITypeMember y) => Equals((object) x, y);
+    public int GetHashCode(ITypeMember obj) => obj?.GetHashCode() ?? 0;
     private new static bool Equals(object x, object y) => object.Equals(x, y);
   }
 
   public static class PredefinedType
   {
+    public static readonly IClrTypeName STRING_FQN = new ClrTypeName("System.String");
     public static readonly IClrTypeName COMPILER_GENERATED_ATTRIBUTE_CLASS = new ClrTypeName("System.Runtime.CompilerServices.CompilerGeneratedAttribute");
 
     private static readonly HashSet<string> ourPredefined = new HashSet<string>
@@ -224,6 +261,10 @@ namespace JetBrains.ReSharper.Psi
 
     public T GetValidDeclaredElement() => myElement != null && myElement.IsValid() ? myElement : null;
     IDeclaredElement IDeclaredElementEnvoy.GetValidDeclaredElement() => GetValidDeclaredElement();
+
+    /// <summary>Envoys of the same element are equal.</summary>
+    public override bool Equals(object obj) => obj is DeclaredElementEnvoy<T> other && Equals(other.myElement, myElement);
+    public override int GetHashCode() => myElement?.GetHashCode() ?? 0;
   }
 }
 
@@ -249,6 +290,11 @@ namespace JetBrains.ReSharper.Psi.Resolve
     IResolveResult Resolve();
     DocumentRange GetDocumentRange();
     ITreeNode GetTreeNode();
+  }
+
+  /// <summary>A reference in a documentation comment.</summary>
+  public interface IDocCommentReference : IReference
+  {
   }
 
   /// <summary>A tree node that carries references.</summary>
@@ -280,6 +326,45 @@ namespace JetBrains.ReSharper.Psi.Resolve
   {
     public void Process(ITreeNode node)
     {
+    }
+  }
+}
+
+namespace JetBrains.ReSharper.Psi
+{
+  using JetBrains.ProjectModel;
+  using JetBrains.ReSharper.Psi.Tree;
+
+  public static class SourceFileEx
+  {
+    /// <summary>The solution of the file's project, else of its code model.</summary>
+    public static ISolution GetSolution(this IPsiSourceFile sourceFile) =>
+      ((sourceFile as PsiSourceFile)?.ProjectFile as IProjectModelElement)?.GetSolution() ?? (sourceFile?.GetPsiServices() as PsiServices)?.Solution;
+  }
+
+  /// <summary>Keeps a project-model element while it is valid.</summary>
+  public class ProjectModelElementEnvoy
+  {
+    private readonly IProjectModelElement myElement;
+
+    public ProjectModelElementEnvoy(IProjectModelElement element)
+    {
+      myElement = element;
+    }
+
+    public IProjectModelElement GetValidProjectElement() => myElement != null && myElement.IsValid() ? myElement : null;
+  }
+
+  public static class DeclarationEx
+  {
+    /// <summary>The project file the declaration is in, when its syntax tree is a source file's.</summary>
+    public static ProjectModelElementEnvoy GetProjectModelElementEnvoy(this IDeclaration declaration)
+    {
+      var node = declaration as PsiTreeNode;
+      while (node?.Parent != null) node = node.Parent;
+      var services = declaration.GetPsiServices() as PsiServices;
+      var file = services?.FindSourceFileOf(node as IFile);
+      return file == null ? null : new ProjectModelElementEnvoy((file as PsiSourceFile)?.ProjectFile as IProjectModelElement);
     }
   }
 }

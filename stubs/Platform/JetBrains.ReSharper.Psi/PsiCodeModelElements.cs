@@ -60,7 +60,7 @@ namespace JetBrains.ReSharper.Psi
     public bool IsStatic { get; set; }
   }
 
-  public class PsiInterface : PsiTypeElement, IInterface
+  public class PsiInterface : JetBrains.ReSharper.Psi.ExtensionsAPI.Caches2.Interface
   {
     public PsiInterface(IClrTypeName clrName, params ITypeMember[] members) : base(clrName, members)
     {
@@ -166,6 +166,7 @@ namespace JetBrains.ReSharper.Psi
     public string QualifiedName { get; }
     public string ShortName => QualifiedName.Substring(QualifiedName.LastIndexOf('.') + 1);
     public INamespace GetContainingNamespace() => myParent;
+    public bool IsRootNamespace => QualifiedName.Length == 0;
     public bool IsValid() => true;
     public IList<IDeclaration> GetDeclarations() => new IDeclaration[0];
     public IList<IPsiSourceFile> GetSourceFiles() => new IPsiSourceFile[0];
@@ -213,6 +214,9 @@ namespace JetBrains.ReSharper.Psi
 
   public static class PsiSourceFileEx
   {
+    /// <summary>The project file the source file is made from, or null.</summary>
+    public static IProjectFile ToProjectFile(this IPsiSourceFile sourceFile) => (sourceFile as PsiSourceFile)?.ProjectFile;
+
     public static IFile GetPrimaryPsiFile(this IPsiSourceFile sourceFile) => sourceFile.GetPsiServices().Files.GetPrimaryPsiFile(sourceFile);
 
     /// <summary>The source file of the project file in its solution's code model, or null.</summary>
@@ -237,6 +241,9 @@ namespace JetBrains.ReSharper.Psi.Tree
     }
 
     public List<ITreeNode> ChildNodes { get; } = new List<ITreeNode>();
+
+    /// <summary>The node this one was added to, or null.</summary>
+    public PsiTreeNode Parent { get; private set; }
     public IPsiServices GetPsiServices() => myServices;
     public TreeTextRange GetTreeTextRange() => default(TreeTextRange);
     public IEnumerable<ITreeNode> Children() => ChildNodes.ToList();
@@ -244,6 +251,7 @@ namespace JetBrains.ReSharper.Psi.Tree
     public T Add<T>(T child) where T : ITreeNode
     {
       ChildNodes.Add(child);
+      if (child is PsiTreeNode node) node.Parent = this;
       return child;
     }
   }
@@ -310,6 +318,17 @@ namespace JetBrains.ReSharper.Psi.Tree
       public int GetTextLength() => 0;
       public int GetLineStartOffset(JetBrains.Util.dataStructures.TypedIntrinsics.Int32<DocLine> line) => 0;
       public DocumentCoords GetCoordsByOffset(int offset) => default(DocumentCoords);
+    }
+  }
+}
+
+namespace JetBrains.ReSharper.Psi.ExtensionsAPI.Caches2
+{
+  /// <summary>The code model's interfaces (the class behind <see cref="IInterface"/>).</summary>
+  public abstract class Interface : PsiTypeElement, IInterface
+  {
+    protected Interface(IClrTypeName clrName, params ITypeMember[] members) : base(clrName, members)
+    {
     }
   }
 }

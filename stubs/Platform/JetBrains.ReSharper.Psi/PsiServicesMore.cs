@@ -69,8 +69,58 @@ namespace JetBrains.ReSharper.Psi.Impl.Reflection2.ExternalAnnotations
 
 namespace JetBrains.ReSharper.Psi
 {
+  /// <summary>Work that runs once the documents are committed.</summary>
+  public interface IAsyncCommitClient
+  {
+    /// <summary>Called before the commit; the action returned runs after it.</summary>
+    Action BeforeCommit();
+
+    void OnInterrupt();
+  }
+
+  /// <summary>Runs the requests of its clients once the documents are committed; in the stand-in they always are, so
+  /// a request runs at once, and one made while another runs waits for it.</summary>
   public class AsyncCommitService
   {
+    private readonly List<IAsyncCommitClient> myPending = new List<IAsyncCommitClient>();
+    private bool myRunning;
+
+    /// <summary>The solution's service, or a new one when it has none.</summary>
+    public static AsyncCommitService GetInstance(ISolution solution) =>
+      (solution as JetBrains.Application.Components.ComponentContainer)?.TryGetComponent<AsyncCommitService>() ?? new AsyncCommitService();
+
+    public void RequestCommit(IAsyncCommitClient client)
+    {
+      lock (myPending)
+      {
+        if (!myPending.Contains(client)) myPending.Add(client);
+        if (myRunning) return;
+        myRunning = true;
+      }
+      try
+      {
+        while (true)
+        {
+          IAsyncCommitClient next;
+          lock (myPending)
+          {
+            if (myPending.Count == 0) break;
+            next = myPending[0];
+            myPending.RemoveAt(0);
+          }
+          next.BeforeCommit()?.Invoke();
+        }
+      }
+      finally
+      {
+        lock (myPending) myRunning = false;
+      }
+    }
+
+    public void DropRequest(IAsyncCommitClient client)
+    {
+      lock (myPending) myPending.Remove(client);
+    }
   }
 
   /// <summary>Runs the action with a lifetime nested in the given one once the documents are committed.</summary>

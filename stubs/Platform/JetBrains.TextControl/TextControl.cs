@@ -18,4 +18,10 @@ namespace JetBrains.TextControl
   {
     IReadonlyCollectionEvents<ITextControl> VisibleTextControls { get; }
   }
+
+  public static class TextControlManagerEx
+  {
+    /// <summary>An editor on the document; the stand-in opens none.</summary>
+    public static ITextControl CreateSimpleTextControl(this ITextControlManager manager, IDocument document) => null;
+  }
 }

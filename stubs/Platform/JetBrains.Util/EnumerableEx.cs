@@ -26,6 +26,11 @@ namespace JetBrains.Util
     public static ISet<T> AsSet<T>(this IEnumerable<T> source) => source as ISet<T> ?? new HashSet<T>(source);
 
     /// <summary>The source without the item.</summary>
+    /// <summary>The sequence as a list: itself when it is one.</summary>
+    public static List<T> AsList<T>(this IEnumerable<T> source) => source as List<T> ?? source.ToList();
+
+    public static bool HasMoreThan<T>(this IEnumerable<T> source, int count) => source.Skip(count).Any();
+
     public static IEnumerable<T> Except<T>(this IEnumerable<T> source, T item) => source.Where(x => !EqualityComparer<T>.Default.Equals(x, item));
   }
 }

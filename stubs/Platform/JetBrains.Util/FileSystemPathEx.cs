@@ -7,6 +7,15 @@ namespace JetBrains.Util
 {
   public static class FileSystemPathEx
   {
+    public static bool IsPrefixOf(FileSystemPath prefix, FileSystemPath path) => prefix.IsPrefixOf(path);
+
+    /// <summary>Opens the file as text and hands the reader to the action.</summary>
+    public static void ReadTextStream(this FileSystemPath path, System.Action<System.IO.StreamReader> action)
+    {
+      using (var reader = new System.IO.StreamReader(path.FullPath))
+        action(reader);
+    }
+
     public static bool IsNullOrEmpty(this FileSystemPath path) => path == null || path.IsEmpty;
 
     /// <summary>The path in quotes where it holds a space.</summary>

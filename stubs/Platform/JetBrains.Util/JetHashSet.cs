@@ -13,6 +13,12 @@ namespace JetBrains.Util
     {
     }
 
+    public JetHashSet(IEqualityComparer<T> comparer) : base(comparer ?? EqualityComparer<T>.Default)
+    {
+    }
+
+    public static JetHashSet<T> NewInstance() => new JetHashSet<T>();
+
     public JetHashSet(IEnumerable<T> items, IEqualityComparer<T> comparer = null) : base(items, comparer ?? EqualityComparer<T>.Default)
     {
     }

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace JetBrains.Util
 {
-  public class LocalList<T>
+  public class LocalList<T> : IEnumerable<T>
   {
     private readonly List<T> myItems = new List<T>();
 
@@ -17,6 +17,10 @@ namespace JetBrains.Util
     /// <summary>The gathered items as a list of their own.</summary>
     public IList<T> ResultingList() => myItems.ToList();
 
+    public bool Any() => myItems.Count > 0;
+
     public List<T>.Enumerator GetEnumerator() => myItems.GetEnumerator();
+    IEnumerator<T> IEnumerable<T>.GetEnumerator() => myItems.GetEnumerator();
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => myItems.GetEnumerator();
   }
 }

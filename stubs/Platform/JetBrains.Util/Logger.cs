@@ -128,6 +128,8 @@ namespace JetBrains.Util
 
     public static void LogMessage(string message) => GetLogger("Messages").Info(message);
 
+    public static void LogMessage(string format, params object[] args) => GetLogger("Messages").Info(string.Format(format, args));
+
     public static void LogMessage(LoggingLevel level, string message) => GetLogger("Messages").Log(level, message);
 
     public static void Assert(bool condition, string message)

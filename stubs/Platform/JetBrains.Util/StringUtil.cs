@@ -21,6 +21,19 @@ namespace JetBrains.Util
 
     public static string Join(System.Collections.Generic.IEnumerable<string> values, string separator) => string.Join(separator, values);
 
+    /// <summary>A name of the given length made of random lower-case letters.</summary>
+    public static string GenerateRandomName(int length)
+    {
+      var random = new System.Random();
+      var chars = new char[length];
+      for (var i = 0; i < length; i++) chars[i] = (char) ('a' + random.Next(26));
+      return new string(chars);
+    }
+
+    /// <summary>The text with its first letter in lower case.</summary>
+    public static string Decapitalize(this string text) =>
+      string.IsNullOrEmpty(text) ? text : char.ToLowerInvariant(text[0]) + text.Substring(1);
+
     public static string FormatEx(this string format, params object[] args) => string.Format(format, args);
 
     /// <summary>Wraps the text in double quotes when it is empty or holds a space or a tab.</summary>

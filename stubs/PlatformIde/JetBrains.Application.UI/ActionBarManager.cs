@@ -10,8 +10,14 @@ namespace JetBrains.Application.UI.ActionSystem.ActionBar
   public interface IActionBarManager
   {
     IActionManager ActionManager { get; }
+    JetBrains.Application.Icons.IThemedIconManager ThemedIconManager { get; }
     UIElement CreateActionBarForAvalonControl(Lifetime lifetime, string actionGroupId, FrameworkElement owner);
     void ShowPopupMenuInAvalonElement(Lifetime lifetime, IShellLocks locks, UIElement element, string actionGroupId, Point position);
+  }
+
+  /// <summary>Says which actions are available in a context.</summary>
+  public interface IActionsAvailabilityService
+  {
   }
 }
 

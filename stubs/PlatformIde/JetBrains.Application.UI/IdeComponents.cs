@@ -23,15 +23,19 @@ namespace JetBrains.Application.UI.UIAutomation
   {
   }
 
-  /// <summary>A control that is either WPF or WinForms; here always WPF.</summary>
+  /// <summary>A control that is either WPF or WinForms; here always WPF. It converts to and from its WPF control.</summary>
   public class EitherControl
   {
-    public EitherControl(FrameworkElement control)
+    public EitherControl(UIElement control)
     {
       Control = control;
     }
 
-    public FrameworkElement Control { get; }
+    public UIElement Control { get; }
+
+    public static implicit operator EitherControl(UIElement control) => control == null ? null : new EitherControl(control);
+
+    public static implicit operator UIElement(EitherControl control) => control?.Control;
   }
 }
 
@@ -92,10 +96,23 @@ namespace JetBrains.Application.Icons
     ImageSource GetIconImageSource(IconId iconId);
   }
 
-  /// <summary>Turns icon ids into images of the current theme.</summary>
-  public interface IThemedIconManager
+  /// <summary>The WPF side of <see cref="IThemedIconManager"/> (which is in stubs/Platform, as the UI application names it).</summary>
+  public static class ThemedIconManagerEx
   {
-    IThemedIconManagerRawApi GetRawApi();
+    /// <summary>The manager's image look-up; a manager that has none gives no images.</summary>
+    public static IThemedIconManagerRawApi GetRawApi(this IThemedIconManager manager) => manager as IThemedIconManagerRawApi ?? NoImages.Instance;
+
+    private sealed class NoImages : IThemedIconManagerRawApi
+    {
+      public static readonly NoImages Instance = new NoImages();
+      public ImageSource GetIconImageSource(IconId iconId) => null;
+    }
+  }
+
+  /// <summary>A themed icon manager that has no images: the stand-in shows nothing.</summary>
+  public class ThemedIconManager : IThemedIconManager, IThemedIconManagerRawApi
+  {
+    public ImageSource GetIconImageSource(IconId iconId) => null;
   }
 }
 
@@ -106,6 +123,7 @@ namespace JetBrains.UI.Controls.TreeGrid.Primitives
   {
     public bool IsBusy { get; set; }
     public string Text { get; set; }
+    public System.Windows.Media.Brush IndicatorBrush { get; set; }
   }
 }
 
@@ -122,8 +140,13 @@ namespace JetBrains.ReSharper.Feature.Services.Diagrams
     }
   }
 
+  public interface IServicesGraphViewer
+  {
+    void ShowDiagramInToolwindow(string name, IDiagramGraph graph, Lifetime lifetime);
+  }
+
   /// <summary>Shows a services graph in a tool window through the platform's graph viewer.</summary>
-  public abstract class ServicesGraphViewerDefault
+  public abstract class ServicesGraphViewerDefault : IServicesGraphViewer
   {
     public abstract void ShowDiagramInToolwindow(string name, IDiagramGraph graph, Lifetime lifetime);
   }
@@ -151,6 +174,9 @@ namespace JetBrains.ProjectModel.DataContext
     public static readonly DataConstant<ISolution> SOLUTION = new DataConstant<ISolution>("SOLUTION");
     public static readonly DataConstant<IProject> PROJECT = new DataConstant<IProject>("PROJECT");
     public static readonly DataConstant<IProjectModelElement[]> PROJECT_MODEL_ELEMENTS = new DataConstant<IProjectModelElement[]>("PROJECT_MODEL_ELEMENTS");
+
+    public static readonly DataConstant<JetBrains.ProjectModel.Model2.Assemblies.Interfaces.IAssemblyToAssemblyReference[]> ASSEMBLY_TO_ASSEMBLY_REFERENCES =
+      new DataConstant<JetBrains.ProjectModel.Model2.Assemblies.Interfaces.IAssemblyToAssemblyReference[]>("ASSEMBLY_TO_ASSEMBLY_REFERENCES");
   }
 
   public static class SolutionDataContextEx
@@ -170,5 +196,46 @@ namespace JetBrains.ProjectModel.DataContext
       public T GetData<T>(DataConstant<T> key) where T : class => ReferenceEquals(key, ProjectModelDataConstants.SOLUTION) ? mySolution as T : null;
       public T TryGetComponent<T>() where T : class => (mySolution as JetBrains.Application.Components.ComponentContainer)?.TryGetComponent<T>();
     }
+  }
+}
+
+namespace JetBrains.Application.UI.Commands
+{
+  /// <summary>A WPF command that runs the action; it can always run unless made with false.</summary>
+  public class SimpleCommand : System.Windows.Input.ICommand
+  {
+    private readonly System.Action myAction;
+    private readonly bool myCanExecute;
+
+    public SimpleCommand(System.Action action, bool canExecute = true)
+    {
+      myAction = action;
+      myCanExecute = canExecute;
+    }
+
+    public bool CanExecute(object parameter) => myCanExecute;
+    public void Execute(object parameter) => myAction();
+
+    public event System.EventHandler CanExecuteChanged
+    {
+      add { }
+      remove { }
+    }
+  }
+}
+
+namespace JetBrains.Application.Interop.NativeHook
+{
+  /// <summary>Hooks into the native window messages.</summary>
+  public interface IWindowsHookManager
+  {
+  }
+}
+
+namespace JetBrains.IDE.ResultList
+{
+  /// <summary>The result lists of searches.</summary>
+  public class ResultListManager
+  {
   }
 }

@@ -38,6 +38,7 @@ namespace JetBrains.UI.WpfEx
   public class DefaultDragDropHelper : IDragDropHelper
   {
     public const string CF_VSSTGPROJECTITEMS = "CF_VSSTGPROJECTITEMS";
+    public const string CF_VSREFPROJECTS = "CF_VSREFPROJECTS";
 
     public ICollection<string> GetDroppedFiles(string format, IDataObject data) =>
       data != null && data.GetDataPresent(DataFormats.FileDrop) ? (string[]) data.GetData(DataFormats.FileDrop) : new string[0];
@@ -46,9 +47,32 @@ namespace JetBrains.UI.WpfEx
 
 namespace JetBrains.ReSharper.Feature.Services.Gestures
 {
-  /// <summary>A feature part that carries out a drop.</summary>
+  /// <summary>A feature part that carries out a drop: moves a project item into a folder.</summary>
   public interface IDragDropExecutor
   {
+    string PresentableName { get; }
+
+    /// <summary>The executor's options (shared between runs).</summary>
+    IDictionary<string, object> Parameters { get; }
+
+    void Execute(IProjectItem item, IProjectFolder target, IDictionary<string, object> parameters);
+  }
+
+  /// <summary>Moves a project item of the stand-in project model into another folder.</summary>
+  public class MoveToFolderDragDropExecutor : IDragDropExecutor
+  {
+    public string PresentableName => "MoveToFolder";
+    public IDictionary<string, object> Parameters { get; } = new Dictionary<string, object>();
+
+    public void Execute(IProjectItem item, IProjectFolder target, IDictionary<string, object> parameters)
+    {
+      var movable = item as ProjectItemBase;
+      var from = item.ParentFolder as ProjectFolder;
+      var to = target as ProjectFolder;
+      if (movable == null || to == null) throw new InvalidOperationException("Only items of the stand-in project model can be moved");
+      from?.RemoveItem(movable);
+      to.AddItem(movable);
+    }
   }
 }
 
@@ -95,6 +119,9 @@ namespace JetBrains.DocumentManagers
   public class DocumentManager
   {
     public IDocument GetOrCreateDocument(IProjectFile projectFile) => null;
+
+    /// <summary>The project file of the document; the stand-in's documents have none.</summary>
+    public IProjectFile GetProjectFile(IDocument document) => null;
   }
 }
 
@@ -103,6 +130,9 @@ namespace JetBrains.TextControl.TextControlsManagement
   /// <summary>The editors of the IDE.</summary>
   public class TextControlManager
   {
+    /// <summary>The editor that had the focus last; none here.</summary>
+    public JetBrains.DataFlow.IProperty<ITextControl> LastFocusedTextControl { get; } =
+      new JetBrains.DataFlow.Property<ITextControl>(JetBrains.Lifetimes.Lifetime.Eternal, "LastFocusedTextControl", null);
   }
 
   public static class TextControlManagerEx
@@ -176,17 +206,12 @@ namespace JetBrains.Application.changes
 
 namespace JetBrains.ReSharper.Psi
 {
-  /// <summary>Work that runs once the documents are committed.</summary>
-  public interface IAsyncCommitClient
-  {
-    Action BeforeCommit();
-    void OnInterrupt();
-  }
-
   /// <summary>The icons of declared elements.</summary>
   public class PsiIconManager
   {
     public IconId GetImage(IDeclaredElement element, KnownLanguage language, bool withModifiers) => null;
+
+    public IconId GetImage(IDeclaredElement element) => GetImage(element, KnownLanguage.ANY, true);
   }
 }
 
@@ -200,7 +225,18 @@ namespace JetBrains.ReSharper.Feature.Services.Descriptions
   /// <summary>Turns XML documentation into rich text: the text of the summary.</summary>
   public static class XmlDocRichTextPresenter
   {
-    public static RichText Run(XmlNode node, bool inline, KnownLanguage language, IPsiModule module) => new RichText(node?.InnerText?.Trim() ?? "");
+    public static XmlDocRichText Run(XmlNode node, bool inline, KnownLanguage language, IPsiModule module) => new XmlDocRichText(new RichText(node?.InnerText?.Trim() ?? ""));
+  }
+
+  /// <summary>Documentation made rich text.</summary>
+  public class XmlDocRichText
+  {
+    public XmlDocRichText(RichText richText)
+    {
+      RichText = richText;
+    }
+
+    public RichText RichText { get; }
   }
 }
 
@@ -308,5 +344,71 @@ namespace JetBrains.ReSharper.Psi
     public bool ShowParameterNames { get; set; }
     public TypeStyle ShowType { get; set; }
     public TypeParameterStyle ShowTypeParameters { get; set; }
+    public TypeContainerStyle ShowTypeContainer { get; set; }
+  }
+
+  public enum TypeContainerStyle
+  {
+    NONE,
+    AS_NAMESPACE,
+    AFTER
+  }
+
+  /// <summary>The substitution of an element's type parameters; none.</summary>
+  public sealed class EmptySubstitution
+  {
+    public static readonly EmptySubstitution INSTANCE = new EmptySubstitution();
+  }
+
+  /// <summary>Where the parts of a presented element are in its text.</summary>
+  public class DeclaredElementPresenterMarking
+  {
+    public JetBrains.DocumentModel.TextRange NameRange { get; set; }
+    public JetBrains.DocumentModel.TextRange TypeRange { get; set; }
+  }
+
+  /// <summary>Writes declared elements out as the style says: the name (qualified with the containing type when asked),
+  /// a method's parameters (types, names), and the type after a colon.</summary>
+  public static class DeclaredElementPresenter
+  {
+    public static string Format(KnownLanguage language, DeclaredElementPresenterStyle style, IDeclaredElement element, EmptySubstitution substitution,
+      out DeclaredElementPresenterMarking marking) => Format(language, style, element, out marking);
+
+    public static string Format(KnownLanguage language, DeclaredElementPresenterStyle style, IDeclaredElement element, out DeclaredElementPresenterMarking marking)
+    {
+      var text = new System.Text.StringBuilder();
+      var containingType = (element as IClrDeclaredElement)?.GetContainingType();
+      if (style.ShowName != NameStyle.SHORT && containingType != null)
+        text.Append(containingType.ShortName).Append('.');
+      var nameStart = text.Length;
+      text.Append(element.ShortName);
+      marking = new DeclaredElementPresenterMarking {NameRange = new JetBrains.DocumentModel.TextRange(nameStart, text.Length)};
+      if (element is IMethod method && (style.ShowParameterTypes || style.ShowParameterNames))
+      {
+        text.Append('(');
+        text.Append(string.Join(", ", method.Parameters.Select(parameter =>
+          style.ShowParameterTypes && style.ShowParameterNames ? parameter.Type + " " + parameter.ShortName :
+          style.ShowParameterTypes ? parameter.Type?.ToString() : parameter.ShortName)));
+        text.Append(')');
+      }
+      if (style.ShowType != TypeStyle.NONE)
+      {
+        var type = element is IMethod typed ? typed.ReturnType : element.Type();
+        if (type != null)
+        {
+          text.Append(" : ");
+          var typeStart = text.Length;
+          text.Append(type);
+          marking.TypeRange = new JetBrains.DocumentModel.TextRange(typeStart, text.Length);
+        }
+      }
+      return text.ToString();
+    }
+  }
+
+  public static class PresentationLanguageEx
+  {
+    /// <summary>The language the element is shown in; the stand-in's elements have none of their own.</summary>
+    public static KnownLanguage GetPresentationLanguage(this IDeclaredElement element) => KnownLanguage.ANY;
   }
 }

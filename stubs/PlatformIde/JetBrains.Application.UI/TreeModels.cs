@@ -51,16 +51,26 @@ namespace JetBrains.Application.UI.TreeModels
     }
   }
 
-  /// <summary>A named way of grouping the values of a tree.</summary>
-  public class TreeModelGrouping<T>
+  /// <summary>A named way of grouping the nodes of a tree.</summary>
+  public abstract class TreeModelGrouping
   {
-    public TreeModelGrouping(string name, params API.ITreeGroupProvider<T>[] groups)
+    protected TreeModelGrouping(string name)
     {
       Name = name;
-      Groups = groups;
     }
 
     public string Name { get; }
+    public override string ToString() => Name;
+  }
+
+  /// <summary>A named way of grouping the values of a tree.</summary>
+  public class TreeModelGrouping<T> : TreeModelGrouping
+  {
+    public TreeModelGrouping(string name, params API.ITreeGroupProvider<T>[] groups) : base(name)
+    {
+      Groups = groups;
+    }
+
     public IList<API.ITreeGroupProvider<T>> Groups { get; }
   }
 
@@ -97,13 +107,45 @@ namespace JetBrains.IDE.TreeBrowser
     protected readonly Lifetime myLifetime;
     protected readonly ISolution mySolution;
 
+    private readonly List<TreeModelGrouping> myGroupings = new List<TreeModelGrouping>();
+    private TreeModelGrouping myActiveGrouping;
+
     protected TreeModelBrowserDescriptor(ISolution solution)
     {
       mySolution = solution;
-      myLifetime = solution.GetLifetime();
+      LifetimeDefinition = Lifetime.Define(solution.GetLifetime(), GetType().Name);
+      myLifetime = LifetimeDefinition.Lifetime;
     }
 
+    /// <summary>Ends the browser's lifetime when terminated.</summary>
+    public LifetimeDefinition LifetimeDefinition { get; }
+
     public ISolution Solution => mySolution;
+
+    /// <summary>The groupings the user chooses from.</summary>
+    public IList<TreeModelGrouping> Groupings => myGroupings;
+
+    /// <summary>The chosen grouping: at first the one at <see cref="DefaultGroupingIndex"/>, or null when there is none;
+    /// choosing one commits the change.</summary>
+    public TreeModelGrouping ActiveGrouping
+    {
+      get
+      {
+        if (myActiveGrouping == null && myGroupings.Count > 0)
+        {
+          var index = DefaultGroupingIndex;
+          myActiveGrouping = myGroupings[index >= 0 && index < myGroupings.Count ? index : 0];
+        }
+        return myActiveGrouping;
+      }
+      set
+      {
+        myActiveGrouping = value;
+        var index = myGroupings.IndexOf(value);
+        if (index >= 0) DefaultGroupingIndex = index;
+        GroupChangeCommitted(this, EventArgs.Empty);
+      }
+    }
     public abstract TreeModel Model { get; }
     public virtual string ActionBarID => null;
     public virtual string ContextMenuID => null;
@@ -169,7 +211,12 @@ namespace JetBrains.Application.UI.TreeBrowser
 
 namespace JetBrains.Platform.UIInteractive.Ide.TreeGridBrowser
 {
+  using System.Windows;
+  using JetBrains.Application.Interop.NativeHook;
+  using JetBrains.Application.UI.ActionSystem.ActionBar;
+  using JetBrains.Application.UI.Components;
   using JetBrains.Application.UI.TreeModels;
+  using JetBrains.IDE.ResultList;
   using JetBrains.IDE.TreeBrowser;
 
   public class NodeCheckedStateChangedEventArgs : EventArgs
@@ -184,8 +231,9 @@ namespace JetBrains.Platform.UIInteractive.Ide.TreeGridBrowser
     public bool? State { get; }
   }
 
-  /// <summary>The WPF panel of a tree browser with check boxes; it keeps each node's checked state.</summary>
-  public class TreeGridBrowserPanel : UserControl
+  /// <summary>The WPF element of a tree browser, with check boxes when asked; it keeps each node's checked state. (A
+  /// plain UIElement: the stand-in draws nothing.)</summary>
+  public class TreeGridBrowserPanel : UIElement
   {
     private readonly Dictionary<TreeModelNode, bool?> myStates = new Dictionary<TreeModelNode, bool?>();
 
@@ -195,13 +243,27 @@ namespace JetBrains.Platform.UIInteractive.Ide.TreeGridBrowser
       Lifetime = lifetime;
     }
 
+    public TreeGridBrowserPanel(Lifetime lifetime, TreeModelBrowserDescriptor descriptor, IUIApplication environment, IActionBarManager actionBarManager,
+      ResultListManager resultListManager, IWindowsHookManager windowsHookManager, IActionsAvailabilityService actionsAvailabilityService)
+      : this(descriptor, lifetime)
+    {
+    }
+
     public TreeModelBrowserDescriptor Descriptor { get; }
+
+    /// <summary>What the panel shows and navigates with: its descriptor.</summary>
+    public TreeModelBrowserDescriptor Controller => Descriptor;
+
     public Lifetime Lifetime { get; }
     public TreeModel Model => Descriptor.Model;
+    public bool IsCheckable { get; set; }
 
-    public event EventHandler<NodeCheckedStateChangedEventArgs> NodeCheckedStateChanged;
+    /// <summary>The state of a node never checked or unchecked.</summary>
+    public bool? DefaultCheckedState { get; set; } = false;
 
-    public bool? GetCheckedState(TreeModelNode node) => myStates.TryGetValue(node, out var state) ? state : false;
+    public event EventHandler<NodeCheckedStateChangedEventArgs> CheckedStateChanged;
+
+    public bool? GetCheckedState(TreeModelNode node) => myStates.TryGetValue(node, out var state) ? state : DefaultCheckedState;
 
     /// <summary>Navigates to the node's value (the host's double click).</summary>
     protected virtual bool Navigate(TreeModelNode node, bool transferFocus, JetBrains.IDE.TabOptions options = JetBrains.IDE.TabOptions.Default) =>
@@ -210,7 +272,7 @@ namespace JetBrains.Platform.UIInteractive.Ide.TreeGridBrowser
     public void SetCheckedState(TreeModelNode node, bool? state)
     {
       myStates[node] = state;
-      NodeCheckedStateChanged?.Invoke(this, new NodeCheckedStateChangedEventArgs(node, state));
+      CheckedStateChanged?.Invoke(this, new NodeCheckedStateChangedEventArgs(node, state));
     }
   }
 }

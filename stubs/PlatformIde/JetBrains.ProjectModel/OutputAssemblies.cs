@@ -16,6 +16,6 @@ namespace JetBrains.ProjectModel.Build
     }
 
     public IProject GetProjectByOutputAssembly(IAssembly assembly) =>
-      mySolution.GetAllProjects().OfType<Project>().FirstOrDefault(project => project.IsValid() && project.OutputAssemblyName == assembly.AssemblyName.Name);
+      mySolution.GetAllProjects().OfType<JetBrains.ProjectModel.Impl.ProjectImpl>().FirstOrDefault(project => project.IsValid() && project.OutputAssemblyName == assembly.AssemblyName.Name);
   }
 }

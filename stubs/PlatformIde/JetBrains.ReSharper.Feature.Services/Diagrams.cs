@@ -2,6 +2,7 @@
 // is opened with, and tree descriptors whose types can be shown on one. Plain: they hold what they are given.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using JetBrains.Application.UI.Diagramming.API;
 using JetBrains.ReSharper.Psi;
 
@@ -29,5 +30,10 @@ namespace JetBrains.ReSharper.Feature.Services.Diagrams
   {
     IEnumerable<ITypeElement> GetTypeElementsForDiagram();
     TypeDependenciesOptions DiagrammingOptions { get; }
+  }
+
+  public static class CanShowOnDiagramDescriptorEx
+  {
+    public static bool HasTypeElementsForDiagram(this ICanShowOnDiagramDescriptor descriptor) => descriptor.GetTypeElementsForDiagram().Any();
   }
 }

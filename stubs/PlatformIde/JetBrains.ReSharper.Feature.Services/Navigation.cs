@@ -20,11 +20,6 @@ using JetBrains.ReSharper.Psi.Search;
 
 namespace JetBrains.ReSharper.Psi.Search
 {
-  /// <summary>Where a search looks (a solution, some files).</summary>
-  public interface ISearchDomain
-  {
-  }
-
   public interface ISearchReferenceVisitor
   {
   }
@@ -72,12 +67,21 @@ namespace JetBrains.ReSharper.Psi
     public string Name { get; }
   }
 
-  /// <summary>The services of each language; the stand-in's languages offer none.</summary>
+  /// <summary>The services of each language; the stand-in's languages share the services registered (at first the CLR
+  /// type-name serializer).</summary>
   public class LanguageManager
   {
     public static readonly LanguageManager Instance = new LanguageManager();
 
-    public TService GetService<TService>(KnownLanguage language) where TService : class => null;
+    private readonly Dictionary<Type, object> myServices = new Dictionary<Type, object>
+    {
+      {typeof(JetBrains.ReSharper.Psi.Caches.ITypeAnchorSerializer), new JetBrains.ReSharper.Psi.Caches.CLRTypeAnchorSerializer()}
+    };
+
+    public void Register<TService>(TService service) where TService : class => myServices[typeof(TService)] = service;
+
+    public TService GetService<TService>(KnownLanguage language) where TService : class =>
+      myServices.TryGetValue(typeof(TService), out var service) ? (TService) service : null;
 
     public TService GetService<TService, TLanguage>() where TService : class => null;
   }
@@ -145,6 +149,8 @@ namespace JetBrains.ReSharper.Feature.Services.Navigation.Requests
     public SearchPattern Pattern { get; }
     public ISearchDomain SearchDomain { get; }
 
+    public ICollection<IOccurrence> Search() => Search(NullProgressIndicator.Instance);
+
     public virtual ICollection<IOccurrence> Search(IProgressIndicator progressIndicator)
     {
       var result = new AsyncSearchResult();
@@ -175,14 +181,46 @@ namespace JetBrains.ReSharper.Feature.Services.Navigation.ReferencedCode
   {
     public static ReferencedCodeSearcher GetInstance(ISolution solution) => new ReferencedCodeSearcher();
 
+    /// <summary>The source files of the projects' files (those the code model has).</summary>
+    public IEnumerable<IPsiSourceFile> ConvertToSourceFiles(IEnumerable<IProjectModelElement> elements)
+    {
+      var files = new List<IPsiSourceFile>();
+      var visitor = new ProjectFilesCollector(files);
+      foreach (var element in elements) element.Accept(visitor);
+      return files.Distinct().ToList();
+    }
+
+    /// <summary>Hands the consumer each reference of the files to an element declared outside them.</summary>
     public void ConsumeReferencedCodeUsages(IEnumerable<IPsiSourceFile> files, SearchResultsConsumer consumer, IProgressIndicator progress,
       bool includeCompilerGenerated, bool searchInLibraries, bool consumeAll)
     {
-      foreach (var file in files)
+      var fileSet = new HashSet<IPsiSourceFile>(files);
+      foreach (var file in fileSet)
       {
         var tree = file.GetPrimaryPsiFile();
         if (tree == null) continue;
-        new RecursiveReferenceProcessor(reference => consumer.Build(new FindResult(reference))).Process(tree);
+        new RecursiveReferenceProcessor(reference =>
+        {
+          var target = reference.Resolve()?.DeclaredElement as IClrDeclaredElement;
+          if (target == null || target.GetSourceFiles().Any(fileSet.Contains)) return;
+          consumer.Build(new FindResultReferencedCode(reference, target, ReferencedCodeKind.USAGE));
+        }).Process(tree);
+      }
+    }
+
+    private sealed class ProjectFilesCollector : RecursiveProjectVisitor
+    {
+      private readonly List<IPsiSourceFile> myFiles;
+
+      public ProjectFilesCollector(List<IPsiSourceFile> files)
+      {
+        myFiles = files;
+      }
+
+      public override void VisitProjectFile(IProjectFile projectFile)
+      {
+        var sourceFile = projectFile.ToSourceFile();
+        if (sourceFile != null) myFiles.Add(sourceFile);
       }
     }
   }
@@ -259,6 +297,14 @@ namespace JetBrains.ReSharper.Features.Navigation.Features.FindUsages
 
   public abstract class FindUsagesProjectModelElementsContextSearch : ContextSearchBase
   {
+    protected FindUsagesProjectModelElementsContextSearch()
+    {
+    }
+
+    protected FindUsagesProjectModelElementsContextSearch(Lifetime lifetime, JetBrains.TextControl.TextControlsManagement.TextControlManager textControlManager,
+      IShellLocks locks, JetBrains.Application.Environment.RunsProducts.ProductConfigurations configurations)
+    {
+    }
   }
 }
 
@@ -268,5 +314,38 @@ namespace JetBrains.ReSharper.Features.Navigation.Features.FindDependentCode
 
   public abstract class FindUsagesOfModuleReferenceContextSearch : ContextSearchBase
   {
+  }
+}
+
+namespace JetBrains.ReSharper.Psi.Caches
+{
+  /// <summary>A type named in text, to be found in a declarations cache.</summary>
+  public interface ITypeAnchor
+  {
+    string ClrName { get; }
+  }
+
+  /// <summary>Reads and writes type names of a language.</summary>
+  public interface ITypeAnchorSerializer
+  {
+    ITypeAnchor Deserialize(string text);
+  }
+
+  /// <summary>Type names as CLR names ("Namespace.Outer+Inner").</summary>
+  public class CLRTypeAnchorSerializer : ITypeAnchorSerializer
+  {
+    public ITypeAnchor Deserialize(string text) => string.IsNullOrEmpty(text) ? null : new Anchor(text.Trim());
+
+    public string Serialize(ITypeAnchor anchor, ISymbolScope declarationsCache) => anchor.ClrName;
+
+    private sealed class Anchor : ITypeAnchor
+    {
+      public Anchor(string clrName)
+      {
+        ClrName = clrName;
+      }
+
+      public string ClrName { get; }
+    }
   }
 }

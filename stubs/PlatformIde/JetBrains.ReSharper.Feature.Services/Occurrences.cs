@@ -55,12 +55,12 @@ namespace JetBrains.ReSharper.Feature.Services.Occurrences
   /// <summary>A project item (a project, a folder, a file), as an occurrence.</summary>
   public class ProjectItemOccurrence : IOccurrence
   {
-    public ProjectItemOccurrence(IProjectModelElement projectItem)
+    public ProjectItemOccurrence(IProjectItem projectItem)
     {
       ProjectItem = projectItem;
     }
 
-    public IProjectModelElement ProjectItem { get; }
+    public IProjectItem ProjectItem { get; }
     public OccurrenceType OccurrenceType => OccurrenceType.Occurrence;
     public bool IsValid => ProjectItem != null && ProjectItem.IsValid();
     public override string ToString() => ProjectItem?.Name;

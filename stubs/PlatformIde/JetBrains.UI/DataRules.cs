@@ -49,6 +49,12 @@ namespace JetBrains.UI.DataContext
     public static void PushHandler<THandler>(this UIElement element, Lifetime lifetime, RoutedEvent routedEvent, THandler handler) where THandler : Delegate =>
       lifetime.Bracket(() => element.AddHandler(routedEvent, handler), () => element.RemoveHandler(routedEvent, handler));
 
+    public static void PushHandler(this UIElement element, Lifetime lifetime, RoutedEvent routedEvent, GetDataRulesEventArgs.GetDataRulesEventHandler handler) =>
+      element.PushHandler<GetDataRulesEventArgs.GetDataRulesEventHandler>(lifetime, routedEvent, handler);
+
+    public static void PushHandler(this UIElement element, Lifetime lifetime, RoutedEvent routedEvent, System.Windows.Input.KeyEventHandler handler) =>
+      element.PushHandler<System.Windows.Input.KeyEventHandler>(lifetime, routedEvent, handler);
+
     public static void PushHandler<THandler>(this UIElement element, Lifetime lifetime, RoutedEvent routedEvent, THandler handler, bool handledEventsToo) where THandler : Delegate =>
       lifetime.Bracket(() => element.AddHandler(routedEvent, handler, handledEventsToo), () => element.RemoveHandler(routedEvent, handler));
   }

@@ -26,6 +26,24 @@ namespace JetBrains.UI.Extensions
       return null;
     }
 
+    /// <summary>The first descendant in the visual tree that passes the test, breadth first, or null.</summary>
+    public static DependencyObject FindDescendant(this DependencyObject root, System.Func<DependencyObject, bool> test)
+    {
+      var pending = new System.Collections.Generic.Queue<DependencyObject>();
+      pending.Enqueue(root);
+      while (pending.Count > 0)
+      {
+        var current = pending.Dequeue();
+        for (var i = 0; i < VisualTreeHelper.GetChildrenCount(current); i++)
+        {
+          var child = VisualTreeHelper.GetChild(current, i);
+          if (test(child)) return child;
+          pending.Enqueue(child);
+        }
+      }
+      return null;
+    }
+
     public static void AddChild(this Panel panel, UIElement child) => panel.Children.Add(child);
 
     public static Rect GetElementBoundsInScreenPixels(this FrameworkElement element) =>

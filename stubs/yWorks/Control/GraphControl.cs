@@ -58,6 +58,9 @@ namespace yWorks.Canvas
       InputModeContext = new InputModeContext(this);
     }
 
+    /// <summary>A context to make visuals of the canvas in.</summary>
+    public yWorks.Canvas.Styles.IRenderContext CreateRenderContext() => new yWorks.Canvas.Drawing.CanvasVisualContext();
+
     public IInputModeContext InputModeContext { get; }
     public ICanvasObjectGroup Overlay => myOverlay;
 
@@ -132,6 +135,9 @@ namespace yWorks.Canvas
     public virtual void UpdateContentRect()
     {
     }
+
+    /// <summary>The margins kept around the content.</summary>
+    public InsetsD ContentMargins { get; set; }
 
     public virtual void FitGraphBounds()
     {

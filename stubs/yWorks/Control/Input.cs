@@ -253,6 +253,31 @@ namespace yWorks.yFiles.UI.Input
     public IEnumerable<IInputMode> ConcurrentModes => myModes;
 
     public event EventHandler<QueryItemToolTipEventArgs<IModelItem>> QueryItemToolTip;
+    public event EventHandler<ItemClickedEventArgs<IModelItem>> ItemClicked;
+
+    /// <summary>Whether nodes can be dragged into other groups.</summary>
+    public bool IsReparentNodeHandlerEnabled { get; set; } = true;
+
+    public MouseHoverInputMode MouseHoverInputMode { get; set; }
+    public ConstrainNodeMoveHandler ConstrainNodeMoveHandler { get; } = new ConstrainNodeMoveHandler();
+    public DraggingOrthogonalSegmentEditingContext OrthogonalEdgeEditingContext { get; set; }
+    public event EventHandler<ItemClickedEventArgs<IModelItem>> ItemDoubleClicked;
+
+    /// <summary>Reports a click on the item, as a mouse click on it would.</summary>
+    public bool Click(IModelItem item, PointD location)
+    {
+      var args = new ItemClickedEventArgs<IModelItem>(item, location);
+      ItemClicked?.Invoke(this, args);
+      return args.Handled;
+    }
+
+    /// <summary>Reports a double click on the item, as a mouse double click on it would.</summary>
+    public bool DoubleClick(IModelItem item, PointD location)
+    {
+      var args = new ItemClickedEventArgs<IModelItem>(item, location);
+      ItemDoubleClicked?.Invoke(this, args);
+      return args.Handled;
+    }
 
     public void Add(IInputMode mode)
     {
@@ -284,15 +309,13 @@ namespace yWorks.yFiles.UI.Input
 
 namespace yWorks.Canvas.Input
 {
-  public class ItemClickedEventArgs<T> : EventArgs
+  public class ItemClickedEventArgs<T> : ItemEventArgs<T>
   {
-    public ItemClickedEventArgs(T item, PointD location)
+    public ItemClickedEventArgs(T item, PointD location) : base(item)
     {
-      Item = item;
       Location = location;
     }
 
-    public T Item { get; }
     public PointD Location { get; }
     public bool Handled { get; set; }
   }
@@ -306,5 +329,11 @@ namespace yWorks.yFiles.UI.Input
     protected virtual void CleanUpEdgePath(IGraph graph, IEdge modifiedEdge)
     {
     }
+  }
+
+  /// <summary>Keeps moved nodes inside their groups when enabled.</summary>
+  public class ConstrainNodeMoveHandler
+  {
+    public bool Enabled { get; set; }
   }
 }

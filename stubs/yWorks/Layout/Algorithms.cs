@@ -104,6 +104,59 @@ namespace yWorks.yFiles.Layout
   {
     /// <summary>The label layouts of the node; the plain layout graph has none.</summary>
     public object[] GetLabelLayout(Node node) => new object[0];
+
+    public INodeCursor GetNodeCursor() => new ItemCursor<yWorks.yFiles.UI.Model.INode>(Graph.Nodes);
+    public IEdgeCursor GetEdgeCursor() => new ItemCursor<yWorks.yFiles.UI.Model.IEdge>(Graph.Edges);
+
+    private sealed class ItemCursor<T> : INodeCursor, IEdgeCursor
+    {
+      public ItemCursor(IEnumerable<T> items)
+      {
+        Items = new List<object>();
+        foreach (var item in items) Items.Add(item);
+      }
+
+      public List<object> Items { get; }
+      public int Size => Items.Count;
+    }
+  }
+
+  /// <summary>Walks the nodes of a layout graph.</summary>
+  public interface INodeCursor
+  {
+    int Size { get; }
+  }
+
+  /// <summary>Walks the edges of a layout graph.</summary>
+  public interface IEdgeCursor
+  {
+    int Size { get; }
+  }
+
+  public static class LayoutTool
+  {
+    /// <summary>The box around the layouts of the graph's nodes (the cursors are the graph's own here).</summary>
+    public static Rectangle2D GetBoundingBox(LayoutGraph graph, INodeCursor nodes, IEdgeCursor edges)
+    {
+      var first = true;
+      double minX = 0, minY = 0, maxX = 0, maxY = 0;
+      foreach (var node in graph.Graph.Nodes)
+      {
+        var layout = node.Layout;
+        if (first || layout.X < minX) minX = layout.X;
+        if (first || layout.Y < minY) minY = layout.Y;
+        if (first || layout.X + layout.Width > maxX) maxX = layout.X + layout.Width;
+        if (first || layout.Y + layout.Height > maxY) maxY = layout.Y + layout.Height;
+        first = false;
+      }
+      return new Rectangle2D.Double(minX, minY, maxX - minX, maxY - minY);
+    }
+  }
+
+  public static class Rectangle2DExtensions
+  {
+    public static yWorks.Canvas.Geometry.Structs.RectD ToRectD(this Rectangle2D rectangle) =>
+      new yWorks.Canvas.Geometry.Structs.RectD(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
   }
 
   public partial class CopiedLayoutIGraph
@@ -129,10 +182,18 @@ namespace yWorks.yFiles.Layout.Grouping
 
   public class RecursiveGroupLayouter : LayouterBase
   {
+    public RecursiveGroupLayouter()
+    {
+    }
+
     public RecursiveGroupLayouter(ILayouter coreLayouter)
     {
       CoreLayouter = coreLayouter;
     }
+
+    public bool ConsiderSketch { get; set; }
+    public bool AutoAssignPortCandidates { get; set; }
+    public bool ReplacePortConstraints { get; set; }
 
     public ILayouter CoreLayouter { get; set; }
     public DefaultGroupBoundsCalculator GroupBoundsCalculator { get; set; }
@@ -148,5 +209,22 @@ namespace yWorks.yFiles.Layout.Orthogonal
     public LayoutOrientation LayoutOrientation { get; set; }
     public bool AlignDegreeOneNodes { get; set; }
     public int Grid { get; set; }
+  }
+}
+
+namespace yWorks.yFiles.Layout.Organic
+{
+  /// <summary>The organic layouter that balances quality and time.</summary>
+  public class SmartOrganicLayouter : LayouterBase
+  {
+    public double MinimalNodeDistance { get; set; }
+    public bool NodeEdgeOverlapAvoided { get; set; }
+    public LayoutOrientation LayoutOrientation { get; set; }
+    public bool ConsiderNodeLabels { get; set; }
+    public bool NodeOverlapsAllowed { get; set; }
+    public bool NodeSizeAware { get; set; }
+    public double PreferredEdgeLength { get; set; }
+    public double CompactnessFactor { get; set; }
+    public bool Deterministic { get; set; }
   }
 }

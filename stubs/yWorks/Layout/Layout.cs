@@ -72,6 +72,11 @@ namespace yWorks.yFiles.Layout.Hierarchic
     public object CreateSequenceIncrementallyHint(object item) => item;
   }
 
+  /// <summary>The hierarchic layouter that can add items to an existing layout (as the incremental hints say).</summary>
+  public class IncrementalHierarchicLayouter : HierarchicLayouter
+  {
+  }
+
   public class HierarchicLayouter : LayouterBase
   {
     public static readonly object IncrementalHintsDpKey = "IncrementalHintsDpKey";
@@ -94,6 +99,7 @@ namespace yWorks.yFiles.Layout.Hierarchic.Incremental
   public class SimplexNodePlacer : Hierarchic.INodePlacer
   {
     public bool BaryCenterMode { get; set; }
+    public bool StraightenEdges { get; set; }
     public bool BreakLongSegments { get; set; }
   }
 }
@@ -127,6 +133,11 @@ namespace yWorks.yFiles.Layout.Partial
     public long MaximumDuration { get; set; }
     public EdgeRoutingStrategy EdgeRoutingStrategy { get; set; }
     public PartialLayoutOrientation LayoutOrientation { get; set; }
+    public bool OptimizeOrientation { get; set; }
+    public bool ConsiderNodeAlignment { get; set; }
+    public double MinimalNodeDistance { get; set; }
+    public ILayouter EdgeRouter { get; set; }
+    public ILayouter CoreLayouter { get; set; }
   }
 }
 

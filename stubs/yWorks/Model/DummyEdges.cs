@@ -31,6 +31,9 @@ namespace yWorks.yFiles.UI.Model
   {
     public IEdgeStyle DummyEdgeStyle { get; set; }
 
+    /// <summary>Whether the dummy edges get an arrow.</summary>
+    public bool UseArrow { get; set; } = true;
+
     public virtual IEdge AddDummyEdge(IDummyEdgeCallback callback, IFoldedGraph foldedGraph, IEdge masterEdge, INode localSourceNode,
       bool sourceDummy, INode localTargetNode, bool targetDummy) =>
       callback.CreateEdge(DummyEdgeStyle, masterEdge.Tag);

@@ -64,6 +64,16 @@ namespace yWorks.yFiles.UI.Model
 
     /// <summary>Whether the view's edge stands for a master edge that ends inside a collapsed group.</summary>
     bool IsForeshortened(IEdge viewEdge);
+
+    /// <summary>Whether the view's edge is a dummy standing for a master edge (see <see cref="IsForeshortened"/>).</summary>
+    bool IsDummy(IEdge viewEdge);
+
+    /// <summary>The master edges a view edge stands for: a dummy edge's master, or the edge itself.</summary>
+    IList<IEdge> GetMasterEdges(IEdge viewEdge);
+
+    /// <summary>The view's node for a master node: the node itself or its outermost collapsed group; null when the
+    /// master graph doesn't hold it.</summary>
+    INode FindNearestAncestor(INode masterNode);
     event EventHandler<YItemEventArgs<INode>> GroupCollapsed;
     event EventHandler<YItemEventArgs<INode>> GroupExpanded;
   }
@@ -125,6 +135,12 @@ namespace yWorks.yFiles.UI.Model
     public T GetMasterItem<T>(T viewItem) where T : class, IModelItem => viewItem is DummyEdge dummy ? dummy.Master as T : viewItem;
 
     public bool IsForeshortened(IEdge viewEdge) => viewEdge is DummyEdge;
+
+    public bool IsDummy(IEdge viewEdge) => viewEdge is DummyEdge;
+
+    public IList<IEdge> GetMasterEdges(IEdge viewEdge) => new List<IEdge> {viewEdge is DummyEdge dummy ? dummy.Master : viewEdge};
+
+    public INode FindNearestAncestor(INode masterNode) => GetFoldedNode(masterNode);
 
     internal bool IsShown(INode node) => GetFoldedNode(node) == node;
   }
@@ -198,6 +214,7 @@ namespace yWorks.yFiles.UI.Model
     public IEdge CreateEdge(INode source, INode target, IEdgeStyle style = null, object tag = null) => Master.CreateEdge(source, target, style, tag);
     public ILabel AddLabel(ILabelOwner owner, string text) => Master.AddLabel(MasterOf(owner), text);
     public ILabel AddLabel(ILabelOwner owner, ILabelModelParameter parameter, ILabelStyle style, string text, object tag = null) => Master.AddLabel(MasterOf(owner), parameter, style, text, tag);
+    public ILabel AddLabel(ILabelOwner owner, ILabelModelParameter parameter, ILabelStyle style, string text, SizeD preferredSize, object tag) => Master.AddLabel(MasterOf(owner), parameter, style, text, preferredSize, tag);
     public void SetBounds(INode node, RectD bounds) => Master.SetBounds(node, bounds);
     public void SetLabelText(ILabel label, string text) => Master.SetLabelText(label, text);
     public void SetStyle(INode node, INodeStyle style) => Master.SetStyle(node, style);

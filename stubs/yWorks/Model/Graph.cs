@@ -12,9 +12,14 @@ using yWorks.yFiles.UI.LabelModels;
 
 namespace yWorks.Canvas.Model
 {
-  public interface IModelItem
+  /// <summary>An item input modes work on.</summary>
+  public interface IInputModeItem
   {
     object Tag { get; set; }
+  }
+
+  public interface IModelItem : IInputModeItem
+  {
   }
 }
 
@@ -149,6 +154,7 @@ namespace yWorks.yFiles.UI.Model
     IEdge CreateEdge(INode source, INode target, IEdgeStyle style = null, object tag = null);
     ILabel AddLabel(ILabelOwner owner, string text);
     ILabel AddLabel(ILabelOwner owner, ILabelModelParameter parameter, ILabelStyle style, string text, object tag = null);
+    ILabel AddLabel(ILabelOwner owner, ILabelModelParameter parameter, ILabelStyle style, string text, SizeD preferredSize, object tag);
     void SetBounds(INode node, RectD bounds);
     void SetLabelText(ILabel label, string text);
     void SetStyle(INode node, INodeStyle style);
@@ -209,10 +215,13 @@ namespace yWorks.yFiles.UI.Model
 
     public ILabel AddLabel(ILabelOwner owner, string text) => AddLabel(owner, null, null, text);
 
-    public ILabel AddLabel(ILabelOwner owner, ILabelModelParameter parameter, ILabelStyle style, string text, object tag = null)
+    public ILabel AddLabel(ILabelOwner owner, ILabelModelParameter parameter, ILabelStyle style, string text, object tag = null) =>
+      AddLabel(owner, parameter, style, text, new SizeD(7 * (text ?? "").Length, 16), tag);
+
+    public ILabel AddLabel(ILabelOwner owner, ILabelModelParameter parameter, ILabelStyle style, string text, SizeD preferredSize, object tag)
     {
       var label = new SimpleLabel(owner) {Text = text, Style = style, LayoutParameter = parameter, Tag = tag};
-      label.Bounds.Set(new RectD(0, 0, 7 * (text ?? "").Length, 16));
+      label.Bounds.Set(new RectD(0, 0, preferredSize.Width, preferredSize.Height));
       ((ModelItem) owner).LabelList.Add(label);
       return label;
     }

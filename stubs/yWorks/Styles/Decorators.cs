@@ -43,6 +43,17 @@ namespace yWorks.yFiles.UI.Drawing
   }
 
   /// <summary>A node style that shows the wrapped style with a button that collapses or expands the group.</summary>
+  /// <summary>Draws the wrapped style with a shadow.</summary>
+  public class ShadowNodeStyleDecorator : INodeStyle
+  {
+    public ShadowNodeStyleDecorator(INodeStyle wrapped)
+    {
+      Wrapped = wrapped;
+    }
+
+    public INodeStyle Wrapped { get; }
+  }
+
   public class CollapsibleNodeStyleDecorator : ICollapsibleNodeStyleDecorator
   {
     public CollapsibleNodeStyleDecorator(INodeStyle wrapped)
@@ -73,11 +84,15 @@ namespace yWorks.yFiles.UI.Drawing
     }
 
     public object StyleResourceKey { get; }
+
+    /// <summary>The size the node's control would take; here the node's own size, as nothing is measured.</summary>
+    public SizeD GetPreferredSize(INode node, IRenderContext context) => new SizeD(node.Layout.Width, node.Layout.Height);
   }
 
   /// <summary>A label style that shows a label with a WPF template.</summary>
   public class LabelControlLabelStyle : ILabelStyle
   {
-    public DataTemplate Template { get; set; }
+    /// <summary>The resource key of the WPF template.</summary>
+    public object Template { get; set; }
   }
 }

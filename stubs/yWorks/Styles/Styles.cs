@@ -111,6 +111,51 @@ namespace yWorks.yFiles.UI.LabelModels
   {
     public double TopOffset { get; set; }
     public double BottomOffset { get; set; }
+
+    /// <summary>The parameter for a label at the given side of its node (north or south).</summary>
+    public ILabelModelParameter CreateModelParameter(bool north = true) => new SandwichParameter(this, north);
+
+    private sealed class SandwichParameter : ILabelModelParameter
+    {
+      public SandwichParameter(SandwichLabelModel model, bool north)
+      {
+        Model = model;
+        North = north;
+      }
+
+      public SandwichLabelModel Model { get; }
+      public bool North { get; }
+      public override string ToString() => (North ? "above, offset " + Model.TopOffset : "below, offset " + Model.BottomOffset);
+    }
+  }
+
+  /// <summary>Places a label of an edge on one of its segments, at a ratio along it, to a side of it.</summary>
+  public class RotatedSliderEdgeLabelModel
+  {
+    public double Distance { get; set; }
+    public double SideOfEdge { get; set; }
+    public bool AutoRotation { get; set; } = true;
+    public bool SnapOrientation { get; set; }
+    public double Rotation { get; set; }
+
+    public ILabelModelParameter CreateModelParameter(int segmentIndex, double segmentRatio) => new SliderParameter(this, segmentIndex, segmentRatio);
+
+    public ILabelModelParameter Create(int segmentIndex, double segmentRatio) => CreateModelParameter(segmentIndex, segmentRatio);
+
+    private sealed class SliderParameter : ILabelModelParameter
+    {
+      public SliderParameter(RotatedSliderEdgeLabelModel model, int segmentIndex, double segmentRatio)
+      {
+        Model = model;
+        SegmentIndex = segmentIndex;
+        SegmentRatio = segmentRatio;
+      }
+
+      public RotatedSliderEdgeLabelModel Model { get; }
+      public int SegmentIndex { get; }
+      public double SegmentRatio { get; }
+      public override string ToString() => "segment " + SegmentIndex + " at " + SegmentRatio;
+    }
   }
 
   /// <summary>Places a label at a position inside its node.</summary>

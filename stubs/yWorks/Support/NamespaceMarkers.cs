@@ -1,12 +1,5 @@
 // Stand-in for namespaces of the graph library that parts 027 and 035 import but call none of the members of, so they
 // hold no stand-in type.
-namespace yWorks.Canvas.Animation
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
 namespace yWorks.Canvas.Styles
 {
   internal static class NamespaceMarker
@@ -49,21 +42,8 @@ namespace yWorks.yFiles.Layout.Grouping
   }
 }
 
-namespace yWorks.yFiles.Layout.Organic
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
 
 namespace yWorks.yFiles.Layout.Orthogonal
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-namespace yWorks.yFiles.UI.Animation
 {
   internal static class NamespaceMarker
   {

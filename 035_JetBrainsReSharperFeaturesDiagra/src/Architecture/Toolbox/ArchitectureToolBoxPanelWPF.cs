@@ -48,9 +48,9 @@ namespace JetBrains.ReSharper.Features.Diagramming.Architecture.Toolbox
         public ArchitectureToolBoxPanelWPF([NotNull] TreeModelBrowserDescriptor descriptor, [NotNull] Lifetime lifetime,
             [NotNull] IUIApplication environment, [NotNull] IActionBarManager actionBarManager)
             : base(lifetime, descriptor, environment, actionBarManager,
-                Resources.Shell.Shell.Instance.GetComponent<ResultListManager>(),
-                Resources.Shell.Shell.Instance.GetComponent<IWindowsHookManager>(),
-                Resources.Shell.Shell.Instance.GetComponent<IActionsAvailabilityService>())
+                Shell.Instance.GetComponent<ResultListManager>(),
+                Shell.Instance.GetComponent<IWindowsHookManager>(),
+                Shell.Instance.GetComponent<IActionsAvailabilityService>())
         {
             IsCheckable = true;
             DefaultCheckedState = false;
@@ -65,7 +65,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Architecture.Toolbox
             // Groups bursts of tick changes that arrive within 50 ms. Ticking many nodes then
             // makes one CheckProjects call, not one per node.
             myViewChangedEvent =
-                Resources.Shell.Shell.Instance.Locks.GroupingEvents[Rgc.Guarded].CreateEvent(lifetime, "ViewChanged",
+                Shell.Instance.Locks.GroupingEvents[Rgc.Guarded].CreateEvent(lifetime, "ViewChanged",
                     TimeSpan.FromMilliseconds(50), ViewStateChanged);
             // Subscriptions are made only when the controller is an ArchitectureToolboxDescriptor.
             if (ToolboxDescriptor != null)
@@ -151,7 +151,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Architecture.Toolbox
         {
             // May run later on the locks' thread. The read lock is taken inside the queued action,
             // not by the caller.
-            Resources.Shell.Shell.Instance.Locks.ExecuteOrQueueEx(Lifetime, "Uncheck items",
+            Shell.Instance.Locks.ExecuteOrQueueEx(Lifetime, "Uncheck items",
                 () =>
                 {
                     using var _ = ReadLockCookie.Create();
@@ -182,7 +182,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Architecture.Toolbox
         /// </summary>
         public void CheckOnlySelected()
         {
-            Resources.Shell.Shell.Instance.Locks.ExecuteOrQueueEx(Lifetime, "Uncheck items",
+            Shell.Instance.Locks.ExecuteOrQueueEx(Lifetime, "Uncheck items",
                 () =>
                 {
                     using var _ = ReadLockCookie.Create();

@@ -35,7 +35,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Architecture.Util
       return res;
     }
 
-    public static List<IProject> GetAllProjectsInside(ArchitectureGraphDescriptor descriptor, ISolution solution, IEnumerable<IProjectModelElement> elements)
+    public static List<IProject> GetAllProjectsInside(this ArchitectureGraphDescriptor descriptor, ISolution solution, IEnumerable<IProjectModelElement> elements)
     {
       // Set when any input element is a solution folder; only then are results filtered against
       // the diagram.
@@ -61,7 +61,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Architecture.Util
     /// Same traversal without the diagram filter: every user-view project under the given elements
     /// is returned.
     /// </summary>
-    public static List<IProject> GetAllProjectsInside(ISolution solution, IEnumerable<IProjectModelElement> elements)
+    public static List<IProject> GetAllProjectsInside(this ISolution solution, IEnumerable<IProjectModelElement> elements)
     {
       var visitor = new SimpleProjectsVisitor();
       foreach (var element in elements)

@@ -6,6 +6,7 @@ using JetBrains.Application.UI.Diagramming;
 using JetBrains.Application.UI.Diagramming.API;
 using JetBrains.ProjectModel;
 using JetBrains.ReSharper.Features.Diagramming.Core.ArchitectureDiagrams.Grouping;
+using JetBrains.Util;
 
 namespace JetBrains.ReSharper.Features.Diagramming.Core.ArchitectureDiagrams
 {

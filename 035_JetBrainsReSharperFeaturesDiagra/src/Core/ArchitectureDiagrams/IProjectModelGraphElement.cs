@@ -7,10 +7,9 @@ namespace JetBrains.ReSharper.Features.Diagramming.Core.ArchitectureDiagrams
 {
   /// <summary>
   /// A graph element that stands for a project-model element, known by the element's persistent id
-  /// so that it can be bound again to a reloaded solution. The nodes and edges are also diagram
-  /// elements (<see cref="IProjectModelNode"/>, <see cref="IProjectModelEdge"/>).
+  /// so that it can be bound again to a reloaded solution.
   /// </summary>
-  public interface IProjectModelGraphElement
+  public interface IProjectModelGraphElement : IDiagramGraphElement
   {
     string SolutionIdentifier { get; }
     ElementKind Kind { get; set; }

@@ -35,10 +35,20 @@ namespace JetBrains.Application.Settings
     public string Description { get; }
   }
 
-  public enum ContextRange
+  /// <summary>Which settings layers a bound store reads and writes: all of the application, or those a data context
+  /// chooses (its solution's, say). Plain: the one store has one layer.</summary>
+  public sealed class ContextRange
   {
-    ApplicationWide,
-    Smart
+    public static readonly ContextRange ApplicationWide = new ContextRange(null);
+
+    private ContextRange(IDataContext dataContext)
+    {
+      DataContext = dataContext;
+    }
+
+    public IDataContext DataContext { get; }
+
+    public static ContextRange Smart(IDataContext dataContext) => new ContextRange(dataContext);
   }
 
   public interface IContextBoundSettingsStore
@@ -78,5 +88,17 @@ namespace JetBrains.Application.Settings
 
     private static MemberInfo EntryOf(LambdaExpression entry) =>
       (entry.Body as MemberExpression)?.Member ?? throw new ArgumentException("A settings entry is a field or property of a settings class", nameof(entry));
+  }
+
+  public static class SettingsStoreEx
+  {
+    /// <summary>Reads the entry in the context; the key indices (of indexed entries) are not kept here.</summary>
+    public static TValue GetValue<TKey, TValue>(this ISettingsStore store, IDataContext context, Expression<Func<TKey, TValue>> entry,
+      IDictionary<SettingsKey, object> keyIndices) => store.GetValue(context, entry);
+  }
+
+  /// <summary>A settings class, as a key of an index.</summary>
+  public sealed class SettingsKey
+  {
   }
 }

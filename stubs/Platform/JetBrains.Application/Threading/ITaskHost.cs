@@ -14,6 +14,24 @@ namespace JetBrains.Application.Threading.Tasks
   {
     /// <summary>A barrier for jobs of the lifetime; disposing it waits for them.</summary>
     ITaskBarrier CreateBarrier(Lifetime lifetime);
+
+    /// <summary>A task, not yet started, that runs the action unless the lifetime has ended or the check says to
+    /// stop.</summary>
+    Task Create(Lifetime lifetime, Action action, Func<bool> isCancelled = null);
+
+    /// <summary>Where continuations for the main thread run: here at once, on the thread that completes the task.</summary>
+    TaskScheduler GuardedMainThreadScheduler { get; }
+
+    Task Create(Lifetime lifetime, Action action, Func<bool> isCancelled, TaskCreationOptions options, TaskJetProperties properties);
+
+    /// <summary>Starts a task the host made (see <see cref="TaskEx.Start"/>).</summary>
+    void Start(Task task);
+  }
+
+  /// <summary>How the host runs a task (under the read lock, say).</summary>
+  public class TaskJetProperties
+  {
+    public bool TakeReadLock { get; set; }
   }
 
   public interface ITaskBarrier : IDisposable
@@ -24,6 +42,28 @@ namespace JetBrains.Application.Threading.Tasks
   public class TaskHost : ITaskHost
   {
     public ITaskBarrier CreateBarrier(Lifetime lifetime) => new Barrier(lifetime);
+
+    public Task Create(Lifetime lifetime, Action action, Func<bool> isCancelled = null) =>
+      new Task(() =>
+      {
+        if (!lifetime.IsAlive || isCancelled != null && isCancelled()) throw new OperationCanceledException();
+        action();
+      });
+
+    public TaskScheduler GuardedMainThreadScheduler { get; } = new InlineTaskScheduler();
+
+    public Task Create(Lifetime lifetime, Action action, Func<bool> isCancelled, TaskCreationOptions options, TaskJetProperties properties) =>
+      Create(lifetime, action, isCancelled);
+
+    public void Start(Task task) => TaskEx.Start(task, this);
+
+    /// <summary>Runs each task at once on the thread that queues it.</summary>
+    private sealed class InlineTaskScheduler : TaskScheduler
+    {
+      protected override void QueueTask(Task task) => TryExecuteTask(task);
+      protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued) => TryExecuteTask(task);
+      protected override System.Collections.Generic.IEnumerable<Task> GetScheduledTasks() => new Task[0];
+    }
 
     /// <summary>Runs each job at once on the calling thread, while the lifetime lives.</summary>
     private sealed class Barrier : ITaskBarrier
@@ -44,6 +84,12 @@ namespace JetBrains.Application.Threading.Tasks
       {
       }
     }
+  }
+
+  public static class TaskEx
+  {
+    /// <summary>Starts a task the host made; here it runs at once on the calling thread.</summary>
+    public static void Start(Task task, ITaskHost taskHost) => task.RunSynchronously(TaskScheduler.Default);
   }
 
   public static class MainReadEx

@@ -16,6 +16,9 @@ namespace JetBrains.Application.Threading
       myIsInterrupted = isInterrupted;
     }
 
+    /// <summary>For diagnostics only.</summary>
+    public string Name { get; set; }
+
     public Action FuncRun { get; set; }
 
     /// <summary>Called when the run was interrupted.</summary>

@@ -37,7 +37,7 @@ namespace JetBrains.Application.Threading
   public class GroupingEventHost
   {
     public GroupingEvent CreateEvent(Lifetime lifetime, string name, TimeSpan interval, Action action) =>
-      new GroupingEvent(lifetime, name, action);
+      new GroupingEvent(lifetime, name, action) {Interval = interval};
   }
 
   public static class ShellLocksEx
@@ -54,6 +54,12 @@ namespace JetBrains.Application.Threading
 
     public static void ExecuteOrQueueReadLockEx(this IShellLocks locks, Lifetime lifetime, string name, Action action) =>
       locks.ExecuteOrQueue(lifetime, name, action);
+
+    public static void ExecuteOrQueue(this IShellLocks locks, string name, Action action) =>
+      locks.ExecuteOrQueue(Lifetime.Eternal, name, action);
+
+    public static void ExecuteOrQueueReadLockEx(this IShellLocks locks, string name, Action action) =>
+      locks.ExecuteOrQueue(Lifetime.Eternal, name, action);
 
     public static void ExecuteOrQueueEx(this IShellLocks locks, Lifetime lifetime, string name, Action action) =>
       locks.ExecuteOrQueue(lifetime, name, action);
@@ -113,6 +119,9 @@ namespace JetBrains.Threading
 
     public ISimpleSignal Outgoing { get; }
 
+    /// <summary>How long the event would wait for more firings before passing them on.</summary>
+    public TimeSpan Interval { get; set; }
+
     public void FireIncoming()
     {
       if (!myLifetime.IsAlive) return;
@@ -129,5 +138,20 @@ namespace JetBrains.Threading
     public bool CheckAccess() => true;
 
     public void BeginInvoke(string name, Action action) => action();
+  }
+}
+
+namespace JetBrains.Threading
+{
+  using JetBrains.Application.Threading;
+
+  public static class ThreadingEx
+  {
+    /// <summary>Runs the action under the locks now (see <see cref="ShellLocksEx"/>), while the lifetime lives.</summary>
+    public static void ExecuteOrQueueEx(this IThreading threading, Lifetime lifetime, string name, Action action)
+    {
+      if (threading is IShellLocks locks) locks.ExecuteOrQueue(lifetime, name, action);
+      else if (lifetime.IsAlive) action();
+    }
   }
 }

@@ -19,6 +19,12 @@ namespace JetBrains.ReSharper.Resources.Shell
     public static Shell Instance { get; set; } = new Shell(new ShellLocks());
 
     public IShellLocks Locks { get; }
+
+    /// <summary>What runs work on the main thread: the locks.</summary>
+    public IShellLocks Invocator => Locks;
+
+    /// <summary>The shell's components: the shell itself.</summary>
+    public Shell Components => this;
   }
 
   public sealed class ReadLockCookie : IDisposable

@@ -9,7 +9,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types.TypeDiagrams.Graph
   /// <summary>
   /// A node for a code element; it keeps the element's identity after the element becomes invalid.
   /// </summary>
-  public interface IDeclaredElementNode : IDiagramGraphNode
+  public interface IDeclaredElementNode : IDiagramGraphNode, System.IDisposable
   {
     [CanBeNull]
     IClrDeclaredElement DeclaredElement { get; }

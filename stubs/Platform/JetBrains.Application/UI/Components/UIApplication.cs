@@ -11,6 +11,16 @@ namespace JetBrains.Application.UI.Components
   {
     IShellLocks ShellLocks { get; }
     IProperty<bool> IsApplicationActive { get; }
+    JetBrains.Application.Settings.ISettingsStore Settings { get; }
+    JetBrains.Application.Icons.IThemedIconManager Theming { get; }
+  }
+}
+
+namespace JetBrains.Application.Icons
+{
+  /// <summary>Turns icon ids into images of the current theme (the images are in stubs/PlatformIde's GetRawApi).</summary>
+  public interface IThemedIconManager
+  {
   }
 }
 

@@ -9,19 +9,20 @@ namespace JetBrains.Application.UI.Diagramming.API
   {
     string Name { get; }
     bool IsValid { get; set; }
-    void Dump(TextWriter writer);
   }
 
   public interface IDiagramGraphNode : IDiagramGraphElement
   {
     ICollection<IDiagramGraphEdge> Outcoming { get; }
     ICollection<IDiagramGraphEdge> Incoming { get; }
+    void Dump(TextWriter writer);
   }
 
   public interface IDiagramGraphEdge : IDiagramGraphElement
   {
     IDiagramGraphNode Source { get; }
     IDiagramGraphNode Target { get; }
+    void Dump(TextWriter writer);
   }
 
   /// <summary>A node that holds other elements; <see cref="Level"/> is its nesting level, counted from the leaves.</summary>

@@ -36,6 +36,18 @@ namespace JetBrains.Application.UI.Diagramming
       }
     }
 
+    /// <summary>Whether the graph holds the node, group node or edge.</summary>
+    public virtual bool Contains(IDiagramGraphElement element)
+    {
+      switch (element)
+      {
+        case IDiagramGraphEdge edge: return myEdges.Contains(edge);
+        case IDiagramGroupNode groupNode: return GroupNodes.Contains(groupNode);
+        case IDiagramGraphNode node: return myNodes.Contains(node);
+        default: return false;
+      }
+    }
+
     public bool RemoveElement(IDiagramGraphElement element)
     {
       switch (element)

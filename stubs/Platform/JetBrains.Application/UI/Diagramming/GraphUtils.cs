@@ -86,6 +86,22 @@ namespace JetBrains.Application.UI.Diagramming
       return result;
     }
 
+    /// <summary>Adds the groups that hold the element to the list, the immediate one first.</summary>
+    public static void GetParentsChain(this IDiagramGraph graph, IDiagramGraphElement element, List<IDiagramGroupNode> parents)
+    {
+      for (var parent = graph.GetImmediateParent(element); parent != null && !parents.Contains(parent); parent = graph.GetImmediateParent(parent))
+        parents.Add(parent);
+    }
+
+    /// <summary>Removes the elements that don't pass the filter (edges first, then nodes and groups).</summary>
+    public static void FilterGraph(this IDiagramGraph graph, Func<IDiagramGraphElement, bool> keep)
+    {
+      foreach (var edge in graph.Edges.Where(edge => !keep(edge)).ToList())
+        graph.RemoveElement(edge);
+      foreach (var node in graph.Nodes.Cast<IDiagramGraphElement>().Concat(graph.GroupNodes).Where(node => !keep(node)).ToList())
+        graph.RemoveElement(node);
+    }
+
     /// <summary>Forgets the edge at this node.</summary>
     public static void RemoveEdge(this IDiagramGraphNode node, IDiagramGraphEdge edge)
     {
