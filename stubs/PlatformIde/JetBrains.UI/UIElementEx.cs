@@ -9,22 +9,7 @@ namespace JetBrains.UI.Extensions
   public static class UIElementEx
   {
     /// <summary>The first descendant of the type in the visual tree, breadth first, or null.</summary>
-    public static T FindDescendant<T>(this DependencyObject root) where T : DependencyObject
-    {
-      var pending = new System.Collections.Generic.Queue<DependencyObject>();
-      pending.Enqueue(root);
-      while (pending.Count > 0)
-      {
-        var current = pending.Dequeue();
-        for (var i = 0; i < VisualTreeHelper.GetChildrenCount(current); i++)
-        {
-          var child = VisualTreeHelper.GetChild(current, i);
-          if (child is T found) return found;
-          pending.Enqueue(child);
-        }
-      }
-      return null;
-    }
+    public static T FindDescendant<T>(this DependencyObject root) where T : DependencyObject => root.FindDescendant(child => child is T) as T;
 
     /// <summary>The first descendant in the visual tree that passes the test, breadth first, or null.</summary>
     public static DependencyObject FindDescendant(this DependencyObject root, System.Func<DependencyObject, bool> test)
