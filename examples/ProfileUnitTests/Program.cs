@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using JetBrains.Application.BuildScript.Application.Zones;
 using JetBrains.Application.UI.ActionsRevised.Menu;
+using JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu;
 using JetBrains.Common.UnitTesting.ControlKindProviders.ControlKindProviders.DotNetCoreTests;
 using JetBrains.dotTrace.Ide.Core.UnitTesting.Core.Actions;
 using JetBrains.DotTrace.Ide.Core.Common.Interfaces;

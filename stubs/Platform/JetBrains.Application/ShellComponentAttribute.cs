@@ -1,4 +1,4 @@
-// Stand-in for the IDE platform's component model (JetBrains.Application.ShellComponentAttribute,
+// Stand-in for the IDE platform's component model (JetBrains.Application.ShellComponentAttribute, ShellFeaturePartAttribute,
 // JetBrains.Application.Parts.InstantiationRequirement, JetBrains.Components.AssemblyReferenceClass_ComponentModel):
 // the mark of a class the shell creates once, whether it is created at start, and the marker class that ties an
 // assembly into the component model. Plain markers: the host that creates components is not rebuilt.
@@ -11,6 +11,11 @@ namespace JetBrains.Application
   public sealed class ShellComponentAttribute : Attribute
   {
     public InstantiationRequirement Requirement { get; set; } = InstantiationRequirement.DeadlockSafe;
+  }
+
+  [AttributeUsage(AttributeTargets.Class)]
+  public sealed class ShellFeaturePartAttribute : Attribute
+  {
   }
 }
 

@@ -46,5 +46,11 @@ namespace JetBrains.DocumentManagers
       lock (myDocuments)
         return myDocuments.FirstOrDefault(pair => pair.Value == document).Key;
     }
+
+    /// <summary>The project file of the document, or null.</summary>
+    public IProjectFile GetProjectFile(IDocument document) => TryGetProjectFile(document);
+
+    /// <summary>The manager reports changes and hears none.</summary>
+    public object Execute(IChangeMap changeMap) => null;
   }
 }

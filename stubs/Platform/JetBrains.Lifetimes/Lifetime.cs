@@ -42,6 +42,9 @@ namespace JetBrains.Lifetimes
       return definition;
     }
 
+    /// <summary>A nested definition named by the id.</summary>
+    public static LifetimeDefinition Define(Lifetime parent, string id) => Define(parent, id, null);
+
     public LifetimeDefinition CreateNested() => new LifetimeDefinition(this);
 
     /// <summary>Runs the action when this lifetime ends; at once if it has already ended.</summary>
@@ -72,6 +75,8 @@ namespace JetBrains.Lifetimes
       OnTermination(disposable.Dispose);
       return disposable;
     }
+
+    public void AddBracket(Action opening, Action closing) => Bracket(opening, closing);
 
     /// <summary>Runs <paramref name="opening"/> now and <paramref name="closing"/> when the lifetime ends.</summary>
     public void Bracket(Action opening, Action closing)

@@ -8,8 +8,5 @@ namespace JetBrains.ProjectModel
 
     /// <summary>The assembly file the project builds; null when not known.</summary>
     public static Util.FileSystemPath GetOutputFilePath(this IProject project) => (project as Project)?.OutputFilePath;
-
-    /// <summary>Whether the project is still in the solution.</summary>
-    public static bool IsValid(this IProject project) => project != null && (project as Project)?.IsValid != false;
   }
 }

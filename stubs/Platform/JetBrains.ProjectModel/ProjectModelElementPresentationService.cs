@@ -9,6 +9,9 @@ namespace JetBrains.ProjectModel
   {
     public IconId GetIcon(IProject project) =>
       new NamedIconId("Project." + (project.ProjectFile == null ? "NoFile" : project.ProjectFileLocation.ExtensionNoDot.ToLowerInvariant()));
+
+    /// <summary>A project's icon; none for another element.</summary>
+    public IconId GetIcon(IProjectModelElement element) => element is IProject project ? GetIcon(project) : null;
   }
 }
 

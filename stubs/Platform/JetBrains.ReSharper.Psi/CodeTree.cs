@@ -79,6 +79,9 @@ namespace JetBrains.ReSharper.Psi.Files
     void AssertAllDocumentAreCommitted();
 
     IFile GetDocumentFile(IDocument document, Type language);
+
+    /// <summary>The source file's syntax tree, or null.</summary>
+    IFile GetPrimaryPsiFile(IPsiSourceFile sourceFile);
   }
 
   public class PsiFiles : IPsiFiles
@@ -101,6 +104,10 @@ namespace JetBrains.ReSharper.Psi.Files
     {
       lock (myFiles) return myFiles.TryGetValue(document, out var file) ? file : null;
     }
+
+    /// <summary>A project file's source file has its own tree; a document's is the one given to it.</summary>
+    public IFile GetPrimaryPsiFile(IPsiSourceFile sourceFile) =>
+      (IFile) (sourceFile as PsiSourceFile)?.PrimaryFile ?? (sourceFile?.Document == null ? null : GetDocumentFile(sourceFile.Document, null));
   }
 
   public static class PsiFilesEx
@@ -170,5 +177,34 @@ namespace JetBrains.ReSharper.Psi.CSharp.Tree
     ITypeMember DeclaredElement { get; }
     IList<IAttribute> Attributes { get; }
     IAttribute AddAttributeAfter(IAttribute attribute, IAttribute anchor);
+  }
+}
+
+namespace JetBrains.ReSharper.Psi
+{
+  using System;
+  using JetBrains.ProjectModel;
+  using JetBrains.ReSharper.Psi.Files;
+
+  public static class PsiFilesEx
+  {
+    /// <summary>Runs the action once the documents are committed; here they always are, so at once.</summary>
+    public static void ExecuteAfterCommitAllDocuments(this IPsiFiles files, Action action) => action();
+  }
+
+  /// <summary>Asserts the documents are committed and waits for the caches; here both are always ready.</summary>
+  public sealed class CommitCookie : IDisposable
+  {
+    private CommitCookie()
+    {
+    }
+
+    public static CommitCookie AssertCommitted(ISolution solution) => new CommitCookie();
+
+    public IDisposable WaitForCaches(string title, string cancelText) => this;
+
+    public void Dispose()
+    {
+    }
   }
 }

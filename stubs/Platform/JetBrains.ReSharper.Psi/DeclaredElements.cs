@@ -13,9 +13,12 @@ namespace JetBrains.ReSharper.Psi
   public interface IDeclaredElement
   {
     string ShortName { get; }
+    bool IsValid();
 
     /// <summary>The syntax nodes that declare the element.</summary>
     IList<Tree.IDeclaration> GetDeclarations();
+
+    IList<IPsiSourceFile> GetSourceFiles();
   }
 
   public enum AttributesSource
@@ -30,9 +33,8 @@ namespace JetBrains.ReSharper.Psi
     IList<IAttributeInstance> GetAttributeInstances(IClrTypeName attributeClrName, AttributesSource attributesSource);
   }
 
-  public interface ITypeMember : IDeclaredElement, IAttributesOwner
+  public interface ITypeMember : IClrDeclaredElement, IAttributesOwner
   {
-    ITypeElement GetContainingType();
   }
 
   public interface IParameter
@@ -47,12 +49,15 @@ namespace JetBrains.ReSharper.Psi
     IList<IParameter> Parameters { get; }
   }
 
-  public interface ITypeElement : IDeclaredElement
+  public interface ITypeElement : IClrDeclaredElement, IAttributesOwner
   {
     IClrTypeName GetClrName();
     IEnumerable<ITypeMember> GetMembers();
-    IPsiModule Module { get; }
     IEnumerable<IConstructor> Constructors { get; }
+
+    /// <summary>The base class and the interfaces the type names itself.</summary>
+    IList<IDeclaredType> GetSuperTypes();
+    INamespace GetContainingNamespace();
   }
 
   public interface IAttributeInstance
@@ -60,6 +65,9 @@ namespace JetBrains.ReSharper.Psi
     IClrTypeName GetClrName();
     AttributeValue PositionParameter(int index);
     AttributeValue NamedParameter(string name);
+    IDeclaredType GetAttributeType();
+    IEnumerable<AttributeValue> PositionParameters();
+    IEnumerable<JetBrains.Util.Pair<string, AttributeValue>> NamedParameters();
   }
 
   public class ConstantValue
@@ -79,12 +87,31 @@ namespace JetBrains.ReSharper.Psi
   public class AttributeValue
   {
     /// <summary>The value of an argument that is not there.</summary>
-    public static readonly AttributeValue BAD_VALUE = new AttributeValue(null);
+    public static readonly AttributeValue BAD_VALUE = new AttributeValue((ConstantValue) null);
 
     public AttributeValue(ConstantValue constantValue)
     {
       ConstantValue = constantValue;
     }
+
+    /// <summary>A typeof argument.</summary>
+    public AttributeValue(IType typeValue)
+    {
+      TypeValue = typeValue;
+    }
+
+    /// <summary>An array argument of the array type.</summary>
+    public AttributeValue(IArrayType arrayType, AttributeValue[] arrayValue)
+    {
+      ArrayType = arrayType;
+      ArrayValue = arrayValue;
+    }
+
+    public bool IsType => TypeValue != null;
+    public IType TypeValue { get; }
+    public bool IsArray => ArrayType != null;
+    public IArrayType ArrayType { get; }
+    public AttributeValue[] ArrayValue { get; }
 
     public bool IsConstant => ConstantValue != null;
     public ConstantValue ConstantValue { get; }
@@ -104,13 +131,29 @@ namespace JetBrains.ReSharper.Psi
       myNamedParameters = namedParameters ?? new Dictionary<string, object>();
     }
 
+    /// <summary>An instance of the attribute type; an argument that is an <see cref="AttributeValue"/> is taken as
+    /// it is, any other as a constant.</summary>
+    public AttributeInstance(IDeclaredType attributeType, object[] positionParameters, IDictionary<string, object> namedParameters = null)
+      : this(attributeType.GetTypeElement()?.GetClrName(), positionParameters, namedParameters)
+    {
+      AttributeType = attributeType;
+    }
+
+    public IDeclaredType AttributeType { get; }
     public IClrTypeName GetClrName() => myClrName;
+    public IDeclaredType GetAttributeType() => AttributeType;
+    public IEnumerable<AttributeValue> PositionParameters() => myPositionParameters.Select(ToValue).ToList();
+
+    public IEnumerable<JetBrains.Util.Pair<string, AttributeValue>> NamedParameters() =>
+      myNamedParameters.Select(pair => new JetBrains.Util.Pair<string, AttributeValue>(pair.Key, ToValue(pair.Value))).ToList();
+
+    private static AttributeValue ToValue(object value) => value as AttributeValue ?? new AttributeValue(new ConstantValue(value));
 
     public AttributeValue PositionParameter(int index) =>
-      index < myPositionParameters.Length ? new AttributeValue(new ConstantValue(myPositionParameters[index])) : AttributeValue.BAD_VALUE;
+      index < myPositionParameters.Length ? ToValue(myPositionParameters[index]) : AttributeValue.BAD_VALUE;
 
     public AttributeValue NamedParameter(string name) =>
-      myNamedParameters.TryGetValue(name, out var value) ? new AttributeValue(new ConstantValue(value)) : AttributeValue.BAD_VALUE;
+      myNamedParameters.TryGetValue(name, out var value) ? ToValue(value) : AttributeValue.BAD_VALUE;
   }
 
   /// <summary>A method with the parameters and attribute instances given to it.</summary>
@@ -131,9 +174,10 @@ namespace JetBrains.ReSharper.Psi
 
   public class PsiParameter : IParameter
   {
-    public PsiParameter(string shortName)
+    public PsiParameter(string shortName, IType type = null)
     {
       ShortName = shortName;
+      Type = type;
     }
 
     public PsiParameter(string shortName, IType type, ParameterKind kind = ParameterKind.VALUE) : this(shortName)
@@ -147,25 +191,34 @@ namespace JetBrains.ReSharper.Psi
     public ParameterKind Kind { get; }
   }
 
-  /// <summary>A type with the members given to it.</summary>
+  /// <summary>A type with the members, base types and attribute instances given to it.</summary>
   public class PsiTypeElement : PsiDeclaredElementBase, ITypeElement, ITypeParametersOwner
   {
     private readonly IClrTypeName myClrName;
-    private readonly List<ITypeMember> myMembers;
+    private readonly List<ITypeMember> myMembers = new List<ITypeMember>();
 
     public PsiTypeElement(IClrTypeName clrName, params ITypeMember[] members) : base(clrName.ShortName)
     {
       myClrName = clrName;
-      myMembers = members.ToList();
-      foreach (var member in members.OfType<PsiTypeMemberBase>())
-        member.ContainingType = this;
+      foreach (var member in members) AddMember(member);
     }
 
+    public List<IDeclaredType> SuperTypes { get; } = new List<IDeclaredType>();
+    public INamespace Namespace { get; set; }
     public IClrTypeName GetClrName() => myClrName;
     public IEnumerable<ITypeMember> GetMembers() => myMembers;
-    public IPsiModule Module { get; set; }
     public IEnumerable<IConstructor> Constructors => myMembers.OfType<IConstructor>();
     public IList<string> TypeParameters { get; set; } = new string[0];
+    public IList<IDeclaredType> GetSuperTypes() => SuperTypes.ToList();
+    public INamespace GetContainingNamespace() => Namespace;
+
+    public T AddMember<T>(T member) where T : ITypeMember
+    {
+      myMembers.Add(member);
+      if (member is PsiDeclaredElementBase element) element.ContainingType = this;
+      return member;
+    }
+
     public override string ToString() => myClrName.FullName;
   }
 
@@ -180,6 +233,10 @@ namespace JetBrains.ReSharper.Psi
   {
     IPsiFiles Files { get; }
     ISymbolScope Symbols { get; }
+    JetBrains.ReSharper.Psi.Search.IFinder AsyncFinder { get; }
+    JetBrains.ReSharper.Psi.Search.IFinder Finder { get; }
+    JetBrains.ReSharper.Psi.Search.SearchDomainFactory SearchDomainFactory { get; }
+    JetBrains.Application.Threading.IShellLocks Locks { get; }
   }
 
   /// <summary>The code model of a solution: the types added to it.</summary>
@@ -187,9 +244,43 @@ namespace JetBrains.ReSharper.Psi
   {
     private readonly List<ITypeElement> myTypeElements = new List<ITypeElement>();
 
+    private readonly List<PsiSourceFile> mySourceFiles = new List<PsiSourceFile>();
+
     public IPsiFiles Files { get; } = new PsiFiles();
 
     public ISymbolScope Symbols => this;
+    public PsiServices()
+    {
+      Finder = new JetBrains.ReSharper.Psi.Search.Finder(this);
+    }
+
+    public JetBrains.ReSharper.Psi.Search.IFinder AsyncFinder => Finder;
+    public JetBrains.ReSharper.Psi.Search.IFinder Finder { get; }
+    public JetBrains.ReSharper.Psi.Search.SearchDomainFactory SearchDomainFactory => JetBrains.ReSharper.Psi.Search.SearchDomainFactory.Instance;
+
+    /// <summary>The solution of the code model, when the host set it.</summary>
+    public ISolution Solution { get; set; }
+
+    public JetBrains.Application.Threading.IShellLocks Locks => Solution?.Locks ?? JetBrains.ReSharper.Resources.Shell.Shell.Instance.Locks;
+
+    public PsiSourceFile AddSourceFile(PsiSourceFile sourceFile)
+    {
+      lock (mySourceFiles) mySourceFiles.Add(sourceFile);
+      return sourceFile;
+    }
+
+    /// <summary>The source file whose syntax tree is the file, or null.</summary>
+    public IPsiSourceFile FindSourceFileOf(JetBrains.ReSharper.Psi.Tree.IFile file)
+    {
+      if (file == null) return null;
+      lock (mySourceFiles) return mySourceFiles.FirstOrDefault(sourceFile => ReferenceEquals(Files.GetPrimaryPsiFile(sourceFile), file));
+    }
+
+    /// <summary>The source file of the project file, or null.</summary>
+    public IPsiSourceFile GetSourceFile(IProjectFile projectFile)
+    {
+      lock (mySourceFiles) return mySourceFiles.FirstOrDefault(file => file.ProjectFile == projectFile);
+    }
 
     public void AddTypeElement(ITypeElement typeElement)
     {
@@ -207,10 +298,41 @@ namespace JetBrains.ReSharper.Psi
     }
   }
 
+  /// <summary>Which libraries a symbol scope includes.</summary>
+  public enum LibrarySymbolScope
+  {
+    NONE,
+    REFERENCED,
+    FULL
+  }
+
+  public static class SymbolScopeEx
+  {
+    /// <summary>The scope with the libraries; the stand-in's code model has one scope.</summary>
+    public static ISymbolScope GetSymbolScope(this ISymbolScope symbols, LibrarySymbolScope libraries, bool caseSensitive) => symbols;
+
+    /// <summary>The types (and their members) of the short name.</summary>
+    public static IList<IClrDeclaredElement> GetElementsByShortName(this ISymbolScope symbols, string shortName)
+    {
+      var result = new List<IClrDeclaredElement>();
+      foreach (var type in symbols.GetAllTypeElements())
+      {
+        if (type.ShortName == shortName) result.Add(type);
+        result.AddRange(type.GetMembers().Where(member => member.ShortName == shortName));
+      }
+      return result;
+    }
+  }
+
   public static class PsiServicesEx
   {
     /// <summary>The solution's PSI services component.</summary>
     public static IPsiServices GetPsiServices(this ISolution solution) => solution.GetComponent<IPsiServices>();
+
+    /// <summary>A component of the code model's solution, else of the shell.</summary>
+    public static T GetComponent<T>(this IPsiServices services) where T : class =>
+      ((services as PsiServices)?.Solution as JetBrains.Application.Components.ComponentContainer)?.TryGetComponent<T>() ??
+      JetBrains.ReSharper.Resources.Shell.Shell.Instance.GetComponent<T>();
   }
 
   /// <summary>Marks a component shared by the solutions of the process.</summary>
@@ -224,6 +346,12 @@ namespace JetBrains.ReSharper.Psi
   public sealed class CompilationContextCookie : IDisposable
   {
     public static IDisposable GetOrCreate<TContext>(TContext context) => new CompilationContextCookie();
+
+    /// <summary>Sets the context that resolves in every module, unless one is set.</summary>
+    public static IDisposable GetExplicitUniversalContextIfNotSet() => new CompilationContextCookie();
+
+    /// <summary>The context set on this thread; none here.</summary>
+    public static object GetContext() => null;
 
     public void Dispose()
     {

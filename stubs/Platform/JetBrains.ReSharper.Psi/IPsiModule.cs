@@ -1,4 +1,5 @@
 // Stand-in for the IDE's code model (JetBrains.ReSharper.Psi.IPsiModule): the project or assembly code belongs to.
+using JetBrains.ProjectModel;
 using JetBrains.Util.Dotnet.TargetFrameworkIds;
 
 namespace JetBrains.ReSharper.Psi
@@ -9,5 +10,8 @@ namespace JetBrains.ReSharper.Psi
     string Name { get; }
 
     TargetFrameworkId TargetFrameworkId { get; }
+
+    /// <summary>The project or assembly the module is made from.</summary>
+    IModule ContainingProjectModule { get; }
   }
 }

@@ -1,4 +1,5 @@
-// Stand-in for the IDE's code model (JetBrains.ReSharper.Psi.IPsiSourceFile): a document as the code model knows it, with its syntax trees.
+// Stand-in for the IDE's code model (JetBrains.ReSharper.Psi.IPsiSourceFile): a document or project file as the code
+// model knows it, with its syntax trees.
 using JetBrains.DocumentModel;
 using JetBrains.ProjectModel;
 using JetBrains.ReSharper.Psi.Tree;
@@ -7,7 +8,11 @@ namespace JetBrains.ReSharper.Psi
 {
   public interface IPsiSourceFile
   {
+    string Name { get; }
+    IPsiModule PsiModule { get; }
     IDocument Document { get; }
+    bool IsValid();
+    IPsiServices GetPsiServices();
 
     /// <summary>The tree of the language that holds the range, or null.</summary>
     IFile GetPsiFile(PsiLanguageType language, DocumentRange range);

@@ -15,6 +15,11 @@ namespace JetBrains.ReSharper.Psi
       myHasThisInitializer = hasThisInitializer;
     }
 
+    /// <summary>An instance constructor of the parameters.</summary>
+    public PsiConstructor(params IParameter[] parameters) : this(false, parameters)
+    {
+    }
+
     public bool IsStatic { get; }
     public IList<IParameter> Parameters { get; }
     public IType ReturnType => PredefinedType.VoidType;

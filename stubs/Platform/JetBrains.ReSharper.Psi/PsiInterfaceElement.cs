@@ -3,7 +3,7 @@ using JetBrains.Metadata.Reader.API;
 
 namespace JetBrains.ReSharper.Psi
 {
-  public class PsiInterfaceElement : PsiTypeElement, IInterface
+  public class PsiInterfaceElement : JetBrains.ReSharper.Psi.ExtensionsAPI.Caches2.Interface
   {
     public PsiInterfaceElement(IClrTypeName clrName, params ITypeMember[] members) : base(clrName, members)
     {

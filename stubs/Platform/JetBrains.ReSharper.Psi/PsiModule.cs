@@ -1,4 +1,6 @@
-// Stand-in for the IDE's code model (JetBrains.ReSharper.Psi.PsiModule). Plain: the name and framework given to it.
+// Stand-in for the IDE's code model (JetBrains.ReSharper.Psi.PsiModule). Plain: the name, framework and project (or
+// assembly) given to it.
+using JetBrains.ProjectModel;
 using JetBrains.Util.Dotnet.TargetFrameworkIds;
 
 namespace JetBrains.ReSharper.Psi
@@ -11,7 +13,16 @@ namespace JetBrains.ReSharper.Psi
       TargetFrameworkId = targetFrameworkId;
     }
 
+    /// <summary>The module of a project (or an assembly).</summary>
+    public PsiModule(string name, IModule containingProjectModule)
+    {
+      Name = name;
+      ContainingProjectModule = containingProjectModule;
+    }
+
     public string Name { get; }
     public TargetFrameworkId TargetFrameworkId { get; }
+    public IModule ContainingProjectModule { get; }
+    public override string ToString() => Name;
   }
 }

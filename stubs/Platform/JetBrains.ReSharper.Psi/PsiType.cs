@@ -12,6 +12,13 @@ namespace JetBrains.ReSharper.Psi
 
     public string GetPresentableName() => myName;
 
+    public bool IsValid() => true;
+
+    /// <summary>A type known only by its name has no parts a visitor could see.</summary>
+    public void Accept(TypeVisitor visitor)
+    {
+    }
+
     public override string ToString() => myName;
   }
 }

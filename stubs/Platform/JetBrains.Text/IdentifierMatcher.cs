@@ -31,6 +31,8 @@ namespace JetBrains.Text
           ignoreCase ? RegexOptions.IgnoreCase | RegexOptions.CultureInvariant : RegexOptions.CultureInvariant);
     }
 
+    public string Filter => myFilter;
+
     public bool Matches(string name) =>
       name != null && (myPattern?.IsMatch(name) ?? name.IndexOf(myFilter, myComparison) >= 0);
   }

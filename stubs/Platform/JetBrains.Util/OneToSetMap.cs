@@ -32,5 +32,16 @@ namespace JetBrains.Util
     public void Clear() => myMap.Clear();
 
     public bool ContainsPair(TKey key, TValue value) => myMap.TryGetValue(key, out var values) && values.Contains(value);
+
+    /// <summary>The values under all keys.</summary>
+    public IList<TValue> Values
+    {
+      get
+      {
+        var result = new List<TValue>();
+        foreach (var values in myMap.Values) result.AddRange(values);
+        return result;
+      }
+    }
   }
 }

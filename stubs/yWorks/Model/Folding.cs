@@ -56,7 +56,24 @@ namespace yWorks.yFiles.UI.Model
     bool IsExpanded(INode groupNode);
     bool IsGroupNode(INode node);
     INode GetFoldedNode(INode masterNode);
+
+    /// <summary>The view's item for a master node or edge (a dummy edge for an edge that ends in a collapsed group),
+    /// or null when the view doesn't show it.</summary>
+    IModelItem GetFoldedNode(IModelItem masterItem);
     T GetMasterItem<T>(T viewItem) where T : class, IModelItem;
+
+    /// <summary>Whether the view's edge stands for a master edge that ends inside a collapsed group.</summary>
+    bool IsForeshortened(IEdge viewEdge);
+
+    /// <summary>Whether the view's edge is a dummy standing for a master edge (see <see cref="IsForeshortened"/>).</summary>
+    bool IsDummy(IEdge viewEdge);
+
+    /// <summary>The master edges a view edge stands for: a dummy edge's master, or the edge itself.</summary>
+    IList<IEdge> GetMasterEdges(IEdge viewEdge);
+
+    /// <summary>The view's node for a master node: the node itself or its outermost collapsed group; null when the
+    /// master graph doesn't hold it.</summary>
+    INode FindNearestAncestor(INode masterNode);
     event EventHandler<YItemEventArgs<INode>> GroupCollapsed;
     event EventHandler<YItemEventArgs<INode>> GroupExpanded;
   }
@@ -105,7 +122,25 @@ namespace yWorks.yFiles.UI.Model
       return representative;
     }
 
+    public IModelItem GetFoldedNode(IModelItem masterItem)
+    {
+      switch (masterItem)
+      {
+        case INode node: return GetFoldedNode(node);
+        case IEdge edge: return myGraph.Edges.FirstOrDefault(viewEdge => ReferenceEquals(viewEdge, edge) || viewEdge is DummyEdge dummy && ReferenceEquals(dummy.Master, edge));
+        default: return null;
+      }
+    }
+
     public T GetMasterItem<T>(T viewItem) where T : class, IModelItem => viewItem is DummyEdge dummy ? dummy.Master as T : viewItem;
+
+    public bool IsForeshortened(IEdge viewEdge) => viewEdge is DummyEdge;
+
+    public bool IsDummy(IEdge viewEdge) => viewEdge is DummyEdge;
+
+    public IList<IEdge> GetMasterEdges(IEdge viewEdge) => new List<IEdge> {viewEdge is DummyEdge dummy ? dummy.Master : viewEdge};
+
+    public INode FindNearestAncestor(INode masterNode) => GetFoldedNode(masterNode);
 
     internal bool IsShown(INode node) => GetFoldedNode(node) == node;
   }
@@ -140,6 +175,10 @@ namespace yWorks.yFiles.UI.Model
     private IGraph Master => myView.Manager.MasterGraph;
     internal IGroupedGraph Grouping => myView.MasterGrouping;
     public IMapperRegistry MapperRegistry { get; } = new MapperRegistry();
+    public NodeDefaults NodeDefaults => Master.NodeDefaults;
+    public EdgeDefaults EdgeDefaults => Master.EdgeDefaults;
+    public IEnumerable<ILabel> Labels => Nodes.Cast<ILabelOwner>().Concat(Edges).SelectMany(x => x.Labels).ToList();
+    public IEnumerable<IModelItem> CollectionModel => Nodes.Cast<IModelItem>().Concat(Edges).Concat(Labels).ToList();
     public event EventHandler<ItemEventArgs<IModelItem>> ItemRemoved { add => Master.ItemRemoved += value; remove => Master.ItemRemoved -= value; }
 
     public IEnumerable<INode> Nodes => Master.Nodes.Where(myView.IsShown).ToList();
@@ -175,6 +214,7 @@ namespace yWorks.yFiles.UI.Model
     public IEdge CreateEdge(INode source, INode target, IEdgeStyle style = null, object tag = null) => Master.CreateEdge(source, target, style, tag);
     public ILabel AddLabel(ILabelOwner owner, string text) => Master.AddLabel(MasterOf(owner), text);
     public ILabel AddLabel(ILabelOwner owner, ILabelModelParameter parameter, ILabelStyle style, string text, object tag = null) => Master.AddLabel(MasterOf(owner), parameter, style, text, tag);
+    public ILabel AddLabel(ILabelOwner owner, ILabelModelParameter parameter, ILabelStyle style, string text, SizeD preferredSize, object tag) => Master.AddLabel(MasterOf(owner), parameter, style, text, preferredSize, tag);
     public void SetBounds(INode node, RectD bounds) => Master.SetBounds(node, bounds);
     public void SetLabelText(ILabel label, string text) => Master.SetLabelText(label, text);
     public void SetStyle(INode node, INodeStyle style) => Master.SetStyle(node, style);

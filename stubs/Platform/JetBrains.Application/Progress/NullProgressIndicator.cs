@@ -1,10 +1,26 @@
 // Stand-in for the IDE platform's progress (JetBrains.Application.Progress.NullProgressIndicator,
-// IProgressIndicatorModel): a progress indicator that reports nothing, and the model of a shown progress. Plain.
+// IProgressIndicatorModel): a progress indicator that shows nothing, and the model of a shown progress. Plain: it keeps
+// the values and is never cancelled.
 namespace JetBrains.Application.Progress
 {
   public sealed class NullProgressIndicator : IProgressIndicator
   {
+    public static readonly IProgressIndicator Instance = new NullProgressIndicator();
+
     public static IProgressIndicator Create() => new NullProgressIndicator();
+
+    public string TaskName { get; set; }
+    public string CurrentItemText { get; set; }
+    public bool IsCanceled => false;
+    public int Steps { get; private set; }
+    public double Done { get; private set; }
+
+    public void Start(int steps) => Steps = steps;
+    public void Advance(double units = 1) => Done += units;
+
+    public void Stop()
+    {
+    }
   }
 
   public interface IProgressIndicatorModel

@@ -1,5 +1,5 @@
 // Stand-in for the IDE platform's settings (JetBrains.Application.Settings: SettingsKeyAttribute,
-// SettingsEntryAttribute, ContextRange, BindToContextFlags, ISettingsStore, IContextBoundSettingsStore(Live)): settings keys (classes whose
+// SettingsEntryAttribute, ContextRange, BindToContextFlags, ISettingsStore, IContextBoundSettingsStore(Live), SettingsStoreEx): settings keys (classes whose
 // fields are entries with defaults), a store that keeps the entries' values, and its views bound to a context, plain
 // or live. Plain: one in-memory layer that every context range reads and writes; an entry starts at its attribute's
 // default (else its type's); the live property of an entry is shared, so a change is seen by every reader and
@@ -100,8 +100,9 @@ namespace JetBrains.Application.Settings
       lock (myValues)
         if (myValues.TryGetValue(member, out var value))
           return (TValue) value;
-      var attribute = member.GetCustomAttribute<SettingsEntryAttribute>();
-      return attribute?.DefaultValue is TValue defaultValue ? defaultValue : default(TValue);
+      var defaultValue = member.GetCustomAttribute<SettingsEntryAttribute>()?.DefaultValue;
+      if (defaultValue is TValue typed) return typed;
+      return defaultValue is IConvertible ? (TValue) Convert.ChangeType(defaultValue, typeof(TValue)) : default(TValue);
     }
 
     public void SetValue<TKey, TValue>(Expression<Func<TKey, TValue>> entry, TValue value)
@@ -137,5 +138,21 @@ namespace JetBrains.Application.Settings
 
     private static MemberInfo Entry(LambdaExpression entry) =>
       (entry.Body as MemberExpression)?.Member ?? throw new ArgumentException($"{entry} names no settings entry", nameof(entry));
+  }
+
+  public static class SettingsStoreEx
+  {
+    /// <summary>Reads the entry in the layers the data context chooses.</summary>
+    public static TValue GetValue<TKey, TValue>(this ISettingsStore store, IDataContext context, Expression<Func<TKey, TValue>> entry) =>
+      store.BindToContextTransient(ContextRange.Smart(context)).GetValue(entry);
+
+    /// <summary>Reads the entry in the context; the key indices (of indexed entries) are not kept here.</summary>
+    public static TValue GetValue<TKey, TValue>(this ISettingsStore store, IDataContext context, Expression<Func<TKey, TValue>> entry,
+      IDictionary<SettingsKey, object> keyIndices) => store.GetValue(context, entry);
+  }
+
+  /// <summary>A settings class, as a key of an index.</summary>
+  public sealed class SettingsKey
+  {
   }
 }

@@ -1,19 +1,13 @@
-// Stand-in for the IDE platform's grouping events (JetBrains.Application.Threading.GroupingEventHosts, Rgc, BeLt): the
-// events that group bursts of firings, made per thread kind or lifetime kind. Plain: every kind makes a free-threaded
-// grouping event.
+// Stand-in for the IDE platform's grouping events (JetBrains.Application.Threading.GroupingEventHosts, BeLt): the
+// events that group bursts of firings, made per thread kind (JetBrains.Threading.Rgc) or lifetime kind. Plain: every
+// kind makes a free-threaded grouping event, or, given an action, a grouping event that runs it as main-thread work.
 using System;
 using JetBrains.Application.Threading.Tasks;
 using JetBrains.Lifetimes;
+using JetBrains.Threading;
 
 namespace JetBrains.Application.Threading
 {
-  /// <summary>The kind of thread that grouped events are delivered on.</summary>
-  public sealed class Rgc
-  {
-    public static readonly Rgc Invariant = new Rgc();
-    public static readonly Rgc Guarded = new Rgc();
-  }
-
   /// <summary>The kinds of lifetime the grouping events of the shell are kept for.</summary>
   public enum BeLt
   {
@@ -22,28 +16,32 @@ namespace JetBrains.Application.Threading
 
   public class GroupingEventHosts
   {
-    private readonly ITaskHost myTasks;
+    private readonly IThreading myThreading;
 
-    public GroupingEventHosts(ITaskHost tasks)
+    public GroupingEventHosts(IThreading threading)
     {
-      myTasks = tasks;
+      myThreading = threading;
     }
 
-    public GroupingEventHost this[Rgc kind] => new GroupingEventHost(myTasks);
+    public GroupingEventHost this[Rgc kind] => new GroupingEventHost(myThreading);
 
-    public GroupingEventHost this[BeLt kind] => new GroupingEventHost(myTasks);
+    public GroupingEventHost this[BeLt kind] => new GroupingEventHost(myThreading);
   }
 
   public class GroupingEventHost
   {
-    private readonly ITaskHost myTasks;
+    private readonly IThreading myThreading;
 
-    public GroupingEventHost(ITaskHost tasks)
+    public GroupingEventHost(IThreading threading)
     {
-      myTasks = tasks;
+      myThreading = threading;
     }
 
     public FreeThreadedGroupingEvent CreateEvent(Lifetime lifetime, string name, TimeSpan interval) =>
-      new FreeThreadedGroupingEvent(lifetime, myTasks, GroupingEventProlongation.None, interval);
+      new FreeThreadedGroupingEvent(lifetime, myThreading.Tasks, GroupingEventProlongation.None, interval);
+
+    /// <summary>An event whose outgoing firing runs the action as main-thread work.</summary>
+    public GroupingEvent CreateEvent(Lifetime lifetime, string name, TimeSpan interval, Action action) =>
+      myThreading.CreateGroupingEvent(lifetime, name, interval, action);
   }
 }

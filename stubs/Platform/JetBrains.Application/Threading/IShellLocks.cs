@@ -14,6 +14,8 @@ namespace JetBrains.Application.Threading
 
     GroupingEventHosts GroupingEvents { get; }
 
+    ContentModelLocks ContentModelLocks { get; }
+
     void AssertMainThread();
 
     IDisposable UsingReadLock();
@@ -28,7 +30,9 @@ namespace JetBrains.Application.Threading
     public ITaskHost Tasks { get; } = new TaskHost();
     public JetBrains.Threading.ReentrancyGuard ReentrancyGuard { get; } = new JetBrains.Threading.ReentrancyGuard();
 
-    public GroupingEventHosts GroupingEvents => new GroupingEventHosts(Tasks);
+    public GroupingEventHosts GroupingEvents => new GroupingEventHosts(this);
+
+    public ContentModelLocks ContentModelLocks { get; } = new ContentModelLocks();
 
     public ThreadingDispatcher Dispatcher => ThreadingDispatcher.Instance;
 

@@ -1,4 +1,5 @@
-// Stand-in for the IDE platform's threading (JetBrains.Application.Threading.Tasks.ITaskHost, TaskHost, StartMainRead,
+// Stand-in for the IDE platform's threading (JetBrains.Application.Threading.Tasks.ITaskHost, TaskHost, ITaskBarrier,
+// TaskJetProperties, StartMainRead,
 // FreeThreadedGroupingEvent): running work for a lifetime, and an event that groups bursts of firings. Plain: work
 // for the main thread runs at once on the calling thread; free-threaded work runs on the pool.
 using System;
@@ -30,6 +31,29 @@ namespace JetBrains.Application.Threading.Tasks
     Task StartNew(Lifetime lifetime, Scheduling scheduling, Action action);
 
     Task<T> StartNew<T>(Lifetime lifetime, Scheduling scheduling, Func<T> function);
+
+    /// <summary>A barrier for jobs of the lifetime; disposing it waits for them.</summary>
+    ITaskBarrier CreateBarrier(Lifetime lifetime);
+
+    /// <summary>A task, not yet started, that runs the action unless the lifetime has ended or the check says to
+    /// stop.</summary>
+    Task Create(Lifetime lifetime, Action action, Func<bool> isCancelled = null);
+
+    Task Create(Lifetime lifetime, Action action, Func<bool> isCancelled, TaskCreationOptions options, TaskJetProperties properties);
+
+    /// <summary>Starts a task the host made (see <see cref="TaskEx.Start"/>).</summary>
+    void Start(Task task);
+  }
+
+  /// <summary>How the host runs a task (under the read lock, say).</summary>
+  public class TaskJetProperties
+  {
+    public bool TakeReadLock { get; set; }
+  }
+
+  public interface ITaskBarrier : IDisposable
+  {
+    void EnqueueJob(Action job, object resolveContext = null);
   }
 
   public class TaskHost : ITaskHost
@@ -99,6 +123,40 @@ namespace JetBrains.Application.Threading.Tasks
       }
 
       protected override IEnumerable<Task> GetScheduledTasks() => new Task[0];
+    }
+
+    public ITaskBarrier CreateBarrier(Lifetime lifetime) => new Barrier(lifetime);
+
+    public Task Create(Lifetime lifetime, Action action, Func<bool> isCancelled = null) =>
+      new Task(() =>
+      {
+        if (!lifetime.IsAlive || isCancelled != null && isCancelled()) throw new OperationCanceledException();
+        action();
+      });
+
+    public Task Create(Lifetime lifetime, Action action, Func<bool> isCancelled, TaskCreationOptions options, TaskJetProperties properties) =>
+      Create(lifetime, action, isCancelled);
+
+    public void Start(Task task) => TaskEx.Start(task, this);
+
+    /// <summary>Runs each job at once on the calling thread, while the lifetime lives.</summary>
+    private sealed class Barrier : ITaskBarrier
+    {
+      private readonly Lifetime myLifetime;
+
+      public Barrier(Lifetime lifetime)
+      {
+        myLifetime = lifetime;
+      }
+
+      public void EnqueueJob(Action job, object resolveContext = null)
+      {
+        if (myLifetime.IsAlive) job();
+      }
+
+      public void Dispose()
+      {
+      }
     }
   }
 

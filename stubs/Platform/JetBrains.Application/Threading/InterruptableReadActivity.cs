@@ -16,6 +16,9 @@ namespace JetBrains.Application.Threading
       myIsInterrupted = isInterrupted;
     }
 
+    /// <summary>For diagnostics only.</summary>
+    public string Name { get; set; }
+
     public Action FuncRun { get; set; }
 
     /// <summary>Called when the run was interrupted.</summary>
@@ -41,7 +44,7 @@ namespace JetBrains.Application.Threading
     [ThreadStatic] private static Func<bool> ourIsInterrupted;
     private readonly Func<bool> myPrevious;
 
-    private InterruptableActivityCookie(Func<bool> isInterrupted)
+    public InterruptableActivityCookie(Func<bool> isInterrupted)
     {
       myPrevious = ourIsInterrupted;
       ourIsInterrupted = isInterrupted;

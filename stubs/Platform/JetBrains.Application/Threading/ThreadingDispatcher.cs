@@ -12,10 +12,15 @@ namespace JetBrains.Application.Threading
     {
     }
 
+    public bool CheckAccess() => true;
+
     /// <summary>Runs the action on the main thread: at once here, one at a time.</summary>
     public void Invoke(string name, System.Action action)
     {
       lock (myLock) action();
     }
+
+    /// <summary>Queues the action for the main thread: here it runs at once.</summary>
+    public void BeginInvoke(string name, System.Action action) => Invoke(name, action);
   }
 }

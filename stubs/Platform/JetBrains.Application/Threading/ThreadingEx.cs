@@ -4,6 +4,7 @@
 using System;
 using JetBrains.Application.Threading.Tasks;
 using JetBrains.Lifetimes;
+using JetBrains.Threading;
 
 namespace JetBrains.Application.Threading
 {

@@ -1,19 +1,19 @@
 // Stand-in for the IDE platform's change manager (JetBrains.Application.changes.ChangeMap): the changes of one
-// notification, by provider.
+// notification, by the provider or object they happened to.
 using System.Collections.Generic;
 
 namespace JetBrains.Application.changes
 {
-  public class ChangeMap
+  public class ChangeMap : IChangeMap
   {
-    private readonly Dictionary<IChangeProvider, object> myChanges = new Dictionary<IChangeProvider, object>();
+    private readonly Dictionary<object, object> myChanges = new Dictionary<object, object>();
 
-    public ChangeMap(IChangeProvider provider, object change)
+    public ChangeMap(object source, object change)
     {
-      myChanges[provider] = change;
+      myChanges[source] = change;
     }
 
-    /// <summary>The provider's change, if it is of the type; else null.</summary>
-    public T GetChange<T>(IChangeProvider provider) where T : class => myChanges.TryGetValue(provider, out var change) ? change as T : null;
+    /// <summary>The change of the provider or object, if it is of the type; else null.</summary>
+    public T GetChange<T>(object source) where T : class => source != null && myChanges.TryGetValue(source, out var change) ? change as T : null;
   }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the IDE's tree browsers (JetBrains.IDE.TreeBrowser.TreeModelBrowserDescriptorBase,
 // TreeModelBrowserDescriptor): what a tree browser shows — a model, a presenter, a title and menus — and how it
-// behaves as the tree view's controller; navigation from a node is the descriptor's. Plain defaults: single
+// behaves as the tree view's controller, its groupings and the updates it asks for; navigation from a node is the
+// descriptor's. Plain defaults: single
 // selection, collapsible roots, no quick search, no drag and drop, guarded actions, top-level nodes expanded.
 using System;
 using System.Collections.Generic;
@@ -16,6 +17,7 @@ using JetBrains.Application.UI.Tooltips;
 using JetBrains.Application.UI.TreeModels;
 using JetBrains.Application.UI.UIAutomation;
 using JetBrains.DataFlow;
+using JetBrains.Lifetimes;
 using JetBrains.ProjectModel;
 
 namespace JetBrains.IDE.TreeBrowser
@@ -50,15 +52,67 @@ namespace JetBrains.IDE.TreeBrowser
 
   public abstract class TreeModelBrowserDescriptor : TreeModelBrowserDescriptorBase
   {
+    protected readonly Lifetime myLifetime;
+    protected readonly ISolution mySolution;
+
+    private readonly List<TreeModelGrouping> myGroupings = new List<TreeModelGrouping>();
+    private TreeModelGrouping myActiveGrouping;
+
     protected TreeModelBrowserDescriptor(ISolution solution, IUIApplication environment, ITooltipManager tooltipManager,
       IWindowsHookManager hookManager, IActionManager actionManager)
     {
-      Solution = solution;
+      Solution = mySolution = solution;
       Environment = environment;
       TooltipManager = tooltipManager;
       HookManager = hookManager;
       ActionManager = actionManager;
+      LifetimeDefinition = Lifetime.Define(solution?.GetLifetime() ?? Lifetime.Eternal, GetType().Name);
+      myLifetime = LifetimeDefinition.Lifetime;
     }
+
+    /// <summary>A browser of the solution's data, shown with the shell's services.</summary>
+    protected TreeModelBrowserDescriptor(ISolution solution) : this(solution, null, null, null, null)
+    {
+    }
+
+    /// <summary>Ends the browser's lifetime when terminated.</summary>
+    public LifetimeDefinition LifetimeDefinition { get; }
+
+    /// <summary>The groupings the user chooses from.</summary>
+    public IList<TreeModelGrouping> Groupings => myGroupings;
+
+    /// <summary>The chosen grouping: at first the one at <see cref="DefaultGroupingIndex"/>, or null when there is none;
+    /// choosing one commits the change.</summary>
+    public TreeModelGrouping ActiveGrouping
+    {
+      get
+      {
+        if (myActiveGrouping == null && myGroupings.Count > 0)
+        {
+          var index = DefaultGroupingIndex;
+          myActiveGrouping = myGroupings[index >= 0 && index < myGroupings.Count ? index : 0];
+        }
+        return myActiveGrouping;
+      }
+      set
+      {
+        myActiveGrouping = value;
+        var index = myGroupings.IndexOf(value);
+        if (index >= 0) DefaultGroupingIndex = index;
+        GroupChangeCommitted(this, EventArgs.Empty);
+      }
+    }
+
+    protected virtual int DefaultGroupingIndex { get; set; }
+
+    protected virtual void GroupChangeCommitted(object sender, EventArgs e)
+    {
+    }
+
+    /// <summary>Asks the browser to show the model again.</summary>
+    public void RequestUpdate(UpdateKind kind) => Updated?.Invoke(kind);
+
+    public event Action<UpdateKind> Updated;
 
     public ISolution Solution { get; }
     public IUIApplication Environment { get; }

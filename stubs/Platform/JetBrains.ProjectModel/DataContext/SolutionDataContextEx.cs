@@ -1,5 +1,5 @@
 // Stand-in for the IDE platform's data contexts (JetBrains.ProjectModel.DataContext: a data context of a solution).
-// Plain: it reaches the solution's components and holds no data.
+// Plain: it reaches the solution's components and gives the solution as its data.
 using JetBrains.Application.DataContext;
 
 namespace JetBrains.ProjectModel.DataContext
@@ -17,7 +17,7 @@ namespace JetBrains.ProjectModel.DataContext
         mySolution = solution;
       }
 
-      public T GetData<T>(DataConstant<T> key) where T : class => null;
+      public T GetData<T>(DataConstant<T> key) where T : class => ReferenceEquals(key, ProjectModelDataConstants.SOLUTION) ? mySolution as T : null;
 
       public T TryGetComponent<T>() where T : class => (mySolution as Application.Components.ComponentContainer)?.TryGetComponent<T>();
     }

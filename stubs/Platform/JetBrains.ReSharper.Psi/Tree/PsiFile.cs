@@ -1,6 +1,4 @@
 // Stand-in for the IDE's code model (JetBrains.ReSharper.Psi.Tree syntax nodes). Plain: a node of a tree the host builds, with its text range; a declaration node registers itself with its declared element.
-using System.Collections.Generic;
-using System.Linq;
 using JetBrains.DocumentModel;
 
 namespace JetBrains.ReSharper.Psi.Tree
@@ -9,6 +7,11 @@ namespace JetBrains.ReSharper.Psi.Tree
   public class PsiFile : PsiTreeNode, IFile
   {
     public PsiFile(int length) : base(0, length)
+    {
+    }
+
+    /// <summary>The tree of a source file of the code model, with no text.</summary>
+    public PsiFile(IPsiServices services) : base(services)
     {
     }
 

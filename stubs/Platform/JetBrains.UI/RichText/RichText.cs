@@ -67,6 +67,48 @@ namespace JetBrains.UI.RichText
       return this;
     }
 
+    /// <summary>Gives the part of the text from the start, of the length, the style.</summary>
+    public RichText SetStyle(TextStyle style, int start, int length)
+    {
+      var parts = myParts.ToList();
+      myParts.Clear();
+      var offset = 0;
+      foreach (var part in parts)
+      {
+        var from = System.Math.Max(start - offset, 0);
+        var to = System.Math.Min(start + length - offset, part.Text.Length);
+        if (from >= to)
+          myParts.Add(part);
+        else
+        {
+          if (from > 0) myParts.Add(new RichString(part.Text.Substring(0, from), part.Style));
+          myParts.Add(new RichString(part.Text.Substring(from, to - from), style));
+          if (to < part.Text.Length) myParts.Add(new RichString(part.Text.Substring(to), part.Style));
+        }
+        offset += part.Text.Length;
+      }
+      return this;
+    }
+
+    /// <summary>Gives every part the colour, keeping its font style.</summary>
+    public RichText SetForeColor(Color color)
+    {
+      for (var i = 0; i < myParts.Count; i++)
+        myParts[i] = new RichString(myParts[i].Text, new TextStyle(myParts[i].Style.FontStyle, color));
+      return this;
+    }
+
+    /// <summary>A copy without the white space the text starts with.</summary>
+    public RichText TrimStart()
+    {
+      var result = new RichText();
+      foreach (var part in myParts)
+        result.Append(result.IsEmpty ? part.Text.TrimStart() : part.Text, part.Style);
+      return result;
+    }
+
+    public static explicit operator string(RichText text) => text?.Text;
+
     public Size GetSize(Graphics graphics, RenderParams renderParams)
     {
       if (IsEmpty) return new Size(0, renderParams.GetFont().Height);

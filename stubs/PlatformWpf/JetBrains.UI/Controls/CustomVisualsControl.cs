@@ -43,7 +43,7 @@ namespace JetBrains.UI.Controls
     public RichTextPresenter(RichText.RichText richText)
     {
       RichText = richText;
-      Text = richText.Text;
+      Text = richText?.Text ?? "";
     }
 
     public RichText.RichText RichText { get; }

@@ -1,5 +1,6 @@
 // Stand-in for the IDE platform's action bars (JetBrains.Application.UI.ActionSystem.ActionBar.IActionBarManager):
-// tool bars and context menus of action groups. Plain: a shown menu is recorded, not drawn.
+// tool bars and context menus of action groups (the WPF ones are in stubs/PlatformIde). Plain: a shown menu is
+// recorded, not drawn.
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
@@ -13,6 +14,9 @@ namespace JetBrains.Application.UI.ActionSystem.ActionBar
   {
     IActionManager ActionManager { get; }
 
+    /// <summary>The icons the bars show.</summary>
+    JetBrains.Application.Icons.IThemedIconManager ThemedIconManager { get; }
+
     void ShowPopupMenuInWinFormsControl(Lifetime lifetime, IThreading threading, Control owner, Control dataContextControl,
       string actionGroupId, Point location);
   }
@@ -22,6 +26,7 @@ namespace JetBrains.Application.UI.ActionSystem.ActionBar
     public ActionBarManager(IActionManager actionManager) { ActionManager = actionManager; }
 
     public IActionManager ActionManager { get; }
+    public JetBrains.Application.Icons.IThemedIconManager ThemedIconManager { get; set; }
 
     /// <summary>The menus shown, as "group id at location".</summary>
     public List<string> ShownMenus { get; } = new List<string>();

@@ -1,8 +1,8 @@
-// Stand-in for the IDE platform's action system (JetBrains.Application.UI.ActionsRevised.Menu.ActionGroupAttribute,
+// Stand-in for the IDE platform's action system (JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu.ActionGroupAttribute,
 // ActionGroupInsertStyles): marks a group of actions in a menu. Plain: it keeps what it is given.
 using System;
 
-namespace JetBrains.Application.UI.ActionsRevised.Menu
+namespace JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu
 {
   [AttributeUsage(AttributeTargets.Class)]
   public sealed class ActionGroupAttribute : Attribute
@@ -32,5 +32,6 @@ namespace JetBrains.Application.UI.ActionsRevised.Menu
     Embedded,
     Submenu,
     Separated,
+    Adjoined,
   }
 }

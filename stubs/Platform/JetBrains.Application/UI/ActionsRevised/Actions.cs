@@ -36,6 +36,13 @@ namespace JetBrains.Application.UI.ActionsRevised.Menu
 
     void Execute(IDataContext context, JetBrains.Application.UI.Actions.DelegateExecute nextExecute);
   }
+
+  /// <summary>An action that shows a checked state.</summary>
+  public interface ICheckableAction
+  {
+    bool Update(IDataContext context, JetBrains.Application.UI.Actions.CheckedActionPresentation presentation);
+    void Execute(IDataContext context);
+  }
 }
 
 namespace JetBrains.Application.UI.Actions
@@ -43,6 +50,14 @@ namespace JetBrains.Application.UI.Actions
   public class ActionPresentation
   {
     public string Text { get; set; }
+    public string Description { get; set; }
+    public bool Visible { get; set; } = true;
+    public JetBrains.UI.Icons.IconId Image { get; set; }
+  }
+
+  public class CheckedActionPresentation : ActionPresentation
+  {
+    public bool Checked { get; set; }
   }
 
   public delegate bool DelegateUpdate();

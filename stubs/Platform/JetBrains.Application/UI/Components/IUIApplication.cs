@@ -1,6 +1,6 @@
 // Stand-in for the IDE platform's UI application (JetBrains.Application.UI.Components.IUIApplication,
 // IUIApplicationSimple, UIApplication): what the UI controls reach the IDE through — theming, settings, locks and
-// threading. Plain: it holds the services given to it.
+// threading, and whether its window is active. Plain: it holds the services given to it; its window is active.
 using JetBrains.Application.Settings;
 using JetBrains.Application.Threading;
 using JetBrains.Application.UI.Components.Theming;
@@ -18,6 +18,9 @@ namespace JetBrains.Application.UI.Components
     ISettingsStore Settings { get; }
     IShellLocks ShellLocks { get; }
     bool IsInternalMode { get; }
+
+    /// <summary>Whether the application's window is the active one.</summary>
+    JetBrains.DataFlow.IProperty<bool> IsApplicationActive { get; }
   }
 
   public class UIApplication : IUIApplication
@@ -27,5 +30,6 @@ namespace JetBrains.Application.UI.Components
     public ISettingsStore Settings { get; set; } = new SettingsStore();
     public IShellLocks ShellLocks { get; set; } = new ShellLocks();
     public bool IsInternalMode { get; set; }
+    public JetBrains.DataFlow.IProperty<bool> IsApplicationActive { get; } = new JetBrains.DataFlow.Property<bool>(JetBrains.Lifetimes.Lifetime.Eternal, "IsApplicationActive", true);
   }
 }

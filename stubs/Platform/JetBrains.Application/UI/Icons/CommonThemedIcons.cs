@@ -37,5 +37,35 @@ namespace JetBrains.Application.UI.Icons.CommonThemedIcons
       public static IconId Id = new CompiledIconCsId(typeof(Filter));
       public override ThemedIconThemeImage[] GetThemeImages() => new ThemedIconThemeImage[0];
     }
+
+    public sealed class Undo : CompiledIconCsClass
+    {
+      public static IconId Id = new CompiledIconCsId(typeof(Undo));
+      public override ThemedIconThemeImage[] GetThemeImages() => new ThemedIconThemeImage[0];
+    }
+
+    public sealed class Redo : CompiledIconCsClass
+    {
+      public static IconId Id = new CompiledIconCsId(typeof(Redo));
+      public override ThemedIconThemeImage[] GetThemeImages() => new ThemedIconThemeImage[0];
+    }
+
+    public sealed class Export : CompiledIconCsClass
+    {
+      public static IconId Id = new CompiledIconCsId(typeof(Export));
+      public override ThemedIconThemeImage[] GetThemeImages() => new ThemedIconThemeImage[0];
+    }
+
+    public sealed class Refresh : CompiledIconCsClass
+    {
+      public static IconId Id = new CompiledIconCsId(typeof(Refresh));
+      public override ThemedIconThemeImage[] GetThemeImages() => new ThemedIconThemeImage[0];
+    }
+
+    public sealed class CompositeElement : CompiledIconCsClass
+    {
+      public static IconId Id = new CompiledIconCsId(typeof(CompositeElement));
+      public override ThemedIconThemeImage[] GetThemeImages() => new ThemedIconThemeImage[0];
+    }
   }
 }

@@ -31,6 +31,11 @@ namespace JetBrains.Application.UI.PopupLayout
     {
       Rectangle.Value = rect;
     }
+
+    /// <summary>Anchored to a point: an empty rectangle there.</summary>
+    public StaticAnchoringRect(Lifetime lifetime, Point point) : this(lifetime, new Rect(point, new Size(0, 0)))
+    {
+    }
   }
 
   /// <summary>An inner rectangle given relative to an outer one, as a rectangle relative to what the outer is.</summary>
@@ -92,6 +97,11 @@ namespace JetBrains.Application.UI.PopupLayout
       Dispositions = dispositions;
       Margin = margin;
       ForceFitX = forceFitX;
+    }
+
+    /// <summary>Places a popup beside the anchor, in the default disposition.</summary>
+    public DockingLayouter(Lifetime lifetime, IAnchoringRect anchor) : this(lifetime, anchor, new Anchoring2D[0])
+    {
     }
 
     public IAnchoringRect Anchor { get; }

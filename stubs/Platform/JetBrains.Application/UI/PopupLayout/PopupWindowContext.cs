@@ -18,6 +18,7 @@ namespace JetBrains.Application.UI.PopupLayout
       ActionManager = actionManager;
     }
 
+    public Lifetime Lifetime => myLifetime;
     public IActionManager ActionManager { get; }
     public SimpleSignal AnyOtherAction { get; } = new SimpleSignal("PopupWindowContext.AnyOtherAction");
     public SimpleSignal SelectionChanged { get; } = new SimpleSignal("PopupWindowContext.SelectionChanged");

@@ -7,10 +7,6 @@ namespace JetBrains.Application.UI.Progress
 {
   public class UITaskExecutorSwitchingImplementation
   {
-    public void Execute(string title, Action<IProgressIndicator> task) => task(new ProgressIndicator());
-
-    private sealed class ProgressIndicator : IProgressIndicator
-    {
-    }
+    public void Execute(string title, Action<IProgressIndicator> task) => task(new NullProgressIndicator());
   }
 }

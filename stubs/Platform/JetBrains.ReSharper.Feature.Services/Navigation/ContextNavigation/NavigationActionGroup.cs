@@ -4,6 +4,8 @@ namespace JetBrains.ReSharper.Feature.Services.Navigation.ContextNavigation
 {
   public enum NavigationActionGroup
   {
+    Blessed,
+    Important,
     Other,
   }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the IDE platform's action manager (JetBrains.Application.UI.Actions.ActionManager): the registered
 // actions by id, and the data contexts actions run in — made from the rules of a control plus the rules registered
-// for the whole shell (one key's rule deriving its data from another key's).
+// for the whole shell (one key's rule deriving its data from another key's); an action the host registered for an id
+// runs what it was given.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,6 +52,17 @@ namespace JetBrains.Application.UI.Actions.ActionManager
     private readonly Dictionary<string, IActionDefWithId> myDefs = new Dictionary<string, IActionDefWithId>();
 
     public void Register(IActionDefWithId def) => myDefs[def.ActionId] = def;
+
+    public ActionDef Register(string actionId, Action<IActionManager> execute)
+    {
+      var def = new ActionDef(actionId, execute);
+      Register(def);
+      return def;
+    }
+
+    /// <summary>The action of the id; throws when there is none.</summary>
+    public IActionDefWithId GetActionDefById(string actionId) =>
+      TryGetActionDefById(actionId) ?? throw new InvalidOperationException("There is no action '" + actionId + "'");
 
     /// <summary>Null when no action has the id.</summary>
     public IActionDefWithId TryGetActionDefById(string id) => myDefs.TryGetValue(id, out var def) ? def : null;
@@ -118,5 +130,12 @@ namespace JetBrains.Application.UI.Actions.ActionManager
 
       public T TryGetComponent<T>() where T : class => myComponents(typeof(T)) as T;
     }
+  }
+
+  public static class ActionManagerComponentsEx
+  {
+    /// <summary>The container's action manager.</summary>
+    public static IActionManager ActionManager(this JetBrains.Application.Components.IComponentContainer components) =>
+      components.GetComponent<IActionManager>();
   }
 }

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using JetBrains.Application.UI.ActionsRevised.Menu;
+using JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu;
 
 namespace JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu
 {

@@ -36,10 +36,14 @@ namespace JetBrains.Application.UI.Controls.JetPopupMenu.Detail
     public JetPopupMenuItem(object key, MenuItemDescriptor descriptor)
     {
       Key = key;
+      Tag = key;
       Descriptor = descriptor;
     }
 
     public object Key { get; }
+
+    /// <summary>What the item stands for: its key, unless set otherwise.</summary>
+    public object Tag { get; set; }
     public MenuItemDescriptor Descriptor { get; }
   }
 

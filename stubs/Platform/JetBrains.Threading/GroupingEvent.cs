@@ -1,11 +1,12 @@
-// Stand-in for the IDE platform's threading (JetBrains.Application.Threading.GroupingEvent): fires Outgoing once for a
+// Stand-in for the maker's threading library (JetBrains.Threading.GroupingEvent): fires Outgoing once for a
 // burst of incoming firings, the interval after the first of them, as main-thread work. Working, on a timer.
 using System;
 using System.Threading;
 using JetBrains.DataFlow;
+using JetBrains.Application.Threading;
 using JetBrains.Lifetimes;
 
-namespace JetBrains.Application.Threading
+namespace JetBrains.Threading
 {
   public class GroupingEvent
   {
@@ -32,6 +33,9 @@ namespace JetBrains.Application.Threading
     }
 
     public ISimpleSignal Outgoing { get; }
+
+    /// <summary>How long the event waits for more firings before passing them on.</summary>
+    public TimeSpan Interval => myInterval;
 
     /// <summary>A later firing in the same burst moves the outgoing firing on.</summary>
     public void FireIncoming() => FireIncoming(true);

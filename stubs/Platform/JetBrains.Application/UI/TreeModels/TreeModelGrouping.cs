@@ -1,0 +1,43 @@
+// Stand-in for the IDE platform's tree models (JetBrains.Application.UI.TreeModels.TreeModelGrouping, UpdateKind,
+// .API.ITreeGroupProvider): the named ways of grouping the values of a tree, and the kinds of update a browser is
+// asked for. Plain: a grouping holds its name and group providers.
+using System.Collections.Generic;
+
+namespace JetBrains.Application.UI.TreeModels
+{
+  /// <summary>A named way of grouping the nodes of a tree.</summary>
+  public abstract class TreeModelGrouping
+  {
+    protected TreeModelGrouping(string name)
+    {
+      Name = name;
+    }
+
+    public string Name { get; }
+    public override string ToString() => Name;
+  }
+
+  /// <summary>A named way of grouping the values of a tree.</summary>
+  public class TreeModelGrouping<T> : TreeModelGrouping
+  {
+    public TreeModelGrouping(string name, params API.ITreeGroupProvider<T>[] groups) : base(name)
+    {
+      Groups = groups;
+    }
+
+    public IList<API.ITreeGroupProvider<T>> Groups { get; }
+  }
+
+  public enum UpdateKind
+  {
+    Update,
+    RebuildTree
+  }
+}
+
+namespace JetBrains.Application.UI.TreeModels.API
+{
+  public interface ITreeGroupProvider<in T>
+  {
+  }
+}
