@@ -7,6 +7,7 @@ namespace JetBrains.Application
   public enum ApplicationHostDetails
   {
     PerHost,
-    PerHostAndWave
+    PerHostAndWave,
+    Resharper
   }
 }

@@ -7,6 +7,7 @@ namespace JetBrains.Application
   public enum HostFolderLifetime
   {
     TempFolder,
-    PersistentFolder
+    PersistentFolder,
+    CurrentApplicationSession
   }
 }

@@ -12,6 +12,11 @@ namespace JetBrains.DataFlow
       lifetime.Bracket(() => collection.Add(item), () => collection.Remove(item));
 
     /// <summary>Calls the handler for each item there and each item added, with a lifetime that ends when the item is
+    /// removed or the given lifetime ends.</summary>
+    public static void View<T>(this IReadonlyCollectionEvents<T> collection, Lifetime lifetime, Action<Lifetime, T> handler) =>
+      collection.ForEachItem(lifetime, handler);
+
+    /// <summary>Calls the handler for each item there and each item added, with a lifetime that ends when the item is
     /// removed or the given lifetime ends, on the thread that changes the collection.</summary>
     public static void ForEachItemFreeThreaded<T>(this ICollectionEvents<T> collection, Lifetime lifetime, Action<Lifetime, T> handler)
     {

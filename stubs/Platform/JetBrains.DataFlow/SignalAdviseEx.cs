@@ -1,5 +1,6 @@
 // Stand-in for the maker's data-flow library (JetBrains.DataFlow): advising a property's change signal with a
-// handler that takes no arguments, for every new value or without acknowledging the current one.
+// handler that takes no arguments, for every new value or without acknowledging the current one; advising a
+// collection's changes for the items added.
 using System;
 using JetBrains.Lifetimes;
 
@@ -12,5 +13,11 @@ namespace JetBrains.DataFlow
 
     public static void Advise_NoAcknowledgement<T>(this ISignal<PropertyChangedEventArgs<T>> change, Lifetime lifetime, Action handler) =>
       change.Advise(lifetime, args => handler());
+
+    public static void Advise_Add<T>(this ISignal<AddRemoveEventArgs<T>> addRemove, Lifetime lifetime, Action<AddRemoveEventArgs<T>> handler) =>
+      addRemove.Advise(lifetime, args =>
+      {
+        if (args.IsAdding) handler(args);
+      });
   }
 }

@@ -5,5 +5,8 @@ namespace JetBrains.ReSharper.UnitTestFramework
   {
     Available,
     NotAvailable,
+
+    /// <summary>Available, and the host the element runs with by default; here the same as Available.</summary>
+    DefaultAvailable = Available,
   }
 }

@@ -78,6 +78,16 @@ namespace JetBrains.Util
 
     public static void WriteAllBytes(this FileSystemPath path, byte[] bytes) => File.WriteAllBytes(path.FullPath, bytes);
 
+    /// <summary>The file's text, read in the encoding its byte order mark names (UTF-8 without one), and that encoding.</summary>
+    public static (string Text, System.Text.Encoding Encoding) ReadAllText2(this FileSystemPath path)
+    {
+      using (var reader = new StreamReader(path.FullPath, System.Text.Encoding.UTF8, true))
+      {
+        var text = reader.ReadToEnd();
+        return (text, reader.CurrentEncoding);
+      }
+    }
+
     /// <summary>Creates or truncates the file.</summary>
     public static Stream OpenFileForWriting(this FileSystemPath path) => File.Create(path.FullPath);
   }

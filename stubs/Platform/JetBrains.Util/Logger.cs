@@ -228,6 +228,9 @@ namespace JetBrains.Util
 
   public static class LoggerEx
   {
+    /// <summary>Runs the action; an exception is dropped.</summary>
+    public static void CatchIgnore(this ILogger logger, Action action) => Logger.CatchIgnore(action);
+
     public static bool IsTraceEnabled(this ILogger logger) => logger.IsEnabled(LoggingLevel.TRACE);
     public static bool IsVerboseEnabled(this ILogger logger) => logger.IsEnabled(LoggingLevel.VERBOSE);
 

@@ -30,6 +30,9 @@ namespace JetBrains.Application.Threading.Tasks
     Task StartNew(Lifetime lifetime, Scheduling scheduling, Action action);
 
     Task<T> StartNew<T>(Lifetime lifetime, Scheduling scheduling, Func<T> function);
+
+    /// <summary>Runs the function as the scheduling says; the task ends as the task the function started does.</summary>
+    Task<T> StartNew<T>(Lifetime lifetime, Scheduling scheduling, Func<Task<T>> function);
   }
 
   public class TaskHost : ITaskHost
@@ -54,6 +57,9 @@ namespace JetBrains.Application.Threading.Tasks
       return Task.Factory.StartNew(function, CancellationToken.None, TaskCreationOptions.None,
         scheduling == Scheduling.FreeThreaded ? TaskScheduler.Default : GuardedMainThreadScheduler);
     }
+
+    public Task<T> StartNew<T>(Lifetime lifetime, Scheduling scheduling, Func<Task<T>> function) =>
+      StartNew<Task<T>>(lifetime, scheduling, function).Unwrap();
 
     /// <summary>Runs the action at once as main-thread work.</summary>
     public void ExecuteOnMainThread(Action action) => ((MainThreadScheduler) GuardedMainThreadScheduler).Execute(action);

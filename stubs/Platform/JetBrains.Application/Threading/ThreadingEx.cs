@@ -23,6 +23,12 @@ namespace JetBrains.Application.Threading
         threading.ReentrancyGuard.Execute(name, action);
     }
 
+    /// <summary>Runs the action as main-thread work outside guarded sections, while the lifetime lives: at once, here.</summary>
+    public static void ExecuteOrQueueWhenNotGuarded(this IThreading threading, Lifetime lifetime, string name, Action action)
+    {
+      if (lifetime.IsAlive) threading.ExecuteOrQueue(name, action);
+    }
+
     /// <summary>An event that fires its Outgoing once, as main-thread work, the interval after a burst of incoming
     /// firings began; the action, if any, runs then too.</summary>
     public static GroupingEvent CreateGroupingEvent(this IThreading threading, Lifetime lifetime, string name, TimeSpan interval, Action action = null) =>

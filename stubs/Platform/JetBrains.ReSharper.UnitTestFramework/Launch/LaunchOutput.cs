@@ -17,5 +17,10 @@ namespace JetBrains.ReSharper.UnitTestFramework.Launch
     {
       lock (Messages) Messages.Add("ERROR: " + message);
     }
+
+    public void LogMessage(JetBrains.Util.LoggingLevel level, string message)
+    {
+      lock (Messages) Messages.Add(level + ": " + message);
+    }
   }
 }

@@ -9,6 +9,7 @@ namespace JetBrains.ReSharper.UnitTestFramework.Launch
   {
     extension(IUnitTestLaunch launch)
     {
+      public string Id => (launch as UnitTestLaunch)?.Id;
       public ISolution Solution => (launch as UnitTestLaunch)?.Solution;
       public IHostProvider HostProvider => (launch as UnitTestLaunch)?.HostProvider;
       public bool AreTestsCanceled => (launch as UnitTestLaunch)?.AreTestsCanceled == true;
@@ -19,7 +20,12 @@ namespace JetBrains.ReSharper.UnitTestFramework.Launch
     extension(IUnitTestRun run)
     {
       public IReadOnlyCollection<IUnitTestElement> Elements => (run as UnitTestRun)?.Elements ?? new IUnitTestElement[0];
+      public ITaskRunnerHostController HostController => (run as UnitTestRun)?.HostController;
     }
+
+    /// <summary>Writes a message of the level to the launch's output.</summary>
+    public static void LogMessage(this ILaunchOutput output, JetBrains.Util.LoggingLevel level, string message) =>
+      (output as LaunchOutput)?.LogMessage(level, message);
 
     /// <summary>The runner's task of the element, or null.</summary>
     public static TaskRunnerFramework.RemoteTask GetRemoteTaskForElement(this IUnitTestRun run, IUnitTestElement element) =>

@@ -27,6 +27,9 @@ namespace JetBrains.ReSharper.UnitTestFramework.Launch
     public IRuntimeEnvironment RuntimeEnvironment { get; }
     public IReadOnlyCollection<IUnitTestElement> Elements { get; }
 
+    /// <summary>The host's controller that the run was prepared with.</summary>
+    public ITaskRunnerHostController HostController { get; set; }
+
     /// <summary>The runner's task of an element of the run, named by the element's id; null for another element.</summary>
     public TaskRunnerFramework.RemoteTask GetRemoteTask(IUnitTestElement element) =>
       System.Linq.Enumerable.Contains(Elements, element) ? new TaskRunnerFramework.RemoteTask(element.Id.Id, true) : null;

@@ -117,6 +117,9 @@ namespace JetBrains.Rd.Impl
 
     public bool Remove(TK key) => Delete(key, false);
 
+    /// <summary>Puts the entry until the lifetime ends.</summary>
+    public void Add(Lifetime lifetime, TK key, TV value) => lifetime.Bracket(() => Add(key, value), () => Remove(key));
+
     public void Clear()
     {
       foreach (var key in new List<TK>(myMap.Keys))

@@ -106,5 +106,19 @@ namespace JetBrains.Rd.Tasks
       });
       return source.Task;
     }
+
+    /// <summary>Answers each call with the task the handler starts: its value, its fault or its cancellation.</summary>
+    public static void Set<TReq, TRes>(this IRdEndpoint<TReq, TRes> endpoint, Func<JetBrains.Lifetimes.Lifetime, TReq, System.Threading.Tasks.Task<TRes>> handler) =>
+      endpoint.Set((lifetime, request) =>
+      {
+        var result = new RdTask<TRes>();
+        handler(lifetime, request).ContinueWith(task =>
+        {
+          if (task.IsCanceled) result.SetCancelled();
+          else if (task.IsFaulted) result.Set(task.Exception.GetBaseException());
+          else result.Set(task.Result);
+        }, System.Threading.Tasks.TaskContinuationOptions.ExecuteSynchronously);
+        return result;
+      });
   }
 }

@@ -6,7 +6,12 @@ namespace JetBrains.Profiler.Profile
   {
     Info,
     Warning,
-    Error
+    Error,
+
+    /// <summary>
+    /// The name the Unity coverage service's alerts give a warning.
+    /// </summary>
+    Warn = Warning
   }
 
   public class AlertEventArgs : EventArgs

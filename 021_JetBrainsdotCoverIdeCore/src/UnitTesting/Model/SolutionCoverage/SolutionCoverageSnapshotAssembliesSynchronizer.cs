@@ -91,6 +91,12 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model.SolutionCoverage
     protected virtual IReadOnlyCollection<FileSystemPath> GetProjectsOutputFiles(IEnumerable<IProject> projects) =>
       projects.Select(project => project.GetOutputFilePath()).Where(file => file != null && file.ExistsFile).Distinct().ToList();
 
+    /// <summary>
+    /// Adds the assemblies of every project to the snapshot of the bound workspace, if one is bound.
+    /// </summary>
+    protected void ProcessAllSolutionProjects() =>
+      myWorkspaceController.TryExecuteWithWorkspace(workspace => AddAssembliesData(workspace.Lifetime));
+
     private void AddAssembliesData(Lifetime lifetime)
     {
       IReadOnlyCollection<FileSystemPath> files;

@@ -10,5 +10,10 @@ namespace JetBrains.Application.UI.Icons.CommonThemedIcons
     {
       public static readonly IconId Id = new NamedIconId("CommonThemedIcons.Filter");
     }
+
+    public static class Error
+    {
+      public static readonly IconId Id = new NamedIconId("CommonThemedIcons.Error");
+    }
   }
 }

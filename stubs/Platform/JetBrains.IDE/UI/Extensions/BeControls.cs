@@ -2,6 +2,9 @@
 // the control extensions, BeMargins, BeControlSizes). Plain: each helper makes the control with what it is given;
 // a helper that decorates a control (margin, size, toolbar) sets that on it and returns it.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using JetBrains.DataFlow;
 using JetBrains.Lifetimes;
 using JetBrains.Rider.Model.UIAutomation;
 using JetBrains.UI.Icons;
@@ -56,6 +59,16 @@ namespace JetBrains.IDE.UI.Extensions
     /// <summary>The control with a label before it (or above it).</summary>
     public static BeGrid WithDescription(this BeControl control, string description, Lifetime lifetime, GridOrientation orientation) =>
       new BeGrid(orientation).AddItem(description.GetBeLabel()).AddItem(control, BeSizingType.Fill);
+
+    public static BeGrid WithDescription(this BeControl control, string description, Lifetime lifetime) =>
+      control.WithDescription(description, lifetime, GridOrientation.Horizontal);
+
+    /// <summary>A radio group whose options are the values as presented; selecting one sets the property.</summary>
+    public static BeRadioGroup GetBeRadioGroup<T>(this IProperty<T> property, Lifetime lifetime, string description, IList<T> values, Func<T, string> present) =>
+      new BeRadioGroup(description, values.Select(present).ToList(), () => values.IndexOf(property.Value), index => property.Value = values[index]);
+
+    public static BeTextBox GetBeTextBox(this IProperty<string> property, Lifetime lifetime, bool isReadOnly, Validation.ValidationStyle validationStyle) =>
+      new BeTextBox(property, isReadOnly);
   }
 
   public static class BeMargins

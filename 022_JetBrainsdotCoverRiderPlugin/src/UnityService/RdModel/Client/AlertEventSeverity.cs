@@ -1,0 +1,8 @@
+namespace JetBrains.dotCover.UnityService.RdModel.Client
+{
+  public enum AlertEventSeverity
+  {
+    Info,
+    Warn
+  }
+}
