@@ -12,9 +12,9 @@ namespace JetBrains.dotCover.Ide.Core.Highlighting.Model
   [SnapshotClientModelComponent]
   internal class SnapshotHighlightingState : ISnapshotHighlightingState
   {
-    public SnapshotHighlightingState(Lifetime lifetime, IGlobalSettingsProvider globalSettingsProvider)
+    public SnapshotHighlightingState(Lifetime lifetime, ISnapshotSettingsProvider snapshotSettingsProvider)
     {
-      var enabledByDefault = globalSettingsProvider.GetValueProperty<HighlightingSettings, bool>(lifetime, s => s.HighlightingEnabledByDefault);
+      var enabledByDefault = snapshotSettingsProvider.GetValueProperty<HighlightingSettings, bool>(lifetime, s => s.HighlightingEnabledByDefault);
       HighlightingEnabled = new Property<bool>(lifetime, "SnapshotHighlightingState.HighlightingEnabled", enabledByDefault.Value);
     }
 

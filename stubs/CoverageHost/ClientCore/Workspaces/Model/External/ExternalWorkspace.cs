@@ -1,7 +1,8 @@
 // Stand-in for the coverage workspace host process (one workspace in it). Plain: it keeps the snapshot file, the
 // filters, assemblies, sessions and tests given to it (a test counts as covered once a run's snapshot groups named
 // it), the coverage tree nodes and document statements the host gives it, and runs its updates one at a time. A
-// cumulative snapshot file is written with a header line; one without it is reported corrupt.
+// cumulative snapshot file is written with a header line; one without it is reported corrupt. It serves the coverage
+// tree the host gives it (node by node, with each node's coverage) to the snapshots opened in it, and has an id.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,8 +13,10 @@ using JetBrains.Common.Ide.Core.DocumentsMarkup;
 using JetBrains.DataFlow;
 using JetBrains.dotCover.ClientCore.Workspaces.Model.Interface;
 using JetBrains.dotCover.Ide.Core.UnitTesting.Model.Interface.SolutionCoverage;
+using JetBrains.dotCover.Shared.CoverageTree;
 using JetBrains.dotCover.Shared.LightContainer;
 using JetBrains.dotCover.Workspace;
+using JetBrains.dotCover.Workspace.Contract.CoverageAnalysis;
 using JetBrains.dotCover.Workspace.Contract.CoverageTree;
 using JetBrains.dotCover.Workspace.Contract.DocumentsMarkup;
 using JetBrains.dotCover.Workspace.Contract.DocumentsMarkup.PathMapping;
@@ -30,11 +33,14 @@ using JetBrains.Util;
 namespace JetBrains.dotCover.ClientCore.Workspaces.Model.External
 {
   public class ExternalWorkspace : IWorkspace, ICumulativeSnapshotUpdater, IWorkspaceSnapshotManager, IWorkspaceSignalReceiver,
-    ITestCoverageDataStatusChecker, ISourceCodeToCoverageTreeMapper, INamespaceGroupingConfigurator, IPathMappingRootConsumer, IWorkspaceContext
+    ITestCoverageDataStatusChecker, ISourceCodeToCoverageTreeMapper, INamespaceGroupingConfigurator, IPathMappingRootConsumer, IWorkspaceContext,
+    ICoverageTreeStructureProvider, ICoverageDetailsProvider
   {
     public const string SnapshotHeader = "cumulative coverage snapshot";
 
     private static readonly WorkspaceSignalId ourCoverageDataChanged = new WorkspaceSignalId("CoverageDataChanged");
+    private static readonly WorkspaceSignalId ourTreeStructureChanged = new WorkspaceSignalId("TreeStructureChanged");
+    private static int ourLastId;
 
     private readonly object myLock = new object();
     private readonly LightContainer myHostComponents;
@@ -43,6 +49,9 @@ namespace JetBrains.dotCover.ClientCore.Workspaces.Model.External
     private readonly Signal<WorkspaceSignalId> mySignals;
     private readonly Dictionary<string, CoverageNodeId> myNodes = new Dictionary<string, CoverageNodeId>();
     private readonly Dictionary<FileSystemPath, DocumentStatementsInfo> myStatements = new Dictionary<FileSystemPath, DocumentStatementsInfo>();
+    private readonly Dictionary<CoverageNodeId, (NodeInfo Info, CoverageDetails Details, List<CoverageNodeId> Children)> myTree =
+      new Dictionary<CoverageNodeId, (NodeInfo, CoverageDetails, List<CoverageNodeId>)>();
+    private CoverageNodeId myTreeRoot;
     private Task myQueue = Task.CompletedTask;
     private bool myHasCommunicationIssues;
 
@@ -57,6 +66,7 @@ namespace JetBrains.dotCover.ClientCore.Workspaces.Model.External
     }
 
     public Lifetime Lifetime { get; }
+    public WorkspaceId Id { get; } = new WorkspaceId("workspace-" + System.Threading.Interlocked.Increment(ref ourLastId));
     public IProperty<ILightContainer> SnapshotContainer { get; }
     public string SnapshotIndexFile { get; private set; }
     public SnapshotPersistenceMode PersistenceMode { get; private set; }
@@ -78,7 +88,7 @@ namespace JetBrains.dotCover.ClientCore.Workspaces.Model.External
       get { lock (myLock) return myLog.ToArray(); }
     }
 
-    public T GetComponent<T>() => this is T component ? component : throw new InvalidOperationException($"No component {typeof(T)}");
+    public T GetComponent<T>() => this is T component ? component : Id is T id ? id : throw new InvalidOperationException($"No component {typeof(T)}");
 
     public bool HasCommunicationIssues() => myHasCommunicationIssues;
 
@@ -96,6 +106,56 @@ namespace JetBrains.dotCover.ClientCore.Workspaces.Model.External
     }
 
     private static string Key(SourceCodeInfo info) => info.ToString();
+
+    /// <summary>Adds a node of the coverage tree under its parent (the root when the parent is null).</summary>
+    public void AddCoverageTreeNode(CoverageNodeId parentId, CoverageNodeId nodeId, string name, NodeKind kind, NodeModifier modifier, CoverageDetails details)
+    {
+      lock (myLock)
+      {
+        myTree[nodeId] = (new NodeInfo(nodeId, name, kind, modifier, false), details, new List<CoverageNodeId>());
+        if (parentId == null) myTreeRoot = nodeId;
+        else myTree[parentId].Children.Add(nodeId);
+      }
+      mySignals.Fire(ourTreeStructureChanged);
+    }
+
+    // ICoverageTreeStructureProvider, ICoverageDetailsProvider: an empty tree is a root with no name, kind or statements
+
+    private NodeInfo Info(CoverageNodeId nodeId)
+    {
+      var node = myTree[nodeId];
+      return new NodeInfo(nodeId, node.Info.FullPresentableName, node.Info.Kind, node.Info.Modifier, node.Children.Count > 0);
+    }
+
+    public NodeInfo GetRootNodeInfo()
+    {
+      lock (myLock) return myTreeRoot == null ? new NodeInfo(new CoverageNodeId(0), null, null, NodeModifier.None, false) : Info(myTreeRoot);
+    }
+
+    public NodeInfo GetNodeInfo(CoverageNodeId nodeId)
+    {
+      lock (myLock) return Info(nodeId);
+    }
+
+    public IEnumerable<NodeInfo> GetChildInfos(CoverageNodeId nodeId)
+    {
+      lock (myLock) return myTree.TryGetValue(nodeId, out var node) ? node.Children.Select(Info).ToList() : new List<NodeInfo>();
+    }
+
+    public WorkspaceSignalId GetStructureChangedSignalId() => ourTreeStructureChanged;
+
+    public CoverageDetails GetRootDetails()
+    {
+      lock (myLock) return myTreeRoot == null ? new CoverageDetails(0, 0, 0) : myTree[myTreeRoot].Details;
+    }
+
+    public IEnumerable<CoverageDetails> GetChildDetails(CoverageNodeId nodeId)
+    {
+      lock (myLock)
+        return myTree.TryGetValue(nodeId, out var node) ? node.Children.Select(child => myTree[child].Details).ToList() : new List<CoverageDetails>();
+    }
+
+    public WorkspaceSignalId GetDetailsChangedSignalId() => ourCoverageDataChanged;
 
     /// <summary>Runs the update after the ones before; what follows it runs outside the workspace's lock.</summary>
     private Task Enqueue(string operation, Action action, Action afterwards = null)
