@@ -58,6 +58,7 @@ namespace RiderCoverage
       var frontEnd = new Protocol("IDE front end", new Serializers(), new Identities(IdKind.Client), frontEndScheduler,
         new Client(lifetime, frontEndScheduler, wire.Port), lifetime);
       var solutionModel = new SolutionModel(lifetime, backEnd);
+      BackEnd = solutionModel.GetCurrentSolution().GetDotCoverModel();
       FrontEnd = new SolutionModel(lifetime, frontEnd).GetCurrentSolution().GetDotCoverModel();
 
       // The shell.
@@ -76,8 +77,8 @@ namespace RiderCoverage
       // The solution.
       Solution = new Solution("Game", Folder / "Game.sln", lifetime);
       Sessions = new UnitTestSessionRepository(lifetime);
-      var snapshotFactory = new RiderCoverageSnapshotFactory(new CoverageNodeIconProvider(), new IconHost(), Locks);
-      new RiderWorkspacesRegistrar(lifetime, Registry, new RiderWorkspaceFactory(snapshotFactory), solutionModel);
+      SnapshotFactory = new RiderCoverageSnapshotFactory(new CoverageNodeIconProvider(), new IconHost(), Locks);
+      new RiderWorkspacesRegistrar(lifetime, Registry, new RiderWorkspaceFactory(SnapshotFactory), solutionModel);
       NotificationsSink = new SolutionCoverageNotificationsSink(lifetime, new UnitTestSessionNotificationSinksRegistry(Locks), Sessions, Locks);
       new RiderSolutionCoverageNotificationsConsumer(lifetime, NotificationsSink, Notifications, BackgroundTasks);
       WorkspaceController = new SolutionCoverageWorkspaceController(lifetime, NotificationsSink, new ActiveWorkspaceTracker(), Locks);
@@ -89,6 +90,7 @@ namespace RiderCoverage
     }
 
     public FileSystemPath Folder { get; }
+    public DotCoverModel BackEnd { get; }
     public DotCoverModel FrontEnd { get; }
     public ShellLocks Locks { get; }
     public SettingsStore Settings { get; }
@@ -98,6 +100,7 @@ namespace RiderCoverage
     internal RiderWorkspaceHostProcessParameters HostProcessParameters { get; }
     public Solution Solution { get; }
     public UnitTestSessionRepository Sessions { get; }
+    internal RiderCoverageSnapshotFactory SnapshotFactory { get; }
     internal SolutionCoverageNotificationsSink NotificationsSink { get; }
     public NotificationsModel Notifications { get; } = new NotificationsModel();
     public RiderBackgroundTaskHost BackgroundTasks { get; } = new RiderBackgroundTaskHost();

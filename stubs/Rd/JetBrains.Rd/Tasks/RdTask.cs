@@ -107,14 +107,15 @@ namespace JetBrains.Rd.Tasks
       return source.Task;
     }
 
-    /// <summary>Answers each call with the task the handler starts: its value, its fault or its cancellation.</summary>
+    /// <summary>Answers each call with the task the handler starts: its value, its fault or its cancellation (also when it
+    /// fails with an OperationCanceledException).</summary>
     public static void Set<TReq, TRes>(this IRdEndpoint<TReq, TRes> endpoint, Func<JetBrains.Lifetimes.Lifetime, TReq, System.Threading.Tasks.Task<TRes>> handler) =>
       endpoint.Set((lifetime, request) =>
       {
         var result = new RdTask<TRes>();
         handler(lifetime, request).ContinueWith(task =>
         {
-          if (task.IsCanceled) result.SetCancelled();
+          if (task.IsCanceled || task.Exception?.GetBaseException() is OperationCanceledException) result.SetCancelled();
           else if (task.IsFaulted) result.Set(task.Exception.GetBaseException());
           else result.Set(task.Result);
         }, System.Threading.Tasks.TaskContinuationOptions.ExecuteSynchronously);
