@@ -1,6 +1,7 @@
 // Stand-in for the IDE front end's protocol model (JetBrains.Rider.Model.UIAutomation controls): the controls that
 // the back end builds and the front end shows. Plain: each control keeps what it is given in its properties, so a
 // caller can read back what was built; nothing is drawn.
+using System;
 using System.Collections.Generic;
 using JetBrains.Collections.Viewable;
 using JetBrains.Core;
@@ -156,9 +157,30 @@ namespace JetBrains.Rider.Model.UIAutomation
     public override string ToString() => "RadioButton \"" + Text + "\" " + (Property.Value ? "(o)" : "( )");
   }
 
+  /// <summary>A text box with the validation rules the back end gives it; the error is that of the first rule that
+  /// rejects the text.</summary>
   public class BeTextBox : BeControl
   {
     public IViewableProperty<string> Text { get; } = new ViewableProperty<string>();
+    public bool IsReadOnly { get; set; }
+    public List<(Func<string, string> Rule, IconModel Icon)> ValidationRules { get; } = new List<(Func<string, string>, IconModel)>();
+
+    /// <summary>What the front end does when the user types.</summary>
+    public void Type(string text) => Text.Value = text;
+
+    /// <summary>The error of the text now; null when every rule accepts it.</summary>
+    public string ValidationError
+    {
+      get
+      {
+        foreach (var rule in ValidationRules)
+        {
+          var error = rule.Rule(Text.Value);
+          if (error != null) return error;
+        }
+        return null;
+      }
+    }
 
     public override string ToString() => "TextBox \"" + Text.Value + "\"";
   }

@@ -37,5 +37,10 @@ namespace JetBrains.Application.UI.Icons.CommonThemedIcons
       public static IconId Id = new CompiledIconCsId(typeof(Filter));
       public override ThemedIconThemeImage[] GetThemeImages() => new ThemedIconThemeImage[0];
     }
+
+    public static class Error
+    {
+      public static readonly IconId Id = new NamedIconId("CommonThemedIcons.Error");
+    }
   }
 }

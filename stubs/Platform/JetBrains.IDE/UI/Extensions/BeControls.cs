@@ -119,6 +119,23 @@ namespace JetBrains.IDE.UI.Extensions
     public static BeGrid WithDescription(this BeControl control, string description, Lifetime lifetime, GridOrientation orientation) =>
       BeControls.GetGrid(orientation, (description.GetBeLabel(), BeSizingType.Fit), (control, BeSizingType.Fill));
 
+    public static BeGrid WithDescription(this BeControl control, string description, Lifetime lifetime) =>
+      control.WithDescription(description, lifetime, GridOrientation.Horizontal);
+
+    /// <summary>A radio group whose options are the values as presented; selecting one sets the property.</summary>
+    public static BeRadioGroup GetBeRadioGroup<T>(this IProperty<T> property, Lifetime lifetime, string description, IList<T> values, Func<T, string> present) =>
+      new BeRadioGroup(description, values.Select(present).ToList(), () => values.IndexOf(property.Value), index => property.Value = values[index]);
+
+    /// <summary>A text box bound both ways to the property.</summary>
+    public static BeTextBox GetBeTextBox(this IProperty<string> property, Lifetime lifetime, bool isReadOnly, Validation.ValidationStyle validationStyle)
+    {
+      var textBox = new BeTextBox {IsReadOnly = isReadOnly};
+      textBox.Text.Value = property.Value;
+      textBox.Text.Advise(lifetime, text => property.Value = text);
+      property.Change.Advise(lifetime, args => textBox.Text.Value = property.Value);
+      return textBox;
+    }
+
     public static T WithColor<T>(this T control, AbstractColor color) where T : BeControl
     {
       control.Color = color;

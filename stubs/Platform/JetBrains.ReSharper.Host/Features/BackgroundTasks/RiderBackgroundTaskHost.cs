@@ -1,24 +1,11 @@
 // Stand-in for the IDE back end's background tasks (JetBrains.ReSharper.Host.Features.BackgroundTasks:
-// RiderBackgroundTaskHost, RiderBackgroundTaskBuilder): tasks the front end shows in its status bar while they run.
+// RiderBackgroundTaskHost): tasks the front end shows in its status bar while they run.
 // Plain: a task is kept while its lifetime lives.
 using System.Collections.Generic;
-using JetBrains.Application.Progress;
 using JetBrains.Lifetimes;
 
 namespace JetBrains.ReSharper.Host.Features.BackgroundTasks
 {
-  public class RiderBackgroundTaskBuilder
-  {
-    private RiderBackgroundTaskBuilder(IProgressIndicatorModel progress)
-    {
-      Progress = progress;
-    }
-
-    public IProgressIndicatorModel Progress { get; }
-
-    public static RiderBackgroundTaskBuilder FromProgressIndicator(IProgressIndicatorModel progress) => new RiderBackgroundTaskBuilder(progress);
-  }
-
   public class RiderBackgroundTaskHost
   {
     private readonly List<RiderBackgroundTaskBuilder> myTasks = new List<RiderBackgroundTaskBuilder>();
