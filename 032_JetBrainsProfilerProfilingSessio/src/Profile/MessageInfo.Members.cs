@@ -5,6 +5,9 @@ namespace JetBrains.Profiler.Profile
     Info,
     Warning,
     Error,
+
+    /// <summary>The name the Unity coverage service's alerts give a warning.</summary>
+    Warn = Warning
   }
 
   public partial class MessageInfo

@@ -1,5 +1,6 @@
 // Stand-in for the maker's data-flow library (JetBrains.DataFlow): advising a property's change signal with a
-// handler that takes no arguments, for every new value or without acknowledging the current one.
+// handler that takes no arguments, for every new value or without acknowledging the current one (a collection's adds:
+// CollectionEventsViewEx.Advise_Add).
 using System;
 using JetBrains.Lifetimes;
 

@@ -33,6 +33,8 @@ namespace JetBrains.Util
 
     public static void ShowInfo(string message, string caption) => Keep("Info", caption, message);
 
+    public static void ShowInfo(string message) => Keep("Info", "", message);
+
     private static void Keep(string kind, string caption, string message)
     {
       lock (ourShown) ourShown.Add(kind + ": " + caption + ": " + message);

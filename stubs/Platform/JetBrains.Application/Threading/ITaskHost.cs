@@ -41,6 +41,9 @@ namespace JetBrains.Application.Threading.Tasks
 
     Task Create(Lifetime lifetime, Action action, Func<bool> isCancelled, TaskCreationOptions options, TaskJetProperties properties);
 
+    /// <summary>Runs the function as the scheduling says; the task ends as the task the function started does.</summary>
+    Task<T> StartNew<T>(Lifetime lifetime, Scheduling scheduling, Func<Task<T>> function);
+
     /// <summary>Starts a task the host made (see <see cref="TaskEx.Start"/>).</summary>
     void Start(Task task);
   }
@@ -78,6 +81,9 @@ namespace JetBrains.Application.Threading.Tasks
       return Task.Factory.StartNew(function, CancellationToken.None, TaskCreationOptions.None,
         scheduling == Scheduling.FreeThreaded ? TaskScheduler.Default : GuardedMainThreadScheduler);
     }
+
+    public Task<T> StartNew<T>(Lifetime lifetime, Scheduling scheduling, Func<Task<T>> function) =>
+      StartNew<Task<T>>(lifetime, scheduling, function).Unwrap();
 
     /// <summary>Runs the action at once as main-thread work.</summary>
     public void ExecuteOnMainThread(Action action) => ((MainThreadScheduler) GuardedMainThreadScheduler).Execute(action);

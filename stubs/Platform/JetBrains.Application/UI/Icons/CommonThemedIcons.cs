@@ -67,5 +67,11 @@ namespace JetBrains.Application.UI.Icons.CommonThemedIcons
       public static IconId Id = new CompiledIconCsId(typeof(CompositeElement));
       public override ThemedIconThemeImage[] GetThemeImages() => new ThemedIconThemeImage[0];
     }
+
+    public sealed class Error : CompiledIconCsClass
+    {
+      public static IconId Id = new CompiledIconCsId(typeof(Error));
+      public override ThemedIconThemeImage[] GetThemeImages() => new ThemedIconThemeImage[0];
+    }
   }
 }
