@@ -199,7 +199,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.StackTraces
             if (myListLifetimeDefinition != null)
                 myListLifetimeDefinition.Terminate();
 
-            myListLifetimeDefinition = Lifetimes.Define(lifetime);
+            myListLifetimeDefinition = DataFlow.Lifetimes.Define(lifetime);
             resultListManager.PublishResultList(myListLifetimeDefinition, session);
             // Makes the session available as the occurrence provider for navigation for exactly as
             // long as its result list is published.
@@ -217,7 +217,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.StackTraces
             if (myTextControlActivationLifetimeDefinition != null)
                 myTextControlActivationLifetimeDefinition.Terminate();
 
-            myTextControlActivationLifetimeDefinition = Lifetimes.Define(lifetime);
+            myTextControlActivationLifetimeDefinition = DataFlow.Lifetimes.Define(lifetime);
             Shell.Instance.GetComponent<DataContexts>().RegisterDataRule(myTextControlActivationLifetimeDefinition.Lifetime,
                                                                          "Active StackTrace TextControl", StackTraceManager.ACTIVE_STACK_TRACE_TEXT_CONTROL, context => textControl);
         }

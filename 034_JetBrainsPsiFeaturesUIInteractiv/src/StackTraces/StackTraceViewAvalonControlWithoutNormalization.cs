@@ -20,7 +20,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.StackTraces
   public class StackTraceViewAvalonControlWithoutNormalization : Grid
   {
     internal StackTraceViewAvalonControlWithoutNormalization(Lifetime lifetime,
-      StackTrace.StackTraceOptions options, StackTraceSessionFactory factory,
+      JetBrains.ReSharper.Feature.Services.StackTraces.StackTrace.StackTraceOptions options, StackTraceSessionFactory factory,
       IShellLocks shellLocks, ResultListManager resultListManager, IActionBarManager actionBarManager, string text)
     {
       var ctrl = actionBarManager

@@ -69,6 +69,12 @@ namespace DevExpress.XtraEditors
     public bool ShowCaption { get; set; }
     public AppearanceObject AppearanceCaption { get; } = new AppearanceObject();
 
+    /// <summary>The smallest size the splitter leaves the panel. Plain: kept, not enforced.</summary>
+    public int MinSize { get; set; }
+
+    /// <summary>Where the caption is drawn. Plain: kept; the painter draws it at the top.</summary>
+    public Locations CaptionLocation { get; set; } = Locations.Default;
+
     protected virtual bool CanShowCaption => ShowCaption && !string.IsNullOrEmpty(Text);
     protected virtual GroupObjectPainter CreatePainter() => new GroupObjectPainter(this);
     protected GroupObjectPainter Painter => myPainter ?? (myPainter = CreatePainter());

@@ -1,7 +1,6 @@
 // Stand-in for the IDE platform's component model (JetBrains.Application.ShellComponentAttribute,
-// JetBrains.Application.Parts.InstantiationRequirement, JetBrains.Components.AssemblyReferenceClass_ComponentModel):
-// the mark of a class the shell creates once, whether it is created at start, and the marker class that ties an
-// assembly into the component model. Plain markers: the host that creates components is not rebuilt.
+// JetBrains.Application.Parts.InstantiationRequirement): the mark of a class the shell creates once and whether it is
+// created at start. Plain markers: the host that creates components is not rebuilt.
 using System;
 using JetBrains.Application.Parts;
 
@@ -21,7 +20,9 @@ namespace JetBrains.Application.Parts
 
 namespace JetBrains.Components
 {
-  public class AssemblyReferenceClass_ComponentModel
+  /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type
+  /// (AssemblyReferenceClass_ComponentModel stands in JetBrains.Application, where part 034's file finds it).</summary>
+  internal static class NamespaceMarker
   {
   }
 }

@@ -13,6 +13,17 @@ namespace JetBrains.DataFlow
     /// <summary>A lifetime nested in the parent: it ends when terminated or when the parent ends.</summary>
     public static LifetimeDefinition Define(Lifetime parent) => Lifetime.Define(parent);
 
+    /// <summary>A nested definition named by the id; the action, if any, runs on it at once.</summary>
+    public static LifetimeDefinition Define(Lifetime parent, string id, Action<LifetimeDefinition, Lifetime> atomicAction = null,
+      object logger = null)
+    {
+      var definition = new LifetimeDefinition(parent) { Id = id };
+      atomicAction?.Invoke(definition, definition.Lifetime);
+      return definition;
+    }
+
+    public static T Using<T>(Func<Lifetime, T> action) => Lifetime.Using(action);
+
     /// <summary>A lifetime that ends when either of the two ends.</summary>
     public static Lifetime CreateIntersection(Lifetime a, Lifetime b) => Lifetime.Intersect(a, b);
   }

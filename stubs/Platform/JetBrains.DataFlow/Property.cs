@@ -40,6 +40,12 @@ namespace JetBrains.DataFlow
       myChange = new Signal<PropertyChangedEventArgs<T>>(id + "::Change");
     }
 
+    public Property(string id, T value) : this(id)
+    {
+      myValue = value;
+      myHasValue = true;
+    }
+
     public Property(Lifetime lifetime, string id)
     {
       Id = id;

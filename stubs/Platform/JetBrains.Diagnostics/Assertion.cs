@@ -43,5 +43,11 @@ namespace JetBrains.Diagnostics
       if (value == null) throw new AssertionException(message ?? "Value of type " + typeof(T).Name + " is null");
       return value;
     }
+
+    public static T NotNull<T>(this T? value, string message = null) where T : struct
+    {
+      if (!value.HasValue) throw new AssertionException(message ?? "Value of type " + typeof(T).Name + " is null");
+      return value.Value;
+    }
   }
 }

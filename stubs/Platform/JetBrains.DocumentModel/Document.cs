@@ -1,6 +1,8 @@
-// Stand-in for the IDE platform's document model (JetBrains.DocumentModel: IDocument, TextRange, DocumentRange,
+// Stand-in for the IDE platform's document model (JetBrains.DocumentModel: IDocument, DocumentRange,
 // DocumentCoords, DocLine, DocColumn, IRangeMarker): text documents and ranges in them. Plain: a range marker keeps
-// the range it was made with.
+// the range it was made with; a document keeps its text in memory and tells of each edit.
+using System;
+using JetBrains.Util;
 using JetBrains.Util.dataStructures.TypedIntrinsics;
 
 namespace JetBrains.DocumentModel
@@ -25,6 +27,80 @@ namespace JetBrains.DocumentModel
     int GetLineStartOffset(Int32<DocLine> line);
 
     DocumentCoords GetCoordsByOffset(int offset);
+
+    string GetText();
+
+    /// <summary>Puts the text in place of the range and raises DocumentChanged.</summary>
+    void ReplaceText(TextRange range, string text);
+
+    event EventHandler<DocumentChangeEventArgs> DocumentChanged;
+  }
+
+  /// <summary>An edit: the range it replaced (start, old length) and the length of the new text.</summary>
+  public class DocumentChangeEventArgs : EventArgs
+  {
+    public DocumentChangeEventArgs(int startOffset, int oldLength, int newLength)
+    {
+      StartOffset = startOffset;
+      OldLength = oldLength;
+      NewLength = newLength;
+    }
+
+    public int StartOffset { get; }
+    public int OldLength { get; }
+    public int NewLength { get; }
+  }
+
+  /// <summary>A document holding its text in memory.</summary>
+  public class Document : IDocument
+  {
+    private string myText;
+
+    public Document(string text, string moniker = null)
+    {
+      myText = text ?? "";
+      Moniker = moniker ?? "";
+    }
+
+    public string Moniker { get; }
+
+    public event EventHandler<DocumentChangeEventArgs> DocumentChanged;
+
+    public string GetText() => myText;
+
+    public int GetTextLength() => myText.Length;
+
+    public int GetLineStartOffset(Int32<DocLine> line)
+    {
+      var offset = 0;
+      for (var i = 0; i < (int) line; i++)
+      {
+        offset = myText.IndexOf('\n', offset) + 1;
+        if (offset == 0) throw new ArgumentOutOfRangeException(nameof(line));
+      }
+      return offset;
+    }
+
+    public DocumentCoords GetCoordsByOffset(int offset)
+    {
+      var line = 0;
+      var lineStart = 0;
+      for (var i = 0; i < offset && i < myText.Length; i++)
+        if (myText[i] == '\n')
+        {
+          line++;
+          lineStart = i + 1;
+        }
+      return new DocumentCoords((Int32<DocLine>) line, (Int32<DocColumn>) (offset - lineStart));
+    }
+
+    public void ReplaceText(TextRange range, string text)
+    {
+      myText = myText.Substring(0, range.StartOffset) + text + myText.Substring(range.EndOffset);
+      DocumentChanged?.Invoke(this, new DocumentChangeEventArgs(range.StartOffset, range.Length, text.Length));
+    }
+
+    public override string ToString() => Moniker;
   }
 
   public struct DocumentCoords
@@ -39,27 +115,6 @@ namespace JetBrains.DocumentModel
     public Int32<DocColumn> Column { get; }
 
     public override string ToString() => $"({Line}:{Column})";
-  }
-
-  public struct TextRange
-  {
-    public static readonly TextRange InvalidRange = new TextRange(-1, -1);
-
-    public TextRange(int startOffset, int endOffset)
-    {
-      StartOffset = startOffset;
-      EndOffset = endOffset;
-    }
-
-    public int StartOffset { get; }
-    public int EndOffset { get; }
-    public int Length => EndOffset - StartOffset;
-    public bool IsValid => StartOffset >= 0 && EndOffset >= StartOffset;
-
-    /// <summary>A marker of this range in the document.</summary>
-    public IRangeMarker CreateRangeMarker(IDocument document) => new RangeMarker(new DocumentRange(document, this));
-
-    public override string ToString() => IsValid ? $"({StartOffset}:{EndOffset})" : "(invalid)";
   }
 
   public struct DocumentRange

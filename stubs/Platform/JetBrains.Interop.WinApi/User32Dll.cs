@@ -1,5 +1,5 @@
 // Stand-in for the maker's Windows API interop library (JetBrains.Interop.WinApi.User32Dll): calls into user32,
-// which exists on Windows only.
+// which exists on Windows only; elsewhere the calls do nothing.
 using System;
 using System.Runtime.InteropServices;
 
@@ -10,8 +10,34 @@ namespace JetBrains.Interop.WinApi
     [DllImport("user32.dll", SetLastError = true)]
     public static extern bool PostMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
 
+    [DllImport("user32.dll", EntryPoint = "SetFocus")]
+    private static extern unsafe void* SetFocusNative(void* hWnd);
+
+    [DllImport("user32.dll", EntryPoint = "GetParent")]
+    private static extern IntPtr GetParentNative(IntPtr hWnd);
+
+    [DllImport("user32.dll", EntryPoint = "ScreenToClient")]
+    private static extern bool ScreenToClientNative(IntPtr hWnd, ref System.Drawing.Point point);
+
+    private static bool IsWindows => Environment.OSVersion.Platform == PlatformID.Win32NT;
+
+    /// <summary>Gives the keyboard focus to the window (none for null); does nothing off Windows.</summary>
+    public static unsafe void* SetFocus(void* hWnd) => IsWindows ? SetFocusNative(hWnd) : null;
+
     public static class Helpers
     {
+      /// <summary>The window's parent; off Windows, none (zero).</summary>
+      public static IntPtr GetParent(IntPtr hWnd) => IsWindows ? GetParentNative(hWnd) : IntPtr.Zero;
+
+      /// <summary>The screen rectangle in the window's client coordinates; off Windows, unchanged.</summary>
+      public static System.Drawing.Rectangle ScreenToClient(IntPtr hWnd, System.Drawing.Rectangle rectangle)
+      {
+        if (!IsWindows) return rectangle;
+        var location = rectangle.Location;
+        ScreenToClientNative(hWnd, ref location);
+        return new System.Drawing.Rectangle(location, rectangle.Size);
+      }
+
       public static bool PostMessage(IntPtr hWnd, WindowsMessages msg, IntPtr wParam, IntPtr lParam) =>
         User32Dll.PostMessage(hWnd, (uint) msg, wParam, lParam);
     }

@@ -26,5 +26,27 @@ namespace JetBrains.Lifetimes
       previous?.Terminate();
       return next.Lifetime;
     }
+
+    public void Next(System.Action<Lifetime> action) => action(Next());
+
+    /// <summary>Starts the next lifetime and gives its definition and lifetime to the action.</summary>
+    public void DefineNext(System.Action<LifetimeDefinition, Lifetime> action)
+    {
+      var lifetime = Next();
+      LifetimeDefinition current;
+      lock (myLock) current = myCurrent;
+      action(current, lifetime);
+    }
+
+    public void TerminateCurrent()
+    {
+      LifetimeDefinition current;
+      lock (myLock)
+      {
+        current = myCurrent;
+        myCurrent = null;
+      }
+      current?.Terminate();
+    }
   }
 }

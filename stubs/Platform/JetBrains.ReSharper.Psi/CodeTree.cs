@@ -75,6 +75,9 @@ namespace JetBrains.ReSharper.Psi.Files
     /// <summary>Throws when a document has changes not yet in its syntax tree.</summary>
     void AssertAllDocumentAreCommitted();
 
+    /// <summary>Runs the action once every document's changes are in its syntax tree.</summary>
+    void CommitAllDocumentsAsync(Action onSuccess, Action onTimeout = null);
+
     IFile GetDocumentFile(IDocument document, Type language);
   }
 
@@ -84,6 +87,9 @@ namespace JetBrains.ReSharper.Psi.Files
     public void AssertAllDocumentAreCommitted()
     {
     }
+
+    /// <summary>No document is parsed, so all are committed: the action runs at once.</summary>
+    public void CommitAllDocumentsAsync(Action onSuccess, Action onTimeout = null) => onSuccess();
 
     /// <summary>Null: no document has a syntax tree here.</summary>
     public IFile GetDocumentFile(IDocument document, Type language) => null;

@@ -213,6 +213,9 @@ namespace JetBrains.ReSharper.Psi
   {
     public static IDisposable GetOrCreate<TContext>(TContext context) => new CompilationContextCookie();
 
+    /// <summary>The context set now: here always the universal one.</summary>
+    public static JetBrains.Metadata.Reader.API.IModuleReferenceResolveContext GetContext() => UniversalModuleReferenceContext.Instance;
+
     public void Dispose()
     {
     }

@@ -10,6 +10,8 @@ namespace JetBrains.ReSharper.Resources.Shell
   public class Shell : ComponentContainer
   {
     public static Shell Instance { get; } = new Shell();
+
+    public IComponentContainer Components => this;
   }
 
   public sealed class ReadLockCookie : IDisposable
@@ -21,5 +23,11 @@ namespace JetBrains.ReSharper.Resources.Shell
     public static ReadLockCookie Create() => new ReadLockCookie(Shell.Instance.TryGetComponent<IShellLocks>()?.UsingReadLock());
 
     public void Dispose() => myLock?.Dispose();
+
+    /// <summary>Runs the action under the read lock.</summary>
+    public static void Execute(Action action)
+    {
+      using (Create()) action();
+    }
   }
 }

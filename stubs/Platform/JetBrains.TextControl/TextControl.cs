@@ -1,5 +1,7 @@
 // Stand-in for the IDE platform's text controls (JetBrains.TextControl: ITextControl, ITextControlManager): the
-// editors open on documents.
+// editors open on documents, with a caret, a window and popups.
+using System;
+using System.Windows.Forms;
 using JetBrains.DataFlow;
 using JetBrains.DocumentModel;
 using JetBrains.Lifetimes;
@@ -12,10 +14,28 @@ namespace JetBrains.TextControl
 
     /// <summary>Ends when the editor closes.</summary>
     Lifetime Lifetime { get; }
+
+    bool IsDisposed { get; }
+
+    /// <summary>Raised when the editor is about to close.</summary>
+    event EventHandler BeforeDispose;
+
+    ITextControlCaret Caret { get; }
+
+    ITextControlWindow Window { get; }
+
+    ITextControlCoords Coords { get; }
+
+    /// <summary>The control the text is drawn in.</summary>
+    Control ContentControl { get; }
+
+    ITextControlPopupWindowContextFactory PopupWindowContextFactory { get; }
   }
 
   public interface ITextControlManager
   {
     IReadonlyCollectionEvents<ITextControl> VisibleTextControls { get; }
+
+    T CreateTextControl<T>(CreateInPlaceTextControlParams parameters) where T : class, ITextControl;
   }
 }

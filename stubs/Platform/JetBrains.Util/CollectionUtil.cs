@@ -77,6 +77,13 @@ namespace JetBrains.Util
         collection.Add(item);
     }
 
+    /// <summary>Called by the class name (two type arguments), so it is no extension beside the one above.</summary>
+    public static void AddRange<T, TItem>(ICollection<T> collection, IEnumerable<TItem> items) where TItem : T
+    {
+      foreach (var item in items)
+        collection.Add(item);
+    }
+
     public static List<TResult> ToList<T, TResult>(this IEnumerable<T> source, Func<T, TResult> selector) => source.Select(selector).ToList();
 
     /// <summary>A hash of the items in order, so that equal sequences hash alike.</summary>

@@ -126,6 +126,8 @@ namespace JetBrains.Util
 
     public static void LogError(string message) => GetLogger("Errors").Error(message);
 
+    public static void LogError(string format, params object[] args) => LogError(string.Format(format, args));
+
     public static void LogMessage(string message) => GetLogger("Messages").Info(message);
 
     public static void LogMessage(LoggingLevel level, string message) => GetLogger("Messages").Log(level, message);

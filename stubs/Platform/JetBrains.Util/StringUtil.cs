@@ -5,6 +5,14 @@ namespace JetBrains.Util
   {
     public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
 
+    /// <summary>A name made of random letters and digits.</summary>
+    public static string GenerateRandomName() => System.Guid.NewGuid().ToString("N").Substring(0, 12);
+
+    /// <summary>The English plural of a word: "change" gives "changes", "category" gives "categories".</summary>
+    public static string GetPlural(this string word) =>
+      word.EndsWith("y") && word.Length > 1 && "aeiou".IndexOf(word[word.Length - 2]) < 0 ? word.Substring(0, word.Length - 1) + "ies"
+      : word.EndsWith("s") || word.EndsWith("x") || word.EndsWith("ch") || word.EndsWith("sh") ? word + "es" : word + "s";
+
     public static bool IsNotEmpty(this string value) => !string.IsNullOrEmpty(value);
 
     public static bool IsEmpty(string value) => string.IsNullOrEmpty(value);

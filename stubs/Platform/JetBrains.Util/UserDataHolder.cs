@@ -30,6 +30,8 @@ namespace JetBrains.Util
     public T GetData<T>(Key<T> key) => myData.TryGetValue(key, out var value) ? (T) value : default(T);
 
     public void PutData<T>(Key<T> key, T value) => myData[key] = value;
+
+    public IEnumerable<KeyValuePair<object, object>> EnumerateData() => myData;
   }
 
   public static class UserDataHolderEx

@@ -102,7 +102,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
 
       // If BuildTooltipText returns null, myCurrentTooltip stays null and the next mouse event
       // tries again.
-      Lifetimes.Define(myLifetime, "TooltipAtCompletionType", (definition, lifetime) =>
+      DataFlow.Lifetimes.Define(myLifetime, "TooltipAtCompletionType", (definition, lifetime) =>
       {
         var context = new CompletionTypePopupWindowContext(this, lifetime, myActionManager);
         var text = BuildTooltipText();

@@ -261,7 +261,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
       // The lookup's lifetime is nested in the text control's lifetime. Closing the editor
       // therefore terminates the lookup too, and every action attached to myLifetime runs either
       // way.
-      myLifetimeDefinition = Lifetimes.Define(textControl.Lifetime, null, null, null);
+      myLifetimeDefinition = DataFlow.Lifetimes.Define(textControl.Lifetime, null, null, null);
       myLifetime = myLifetimeDefinition.Lifetime;
       mySettingsStore = settingsStore.BindToContextTransient(ContextRange.Smart(((IProjectModelElement) solution).ToDataContext()));
       myTaskHost = ((IThreading) JetBrains.ReSharper.Resources.Shell.Shell.Instance.GetComponent<IShellLocks>()).Tasks;

@@ -48,7 +48,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
 
       // Root lifetime ends only when the window closes; every subscription, alarm and popup hangs
       // from it.
-      myLifetimeDefinition = Lifetimes.Define(EternalLifetime.Instance);
+      myLifetimeDefinition = DataFlow.Lifetimes.Define(EternalLifetime.Instance);
       myLifetime = myLifetimeDefinition.Lifetime;
       myPopupSequence = new SequentialLifetimes(myLifetime);
       myAlarmSequence = new SequentialLifetimes(myLifetime);

@@ -12,7 +12,7 @@ using JetBrains.Application.UI.Components.Theming;
 using JetBrains.Application.UI.Tooltips;
 using JetBrains.Application.UI.Utils;
 using JetBrains.DataFlow;
-using JetBrains.Interop.WinApi.User32Dll;
+using JetBrains.Interop.WinApi;
 using JetBrains.ProjectModel;
 using JetBrains.ReSharper.Feature.Services.CodeCompletion;
 using JetBrains.ReSharper.Feature.Services.CodeCompletion.Infrastructure;

@@ -196,7 +196,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.LocalHistory.UI
         VerticalAlignment = VerticalAlignment.Stretch,
         Background = myHistoryDisplay.ControlBrush
       };
-      return contentControl;
+      return new EitherControl(contentControl);
     }
 
     public override void PreviewUpdate(EitherControl previewControl, TreeModelNode modelNode, ref IPresentableItem previewCaption)

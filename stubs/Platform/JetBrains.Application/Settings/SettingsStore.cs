@@ -5,6 +5,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Reflection;
+using JetBrains.Application.DataContext;
+using JetBrains.Lifetimes;
 
 namespace JetBrains.Application.Settings
 {
@@ -40,11 +42,13 @@ namespace JetBrains.Application.Settings
   {
   }
 
-  public enum ContextRange { ApplicationWide, ManuallyRestrictWritesToOneContext, Smart }
 
   public interface ISettingsStore
   {
     IContextBoundSettingsStore BindToContextTransient(ContextRange contextRange);
+
+    /// <summary>The entry's value in the context the data context picks.</summary>
+    TValue GetValue<TKey, TValue>(Func<Lifetime, DataContexts, IDataContext> context, Expression<Func<TKey, TValue>> entry);
   }
 
   public interface IContextBoundSettingsStore
@@ -58,6 +62,9 @@ namespace JetBrains.Application.Settings
     private readonly Dictionary<MemberInfo, object> myValues = new Dictionary<MemberInfo, object>();
 
     public IContextBoundSettingsStore BindToContextTransient(ContextRange contextRange) => this;
+
+    public TValue GetValue<TKey, TValue>(Func<Lifetime, DataContexts, IDataContext> context, Expression<Func<TKey, TValue>> entry) =>
+      GetValue(entry);
 
     public TValue GetValue<TKey, TValue>(Expression<Func<TKey, TValue>> entry)
     {

@@ -8,7 +8,7 @@ using JetBrains.Lifetimes;
 
 namespace JetBrains.Application.Threading
 {
-  public interface IShellLocks
+  public interface IShellLocks : IThreading
   {
     ITaskHost Tasks { get; }
 
@@ -17,6 +17,10 @@ namespace JetBrains.Application.Threading
     IDisposable UsingReadLock();
 
     void ExecuteOrQueue(Lifetime lifetime, string name, Action action);
+
+    void Queue(string name, Action action);
+
+    void QueueReadLock(string name, Action action);
   }
 
   public class ShellLocks : IShellLocks, IThreading
@@ -43,6 +47,20 @@ namespace JetBrains.Application.Threading
       lock (myLock)
         action();
     }
+
+    public void ExecuteOrQueue(string name, Action action) => ExecuteOrQueue(Lifetime.Eternal, name, action);
+
+    public void Queue(string name, Action action) => ExecuteOrQueue(Lifetime.Eternal, name, action);
+
+    public void QueueReadLock(string name, Action action) => ExecuteOrQueue(Lifetime.Eternal, name, action);
+
+    /// <summary>Runs the action under the lock once the delay has passed, on a timer's thread, if the lifetime still
+    /// lives.</summary>
+    public void QueueAt(Lifetime lifetime, string name, TimeSpan delay, Action action) =>
+      ShellThreading.RunAfter(lifetime, delay, () => ExecuteOrQueue(lifetime, name, action));
+
+    public GroupingEvent CreateGroupingEvent(Lifetime lifetime, string name, TimeSpan interval, Action action) =>
+      new GroupingEvent(lifetime, name, interval, () => ExecuteOrQueue(lifetime, name, action));
 
     private sealed class Cookie : IDisposable
     {

@@ -19,11 +19,17 @@ namespace JetBrains.Application.Threading.Tasks
 
     /// <summary>Runs continuations as main-thread work.</summary>
     TaskScheduler GuardedMainThreadScheduler { get; }
+
+    /// <summary>A barrier of jobs for the lifetime.</summary>
+    TaskBarrier CreateBarrier(Lifetime lifetime, Func<bool> checkForInterrupt, bool rethrowExceptions, bool processMessages);
   }
 
   public class TaskHost : ITaskHost
   {
     public TaskScheduler GuardedMainThreadScheduler { get; } = new MainThreadScheduler();
+
+    public TaskBarrier CreateBarrier(Lifetime lifetime, Func<bool> checkForInterrupt, bool rethrowExceptions, bool processMessages) =>
+      new TaskBarrier(lifetime);
 
     public Task StartNew(Lifetime lifetime, Scheduling scheduling, Func<Task> action)
     {

@@ -1,7 +1,10 @@
 // Stand-in for the IDE platform's threading (JetBrains.Application.Threading.InterruptableReadActivityThe,
-// InterruptableActivityCookie): work under the read lock that stops when a write is coming. Plain: the activity
-// runs at once on the calling thread and is interrupted only by its own condition.
+// InterruptableReadActivity, InterruptableActivityCookie): work under the read lock that stops when a write is coming.
+// Plain: the activity runs at once on the calling thread and is interrupted only by its own condition (and, for
+// InterruptableReadActivity, by its lifetime's end): Start, Work under the read lock, then Finish, or OnInterrupt
+// instead of Finish when interrupted.
 using System;
+using JetBrains.Lifetimes;
 
 namespace JetBrains.Application.Threading
 {
@@ -21,6 +24,9 @@ namespace JetBrains.Application.Threading
     /// <summary>Called when the run was interrupted.</summary>
     public Action FuncCancelled { get; set; }
 
+    /// <summary>Runs after FuncRun when it was not interrupted.</summary>
+    public Action FuncCompleted { get; set; }
+
     public void DoStart()
     {
       try
@@ -32,7 +38,50 @@ namespace JetBrains.Application.Threading
       catch (OperationCanceledException)
       {
         FuncCancelled?.Invoke();
+        return;
       }
+      FuncCompleted?.Invoke();
+    }
+  }
+
+  public abstract class InterruptableReadActivity
+  {
+    private readonly Lifetime myLifetime;
+    private readonly IShellLocks myLocks;
+    private readonly Func<bool> myCheckForInterrupt;
+
+    protected InterruptableReadActivity(Lifetime lifetime, IShellLocks locks, Func<bool> checkForInterrupt = null)
+    {
+      myLifetime = lifetime;
+      myLocks = locks;
+      myCheckForInterrupt = checkForInterrupt ?? (() => false);
+    }
+
+    protected abstract string ThreadName { get; }
+    protected abstract void Start();
+    protected abstract void Work();
+    protected abstract void Finish();
+    protected virtual void OnInterrupt() { }
+
+    public void DoStart()
+    {
+      if (!myLifetime.IsAlive) return;
+      Start();
+      try
+      {
+        using (myLocks.UsingReadLock())
+        using (InterruptableActivityCookie.Start(() => !myLifetime.IsAlive || myCheckForInterrupt()))
+        {
+          InterruptableActivityCookie.CheckAndThrow();
+          Work();
+        }
+      }
+      catch (OperationCanceledException)
+      {
+        OnInterrupt();
+        return;
+      }
+      if (myLifetime.IsAlive) Finish();
     }
   }
 

@@ -14,5 +14,8 @@ namespace JetBrains.Application.Threading
 
     public static void ExecuteOrQueueReadLock(this IShellLocks locks, string name, Action action) =>
       locks.ExecuteOrQueue(JetBrains.Lifetimes.Lifetime.Eternal, name, () => { using (locks.UsingReadLock()) action(); });
+
+    public static void ExecuteOrQueueReadLock(this IShellLocks locks, JetBrains.Lifetimes.Lifetime lifetime, string name, Action action) =>
+      locks.ExecuteOrQueue(lifetime, name, () => { using (locks.UsingReadLock()) action(); });
   }
 }

@@ -15,6 +15,8 @@ namespace JetBrains.IDE.ResultList
       get { lock (myHandlers) return myHandlers.Count == 0 ? null : myHandlers[myHandlers.Count - 1]; }
     }
 
+    public void PublishResultList(LifetimeDefinition definition, IResultListHandler handler) => Publish(definition.Lifetime, handler);
+
     public void Publish(Lifetime lifetime, IResultListHandler handler)
     {
       lock (myHandlers) myHandlers.Add(handler);

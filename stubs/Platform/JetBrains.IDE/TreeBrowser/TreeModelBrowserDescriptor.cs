@@ -1,11 +1,13 @@
 // Stand-in for the IDE's tree browsers (JetBrains.IDE.TreeBrowser.TreeModelBrowserDescriptorBase,
 // TreeModelBrowserDescriptor): what a tree browser shows — a model, a presenter, a title and menus — and how it
-// behaves as the tree view's controller; navigation from a node is the descriptor's. Plain defaults: single
-// selection, collapsible roots, no quick search, no drag and drop, guarded actions, top-level nodes expanded.
+// behaves as the tree view's controller; navigation from a node is the descriptor's; it asks its views to update and
+// may preview the selected node. Plain defaults: single selection, collapsible roots, no quick search, no drag and
+// drop, guarded actions, top-level nodes expanded, no preview.
 using System;
 using System.Collections.Generic;
 using JetBrains.Application.Interop.NativeHook;
 using JetBrains.Application.UI.Actions.ActionManager;
+using JetBrains.Application.UI.ActionSystem.ActionBar;
 using JetBrains.Application.UI.Automation;
 using JetBrains.Application.UI.Components;
 using JetBrains.Application.UI.Controls.TreeView;
@@ -15,6 +17,7 @@ using JetBrains.Application.UI.PopupLayout;
 using JetBrains.Application.UI.Tooltips;
 using JetBrains.Application.UI.TreeModels;
 using JetBrains.Application.UI.UIAutomation;
+using JetBrains.Application.UI.WindowManagement;
 using JetBrains.DataFlow;
 using JetBrains.ProjectModel;
 
@@ -46,6 +49,36 @@ namespace JetBrains.IDE.TreeBrowser
 
     /// <summary>Opens what the node stands for; tells whether it did.</summary>
     public virtual bool Navigate(TreeModelNode node, PopupWindowContextSource windowContext, bool transferFocus, TabOptions tabOptions) => false;
+
+    public virtual ISolution Solution => null;
+
+    private UpdateKind myNeedUpdate;
+
+    /// <summary>Raised when the descriptor asks its views to update.</summary>
+    public event EventHandler<UpdateEventArgs> UpdateRequested;
+
+    /// <summary>The update the descriptor still needs.</summary>
+    public virtual UpdateKind NeedUpdate() => myNeedUpdate;
+
+    /// <summary>Brings the model up to date for the kind of update; afterwards none is needed.</summary>
+    public virtual void Update(UpdateKind updateKind) => myNeedUpdate = UpdateKind.Update_None;
+
+    protected void RequestUpdate(UpdateKind kind, bool immediate)
+    {
+      if (kind > myNeedUpdate) myNeedUpdate = kind;
+      UpdateRequested?.Invoke(this, new UpdateEventArgs(kind, immediate));
+    }
+
+    public virtual PreviewSupport PreviewSupport => PreviewSupport.PreviewSupport_None;
+    public virtual string PreviewActionName => "Preview";
+    public virtual EitherControl PreviewCreateControl(WindowFrame framePreview) => null;
+
+    public virtual void PreviewUpdate(EitherControl previewControl, TreeModelNode modelNode, ref IPresentableItem previewCaption)
+    {
+    }
+
+    /// <summary>Puts the descriptor's own controls into its tool bar; false when it adds none.</summary>
+    public virtual bool CustomizeActionBar(IActionBar actionBar) => false;
   }
 
   public abstract class TreeModelBrowserDescriptor : TreeModelBrowserDescriptorBase
@@ -60,7 +93,7 @@ namespace JetBrains.IDE.TreeBrowser
       ActionManager = actionManager;
     }
 
-    public ISolution Solution { get; }
+    public override ISolution Solution { get; }
     public IUIApplication Environment { get; }
     public ITooltipManager TooltipManager { get; }
     public IWindowsHookManager HookManager { get; }
@@ -87,5 +120,5 @@ namespace JetBrains.IDE.TreeBrowser
 namespace JetBrains.IDE
 {
   [Flags]
-  public enum TabOptions { Default = 0, PreserveOld = 1, AlwaysNew = 2 }
+  public enum TabOptions { Default = 0, PreserveOld = 1, AlwaysNew = 2, SingleClick = 4 }
 }

@@ -3,6 +3,7 @@
 // of a document.
 using System.Collections.Generic;
 using JetBrains.DocumentModel;
+using JetBrains.Util;
 using JetBrains.UI.RichText;
 
 namespace JetBrains.TextControl.DocumentMarkup
@@ -15,6 +16,9 @@ namespace JetBrains.TextControl.DocumentMarkup
   public interface IDocumentMarkup
   {
     IEnumerable<IHighlighter> GetHighlightersEnumerable(string key);
+
+    /// <summary>Every highlighter of the document.</summary>
+    IEnumerable<IHighlighter> GetHighlightersEnumerable();
 
     IHighlighter AddHighlighter(string key, TextRange range, AreaType areaType, int layer, string attributeId,
       ErrorStripeAttributes errorStripeAttributes, IHighlighterTooltipProvider tooltipProvider, object gutterMark, object adornment);
@@ -30,6 +34,11 @@ namespace JetBrains.TextControl.DocumentMarkup
     TextRange Range { get; }
 
     bool IsValid { get; }
+
+    bool HasToolTip { get; }
+
+    /// <summary>The tooltip's rich text.</summary>
+    object ToolTip { get; }
   }
 
   public interface IHighlighterTooltipProvider

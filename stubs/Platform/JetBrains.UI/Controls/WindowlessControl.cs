@@ -11,6 +11,10 @@ namespace JetBrains.UI.Controls
 
     public static IWindowlessControl Create(RichText.RichText text, RenderParams renderParams) => new RichTextControl(text, renderParams);
 
+    /// <summary>A control showing the item's text, for a lifetime, in the theme's colours.</summary>
+    public static IWindowlessControl Create(JetBrains.Lifetimes.Lifetime lifetime, JetBrains.Application.UI.Controls.Utils.IPresentableItem item,
+      JetBrains.Application.UI.Components.Theming.ITheming theming) => Create(item.RichText);
+
     private sealed class RichTextControl : IWindowlessControl
     {
       private readonly RichText.RichText myText;

@@ -18,7 +18,11 @@ namespace JetBrains.UI.RichText
     }
 
     public FontStyle FontStyle { get; }
-    public Color ForegroundColor { get; }
+    public Color ForegroundColor { get; set; }
+
+    public static TextStyle Default => new TextStyle();
+
+    public static TextStyle FromForeColor(Color color) => new TextStyle(FontStyle.Regular, color);
   }
 
   /// <summary>A run of text in one style.</summary>

@@ -13,6 +13,11 @@ namespace JetBrains.UI.RichText
     public RichTextBlock(RichText text) { Lines.Add(text); }
 
     public List<RichText> Lines { get; } = new List<RichText>();
+
+    /// <summary>How the block is laid out in its bounds.</summary>
+    public RichTextBlockParameters Parameters { get; set; } = new RichTextBlockParameters(0, ContentAlignment.TopLeft);
+
+    public void Add(RichText line) => Lines.Add(line);
     public string Text => string.Join(Environment.NewLine, Lines.Select(x => x.Text));
 
     public Size GetSize(Graphics graphics, RenderParams renderParams)

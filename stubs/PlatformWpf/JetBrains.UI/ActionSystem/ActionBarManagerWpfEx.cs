@@ -15,5 +15,10 @@ namespace JetBrains.UI.ActionSystem.ActionBar
       if (manager is ActionBarManager recording)
         recording.ShownMenus.Add(actionGroupId + " at " + location);
     }
+
+    /// <summary>As above, with the data rules given.</summary>
+    public static void ShowPopupMenuInAvalonElement(this IActionBarManager manager, Lifetime lifetime, IThreading threading,
+      UIElement element, string actionGroupId, Point location, object dataRules) =>
+      manager.ShowPopupMenuInAvalonElement(lifetime, threading, element, actionGroupId, location);
   }
 }

@@ -1,6 +1,9 @@
 // Stand-in for the IDE platform's action bars (JetBrains.Application.UI.ActionSystem.ActionBar.IActionBarManager):
 // tool bars and context menus of action groups. Plain: a shown menu is recorded, not drawn.
+using System;
 using System.Collections.Generic;
+using JetBrains.Application.DataContext;
+using JetBrains.Application.UI.ActionsRevised.Loader;
 using System.Drawing;
 using System.Windows.Forms;
 using JetBrains.Application.Threading;
@@ -15,6 +18,9 @@ namespace JetBrains.Application.UI.ActionSystem.ActionBar
 
     void ShowPopupMenuInWinFormsControl(Lifetime lifetime, IThreading threading, Control owner, Control dataContextControl,
       string actionGroupId, Point location);
+
+    /// <summary>A tool bar of the group whose actions update with the data rules given.</summary>
+    IActionBar CreateActionBar(Lifetime lifetime, IActionGroupDef group, bool horizontal, Func<IEnumerable<IDataRule>> dataRules);
   }
 
   public class ActionBarManager : IActionBarManager
@@ -29,6 +35,9 @@ namespace JetBrains.Application.UI.ActionSystem.ActionBar
     public void ShowPopupMenuInWinFormsControl(Lifetime lifetime, IThreading threading, Control owner, Control dataContextControl,
       string actionGroupId, Point location) =>
       ShownMenus.Add(actionGroupId + " at " + location);
+
+    public IActionBar CreateActionBar(Lifetime lifetime, IActionGroupDef group, bool horizontal, Func<IEnumerable<IDataRule>> dataRules) =>
+      new ActionBar(group, dataRules);
   }
 }
 

@@ -44,9 +44,28 @@ namespace JetBrains.Application.UI.CrossFramework
   public class EitherControl : IDisposable
   {
     public EitherControl(object control) { Control = control; }
+
+    /// <summary>A control disposed when the lifetime ends.</summary>
+    public EitherControl(Lifetime lifetime, object control) : this(control) { BindToLifetime(lifetime); }
+
     public object Control { get; }
+
+    /// <summary>The control of either framework, as held.</summary>
+    public object Element => Control;
+
     public bool IsWinForms => Control is System.Windows.Forms.Control;
     public void Dispose() => (Control as IDisposable)?.Dispose();
+
+    public EitherControl BindToLifetime(Lifetime lifetime)
+    {
+      lifetime.OnTermination(Dispose);
+      return this;
+    }
+
+    public static implicit operator EitherControl(System.Windows.Forms.Control control) => control == null ? null : new EitherControl(control);
+
+    /// <summary>The WinForms control held; a WPF element can't be one (null).</summary>
+    public static implicit operator System.Windows.Forms.Control(EitherControl control) => control?.Control as System.Windows.Forms.Control;
   }
 }
 

@@ -2,6 +2,7 @@
 // IUIApplicationSimple, UIApplication): what the UI controls reach the IDE through — theming, settings, locks and
 // threading. Plain: it holds the services given to it.
 using JetBrains.Application.Settings;
+using JetBrains.Application.StdApplicationUI;
 using JetBrains.Application.Threading;
 using JetBrains.Application.UI.Components.Theming;
 
@@ -11,6 +12,7 @@ namespace JetBrains.Application.UI.Components
   {
     ITheming Theming { get; }
     IThreading Threading { get; }
+    IMainWindow MainWindow { get; }
   }
 
   public interface IUIApplication : IUIApplicationSimple
@@ -27,5 +29,6 @@ namespace JetBrains.Application.UI.Components
     public ISettingsStore Settings { get; set; } = new SettingsStore();
     public IShellLocks ShellLocks { get; set; } = new ShellLocks();
     public bool IsInternalMode { get; set; }
+    public IMainWindow MainWindow { get; set; }
   }
 }

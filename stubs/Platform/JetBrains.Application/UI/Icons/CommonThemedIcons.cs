@@ -10,5 +10,15 @@ namespace JetBrains.Application.UI.Icons.CommonThemedIcons
     {
       public static readonly IconId Id = new NamedIconId("CommonThemedIcons.Filter");
     }
+
+    public static class Hourglass
+    {
+      public static readonly IconId Id = new NamedIconId("CommonThemedIcons.Hourglass");
+    }
+
+    public static class Delete
+    {
+      public static readonly IconId Id = new NamedIconId("CommonThemedIcons.Delete");
+    }
   }
 }

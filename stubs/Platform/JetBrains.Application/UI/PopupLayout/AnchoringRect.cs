@@ -31,6 +31,11 @@ namespace JetBrains.Application.UI.PopupLayout
     {
       Rectangle.Value = rect;
     }
+
+    /// <summary>Anchored to a point: an empty rectangle there.</summary>
+    public StaticAnchoringRect(Lifetime lifetime, Point point) : this(lifetime, new Rect(point, new Size(0, 0)))
+    {
+    }
   }
 
   /// <summary>An inner rectangle given relative to an outer one, as a rectangle relative to what the outer is.</summary>
@@ -68,6 +73,12 @@ namespace JetBrains.Application.UI.PopupLayout
 
   public struct Anchoring2D
   {
+    public static readonly Anchoring2D[] AnchorBottomOrTop =
+      { new Anchoring2D(Anchoring.NearInside, Anchoring.After), new Anchoring2D(Anchoring.NearInside, Anchoring.Before) };
+
+    public static readonly Anchoring2D[] AnchorTopOrBottom =
+      { new Anchoring2D(Anchoring.NearInside, Anchoring.Before), new Anchoring2D(Anchoring.NearInside, Anchoring.After) };
+
     public Anchoring2D(Anchoring horizontal, Anchoring vertical)
     {
       Horizontal = horizontal;

@@ -15,6 +15,10 @@ namespace JetBrains.UI.SrcView.Tooltips
       Bounds = bounds;
     }
 
+    public TooltipInfo(JetBrains.UI.RichText.RichText text, Rectangle bounds) : this(text?.Text, bounds)
+    {
+    }
+
     public TooltipInfo(IWindowlessControl painter, Rectangle bounds)
     {
       Painter = painter;

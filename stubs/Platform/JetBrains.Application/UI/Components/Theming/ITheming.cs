@@ -26,6 +26,7 @@ namespace JetBrains.Application.UI.Components.Theming
     ToolWindowTreeHeaderHoverBackground, ToolWindowTreeHeaderHoverForeground,
     ToolWindowTreeHeaderPressedBackground, ToolWindowTreeHeaderPressedForeground,
     ToolWindowTreeHeaderGlyph, ToolWindowTreeHeaderHoverGlyph, ToolWindowTreeHeaderPressedGlyph,
+    ToolWindowBackground, ToolWindowForeground,
   }
 
   /// <summary>A named set of colours; a colour it does not set is taken from the Windows system colours.</summary>
@@ -66,6 +67,7 @@ namespace JetBrains.Application.UI.Components.Theming
         case ThemeColor.ToolWindowTreeHeaderPressedForeground:
         case ThemeColor.ToolWindowTreeHeaderPressedGlyph:
           return SystemColors.HighlightText;
+        case ThemeColor.ToolWindowBackground:
         case ThemeColor.TextBoxBackground:
         case ThemeColor.TreeViewBackground:
         case ThemeColor.TooltipBackground:

@@ -17,6 +17,8 @@ namespace JetBrains.Application.UI.Controls.Utils
     public PresentableItem() { }
     public PresentableItem(JetBrains.UI.RichText.RichText text) { RichText = text; }
 
+    public PresentableItem(IconId icon, JetBrains.UI.RichText.RichText text) : this(text) { Images.Add(icon); }
+
     public JetBrains.UI.RichText.RichText RichText { get; set; } = new JetBrains.UI.RichText.RichText();
     public PresentableItemImageCollection Images { get; } = new PresentableItemImageCollection();
 

@@ -1,0 +1,30 @@
+// Stand-in for the maker's data-flow library (JetBrains.DataFlow.PropertyBinding): a property computed from others,
+// kept up to date while a lifetime lives.
+using System;
+using System.Linq;
+using JetBrains.Lifetimes;
+
+namespace JetBrains.DataFlow
+{
+  public static class PropertyBinding
+  {
+    /// <summary>The target is true while all the sources are.</summary>
+    public static void CreateAndMultibinding(Lifetime lifetime, IProperty<bool> target, params IProperty<bool>[] sources)
+    {
+      void Update() => target.Value = sources.All(source => source.Value);
+      Update();
+      foreach (var source in sources)
+        source.Change.Advise(lifetime, args => Update());
+    }
+
+    /// <summary>The target is the function of the two sources.</summary>
+    public static void Create2<T1, T2, TResult>(Lifetime lifetime, IProperty<T1> source1, IProperty<T2> source2, IProperty<TResult> target,
+      Func<T1, T2, TResult> function)
+    {
+      void Update() => target.Value = function(source1.Value, source2.Value);
+      Update();
+      source1.Change.Advise(lifetime, args => Update());
+      source2.Change.Advise(lifetime, args => Update());
+    }
+  }
+}

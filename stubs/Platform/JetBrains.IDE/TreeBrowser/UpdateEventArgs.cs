@@ -1,0 +1,18 @@
+// Stand-in for the IDE's tree browsers (JetBrains.IDE.TreeBrowser.UpdateEventArgs): a descriptor's request to update
+// its views.
+using System;
+
+namespace JetBrains.IDE.TreeBrowser
+{
+  public class UpdateEventArgs : EventArgs
+  {
+    public UpdateEventArgs(UpdateKind kind, bool immediate)
+    {
+      Kind = kind;
+      Immediate = immediate;
+    }
+
+    public UpdateKind Kind { get; }
+    public bool Immediate { get; }
+  }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the IDE's Local history (JetBrains.Psi.Features.UIInteractive.Core.LocalHistory, the namespace that
+// encloses part 034's local history UI, where its files find these host types without an import): builds the view of a
+// change.
+namespace JetBrains.Psi.Features.UIInteractive.Core.LocalHistory
+{
+  public interface ILocalHistoryPresenter
+  {
+    object BuildView(ILocalHistoryItem item, ILocalHistoryDisplay display);
+  }
+}

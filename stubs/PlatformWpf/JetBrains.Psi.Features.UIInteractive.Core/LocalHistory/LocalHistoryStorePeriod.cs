@@ -1,0 +1,13 @@
+// Stand-in for the IDE's Local history (JetBrains.Psi.Features.UIInteractive.Core.LocalHistory, the namespace that
+// encloses part 034's local history UI, where its files find these host types without an import): how long history is
+// kept.
+namespace JetBrains.Psi.Features.UIInteractive.Core.LocalHistory
+{
+  public enum LocalHistoryStorePeriod
+  {
+    Day,
+    Week,
+    Month,
+    SixMonths
+  }
+}
