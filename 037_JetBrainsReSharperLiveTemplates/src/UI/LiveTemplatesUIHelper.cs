@@ -107,7 +107,7 @@ namespace JetBrains.ReSharper.LiveTemplates.UI
       User32Dll.SetFocus(null);
       // The dialog and everything bound to this lifetime are released when the lambda returns, so
       // only the chosen template escapes.
-      Lifetimes.Using(la =>
+      DataFlow.Lifetimes.Using(la =>
       {
         using (TemplateChooserDialog form = new TemplateChooserDialog(
           la, instanceQuickListSupports, enumerateRealScopePoints, dataContext, templateApplicability))
@@ -125,7 +125,7 @@ namespace JetBrains.ReSharper.LiveTemplates.UI
 
     public ConstantMacroParameter GetMacroParameterWithSolution(ConstantMacroParameter constantMacroParameter, ISolution solution, IShellLocks locks, [CanBeNull] IMainWindow mainWindow, IMainWindowPopupWindowContext mainWindowPopupWindowContext, IMainWindowPopupWindowContext windowPopupWindowContext, IWindowsHookManager windowsHookManager, IUIApplication uiApplication, ITooltipManager tooltipManager)
     {
-      return Lifetimes.Using(
+      return DataFlow.Lifetimes.Using(
         lifetime =>
         {
           var dlg = new CompletionPickerPopupDialog(

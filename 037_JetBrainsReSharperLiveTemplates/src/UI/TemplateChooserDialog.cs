@@ -58,12 +58,12 @@ namespace JetBrains.ReSharper.LiveTemplates.UI
     public TemplateChooserDialog(IEnumerable<QuickListSupport> quickListSupports,
       IEnumerable<ITemplateScopePoint> realScopePoints,
       IContextBoundSettingsStore boundStore,
-      TemplateApplicability applicability, [CanBeNull] Lifetime lifetime = null)
+      TemplateApplicability applicability, [CanBeNull] Lifetime? lifetime = null)
     {
       if (boundStore == null) throw new ArgumentException("boundStore == null");
       InitializeComponent();
 
-      myLifetimeDefinition = Lifetimes.Define(lifetime ?? EternalLifetime.Instance, "TemplateChooserDialog");
+      myLifetimeDefinition = DataFlow.Lifetimes.Define(lifetime ?? EternalLifetime.Instance, "TemplateChooserDialog");
       myLifetime = myLifetimeDefinition.Lifetime;
 
       myBoundStore = boundStore;

@@ -41,7 +41,7 @@ namespace JetBrains.ReSharper.LiveTemplates.UI
         {
             User32Dll.SetFocus(null);
             Template template = null;
-            Lifetimes.Using(
+            DataFlow.Lifetimes.Using(
                 l =>
                 {
                     // Passes an empty quick list, so only templates from the given scope points

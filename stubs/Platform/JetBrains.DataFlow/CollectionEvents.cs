@@ -39,6 +39,9 @@ namespace JetBrains.DataFlow
     public bool IsAdding => Action == AddRemove.Add;
     public bool IsRemoving => Action == AddRemove.Remove;
 
+    /// <summary>Where in a list the value was added or removed; -1 where not told.</summary>
+    public int Index { get; set; } = -1;
+
     public override string ToString() => $"{Action} {Value}" + (IsAcknowledging ? " (acknowledging)" : "");
   }
 
@@ -142,15 +145,24 @@ namespace JetBrains.DataFlow
 
     public void Insert(int index, T item)
     {
-      lock (myLock) myItems.Insert(Math.Min(index, myItems.Count), item);
-      myAddRemove.Fire(new AddRemoveEventArgs<T>(Collections.Viewable.AddRemove.Add, item, false));
+      lock (myLock)
+      {
+        index = Math.Min(index, myItems.Count);
+        myItems.Insert(index, item);
+      }
+      myAddRemove.Fire(new AddRemoveEventArgs<T>(Collections.Viewable.AddRemove.Add, item, false) { Index = index });
     }
 
     public bool Remove(T item)
     {
+      int index;
       lock (myLock)
-        if (!myItems.Remove(item)) return false;
-      myAddRemove.Fire(new AddRemoveEventArgs<T>(Collections.Viewable.AddRemove.Remove, item, false));
+      {
+        index = myItems.IndexOf(item);
+        if (index < 0) return false;
+        myItems.RemoveAt(index);
+      }
+      myAddRemove.Fire(new AddRemoveEventArgs<T>(Collections.Viewable.AddRemove.Remove, item, false) { Index = index });
       return true;
     }
 
@@ -162,7 +174,7 @@ namespace JetBrains.DataFlow
         item = myItems[index];
         myItems.RemoveAt(index);
       }
-      myAddRemove.Fire(new AddRemoveEventArgs<T>(Collections.Viewable.AddRemove.Remove, item, false));
+      myAddRemove.Fire(new AddRemoveEventArgs<T>(Collections.Viewable.AddRemove.Remove, item, false) { Index = index });
     }
 
     /// <summary>Removes every item the predicate accepts; returns how many.</summary>

@@ -10,6 +10,9 @@ namespace JetBrains.Util
   {
     public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T> source) where T : class => source.Where(item => item != null);
 
+    /// <summary>The sequence without the item.</summary>
+    public static IEnumerable<T> Except<T>(this IEnumerable<T> source, T item) => source.Where(x => !EqualityComparer<T>.Default.Equals(x, item));
+
     /// <summary>The sequence as a list: itself when it is one.</summary>
     public static IList<T> AsList<T>(this IEnumerable<T> source) => source as IList<T> ?? source.ToList();
 

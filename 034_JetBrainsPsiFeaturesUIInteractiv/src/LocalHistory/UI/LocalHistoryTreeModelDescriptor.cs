@@ -288,7 +288,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.LocalHistory.UI
         // applies straight away.
         if (newStorePeriod < oldStorePeriod)
         {
-          var result = MessageBox.Show("Reducing history retain period will permanently delete older history. Are you sure you'd like to continue?", "Local History Retain Period", MessageBoxButton.YesNo);
+          var result = System.Windows.MessageBox.Show("Reducing history retain period will permanently delete older history. Are you sure you'd like to continue?", "Local History Retain Period", MessageBoxButton.YesNo);
           if (result == MessageBoxResult.No)
           {
             // On No, the box is set back to the stored period; this re-raises SelectionChanged,

@@ -92,7 +92,7 @@ namespace JetBrains.ReSharper.LiveTemplates.UI.Interactive
             // Clears keyboard focus before the modal dialog opens.
             User32Dll.SetFocus(null);
             // The dialog lives only within this lifetime, which ends when the callback returns.
-            Lifetimes.Using(l =>
+            DataFlow.Lifetimes.Using(l =>
                             {
                                 using (var chooserForm = new TemplateChooserDialog(
                                     l, QuickListSupports, realScopePoints, dataContext, TemplateApplicability.TEMPLATE_GENERATION))

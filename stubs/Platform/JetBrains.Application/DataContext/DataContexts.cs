@@ -19,6 +19,8 @@ namespace JetBrains.Application.DataContext
       myComponents = components ?? (type => null);
     }
 
+    public DataRulesFinder FindDataRules { get; } = new DataRulesFinder();
+
     /// <summary>The rule applies to every context made while the lifetime lives.</summary>
     public void RegisterDataRule<T>(Lifetime lifetime, string name, DataConstant<T> constant, Func<IDataContext, T> evaluate) where T : class
     {

@@ -47,6 +47,12 @@ namespace JetBrains.Application.Settings
   {
     IContextBoundSettingsStore BindToContextTransient(ContextRange contextRange);
 
+    /// <summary>A view bound to the range for the lifetime, following changes.</summary>
+    IContextBoundSettingsStoreLive BindToContextLive(Lifetime lifetime, ContextRange contextRange);
+
+    /// <summary>A view of the mount points only.</summary>
+    IContextBoundSettingsStore BindToMountPoints(IList<ISettingsStorageMountPoint> mountPoints, object context, BindToContextFlags flags);
+
     /// <summary>The entry's value in the context the data context picks.</summary>
     TValue GetValue<TKey, TValue>(Func<Lifetime, DataContexts, IDataContext> context, Expression<Func<TKey, TValue>> entry);
   }
@@ -57,11 +63,20 @@ namespace JetBrains.Application.Settings
     void SetValue<TKey, TValue>(Expression<Func<TKey, TValue>> entry, TValue value);
   }
 
-  public class SettingsStore : ISettingsStore, IContextBoundSettingsStore
+  public class SettingsStore : ISettingsStore, IContextBoundSettingsStoreLive
   {
     private readonly Dictionary<MemberInfo, object> myValues = new Dictionary<MemberInfo, object>();
 
     public IContextBoundSettingsStore BindToContextTransient(ContextRange contextRange) => this;
+
+    public IContextBoundSettingsStoreLive BindToContextLive(Lifetime lifetime, ContextRange contextRange) => this;
+
+    public IContextBoundSettingsStore BindToMountPoints(IList<ISettingsStorageMountPoint> mountPoints, object context, BindToContextFlags flags) => this;
+
+    /// <summary>The one layer mounts nothing.</summary>
+    public IEnumerable<ISettingsStorageMountPoint> InvolvedMountPoints => new ISettingsStorageMountPoint[0];
+
+    ISettingsStore IContextBoundSettingsStoreLive.SettingsStore => this;
 
     public TValue GetValue<TKey, TValue>(Func<Lifetime, DataContexts, IDataContext> context, Expression<Func<TKey, TValue>> entry) =>
       GetValue(entry);

@@ -1,0 +1,16 @@
+// Stand-in for the IDE platform's branding (JetBrains.Application.BuildScript.Application.IWindowBranding): the
+// product's window icon, and the icon and help topic of a dialog.
+using System.Drawing;
+using System.Windows.Forms;
+using JetBrains.Application.UI.Help;
+using JetBrains.DataFlow;
+
+namespace JetBrains.Application.BuildScript.Application
+{
+  public interface IWindowBranding
+  {
+    IProperty<Icon> WindowIcon { get; }
+
+    void SetIconAndHelp(Form form, HelpSystem helpSystem, string helpTopic);
+  }
+}

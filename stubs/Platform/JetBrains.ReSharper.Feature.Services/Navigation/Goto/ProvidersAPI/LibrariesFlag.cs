@@ -1,0 +1,10 @@
+// Stand-in for the IDE's navigation (JetBrains.ReSharper.Feature.Services.Navigation.Goto.ProvidersAPI.LibrariesFlag):
+// whether a search looks into libraries.
+namespace JetBrains.ReSharper.Feature.Services.Navigation.Goto.ProvidersAPI
+{
+  public enum LibrariesFlag
+  {
+    SolutionOnly,
+    SolutionAndLibraries
+  }
+}
