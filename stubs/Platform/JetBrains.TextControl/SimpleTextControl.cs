@@ -1,6 +1,7 @@
 // Stand-in for the IDE platform's text controls (an editor on a document, JetBrains.TextControl): plain: a document, a
 // caret and a lifetime, over a WinForms control that draws nothing; typing puts text at the caret, as the editor's
-// typing handler does. Screen positions are not laid out (one pixel a character, one line 16 pixels).
+// typing handler does; an edit before or at the caret moves it along. Screen positions are not laid out (one pixel a
+// character, one line 16 pixels).
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -27,7 +28,7 @@ namespace JetBrains.TextControl
       Frame = new WindowFrame(threading);
       Document.DocumentChanged += (sender, args) =>
       {
-        if (myCaret > args.StartOffset + args.OldLength) myCaret += args.NewLength - args.OldLength;
+        if (myCaret >= args.StartOffset + args.OldLength) myCaret += args.NewLength - args.OldLength;
         else if (myCaret > args.StartOffset) myCaret = args.StartOffset + args.NewLength;
       };
     }
@@ -39,7 +40,10 @@ namespace JetBrains.TextControl
     public ITextControlCaret Caret => this;
     public ITextControlWindow Window => this;
     public ITextControlCoords Coords => this;
-    public Control ContentControl { get; } = new Control();
+    private Control myContentControl;
+
+    /// <summary>Made when first asked for.</summary>
+    public Control ContentControl => myContentControl ?? (myContentControl = new Control());
     public ITextControlPopupWindowContextFactory PopupWindowContextFactory { get; set; }
     public WindowFrame Frame { get; }
     public IProperty<bool> IsFocused { get; } = new Property<bool>("TextControl.IsFocused");
@@ -52,11 +56,7 @@ namespace JetBrains.TextControl
     public void Type(string text)
     {
       foreach (var c in text)
-      {
-        var at = myCaret;
-        Document.ReplaceText(new TextRange(at, at), c.ToString());
-        myCaret = at + 1;
-      }
+        Document.ReplaceText(new TextRange(myCaret, myCaret), c.ToString());
     }
 
     public TextControlPosition FromScreen(Point point)

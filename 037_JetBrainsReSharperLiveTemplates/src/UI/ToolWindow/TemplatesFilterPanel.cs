@@ -18,6 +18,7 @@ namespace JetBrains.ReSharper.LiveTemplates.UI.ToolWindow
   /// shell's scope categories, each with the categories (tags) of its templates; the list on the right holds the
   /// templates of the node chosen, available in the real scope points when some are given. Templates dragged onto a
   /// tag are tagged with it. With a quick list, the chosen scope category's quick list is listed under the templates.
+  /// The panel fills the control it is put in.
   /// </summary>
   public class TemplatesFilterPanel : UserControl
   {
@@ -43,6 +44,7 @@ namespace JetBrains.ReSharper.LiveTemplates.UI.ToolWindow
       mySelectedTemplateChanged = new Signal<Template>(lifetime, "TemplatesFilterPanel.SelectedTemplateChanged");
       BoundSettingsStore = new Property<IContextBoundSettingsStore>(lifetime, "TemplatesFilterPanel.BoundSettingsStore", parameters.InitialStore);
 
+      Dock = DockStyle.Fill;
       myCategories = new TreeView { Name = "Categories", Dock = DockStyle.Left, Width = 160, HideSelection = false, AllowDrop = true };
       myTemplates = new ListView
       {

@@ -12,5 +12,7 @@ namespace JetBrains.ReSharper.LiveTemplates.JavaScript.LiveTemplates
       : base(new InJavaScriptFile(JavaScriptLanguageLevel.EcmaScript5, JavaScriptLanguageLevel.EcmaScript2016, false, false))
     {
     }
+
+    public override string CategoryCaption => "JavaScript";
   }
 }
