@@ -30,21 +30,10 @@ namespace CompletionAndTemplates
     /// <summary>Opens a lookup at the end of the text with the names as items, types the prefix and completes.</summary>
     public static void Run(Lifetime lifetime, UIApplication application, string text, string prefix, string[] names)
     {
-      var solution = new Solution("Sample");
-      solution.Register(new CompletionFilterIconCache());
-      solution.Register(new DaemonSuspender());
-      solution.Register(new CompletionStatisticsManager());
-      solution.Register(new PsiServices());
-
-      var manager = new LookupWindowManager(application, new LookupSummaryTrackerManagerUI(application.ShellLocks, new WindowsHookManager(),
-          new LookupAndParameterInfoLayoutersManager()), application.ShellLocks, new CommandProcessor(), null, application.Settings,
-        new FontsManager(), application.Theming, new ActionManager(), new TooltipManager(), null);
+      var manager = CreateManager(application);
       var editor = new SimpleTextControl(lifetime, new Document(text, "Sample.cs"), application.Threading);
       editor.Caret.MoveTo(text.Length);
-
-      var lookup = (Lookup) manager.CreateLookup(editor, new TextRange(text.Length, text.Length), new Items(names), solution,
-        new LookupWindowOptions());
-      lookup.ShowLookup();
+      var lookup = Open(manager, editor, names, new LookupWindowOptions());
       var window = (VirtualLookupWindow) lookup.Window;
       Console.WriteLine("Lookup: " + Rows(window));
       foreach (var c in prefix)
@@ -59,7 +48,28 @@ namespace CompletionAndTemplates
         "; text: " + editor.Document.GetText() + "; lookup closed: " + lookup.IsClosed + "; current lookup: " + (manager.CurrentLookup == null ? "none" : "open"));
     }
 
-    private static string Rows(VirtualLookupWindow window) =>
+    /// <summary>The lookup window manager as the solution's component container makes it.</summary>
+    public static LookupWindowManager CreateManager(UIApplication application) =>
+      new LookupWindowManager(application, new LookupSummaryTrackerManagerUI(application.ShellLocks, new WindowsHookManager(),
+          new LookupAndParameterInfoLayoutersManager()), application.ShellLocks, new CommandProcessor(), null, application.Settings,
+        new FontsManager(), application.Theming, new ActionManager(), new TooltipManager(), null);
+
+    /// <summary>Shows a lookup of the names at the editor's caret in a solution of its own.</summary>
+    public static Lookup Open(LookupWindowManager manager, SimpleTextControl editor, string[] names, LookupWindowOptions options)
+    {
+      var solution = new Solution("Sample");
+      solution.Register(new CompletionFilterIconCache());
+      solution.Register(new DaemonSuspender());
+      solution.Register(new CompletionStatisticsManager());
+      solution.Register(new PsiServices());
+      var caret = editor.Caret.Offset();
+      var lookup = (Lookup) manager.CreateLookup(editor, new TextRange(caret, caret), new Items(names), solution, options);
+      lookup.ShowLookup();
+      return lookup;
+    }
+
+    /// <summary>The rows of the window, the selected one in brackets.</summary>
+    public static string Rows(VirtualLookupWindow window) =>
       window.Items.Count == 0 ? "(empty)" : string.Join(", ", window.Items.Select(row =>
         (ReferenceEquals(row.First, window.GetSelection().Item) ? "[" + row.First.DisplayName + "]" : row.First.DisplayName.ToString())));
 

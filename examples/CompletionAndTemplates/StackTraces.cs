@@ -22,21 +22,7 @@ namespace CompletionAndTemplates
   {
     public static void Run(Lifetime lifetime, UIApplication application, string stackTrace)
     {
-      var solution = new Solution("Sample");
-      solution.Register(new SolutionOwner(true));
-      var actionManager = new ActionManager();
-      var toolWindows = new ToolWindowManager();
-      var descriptor = new StackTraceToolWindowDescriptor();
-      var options = new StackTraceOptions();
-      var pathResolverCache = new StackTracePathResolverCache();
-      var linkNavigator = new LinkNavigator();
-      var factory = new StackTraceSessionFactory(null, application.ShellLocks, null, solution, options, new IdeInMemoryDocumentFactory(),
-        new WindowsHookManager(), pathResolverCache, null, actionManager, new CandidatesNavigator(), linkNavigator);
-      var explorer = new StackTraceManagerInteractive(application, lifetime, solution, actionManager, toolWindows, new PsiFiles(),
-        application.ShellLocks, linkNavigator, factory, descriptor, pathResolverCache, new ResultListManager(), options,
-        new ActionBarManager(actionManager));
-
-      var toolWindowClass = toolWindows.Classes[descriptor];
+      var explorer = Create(lifetime, application, out var toolWindowClass);
       var empty = (System.Windows.Forms.Control) toolWindowClass.EmptyContent(lifetime).Control;
       Console.WriteLine("Stack Trace window with no trace open: " + empty.Text.Replace(Environment.NewLine, " / "));
       try
@@ -50,6 +36,26 @@ namespace CompletionAndTemplates
       }
       foreach (var window in toolWindowClass.Instances)
         Console.WriteLine("Opened tool window: " + window.Title + (window.IsShown ? " (shown)" : " (not shown)"));
+    }
+
+    /// <summary>The explorer as the solution's container makes it, and the class of its tool windows.</summary>
+    public static StackTraceManagerInteractive Create(Lifetime lifetime, UIApplication application, out ToolWindowClass toolWindowClass)
+    {
+      var solution = new Solution("Sample");
+      solution.Register(new SolutionOwner(true));
+      var actionManager = new ActionManager();
+      var toolWindows = new ToolWindowManager();
+      var descriptor = new StackTraceToolWindowDescriptor();
+      var options = new StackTraceOptions();
+      var pathResolverCache = new StackTracePathResolverCache();
+      var linkNavigator = new LinkNavigator();
+      var factory = new StackTraceSessionFactory(null, application.ShellLocks, null, solution, options, new IdeInMemoryDocumentFactory(),
+        new WindowsHookManager(), pathResolverCache, null, actionManager, new CandidatesNavigator(), linkNavigator);
+      var explorer = new StackTraceManagerInteractive(application, lifetime, solution, actionManager, toolWindows, new PsiFiles(),
+        application.ShellLocks, linkNavigator, factory, descriptor, pathResolverCache, new ResultListManager(), options,
+        new ActionBarManager(actionManager));
+      toolWindowClass = toolWindows.Classes[descriptor];
+      return explorer;
     }
   }
 }

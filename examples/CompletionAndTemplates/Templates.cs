@@ -50,12 +50,7 @@ namespace CompletionAndTemplates
   {
     public static void Run(Lifetime lifetime, UIApplication application, string folder)
     {
-      var javaScript = new JavaScriptScopeCategoryUIProvider();
-      Shell.Instance.Register(application.Settings);
-      Shell.Instance.Register(new WindowBranding());
-      Shell.Instance.Register(new HelpSystem());
-      Shell.Instance.Register(new StoragesLegacyHacks());
-      Shell.Instance.Register(new ViewableList<IScopeCategoryUIProvider>(new[] { javaScript }));
+      var javaScript = Register(application);
       MessageBox.Handler = (text, caption, buttons) =>
       {
         Console.WriteLine("  Message \"" + caption + "\": " + text);
@@ -67,8 +62,7 @@ namespace CompletionAndTemplates
       Add(store, javaScript, TemplateApplicability.Live, "log", "Log a value", "console.log($value$);$END$");
       Add(store, javaScript, TemplateApplicability.File, "Class", "JavaScript class", "class $NAME$ {\n  $END$\n}\n");
       Add(store, javaScript, TemplateApplicability.File, "Module", "JavaScript module", "export default {};\n");
-      var realPoints = new List<ITemplateScopePoint>
-        { new InJavaScriptFile(JavaScriptLanguageLevel.EcmaScript6, JavaScriptLanguageLevel.EcmaScript6, false, false) };
+      var realPoints = RealPoints();
 
       // The template chooser: the user picks "log".
       var helper = new LiveTemplatesUIHelper(application);
@@ -101,9 +95,7 @@ namespace CompletionAndTemplates
         (result.Template.Context?.Description ?? "everywhere") + ")");
 
       // A new file from a template: the user picks "Class" and names the file, first with a name no file can have.
-      var files = new FileTemplateManagerImpl(lifetime, new ActionManager(), new TemplateScopeManager(), application, new LiveTemplatesManager(),
-        new ViewableList<IScopeCategoryUIProvider>(new[] { javaScript }), new[] { new FileTemplatesSupport(javaScript.MainPoint) },
-        application.Settings, StoredTemplatesProvider.Instance, new ChangeManager(), new ISectionFilenameSelector[0], new BulbMenuComponent(), null);
+      var files = CreateFileTemplates(lifetime, application, javaScript);
       User.Will<TemplateChooserDialog>(form =>
       {
         User.SelectRow(User.Find<ListView>(form, "Templates"), "Class");
@@ -178,22 +170,46 @@ namespace CompletionAndTemplates
       if (available) action.Execute(context, () => { });
     }
 
-    private static void Add(IContextBoundSettingsStore store, IScopeCategoryUIProvider category, TemplateApplicability applicability,
+    /// <summary>The shell's services the templates UI uses, with the JavaScript scope category (returned).</summary>
+    public static IScopeCategoryUIProvider Register(UIApplication application)
+    {
+      var javaScript = new JavaScriptScopeCategoryUIProvider();
+      Shell.Instance.Register(application.Settings);
+      Shell.Instance.Register(new WindowBranding());
+      Shell.Instance.Register(new HelpSystem());
+      Shell.Instance.Register(new StoragesLegacyHacks());
+      Shell.Instance.Register(new ViewableList<IScopeCategoryUIProvider>(new[] { javaScript }));
+      return javaScript;
+    }
+
+    /// <summary>The file templates manager as the shell makes it, with a file templates support of the category.</summary>
+    public static FileTemplateManagerImpl CreateFileTemplates(Lifetime lifetime, UIApplication application, IScopeCategoryUIProvider category) =>
+      new FileTemplateManagerImpl(lifetime, new ActionManager(), new TemplateScopeManager(), application, new LiveTemplatesManager(),
+        new ViewableList<IScopeCategoryUIProvider>(new[] { category }), new[] { new FileTemplatesSupport(category.MainPoint) },
+        application.Settings, StoredTemplatesProvider.Instance, new ChangeManager(), new ISectionFilenameSelector[0], new BulbMenuComponent(), null);
+
+    /// <summary>Stores a template of the kind, available in the category's default scopes.</summary>
+    public static Template Add(IContextBoundSettingsStore store, IScopeCategoryUIProvider category, TemplateApplicability applicability,
       string shortcut, string description, string text)
     {
       var template = new Template(shortcut, description, text, true, true, false, new[] { applicability });
       template.SetScopePoints(category.BuildDefaultScopes());
       StoredTemplatesProvider.Instance.SaveTemplate(template, store);
+      return template;
     }
 
-    private sealed class Context : ITemplateContext
+    /// <summary>Where the caret is: a JavaScript file of ECMAScript 2015.</summary>
+    public static List<ITemplateScopePoint> RealPoints() => new List<ITemplateScopePoint>
+      { new InJavaScriptFile(JavaScriptLanguageLevel.EcmaScript6, JavaScriptLanguageLevel.EcmaScript6, false, false) };
+
+    public sealed class Context : ITemplateContext
     {
       public Context(string description) { Description = description; }
       public string Description { get; }
       public override string ToString() => Description;
     }
 
-    private sealed class FileTemplatesSupport : IFileTemplatesSupport
+    public sealed class FileTemplatesSupport : IFileTemplatesSupport
     {
       public FileTemplatesSupport(ITemplateScopePoint mainPoint) { QuickListSupport = new QuickListSupport(mainPoint); }
       public QuickListSupport QuickListSupport { get; }
