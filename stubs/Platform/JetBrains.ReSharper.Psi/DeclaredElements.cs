@@ -214,7 +214,8 @@ namespace JetBrains.ReSharper.Psi
     public static IDisposable GetOrCreate<TContext>(TContext context) => new CompilationContextCookie();
 
     /// <summary>The context set now: here always the universal one.</summary>
-    public static JetBrains.Metadata.Reader.API.IModuleReferenceResolveContext GetContext() => UniversalModuleReferenceContext.Instance;
+    public static JetBrains.Metadata.Reader.API.IModuleReferenceResolveContext GetContext() =>
+      JetBrains.Metadata.Reader.API.UniversalModuleReferenceContext.Instance;
 
     public void Dispose()
     {
