@@ -9,10 +9,6 @@ namespace JetBrains.Text
     }
 
     public string Text { get; }
-    public int Length => Text.Length;
-    public char this[int index] => Text[index];
-
-    public string GetText(int start, int length) => Text.Substring(start, length);
 
     public override string ToString() => Text;
   }

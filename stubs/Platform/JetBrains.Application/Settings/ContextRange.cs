@@ -17,8 +17,6 @@ namespace JetBrains.Application.Settings
 
     public string Name { get; }
 
-    public static ContextRange Smart(IDataContext context) => new ContextRange("Smart");
-
     public static ContextRange Smart(Func<Lifetime, DataContexts, IDataContext> context) => new ContextRange("Smart");
 
     public override string ToString() => Name;

@@ -16,9 +16,7 @@ namespace JetBrains.Util.Collections
       myItems = items;
     }
 
-    public int Count => myItems.Count;
-
-    public IEnumerator<T> GetEnumerator() => myItems.GetEnumerator();
+      public IEnumerator<T> GetEnumerator() => myItems.GetEnumerator();
 
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
   }

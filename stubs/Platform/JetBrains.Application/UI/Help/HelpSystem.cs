@@ -1,13 +1,8 @@
-// Stand-in for the IDE platform's help (JetBrains.Application.UI.Help.HelpSystem): opens help topics. Plain: records
-// the topics asked for.
-using System.Collections.Generic;
-
+// Stand-in for the IDE platform's help (JetBrains.Application.UI.Help.HelpSystem): opens help topics. Plain: holds
+// nothing; no topic is opened here.
 namespace JetBrains.Application.UI.Help
 {
   public class HelpSystem
   {
-    public List<string> Shown { get; } = new List<string>();
-
-    public void ShowHelp(string topic) => Shown.Add(topic);
   }
 }

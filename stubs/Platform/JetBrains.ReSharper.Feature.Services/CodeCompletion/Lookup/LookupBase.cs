@@ -34,19 +34,14 @@ namespace JetBrains.ReSharper.Feature.Services.CodeCompletion.Lookup
       myTextControl = textControl;
       mySolution = solution;
       Options = options;
-      Sorter = sorter;
     }
 
     public ITextControl TextControl => myTextControl;
     public ISolution Solution => mySolution;
     public LookupWindowOptions Options { get; set; }
-    public ISpecificCompletionSorter Sorter { get; }
 
     /// <summary>The prefix typed so far, empty when the lookup no longer tracks one.</summary>
     public string Prefix => myPrefixTracker?.GetItemAcceptanceContext()?.Prefix ?? "";
-
-    /// <summary>The items shown now with how they matched.</summary>
-    public FilteredLookupItems CurrentItems => myCurrentItems;
 
     public bool InterruptCurrentItemsEvaluation => myInterruptCurrentItemsEvaluation;
 
