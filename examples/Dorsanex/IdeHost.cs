@@ -23,6 +23,7 @@ using JetBrains.Rider.Model;
 using JetBrains.Rider.Model.UIAutomation;
 using JetBrains.TextControl;
 using JetBrains.TextControl.DocumentMarkup;
+using JetBrains.TextControl.TextControlsManagement;
 using JetBrains.Util;
 using Solution = JetBrains.ProjectModel.Solution;
 

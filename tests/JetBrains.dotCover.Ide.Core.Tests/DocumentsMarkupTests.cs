@@ -7,6 +7,7 @@ using JetBrains.Application.FileSystemTracker;
 using JetBrains.Application.Settings;
 using JetBrains.Common.Ide.Core.DocumentsMarkup;
 using JetBrains.DocumentModel;
+using TextRange = JetBrains.Util.TextRange;
 using JetBrains.dotCover.Ide.Core.DocumentsMarkup.Model.PathMapping;
 using JetBrains.dotCover.Ide.Core.SourceCodeMapping.Model.Psi;
 using JetBrains.dotCover.Interactive.Core.Settings.Model.Interface;

@@ -1,6 +1,8 @@
-// Stand-in for the IDE platform's document model (JetBrains.DocumentModel: IDocument, TextRange, DocumentRange,
+// Stand-in for the IDE platform's document model (JetBrains.DocumentModel: IDocument, DocumentRange,
 // DocumentCoords, DocLine, DocColumn, IRangeMarker): text documents and ranges in them. Plain: a range marker keeps
-// the range it was made with.
+// the range it was made with; a document keeps its text in memory and tells of each edit (see DocumentImpl).
+using System;
+using JetBrains.Util;
 using JetBrains.Util.dataStructures.TypedIntrinsics;
 
 namespace JetBrains.DocumentModel
@@ -31,6 +33,36 @@ namespace JetBrains.DocumentModel
     int GetLineStartOffset(Int32<DocLine> line);
 
     DocumentCoords GetCoordsByOffset(int offset);
+
+    string GetText();
+
+    /// <summary>Puts the text in place of the range and raises DocumentChanged.</summary>
+    void ReplaceText(TextRange range, string text);
+
+    event EventHandler<DocumentChangeEventArgs> DocumentChanged;
+  }
+
+  /// <summary>An edit: the range it replaced (start, old length) and the length of the new text.</summary>
+  public class DocumentChangeEventArgs : EventArgs
+  {
+    public DocumentChangeEventArgs(int startOffset, int oldLength, int newLength)
+    {
+      StartOffset = startOffset;
+      OldLength = oldLength;
+      NewLength = newLength;
+    }
+
+    public int StartOffset { get; }
+    public int OldLength { get; }
+    public int NewLength { get; }
+  }
+
+  /// <summary>A document holding its text in memory (a <see cref="Impl.DocumentImpl"/> made from its text).</summary>
+  public class Document : Impl.DocumentImpl
+  {
+    public Document(string text, string moniker = null) : base(moniker ?? "", text ?? "")
+    {
+    }
   }
 
   public struct DocumentCoords
@@ -45,27 +77,6 @@ namespace JetBrains.DocumentModel
     public Int32<DocColumn> Column { get; }
 
     public override string ToString() => $"({Line}:{Column})";
-  }
-
-  public struct TextRange
-  {
-    public static readonly TextRange InvalidRange = new TextRange(-1, -1);
-
-    public TextRange(int startOffset, int endOffset)
-    {
-      StartOffset = startOffset;
-      EndOffset = endOffset;
-    }
-
-    public int StartOffset { get; }
-    public int EndOffset { get; }
-    public int Length => EndOffset - StartOffset;
-    public bool IsValid => StartOffset >= 0 && EndOffset >= StartOffset;
-
-    /// <summary>A marker of this range in the document.</summary>
-    public IRangeMarker CreateRangeMarker(IDocument document) => new RangeMarker(new DocumentRange(document, this));
-
-    public override string ToString() => IsValid ? $"({StartOffset}:{EndOffset})" : "(invalid)";
   }
 
   public struct DocumentRange

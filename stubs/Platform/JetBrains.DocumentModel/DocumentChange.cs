@@ -1,5 +1,7 @@
 // Stand-in for the IDE platform's document model (JetBrains.DocumentModel.DocumentChange): one edit of a document,
 // the text of the old range replaced by the new text.
+using JetBrains.Util;
+
 namespace JetBrains.DocumentModel
 {
   public class DocumentChange

@@ -41,5 +41,14 @@ namespace JetBrains.Lifetimes
       previous?.Terminate();
       return next.Lifetime;
     }
+
+    /// <summary>Starts the next lifetime and gives its definition and lifetime to the action.</summary>
+    public void DefineNext(System.Action<LifetimeDefinition, Lifetime> action)
+    {
+      var lifetime = Next();
+      LifetimeDefinition current;
+      lock (myLock) current = myCurrent;
+      action(current, lifetime);
+    }
   }
 }

@@ -78,6 +78,9 @@ namespace JetBrains.ReSharper.Psi.Files
     /// <summary>Throws when a document has changes not yet in its syntax tree.</summary>
     void AssertAllDocumentAreCommitted();
 
+    /// <summary>Runs the action once every document's changes are in its syntax tree.</summary>
+    void CommitAllDocumentsAsync(Action onSuccess, Action onTimeout = null);
+
     IFile GetDocumentFile(IDocument document, Type language);
 
     /// <summary>The source file's syntax tree, or null.</summary>
@@ -92,6 +95,9 @@ namespace JetBrains.ReSharper.Psi.Files
     public void AssertAllDocumentAreCommitted()
     {
     }
+
+    /// <summary>No document is parsed here, so all are committed: the action runs at once.</summary>
+    public void CommitAllDocumentsAsync(Action onSuccess, Action onTimeout = null) => onSuccess();
 
     /// <summary>Gives the document its syntax tree, as the host's parser would.</summary>
     public void AddDocumentFile(IDocument document, IFile file)

@@ -350,8 +350,9 @@ namespace JetBrains.ReSharper.Psi
     /// <summary>Sets the context that resolves in every module, unless one is set.</summary>
     public static IDisposable GetExplicitUniversalContextIfNotSet() => new CompilationContextCookie();
 
-    /// <summary>The context set on this thread; none here.</summary>
-    public static object GetContext() => null;
+    /// <summary>The context set now: here always the universal one.</summary>
+    public static JetBrains.Metadata.Reader.API.IModuleReferenceResolveContext GetContext() =>
+      JetBrains.Metadata.Reader.API.UniversalModuleReferenceContext.Instance;
 
     public void Dispose()
     {

@@ -147,7 +147,7 @@ namespace JetBrains.ReSharper.Psi.Tree
       public ITreeNode GetTreeNode() => myNode;
 
       /// <summary>The name's range in the (plain) document of the tree: valid, of the name's length.</summary>
-      public DocumentRange GetDocumentRange() => new DocumentRange(NameDocument.Instance, new TextRange(0, GetName()?.Length ?? 0));
+      public DocumentRange GetDocumentRange() => new DocumentRange(NameDocument.Instance, new JetBrains.Util.TextRange(0, GetName()?.Length ?? 0));
     }
 
     private sealed class NameDocument : IDocument
@@ -159,6 +159,18 @@ namespace JetBrains.ReSharper.Psi.Tree
       public int LastModificationStamp => 0;
       public int GetLineStartOffset(JetBrains.Util.dataStructures.TypedIntrinsics.Int32<DocLine> line) => 0;
       public DocumentCoords GetCoordsByOffset(int offset) => default(DocumentCoords);
+      public string GetText() => "";
+
+      /// <summary>The names are not edited here.</summary>
+      public void ReplaceText(JetBrains.Util.TextRange range, string text)
+      {
+      }
+
+      public event System.EventHandler<DocumentChangeEventArgs> DocumentChanged
+      {
+        add { }
+        remove { }
+      }
     }
   }
 }

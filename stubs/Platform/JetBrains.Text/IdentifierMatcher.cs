@@ -9,7 +9,10 @@ namespace JetBrains.Text
   public enum IdentifierMatchingStyle
   {
     Patterns,
-    Substring
+    Substring,
+
+    /// <summary>At the start of the name only (code completion's lookup).</summary>
+    Prefix
   }
 
   public class IdentifierMatcher

@@ -1,4 +1,5 @@
-// Stand-in for the maker's text library (JetBrains.Text.IBuffer, StringBuffer): the text of a document.
+// Stand-in for the maker's text library (JetBrains.Text.IBuffer, StringBuffer): the text of a document, a text buffer
+// a lexer reads.
 namespace JetBrains.Text
 {
   public sealed class StringBuffer : IBuffer
@@ -7,11 +8,15 @@ namespace JetBrains.Text
 
     public StringBuffer(string text)
     {
-      myText = text;
+      myText = text ?? "";
     }
 
     public int Length => myText.Length;
 
+    public string Text => myText;
+
     public string GetText() => myText;
+
+    public override string ToString() => myText;
   }
 }

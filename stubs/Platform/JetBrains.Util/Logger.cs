@@ -129,6 +129,8 @@ namespace JetBrains.Util
 
     public static void LogError(string message) => GetLogger("Errors").Error(message);
 
+    public static void LogError(string format, params object[] args) => LogError(string.Format(format, args));
+
     public static void LogMessage(string message) => GetLogger("Messages").Info(message);
 
     public static void LogMessage(string format, params object[] args) => GetLogger("Messages").Info(string.Format(format, args));

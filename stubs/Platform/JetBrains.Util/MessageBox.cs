@@ -1,7 +1,9 @@
 // Stand-in for the IDE platform's message boxes (JetBrains.Util.MessageBox). Plain: nothing is shown; each message is
-// kept, in order, and a question is answered by Answer when set, else with its default button (no, without one).
+// kept, in order, and handed to the answerer a host put in Handler (a test, an example playing the user); a question
+// is answered by Handler, else by Answer when set, else with its default button (no, without one).
 using System;
 using System.Collections.Generic;
+using System.Windows.Forms;
 
 namespace JetBrains.Util
 {
@@ -11,6 +13,9 @@ namespace JetBrains.Util
 
     /// <summary>The answer to a yes/no question, given its text; null for the default button.</summary>
     public static Func<string, bool> Answer { get; set; }
+
+    /// <summary>Answers a message (text, caption, buttons) in place of the user; null: the default answer.</summary>
+    public static Func<string, string, MessageBoxButtons, DialogResult> Handler { get; set; }
 
     /// <summary>"Kind: caption: text" of each message shown.</summary>
     public static IReadOnlyList<string> Shown
@@ -26,6 +31,7 @@ namespace JetBrains.Util
     public static bool ShowYesNo(string message, string caption, IntPtr owner, bool defaultButton)
     {
       Keep("YesNo", caption, message);
+      if (Handler != null) return Handler(message, caption, MessageBoxButtons.YesNo) == DialogResult.Yes;
       return Answer?.Invoke(message) ?? defaultButton;
     }
 
@@ -38,6 +44,7 @@ namespace JetBrains.Util
     private static void Keep(string kind, string caption, string message)
     {
       lock (ourShown) ourShown.Add(kind + ": " + caption + ": " + message);
+      if (kind != "YesNo") Handler?.Invoke(message, caption, MessageBoxButtons.OK);
     }
   }
 }

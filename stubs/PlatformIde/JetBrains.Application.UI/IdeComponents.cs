@@ -1,8 +1,9 @@
 // Stand-in for the IDE's window and tool-window components that the diagram parts call
-// (JetBrains.Application.UI.UIAutomation, .PopupLayout, .PersistableDocument, JetBrains.Application.Icons,
-// JetBrains.ReSharper.Feature.Services.Diagrams, JetBrains.UI.Controls, the Metro controls): view-model base classes,
-// popups anchored to the main window, themed icons, document tabs, tool windows, busy indicators, drag and drop,
-// the solutions manager. Plain: they keep what they are given; nothing is shown.
+// (JetBrains.Application.UI.PersistableDocument, JetBrains.Application.Icons,
+// JetBrains.ReSharper.Feature.Services.Diagrams, JetBrains.UI.Controls, the Metro controls): themed icons, document
+// tabs, tool windows, busy indicators, drag and drop, the solutions manager (view-model bases, popups anchored to the
+// main window and the cross-framework control are in stubs/Platform). Plain: they keep what they are given; nothing is
+// shown.
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -15,38 +16,6 @@ using JetBrains.DataFlow;
 using JetBrains.Lifetimes;
 using JetBrains.ProjectModel;
 using JetBrains.UI.Icons;
-
-namespace JetBrains.Application.UI.UIAutomation
-{
-  /// <summary>The base of view models that WPF templates show.</summary>
-  public abstract class AAutomation
-  {
-  }
-
-  /// <summary>A control that is either WPF or WinForms; here always WPF. It converts to and from its WPF control.</summary>
-  public class EitherControl
-  {
-    public EitherControl(UIElement control)
-    {
-      Control = control;
-    }
-
-    public UIElement Control { get; }
-
-    public static implicit operator EitherControl(UIElement control) => control == null ? null : new EitherControl(control);
-
-    public static implicit operator UIElement(EitherControl control) => control?.Control;
-  }
-}
-
-namespace JetBrains.Application.UI.PopupLayout
-{
-  /// <summary>Popups anchored to the IDE's main window.</summary>
-  public interface IMainWindowPopupWindowContext
-  {
-    PopupWindowContextSource Source { get; }
-  }
-}
 
 namespace JetBrains.Application.UI.PersistableDocument
 {
@@ -61,11 +30,6 @@ namespace JetBrains.Application.UI.PersistableDocument
     public string Moniker { get; }
   }
 
-  public class WindowFrame
-  {
-    public ISimpleSignal Closed { get; } = new SimpleSignal("Closed");
-  }
-
   /// <summary>A document tab showing a WPF control.</summary>
   public class PersistableView
   {
@@ -77,7 +41,8 @@ namespace JetBrains.Application.UI.PersistableDocument
 
     public PersistableDocument Document { get; }
     public FrameworkElement Content { get; }
-    public WindowFrame WindowFrame { get; } = new WindowFrame();
+    public JetBrains.Application.UI.WindowManagement.WindowFrame WindowFrame { get; } =
+      new JetBrains.Application.UI.WindowManagement.WindowFrame(new JetBrains.Application.Threading.ShellThreading());
     public bool IsOpen { get; private set; }
     public void Open() => IsOpen = true;
   }

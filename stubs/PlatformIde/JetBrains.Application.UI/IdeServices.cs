@@ -107,22 +107,15 @@ namespace JetBrains.ReSharper.Feature.Services.Actions
 
 namespace JetBrains.Application.UI.ActionsRevised.Handlers
 {
-  /// <summary>Checks action requirements.</summary>
-  public class RequirementsManager
+  /// <summary>Checks action requirements: the platform's <see cref="JetBrains.Application.RequirementsManager"/> under the
+  /// name the diagram parts import.</summary>
+  public class RequirementsManager : JetBrains.Application.RequirementsManager
   {
   }
 }
 
 namespace JetBrains.TextControl.TextControlsManagement
 {
-  /// <summary>The editors of the IDE.</summary>
-  public class TextControlManager
-  {
-    /// <summary>The editor that had the focus last; none here.</summary>
-    public JetBrains.DataFlow.IProperty<ITextControl> LastFocusedTextControl { get; } =
-      new JetBrains.DataFlow.Property<ITextControl>(JetBrains.Lifetimes.Lifetime.Eternal, "LastFocusedTextControl", null);
-  }
-
   public static class TextControlManagerEx
   {
     /// <summary>An editor of the document outside any window; here none is made.</summary>
@@ -214,15 +207,6 @@ namespace JetBrains.Application.Extensibility
   }
 }
 
-namespace JetBrains.Application.UI.Utils
-{
-  /// <summary>The root of the user interface settings.</summary>
-  [JetBrains.Application.Settings.SettingsKey(null, "User interface")]
-  public class UserInterfaceSettings
-  {
-  }
-}
-
 namespace JetBrains.Util
 {
   /// <summary>A named value of a set of values; equal when the names are.</summary>
@@ -298,8 +282,8 @@ namespace JetBrains.ReSharper.Psi
   /// <summary>Where the parts of a presented element are in its text.</summary>
   public class DeclaredElementPresenterMarking
   {
-    public JetBrains.DocumentModel.TextRange NameRange { get; set; }
-    public JetBrains.DocumentModel.TextRange TypeRange { get; set; }
+    public JetBrains.Util.TextRange NameRange { get; set; }
+    public JetBrains.Util.TextRange TypeRange { get; set; }
   }
 
   /// <summary>Writes declared elements out as the style says: the name (qualified with the containing type when asked),
@@ -317,7 +301,7 @@ namespace JetBrains.ReSharper.Psi
         text.Append(containingType.ShortName).Append('.');
       var nameStart = text.Length;
       text.Append(element.ShortName);
-      marking = new DeclaredElementPresenterMarking {NameRange = new JetBrains.DocumentModel.TextRange(nameStart, text.Length)};
+      marking = new DeclaredElementPresenterMarking {NameRange = new JetBrains.Util.TextRange(nameStart, text.Length)};
       if (element is IMethod method && (style.ShowParameterTypes || style.ShowParameterNames))
       {
         text.Append('(');
@@ -334,7 +318,7 @@ namespace JetBrains.ReSharper.Psi
           text.Append(" : ");
           var typeStart = text.Length;
           text.Append(type);
-          marking.TypeRange = new JetBrains.DocumentModel.TextRange(typeStart, text.Length);
+          marking.TypeRange = new JetBrains.Util.TextRange(typeStart, text.Length);
         }
       }
       return text.ToString();

@@ -47,13 +47,6 @@ namespace JetBrains.ReSharper.Psi.Search
 
 namespace JetBrains.ReSharper.Psi
 {
-  public enum LibrariesFlag
-  {
-    SOLUTION_ONLY,
-    APPLICATION,
-    SOLUTION_AND_LIBRARIES
-  }
-
   /// <summary>The services of each language; the stand-in's languages share the services registered (at first the CLR
   /// type-name serializer).</summary>
   public class LanguageManager

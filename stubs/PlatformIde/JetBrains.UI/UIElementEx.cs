@@ -1,7 +1,6 @@
-// Stand-in for the IDE platform's WPF element helpers (JetBrains.UI.Extensions): finding a descendant, adding a child
-// to a panel, an element's bounds on screen.
+// Stand-in for the IDE platform's WPF element helpers (JetBrains.UI.Extensions): finding a descendant, an element's
+// bounds on screen (adding a child to a panel is GridEx's, in stubs/PlatformWpf).
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Media;
 
 namespace JetBrains.UI.Extensions
@@ -28,8 +27,6 @@ namespace JetBrains.UI.Extensions
       }
       return null;
     }
-
-    public static void AddChild(this Panel panel, UIElement child) => panel.Children.Add(child);
 
     public static Rect GetElementBoundsInScreenPixels(this FrameworkElement element) =>
       new Rect(element.PointToScreen(new Point(0, 0)), new Size(element.ActualWidth, element.ActualHeight));

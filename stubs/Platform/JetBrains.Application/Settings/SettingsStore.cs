@@ -50,6 +50,7 @@ namespace JetBrains.Application.Settings
   public sealed class ContextRange
   {
     public static readonly ContextRange ApplicationWide = new ContextRange(nameof(ApplicationWide));
+    public static readonly ContextRange ManuallyRestrictWritesToOneContext = new ContextRange(nameof(ManuallyRestrictWritesToOneContext));
 
     private ContextRange(string name)
     {
@@ -61,18 +62,28 @@ namespace JetBrains.Application.Settings
     /// <summary>The layers that apply where the data context points (a solution, a project).</summary>
     public static ContextRange Smart(IDataContext dataContext) => new ContextRange(nameof(Smart));
 
+    public static ContextRange Smart(Func<Lifetime, DataContexts, IDataContext> context) => new ContextRange(nameof(Smart));
+
     public override string ToString() => Name;
   }
 
+  [Flags]
   public enum BindToContextFlags
   {
-    Normal
+    Normal = 0,
+    NeverAddUseMount = 1
   }
 
   public interface ISettingsStore
   {
     IContextBoundSettingsStore BindToContextTransient(ContextRange contextRange, BindToContextFlags flags = BindToContextFlags.Normal);
     IContextBoundSettingsStoreLive BindToContextLive(Lifetime lifetime, ContextRange contextRange, BindToContextFlags flags = BindToContextFlags.Normal);
+
+    /// <summary>A view of the mount points only.</summary>
+    IContextBoundSettingsStore BindToMountPoints(IList<ISettingsStorageMountPoint> mountPoints, object context, BindToContextFlags flags);
+
+    /// <summary>The entry's value in the context the data context picks.</summary>
+    TValue GetValue<TKey, TValue>(Func<Lifetime, DataContexts, IDataContext> context, Expression<Func<TKey, TValue>> entry);
   }
 
   public interface IContextBoundSettingsStore
@@ -84,6 +95,11 @@ namespace JetBrains.Application.Settings
   public interface IContextBoundSettingsStoreLive : IContextBoundSettingsStore
   {
     IProperty<TValue> GetValueProperty<TKey, TValue>(Lifetime lifetime, Expression<Func<TKey, TValue>> entry);
+
+    /// <summary>The mount points the view reads.</summary>
+    IEnumerable<ISettingsStorageMountPoint> InvolvedMountPoints { get; }
+
+    ISettingsStore SettingsStore { get; }
   }
 
   public class SettingsStore : ISettingsStore, IContextBoundSettingsStoreLive
@@ -93,6 +109,16 @@ namespace JetBrains.Application.Settings
 
     public IContextBoundSettingsStore BindToContextTransient(ContextRange contextRange, BindToContextFlags flags = BindToContextFlags.Normal) => this;
     public IContextBoundSettingsStoreLive BindToContextLive(Lifetime lifetime, ContextRange contextRange, BindToContextFlags flags = BindToContextFlags.Normal) => this;
+
+    public IContextBoundSettingsStore BindToMountPoints(IList<ISettingsStorageMountPoint> mountPoints, object context, BindToContextFlags flags) => this;
+
+    /// <summary>The one layer mounts nothing.</summary>
+    public IEnumerable<ISettingsStorageMountPoint> InvolvedMountPoints => new ISettingsStorageMountPoint[0];
+
+    ISettingsStore IContextBoundSettingsStoreLive.SettingsStore => this;
+
+    public TValue GetValue<TKey, TValue>(Func<Lifetime, DataContexts, IDataContext> context, Expression<Func<TKey, TValue>> entry) =>
+      GetValue(entry);
 
     public TValue GetValue<TKey, TValue>(Expression<Func<TKey, TValue>> entry)
     {
@@ -149,10 +175,5 @@ namespace JetBrains.Application.Settings
     /// <summary>Reads the entry in the context; the key indices (of indexed entries) are not kept here.</summary>
     public static TValue GetValue<TKey, TValue>(this ISettingsStore store, IDataContext context, Expression<Func<TKey, TValue>> entry,
       IDictionary<SettingsKey, object> keyIndices) => store.GetValue(context, entry);
-  }
-
-  /// <summary>A settings class, as a key of an index.</summary>
-  public sealed class SettingsKey
-  {
   }
 }

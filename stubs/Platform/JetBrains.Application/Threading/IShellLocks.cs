@@ -21,6 +21,10 @@ namespace JetBrains.Application.Threading
     IDisposable UsingReadLock();
 
     void ExecuteOrQueue(Lifetime lifetime, string name, Action action);
+
+    void Queue(string name, Action action);
+
+    void QueueReadLock(string name, Action action);
   }
 
   public class ShellLocks : IShellLocks, IThreading
@@ -53,6 +57,10 @@ namespace JetBrains.Application.Threading
       lock (myLock)
         action();
     }
+
+    public void Queue(string name, Action action) => ExecuteOrQueue(Lifetime.Eternal, name, action);
+
+    public void QueueReadLock(string name, Action action) => ExecuteOrQueue(Lifetime.Eternal, name, action);
 
     private sealed class Cookie : IDisposable
     {

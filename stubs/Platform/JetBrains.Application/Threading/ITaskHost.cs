@@ -35,6 +35,9 @@ namespace JetBrains.Application.Threading.Tasks
     /// <summary>A barrier for jobs of the lifetime; disposing it waits for them.</summary>
     ITaskBarrier CreateBarrier(Lifetime lifetime);
 
+    /// <summary>A barrier of jobs for the lifetime.</summary>
+    TaskBarrier CreateBarrier(Lifetime lifetime, Func<bool> checkForInterrupt, bool rethrowExceptions, bool processMessages);
+
     /// <summary>A task, not yet started, that runs the action unless the lifetime has ended or the check says to
     /// stop.</summary>
     Task Create(Lifetime lifetime, Action action, Func<bool> isCancelled = null);
@@ -131,7 +134,10 @@ namespace JetBrains.Application.Threading.Tasks
       protected override IEnumerable<Task> GetScheduledTasks() => new Task[0];
     }
 
-    public ITaskBarrier CreateBarrier(Lifetime lifetime) => new Barrier(lifetime);
+    public ITaskBarrier CreateBarrier(Lifetime lifetime) => new TaskBarrier(lifetime);
+
+    public TaskBarrier CreateBarrier(Lifetime lifetime, Func<bool> checkForInterrupt, bool rethrowExceptions, bool processMessages) =>
+      new TaskBarrier(lifetime);
 
     public Task Create(Lifetime lifetime, Action action, Func<bool> isCancelled = null) =>
       new Task(() =>
@@ -144,26 +150,6 @@ namespace JetBrains.Application.Threading.Tasks
       Create(lifetime, action, isCancelled);
 
     public void Start(Task task) => TaskEx.Start(task, this);
-
-    /// <summary>Runs each job at once on the calling thread, while the lifetime lives.</summary>
-    private sealed class Barrier : ITaskBarrier
-    {
-      private readonly Lifetime myLifetime;
-
-      public Barrier(Lifetime lifetime)
-      {
-        myLifetime = lifetime;
-      }
-
-      public void EnqueueJob(Action job, object resolveContext = null)
-      {
-        if (myLifetime.IsAlive) job();
-      }
-
-      public void Dispose()
-      {
-      }
-    }
   }
 
   public static class MainReadEx

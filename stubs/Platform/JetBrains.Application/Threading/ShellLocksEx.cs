@@ -36,8 +36,8 @@ namespace JetBrains.Application.Threading
     public static void ExecuteOrQueueEx(this IShellLocks locks, Lifetime lifetime, string name, Action action) =>
       locks.ExecuteOrQueue(lifetime, name, action);
 
-    /// <summary>Runs the action now: no time passes here.</summary>
-    public static void QueueAt(this IShellLocks locks, Lifetime lifetime, string name, TimeSpan delay, Action action) =>
-      locks.ExecuteOrQueue(lifetime, name, action);
+    /// <summary>Runs the action now as main-thread work, while the lifetime lives: no time passes here.</summary>
+    public static void QueueAt(this IThreading threading, Lifetime lifetime, string name, TimeSpan delay, Action action) =>
+      JetBrains.Threading.ThreadingExecutionEx.ExecuteOrQueueEx(threading, lifetime, name, action);
   }
 }

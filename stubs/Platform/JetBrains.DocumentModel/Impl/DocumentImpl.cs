@@ -1,7 +1,10 @@
 // Stand-in for the IDE platform's document model (JetBrains.DocumentModel.Impl.DocumentImpl): a text in memory whose
-// edits raise a signal before and after they are made; each edit grows the modification stamp.
+// edits raise a signal before and after they are made, and the document's DocumentChanged event after; each edit grows
+// the modification stamp.
+using System;
 using JetBrains.DataFlow;
 using JetBrains.Text;
+using JetBrains.Util;
 using JetBrains.Util.dataStructures.TypedIntrinsics;
 
 namespace JetBrains.DocumentModel.Impl
@@ -10,6 +13,7 @@ namespace JetBrains.DocumentModel.Impl
   {
     private readonly object myLock = new object();
     private string myText;
+    private EventHandler<DocumentChangeEventArgs> myChanged;
 
     public DocumentImpl(string moniker, string text)
     {
@@ -29,6 +33,17 @@ namespace JetBrains.DocumentModel.Impl
     public Signal<DocumentChange> BeforeDocumentChanged { get; } = new Signal<DocumentChange>("DocumentImpl.BeforeDocumentChanged");
 
     public Signal<DocumentChange> DocumentChanged { get; } = new Signal<DocumentChange>("DocumentImpl.DocumentChanged");
+
+    event EventHandler<DocumentChangeEventArgs> IDocument.DocumentChanged
+    {
+      add { lock (myLock) myChanged += value; }
+      remove { lock (myLock) myChanged -= value; }
+    }
+
+    public string GetText()
+    {
+      lock (myLock) return myText;
+    }
 
     public int GetTextLength() => Buffer.Length;
 
@@ -64,6 +79,7 @@ namespace JetBrains.DocumentModel.Impl
         LastModificationStamp++;
       }
       DocumentChanged.Fire(change);
+      myChanged?.Invoke(this, new DocumentChangeEventArgs(range.StartOffset, range.Length, text.Length));
     }
 
     public void InsertText(int offset, string text) => ReplaceText(new TextRange(offset, offset), text);

@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.DocumentModel;
+using JetBrains.Util;
 
 namespace JetBrains.TextControl.DocumentMarkup
 {
@@ -29,10 +30,15 @@ namespace JetBrains.TextControl.DocumentMarkup
         lock (myHighlighters) return myHighlighters.Where(h => h.Key == key).Select(h => h.Highlighter).ToArray();
       }
 
+      public IEnumerable<IHighlighter> GetHighlightersEnumerable()
+      {
+        lock (myHighlighters) return myHighlighters.Select(h => h.Highlighter).ToArray();
+      }
+
       public IHighlighter AddHighlighter(string key, TextRange range, AreaType areaType, int layer, string attributeId,
         ErrorStripeAttributes errorStripeAttributes, IHighlighterTooltipProvider tooltipProvider, object gutterMark, object adornment)
       {
-        var highlighter = new Highlighter(range);
+        var highlighter = new Highlighter(range, tooltipProvider);
         lock (myHighlighters) myHighlighters.Add((key, highlighter));
         return highlighter;
       }
@@ -46,10 +52,18 @@ namespace JetBrains.TextControl.DocumentMarkup
 
     private sealed class Highlighter : IHighlighter
     {
-      public Highlighter(TextRange range)
+      private readonly IHighlighterTooltipProvider myTooltipProvider;
+
+      public Highlighter(TextRange range, IHighlighterTooltipProvider tooltipProvider)
       {
         Range = range;
+        myTooltipProvider = tooltipProvider;
       }
+
+      public bool HasToolTip => myTooltipProvider != null;
+
+      /// <summary>The provider's rich tooltip.</summary>
+      public object ToolTip => myTooltipProvider?.GetRichTooltip(this);
 
       public object UserData { get; set; }
       public TextRange Range { get; }

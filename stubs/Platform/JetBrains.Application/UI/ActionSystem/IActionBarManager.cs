@@ -1,7 +1,10 @@
 // Stand-in for the IDE platform's action bars (JetBrains.Application.UI.ActionSystem.ActionBar.IActionBarManager):
 // tool bars and context menus of action groups (the WPF ones are in stubs/PlatformIde). Plain: a shown menu is
 // recorded, not drawn.
+using System;
 using System.Collections.Generic;
+using JetBrains.Application.DataContext;
+using JetBrains.Application.UI.ActionsRevised.Loader;
 using System.Drawing;
 using System.Windows.Forms;
 using JetBrains.Application.Threading;
@@ -19,6 +22,9 @@ namespace JetBrains.Application.UI.ActionSystem.ActionBar
 
     void ShowPopupMenuInWinFormsControl(Lifetime lifetime, IThreading threading, Control owner, Control dataContextControl,
       string actionGroupId, Point location);
+
+    /// <summary>A tool bar of the group whose actions update with the data rules given.</summary>
+    IActionBar CreateActionBar(Lifetime lifetime, IActionGroupDef group, bool horizontal, Func<IEnumerable<IDataRule>> dataRules);
   }
 
   public class ActionBarManager : IActionBarManager
@@ -34,6 +40,9 @@ namespace JetBrains.Application.UI.ActionSystem.ActionBar
     public void ShowPopupMenuInWinFormsControl(Lifetime lifetime, IThreading threading, Control owner, Control dataContextControl,
       string actionGroupId, Point location) =>
       ShownMenus.Add(actionGroupId + " at " + location);
+
+    public IActionBar CreateActionBar(Lifetime lifetime, IActionGroupDef group, bool horizontal, Func<IEnumerable<IDataRule>> dataRules) =>
+      new ActionBar(group, dataRules);
   }
 }
 

@@ -2,6 +2,7 @@
 // IUIApplicationSimple, UIApplication): what the UI controls reach the IDE through — theming, settings, locks and
 // threading, and whether its window is active. Plain: it holds the services given to it; its window is active.
 using JetBrains.Application.Settings;
+using JetBrains.Application.StdApplicationUI;
 using JetBrains.Application.Threading;
 using JetBrains.Application.UI.Components.Theming;
 
@@ -11,6 +12,7 @@ namespace JetBrains.Application.UI.Components
   {
     ITheming Theming { get; }
     IThreading Threading { get; }
+    IMainWindow MainWindow { get; }
   }
 
   public interface IUIApplication : IUIApplicationSimple
@@ -31,5 +33,6 @@ namespace JetBrains.Application.UI.Components
     public IShellLocks ShellLocks { get; set; } = new ShellLocks();
     public bool IsInternalMode { get; set; }
     public JetBrains.DataFlow.IProperty<bool> IsApplicationActive { get; } = new JetBrains.DataFlow.Property<bool>(JetBrains.Lifetimes.Lifetime.Eternal, "IsApplicationActive", true);
+    public IMainWindow MainWindow { get; set; }
   }
 }

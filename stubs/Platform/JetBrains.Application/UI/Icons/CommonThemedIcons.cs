@@ -73,5 +73,15 @@ namespace JetBrains.Application.UI.Icons.CommonThemedIcons
       public static IconId Id = new CompiledIconCsId(typeof(Error));
       public override ThemedIconThemeImage[] GetThemeImages() => new ThemedIconThemeImage[0];
     }
+
+    public static class Hourglass
+    {
+      public static readonly IconId Id = new NamedIconId("CommonThemedIcons.Hourglass");
+    }
+
+    public static class Delete
+    {
+      public static readonly IconId Id = new NamedIconId("CommonThemedIcons.Delete");
+    }
   }
 }

@@ -73,6 +73,12 @@ namespace JetBrains.Application.UI.PopupLayout
 
   public struct Anchoring2D
   {
+    public static readonly Anchoring2D[] AnchorBottomOrTop =
+      { new Anchoring2D(Anchoring.NearInside, Anchoring.After), new Anchoring2D(Anchoring.NearInside, Anchoring.Before) };
+
+    public static readonly Anchoring2D[] AnchorTopOrBottom =
+      { new Anchoring2D(Anchoring.NearInside, Anchoring.Before), new Anchoring2D(Anchoring.NearInside, Anchoring.After) };
+
     public Anchoring2D(Anchoring horizontal, Anchoring vertical)
     {
       Horizontal = horizontal;

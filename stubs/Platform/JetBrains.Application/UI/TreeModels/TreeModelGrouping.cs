@@ -28,10 +28,16 @@ namespace JetBrains.Application.UI.TreeModels
     public IList<API.ITreeGroupProvider<T>> Groups { get; }
   }
 
+  /// <summary>What a tree browser must update: nothing, the presentation, or the model too (a nested structure update
+  /// and a rebuilt tree are ones of the model).</summary>
   public enum UpdateKind
   {
-    Update,
-    RebuildTree
+    Update_None,
+    Update_ViewOnly,
+    Update_ViewAndModel,
+    NestedStructureUpdate = Update_ViewAndModel,
+    Update = Update_ViewOnly,
+    RebuildTree = Update_ViewAndModel
   }
 }
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using JetBrains.DocumentModel;
+using JetBrains.Util;
 
 namespace JetBrains.Common.Ide.Core.DocumentsMarkup
 {

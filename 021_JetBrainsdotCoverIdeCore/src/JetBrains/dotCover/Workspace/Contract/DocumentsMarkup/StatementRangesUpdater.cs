@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using JetBrains.DocumentModel;
+using JetBrains.Util;
 
 namespace JetBrains.dotCover.Workspace.Contract.DocumentsMarkup
 {

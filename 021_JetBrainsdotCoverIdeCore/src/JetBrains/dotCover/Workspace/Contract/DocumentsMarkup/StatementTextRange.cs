@@ -1,4 +1,5 @@
 using JetBrains.DocumentModel;
+using JetBrains.Util;
 
 namespace JetBrains.dotCover.Workspace.Contract.DocumentsMarkup
 {
