@@ -12,11 +12,12 @@ using JetBrains.DataFlow;
 using JetBrains.ReSharper.Feature.Services.Refactorings;
 using JetBrains.ReSharper.Feature.Services.UI;
 using JetBrains.ReSharper.Feature.Services.UI.CompletionPicker;
+using JetBrains.Util;
 using JetBrains.ReSharper.Resources.Shell;
 using JetBrains.UI.Extensions.AvalonEx;
 using JetBrains.Util.Extension;
 
-namespace JetBrains.ReSharper.Refactorings.UI.CommonUI
+namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
 {
   public partial class TextBoxWithError
   {

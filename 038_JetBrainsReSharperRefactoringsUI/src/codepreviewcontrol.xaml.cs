@@ -5,6 +5,7 @@ using JetBrains.Application.Threading;
 using JetBrains.Application.UI.UIAutomation;
 using JetBrains.Application.UI.WindowManagement;
 using JetBrains.DocumentModel;
+using JetBrains.DataFlow;
 using JetBrains.ProjectModel;
 using JetBrains.ProjectModel.FileTypes;
 using JetBrains.ReSharper.Refactorings.Common.DataModels;

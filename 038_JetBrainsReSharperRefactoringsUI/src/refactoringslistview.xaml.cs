@@ -1,6 +1,7 @@
 using System.Windows.Controls;
 using JetBrains.Application.UI.Automation;
 using JetBrains.DataFlow;
+using JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows;
 using JetBrains.Rider.Model.Refactorings;
 using JetBrains.UI.Extensions;
 using JetBrains.UI.SrcView.Automation;

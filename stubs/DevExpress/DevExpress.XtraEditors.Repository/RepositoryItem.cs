@@ -16,6 +16,16 @@ namespace DevExpress.XtraEditors.Repository
     public BorderStyles BorderStyle { get; set; }
     public AppearanceObject Appearance { get; } = new AppearanceObject();
     public object Tag { get; set; }
+    public bool AllowFocused { get; set; } = true;
+    public RepositoryItemStyle Style { get; } = new RepositoryItemStyle();
+
+    public void BeginInit()
+    {
+    }
+
+    public void EndInit()
+    {
+    }
 
     /// <summary>The text a cell shows for a value.</summary>
     public virtual string GetDisplayText(object value) => value?.ToString() ?? "";
@@ -36,12 +46,17 @@ namespace DevExpress.XtraEditors.Repository
   public class RepositoryItemComboBox : RepositoryItemButtonEdit
   {
     public ComboBoxItemCollection Items { get; } = new ComboBoxItemCollection();
+    public bool ImmediatePopup { get; set; }
+    public bool HotTrackDropDownItems { get; set; }
+    public bool HotTrackItems { get; set; }
   }
 
   public class RepositoryItemCheckEdit : RepositoryItem
   {
     public string Caption { get; set; }
     public bool AllowGrayed { get; set; }
+    public bool AutoHeight { get; set; } = true;
+    public event EventHandler CheckedChanged;
   }
 
   public class RepositoryItemCollection : IEnumerable

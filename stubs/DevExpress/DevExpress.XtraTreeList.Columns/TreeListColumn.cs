@@ -24,6 +24,7 @@ namespace DevExpress.XtraTreeList.Columns
     public RepositoryItem ColumnEdit { get; set; }
     public SortOrder SortOrder { get; set; } = SortOrder.None;
     public object Tag { get; set; }
+    public ColumnOptions Options { get; set; } = ColumnOptions.CanFocus;
     public OptionsColumn OptionsColumn { get; } = new OptionsColumn();
     public AppearanceObject AppearanceCell { get; } = new AppearanceObject();
     public AppearanceObject AppearanceHeader { get; } = new AppearanceObject();

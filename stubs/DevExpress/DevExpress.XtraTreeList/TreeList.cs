@@ -12,6 +12,7 @@ using System.Linq;
 using System.Windows.Forms;
 using DevExpress.Utils;
 using DevExpress.Utils.Drawing;
+using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraTreeList.Columns;
@@ -81,8 +82,43 @@ namespace DevExpress.XtraTreeList
     public ViewStyleHashtable Styles { get; } = new ViewStyleHashtable();
     public DevExpress.LookAndFeel.UserLookAndFeel LookAndFeel { get; } = new DevExpress.LookAndFeel.UserLookAndFeel();
 
-    /// <summary>The in-place editor of the focused cell while one is open; cells are not edited in place here.</summary>
-    public Control ActiveEditor { get; private set; }
+    /// <summary>The in-place editor of the focused cell while one is open (ShowEditor); it is not shown here.</summary>
+    public BaseEdit ActiveEditor { get; private set; }
+
+    public event CancelEventHandler ShowingEditor;
+    public event EventHandler ShownEditor, HiddenEditor;
+    public event BaseContainerValidateEditorEventHandler ValidatingEditor;
+
+    /// <summary>Opens an editor on the focused cell, holding the cell's value, unless a handler cancels.</summary>
+    public void ShowEditor()
+    {
+      if (FocusedNode == null || FocusedColumn == null) return;
+      var showing = new CancelEventArgs();
+      ShowingEditor?.Invoke(this, showing);
+      if (showing.Cancel) return;
+      ActiveEditor = new BaseEdit {EditValue = FocusedNode.GetValue(FocusedColumn)};
+      ShownEditor?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>Puts the open editor's value into the cell when the handlers find it valid.</summary>
+    public void PostEditor()
+    {
+      if (ActiveEditor == null || FocusedNode == null || FocusedColumn == null) return;
+      var validating = new BaseContainerValidateEditorEventArgs(ActiveEditor.EditValue);
+      ValidatingEditor?.Invoke(this, validating);
+      if (validating.Valid) FocusedNode.SetValue(FocusedColumn, validating.Value);
+    }
+
+    public void HideEditor()
+    {
+      if (ActiveEditor == null) return;
+      ActiveEditor.Dispose();
+      ActiveEditor = null;
+      HiddenEditor?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>The place of a top-level node among the top-level nodes.</summary>
+    public int GetNodeIndex(TreeListNode node) => Nodes.IndexOf(node);
 
     public void CancelCurrentEdit() => ActiveEditor = null;
 

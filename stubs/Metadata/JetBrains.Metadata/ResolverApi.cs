@@ -13,11 +13,6 @@ namespace JetBrains.Metadata.Reader.API
     IMetadataAccess ResolveAssembly(AssemblyNameInfo name, out FileSystemPath assemblyLocation, IModuleReferenceResolveContext moduleReferenceResolveContext);
   }
 
-  /// <summary>The module whose reference is being resolved.</summary>
-  public interface IModuleReferenceResolveContext
-  {
-  }
-
   /// <summary>A reference resolved without a referencing module.</summary>
   public sealed class EmptyResolveContext : IModuleReferenceResolveContext
   {

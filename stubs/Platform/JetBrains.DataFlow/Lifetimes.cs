@@ -15,6 +15,9 @@ namespace JetBrains.DataFlow
 
     /// <summary>A lifetime that ends when either of the two ends.</summary>
     public static Lifetime CreateIntersection(Lifetime a, Lifetime b) => Lifetime.Intersect(a, b);
+
+    /// <summary>A definition whose lifetime ends when either lifetime ends.</summary>
+    public static LifetimeDefinition CreateIntersection2(Lifetime a, Lifetime b) => Lifetime.Define(Lifetime.Intersect(a, b));
   }
 
   /// <summary>The lifetime that never ends.</summary>

@@ -40,6 +40,11 @@ namespace JetBrains.DataFlow
       myChange = new Signal<PropertyChangedEventArgs<T>>(id + "::Change");
     }
 
+    public Property(string id, T value) : this(id)
+    {
+      Value = value;
+    }
+
     public Property(Lifetime lifetime, string id)
     {
       Id = id;

@@ -1,6 +1,7 @@
-// Stand-in for the IDE platform's document model (JetBrains.DocumentModel: IDocument, TextRange, DocumentRange,
+// Stand-in for the IDE platform's document model (JetBrains.DocumentModel: IDocument, DocumentRange,
 // DocumentCoords, DocLine, DocColumn, IRangeMarker): text documents and ranges in them. Plain: a range marker keeps
 // the range it was made with.
+using JetBrains.Util;
 using JetBrains.Util.dataStructures.TypedIntrinsics;
 
 namespace JetBrains.DocumentModel
@@ -39,27 +40,6 @@ namespace JetBrains.DocumentModel
     public Int32<DocColumn> Column { get; }
 
     public override string ToString() => $"({Line}:{Column})";
-  }
-
-  public struct TextRange
-  {
-    public static readonly TextRange InvalidRange = new TextRange(-1, -1);
-
-    public TextRange(int startOffset, int endOffset)
-    {
-      StartOffset = startOffset;
-      EndOffset = endOffset;
-    }
-
-    public int StartOffset { get; }
-    public int EndOffset { get; }
-    public int Length => EndOffset - StartOffset;
-    public bool IsValid => StartOffset >= 0 && EndOffset >= StartOffset;
-
-    /// <summary>A marker of this range in the document.</summary>
-    public IRangeMarker CreateRangeMarker(IDocument document) => new RangeMarker(new DocumentRange(document, this));
-
-    public override string ToString() => IsValid ? $"({StartOffset}:{EndOffset})" : "(invalid)";
   }
 
   public struct DocumentRange

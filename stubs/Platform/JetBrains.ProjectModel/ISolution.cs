@@ -4,6 +4,8 @@
 using System.Collections.Generic;
 using JetBrains.Application.BuildScript.Application.Zones;
 using JetBrains.Application.Components;
+using JetBrains.Application.Threading;
+using JetBrains.ReSharper.Resources.Shell;
 using JetBrains.Util;
 
 namespace JetBrains.ProjectModel
@@ -12,6 +14,9 @@ namespace JetBrains.ProjectModel
   {
     /// <summary>The solution's top-level solution folders and projects.</summary>
     IList<IProjectModelElement> GetSubItems();
+
+    /// <summary>The locks of the solution's model: the shell's.</summary>
+    IShellLocks Locks { get; }
   }
 
   public class Solution : ComponentContainer, ISolution
@@ -26,6 +31,8 @@ namespace JetBrains.ProjectModel
     private readonly List<IProjectModelElement> myItems = new List<IProjectModelElement>();
 
     public IList<IProjectModelElement> GetSubItems() => myItems;
+
+    public IShellLocks Locks => TryGetComponent<IShellLocks>() ?? Shell.Instance.GetComponent<IShellLocks>();
 
     public override string ToString() => Name;
   }

@@ -2,6 +2,7 @@
 // sequence point).
 using System;
 using JetBrains.DocumentModel;
+using JetBrains.Util;
 using JetBrains.Util.dataStructures.TypedIntrinsics;
 
 namespace JetBrains.ReSharper.ExternalSources.ILViewer.RangeTree

@@ -39,6 +39,9 @@ namespace JetBrains.ReSharper.Psi.Tree
     IPsiServices GetPsiServices();
     TreeTextRange GetTreeTextRange();
     IEnumerable<ITreeNode> Children();
+    ITreeNode FirstChild { get; }
+    string GetText();
+    bool IsValid();
   }
 
   public interface IFile : ITreeNode
@@ -75,6 +78,9 @@ namespace JetBrains.ReSharper.Psi.Files
     /// <summary>Throws when a document has changes not yet in its syntax tree.</summary>
     void AssertAllDocumentAreCommitted();
 
+    /// <summary>Brings every document's changes into its syntax tree.</summary>
+    void CommitAllDocuments();
+
     IFile GetDocumentFile(IDocument document, Type language);
   }
 
@@ -82,6 +88,11 @@ namespace JetBrains.ReSharper.Psi.Files
   {
     /// <summary>No document is parsed, so none has changes waiting for its syntax tree.</summary>
     public void AssertAllDocumentAreCommitted()
+    {
+    }
+
+    /// <summary>No document is parsed, so there is nothing to commit.</summary>
+    public void CommitAllDocuments()
     {
     }
 
@@ -101,8 +112,13 @@ namespace JetBrains.ReSharper.Psi.CSharp
 {
   using JetBrains.ReSharper.Psi.CSharp.Tree;
 
-  public sealed class CSharpLanguage
+  public sealed class CSharpLanguage : PsiLanguageType
   {
+    public static readonly CSharpLanguage Instance = new CSharpLanguage();
+
+    private CSharpLanguage() : base("C#")
+    {
+    }
   }
 
   public interface ILanguageCSharpZone : IZone
@@ -138,6 +154,9 @@ namespace JetBrains.ReSharper.Psi.CSharp
       public IPsiServices GetPsiServices() => myServices;
       public TreeTextRange GetTreeTextRange() => default(TreeTextRange);
       public IEnumerable<ITreeNode> Children() => Enumerable.Empty<ITreeNode>();
+      public ITreeNode FirstChild => null;
+      public string GetText() => "[" + Instance.GetClrName() + "]";
+      public bool IsValid() => true;
     }
   }
 }

@@ -168,6 +168,7 @@ namespace JetBrains.ReSharper.Psi
   {
     IPsiFiles Files { get; }
     ISymbolScope Symbols { get; }
+    JetBrains.ReSharper.Psi.Caches.IPsiCaches Caches { get; }
   }
 
   /// <summary>The code model of a solution: the types added to it.</summary>
@@ -178,6 +179,8 @@ namespace JetBrains.ReSharper.Psi
     public IPsiFiles Files { get; } = new PsiFiles();
 
     public ISymbolScope Symbols => this;
+
+    public JetBrains.ReSharper.Psi.Caches.IPsiCaches Caches { get; } = new JetBrains.ReSharper.Psi.Caches.PsiCaches();
 
     public void AddTypeElement(ITypeElement typeElement)
     {
@@ -212,6 +215,9 @@ namespace JetBrains.ReSharper.Psi
   public sealed class CompilationContextCookie : IDisposable
   {
     public static IDisposable GetOrCreate<TContext>(TContext context) => new CompilationContextCookie();
+
+    /// <summary>Sets the universal context unless a context is set; here no context is kept.</summary>
+    public static IDisposable GetExplicitUniversalContextIfNotSet() => new CompilationContextCookie();
 
     public void Dispose()
     {

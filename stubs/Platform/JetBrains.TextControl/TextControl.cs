@@ -1,5 +1,5 @@
 // Stand-in for the IDE platform's text controls (JetBrains.TextControl: ITextControl, ITextControlManager): the
-// editors open on documents.
+// editors open on documents, and the making of one.
 using JetBrains.DataFlow;
 using JetBrains.DocumentModel;
 using JetBrains.Lifetimes;
@@ -17,5 +17,10 @@ namespace JetBrains.TextControl
   public interface ITextControlManager
   {
     IReadonlyCollectionEvents<ITextControl> VisibleTextControls { get; }
+
+    /// <summary>Makes an editor of the document in the parameters.</summary>
+    ITextControl CreateTextControl(CreateWinFormsTextControlParams parameters);
+
+    T CreateTextControl<T>(CreateWinFormsTextControlParams parameters) where T : class, ITextControl;
   }
 }

@@ -46,6 +46,8 @@ namespace JetBrains.Threading
       else Execute(name, action);
     }
 
+    public void ExecuteOrQueue(string name, Action action, JetBrains.Util.Threading.Tasks.TaskPriority priority) => ExecuteOrQueue(name, action);
+
     public void AssertGuarded()
     {
       if (!IsGuarded) throw new InvalidOperationException("Not inside a guarded execution");

@@ -23,6 +23,8 @@ namespace JetBrains.Util
     }
 
     public bool TryGetRightByLeft(TLeft left, out TRight right) => myRightByLeft.TryGetValue(left, out right);
+    public TRight GetRightByLeft(TLeft left) => myRightByLeft[left];
+    public TLeft GetLeftByRight(TRight right) => myLeftByRight[right];
     public bool TryGetLeftByRight(TRight right, out TLeft left) => myLeftByRight.TryGetValue(right, out left);
     public bool ContainsLeft(TLeft left) => myRightByLeft.ContainsKey(left);
     public bool ContainsRight(TRight right) => myLeftByRight.ContainsKey(right);

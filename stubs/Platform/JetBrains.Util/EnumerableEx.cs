@@ -10,6 +10,12 @@ namespace JetBrains.Util
   {
     public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T> source) where T : class => source.Where(item => item != null);
 
+    /// <summary>The sequence as a list: itself when it is one.</summary>
+    public static List<T> AsList<T>(this IEnumerable<T> source) => source as List<T> ?? source.ToList();
+
+    /// <summary>The sequence as a list: itself when it is one.</summary>
+    public static IList<T> AsIList<T>(this IEnumerable<T> source) => source.AsList();
+
     public static IEnumerable<T?> WhereNotNull<T>(this IEnumerable<T?> source) where T : struct => source.Where(item => item.HasValue);
 
     public static T? FirstOrNull<T>(this IEnumerable<T> source, Func<T, bool> predicate) where T : struct

@@ -18,6 +18,9 @@ namespace JetBrains.Util
     public static RelativePath operator /(RelativePath path, string name) =>
       new RelativePath(path.FullPath.Length == 0 ? name : path.FullPath + FileSystemPath.PathSeparatorChar + name);
 
+    /// <summary>The extension of the path's last name, without the dot.</summary>
+    public string ExtensionNoDot => System.IO.Path.GetExtension(FullPath).TrimStart('.');
+
     public override string ToString() => FullPath;
 
     public static RelativePath TryParse(string path) => string.IsNullOrEmpty(path) ? null : Parse(path);

@@ -16,6 +16,28 @@ namespace JetBrains.Util
 
     public static bool IsNullOrWhitespace(this string value) => string.IsNullOrWhiteSpace(value);
 
+    /// <summary>A name made of random letters and digits.</summary>
+    public static string GenerateRandomName() => System.Guid.NewGuid().ToString("N").Substring(0, 12);
+
+    /// <summary>The text with its first letter in upper case.</summary>
+    public static string Capitalize(this string text) => string.IsNullOrEmpty(text) ? text : char.ToUpper(text[0]) + text.Substring(1);
+
+    public static bool IsNewLine(string text) => text == "\n" || text == "\r\n" || text == "\r";
+
+    /// <summary>The text before the first occurrence of the part; all of it when the part is not there.</summary>
+    public static string SubstringBefore(this string text, string part)
+    {
+      var index = text.IndexOf(part, System.StringComparison.Ordinal);
+      return index < 0 ? text : text.Substring(0, index);
+    }
+
+    /// <summary>The text after the first occurrence of the part; none when the part is not there.</summary>
+    public static string SubstringAfter(this string text, string part)
+    {
+      var index = text.IndexOf(part, System.StringComparison.Ordinal);
+      return index < 0 ? "" : text.Substring(index + part.Length);
+    }
+
     /// <summary>The lines of the text, split at "\r\n", "\n" or "\r".</summary>
     public static string[] SplitByNewLine(this string text) => text.Split(new[] {"\r\n", "\n", "\r"}, System.StringSplitOptions.None);
 

@@ -1,5 +1,6 @@
 using System.Windows.Controls;
 using JetBrains.Application;
+using JetBrains.Application.UI.Automation;
 using JetBrains.Application.UI.UIAutomation;
 using JetBrains.Application.UI.WinFormsSupport;
 using JetBrains.DataFlow;

@@ -64,7 +64,7 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows.WinFor
 
             myLifetime.AddAction(TerminateSession);
             ((TabbedToolWindowClass) myToolWindowClass).GetFrame(window).Closed.Advise(
-              Lifetimes.CreateIntersection2(myLifetime, window.Lifetime).Lifetime, TerminateSession);
+              DataFlow.Lifetimes.CreateIntersection2(myLifetime, window.Lifetime).Lifetime, TerminateSession);
           }
         }
 

@@ -8,7 +8,7 @@ using JetBrains.Lifetimes;
 
 namespace JetBrains.Application.Threading
 {
-  public interface IShellLocks
+  public interface IShellLocks : IThreading
   {
     ITaskHost Tasks { get; }
 
@@ -25,6 +25,9 @@ namespace JetBrains.Application.Threading
 
     public ITaskHost Tasks { get; } = new TaskHost();
     public JetBrains.Threading.ReentrancyGuard ReentrancyGuard { get; } = new JetBrains.Threading.ReentrancyGuard();
+    public JetBrains.Threading.JetDispatcher Dispatcher => myDispatcher ?? (myDispatcher = JetBrains.Threading.JetDispatcher.CurrentDispatcher);
+    private JetBrains.Threading.JetDispatcher myDispatcher;
+    public GroupingEventHosts GroupingEvents { get; } = new GroupingEventHosts();
 
     public void AssertMainThread()
     {
@@ -35,6 +38,8 @@ namespace JetBrains.Application.Threading
       Monitor.Enter(myLock);
       return new Cookie(() => Monitor.Exit(myLock));
     }
+
+    public void ExecuteOrQueue(string name, Action action) => ExecuteOrQueue(Lifetime.Eternal, name, action);
 
     /// <summary>Runs the action now, under the lock, if the lifetime lives.</summary>
     public void ExecuteOrQueue(Lifetime lifetime, string name, Action action)

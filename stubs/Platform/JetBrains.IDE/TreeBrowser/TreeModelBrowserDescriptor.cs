@@ -16,6 +16,7 @@ using JetBrains.Application.UI.Tooltips;
 using JetBrains.Application.UI.TreeModels;
 using JetBrains.Application.UI.UIAutomation;
 using JetBrains.DataFlow;
+using JetBrains.Lifetimes;
 using JetBrains.ProjectModel;
 
 namespace JetBrains.IDE.TreeBrowser
@@ -29,7 +30,7 @@ namespace JetBrains.IDE.TreeBrowser
     public virtual string ActionBarID => null;
 
     public virtual bool SupportMultiSelection => false;
-    public virtual bool RootNodesCollapsable => true;
+    public virtual bool RootNodesCollapsable { get; set; } = true;
     public virtual bool AutoExpandSingleChild => false;
     public virtual bool UpdateColumnWidthsOnNodeCreation => false;
     public virtual bool DragDropSupported => false;
@@ -62,6 +63,9 @@ namespace JetBrains.IDE.TreeBrowser
 
     public ISolution Solution { get; }
     public IUIApplication Environment { get; }
+
+    /// <summary>Lives while the browser is shown; ends when its panel goes.</summary>
+    public LifetimeDefinition LifetimeDefinition { get; } = new LifetimeDefinition();
     public ITooltipManager TooltipManager { get; }
     public IWindowsHookManager HookManager { get; }
     public IActionManager ActionManager { get; }
@@ -87,5 +91,5 @@ namespace JetBrains.IDE.TreeBrowser
 namespace JetBrains.IDE
 {
   [Flags]
-  public enum TabOptions { Default = 0, PreserveOld = 1, AlwaysNew = 2 }
+  public enum TabOptions { Default = 0, PreserveOld = 1, AlwaysNew = 2, SingleClick = 4, ReplaceCurrent = 8 }
 }

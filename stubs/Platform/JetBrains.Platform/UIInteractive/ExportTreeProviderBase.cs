@@ -13,10 +13,6 @@ using JetBrains.Application.UI.TreeBrowser;
 
 namespace JetBrains.Platform.UIInteractive.Ide.TreeBrowser
 {
-  public interface IUIInteractiveZone : IZone
-  {
-  }
-
   public abstract class ExportTreeProviderBase
   {
     protected ExportTreeProviderBase(UITaskExecutorSwitchingImplementation taskExecutor, IMainWindow mainWindow)

@@ -3,6 +3,7 @@
 // of a document.
 using System.Collections.Generic;
 using JetBrains.DocumentModel;
+using JetBrains.Util;
 using JetBrains.UI.RichText;
 
 namespace JetBrains.TextControl.DocumentMarkup

@@ -44,6 +44,8 @@ namespace JetBrains.UI.RichText
 
     public static implicit operator RichText(string text) => new RichText(text);
 
+    public static explicit operator string(RichText text) => text?.Text;
+
     public IList<RichString> GetFormattedParts() => myParts;
     public string Text => string.Concat(myParts.Select(x => x.Text));
     public bool IsEmpty => Text.Length == 0;
@@ -51,6 +53,13 @@ namespace JetBrains.UI.RichText
     public RichText Append(string text, TextStyle style = null)
     {
       myParts.Add(new RichString(text, style));
+      return this;
+    }
+
+    /// <summary>Appends the parts of the other text.</summary>
+    public RichText Append(RichText text)
+    {
+      if (text != null) myParts.AddRange(text.myParts);
       return this;
     }
 

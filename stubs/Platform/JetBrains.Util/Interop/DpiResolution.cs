@@ -7,6 +7,9 @@ namespace JetBrains.Util.Interop
     public static readonly DpiResolution DeviceIndependent96Dpi = new DpiResolution(96, 96);
     public static readonly DpiResolution NotSure = DeviceIndependent96Dpi;
 
+    /// <summary>The resolution of the current screen; here taken as 96 dots per inch.</summary>
+    public static DpiResolution CurrentScreenDpi => DeviceIndependent96Dpi;
+
     public DpiResolution(double dpiX, double dpiY)
     {
       DpiX = dpiX;

@@ -1,6 +1,6 @@
-// Stand-in for the IDE platform's view automation (JetBrains.Application.UI.Automation, .UIAutomation,
-// .CrossFramework.EitherControl): a view's model ("automation"), an automation that wraps a ready control of either
-// UI framework, and the registry that makes a view of a given kind for an automation.
+// Stand-in for the IDE platform's view automation (JetBrains.Application.UI.Automation, .UIAutomation): a view's
+// model ("automation"), an automation that wraps a ready control of either UI framework, and the registry that makes
+// a view of a given kind for an automation.
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -12,7 +12,12 @@ namespace JetBrains.Application.UI.Automation
   {
   }
 
-  public enum ViewKind { WinForms, Wpf }
+  public enum ViewKind
+  {
+    WinForms, Wpf,
+    // The kinds of window a view is shown in (part 038's [View] attributes).
+    Normal, Light, WPFView, Embedded, SmallWindow, UserControl, DocumentWindow, InternalModel, Modal
+  }
 
   public interface IAutomationViewsRegistry
   {
@@ -38,23 +43,11 @@ namespace JetBrains.Application.UI.Automation
   }
 }
 
-namespace JetBrains.Application.UI.CrossFramework
-{
-  /// <summary>A control of either UI framework; here a WinForms control or any other (WPF) element.</summary>
-  public class EitherControl : IDisposable
-  {
-    public EitherControl(object control) { Control = control; }
-    public object Control { get; }
-    public bool IsWinForms => Control is System.Windows.Forms.Control;
-    public void Dispose() => (Control as IDisposable)?.Dispose();
-  }
-}
-
 namespace JetBrains.Application.UI.UIAutomation
 {
   public class EitherControlAutomation : JetBrains.Application.UI.Automation.IAutomation
   {
-    public EitherControlAutomation(JetBrains.Application.UI.CrossFramework.EitherControl eitherControl) { EitherControl = eitherControl; }
-    public JetBrains.Application.UI.CrossFramework.EitherControl EitherControl { get; }
+    public EitherControlAutomation(EitherControl eitherControl) { EitherControl = eitherControl; }
+    public EitherControl EitherControl { get; }
   }
 }

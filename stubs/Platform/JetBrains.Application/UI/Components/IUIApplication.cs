@@ -1,7 +1,10 @@
 // Stand-in for the IDE platform's UI application (JetBrains.Application.UI.Components.IUIApplication,
-// IUIApplicationSimple, UIApplication): what the UI controls reach the IDE through — theming, settings, locks and
-// threading. Plain: it holds the services given to it.
+// IUIApplicationSimple, UIApplication): what the UI controls reach the IDE through — theming, settings, locks,
+// threading, the main window, its branding and whether the application is active. Plain: it holds the services given
+// to it.
 using JetBrains.Application.Settings;
+using JetBrains.Application.StdApplicationUI;
+using JetBrains.DataFlow;
 using JetBrains.Application.Threading;
 using JetBrains.Application.UI.Components.Theming;
 
@@ -18,6 +21,9 @@ namespace JetBrains.Application.UI.Components
     ISettingsStore Settings { get; }
     IShellLocks ShellLocks { get; }
     bool IsInternalMode { get; }
+    IMainWindow MainWindow { get; }
+    IWindowBranding WindowBranding { get; }
+    IProperty<bool> IsApplicationActive { get; }
   }
 
   public class UIApplication : IUIApplication
@@ -27,5 +33,8 @@ namespace JetBrains.Application.UI.Components
     public ISettingsStore Settings { get; set; } = new SettingsStore();
     public IShellLocks ShellLocks { get; set; } = new ShellLocks();
     public bool IsInternalMode { get; set; }
+    public IMainWindow MainWindow { get; set; }
+    public IWindowBranding WindowBranding { get; set; } = new WindowBranding();
+    public IProperty<bool> IsApplicationActive { get; } = new Property<bool>("IsApplicationActive", true);
   }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the IDE platform's control tracking (JetBrains.Application.UI.Components.SafeControlManager,
-// SafeUserControl, ITopLevelOwner): the live controls of the UI application, registered when made and forgotten
-// when disposed, and a user control that registers itself.
+// ITopLevelOwner): the live controls of the UI application, registered when made and forgotten when disposed.
 using System.Collections.Generic;
 using System.Windows.Forms;
 
@@ -29,24 +28,5 @@ namespace JetBrains.Application.UI.Components
     {
       lock (ourControls) ourControls.Remove(control);
     }
-  }
-
-  public class SafeUserControl : UserControl, ITopLevelOwner
-  {
-    public SafeUserControl(IUIApplication environment)
-    {
-      Environment = environment;
-      SafeControlManager.Register(this, environment);
-    }
-
-    public IUIApplication Environment { get; }
-
-    protected override void Dispose(bool disposing)
-    {
-      base.Dispose(disposing);
-      SafeControlManager.ControlDisposed(this, disposing, Environment);
-    }
-
-    bool ITopLevelOwner.GetTopLevel() => GetTopLevel();
   }
 }

@@ -12,6 +12,11 @@ namespace JetBrains.Application.UI.CrossFramework
     public static System.Drawing.Point ToWinFormsPoint96(this System.Windows.Point point) =>
       new System.Drawing.Point((int) point.X, (int) point.Y);
 
+    public static System.Windows.Point ToAvalonPoint96(this System.Drawing.Point point) => new System.Windows.Point(point.X, point.Y);
+
+    public static System.Drawing.Size ToWinFormsSize(this System.Windows.Size size, DpiResolution resolution) =>
+      new System.Drawing.Size((int) size.Width, (int) size.Height);
+
     public static System.Windows.Size ToAvalonSize(this System.Drawing.Size size, DpiResolution resolution) =>
       new System.Windows.Size(size.Width, size.Height);
   }

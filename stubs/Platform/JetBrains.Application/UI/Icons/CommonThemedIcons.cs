@@ -10,5 +10,15 @@ namespace JetBrains.Application.UI.Icons.CommonThemedIcons
     {
       public static readonly IconId Id = new NamedIconId("CommonThemedIcons.Filter");
     }
+
+    /// <summary>Named by its type (a WPF view asks the icon manager for it by type).</summary>
+    public sealed class Error
+    {
+    }
+
+    /// <summary>Named by its type (a WPF view asks the icon manager for it by type).</summary>
+    public sealed class Warning
+    {
+    }
   }
 }

@@ -26,6 +26,7 @@ namespace JetBrains.Application.UI.Components.Theming
     ToolWindowTreeHeaderHoverBackground, ToolWindowTreeHeaderHoverForeground,
     ToolWindowTreeHeaderPressedBackground, ToolWindowTreeHeaderPressedForeground,
     ToolWindowTreeHeaderGlyph, ToolWindowTreeHeaderHoverGlyph, ToolWindowTreeHeaderPressedGlyph,
+    DialogFooterBackground, DialogFooterForeground,
   }
 
   /// <summary>A named set of colours; a colour it does not set is taken from the Windows system colours.</summary>
@@ -49,6 +50,7 @@ namespace JetBrains.Application.UI.Components.Theming
     {
       switch (color)
       {
+        case ThemeColor.DialogFooterBackground:
         case ThemeColor.ToolbarBackgroundGradientMiddle:
         case ThemeColor.TreeViewItemSelectedInactiveBackground:
         case ThemeColor.TreeViewItemSelectedInactiveBorder:

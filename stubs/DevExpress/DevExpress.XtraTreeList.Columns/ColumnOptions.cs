@@ -1,0 +1,19 @@
+// Stand-in for DevExpress XtraTreeList (DevExpress.XtraTreeList.Columns.ColumnOptions): what a column lets the user do.
+using System;
+
+namespace DevExpress.XtraTreeList.Columns
+{
+  [Flags]
+  public enum ColumnOptions
+  {
+    None = 0,
+    CanEdit = 1,
+    CanFocus = 2,
+    CanSorted = 4,
+    CanResized = 8,
+    CanMoved = 16,
+    CanFocused = 32,
+    FixedWidth = 64,
+    ReadOnly = 128
+  }
+}

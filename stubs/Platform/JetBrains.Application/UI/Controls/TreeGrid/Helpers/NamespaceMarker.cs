@@ -1,0 +1,8 @@
+// Stand-in for the IDE platform (namespace JetBrains.Application.UI.Controls.TreeGrid.Helpers): files import this
+// namespace but call none of its members, so it holds no stand-in type.
+namespace JetBrains.Application.UI.Controls.TreeGrid.Helpers
+{
+  internal static class NamespaceMarker
+  {
+  }
+}

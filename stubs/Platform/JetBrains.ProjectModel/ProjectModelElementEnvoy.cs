@@ -1,0 +1,16 @@
+// Stand-in for the IDE platform's project model (JetBrains.ProjectModel.ProjectModelElementEnvoy): a project model
+// element kept across changes of the solution. Plain: it keeps the element.
+namespace JetBrains.ProjectModel
+{
+  public class ProjectModelElementEnvoy
+  {
+    private readonly IProjectModelElement myElement;
+
+    public ProjectModelElementEnvoy(IProjectModelElement element)
+    {
+      myElement = element;
+    }
+
+    public IProjectModelElement GetValidProjectElement() => myElement;
+  }
+}

@@ -1,0 +1,20 @@
+// Stand-in for the IDE platform's WPF helpers (JetBrains.UI.Extensions): the nearest ancestor of a type in the visual
+// tree, and adding an element to a panel.
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace JetBrains.UI.Extensions
+{
+  public static class VisualTreeEx
+  {
+    public static T FindVisualAncestor<T>(this DependencyObject element) where T : DependencyObject
+    {
+      for (var parent = VisualTreeHelper.GetParent(element); parent != null; parent = VisualTreeHelper.GetParent(parent))
+        if (parent is T found) return found;
+      return null;
+    }
+
+    public static void AddChild(this Panel panel, UIElement child) => panel.Children.Add(child);
+  }
+}

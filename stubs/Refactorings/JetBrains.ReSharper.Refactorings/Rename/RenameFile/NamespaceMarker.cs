@@ -1,0 +1,8 @@
+// Stand-in for the IDE's refactoring engine (namespace JetBrains.ReSharper.Refactorings.Rename.RenameFile): files
+// import this namespace but call none of its members, so it holds no stand-in type.
+namespace JetBrains.ReSharper.Refactorings.Rename.RenameFile
+{
+  internal static class NamespaceMarker
+  {
+  }
+}

@@ -1,0 +1,20 @@
+// Stand-in for the IDE's refactoring engine (JetBrains.ReSharper.Refactorings.Workflow.RefactoringsHelper): the
+// language-specific texts of the refactorings' pages. Plain: the C# texts for every language.
+using JetBrains.ReSharper.Psi;
+
+namespace JetBrains.ReSharper.Refactorings.Workflow
+{
+  public class RefactoringsHelper
+  {
+    private RefactoringsHelper(PsiLanguageType language)
+    {
+      Language = language;
+    }
+
+    public PsiLanguageType Language { get; }
+
+    public static RefactoringsHelper GetHelper(PsiLanguageType language) => new RefactoringsHelper(language);
+
+    public string GetDeclareStaticText() => "Declare &static";
+  }
+}
