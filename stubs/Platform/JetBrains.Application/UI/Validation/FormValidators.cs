@@ -1,6 +1,7 @@
 // Stand-in for the IDE platform's form validation (JetBrains.Application.UI.Validation.FormValidators): the validator
 // of each form. A form's validator collects the checks that its controls bring (IValidatorProvider) or declare on their
-// control fields (ValidatorAttribute), runs them, and follows them as their outcome changes. Plain: working.
+// control fields (ValidatorAttribute), runs them, and follows them as their outcome changes; it checks again when the
+// form is shown and when a control joins it. Plain: working.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,7 +35,23 @@ namespace JetBrains.Application.UI.Validation
       private readonly Dictionary<object, IValidator[]> myCollected = new Dictionary<object, IValidator[]>();
       private readonly HashSet<IValidator> myFollowed = new HashSet<IValidator>();
 
-      public FormValidator(Control root) => myRoot = root;
+      public FormValidator(Control root)
+    {
+      myRoot = root;
+      Follow(root);
+      if (root is Form form) form.Shown += (sender, args) => Update();
+    }
+
+    /// <summary>Checks again whenever a control joins the form (a wizard's next page, say).</summary>
+    private void Follow(Control control)
+    {
+      control.ControlAdded += (sender, args) =>
+      {
+        Follow(args.Control);
+        Update();
+      };
+      foreach (Control child in control.Controls) Follow(child);
+    }
 
       public IList<IValidator> Validators { get; } = new List<IValidator>();
       public ValidatorSeverity Severity { get; private set; }

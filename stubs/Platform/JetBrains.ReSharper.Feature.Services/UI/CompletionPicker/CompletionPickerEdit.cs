@@ -2,6 +2,8 @@
 // (JetBrains.ReSharper.Feature.Services.UI.CompletionPicker.CompletionPickerEdit): a WinForms edit box that completes
 // what is typed from its settings' completion model. Plain: a text box whose text is the Text property (and the
 // control's text); completion lists are kept, not shown.
+using System;
+using System.Drawing;
 using System.Windows.Forms;
 using JetBrains.DataFlow;
 using JetBrains.Lifetimes;
@@ -29,6 +31,9 @@ namespace JetBrains.ReSharper.Feature.Services.UI.CompletionPicker
     public new IProperty<string> Text { get; } = new Property<string>("CompletionPickerEdit.Text", "");
 
     public IProperty<CompletionPickerSettings> Settings { get; } = new Property<CompletionPickerSettings>("CompletionPickerEdit.Settings");
+
+    /// <summary>As high as its text box.</summary>
+    public override Size GetPreferredSize(Size proposedSize) => new Size(Math.Max(proposedSize.Width, 150), TextBox.PreferredHeight);
 
     public bool AcceptsTab
     {

@@ -1,0 +1,146 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using JetBrains.Application.DataContext;
+using JetBrains.Application.Interop.NativeHook;
+using JetBrains.Application.StdApplicationUI;
+using JetBrains.Application.Threading;
+using JetBrains.Application.UI.Components;
+using JetBrains.Application.UI.Components.Fonts;
+using JetBrains.Application.UI.Help;
+using JetBrains.Application.UI.PopupLayout;
+using JetBrains.Application.UI.Progress;
+using JetBrains.Application.UI.Tooltips;
+using JetBrains.Application.UI.Validation;
+using JetBrains.DocumentModel;
+using JetBrains.ProjectModel;
+using JetBrains.ReSharper.Feature.Services.Refactorings;
+using JetBrains.ReSharper.Feature.Services.UI.CompletionPicker;
+using JetBrains.ReSharper.Refactorings.UI.CommonUI;
+using JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows.WinFormsControls;
+using JetBrains.ReSharper.Resources.Shell;
+
+namespace RefactoringWizardExample
+{
+  /// <summary>
+  /// Does the IDE's part for part 038: makes the shell's components and a main window, runs a workflow of its own
+  /// (a rename of the class named first, to the name given second, then a safe delete of it: its derived type and each
+  /// of its overridden members get a page) through WinformsRefactoringActionHostProvider.ExecuteRefactoring, and drives
+  /// the wizard as a user would: it types a name that is no identifier (Next is off), then the new name, chooses on
+  /// each safe-delete page and clicks Next to the conflicts page, which it prints, and Next again.
+  /// Usage: RefactoringWizard.exe class new-name derived-type member...
+  /// </summary>
+  public static class Program
+  {
+    [STAThread]
+    public static int Main(string[] args)
+    {
+      if (args.Length < 4)
+      {
+        Console.Error.WriteLine("Usage: RefactoringWizard.exe class new-name derived-type member...");
+        return 1;
+      }
+
+      var mainWindow = new MainWindow();
+      var environment = CreateShell(mainWindow);
+      var workflow = new ExampleWorkflow(new Solution("Example"), environment, args[0], args[2], args.Skip(3).ToArray());
+      var memberPages = 0;
+      var timer = new Timer {Interval = 150};
+      timer.Tick += (sender, e) =>
+      {
+        var form = Application.OpenForms.OfType<RefactoringWizardForm>().FirstOrDefault();
+        if (form == null)
+        {
+          timer.Stop();
+          mainWindow.Close();
+          return;
+        }
+        var page = form.Content.Value;
+        if (page == null || form.RunningTaskExecutor.Value != null) return;
+        Console.WriteLine($"page: {page.Title} - {page.Description}");
+        Act(form, args[1], ref memberPages);
+        Next(form).PerformClick();
+      };
+      mainWindow.Shown += (sender, e) =>
+      {
+        Shell.Instance.GetComponent<WinformsRefactoringActionHostProvider>().ExecuteRefactoring(new EmptyDataContext(), workflow);
+        timer.Start();
+      };
+      Application.Run(mainWindow);
+
+      Console.WriteLine(workflow.Executed ? "the workflow changed the code" : "the workflow was not executed");
+      return workflow.Executed ? 0 : 2;
+    }
+
+    /// <summary>The user's part on the page shown, by the controls it holds; true on the conflicts page, the last.</summary>
+    private static bool Act(RefactoringWizardForm form, string newName, ref int memberPages)
+    {
+      if (form.Content.Value is ConflictsRefactoringPage conflicts)
+      {
+        foreach (var conflict in conflicts.Model.Conflicts)
+          Console.WriteLine("conflict: " + conflict.Text);
+        return true;
+      }
+      var edit = Find<NameCompletionEdit>(form);
+      if (edit != null)
+      {
+        foreach (var name in new[] {"1" + newName, newName})
+        {
+          edit.Text.Value = name;
+          Console.WriteLine($"typed '{name}': Next enabled = {Next(form).Enabled}");
+        }
+        Find<CheckBox>(form, "mySearchTextCheckbox").Checked = true;
+      }
+      else if (Find<SafeDeletePage2TypeElement>(form) != null)
+        Find<RadioButton>(form, "myRemoveHierarchtButton").Checked = true;
+      else if (Find<SafeDeletePageOverridableMember>(form) != null)
+        Find<RadioButton>(form, memberPages++ % 2 == 0 ? "myRemoveSingle" : "myRemoveAllInheritors").Checked = true;
+      else if (Find<SafeDeletePageReplaceTypeUsages>(form) != null)
+        Find<RadioButton>(form, "myRadioInheritor").Checked = true;
+      else if (Find<SafeDeleteRemoveFilesConfirmation>(form) != null)
+        Find<CheckBox>(form, "checkBox1").Checked = false;
+      return false;
+    }
+
+    private static Button Next(RefactoringWizardForm form) => Find<Button>(form, "myBtnContinue");
+
+    private static T Find<T>(Control root, string name = null) where T : Control =>
+      root.Controls.Cast<Control>().Select(child => child as T != null && (name == null || child.Name == name) ? (T) child : Find<T>(child, name))
+        .FirstOrDefault(found => found != null);
+
+    private static IUIApplication CreateShell(MainWindow mainWindow)
+    {
+      var locks = new ShellLocks();
+      var environment = new UIApplication {ShellLocks = locks, Threading = locks, MainWindow = mainWindow};
+      var hookManager = new WindowsHookManager();
+      foreach (var component in new object[]
+               {
+                 environment, locks, environment.Theming, environment.Settings, environment.WindowBranding, hookManager,
+                 new FormValidators(), new HelpSystem(), new DocumentSettings(), new FontsManager(), new UITaskExecutor(),
+                 new WorkerThreadShop(), new WinformsRefactoringActionHostProvider(),
+                 new CompletionPickerEditComponents(environment, new TooltipManager(), hookManager, new MainWindowPopupWindowContext(),
+                   new PopupWindowManager())
+               })
+        Shell.Instance.Register(component);
+      return environment;
+    }
+
+    /// <summary>The context of the action that starts the refactoring: the example's workflow needs none.</summary>
+    private sealed class EmptyDataContext : IDataContext
+    {
+      public T GetData<T>(DataConstant<T> key) where T : class => null;
+      public T TryGetComponent<T>() where T : class => null;
+    }
+
+    /// <summary>The IDE's main window, which the wizard is shown over.</summary>
+    private sealed class MainWindow : Form, IMainWindow
+    {
+      public MainWindow()
+      {
+        Text = "IDE";
+        Width = 800;
+        Height = 600;
+      }
+    }
+  }
+}
