@@ -108,7 +108,8 @@ namespace RefactoringWizardExample
       root.Controls.Cast<Control>().Select(child => child as T != null && (name == null || child.Name == name) ? (T) child : Find<T>(child, name))
         .FirstOrDefault(found => found != null);
 
-    private static IUIApplication CreateShell(MainWindow mainWindow)
+    /// <summary>The shell's components, as the IDE makes them (the tests make theirs here too).</summary>
+    public static IUIApplication CreateShell(IMainWindow mainWindow)
     {
       var locks = new ShellLocks();
       var environment = new UIApplication {ShellLocks = locks, Threading = locks, MainWindow = mainWindow};
@@ -133,7 +134,7 @@ namespace RefactoringWizardExample
     }
 
     /// <summary>The IDE's main window, which the wizard is shown over.</summary>
-    private sealed class MainWindow : Form, IMainWindow
+    public sealed class MainWindow : Form, IMainWindow
     {
       public MainWindow()
       {
