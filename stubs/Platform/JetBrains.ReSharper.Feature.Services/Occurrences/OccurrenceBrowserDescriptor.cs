@@ -1,7 +1,7 @@
 // Stand-in for the IDE's occurrence browsers
 // (JetBrains.ReSharper.Feature.Services.Occurrences.OccurrenceBrowserDescriptor): a tree browser of the occurrences a
 // search found. Plain: one section whose tree has a node per occurrence (occurrences that merge share one node when
-// merging is on); a node shows its occurrence's text; nodes can be hidden.
+// merging is on); a node shows its occurrence's text.
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Application.Interop.NativeHook;
@@ -26,7 +26,6 @@ namespace JetBrains.ReSharper.Feature.Services.Occurrences
   {
     protected readonly ISolution mySolution;
     private readonly TreeSimpleModel myModel = new TreeSimpleModel();
-    private readonly HashSet<TreeModelNode> myHidden = new HashSet<TreeModelNode>();
 
     protected OccurrenceBrowserDescriptor(ISolution solution)
       : base(solution, Shell.Instance.TryGetComponent<IUIApplication>(), Shell.Instance.TryGetComponent<ITooltipManager>(),
@@ -58,19 +57,13 @@ namespace JetBrains.ReSharper.Feature.Services.Occurrences
       using (myModel.UpdateCookie())
       {
         myModel.RootsUnsorted.Clear();
-        myHidden.Clear();
         foreach (var occurrence in Occurrences)
           myModel.RootsUnsorted.Add(new OccurrenceNode(myModel, occurrence));
       }
     }
 
-    public bool IsVisible(TreeModelNode node) => !myHidden.Contains(node);
-
-    public void SetVisible(TreeModelNode node, bool visible)
-    {
-      if (visible) myHidden.Remove(node);
-      else myHidden.Add(node);
-    }
+    /// <summary>Plain: no node is ignored.</summary>
+    public bool IsVisible(TreeModelNode node) => true;
 
     private static IOccurrence Merged(IOccurrence occurrence) => occurrence.GetMergeContext().Occurrence ?? occurrence;
 

@@ -1,8 +1,5 @@
 // Stand-in for the IDE platform's themed icons in WPF (JetBrains.Application.Icons): an icon by its type, as a WPF
 // image. Plain: the icon's bitmap made into a WPF image.
-using System;
-using System.Windows;
-using System.Windows.Media;
 using JetBrains.UI.Icons;
 
 namespace JetBrains.Application.Icons
@@ -10,25 +7,5 @@ namespace JetBrains.Application.Icons
   public static class ThemedIconWpfEx
   {
     public static ThemedIconImage GetIcon<TIcon>(this IThemedIconManager manager) => new ThemedIconImage(new NamedIconId(typeof(TIcon).FullName));
-  }
-
-  public class ThemedIconImage
-  {
-    private readonly IconId myId;
-
-    public ThemedIconImage(IconId id)
-    {
-      myId = id;
-    }
-
-    public ImageSource CurrentImageSource
-    {
-      get
-      {
-        using (var bitmap = new ThemedIcon(myId).CurrentGdipBitmapScreenDpi.Clone() as System.Drawing.Bitmap)
-          return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty,
-            System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-      }
-    }
   }
 }

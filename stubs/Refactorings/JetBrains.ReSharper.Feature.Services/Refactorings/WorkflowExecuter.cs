@@ -31,12 +31,6 @@ namespace JetBrains.ReSharper.Feature.Services.Refactorings
     public Lifetime Lifetime => myLifetime.Lifetime;
     public ISolution Solution => Workflow.Solution;
 
-    /// <summary>The page the host shows now.</summary>
-    public IRefactoringPage CurrentPage => myCurrentPage;
-
-    /// <summary>Whether the workflow changed the code.</summary>
-    public bool Executed { get; private set; }
-
     public static void ExecuteWithCustomHost(IDataContext context, IRefactoringWorkflow workflow, IWorkflowHost host)
     {
       new WorkflowExecuter(context, workflow, host).Start();
@@ -125,10 +119,7 @@ namespace JetBrains.ReSharper.Feature.Services.Refactorings
 
     private void Finish()
     {
-      var executed = false;
-      var executor = myHost.CreateFinalizeTaskExecuter();
-      if (executor.ExecuteTask("Execute " + Workflow.Title, pi => executed = Workflow.Execute(pi)))
-        Executed = executed;
+      myHost.CreateFinalizeTaskExecuter().ExecuteTask("Execute " + Workflow.Title, pi => Workflow.Execute(pi));
       Dispose();
     }
 

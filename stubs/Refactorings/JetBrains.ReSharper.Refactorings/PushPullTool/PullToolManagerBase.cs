@@ -21,8 +21,6 @@ namespace JetBrains.ReSharper.Refactorings.PushPullTool
     public IList<FixFactory> Factories { get; }
     public IEnumerable<PullToolSession> CurrentSessions => myCurrentSessions;
 
-    public void AddSession(PullToolSession session) => myCurrentSessions.Add(session);
-
     public abstract void Show(PullToolSession session);
 
     public abstract void TerminateSession();

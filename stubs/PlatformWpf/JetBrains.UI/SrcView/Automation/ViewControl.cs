@@ -1,5 +1,5 @@
 // Stand-in for the IDE platform's code-made views (JetBrains.UI.SrcView.Automation.ViewControl<T>): a WPF control whose
-// content a subclass renders for the automation (view model) T. Plain: Render sets the content.
+// content a subclass renders for the automation (view model) T. Plain.
 using System.Windows;
 using System.Windows.Controls;
 using JetBrains.Lifetimes;
@@ -8,8 +8,6 @@ namespace JetBrains.UI.SrcView.Automation
 {
   public abstract class ViewControl<T> : ContentControl
   {
-    public void Render(Lifetime lifetime, T automation) => Content = OnRenderView(lifetime, automation);
-
     protected abstract UIElement OnRenderView(Lifetime lifetime, T automation);
   }
 }

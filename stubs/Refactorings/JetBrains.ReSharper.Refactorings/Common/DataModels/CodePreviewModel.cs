@@ -20,7 +20,5 @@ namespace JetBrains.ReSharper.Refactorings.Common.DataModels
 
     /// <summary>Raised when the refactoring session ends.</summary>
     public event Action OnSessionFinished;
-
-    public void FinishSession() => OnSessionFinished?.Invoke();
   }
 }
