@@ -1,5 +1,5 @@
 // Stand-in for the maker's utility library (JetBrains.Util.TextRange): a range of offsets in a text; its callers name
-// it under JetBrains.Util (it stood in JetBrains.DocumentModel before part 034).
+// it under JetBrains.Util (it stood in JetBrains.DocumentModel before parts 034 and 038).
 using JetBrains.DocumentModel;
 
 namespace JetBrains.Util
@@ -21,9 +21,6 @@ namespace JetBrains.Util
 
     /// <summary>A marker of this range in the document.</summary>
     public IRangeMarker CreateRangeMarker(IDocument document) => new RangeMarker(new DocumentRange(document, this));
-
-    /// <summary>Whether the offset lies in the range or at its end (a caret after the last character).</summary>
-    public bool Contains(int offset) => StartOffset <= offset && offset <= EndOffset;
 
     public override string ToString() => IsValid ? $"({StartOffset}:{EndOffset})" : "(invalid)";
   }

@@ -1,6 +1,6 @@
 // Stand-in for the IDE platform's tool windows (JetBrains.Application.UI.ToolWindowManagement.ToolWindowClass): a class
-// of tool windows: the content shown when none is open, and its instances, each registered for a lifetime with a title
-// and a factory of its content; closing the class closes them.
+// of tool windows and its instances, each registered for a lifetime with a title and a factory of its content; closing
+// the class closes them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,16 +23,8 @@ namespace JetBrains.Application.UI.ToolWindowManagement
     /// <summary>The instances registered and not yet ended.</summary>
     public List<ToolWindowInstance> Instances { get; } = new List<ToolWindowInstance>();
 
-    public Func<Lifetime, EitherControl> EmptyContent { get; private set; }
-
     /// <summary>Fired when the IDE asks to close the class's instances.</summary>
     public Signal<ToolWindowClass> QueryCloseInstances { get; } = new Signal<ToolWindowClass>("ToolWindowClass.QueryCloseInstances");
-
-    public void RegisterEmptyContent(Lifetime lifetime, Func<Lifetime, EitherControl> factory)
-    {
-      EmptyContent = factory;
-      lifetime.OnTermination(() => EmptyContent = null);
-    }
 
     public ToolWindowInstance RegisterInstance(Lifetime lifetime, string title, IconId icon,
       Func<Lifetime, ToolWindowInstance, EitherControl> contentFactory)

@@ -7,12 +7,6 @@ namespace JetBrains.Application.UI.ToolWindowManagement
 {
   public class ToolWindowDescriptor
   {
-    public ToolWindowDescriptor(string id, string text)
-    {
-      Id = id;
-      Text = text;
-    }
-
     protected ToolWindowDescriptor(IApplicationHost host)
     {
       var attribute = (ToolWindowDescriptorAttribute) Attribute.GetCustomAttribute(GetType(), typeof(ToolWindowDescriptorAttribute));

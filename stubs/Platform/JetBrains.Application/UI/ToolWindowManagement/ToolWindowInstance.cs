@@ -27,7 +27,6 @@ namespace JetBrains.Application.UI.ToolWindowManagement
     public Lifetime Lifetime => myLifetime.Lifetime;
     public EitherControl Content { get; private set; }
     public bool IsShown { get; private set; }
-    public bool IsActive { get; private set; }
 
     public ToolWindowInstance EnsureControlCreated()
     {
@@ -38,7 +37,6 @@ namespace JetBrains.Application.UI.ToolWindowManagement
     public void Show(bool activate)
     {
       IsShown = true;
-      IsActive = activate;
     }
 
     public void Close()

@@ -1,9 +1,6 @@
 // Stand-in for the IDE platform's window management (JetBrains.Application.UI.WindowManagement.WindowFrame): where a
-// control is hosted: whether it is visible on the screen, the native window it sits in, requests to switch to it, and
-// its lifetime. Plain: properties that keep what they are given; a dummy frame lives for ever.
-using System;
+// control is hosted: its threading and its lifetime. Plain: a dummy frame lives for ever.
 using JetBrains.Application.Threading;
-using JetBrains.DataFlow;
 using JetBrains.Lifetimes;
 
 namespace JetBrains.Application.UI.WindowManagement
@@ -19,8 +16,5 @@ namespace JetBrains.Application.UI.WindowManagement
 
     public IThreading Threading { get; }
     public Lifetime Lifetime => Lifetime.Eternal;
-    public IProperty<bool> IsVisibleOnScreen { get; } = new Property<bool>("WindowFrame.IsVisibleOnScreen");
-    public IProperty<IntPtr> RootParentHwnd { get; } = new Property<IntPtr>("WindowFrame.RootParentHwnd");
-    public ISimpleSignal SwitchToFrameRequested { get; } = new SimpleSignal("WindowFrame.SwitchToFrameRequested");
   }
 }
