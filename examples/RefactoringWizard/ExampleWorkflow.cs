@@ -20,9 +20,9 @@ using JetBrains.Rider.Model.Refactorings;
 namespace RefactoringWizardExample
 {
   /// <summary>
-  /// The refactoring the example runs in the wizard: a rename of a class of its own, then a safe delete of it (its
-  /// derived type, each overridden member, the usages, the emptied file), each a page of 038's WinForms controls over the
-  /// front end's page models; it finds one conflict and, when executed, says what the pages chose.
+  /// The refactoring the example runs in the wizard: a rename of a class of its own (and of its overloads), then a safe
+  /// delete of it (its derived type, each overridden member, the usages, the emptied file), each a page of 038's WinForms
+  /// controls over the front end's page models; it finds one conflict and, when executed, says what the pages chose.
   /// </summary>
   public class ExampleWorkflow : RenameWorkflow
   {
@@ -68,8 +68,15 @@ namespace RefactoringWizardExample
         viewModel.Commit();
         var result = $"rename '{myClassName}' to '{model.NewName.Value}' (file too: {model.RenameFile.Value}, text too: {model.SearchText.Value})";
         myClassName = model.NewName.Value;
-        return Result(result, InheritorsPage());
+        return Result(result, OverloadsPage());
       }, viewModel.InitializedSignal.Fire);
+    }
+
+    private IRefactoringPage OverloadsPage()
+    {
+      var model = new RenameOverloadsPage("Rename", $"'{myClassName}' has overloaded constructors");
+      return new Page(model, () => new RenameOverloadsWindow(this, model),
+        () => Result($"rename overloads too: {model.RenameOverloads.Value}", InheritorsPage()));
     }
 
     private IRefactoringPage InheritorsPage()

@@ -24,8 +24,8 @@ namespace RefactoringWizardExample
 {
   /// <summary>
   /// Does the IDE's part for part 038: makes the shell's components and a main window, runs a workflow of its own
-  /// (a rename of the class named first, to the name given second, then a safe delete of it: its derived type and each
-  /// of its overridden members get a page) through WinformsRefactoringActionHostProvider.ExecuteRefactoring, and drives
+  /// (a rename of the class named first, to the name given second, and of its overloads, then a safe delete of it: its
+  /// derived type and each of its overridden members get a page) through WinformsRefactoringActionHostProvider.ExecuteRefactoring, and drives
   /// the wizard as a user would: it types a name that is no identifier (Next is off), then the new name, chooses on
   /// each safe-delete page and clicks Next to the conflicts page, which it prints, and Next again.
   /// Usage: RefactoringWizard.exe class new-name derived-type member...
@@ -91,6 +91,8 @@ namespace RefactoringWizardExample
         }
         Find<CheckBox>(form, "mySearchTextCheckbox").Checked = true;
       }
+      else if (Find<RenameOverloadsWindow>(form) != null)
+        Find<RadioButton>(form, "myNoRename").Checked = true;
       else if (Find<SafeDeletePage2TypeElement>(form) != null)
         Find<RadioButton>(form, "myRemoveHierarchtButton").Checked = true;
       else if (Find<SafeDeletePageOverridableMember>(form) != null)

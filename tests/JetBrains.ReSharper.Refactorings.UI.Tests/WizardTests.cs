@@ -23,7 +23,7 @@ namespace JetBrains.ReSharper.Refactorings.UI.Tests
         if (!wizard.Form.IsDisposed) titles.Add(wizard.Title);
       }
 
-      Assert.Equal(new[] {"Rename", "Safe Delete", "Safe Delete", "Safe Delete", "Safe Delete", "Safe Delete", "Conflicts were found"}, titles);
+      Assert.Equal(new[] {"Rename", "Rename", "Safe Delete", "Safe Delete", "Safe Delete", "Safe Delete", "Safe Delete", "Conflicts were found"}, titles);
       Assert.True(wizard.Workflow.Executed);
       Assert.True(wizard.Workflow.WorkflowExecuterLifetime.IsNotAlive);
     }
@@ -35,14 +35,17 @@ namespace JetBrains.ReSharper.Refactorings.UI.Tests
       wizard.Find<NameCompletionEdit>().Text.Value = "Figure";
       wizard.Find<CheckBox>("mySearchTextCheckbox").Checked = true;
       wizard.Next.PerformClick();
+      wizard.Find<RadioButton>("myNoRename").Checked = true;
+      wizard.Next.PerformClick();
       wizard.Find<RadioButton>("myRemoveHierarchtButton").Checked = true;
       wizard.Next.PerformClick();
       wizard.Find<RadioButton>("myRemoveSingle").Checked = true;
       wizard.NextUntil(null);
 
       Assert.Equal("rename 'Shape' to 'Figure' (file too: False, text too: True)", wizard.Workflow.Results[0]);
-      Assert.Equal("delete derived types too: True", wizard.Workflow.Results[1]);
-      Assert.Equal("delete of 'Area': SINGLE", wizard.Workflow.Results[2]);
+      Assert.Equal("rename overloads too: False", wizard.Workflow.Results[1]);
+      Assert.Equal("delete derived types too: True", wizard.Workflow.Results[2]);
+      Assert.Equal("delete of 'Area': SINGLE", wizard.Workflow.Results[3]);
     }
 
     [Fact]
