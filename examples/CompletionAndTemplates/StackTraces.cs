@@ -35,7 +35,7 @@ namespace CompletionAndTemplates
         Console.WriteLine("Its content (WPF) can't be made here: " + e.GetType().Name + ": " + e.Message);
       }
       foreach (var window in toolWindowClass.Instances)
-        Console.WriteLine("Opened tool window: " + window.Title + (window.IsShown ? " (shown)" : " (not shown)"));
+        Console.WriteLine("Opened tool window: " + window.Title.Value + (window.IsShown ? " (shown)" : " (not shown)"));
     }
 
     /// <summary>The explorer as the solution's container makes it, and the class of its tool windows.</summary>

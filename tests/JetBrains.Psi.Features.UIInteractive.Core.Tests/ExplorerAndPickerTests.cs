@@ -43,7 +43,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.Tests
       catch (Exception e) when (e is TypeLoadException || e is System.IO.FileNotFoundException)
       {
       }
-      Assert.Equal("Stack Trace", windows.Instances.Single().Title);
+      Assert.Equal("Stack Trace", windows.Instances.Single().Title.Value);
     }
 
     [Fact]

@@ -19,6 +19,15 @@ namespace JetBrains.DataFlow
     private readonly List<T> myItems = new List<T>();
     private readonly List<KeyValuePair<Action<T>, Action<T>>> myViewers = new List<KeyValuePair<Action<T>, Action<T>>>();
 
+    public ViewableCollection()
+    {
+    }
+
+    /// <summary>A collection for the lifetime (kept as long as its owner keeps it, here).</summary>
+    public ViewableCollection(Lifetime lifetime)
+    {
+    }
+
     public void Add(T item)
     {
       myItems.Add(item);

@@ -1,5 +1,6 @@
-// Stand-in for the maker's data-flow library (JetBrains.DataFlow.PropertyBinding): keeps two properties equal, or a
-// property computed from others up to date, while a lifetime lives; the bound property takes its value at once.
+// Stand-in for the maker's data-flow library (JetBrains.DataFlow.PropertyBinding): keeps two properties equal, a
+// property computed from others up to date, or a target that follows a property of the value a source property holds
+// (a fallback while it holds none), while a lifetime lives; the bound property takes its value at once.
 using System;
 using System.Linq;
 using JetBrains.Lifetimes;
@@ -8,6 +9,8 @@ namespace JetBrains.DataFlow
 {
   public static class PropertyBinding
   {
+    public static readonly Func<Lifetime, IProperty<bool>> False = lifetime => new Property<bool>(lifetime, "False", false);
+
     public static void CreateBidirectional<T>(Lifetime lifetime, IProperty<T> first, IProperty<T> second)
     {
       second.Value = first.Value;
@@ -32,6 +35,18 @@ namespace JetBrains.DataFlow
       Update();
       source1.Change.Advise(lifetime, args => Update());
       source2.Change.Advise(lifetime, args => Update());
+    }
+
+    public static void CreateCascading<TSource, TValue>(Lifetime lifetime, IProperty<TSource> source,
+      Func<TSource, IProperty<TValue>> select, Func<Lifetime, IProperty<TValue>> fallback, IProperty<TValue> target)
+      where TSource : class
+    {
+      var inner = new SequentialLifetimes(lifetime);
+      source.Advise(lifetime, value =>
+      {
+        var innerLifetime = inner.Next();
+        (value == null ? fallback(innerLifetime) : select(value)).FlowInto(innerLifetime, target);
+      });
     }
   }
 }

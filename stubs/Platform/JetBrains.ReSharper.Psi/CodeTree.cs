@@ -42,6 +42,9 @@ namespace JetBrains.ReSharper.Psi.Tree
     IPsiServices GetPsiServices();
     TreeTextRange GetTreeTextRange();
     IEnumerable<ITreeNode> Children();
+    ITreeNode FirstChild { get; }
+    string GetText();
+    bool IsValid();
   }
 
   public interface IFile : ITreeNode
@@ -81,6 +84,9 @@ namespace JetBrains.ReSharper.Psi.Files
     /// <summary>Runs the action once every document's changes are in its syntax tree.</summary>
     void CommitAllDocumentsAsync(Action onSuccess, Action onTimeout = null);
 
+    /// <summary>Brings every document's changes into its syntax tree.</summary>
+    void CommitAllDocuments();
+
     IFile GetDocumentFile(IDocument document, Type language);
 
     /// <summary>The source file's syntax tree, or null.</summary>
@@ -114,6 +120,11 @@ namespace JetBrains.ReSharper.Psi.Files
     /// <summary>A project file's source file has its own tree; a document's is the one given to it.</summary>
     public IFile GetPrimaryPsiFile(IPsiSourceFile sourceFile) =>
       (IFile) (sourceFile as PsiSourceFile)?.PrimaryFile ?? (sourceFile?.Document == null ? null : GetDocumentFile(sourceFile.Document, null));
+
+    /// <summary>No document is parsed, so there is nothing to commit.</summary>
+    public void CommitAllDocuments()
+    {
+    }
   }
 
   public static class PsiFilesEx
@@ -128,8 +139,13 @@ namespace JetBrains.ReSharper.Psi.CSharp
 {
   using JetBrains.ReSharper.Psi.CSharp.Tree;
 
-  public sealed class CSharpLanguage
+  public sealed class CSharpLanguage : PsiLanguageType
   {
+    public static readonly CSharpLanguage Instance = new CSharpLanguage();
+
+    private CSharpLanguage() : base("C#")
+    {
+    }
   }
 
   public interface ILanguageCSharpZone : IZone
@@ -166,6 +182,9 @@ namespace JetBrains.ReSharper.Psi.CSharp
       public IPsiServices GetPsiServices() => myServices;
       public TreeTextRange GetTreeTextRange() => default(TreeTextRange);
       public IEnumerable<ITreeNode> Children() => Enumerable.Empty<ITreeNode>();
+      public ITreeNode FirstChild => null;
+      public string GetText() => "[" + Instance.GetClrName() + "]";
+      public bool IsValid() => true;
     }
   }
 }

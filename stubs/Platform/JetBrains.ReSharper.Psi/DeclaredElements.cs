@@ -237,6 +237,7 @@ namespace JetBrains.ReSharper.Psi
     JetBrains.ReSharper.Psi.Search.IFinder Finder { get; }
     JetBrains.ReSharper.Psi.Search.SearchDomainFactory SearchDomainFactory { get; }
     JetBrains.Application.Threading.IShellLocks Locks { get; }
+    JetBrains.ReSharper.Psi.Caches.IPsiCaches Caches { get; }
   }
 
   /// <summary>The code model of a solution: the types added to it.</summary>
@@ -281,6 +282,8 @@ namespace JetBrains.ReSharper.Psi
     {
       lock (mySourceFiles) return mySourceFiles.FirstOrDefault(file => file.ProjectFile == projectFile);
     }
+
+    public JetBrains.ReSharper.Psi.Caches.IPsiCaches Caches { get; } = new JetBrains.ReSharper.Psi.Caches.PsiCaches();
 
     public void AddTypeElement(ITypeElement typeElement)
     {

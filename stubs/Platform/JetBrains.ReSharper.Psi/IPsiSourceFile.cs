@@ -1,5 +1,5 @@
 // Stand-in for the IDE's code model (JetBrains.ReSharper.Psi.IPsiSourceFile): a document or project file as the code
-// model knows it, with its syntax trees.
+// model knows it, with its file type and syntax trees.
 using JetBrains.DocumentModel;
 using JetBrains.ProjectModel;
 using JetBrains.ReSharper.Psi.Tree;
@@ -16,5 +16,7 @@ namespace JetBrains.ReSharper.Psi
 
     /// <summary>The tree of the language that holds the range, or null.</summary>
     IFile GetPsiFile(PsiLanguageType language, DocumentRange range);
+
+    ProjectFileType LanguageType { get; }
   }
 }

@@ -211,6 +211,10 @@ namespace JetBrains.ReSharper.Psi
       myElement = element;
     }
 
+    public DeclaredElementEnvoy(T element) : this(element, null)
+    {
+    }
+
     public T GetValidDeclaredElement() => myElement != null && myElement.IsValid() ? myElement : null;
     IDeclaredElement IDeclaredElementEnvoy.GetValidDeclaredElement() => GetValidDeclaredElement();
 
@@ -284,19 +288,6 @@ namespace JetBrains.ReSharper.Psi
     /// <summary>The solution of the file's project, else of its code model.</summary>
     public static ISolution GetSolution(this IPsiSourceFile sourceFile) =>
       ((sourceFile as PsiSourceFile)?.ProjectFile as IProjectModelElement)?.GetSolution() ?? (sourceFile?.GetPsiServices() as PsiServices)?.Solution;
-  }
-
-  /// <summary>Keeps a project-model element while it is valid.</summary>
-  public class ProjectModelElementEnvoy
-  {
-    private readonly IProjectModelElement myElement;
-
-    public ProjectModelElementEnvoy(IProjectModelElement element)
-    {
-      myElement = element;
-    }
-
-    public IProjectModelElement GetValidProjectElement() => myElement != null && myElement.IsValid() ? myElement : null;
   }
 
   public static class DeclarationEx

@@ -34,6 +34,7 @@ namespace JetBrains.ReSharper.Psi
     public IPsiModule PsiModule { get; }
     public IDocument Document { get; }
     public IProjectFile ProjectFile { get; }
+    public ProjectFileType LanguageType { get; set; }
 
     /// <summary>The tree of a project file's source file; null for a document's.</summary>
     public PsiFile PrimaryFile { get; }
@@ -57,6 +58,10 @@ namespace JetBrains.ReSharper.Psi
 
     /// <summary>The project file the source file is made from, or null.</summary>
     public static IProjectFile ToProjectFile(this IPsiSourceFile sourceFile) => (sourceFile as PsiSourceFile)?.ProjectFile;
+
+    /// <summary>The context the file's references resolve in; here the universal one.</summary>
+    public static JetBrains.Metadata.Reader.API.IModuleReferenceResolveContext GetResolveContext(this IPsiSourceFile sourceFile) =>
+      JetBrains.Metadata.Reader.API.UniversalModuleReferenceContext.Instance;
 
     public static IFile GetPrimaryPsiFile(this IPsiSourceFile sourceFile) => sourceFile.GetPsiServices().Files.GetPrimaryPsiFile(sourceFile);
 

@@ -34,6 +34,9 @@ namespace JetBrains.ReSharper.Resources.Shell
 
     /// <summary>The shell's components: the shell itself.</summary>
     public Shell Components => this;
+
+    /// <summary>Whether the shell runs the IDE's own tests; never here.</summary>
+    public bool IsTestShell => false;
   }
 
   public sealed class ReadLockCookie : IDisposable
@@ -50,5 +53,9 @@ namespace JetBrains.ReSharper.Resources.Shell
     }
 
     public void Dispose() => myLock?.Dispose();
+
+    /// <summary>Runs the action under the read lock, within the shell's reentrancy guard.</summary>
+    public static void GuardedExecute(Action action) =>
+      Shell.Instance.Locks.ReentrancyGuard.Execute("ReadLockCookie.GuardedExecute", () => Execute(action));
   }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the IDE platform's text controls (JetBrains.TextControl: ITextControl, ITextControlManager): the
-// editors open on documents, with a caret, a window and popups.
+// editors open on documents, with a caret, a window and popups, and the making of one.
 using System;
 using System.Windows.Forms;
 using JetBrains.DataFlow;
@@ -37,11 +37,20 @@ namespace JetBrains.TextControl
     IReadonlyCollectionEvents<ITextControl> VisibleTextControls { get; }
 
     T CreateTextControl<T>(CreateInPlaceTextControlParams parameters) where T : class, ITextControl;
+
+    /// <summary>Makes an editor of the document in the parameters.</summary>
+    ITextControl CreateTextControl(CreateWinFormsTextControlParams parameters);
+
+    T CreateTextControl<T>(CreateWinFormsTextControlParams parameters) where T : class, ITextControl;
   }
 
   public static class TextControlManagerEx
   {
     /// <summary>An editor on the document; the stand-in opens none.</summary>
     public static ITextControl CreateSimpleTextControl(this ITextControlManager manager, IDocument document) => null;
+
+    /// <summary>The text control manager among the container's components.</summary>
+    public static ITextControlManager TextControlManager(this JetBrains.Application.Components.IComponentContainer container) =>
+      container.GetComponent<ITextControlManager>();
   }
 }

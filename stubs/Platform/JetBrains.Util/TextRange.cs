@@ -1,5 +1,5 @@
 // Stand-in for the maker's utility library (JetBrains.Util.TextRange): a range of offsets in a text; its callers name
-// it under JetBrains.Util (it stood in JetBrains.DocumentModel before part 034).
+// it under JetBrains.Util (it stood in JetBrains.DocumentModel before parts 034 and 038).
 using JetBrains.DocumentModel;
 
 namespace JetBrains.Util

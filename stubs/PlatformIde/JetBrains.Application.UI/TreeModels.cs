@@ -1,7 +1,6 @@
-// Stand-in for the IDE platform's occurrence browsers and tree-grid panel (JetBrains.ReSharper.Feature.Services.Tree,
-// JetBrains.Platform.UIInteractive.Ide.TreeGridBrowser; the tree models and descriptors are stubs/Platform's): the
-// descriptor that fills a browser with occurrences and the WPF panel that shows one. Plain: the panel keeps checked
-// states; nothing is drawn.
+// Stand-in for the IDE platform's tree-grid panel (JetBrains.Platform.UIInteractive.Ide.TreeGridBrowser; the tree models,
+// descriptors and occurrence browsers are stubs/Platform's): the WPF panel that shows a browser. Plain: the panel keeps
+// checked states; nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,59 +12,6 @@ using JetBrains.Lifetimes;
 using JetBrains.ProjectModel;
 using JetBrains.ReSharper.Feature.Services.Occurrences;
 
-namespace JetBrains.ReSharper.Feature.Services.Tree
-{
-  using JetBrains.Application.UI.BindableLinq.Collections;
-  using JetBrains.Application.UI.BindableLinq.Interfaces;
-  using JetBrains.Application.UI.Controls.TreeView;
-  using JetBrains.Application.UI.Controls.Utils;
-  using JetBrains.Application.UI.TreeModels;
-  using JetBrains.IDE.TreeBrowser;
-
-  /// <summary>A section of an occurrence browser: its occurrences as a tree, one node each.</summary>
-  public class OccurrenceSection
-  {
-    public OccurrenceSection(IEnumerable<IOccurrence> occurrences)
-    {
-      foreach (var occurrence in occurrences) Model.RootsUnsorted.Add(new OccurrenceNode(Model, occurrence));
-    }
-
-    public TreeSimpleModel Model { get; } = new TreeSimpleModel();
-
-    private sealed class OccurrenceNode : TreeModelNodeBase
-    {
-      private readonly FakeBindableList<TreeModelNode> myChildren = new FakeBindableList<TreeModelNode>();
-
-      public OccurrenceNode(TreeModel model, IOccurrence occurrence) : base(model, null, occurrence)
-      {
-      }
-
-      public override IBindableCollection<TreeModelNode> ChildrenUnsorted => myChildren;
-    }
-  }
-
-  /// <summary>A tree browser of occurrences.</summary>
-  public abstract class OccurrenceBrowserDescriptor : TreeModelBrowserDescriptor
-  {
-    private readonly List<OccurrenceSection> mySections = new List<OccurrenceSection>();
-
-    protected OccurrenceBrowserDescriptor(ISolution solution) : base(solution)
-    {
-    }
-
-    public IList<OccurrenceSection> OccurrenceSections => mySections;
-
-    /// <summary>Presents each node by its occurrence (the host's presenters are not rebuilt).</summary>
-    public override StructuredPresenter<TreeModelNode, IPresentableItem> Presenter { get; } = new StructuredPresenter<TreeModelNode, IPresentableItem>();
-
-    public void SetResults(ICollection<IOccurrence> occurrences)
-    {
-      mySections.Clear();
-      mySections.Add(new OccurrenceSection(occurrences));
-    }
-  }
-}
-
 namespace JetBrains.Platform.UIInteractive.Ide.TreeGridBrowser
 {
   using System.Windows;
@@ -76,16 +22,15 @@ namespace JetBrains.Platform.UIInteractive.Ide.TreeGridBrowser
   using JetBrains.IDE.ResultList;
   using JetBrains.IDE.TreeBrowser;
 
-  public class NodeCheckedStateChangedEventArgs : EventArgs
+  /// <summary>A row's check box changed: the tree browsers' event arguments (stubs/PlatformWpf) under the name this panel's
+  /// users import.</summary>
+  public class NodeCheckedStateChangedEventArgs : JetBrains.ReSharper.Feature.Services.Tree.TreePsiBrowser.NodeCheckedStateChangedEventArgs
   {
-    public NodeCheckedStateChangedEventArgs(TreeModelNode node, bool? state)
+    public NodeCheckedStateChangedEventArgs(TreeModelNode node, bool? state) : base(node, state)
     {
-      Node = node;
-      State = state;
     }
 
-    public TreeModelNode Node { get; }
-    public bool? State { get; }
+    public bool? State => Current;
   }
 
   /// <summary>The WPF element of a tree browser, with check boxes when asked; it keeps each node's checked state. (A

@@ -1,9 +1,8 @@
-// Stand-in for more of the IDE's feature services (message boxes are stubs/Platform's): navigation to declared
-// and project-model elements (…Navigation.NavigationExtensions), referenced-code search results
-// (…Navigation.ReferencedCode), the presentation of assembly versions, assembly-reference helpers, the modal task
-// executor (JetBrains.Application.UI.Progress.UITaskExecutor) and module resolve contexts of source files.
-// Plain: navigation is reported to the listeners; tasks
-// run at once on the calling thread.
+// Stand-in for more of the IDE's feature services (message boxes are stubs/Platform's): navigation to a base list
+// (the navigation to elements, …Navigation.NavigationExtensions, is stubs/Platform's), referenced-code search results
+// (…Navigation.ReferencedCode), the presentation of assembly versions, assembly-reference helpers (the UI's task
+// executors and module resolve contexts of source files are stubs/Platform's). Plain: navigation is reported to the
+// listeners.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,38 +15,12 @@ using JetBrains.ProjectModel.Model2.Assemblies.Interfaces;
 using JetBrains.ReSharper.Psi;
 using JetBrains.ReSharper.Psi.Resolve;
 
-namespace JetBrains.ReSharper.Feature.Services.Navigation.NavigationExtensions
-{
-  /// <summary>Navigation to elements. The stand-in opens no editor: it tells <see cref="Navigated"/> of the target.</summary>
-  public static class NavigationExtensions
-  {
-    /// <summary>Told of each element navigated to.</summary>
-    public static event Action<object> Navigated;
-
-    public static bool Navigate(this IProjectModelElement element, PopupWindowContextSource windowContext, bool transferFocus) => Report(element);
-
-    internal static bool Report(object target)
-    {
-      if (target == null) return false;
-      Navigated?.Invoke(target);
-      return true;
-    }
-  }
-}
-
 namespace JetBrains.ReSharper.Feature.Services.Navigation
 {
-  public static class DeclaredElementNavigationEx
-  {
-    /// <summary>Navigates to the element's declaration (see <see cref="NavigationExtensions.NavigationExtensions.Navigated"/>).</summary>
-    public static bool Navigate(this IDeclaredElement element, bool transferFocus, PopupWindowContextSource windowContext = null) =>
-      NavigationExtensions.NavigationExtensions.Report(element);
-  }
-
   /// <summary>Navigates to where a type names another in its base list: here to the type's declaration.</summary>
   public static class NavigateToExtendsListService
   {
-    public static bool Navigate(ITypeElement source, ITypeElement baseType) => NavigationExtensions.NavigationExtensions.Report(source);
+    public static bool Navigate(ITypeElement source, ITypeElement baseType) => source.Navigate(true);
   }
 }
 
@@ -92,49 +65,5 @@ namespace JetBrains.ProjectModel.Model2.Assemblies.Interfaces
     /// <summary>The referenced assembly, or null when the solution doesn't know it.</summary>
     public static IAssembly GetModuleToAssemblyResolveResult(this IAssemblyToAssemblyReference reference) =>
       (reference as IAssemblyToAssemblyReferenceWithTarget)?.GetModuleToAssemblyResolveResult();
-  }
-}
-
-namespace JetBrains.Application.UI.Progress
-{
-  public enum TaskCancelable
-  {
-    No,
-    Yes
-  }
-
-  /// <summary>Runs a task with a progress indicator; here at once on the calling thread. The task fails when it
-  /// throws or is cancelled.</summary>
-  public class TaskExecutor
-  {
-    public bool ExecuteTask(string title, TaskCancelable cancelable, Action<IProgressIndicator> task)
-    {
-      var progress = new NullProgressIndicator {TaskName = title};
-      try
-      {
-        task(progress);
-        return !progress.IsCanceled;
-      }
-      catch (OperationCanceledException)
-      {
-        return false;
-      }
-    }
-  }
-
-  /// <summary>The task executors of the UI: one that keeps the UI thread, one that frees it.</summary>
-  public class UITaskExecutor
-  {
-    public TaskExecutor SingleThreaded { get; } = new TaskExecutor();
-    public TaskExecutor FreeThreaded { get; } = new TaskExecutor();
-  }
-}
-
-namespace JetBrains.ReSharper.Psi
-{
-  public static class PsiSourceFileResolveEx
-  {
-    /// <summary>The context the file's references resolve in; here the universal one.</summary>
-    public static IModuleReferenceResolveContext GetResolveContext(this IPsiSourceFile sourceFile) => UniversalModuleReferenceContext.Instance;
   }
 }

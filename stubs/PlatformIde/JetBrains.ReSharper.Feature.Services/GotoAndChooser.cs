@@ -1,7 +1,7 @@
 // Stand-in for the IDE's go-to controllers and type chooser (JetBrains.ReSharper.Feature.Services.Navigation.Goto.*,
 // .UI.CompletionPicker): the completion list of a go-to popup, its items (stubs/Platform's popup menu items) and the
-// picker settings. Plain: a controller keeps its settings; the
-// popup and its completion list are the host's.
+// declared-element chooser (the picker's settings, components and edit box are stubs/Platform's and stubs/PlatformWpf's).
+// Plain: a controller keeps its settings; the popup and its completion list are the host's.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,10 +28,6 @@ namespace JetBrains.ReSharper.Feature.Services.Navigation.Goto.ProvidersAPI
 
 namespace JetBrains.ReSharper.Feature.Services.Occurrences
 {
-  public class OccurrencePresentationOptions
-  {
-  }
-
   /// <summary>Makes the presentation of occurrences.</summary>
   public class OccurrencePresentationManager
   {
@@ -81,30 +77,6 @@ namespace JetBrains.ReSharper.Feature.Services.UI.CompletionPicker
 {
   using JetBrains.ReSharper.Feature.Services.Navigation.Goto.Controllers;
 
-  /// <summary>An item the picker turns into text: <see cref="In"/> is the chosen item, <see cref="Out"/> the text.</summary>
-  public class TranslateArgs
-  {
-    public TranslateArgs(KeyValuePair<object, object> @in)
-    {
-      In = @in;
-    }
-
-    public KeyValuePair<object, object> In { get; }
-    public string Out { get; set; }
-  }
-
-  public class CompletionPickerSettings
-  {
-    public CompletionPickerSettings(Lifetime lifetime)
-    {
-      CompletionModel = new Property<object>(lifetime, "CompletionModel");
-      TranslateCompletionItem = new Signal<TranslateArgs>(lifetime, "TranslateCompletionItem");
-    }
-
-    public IProperty<object> CompletionModel { get; }
-    public ISignal<TranslateArgs> TranslateCompletionItem { get; }
-  }
-
   /// <summary>Chooses a declared element by completion.</summary>
   public abstract class DeclaredElementChooser
   {
@@ -133,24 +105,5 @@ namespace JetBrains.ReSharper.Feature.Services.UI.CompletionPicker
     /// <summary>The types of the namespace that pass the filter.</summary>
     protected IEnumerable<IDeclaredElement> GetItems(INamespace ns) =>
       GetDeclarationsCache().GetAllTypeElements().Where(type => Equals(type.GetContainingNamespace(), ns) && Filter(type)).ToList();
-  }
-
-  public class CompletionPickerEditComponents
-  {
-  }
-
-  /// <summary>The WPF text box with completion that a chooser drives.</summary>
-  public class CompletionPickerEditWpf : ContentControl
-  {
-    public CompletionPickerEditWpf(CompletionPickerEditComponents components, ISolution solution)
-    {
-      Settings = new Property<CompletionPickerSettings>("Settings");
-    }
-
-    public IProperty<CompletionPickerSettings> Settings { get; }
-
-    public void HideTreeButton()
-    {
-    }
   }
 }

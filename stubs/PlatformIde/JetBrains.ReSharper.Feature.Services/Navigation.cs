@@ -69,15 +69,6 @@ namespace JetBrains.ReSharper.Psi
 
 namespace JetBrains.ReSharper.Feature.Services.Navigation.Requests
 {
-  public interface ITaskExecutor
-  {
-  }
-
-  public sealed class SimpleTaskExecutor : ITaskExecutor
-  {
-    public static readonly SimpleTaskExecutor Instance = new SimpleTaskExecutor();
-  }
-
   public class SearchReferencesContext
   {
   }

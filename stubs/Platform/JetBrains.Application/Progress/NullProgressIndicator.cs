@@ -23,8 +23,12 @@ namespace JetBrains.Application.Progress
     }
   }
 
+  /// <summary>What a progress view shows of a running task, and its cancellation.</summary>
   public interface IProgressIndicatorModel
   {
     string Title { get; }
+    JetBrains.DataFlow.IProperty<double> Fraction { get; }
+    JetBrains.DataFlow.IProperty<string> StepName { get; }
+    JetBrains.DataFlow.IProperty<bool> IsCanceled { get; }
   }
 }

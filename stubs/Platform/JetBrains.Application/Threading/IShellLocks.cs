@@ -12,8 +12,6 @@ namespace JetBrains.Application.Threading
   {
     new ITaskHost Tasks { get; }
 
-    GroupingEventHosts GroupingEvents { get; }
-
     ContentModelLocks ContentModelLocks { get; }
 
     void AssertMainThread();

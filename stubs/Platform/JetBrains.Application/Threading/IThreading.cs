@@ -1,6 +1,6 @@
 // Stand-in for the IDE platform's threading (JetBrains.Application.Threading.IThreading, ShellThreading): the
-// threading services of the shell: its task host (ShellLocks is one), its reentrancy guard and the main thread's
-// dispatcher.
+// threading services of the shell: its task host (ShellLocks is one), its reentrancy guard, the main thread's
+// dispatcher and its grouping events.
 using JetBrains.Application.Threading.Tasks;
 using JetBrains.Threading;
 
@@ -13,6 +13,9 @@ namespace JetBrains.Application.Threading
 
     /// <summary>The main thread's dispatcher.</summary>
     ThreadingDispatcher Dispatcher { get; }
+
+    /// <summary>The grouping events, by the thread kind their outgoing firings run in.</summary>
+    GroupingEventHosts GroupingEvents { get; }
   }
 
   public class ShellThreading : IThreading
@@ -20,5 +23,6 @@ namespace JetBrains.Application.Threading
     public ITaskHost Tasks { get; } = new TaskHost();
     public ReentrancyGuard ReentrancyGuard { get; } = new ReentrancyGuard();
     public ThreadingDispatcher Dispatcher => ThreadingDispatcher.Instance;
+    public GroupingEventHosts GroupingEvents => new GroupingEventHosts(this);
   }
 }

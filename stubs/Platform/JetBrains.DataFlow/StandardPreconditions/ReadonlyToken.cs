@@ -1,5 +1,5 @@
 // Stand-in for the maker's data-flow library (JetBrains.DataFlow.StandardPreconditions.ReadonlyToken): the key with
-// which the owner of a read-only collection changes it.
+// which the owner of a read-only collection or property changes it.
 namespace JetBrains.DataFlow.StandardPreconditions
 {
   public sealed class ReadonlyToken

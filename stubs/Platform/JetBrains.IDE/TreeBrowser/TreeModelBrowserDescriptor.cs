@@ -33,7 +33,7 @@ namespace JetBrains.IDE.TreeBrowser
     public virtual string ActionBarID => null;
 
     public virtual bool SupportMultiSelection => false;
-    public virtual bool RootNodesCollapsable => true;
+    public virtual bool RootNodesCollapsable { get; set; } = true;
     public virtual bool AutoExpandSingleChild => false;
     public virtual bool UpdateColumnWidthsOnNodeCreation => false;
     public virtual bool DragDropSupported => false;
@@ -177,5 +177,5 @@ namespace JetBrains.IDE.TreeBrowser
 namespace JetBrains.IDE
 {
   [Flags]
-  public enum TabOptions { Default = 0, PreserveOld = 1, AlwaysNew = 2, SingleClick = 4 }
+  public enum TabOptions { Default = 0, PreserveOld = 1, AlwaysNew = 2, SingleClick = 4, ReplaceCurrent = 8 }
 }

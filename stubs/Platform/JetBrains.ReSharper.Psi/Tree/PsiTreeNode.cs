@@ -33,6 +33,13 @@ namespace JetBrains.ReSharper.Psi.Tree
 
     public IEnumerable<ITreeNode> Children() => ChildNodes.ToList();
 
+    public ITreeNode FirstChild => ChildNodes.FirstOrDefault();
+
+    /// <summary>The host gives a node no text of its own.</summary>
+    public string GetText() => "";
+
+    public bool IsValid() => true;
+
     public T Add<T>(T child) where T : ITreeNode
     {
       if (child is PsiTreeNode node) node.Parent = this;

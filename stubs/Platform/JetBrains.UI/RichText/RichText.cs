@@ -109,6 +109,13 @@ namespace JetBrains.UI.RichText
 
     public static explicit operator string(RichText text) => text?.Text;
 
+    /// <summary>Appends the parts of the other text.</summary>
+    public RichText Append(RichText text)
+    {
+      if (text != null) myParts.AddRange(text.myParts);
+      return this;
+    }
+
     public Size GetSize(Graphics graphics, RenderParams renderParams)
     {
       if (IsEmpty) return new Size(0, renderParams.GetFont().Height);

@@ -1,5 +1,5 @@
 // Stand-in for the IDE platform's branding (JetBrains.Application.BuildScript.Application.IWindowBranding): the
-// product's window icon, and the icon and help topic of a dialog.
+// product's window icon and caption, and the icon and help topic of a dialog.
 using System.Drawing;
 using System.Windows.Forms;
 using JetBrains.Application.UI.Help;
@@ -12,5 +12,10 @@ namespace JetBrains.Application.BuildScript.Application
     IProperty<Icon> WindowIcon { get; }
 
     void SetIconAndHelp(Form form, HelpSystem helpSystem, string helpTopic);
+
+    /// <summary>The caption of a window with the title.</summary>
+    string MakeWindowCaption(string title);
+
+    void SetIcon(Form form);
   }
 }

@@ -12,7 +12,12 @@ namespace JetBrains.Application.UI.Automation
   {
   }
 
-  public enum ViewKind { WinForms, Wpf }
+  public enum ViewKind
+  {
+    WinForms, Wpf,
+    // The kinds of window a view is shown in (part 038's [View] attributes).
+    Normal, Light, WPFView, Embedded, SmallWindow, UserControl, DocumentWindow, InternalModel, Modal
+  }
 
   public interface IAutomationViewsRegistry
   {

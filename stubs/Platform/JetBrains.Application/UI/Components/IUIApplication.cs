@@ -1,6 +1,7 @@
 // Stand-in for the IDE platform's UI application (JetBrains.Application.UI.Components.IUIApplication,
 // IUIApplicationSimple, UIApplication): what the UI controls reach the IDE through — theming, settings, locks and
-// threading, and whether its window is active. Plain: it holds the services given to it; its window is active.
+// threading, the main window, its branding and whether the application is active. Plain: it holds the services given
+// to it; its window is active.
 using JetBrains.Application.Settings;
 using JetBrains.Application.StdApplicationUI;
 using JetBrains.Application.Threading;
@@ -21,6 +22,8 @@ namespace JetBrains.Application.UI.Components
     IShellLocks ShellLocks { get; }
     bool IsInternalMode { get; }
 
+    JetBrains.Application.BuildScript.Application.IWindowBranding WindowBranding { get; }
+
     /// <summary>Whether the application's window is the active one.</summary>
     JetBrains.DataFlow.IProperty<bool> IsApplicationActive { get; }
   }
@@ -34,5 +37,7 @@ namespace JetBrains.Application.UI.Components
     public bool IsInternalMode { get; set; }
     public JetBrains.DataFlow.IProperty<bool> IsApplicationActive { get; } = new JetBrains.DataFlow.Property<bool>(JetBrains.Lifetimes.Lifetime.Eternal, "IsApplicationActive", true);
     public IMainWindow MainWindow { get; set; }
+    public JetBrains.Application.BuildScript.Application.IWindowBranding WindowBranding { get; set; } =
+      new JetBrains.Application.BuildScript.Application.WindowBranding();
   }
 }

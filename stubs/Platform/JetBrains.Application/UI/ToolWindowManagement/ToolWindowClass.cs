@@ -1,9 +1,11 @@
-// Stand-in for the IDE platform's tool windows (JetBrains.Application.UI.ToolWindowManagement.ToolWindowClass): a
-// class of tool windows: the content shown when none is open, and its instances, each registered for a lifetime with a
-// title and a factory of its content.
+// Stand-in for the IDE platform's tool windows (JetBrains.Application.UI.ToolWindowManagement.ToolWindowClass): a class
+// of tool windows: the content shown when none is open, and its instances, each registered for a lifetime with a title
+// and a factory of its content; closing the class closes them.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using JetBrains.Application.UI.UIAutomation;
+using JetBrains.DataFlow;
 using JetBrains.Lifetimes;
 using JetBrains.UI.Icons;
 
@@ -29,13 +31,25 @@ namespace JetBrains.Application.UI.ToolWindowManagement
       lifetime.OnTermination(() => EmptyContent = null);
     }
 
+    /// <summary>Fired when the IDE asks to close the class's instances.</summary>
+    public Signal<ToolWindowClass> QueryCloseInstances { get; } = new Signal<ToolWindowClass>("ToolWindowClass.QueryCloseInstances");
+
     public ToolWindowInstance RegisterInstance(Lifetime lifetime, string title, IconId icon,
       Func<Lifetime, ToolWindowInstance, EitherControl> contentFactory)
     {
       var instance = new ToolWindowInstance(lifetime, this, title, contentFactory);
       Instances.Add(instance);
-      lifetime.OnTermination(() => Instances.Remove(instance));
+      instance.Lifetime.OnTermination(() => Instances.Remove(instance));
       return instance;
+    }
+
+    /// <summary>An instance whose title the content's factory sets.</summary>
+    public ToolWindowInstance RegisterInstance(Lifetime lifetime, Func<Lifetime, ToolWindowInstance, EitherControl> configureInstance) =>
+      RegisterInstance(lifetime, null, null, configureInstance);
+
+    public void Close()
+    {
+      foreach (var instance in Instances.ToList()) instance.Close();
     }
   }
 }

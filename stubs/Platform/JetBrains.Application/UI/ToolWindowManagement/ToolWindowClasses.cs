@@ -13,7 +13,7 @@ namespace JetBrains.Application.UI.ToolWindowManagement
       get
       {
         if (!myClasses.TryGetValue(descriptor, out var toolWindowClass))
-          myClasses[descriptor] = toolWindowClass = new ToolWindowClass(descriptor);
+          myClasses[descriptor] = toolWindowClass = new TabbedToolWindowClass(descriptor);
         return toolWindowClass;
       }
     }

@@ -28,8 +28,8 @@ namespace JetBrains.Application.UI.TreeModels
     public IList<API.ITreeGroupProvider<T>> Groups { get; }
   }
 
-  /// <summary>What a tree browser must update: nothing, the presentation, or the model too (a nested structure update
-  /// and a rebuilt tree are ones of the model).</summary>
+  /// <summary>What a tree browser must update: nothing, the presentation (a soft clear), or the model too (a nested
+  /// structure update, a rebuilt tree and an update of all are ones of the model).</summary>
   public enum UpdateKind
   {
     Update_None,
@@ -37,7 +37,9 @@ namespace JetBrains.Application.UI.TreeModels
     Update_ViewAndModel,
     NestedStructureUpdate = Update_ViewAndModel,
     Update = Update_ViewOnly,
-    RebuildTree = Update_ViewAndModel
+    RebuildTree = Update_ViewAndModel,
+    SoftClear = Update_ViewOnly,
+    All = Update_ViewAndModel
   }
 }
 

@@ -1,10 +1,10 @@
 // Stand-in for the IDE platform's window management (JetBrains.Application.UI.WindowManagement.WindowFrame): where a
 // control is hosted: whether it is visible on the screen, the native window it sits in, requests to switch to it, and
-// its closing.
-// Plain: properties that keep what they are given.
+// its closing, its lifetime. Plain: properties that keep what they are given; a frame lives for ever.
 using System;
 using JetBrains.Application.Threading;
 using JetBrains.DataFlow;
+using JetBrains.Lifetimes;
 
 namespace JetBrains.Application.UI.WindowManagement
 {
@@ -24,5 +24,7 @@ namespace JetBrains.Application.UI.WindowManagement
 
     /// <summary>Fired when the frame's window is closed.</summary>
     public ISimpleSignal Closed { get; } = new SimpleSignal("WindowFrame.Closed");
+
+    public Lifetime Lifetime => Lifetime.Eternal;
   }
 }

@@ -33,7 +33,7 @@ namespace JetBrains.ReSharper.Feature.Services.UI.CompletionPicker
       textBox.TextChanged += (sender, args) => TypeChooserText.Value = textBox.Text;
     }
 
-    public IProperty<TypeChooser> Settings { get; } = new Property<TypeChooser>("CompletionPickerPopupDialog.Settings");
+    public IProperty<CompletionPickerSettings> Settings { get; } = new Property<CompletionPickerSettings>("CompletionPickerPopupDialog.Settings");
     public IProperty<string> TypeChooserText { get; } = new Property<string>("CompletionPickerPopupDialog.TypeChooserText", "");
   }
 }

@@ -27,6 +27,7 @@ namespace JetBrains.Application.UI.Components.Theming
     ToolWindowTreeHeaderPressedBackground, ToolWindowTreeHeaderPressedForeground,
     ToolWindowTreeHeaderGlyph, ToolWindowTreeHeaderHoverGlyph, ToolWindowTreeHeaderPressedGlyph,
     ToolWindowBackground, ToolWindowForeground,
+    DialogFooterBackground, DialogFooterForeground,
   }
 
   /// <summary>A named set of colours; a colour it does not set is taken from the Windows system colours.</summary>
@@ -50,6 +51,7 @@ namespace JetBrains.Application.UI.Components.Theming
     {
       switch (color)
       {
+        case ThemeColor.DialogFooterBackground:
         case ThemeColor.ToolbarBackgroundGradientMiddle:
         case ThemeColor.TreeViewItemSelectedInactiveBackground:
         case ThemeColor.TreeViewItemSelectedInactiveBorder:

@@ -1,27 +1,29 @@
-// Stand-in for the IDE's navigation (JetBrains.ReSharper.Feature.Services.Navigation.Goto.ProvidersAPI.TypeChooser):
-// the settings of a type-name completion. Plain: a data object of what it is given.
+// Stand-in for the IDE's go-to features
+// (JetBrains.ReSharper.Feature.Services.Navigation.Goto.ProvidersAPI.TypeChooser): the settings of an edit box that
+// completes type names. Plain: the completion offers the solution's types by short name.
 using JetBrains.Application.Threading;
+using JetBrains.Application.UI.Controls.GotoByName;
+using JetBrains.Application.UI.Controls.JetPopupMenu;
+using JetBrains.Application.UI.Controls.JetPopupMenu.Detail;
 using JetBrains.Application.UI.PopupLayout;
 using JetBrains.Lifetimes;
 using JetBrains.ProjectModel;
+using JetBrains.ReSharper.Feature.Services.UI.CompletionPicker;
 using JetBrains.ReSharper.Psi;
 
 namespace JetBrains.ReSharper.Feature.Services.Navigation.Goto.ProvidersAPI
 {
-  public class TypeChooser
+  public static class TypeChooser
   {
-    private TypeChooser(ISolution solution, LibrariesFlag libraries, PsiLanguageType language)
+    public static CompletionPickerSettings CreateSettings(Lifetime lifetime, ISolution solution, LibrariesFlag libraries, PsiLanguageType language,
+      IShellLocks locks, IMainWindowPopupWindowContext popupWindowContext)
     {
-      Solution = solution;
-      Libraries = libraries;
-      Language = language;
+      var model = new GotoByNameModel(lifetime);
+      foreach (var type in solution.GetPsiServices().Symbols.GetAllTypeElements())
+        model.Items.Add(new JetPopupMenuItem(type, new SimpleMenuItem(type.ShortName, null, null)));
+      var settings = new CompletionPickerSettings();
+      settings.CompletionModel.Value = model;
+      return settings;
     }
-
-    public ISolution Solution { get; }
-    public LibrariesFlag Libraries { get; }
-    public PsiLanguageType Language { get; }
-
-    public static TypeChooser CreateSettings(Lifetime lifetime, ISolution solution, LibrariesFlag libraries, PsiLanguageType language,
-      IShellLocks locks, IMainWindowPopupWindowContext popupWindowContext) => new TypeChooser(solution, libraries, language);
   }
 }

@@ -40,6 +40,12 @@ namespace JetBrains.Application.UI.Controls.JetPopupMenu.Detail
       Descriptor = descriptor;
     }
 
+    /// <summary>An item that looks as the simple item says.</summary>
+    public JetPopupMenuItem(object key, SimpleMenuItem item)
+      : this(key, new MenuItemDescriptor(key) {Text = item?.Text, Icon = item?.Icon as IconId})
+    {
+    }
+
     public object Key { get; }
 
     /// <summary>What the item stands for: its key, unless set otherwise.</summary>
