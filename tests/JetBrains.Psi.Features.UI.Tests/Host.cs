@@ -8,6 +8,10 @@ using JetBrains.Application.UI.Tooltips;
 using JetBrains.Application.UI.TreeModels;
 using JetBrains.Psi.Features.UI.DevExpressTreeView;
 using TreeModelViewExample;
+using Xunit;
+
+// WinForms controls of Mono must not be made on several threads at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace JetBrains.Psi.Features.UI.Tests
 {

@@ -3,6 +3,10 @@ using System.Linq;
 using Diagramming;
 using JetBrains.ProjectModel;
 using JetBrains.ProjectModel.Impl;
+using Xunit;
+
+// Each diagram host sets the shell's one instance, so the test classes run one after the other.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace JetBrains.ReSharper.Features.Diagramming.Tests
 {
