@@ -124,11 +124,14 @@ namespace RiderCoverage
       var prepared = host.UnityExtension.PrepareForRun(run);
       Console.WriteLine("prepared for the run: " + (prepared.Wait(TimeSpan.FromSeconds(30)) && prepared.Status == System.Threading.Tasks.TaskStatus.RanToCompletion));
 
-      var output = ((LaunchOutput) launch.Output).Messages;
-      RiderCoverageHost.WaitUntil(() => output.Any(message => message.Contains("Unity Editor has been closed")));
+      var messages = ((LaunchOutput) launch.Output).Messages;
+      // The run writes its output from other threads, under the list's lock.
+      string[] Output() { lock (messages) return messages.ToArray(); }
+      RiderCoverageHost.WaitUntil(() => Output().Any(message => message.Contains("Unity Editor has been closed")));
       RiderCoverageHost.WaitUntil(() => host.WorkspaceFactory.Workspaces.Any(w => w.Log.Any(line => line.Contains("raw snapshot"))));
       Console.WriteLine("the run's output:");
-      foreach (var message in output.ToList())
+      var output = Output();
+      foreach (var message in output)
         Console.WriteLine("  " + message);
       var solutionCoverageWorkspace = host.WorkspaceFactory.Workspaces.Last();
       Console.WriteLine("the solution-coverage workspace {0}: {1}", solutionCoverageWorkspace.Id, string.Join("; ", solutionCoverageWorkspace.Log));

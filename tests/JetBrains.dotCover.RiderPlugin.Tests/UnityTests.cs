@@ -50,11 +50,13 @@ namespace JetBrains.dotCover.RiderPlugin.Tests
 
         Assert.True(host.UnityExtension.IsApplicable(run));
         host.UnityExtension.PrepareForRun(run).Wait();
-        var output = ((LaunchOutput) run.Launch.Output).Messages;
-        Assert.True(RiderCoverageHost.WaitUntil(() => output.Any(message => message.EndsWith("Unity Editor has been closed"))), string.Join("\n", output));
+        var messages = ((LaunchOutput) run.Launch.Output).Messages;
+        // The run writes its output from other threads, under the list's lock.
+        string[] Output() { lock (messages) return messages.ToArray(); }
+        Assert.True(RiderCoverageHost.WaitUntil(() => Output().Any(message => message.EndsWith("Unity Editor has been closed"))), string.Join("\n", Output()));
         Assert.True(RiderCoverageHost.WaitUntil(() => host.WorkspaceFactory.Workspaces.Any(workspace =>
           workspace.Log.Contains("added 1 raw snapshot(s) to session '': Game.Tests.Add"))), string.Join("\n", host.WorkspaceFactory.Workspaces.SelectMany(w => w.Log)));
-        var snapshotFile = output.Single(message => message.Contains("SnapshotDone")).Split(new[] {"received: "}, StringSplitOptions.None)[1];
+        var snapshotFile = Output().Single(message => message.Contains("SnapshotDone")).Split(new[] {"received: "}, StringSplitOptions.None)[1];
         Assert.True(RiderCoverageHost.WaitUntil(() => !File.Exists(snapshotFile)));
       }
     }
