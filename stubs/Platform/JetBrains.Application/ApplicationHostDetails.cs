@@ -7,7 +7,6 @@ namespace JetBrains.Application
   public enum ApplicationHostDetails
   {
     PerHost,
-    PerHostAndWave,
     Resharper
   }
 }

@@ -9,9 +9,6 @@ namespace JetBrains.Application
   {
     public AssemblyReferenceClassAttribute(Type type)
     {
-      Type = type;
     }
-
-    public Type Type { get; }
   }
 }

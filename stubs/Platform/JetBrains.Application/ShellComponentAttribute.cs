@@ -20,7 +20,7 @@ namespace JetBrains.Application
 
 namespace JetBrains.Application.Parts
 {
-  public enum InstantiationRequirement { DeadlockSafe, Instantiate, InstantiateOnDemand }
+  public enum InstantiationRequirement { DeadlockSafe, Instantiate }
 }
 
 namespace JetBrains.Components
@@ -73,14 +73,6 @@ namespace JetBrains.Util.Extension
 }
 
 namespace JetBrains.UI.Controls.TreeView
-{
-  /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type.</summary>
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-namespace JetBrains.Application.UI.ToolWindowManagement
 {
   /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type.</summary>
   internal static class NamespaceMarker

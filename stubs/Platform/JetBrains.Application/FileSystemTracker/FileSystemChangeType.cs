@@ -5,8 +5,6 @@ namespace JetBrains.Application.FileSystemTracker
   public enum FileSystemChangeType
   {
     ADDED,
-    DELETED,
-    CHANGED,
-    RENAMED
+    CHANGED
   }
 }

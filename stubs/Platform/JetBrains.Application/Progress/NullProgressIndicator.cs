@@ -1,6 +1,6 @@
 // Stand-in for the IDE platform's progress (JetBrains.Application.Progress.NullProgressIndicator,
 // IProgressIndicatorModel): a progress indicator that shows nothing, and the model of a shown progress. Plain: it keeps
-// the values and is never cancelled.
+// the names and is never cancelled.
 namespace JetBrains.Application.Progress
 {
   public sealed class NullProgressIndicator : IProgressIndicator
@@ -12,11 +12,14 @@ namespace JetBrains.Application.Progress
     public string TaskName { get; set; }
     public string CurrentItemText { get; set; }
     public bool IsCanceled => false;
-    public int Steps { get; private set; }
-    public double Done { get; private set; }
 
-    public void Start(int steps) => Steps = steps;
-    public void Advance(double units = 1) => Done += units;
+    public void Start(int steps)
+    {
+    }
+
+    public void Advance(double units = 1)
+    {
+    }
 
     public void Stop()
     {
@@ -26,9 +29,7 @@ namespace JetBrains.Application.Progress
   /// <summary>What a progress view shows of a running task, and its cancellation.</summary>
   public interface IProgressIndicatorModel
   {
-    string Title { get; }
     JetBrains.DataFlow.IProperty<double> Fraction { get; }
     JetBrains.DataFlow.IProperty<string> StepName { get; }
-    JetBrains.DataFlow.IProperty<bool> IsCanceled { get; }
   }
 }

@@ -9,7 +9,6 @@ namespace JetBrains.Application.Progress
     private int mySteps;
     private double myDone;
 
-    public string Title => TaskName;
     public string TaskName { get; set; }
     public string CurrentItemText { get; set; }
     public IProperty<double> Fraction { get; } = new Property<double>("Fraction", 0);

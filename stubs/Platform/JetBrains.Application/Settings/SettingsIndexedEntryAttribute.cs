@@ -9,9 +9,6 @@ namespace JetBrains.Application.Settings
   {
     public SettingsIndexedEntryAttribute(string description)
     {
-      Description = description;
     }
-
-    public string Description { get; }
   }
 }

@@ -9,13 +9,6 @@ namespace JetBrains.Application.Settings
   {
     public SettingsIndexedKeyAttribute(Type parent, string description, Type indexType)
     {
-      Parent = parent;
-      Description = description;
-      IndexType = indexType;
     }
-
-    public Type Parent { get; }
-    public string Description { get; }
-    public Type IndexType { get; }
   }
 }

@@ -19,12 +19,8 @@ namespace JetBrains.Application.Settings
   {
     public SettingsKeyAttribute(Type parent, string description)
     {
-      Parent = parent;
-      Description = description;
     }
 
-    public Type Parent { get; }
-    public string Description { get; }
     public string KeyNameOverride { get; set; }
   }
 
@@ -34,11 +30,9 @@ namespace JetBrains.Application.Settings
     public SettingsEntryAttribute(object defaultValue, string description)
     {
       DefaultValue = defaultValue;
-      Description = description;
     }
 
     public object DefaultValue { get; }
-    public string Description { get; }
   }
 
   /// <summary>The root key of the IDE's environment settings.</summary>
@@ -50,7 +44,6 @@ namespace JetBrains.Application.Settings
   public sealed class ContextRange
   {
     public static readonly ContextRange ApplicationWide = new ContextRange(nameof(ApplicationWide));
-    public static readonly ContextRange ManuallyRestrictWritesToOneContext = new ContextRange(nameof(ManuallyRestrictWritesToOneContext));
 
     private ContextRange(string name)
     {

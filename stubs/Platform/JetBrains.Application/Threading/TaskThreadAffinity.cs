@@ -3,7 +3,6 @@ namespace JetBrains.Application.Threading
 {
   public enum TaskThreadAffinity
   {
-    Worker,
-    MainThread
+    Worker
   }
 }

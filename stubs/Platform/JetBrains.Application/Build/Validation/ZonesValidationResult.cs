@@ -12,10 +12,7 @@ namespace JetBrains.Application.Build.Validation
     {
       private PackageZoningInvalid(string packageName)
       {
-        PackageName = packageName;
       }
-
-      public string PackageName { get; }
 
       public static PackageZoningInvalid CreateForPackageOfAssembly(Assembly assembly, AllAssembliesOnEverything allAssemblies) =>
         new PackageZoningInvalid(assembly.GetName().Name);

@@ -10,16 +10,13 @@ namespace JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu
     public ActionGroupAttribute(string actionId, ActionGroupInsertStyles insertStyles)
     {
       ActionId = actionId;
-      InsertStyles = insertStyles;
     }
 
     public ActionGroupAttribute(ActionGroupInsertStyles insertStyles)
     {
-      InsertStyles = insertStyles;
     }
 
     public string ActionId { get; }
-    public ActionGroupInsertStyles InsertStyles { get; }
     public int Id { get; set; }
     public string Text { get; set; }
     public string Description { get; set; }

@@ -1,5 +1,5 @@
-// Stand-in for the IDE platform's action system (JetBrains.Application.UI.ActionsRevised.Menu, .Actions,
-// .ActionSystem.ActionsRevised.Menu, .Help): actions, their presentation and the delegates passed to them.
+// Stand-in for the IDE platform's action system (JetBrains.Application.UI.ActionsRevised.Menu, .Actions): actions,
+// their presentation and the delegates passed to them.
 using System;
 using JetBrains.Application.DataContext;
 
@@ -63,20 +63,4 @@ namespace JetBrains.Application.UI.Actions
   public delegate bool DelegateUpdate();
 
   public delegate void DelegateExecute();
-}
-
-namespace JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu
-{
-  /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type.</summary>
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-namespace JetBrains.Application.UI.Help
-{
-  /// <summary>Files import this namespace but call none of its members, so it holds no stand-in type.</summary>
-  internal static class NamespaceMarker
-  {
-  }
 }

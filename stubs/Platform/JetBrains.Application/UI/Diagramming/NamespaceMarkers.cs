@@ -7,13 +7,6 @@ namespace JetBrains.Application.UI.Diagramming.Layout
   }
 }
 
-namespace JetBrains.Application.UI.Tooltips
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
 namespace JetBrains.Application.ObjectModel
 {
   internal static class NamespaceMarker

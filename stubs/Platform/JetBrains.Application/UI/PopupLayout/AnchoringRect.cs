@@ -100,9 +100,6 @@ namespace JetBrains.Application.UI.PopupLayout
     public DockingLayouter(Lifetime lifetime, IAnchoringRect anchor, Anchoring2D[] dispositions, int margin = 0, bool forceFitX = false)
     {
       Anchor = anchor;
-      Dispositions = dispositions;
-      Margin = margin;
-      ForceFitX = forceFitX;
     }
 
     /// <summary>Places a popup beside the anchor, in the default disposition.</summary>
@@ -111,8 +108,5 @@ namespace JetBrains.Application.UI.PopupLayout
     }
 
     public IAnchoringRect Anchor { get; }
-    public Anchoring2D[] Dispositions { get; }
-    public int Margin { get; }
-    public bool ForceFitX { get; }
   }
 }

@@ -66,11 +66,4 @@ namespace JetBrains.Application.UI.Actions.ActionManager
     /// <summary>Null when no action has the id.</summary>
     public IActionDefWithId TryGetActionDefById(string id) => myDefs.TryGetValue(id, out var def) ? def : null;
   }
-
-  public static class ActionManagerComponentsEx
-  {
-    /// <summary>The container's action manager.</summary>
-    public static IActionManager ActionManager(this JetBrains.Application.Components.IComponentContainer components) =>
-      components.GetComponent<IActionManager>();
-  }
 }

@@ -6,6 +6,6 @@ namespace JetBrains.Application.UI.Actions.ActionManager
 {
   public static class ShellComponentsEx
   {
-    public static IActionManager ActionManager(IComponentContainer components) => components.GetComponent<IActionManager>();
+    public static IActionManager ActionManager(this IComponentContainer components) => components.GetComponent<IActionManager>();
   }
 }

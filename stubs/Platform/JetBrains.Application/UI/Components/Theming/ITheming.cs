@@ -83,7 +83,7 @@ namespace JetBrains.Application.UI.Components.Theming
     }
   }
 
-  /// <summary>The theming of the IDE: the current colour theme, switched by <see cref="SetColorTheme"/>.</summary>
+  /// <summary>The theming of the IDE: the current colour theme.</summary>
   public class UITheming : ITheming
   {
     private readonly SimpleSignal myColorThemeChanged = new SimpleSignal("Theming.ColorThemeChanged");
@@ -94,12 +94,6 @@ namespace JetBrains.Application.UI.Components.Theming
     public ISimpleSignal ColorThemeChanged => myColorThemeChanged;
 
     public ColorTheme GetCurrentColorTheme() => myTheme;
-
-    public void SetColorTheme(ColorTheme theme)
-    {
-      myTheme = theme;
-      myColorThemeChanged.Fire();
-    }
   }
 
   /// <summary>A WinForms colour table whose toolbar colours come from a theme.</summary>
