@@ -38,13 +38,11 @@ namespace JetBrains.Common.SignatureDefinitions
   /// </summary>
   public class TypeInfoSignature
   {
-    public TypeInfoSignature(string fullName, int typeParametersCount)
+    public TypeInfoSignature(string fullName)
     {
       FullName = fullName;
-      TypeParametersCount = typeParametersCount;
     }
 
     public string FullName { get; }
-    public int TypeParametersCount { get; }
   }
 }

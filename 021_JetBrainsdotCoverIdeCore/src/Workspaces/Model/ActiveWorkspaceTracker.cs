@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using JetBrains.dotCover.Ide.Core.Workspaces.Model.Interface;
 using JetBrains.Lifetimes;
 using JetBrains.ProjectModel;
@@ -13,10 +12,5 @@ namespace JetBrains.dotCover.Ide.Core.Workspaces.Model
 
     public void Register(Lifetime lifetime, PrioritizedActiveWorkspaceTrackerBase tracker) =>
       lifetime.Bracket(() => { lock (myTrackers) myTrackers.Add(tracker); }, () => { lock (myTrackers) myTrackers.Remove(tracker); });
-
-    public IReadOnlyList<PrioritizedActiveWorkspaceTrackerBase> GetTrackersByPriority()
-    {
-      lock (myTrackers) return myTrackers.OrderByDescending(tracker => tracker.Priority).ToList();
-    }
   }
 }

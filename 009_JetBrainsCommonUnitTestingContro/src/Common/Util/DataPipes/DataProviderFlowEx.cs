@@ -17,7 +17,16 @@ namespace JetBrains.Common.Util.DataPipes
     /// changes, except where the function throws.
     /// </summary>
     public static IDataProvider<TResult> CombineSafe<T1, T2, TResult>(this IDataProvider<T1> first, IDataProvider<T2> second, Func<T1, T2, TResult> combine) =>
-      new CombinedDataProvider<TResult>(() => combine(first.Value, second.Value),
+      Combine(first, second, combine, true);
+
+    /// <summary>
+    /// As CombineSafe; what the function throws is passed on.
+    /// </summary>
+    public static IDataProvider<TResult> Combine<T1, T2, TResult>(this IDataProvider<T1> first, IDataProvider<T2> second, Func<T1, T2, TResult> combine) =>
+      Combine(first, second, combine, false);
+
+    private static IDataProvider<TResult> Combine<T1, T2, TResult>(IDataProvider<T1> first, IDataProvider<T2> second, Func<T1, T2, TResult> combine, bool safe) =>
+      new CombinedDataProvider<TResult>(() => combine(first.Value, second.Value), safe,
         (lifetime, changed) => first.Advise(lifetime, _ => changed()),
         (lifetime, changed) => second.Advise(lifetime, _ => changed()));
 
@@ -30,7 +39,7 @@ namespace JetBrains.Common.Util.DataPipes
     public static IDataProvider<T[]> Combine<T>(this IEnumerable<IDataProvider<T>> sources)
     {
       var providers = sources.ToArray();
-      return new CombinedDataProvider<T[]>(() => providers.Select(provider => provider.Value).ToArray(),
+      return new CombinedDataProvider<T[]>(() => providers.Select(provider => provider.Value).ToArray(), true,
         providers.Select(provider => (Action<Lifetime, Action>) ((lifetime, changed) => provider.Advise(lifetime, _ => changed()))).ToArray());
     }
 
@@ -47,6 +56,8 @@ namespace JetBrains.Common.Util.DataPipes
     /// The property's value as a provider, for handlers advised while the lifetime lives.
     /// </summary>
     public static IDataProvider<T> ToDataProvider<T>(this IProperty<T> property, Lifetime lifetime) => new PropertyDataProvider<T>(property, lifetime);
+
+    public static IDataProvider<T> ToDataProvider<T>(this IProperty<T> property) => property.ToDataProvider(Lifetime.Eternal);
 
     /// <summary>
     /// A property that follows the controller and sets it when it is set itself, while the lifetime lives.
@@ -72,11 +83,13 @@ namespace JetBrains.Common.Util.DataPipes
     private sealed class CombinedDataProvider<T> : IDataProvider<T>
     {
       private readonly Func<T> myValue;
+      private readonly bool mySafe;
       private readonly Action<Lifetime, Action>[] myAdvisers;
 
-      public CombinedDataProvider(Func<T> value, params Action<Lifetime, Action>[] advisers)
+      public CombinedDataProvider(Func<T> value, bool safe, params Action<Lifetime, Action>[] advisers)
       {
         myValue = value;
+        mySafe = safe;
         myAdvisers = advisers;
       }
 
@@ -107,7 +120,7 @@ namespace JetBrains.Common.Util.DataPipes
         {
           value = myValue();
         }
-        catch (Exception e)
+        catch (Exception e) when (mySafe)
         {
           JetBrains.Util.Logger.LogException(e);
           return;

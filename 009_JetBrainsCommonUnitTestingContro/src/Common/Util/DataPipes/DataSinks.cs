@@ -45,17 +45,6 @@ namespace JetBrains.Common.Util.DataPipes
 
     public static IDataProvider<bool> Invert(this IDataProvider<bool> source) => source.Transform(value => !value);
 
-    /// <summary>
-    /// A view whose value is the function of the two sources' values; a handler gets it anew whenever either changes.
-    /// </summary>
-    public static IDataProvider<TResult> Combine<T1, T2, TResult>(this IDataProvider<T1> first, IDataProvider<T2> second, Func<T1, T2, TResult> combine) =>
-      new CombinedDataProvider<T1, T2, TResult>(first, second, combine);
-
-    /// <summary>
-    /// A view of a property: its value, and its new values as they are set.
-    /// </summary>
-    public static IDataProvider<T> ToDataProvider<T>(this IProperty<T> property) => new PropertyDataProvider<T>(property);
-
     private sealed class DataSink<T> : IDataSink<T>
     {
       private readonly object myLock = new object();
@@ -72,52 +61,6 @@ namespace JetBrains.Common.Util.DataPipes
           lock (myLock) myValue = value;
         }
       }
-    }
-
-    private sealed class CombinedDataProvider<T1, T2, TResult> : IDataProvider<TResult>
-    {
-      private readonly IDataProvider<T1> myFirst;
-      private readonly IDataProvider<T2> mySecond;
-      private readonly Func<T1, T2, TResult> myCombine;
-
-      public CombinedDataProvider(IDataProvider<T1> first, IDataProvider<T2> second, Func<T1, T2, TResult> combine)
-      {
-        myFirst = first;
-        mySecond = second;
-        myCombine = combine;
-      }
-
-      public TResult Value => myCombine(myFirst.Value, mySecond.Value);
-
-      public void Advise(Lifetime lifetime, Action<TResult> handler)
-      {
-        // The sources deliver their current values while being advised; the handler gets the combined one once.
-        var advising = true;
-        myFirst.Advise(lifetime, _ =>
-        {
-          if (!advising) handler(Value);
-        });
-        mySecond.Advise(lifetime, _ =>
-        {
-          if (!advising) handler(Value);
-        });
-        advising = false;
-        handler(Value);
-      }
-    }
-
-    private sealed class PropertyDataProvider<T> : IDataProvider<T>
-    {
-      private readonly IProperty<T> myProperty;
-
-      public PropertyDataProvider(IProperty<T> property)
-      {
-        myProperty = property;
-      }
-
-      public T Value => myProperty.Value;
-
-      public void Advise(Lifetime lifetime, Action<T> handler) => myProperty.Advise(lifetime, handler);
     }
   }
 }

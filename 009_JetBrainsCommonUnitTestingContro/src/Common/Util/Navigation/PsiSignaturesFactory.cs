@@ -22,7 +22,7 @@ namespace JetBrains.Common.Util.Navigation
     public static TypeSignature CreateTypeSignature(this IType type) => new TypeSignature(type.GetPresentableName());
 
     public static TypeInfoSignature CreateTypeInfoSignature(this ITypeElement typeElement) =>
-      new TypeInfoSignature(typeElement.GetClrName().FullName, (typeElement as ITypeParametersOwner)?.TypeParameters.Count ?? 0);
+      new TypeInfoSignature(typeElement.GetClrName().FullName);
 
     private static SignatureDefinitions.ParameterKind GetKind(ReSharper.Psi.ParameterKind kind)
     {

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using JetBrains.Lifetimes;
 
 namespace JetBrains.dotCover.Ide.Core.Workspaces.Model.Interface
@@ -9,8 +8,6 @@ namespace JetBrains.dotCover.Ide.Core.Workspaces.Model.Interface
   public interface IActiveWorkspaceTracker
   {
     void Register(Lifetime lifetime, PrioritizedActiveWorkspaceTrackerBase tracker);
-
-    IReadOnlyList<PrioritizedActiveWorkspaceTrackerBase> GetTrackersByPriority();
   }
 
   public abstract class PrioritizedActiveWorkspaceTrackerBase

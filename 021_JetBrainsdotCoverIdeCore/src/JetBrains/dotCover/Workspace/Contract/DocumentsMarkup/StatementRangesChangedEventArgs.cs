@@ -15,7 +15,5 @@ namespace JetBrains.dotCover.Workspace.Contract.DocumentsMarkup
     }
 
     public IReadOnlySet<StatementId> ChangedStatements { get; }
-
-    public bool AreAllStatementsChanged => ChangedStatements == null;
   }
 }

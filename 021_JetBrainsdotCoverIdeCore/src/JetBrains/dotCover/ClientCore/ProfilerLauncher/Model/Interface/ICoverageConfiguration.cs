@@ -17,12 +17,6 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Model.Interface
   /// </summary>
   public class ProcessFilterSet
   {
-    public ProcessFilterSet(IReadOnlyList<string> excludedProcessMasks)
-    {
-      ExcludedProcessMasks = excludedProcessMasks;
-    }
-
-    public IReadOnlyList<string> ExcludedProcessMasks { get; }
   }
 
   /// <summary>
