@@ -86,7 +86,7 @@ namespace CompletionAndTemplates
       var data = new TemplateBuildingData(result);
       User.Will<FieldsSelectionDialog>(form =>
       {
-        User.FindOfType<FieldSelectionControl>(form).SetFieldSelected(result.Fields[1], false);
+        User.FindOfType<CheckedListBox>(form).SetItemChecked(1, false);
         Console.WriteLine("  Preview: " + User.Find<TextBox>(form, "TemplateText").Text);
         User.Click(form, "myOKButton");
       });
@@ -150,7 +150,7 @@ namespace CompletionAndTemplates
         Run(new EditTemplateActionHandler(), "Edit Template", Context());
         User.SelectRow(list, "log");
         Run(new EditTemplateActionHandler(), "Edit Template", Context());
-        foreach (var editor in TemplateEditorManager.Instance.OpenEditors)
+        foreach (var editor in Application.OpenForms.OfType<TemplateEditorForm>().ToList())
         {
           Console.WriteLine("  Editor open: " + editor.Text + " = " + editor.Template.Text.Replace("\n", "\\n"));
           editor.Close();

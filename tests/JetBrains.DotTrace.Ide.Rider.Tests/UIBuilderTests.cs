@@ -37,7 +37,7 @@ namespace JetBrains.DotTrace.Ide.Rider.Tests
     }
 
     private static ConfigurationEntry Entry() =>
-      new ConfigurationEntry("Sampling", "My sampling", new ProfileConfiguration
+      new ConfigurationEntry("My sampling", new ProfileConfiguration
       {
         Info = new PerformanceInfo(), Argument = new StandaloneArgument(), CoreOptions = new CoreOptions {ControlKind = ControlKind.Manual}
       });

@@ -77,30 +77,17 @@ namespace JetBrains.ReSharper.Features.Diagramming.Tests
     [Fact]
     public void ShowingTheTypesOfAProjectCollectsThemFromItsFiles()
     {
-      string title = null;
-      TypesDependenciesGraph built = null;
-      myHost.TypesViewer.GraphBuilt += (name, graph) =>
-      {
-        title = name;
-        built = graph;
-      };
-
       myHost.TypesViewer.ShowTypesDependencies(new IProjectModelElement[] {myProjects[0]}, null);
 
-      Assert.Equal("Type Dependencies Diagram for ShopModel", title);
-      Assert.Same(built, myHost.TypesViewer.LastGraph);
-      Assert.Equal(new[] {"Address", "Customer", "Order", "OrderLine", "Product"}, built.Nodes.Select(node => node.Name).OrderBy(name => name, StringComparer.Ordinal));
+      Assert.Equal("Type Dependencies Diagram for ShopModel", myHost.TypesViewer.LastTitle);
+      Assert.Equal(new[] {"Address", "Customer", "Order", "OrderLine", "Product"}, myHost.TypesViewer.LastGraph.Nodes.Select(node => node.Name).OrderBy(name => name, StringComparer.Ordinal));
     }
 
     [Fact]
     public void NothingIsShownForNoTypes()
     {
-      var raised = false;
-      myHost.TypesViewer.GraphBuilt += (name, graph) => raised = true;
-
       myHost.TypesViewer.ShowTypesDependencies(new ITypeElement[0], null);
 
-      Assert.False(raised);
       Assert.Null(myHost.TypesViewer.LastGraph);
     }
 

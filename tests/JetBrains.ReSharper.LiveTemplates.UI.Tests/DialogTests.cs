@@ -126,7 +126,7 @@ namespace JetBrains.ReSharper.LiveTemplates.UI.Tests
       string preview = null;
       User.Will<FieldsSelectionDialog>(form =>
       {
-        User.FindOfType<FieldSelectionControl>(form).SetFieldSelected(data.TemplateBuilderResult.Fields[1], false);
+        User.FindOfType<CheckedListBox>(form).SetItemChecked(1, false);
         preview = User.Find<TextBox>(form, "TemplateText").Text;
         User.Click(form, "myOKButton");
       });

@@ -55,7 +55,7 @@ namespace JetBrains.ReSharper.LiveTemplates.UI.Tests
 
     public void Dispose()
     {
-      foreach (var editor in TemplateEditorManager.Instance.OpenEditors) editor.Close();
+      foreach (var editor in System.Windows.Forms.Application.OpenForms.OfType<TemplateEditorForm>().ToList()) editor.Close();
       MessageBox.Handler = null;
       myForm.Dispose();
       myLifetime.Terminate();
@@ -117,7 +117,7 @@ namespace JetBrains.ReSharper.LiveTemplates.UI.Tests
       var created = StoredTemplatesProvider.Instance.EnumerateTemplates(myStore, TemplateApplicability.Live).Except(new[] { myFor, myLog }).Single();
       Assert.Equal("$END$", created.Text);
       Assert.Equal(new[] { myJavaScript.MainPoint }, created.ScopePoints);
-      Assert.Same(created, TemplateEditorManager.Instance.OpenEditors.Single().Template);
+      Assert.Same(created, System.Windows.Forms.Application.OpenForms.OfType<TemplateEditorForm>().ToList().Single().Template);
     }
 
     [Fact]
@@ -128,7 +128,7 @@ namespace JetBrains.ReSharper.LiveTemplates.UI.Tests
       Select("log");
       Assert.True(Run(new EditTemplateActionHandler()));
       Assert.True(Run(new EditTemplateActionHandler()));
-      var editor = TemplateEditorManager.Instance.OpenEditors.Single();
+      var editor = System.Windows.Forms.Application.OpenForms.OfType<TemplateEditorForm>().ToList().Single();
       User.Find<TextBox>(editor, "TemplateText").Text = "console.info($value$);";
       editor.Save();
       Assert.Equal("console.info($value$);", StoredTemplatesProvider.Instance.GetTemplate(myStore, myLog.UID).Text);

@@ -27,14 +27,12 @@ namespace JetBrains.DotTrace.Ide.Rider.ProfilingConfigurations
   /// <summary>A profiling configuration the user named and edits, of a template's kind.</summary>
   public sealed class ConfigurationEntry
   {
-    public ConfigurationEntry(string templateId, string name, ProfileConfiguration configuration)
+    public ConfigurationEntry(string name, ProfileConfiguration configuration)
     {
-      TemplateId = templateId;
       Name = new ViewableProperty<string>(name);
       Configuration = configuration;
     }
 
-    public string TemplateId { get; }
     public IViewableProperty<string> Name { get; }
     public ProfileConfiguration Configuration { get; }
   }

@@ -111,7 +111,7 @@ namespace JetBrains.DotTrace.Ide.Rider.ShellComponents
       lock (myLock)
       {
         if (!myEntries.TryGetValue(template.Id, out var entry))
-          myEntries[template.Id] = entry = new ConfigurationEntry(template.Id, template.Name, DefaultConfiguration(template.Id));
+          myEntries[template.Id] = entry = new ConfigurationEntry(template.Name, DefaultConfiguration(template.Id));
         return myActive = entry;
       }
     }

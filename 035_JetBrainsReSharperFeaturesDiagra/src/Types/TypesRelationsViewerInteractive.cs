@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
@@ -39,9 +38,6 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
       mySolution = solution;
       myDiagramManager = diagramManager;
     }
-
-    /// <summary>Told of each graph built to be shown, with the diagram's title.</summary>
-    public event Action<string, TypesDependenciesGraph> GraphBuilt;
 
     /// <summary>Shows the dependencies among the types (and the types they depend on).</summary>
     public void ShowTypesDependencies([NotNull] ICollection<ITypeElement> typeElements, [CanBeNull] TypeDependenciesOptions options)
@@ -111,7 +107,6 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
         return;
       }
 
-      GraphBuilt?.Invoke(title, graph);
       OpenView(graph, title, options);
     }
 

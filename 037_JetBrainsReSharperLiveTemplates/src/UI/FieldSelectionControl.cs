@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Windows.Forms;
 using JetBrains.Application.UI.Components;
 using JetBrains.ReSharper.Feature.Services.LiveTemplates.Builder;
@@ -31,9 +30,5 @@ namespace JetBrains.ReSharper.LiveTemplates.UI
     }
 
     public event EventHandler SelectedFieldsChanged;
-
-    /// <summary>Keeps or drops the field, as a click on its check box does.</summary>
-    public void SetFieldSelected(TemplateBuilderField field, bool selected) =>
-      myFields.SetItemChecked(myFields.Items.Cast<object>().ToList().IndexOf(field), selected);
   }
 }

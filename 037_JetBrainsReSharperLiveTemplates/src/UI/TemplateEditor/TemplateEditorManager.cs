@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using JetBrains.Application.Settings;
 using JetBrains.ReSharper.Feature.Services.LiveTemplates.Settings;
 using JetBrains.ReSharper.Feature.Services.LiveTemplates.Templates;
@@ -16,9 +15,6 @@ namespace JetBrains.ReSharper.LiveTemplates.UI.TemplateEditor
     public static TemplateEditorManager Instance { get; } = new TemplateEditorManager();
 
     private readonly Dictionary<Guid, TemplateEditorForm> myEditors = new Dictionary<Guid, TemplateEditorForm>();
-
-    /// <summary>The editors open now.</summary>
-    public IEnumerable<TemplateEditorForm> OpenEditors => myEditors.Values.ToList();
 
     public void CreateTemplate(Template template, IContextBoundSettingsStore store)
     {
