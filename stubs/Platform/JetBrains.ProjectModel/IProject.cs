@@ -116,13 +116,6 @@ namespace JetBrains.ProjectModel
       return reference;
     }
 
-    public ProjectToAssemblyReference AddAssemblyReference(IModule assembly)
-    {
-      var reference = new ProjectToAssemblyReference(this, assembly);
-      myReferences.Add(reference);
-      return reference;
-    }
-
     public bool RemoveReference(IProjectToModuleReference reference) => myReferences.Remove(reference);
 
     public override void Accept(ProjectVisitor visitor) => visitor.VisitProject(this);

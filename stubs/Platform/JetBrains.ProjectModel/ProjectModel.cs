@@ -85,10 +85,6 @@ namespace JetBrains.ProjectModel
     {
     }
 
-    public virtual void VisitProjectToAssemblyReference(IProjectToAssemblyReference reference)
-    {
-    }
-
     public virtual void VisitProjectSdkReference(SdkReferenceImpl sdkReferenceImpl)
     {
     }

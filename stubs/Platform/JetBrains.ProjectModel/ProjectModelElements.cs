@@ -113,19 +113,6 @@ namespace JetBrains.ProjectModel
     protected override IModule ResolveModule() => ResolveResult();
     public override void Accept(ProjectVisitor visitor) => visitor.VisitProjectToProjectReference(this);
   }
-
-  public class ProjectToAssemblyReference : ProjectToModuleReferenceBase, IProjectToAssemblyReference
-  {
-    private readonly IModule myAssembly;
-
-    public ProjectToAssemblyReference(Project owner, IModule assembly) : base(owner, assembly.Name)
-    {
-      myAssembly = assembly;
-    }
-
-    protected override IModule ResolveModule() => myAssembly;
-    public override void Accept(ProjectVisitor visitor) => visitor.VisitProjectToAssemblyReference(this);
-  }
 }
 
 namespace JetBrains.ProjectModel.Impl

@@ -46,8 +46,9 @@ namespace JetBrains.TextControl
 
   public static class TextControlManagerEx
   {
-    /// <summary>An editor on the document; the stand-in opens none.</summary>
-    public static ITextControl CreateSimpleTextControl(this ITextControlManager manager, IDocument document) => null;
+    /// <summary>An editor on the document, a SimpleTextControl.</summary>
+    public static ITextControl CreateSimpleTextControl(this ITextControlManager manager, IDocument document) =>
+      new SimpleTextControl(Lifetime.Eternal, document, new JetBrains.Application.Threading.ShellThreading());
 
     /// <summary>The text control manager among the container's components.</summary>
     public static ITextControlManager TextControlManager(this JetBrains.Application.Components.IComponentContainer container) =>

@@ -11,7 +11,6 @@ namespace JetBrains.Util
 
     public ICollection<TLeft> LeftKeys => myRightByLeft.Keys;
     public ICollection<TRight> RightKeys => myLeftByRight.Keys;
-    public int Count => myRightByLeft.Count;
 
     /// <summary>Maps the two to each other, dropping what either was mapped to before.</summary>
     public void SetMapping(TLeft left, TRight right)
@@ -26,7 +25,6 @@ namespace JetBrains.Util
     public TRight GetRightByLeft(TLeft left) => myRightByLeft[left];
     public TLeft GetLeftByRight(TRight right) => myLeftByRight[right];
     public bool TryGetLeftByRight(TRight right, out TLeft left) => myLeftByRight.TryGetValue(right, out left);
-    public bool ContainsLeft(TLeft left) => myRightByLeft.ContainsKey(left);
     public bool ContainsRight(TRight right) => myLeftByRight.ContainsKey(right);
 
     public bool RemoveLeft(TLeft left)

@@ -9,6 +9,6 @@ namespace JetBrains.DocumentModel.Impl
 
   public class InMemoryDocumentFactory : IInMemoryDocumentFactory
   {
-    public IDocument CreateSimpleDocumentFromText(string text, string moniker) => new InMemoryDocument(text, moniker);
+    public IDocument CreateSimpleDocumentFromText(string text, string moniker) => new Document(text, moniker);
   }
 }

@@ -40,8 +40,9 @@ namespace JetBrains.Profiler.Host
       }
 
       public string ConfigurationXml { get; }
-      public bool IsKilled { get; private set; }
-      public void Kill() => IsKilled = true;
+      public void Kill()
+      {
+      }
     }
   }
 }

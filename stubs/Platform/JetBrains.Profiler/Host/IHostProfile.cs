@@ -6,8 +6,6 @@ namespace JetBrains.Profiler.Host
   {
     string ConfigurationXml { get; }
 
-    bool IsKilled { get; }
-
     /// <summary>Ends the profiled processes.</summary>
     void Kill();
   }

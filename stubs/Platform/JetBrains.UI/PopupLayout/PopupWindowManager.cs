@@ -1,7 +1,6 @@
 // Stand-in for the IDE platform's popups (JetBrains.UI.PopupLayout.PopupWindowManager): makes popup windows of
 // controls in a popup context, for a lifetime. Plain: a popup window is a PopupFormController holding the control;
 // nothing is shown on the screen.
-using System.Collections.Generic;
 using JetBrains.Application.UI.PopupLayout;
 using JetBrains.Lifetimes;
 
@@ -9,18 +8,10 @@ namespace JetBrains.UI.PopupLayout
 {
   public class PopupWindowManager
   {
-    /// <summary>The popups made and not yet ended.</summary>
-    public List<PopupFormController> Popups { get; } = new List<PopupFormController>();
-
     public IPopupWindow CreatePopupWindow(LifetimeDefinition definition, object control, PopupWindowContext context)
     {
       var popup = new PopupFormController(control, context);
-      Popups.Add(popup);
-      definition.Lifetime.OnTermination(() =>
-      {
-        popup.HideWindow();
-        Popups.Remove(popup);
-      });
+      definition.Lifetime.OnTermination(popup.HideWindow);
       return popup;
     }
   }

@@ -24,7 +24,6 @@ namespace JetBrains.ProjectModel.Features.SolutionBuilders
     public IProperty<bool> HasErrors { get; }
     public IProperty<bool> HasCancelled { get; }
     public IProperty<bool> Skipped { get; }
-    public bool IsFinished { get; private set; }
 
     /// <summary>Calls the action when the build has ended, if the lifetime lives then.</summary>
     public void ContinueWith(Lifetime lifetime, Action<SolutionBuilderRequest> action)
@@ -35,11 +34,7 @@ namespace JetBrains.ProjectModel.Features.SolutionBuilders
     internal void Finish()
     {
       KeyValuePair<Lifetime, Action<SolutionBuilderRequest>>[] continuations;
-      lock (myContinuations)
-      {
-        IsFinished = true;
-        continuations = myContinuations.ToArray();
-      }
+      lock (myContinuations) continuations = myContinuations.ToArray();
       foreach (var continuation in continuations)
         if (continuation.Key.IsAlive)
           continuation.Value(this);
