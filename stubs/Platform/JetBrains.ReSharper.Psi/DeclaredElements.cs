@@ -101,17 +101,15 @@ namespace JetBrains.ReSharper.Psi
     }
 
     /// <summary>An array argument of the array type.</summary>
-    public AttributeValue(IArrayType arrayType, AttributeValue[] arrayValue)
+    public AttributeValue(IArrayType arrayType)
     {
       ArrayType = arrayType;
-      ArrayValue = arrayValue;
     }
 
     public bool IsType => TypeValue != null;
     public IType TypeValue { get; }
     public bool IsArray => ArrayType != null;
     public IArrayType ArrayType { get; }
-    public AttributeValue[] ArrayValue { get; }
 
     public bool IsConstant => ConstantValue != null;
     public ConstantValue ConstantValue { get; }

@@ -38,7 +38,6 @@ namespace JetBrains.ReSharper.Psi
     bool IsStatic { get; }
   }
 
-  public interface IClass : ITypeElement, IModifiersOwner { }
   public interface IStruct : ITypeElement { }
   public interface ITypeParameter : ITypeElement { }
 
@@ -295,10 +294,7 @@ namespace JetBrains.ReSharper.Psi
     /// <summary>The project file the declaration is in, when its syntax tree is a source file's.</summary>
     public static ProjectModelElementEnvoy GetProjectModelElementEnvoy(this IDeclaration declaration)
     {
-      ITreeNode node = declaration;
-      while (node?.Parent != null) node = node.Parent;
-      var services = declaration.GetPsiServices() as PsiServices;
-      var file = services?.FindSourceFileOf(node as IFile);
+      var file = declaration.GetSourceFile();
       return file == null ? null : new ProjectModelElementEnvoy((file as PsiSourceFile)?.ProjectFile as IProjectModelElement);
     }
   }

@@ -13,7 +13,7 @@ using JetBrains.ReSharper.Psi.Tree;
 
 namespace JetBrains.ReSharper.Psi
 {
-  public class PsiClass : PsiTypeElement, IClass
+  public class PsiClass : PsiTypeElement, IModifiersOwner
   {
     public PsiClass(IClrTypeName clrName, params ITypeMember[] members) : base(clrName, members)
     {

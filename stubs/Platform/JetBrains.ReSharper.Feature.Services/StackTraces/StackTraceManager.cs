@@ -13,11 +13,9 @@ namespace JetBrains.ReSharper.Feature.Services.StackTraces
 
     protected StackTraceManager(StackTracePathResolverCache pathResolverCache, ISolution solution)
     {
-      PathResolverCache = pathResolverCache;
       Solution = solution;
     }
 
-    public StackTracePathResolverCache PathResolverCache { get; }
     public ISolution Solution { get; }
 
     /// <summary>Opens the text normalized (one frame a line).</summary>

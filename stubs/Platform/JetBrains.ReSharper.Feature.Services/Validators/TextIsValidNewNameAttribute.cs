@@ -12,11 +12,7 @@ namespace JetBrains.ReSharper.Feature.Services.Validators
   {
     public TextIsValidNewNameAttribute(string message, ValidatorSeverity severity, string elementProperty) : base(message, severity)
     {
-      ElementProperty = elementProperty;
     }
-
-    /// <summary>The owner's property that holds the element being renamed.</summary>
-    public string ElementProperty { get; }
 
     public override IValidator CreateValidator(Control control, object owner) =>
       new TextValidator(control, Severity, Message, NamingUtil.IsIdentifier, null, null);

@@ -14,13 +14,11 @@ namespace JetBrains.ReSharper.LiveTemplates.JavaScript.LiveTemplates
       MinimumJsLanguageVersion = minimumJsLanguageVersion;
       MaximumJsLanguageVersion = maximumJsLanguageVersion;
       AvailableInTypeScript = availableInTypeScript;
-      AvailableInJson = availableInJson;
     }
 
     public JavaScriptLanguageLevel MinimumJsLanguageVersion { get; }
     public JavaScriptLanguageLevel MaximumJsLanguageVersion { get; }
     public bool AvailableInTypeScript { get; }
-    public bool AvailableInJson { get; }
 
     public override string PresentableShortName =>
       "JavaScript (" + MinimumJsLanguageVersion + " to " + MaximumJsLanguageVersion + (AvailableInTypeScript ? ", TypeScript" : "") + ")";
