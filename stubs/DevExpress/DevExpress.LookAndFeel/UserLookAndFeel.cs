@@ -9,7 +9,6 @@ namespace DevExpress.LookAndFeel
 
     public LookAndFeelStyle Style { get; set; } = LookAndFeelStyle.Style3D;
     public bool UseWindowsXPTheme { get; set; }
-    public bool UseDefaultLookAndFeel { get; set; } = true;
 
     public void SetFlatStyle() => SetStyle(LookAndFeelStyle.Flat, false);
     public void SetStyle3D() => SetStyle(LookAndFeelStyle.Style3D, false);

@@ -11,7 +11,6 @@ namespace DevExpress.Utils.Drawing
     public GraphicsCache(Graphics graphics) { Graphics = graphics; }
     public GraphicsCache(PaintEventArgs e) : this(e.Graphics) { }
     public Graphics Graphics { get; }
-    public Brush GetSolidBrush(Color color) => new SolidBrush(color);
     public void FillRectangle(Brush brush, Rectangle bounds) => Graphics.FillRectangle(brush, bounds);
     public void Dispose() { }
   }

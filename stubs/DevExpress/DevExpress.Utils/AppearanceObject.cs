@@ -11,7 +11,6 @@ namespace DevExpress.Utils
     private Font myFont;
 
     public AppearanceObject() { }
-    public AppearanceObject(AppearanceObject main) { Assign(main); }
 
     public AppearanceOptions Options { get; } = new AppearanceOptions();
     public TextOptions TextOptions { get; } = new TextOptions();
@@ -70,12 +69,9 @@ namespace DevExpress.Utils
   public class TextOptions
   {
     public HorzAlignment HAlignment { get; set; }
-    public VertAlignment VAlignment { get; set; }
   }
 
   public enum HorzAlignment { Default, Near, Center, Far }
-  public enum VertAlignment { Default, Top, Center, Bottom }
-  public enum DefaultBoolean { True, False, Default }
 }
 
 namespace DevExpress.Utils

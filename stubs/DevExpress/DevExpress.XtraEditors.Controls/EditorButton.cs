@@ -15,12 +15,8 @@ namespace DevExpress.XtraEditors.Controls
 
   public class EditorButton
   {
-    public EditorButton() : this(ButtonPredefines.Ellipsis) { }
     public EditorButton(ButtonPredefines kind) { Kind = kind; }
     public ButtonPredefines Kind { get; set; }
-    public string Caption { get; set; }
-    public bool Visible { get; set; } = true;
-    public bool Enabled { get; set; } = true;
   }
 
   public class EditorButtonCollection : IEnumerable

@@ -10,12 +10,8 @@ namespace DevExpress.XtraEditors.Repository
 {
   public class RepositoryItem
   {
-    public string Name { get; set; }
     public bool ReadOnly { get; set; }
     public bool Enabled { get; set; } = true;
-    public BorderStyles BorderStyle { get; set; }
-    public AppearanceObject Appearance { get; } = new AppearanceObject();
-    public object Tag { get; set; }
     public bool AllowFocused { get; set; } = true;
     public RepositoryItemStyle Style { get; } = new RepositoryItemStyle();
 
@@ -33,7 +29,6 @@ namespace DevExpress.XtraEditors.Repository
 
   public class RepositoryItemTextEdit : RepositoryItem
   {
-    public int MaxLength { get; set; }
     public bool AutoHeight { get; set; } = true;
   }
 
@@ -54,7 +49,6 @@ namespace DevExpress.XtraEditors.Repository
   public class RepositoryItemCheckEdit : RepositoryItem
   {
     public string Caption { get; set; }
-    public bool AllowGrayed { get; set; }
     public bool AutoHeight { get; set; } = true;
     public event EventHandler CheckedChanged;
   }

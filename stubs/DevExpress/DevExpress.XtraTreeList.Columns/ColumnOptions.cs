@@ -9,9 +9,7 @@ namespace DevExpress.XtraTreeList.Columns
     None = 0,
     CanEdit = 1,
     CanFocus = 2,
-    CanSorted = 4,
     CanResized = 8,
-    CanMoved = 16,
     CanFocused = 32,
     FixedWidth = 64,
     ReadOnly = 128

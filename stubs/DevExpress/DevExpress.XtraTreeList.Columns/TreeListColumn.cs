@@ -17,17 +17,13 @@ namespace DevExpress.XtraTreeList.Columns
     public TreeList TreeList { get; internal set; }
     public string Caption { get; set; } = "";
     public string FieldName { get; set; } = "";
-    public string Name { get; set; } = "";
     public int Width { get; set; } = 75;
     public int MinWidth { get; set; } = 20;
     public int AbsoluteIndex => TreeList?.Columns.IndexOf(this) ?? -1;
     public RepositoryItem ColumnEdit { get; set; }
     public SortOrder SortOrder { get; set; } = SortOrder.None;
-    public object Tag { get; set; }
     public ColumnOptions Options { get; set; } = ColumnOptions.CanFocus;
     public OptionsColumn OptionsColumn { get; } = new OptionsColumn();
-    public AppearanceObject AppearanceCell { get; } = new AppearanceObject();
-    public AppearanceObject AppearanceHeader { get; } = new AppearanceObject();
 
     /// <summary>The place among the shown columns; -1 hides the column.</summary>
     public int VisibleIndex
@@ -56,12 +52,9 @@ namespace DevExpress.XtraTreeList.Columns
   public class OptionsColumn
   {
     public bool AllowSort { get; set; } = true;
-    public bool AllowEdit { get; set; } = true;
     public bool AllowFocus { get; set; } = true;
     public bool AllowSize { get; set; } = true;
-    public bool AllowMove { get; set; } = true;
     public bool ReadOnly { get; set; }
-    public bool FixedWidth { get; set; }
   }
 
   public class TreeListColumnCollection : IEnumerable

@@ -27,10 +27,6 @@ namespace DevExpress.XtraTreeList.Nodes
     public TreeListNode ParentNode => myOwner?.ParentNode;
     public object Tag { get; set; }
     public int StateImageIndex { get; set; } = -1;
-    public int ImageIndex { get; set; } = -1;
-    public int SelectImageIndex { get; set; } = -1;
-    public CheckState CheckState { get; set; }
-    public bool Checked { get => CheckState == CheckState.Checked; set => CheckState = value ? CheckState.Checked : CheckState.Unchecked; }
     public bool Visible { get; set; } = true;
 
     public int Level => ParentNode == null ? 0 : ParentNode.Level + 1;
@@ -131,7 +127,6 @@ namespace DevExpress.XtraTreeList.Nodes
     public TreeListNode Add(object nodeData) => TreeList.AppendNode(nodeData, ParentNode);
 
     internal void AddNode(TreeListNode node) => nodes.Add(node);
-    internal void InsertNode(int index, TreeListNode node) => nodes.Insert(index, node);
     internal void RemoveNode(TreeListNode node) => nodes.Remove(node);
 
     public void Remove(TreeListNode node) => TreeList.DeleteNode(node);

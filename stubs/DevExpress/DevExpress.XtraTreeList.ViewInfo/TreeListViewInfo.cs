@@ -76,10 +76,8 @@ namespace DevExpress.XtraTreeList.ViewInfo
     public ColumnInfo ColumnInfo { get; }
     public RowInfo RowInfo { get; }
     public TreeListColumn Column => ColumnInfo.Column;
-    public TreeListNode Node => RowInfo.Node;
     public Rectangle Bounds;
     public object EditorViewInfo { get; set; }
-    public object CellValue => Node.GetValue(Column);
   }
 
   public class RowInfo : IEnumerable

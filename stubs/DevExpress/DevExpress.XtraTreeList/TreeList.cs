@@ -27,7 +27,6 @@ namespace DevExpress.XtraTreeList
     private readonly Dictionary<TreeListNode, int> myAutoHeights = new Dictionary<TreeListNode, int>();
     private TreeListColumnCollection myColumns;
     private TreeListViewInfo myViewInfo;
-    private TreeListHandler myHandler;
     private List<TreeListNode> myVisibleNodes;
     private TreeListNode myFocusedNode;
     private TreeListNode topVisibleNode;
@@ -51,7 +50,6 @@ namespace DevExpress.XtraTreeList
     public TreeListMultiSelection Selection { get; }
     public TreeListColumnCollection Columns => myColumns ?? (myColumns = CreateColumns());
     public TreeListViewInfo ViewInfo => myViewInfo ?? (myViewInfo = CreateViewInfo());
-    protected internal TreeListHandler Handler => myHandler ?? (myHandler = CreateHandler());
     public TreeListAppearanceCollection Appearance { get; } = new TreeListAppearanceCollection();
     public TreeListOptionsView OptionsView { get; } = new TreeListOptionsView();
     public TreeListOptionsSelection OptionsSelection { get; } = new TreeListOptionsSelection();
@@ -60,7 +58,6 @@ namespace DevExpress.XtraTreeList
     public ShowButtonModeEnum ShowButtonMode { get; set; }
     public BorderStyles BorderStyle { get; set; }
     public ImageList StateImageList { get; set; }
-    public ImageList SelectImageList { get; set; }
     public int TreeLevelWidth { get; set; } = 18;
     public int RowHeight { get; set; } = -1;
     public int LeftCoord
@@ -109,14 +106,6 @@ namespace DevExpress.XtraTreeList
       if (validating.Valid) FocusedNode.SetValue(FocusedColumn, validating.Value);
     }
 
-    public void HideEditor()
-    {
-      if (ActiveEditor == null) return;
-      ActiveEditor.Dispose();
-      ActiveEditor = null;
-      HiddenEditor?.Invoke(this, EventArgs.Empty);
-    }
-
     /// <summary>The place of a top-level node among the top-level nodes.</summary>
     public int GetNodeIndex(TreeListNode node) => Nodes.IndexOf(node);
 
@@ -129,7 +118,6 @@ namespace DevExpress.XtraTreeList
     public void EndInit() => EndUpdate();
     public int ClientWidth => ViewInfo.ViewRects.Client.Width;
     public bool IsLockUpdate => myLockUpdate > 0;
-    public bool IsUnboundLoad => myUnboundLoad > 0;
     protected bool IsDesignMode => DesignMode;
     public TreeListColumn FocusedColumn { get; set; }
     public IEnumerable<TreeListColumn> VisibleColumns => Columns.Cast<TreeListColumn>().Where(x => x.Visible).OrderBy(x => x.VisibleIndex);
@@ -205,8 +193,6 @@ namespace DevExpress.XtraTreeList
       if (removed.Contains(topVisibleNode)) topVisibleNode = null;
       LayoutChanged();
     }
-
-    public void ClearNodes() => Nodes.Clear();
 
     /// <summary>The key a column is stored under: its index, for a column, an index or a field name.</summary>
     internal object ColumnKey(object columnId)
@@ -392,7 +378,6 @@ namespace DevExpress.XtraTreeList
     public virtual TreeListNode MoveFirst() => FocusedNode = GetNodeByVisibleIndex(0);
     public virtual TreeListNode MoveLastVisible() => FocusedNode = GetNodeByVisibleIndex(VisibleNodes.Count - 1);
     public TreeListNode MoveNext() => FocusedNode = GetNodeByVisibleIndex(FocusedRowIndex + 1) ?? FocusedNode;
-    public TreeListNode MovePrev() => FocusedNode = GetNodeByVisibleIndex(FocusedRowIndex - 1) ?? FocusedNode;
 
     private void ResetNodesCounters() => myVisibleNodes = null;
     private void ClearAutoHeights() => myAutoHeights.Clear();
@@ -672,16 +657,10 @@ namespace DevExpress.XtraTreeList
   {
     public AppearanceObject Empty { get; } = new AppearanceObject();
     public AppearanceObject Row { get; } = new AppearanceObject();
-    public AppearanceObject EvenRow { get; } = new AppearanceObject();
-    public AppearanceObject OddRow { get; } = new AppearanceObject();
     public AppearanceObject FocusedRow { get; } = new AppearanceObject();
-    public AppearanceObject FocusedCell { get; } = new AppearanceObject();
     public AppearanceObject SelectedRow { get; } = new AppearanceObject();
     public AppearanceObject HideSelectionRow { get; } = new AppearanceObject();
     public AppearanceObject HeaderPanel { get; } = new AppearanceObject();
-    public AppearanceObject TreeLine { get; } = new AppearanceObject();
-    public AppearanceObject HorzLine { get; } = new AppearanceObject();
-    public AppearanceObject VertLine { get; } = new AppearanceObject();
   }
 
   public class TreeListOptionsView
@@ -695,7 +674,6 @@ namespace DevExpress.XtraTreeList
     public bool ShowFocusedFrame { get; set; } = true;
     public bool ShowIndentAsRowStyle { get; set; }
     public bool ShowSummaryFooter { get; set; }
-    public bool ShowPreview { get; set; }
     public bool AutoWidth { get; set; } = true;
     public bool EnableAppearanceEvenRow { get; set; }
     public bool EnableAppearanceOddRow { get; set; }
@@ -706,18 +684,14 @@ namespace DevExpress.XtraTreeList
     public bool MultiSelect { get; set; }
     public bool EnableAppearanceFocusedCell { get; set; } = true;
     public bool EnableAppearanceFocusedRow { get; set; } = true;
-    public bool InvertSelection { get; set; }
     public bool UseIndicatorForSelection { get; set; } = true;
   }
 
   public class TreeListOptionsBehavior
   {
     public bool Editable { get; set; } = true;
-    public bool Enabled { get; set; } = true;
     public bool AutoNodeHeight { get; set; } = true;
-    public bool ImmediateEditor { get; set; } = true;
     public bool DragNodes { get; set; }
-    public bool AllowIncrementalSearch { get; set; }
     public bool ResizeNodes { get; set; } = true;
     public bool CloseEditorOnLostFocus { get; set; } = true;
     public bool MoveOnEdit { get; set; } = true;

@@ -138,7 +138,6 @@ namespace DevExpress.XtraTreeList
     public object EditPainter { get; }
     public object EditViewInfo { get; }
     public string CellText { get; set; }
-    public object CellValue => Node.GetValue(Column);
     public bool Focused { get; }
     public bool Selected { get; }
   }

@@ -57,23 +57,6 @@ namespace JetBrains.ReSharper.Feature.Services.Gestures
 
     void Execute(IProjectItem item, IProjectFolder target, IDictionary<string, object> parameters);
   }
-
-  /// <summary>Moves a project item of the stand-in project model into another folder.</summary>
-  public class MoveToFolderDragDropExecutor : IDragDropExecutor
-  {
-    public string PresentableName => "MoveToFolder";
-    public IDictionary<string, object> Parameters { get; } = new Dictionary<string, object>();
-
-    public void Execute(IProjectItem item, IProjectFolder target, IDictionary<string, object> parameters)
-    {
-      var movable = item as ProjectItemBase;
-      var from = item.ParentFolder as ProjectFolder;
-      var to = target as ProjectFolder;
-      if (movable == null || to == null) throw new InvalidOperationException("Only items of the stand-in project model can be moved");
-      from?.RemoveItem(movable);
-      to.AddItem(movable);
-    }
-  }
 }
 
 namespace JetBrains.Application.UI.ActionSystem.ActionsRevised
@@ -178,12 +161,6 @@ namespace JetBrains.ReSharper.Feature.Services.IoC
   public class InversionOfControlService
   {
     private readonly Dictionary<ITypeElement, List<IComponentDescription>> myComponents = new Dictionary<ITypeElement, List<IComponentDescription>>();
-
-    public void Register(ITypeElement typeElement, IComponentDescription description)
-    {
-      if (!myComponents.TryGetValue(typeElement, out var list)) myComponents[typeElement] = list = new List<IComponentDescription>();
-      list.Add(description);
-    }
 
     public IEnumerable<IComponentDescription> GetComponentInfos(ITypeElement typeElement) =>
       myComponents.TryGetValue(typeElement, out var list) ? list.ToList() : new List<IComponentDescription>();

@@ -29,8 +29,6 @@ namespace JetBrains.Platform.UIInteractive.Ide.TreeGridBrowser
     public NodeCheckedStateChangedEventArgs(TreeModelNode node, bool? state) : base(node, state)
     {
     }
-
-    public bool? State => Current;
   }
 
   /// <summary>The WPF element of a tree browser, with check boxes when asked; it keeps each node's checked state. (A

@@ -67,9 +67,6 @@ namespace JetBrains.ReSharper.Feature.Services.Navigation.Goto.Controllers
     protected abstract bool ExecuteItem(JetPopupMenuItem item, ISignal<bool> closeBeforeExecute);
     protected abstract JetPopupMenuItem Describe(IOccurrence occurrence, MatchingInfo matchingInfo);
     protected OccurrencePresentationOptions GetPresentationOptions() => new OccurrencePresentationOptions();
-
-    /// <summary>Describes and executes the occurrence chosen in the popup (the host's popup).</summary>
-    public bool Choose(IOccurrence occurrence) => ExecuteItem(Describe(occurrence, new MatchingInfo()), new Signal<bool>("close"));
   }
 }
 

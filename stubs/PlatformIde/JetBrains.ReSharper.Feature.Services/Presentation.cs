@@ -45,8 +45,6 @@ namespace JetBrains.UI.Extensions
       textBlock.Inlines.Add(inline);
       return textBlock;
     }
-
-    public static TextBlock Append(this TextBlock textBlock, RichText.RichText text) => textBlock.Append(text?.Text ?? "");
   }
 }
 
@@ -207,29 +205,4 @@ namespace JetBrains.ReSharper.Features.Navigation.Features.HighlightUsages
 namespace JetBrains.ReSharper.Feature.Services.Occurrences.OccurrenceInformation
 {
   using JetBrains.ReSharper.Psi.Tree;
-
-  public static class OccurrenceInformationEx
-  {
-    /// <summary>The member whose declaration holds the occurrence, or null.</summary>
-    public static IDeclaredElementEnvoy GetTypeMember(this IOccurrence occurrence)
-    {
-      var member = ContainingElements(occurrence).OfType<ITypeMember>().FirstOrDefault();
-      return member == null ? null : new DeclaredElementEnvoy<ITypeMember>(member, null);
-    }
-
-    /// <summary>The type whose declaration holds the occurrence, or null.</summary>
-    public static IDeclaredElementEnvoy GetTypeElement(this IOccurrence occurrence)
-    {
-      var type = ContainingElements(occurrence).OfType<ITypeElement>().FirstOrDefault();
-      return type == null ? null : new DeclaredElementEnvoy<ITypeElement>(type, null);
-    }
-
-    private static IEnumerable<IDeclaredElement> ContainingElements(IOccurrence occurrence)
-    {
-      var node = (occurrence as ReferenceOccurrence)?.Reference?.GetTreeNode();
-      for (; node != null; node = node.Parent)
-        if (node is IDeclaration declaration && declaration.DeclaredElement != null)
-          yield return declaration.DeclaredElement;
-    }
-  }
 }
