@@ -1,4 +1,5 @@
-// Stand-in for the native coverage profiler's configuration. Plain: it keeps what it is set to.
+// Stand-in for the native coverage profiler's configuration. Plain: it keeps what the launch and its description take;
+// the other settings change nothing here.
 using System.Collections.Generic;
 using JetBrains.dotCover.ClientCore.ProfilerLauncher.Model.Interface;
 using JetBrains.dotCover.Workspace.Contract.Filtering;
@@ -12,11 +13,7 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Model
     public string Arguments { get; private set; }
     public string WorkingDirectory { get; private set; }
     public ControlKind ControlKind { get; private set; }
-    public int? FinishProfilingAutomaticallyTimeout { get; private set; }
-    public List<string> SymbolSearchPaths { get; } = new List<string>();
     public CoverageFilterSet CoverageFilters { get; private set; }
-    public AttributeFilterSet AttributeFilters { get; private set; }
-    public bool UseNativeImages { get; private set; }
     public Dictionary<string, string> EnvironmentVariables { get; } = new Dictionary<string, string>();
 
     public void SetStandaloneArgument(string executable, string arguments, string workingDirectory, bool profileChildProcesses,
@@ -29,19 +26,27 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Model
 
     public void SetControlKindSettings(ControlKind controlKind, string remoteEndPoint) => ControlKind = controlKind;
 
-    public void SetFinishProfilingAutomaticallyTimeout(int? seconds) => FinishProfilingAutomaticallyTimeout = seconds;
+    public void SetFinishProfilingAutomaticallyTimeout(int? seconds)
+    {
+    }
 
     public void SetSymbolSearchPolicy(bool searchSymbolServers, bool searchNearModules, bool searchSystemPaths)
     {
     }
 
-    public void SetSymbolSearchPaths(IEnumerable<string> paths) => SymbolSearchPaths.AddRange(paths);
+    public void SetSymbolSearchPaths(IEnumerable<string> paths)
+    {
+    }
 
-    public void SetAttributeFilters(AttributeFilterSet attributeFilters) => AttributeFilters = attributeFilters;
+    public void SetAttributeFilters(AttributeFilterSet attributeFilters)
+    {
+    }
 
     public void SetFilters(CoverageFilterSet coverageFilters) => CoverageFilters = coverageFilters;
 
-    public void SetUseNativeImages(bool useNativeImages) => UseNativeImages = useNativeImages;
+    public void SetUseNativeImages(bool useNativeImages)
+    {
+    }
 
     public void SetAdditionalEnvironmentVariables(IDictionary<string, string> variables)
     {

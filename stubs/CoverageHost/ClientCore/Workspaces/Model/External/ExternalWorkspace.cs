@@ -1,5 +1,5 @@
 // Stand-in for the coverage workspace host process (one workspace in it). Plain: it keeps the snapshot file, the
-// filters, assemblies, sessions and tests given to it (a test counts as covered once a run's snapshot groups named
+// coverage filters, sessions and tests given to it (a test counts as covered once a run's snapshot groups named
 // it), the coverage tree nodes and document statements the host gives it, and runs its updates one at a time. A
 // cumulative snapshot file is written with a header line; one without it is reported corrupt. It serves the coverage
 // tree the host gives it (node by node, with each node's coverage) to the snapshots opened in it, and has an id.
@@ -71,11 +71,9 @@ namespace JetBrains.dotCover.ClientCore.Workspaces.Model.External
     public string SnapshotIndexFile { get; private set; }
     public SnapshotPersistenceMode PersistenceMode { get; private set; }
     public CoverageFilterSet CoverageFilters { get; private set; }
-    public AttributeFilterSet AttributeFilters { get; private set; }
     public bool IgnoreTargetFrameworks { get; private set; }
     public bool? GroupingEnabled { get; private set; }
     public string PathMappingRoot { get; private set; }
-    public List<string> Assemblies { get; } = new List<string>();
 
     /// <summary>Session id → the tests of the session with coverage data, and whether it is up to date.</summary>
     public Dictionary<string, Dictionary<UnitTestPersistentElementId, bool>> Sessions { get; } = new Dictionary<string, Dictionary<UnitTestPersistentElementId, bool>>();
@@ -191,7 +189,6 @@ namespace JetBrains.dotCover.ClientCore.Workspaces.Model.External
     public Task AddDataFromAssembliesAsync(IProgressId progressId, string[] assemblyFiles, CoverageFilterSet coverageFilters, AttributeFilterSet attributeFilters) =>
       Enqueue("added assemblies " + string.Join(", ", assemblyFiles), () =>
       {
-        Assemblies.AddRange(assemblyFiles);
         foreach (var tests in Sessions.Values)
           foreach (var test in tests.Keys.ToList())
             tests[test] = false;
@@ -202,7 +199,6 @@ namespace JetBrains.dotCover.ClientCore.Workspaces.Model.External
       Enqueue($"applied filters {coverageFilters}; {attributeFilters}", () =>
       {
         CoverageFilters = coverageFilters;
-        AttributeFilters = attributeFilters;
       });
 
     public Task RemoveSessionDataAsync(IProgressId progressId, string sessionId) =>

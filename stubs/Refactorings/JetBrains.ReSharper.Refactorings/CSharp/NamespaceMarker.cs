@@ -1,8 +1,0 @@
-// Stand-in for the IDE's refactoring engine (namespace JetBrains.ReSharper.Refactorings.CSharp): files import this
-// namespace but call none of its members, so it holds no stand-in type.
-namespace JetBrains.ReSharper.Refactorings.CSharp
-{
-  internal static class NamespaceMarker
-  {
-  }
-}

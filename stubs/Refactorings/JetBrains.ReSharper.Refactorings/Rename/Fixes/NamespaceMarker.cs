@@ -1,8 +1,0 @@
-// Stand-in for the IDE's refactoring engine (namespace JetBrains.ReSharper.Refactorings.Rename.Fixes): files import
-// this namespace but call none of its members, so it holds no stand-in type.
-namespace JetBrains.ReSharper.Refactorings.Rename.Fixes
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
