@@ -7,13 +7,11 @@ namespace JetBrains.ReSharper.Refactorings.Common
 {
   public class FixNode
   {
-    public FixNode(ProblemNode problem, IEnumerable<object> result)
+    public FixNode(IEnumerable<object> result)
     {
-      Problem = problem;
       Result = result.ToList();
     }
 
-    public ProblemNode Problem { get; }
     public IList<object> Result { get; }
   }
 }

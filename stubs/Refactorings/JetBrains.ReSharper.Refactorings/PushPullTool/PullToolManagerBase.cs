@@ -1,7 +1,6 @@
 // Stand-in for the IDE's refactoring engine (JetBrains.ReSharper.Refactorings.PushPullTool.PullToolManagerBase): shows
-// the pull tool's sessions; the subclass shows them in the IDE. Plain: it keeps the sessions and the fix factories.
+// the pull tool's sessions; the subclass shows them in the IDE. Plain: it keeps the sessions.
 using System.Collections.Generic;
-using System.Linq;
 using JetBrains.Lifetimes;
 using JetBrains.ReSharper.Refactorings.Common;
 
@@ -15,10 +14,8 @@ namespace JetBrains.ReSharper.Refactorings.PushPullTool
     protected PullToolManagerBase(Lifetime lifetime, IEnumerable<FixFactory> allFactories)
     {
       myLifetime = lifetime;
-      Factories = allFactories.ToList();
     }
 
-    public IList<FixFactory> Factories { get; }
     public IEnumerable<PullToolSession> CurrentSessions => myCurrentSessions;
 
     public abstract void Show(PullToolSession session);

@@ -6,14 +6,7 @@ namespace JetBrains.ReSharper.Refactorings.Workflow
 {
   public class RefactoringsHelper
   {
-    private RefactoringsHelper(PsiLanguageType language)
-    {
-      Language = language;
-    }
-
-    public PsiLanguageType Language { get; }
-
-    public static RefactoringsHelper GetHelper(PsiLanguageType language) => new RefactoringsHelper(language);
+    public static RefactoringsHelper GetHelper(PsiLanguageType language) => new RefactoringsHelper();
 
     public string GetDeclareStaticText() => "Declare &static";
   }
