@@ -30,9 +30,7 @@ namespace yWorks.Canvas
 
   public enum CanvasControlOrder
   {
-    CanvasContext,
-    Front,
-    Back
+    CanvasContext
   }
 
   internal sealed class CanvasObject : ICanvasObject
@@ -115,9 +113,6 @@ namespace yWorks.Canvas
     public event EventHandler<Mouse2DEventArgs> Mouse2DPressed;
     public event EventHandler<Mouse2DEventArgs> Mouse2DReleased;
     public event EventHandler<Mouse2DEventArgs> Mouse2DLostCapture;
-
-    /// <summary>Raises the mouse move of the canvas (the host's mouse input).</summary>
-    public void OnMouse2DMoved(Mouse2DEventArgs args) => Mouse2DMoved?.Invoke(this, args);
 
     public ICanvasObject Add(object item, CanvasControlOrder order, ICanvasObjectGroup group)
     {

@@ -12,10 +12,7 @@ namespace yWorks.Canvas.Input
 {
   public enum MouseButtons
   {
-    None = 0,
-    Left = 1,
-    Right = 2,
-    Middle = 4
+    None = 0
   }
 
   public enum MouseEventType
@@ -23,9 +20,7 @@ namespace yWorks.Canvas.Input
     MouseMoved,
     MouseLeftPressed,
     MouseLeftReleased,
-    MouseLeftDragged,
-    MouseRightPressed,
-    MouseRightReleased
+    MouseLeftDragged
   }
 
   public class Mouse2DEventArgs : EventArgs
@@ -92,13 +87,6 @@ namespace yWorks.Canvas.Input
     protected virtual object GetToolTipContent(PointD location) => null;
 
     protected virtual PointD GetToolTipLocation(PointD location) => location;
-
-    /// <summary>Shows or hides the tool tip for the mouse at the location (the host's hover).</summary>
-    public void Hover(PointD? location)
-    {
-      if (location.HasValue) OnShow(location.Value);
-      else OnHide();
-    }
   }
 
   public class MoveInputMode : AbstractConcurrentInputMode
@@ -131,14 +119,9 @@ namespace yWorks.Canvas.Input
 
   public class QueryItemToolTipEventArgs<T> : EventArgs
   {
-    public QueryItemToolTipEventArgs(T item, PointD location)
-    {
-      Item = item;
-      QueryLocation = location;
-    }
+    public QueryItemToolTipEventArgs(T item) { Item = item; }
 
     public T Item { get; }
-    public PointD QueryLocation { get; }
     public object ToolTip { get; set; }
     public bool Handled { get; set; }
   }
@@ -149,19 +132,6 @@ namespace yWorks.Canvas.Input
     private readonly List<KeyValuePair<KeyGesture, EventHandler>> myHandlers = new List<KeyValuePair<KeyGesture, EventHandler>>();
 
     public void AddHandler(KeyGesture gesture, EventHandler handler) => myHandlers.Add(new KeyValuePair<KeyGesture, EventHandler>(gesture, handler));
-
-    /// <summary>Runs the handlers of the gesture (the host's key press); false when none is registered.</summary>
-    public bool Recognize(object sender, Key key, ModifierKeys modifiers)
-    {
-      var any = false;
-      foreach (var pair in myHandlers)
-        if (pair.Key.Key == key && pair.Key.Modifiers == modifiers)
-        {
-          pair.Value(sender, EventArgs.Empty);
-          any = true;
-        }
-      return any;
-    }
   }
 
   [Flags]
@@ -250,10 +220,8 @@ namespace yWorks.yFiles.UI.Input
     public KeyEventRecognizer KeyEventRecognizer { get; set; }
     public ReparentNodeHandler ReparentNodeHandler { get; set; }
     public GraphSnapContext SnapContext { get; set; }
-    public IEnumerable<IInputMode> ConcurrentModes => myModes;
 
     public event EventHandler<QueryItemToolTipEventArgs<IModelItem>> QueryItemToolTip;
-    public event EventHandler<ItemClickedEventArgs<IModelItem>> ItemClicked;
 
     /// <summary>Whether nodes can be dragged into other groups.</summary>
     public bool IsReparentNodeHandlerEnabled { get; set; } = true;
@@ -262,22 +230,6 @@ namespace yWorks.yFiles.UI.Input
     public ConstrainNodeMoveHandler ConstrainNodeMoveHandler { get; } = new ConstrainNodeMoveHandler();
     public DraggingOrthogonalSegmentEditingContext OrthogonalEdgeEditingContext { get; set; }
     public event EventHandler<ItemClickedEventArgs<IModelItem>> ItemDoubleClicked;
-
-    /// <summary>Reports a click on the item, as a mouse click on it would.</summary>
-    public bool Click(IModelItem item, PointD location)
-    {
-      var args = new ItemClickedEventArgs<IModelItem>(item, location);
-      ItemClicked?.Invoke(this, args);
-      return args.Handled;
-    }
-
-    /// <summary>Reports a double click on the item, as a mouse double click on it would.</summary>
-    public bool DoubleClick(IModelItem item, PointD location)
-    {
-      var args = new ItemClickedEventArgs<IModelItem>(item, location);
-      ItemDoubleClicked?.Invoke(this, args);
-      return args.Handled;
-    }
 
     public void Add(IInputMode mode)
     {
@@ -289,14 +241,6 @@ namespace yWorks.yFiles.UI.Input
     {
       base.Install(context);
       foreach (var mode in myModes) mode.Install(context);
-    }
-
-    /// <summary>Asks the handlers for the item's tool tip (the host's hover).</summary>
-    public object QueryToolTip(IModelItem item, PointD location)
-    {
-      var args = new QueryItemToolTipEventArgs<IModelItem>(item, location);
-      QueryItemToolTip?.Invoke(this, args);
-      return args.ToolTip;
     }
   }
 

@@ -10,8 +10,6 @@ namespace yWorks.Canvas.Geometry.Structs
     public PointD(IPoint point) : this(point.X, point.Y) { }
     public double X { get; set; }
     public double Y { get; set; }
-    public static PointD operator +(PointD a, PointD b) => new PointD(a.X + b.X, a.Y + b.Y);
-    public static PointD operator -(PointD a, PointD b) => new PointD(a.X - b.X, a.Y - b.Y);
     public override string ToString() => $"({X}, {Y})";
   }
 
@@ -20,7 +18,6 @@ namespace yWorks.Canvas.Geometry.Structs
     public SizeD(double width, double height) { Width = width; Height = height; }
     public double Width { get; set; }
     public double Height { get; set; }
-    public static SizeD Empty => new SizeD(0, 0);
     public override string ToString() => $"{Width} x {Height}";
   }
 
@@ -37,18 +34,14 @@ namespace yWorks.Canvas.Geometry.Structs
   public struct RectD
   {
     public RectD(double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
-    public RectD(PointD location, SizeD size) : this(location.X, location.Y, size.Width, size.Height) { }
     public double X { get; set; }
     public double Y { get; set; }
     public double Width { get; set; }
     public double Height { get; set; }
     public double MaxX => X + Width;
     public double MaxY => Y + Height;
-    public double CenterX => X + Width / 2;
-    public double CenterY => Y + Height / 2;
-    public PointD Center => new PointD(CenterX, CenterY);
+    public PointD Center => new PointD(X + Width / 2, Y + Height / 2);
     public PointD TopLeft => new PointD(X, Y);
-    public SizeD Size => new SizeD(Width, Height);
     public bool IsEmpty => Width < 0 || Height < 0;
     public static RectD Empty => new RectD(0, 0, -1, -1);
     public bool Contains(PointD p) => p.X >= X && p.Y >= Y && p.X <= MaxX && p.Y <= MaxY;

@@ -26,7 +26,6 @@ namespace yWorks.yFiles.Algorithms
   /// <summary>A value per item of a layout graph.</summary>
   public interface IDataProvider
   {
-    object Get(object dataHolder);
     bool GetBool(object dataHolder);
   }
 
@@ -41,7 +40,6 @@ namespace yWorks.yFiles.Algorithms.Util
 {
   public abstract class DataProviderAdapter : IDataProvider
   {
-    public virtual object Get(object dataHolder) => null;
     public virtual bool GetBool(object dataHolder) => false;
   }
 }
@@ -105,32 +103,22 @@ namespace yWorks.yFiles.Layout
     /// <summary>The label layouts of the node; the plain layout graph has none.</summary>
     public object[] GetLabelLayout(Node node) => new object[0];
 
-    public INodeCursor GetNodeCursor() => new ItemCursor<yWorks.yFiles.UI.Model.INode>(Graph.Nodes);
-    public IEdgeCursor GetEdgeCursor() => new ItemCursor<yWorks.yFiles.UI.Model.IEdge>(Graph.Edges);
+    public INodeCursor GetNodeCursor() => new ItemCursor();
+    public IEdgeCursor GetEdgeCursor() => new ItemCursor();
 
-    private sealed class ItemCursor<T> : INodeCursor, IEdgeCursor
+    private sealed class ItemCursor : INodeCursor, IEdgeCursor
     {
-      public ItemCursor(IEnumerable<T> items)
-      {
-        Items = new List<object>();
-        foreach (var item in items) Items.Add(item);
-      }
-
-      public List<object> Items { get; }
-      public int Size => Items.Count;
     }
   }
 
   /// <summary>Walks the nodes of a layout graph.</summary>
   public interface INodeCursor
   {
-    int Size { get; }
   }
 
   /// <summary>Walks the edges of a layout graph.</summary>
   public interface IEdgeCursor
   {
-    int Size { get; }
   }
 
   public static class LayoutTool
@@ -167,8 +155,6 @@ namespace yWorks.yFiles.Layout
     public INodeMap[] RegisteredNodeMaps => new INodeMap[0];
 
     public void AddDataProvider(object key, IDataProvider provider) => myDataProviders[key] = provider;
-
-    public IDataProvider GetDataProvider(object key) => myDataProviders.TryGetValue(key, out var provider) ? provider : null;
   }
 }
 

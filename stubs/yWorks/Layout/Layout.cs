@@ -7,15 +7,12 @@ namespace yWorks.yFiles.Layout
 {
   public interface ILayouter
   {
-    bool CanLayout(LayoutGraph graph);
     void DoLayout(LayoutGraph graph);
   }
 
   /// <summary>A layouter that keeps everything in place.</summary>
   public abstract class LayouterBase : ILayouter
   {
-    public virtual bool CanLayout(LayoutGraph graph) => true;
-
     public virtual void DoLayout(LayoutGraph graph)
     {
     }
@@ -36,10 +33,8 @@ namespace yWorks.yFiles.Layout
 
   public enum LayoutOrientation
   {
-    TopToBottom = 0, TOP_TO_BOTTOM = TopToBottom,
-    LeftToRight = 1, LEFT_TO_RIGHT = LeftToRight,
-    BottomToTop = 2, BOTTOM_TO_TOP = BottomToTop,
-    RightToLeft = 3, RIGHT_TO_LEFT = RightToLeft
+    TopToBottom = 0,
+    BottomToTop = 2, BOTTOM_TO_TOP = BottomToTop
   }
 
   public static class LayoutExtensions
@@ -48,7 +43,7 @@ namespace yWorks.yFiles.Layout
     public static void ApplyLayout(this IGraph graph, ILayouter layouter)
     {
       var copy = new CopiedLayoutIGraph(graph);
-      if (layouter.CanLayout(copy)) layouter.DoLayout(copy);
+      layouter.DoLayout(copy);
       copy.CommitLayoutToOriginalGraph();
     }
   }
@@ -58,7 +53,7 @@ namespace yWorks.yFiles.Layout.Hierarchic
 {
   public enum LayoutMode
   {
-    FromScratch, FROM_SCRATCH = FromScratch,
+    FromScratch,
     Incremental, INCREMENTAL = Incremental
   }
 
@@ -108,18 +103,14 @@ namespace yWorks.yFiles.Layout.Partial
 {
   public enum PartialLayoutOrientation
   {
-    None, NONE = None,
-    TopToBottom, TOP_TO_BOTTOM = TopToBottom,
-    BottomToTop, BOTTOM_TO_TOP = BottomToTop,
-    LeftToRight, LEFT_TO_RIGHT = LeftToRight,
-    RightToLeft, RIGHT_TO_LEFT = RightToLeft
+    None,
+    BottomToTop = 2, BOTTOM_TO_TOP = BottomToTop
   }
 
   public enum EdgeRoutingStrategy
   {
-    Automatic, AUTOMATIC = Automatic,
-    Orthogonal, ORTHOGONAL = Orthogonal,
-    Straightline, STRAIGHTLINE = Straightline
+    Automatic,
+    Orthogonal, ORTHOGONAL = Orthogonal
   }
 
   /// <summary>Lays out the items marked in the graph's partial-node and partial-edge mappers.</summary>
@@ -145,8 +136,7 @@ namespace yWorks.yFiles.Layout.Router
 {
   public enum Scope
   {
-    RouteAllEdges, ROUTE_ALL_EDGES = RouteAllEdges,
-    RouteAffectedEdges, ROUTE_AFFECTED_EDGES = RouteAffectedEdges
+    RouteAllEdges
   }
 }
 
@@ -156,15 +146,13 @@ namespace yWorks.yFiles.Layout.Router.Polyline
 
   public enum RoutingStyle
   {
-    Default, ROUTING_STYLE_DEFAULT = Default,
-    Orthogonal, ROUTING_STYLE_ORTHOGONAL = Orthogonal
+    Default, ROUTING_STYLE_DEFAULT = Default
   }
 
   public enum BendReductionLevel
   {
-    Low, LOW_BEND_REDUCTION = Low,
-    Medium, MEDIUM_BEND_REDUCTION = Medium,
-    High, HIGH_BEND_REDUCTION = High
+    Low,
+    Medium, MEDIUM_BEND_REDUCTION = Medium
   }
 
   public class AestheticCriteria

@@ -60,7 +60,6 @@ namespace yWorks.yFiles.UI.Model
     /// <summary>The view's item for a master node or edge (a dummy edge for an edge that ends in a collapsed group),
     /// or null when the view doesn't show it.</summary>
     IModelItem GetFoldedNode(IModelItem masterItem);
-    T GetMasterItem<T>(T viewItem) where T : class, IModelItem;
 
     /// <summary>Whether the view's edge stands for a master edge that ends inside a collapsed group.</summary>
     bool IsForeshortened(IEdge viewEdge);
@@ -132,8 +131,6 @@ namespace yWorks.yFiles.UI.Model
       }
     }
 
-    public T GetMasterItem<T>(T viewItem) where T : class, IModelItem => viewItem is DummyEdge dummy ? dummy.Master as T : viewItem;
-
     public bool IsForeshortened(IEdge viewEdge) => viewEdge is DummyEdge;
 
     public bool IsDummy(IEdge viewEdge) => viewEdge is DummyEdge;
@@ -161,7 +158,6 @@ namespace yWorks.yFiles.UI.Model
     public IEdgeStyle Style { get; set; }
     public object Tag { get => Master.Tag; set => Master.Tag = value; }
     public IList<ILabel> Labels => Master.Labels;
-    public IList<IPort> Ports => new IPort[0];
   }
 
   /// <summary>The graph a folding view shows; changes to master items go to the master graph.</summary>
@@ -175,11 +171,9 @@ namespace yWorks.yFiles.UI.Model
     private IGraph Master => myView.Manager.MasterGraph;
     internal IGroupedGraph Grouping => myView.MasterGrouping;
     public IMapperRegistry MapperRegistry { get; } = new MapperRegistry();
-    public NodeDefaults NodeDefaults => Master.NodeDefaults;
     public EdgeDefaults EdgeDefaults => Master.EdgeDefaults;
     public IEnumerable<ILabel> Labels => Nodes.Cast<ILabelOwner>().Concat(Edges).SelectMany(x => x.Labels).ToList();
     public IEnumerable<IModelItem> CollectionModel => Nodes.Cast<IModelItem>().Concat(Edges).Concat(Labels).ToList();
-    public event EventHandler<ItemEventArgs<IModelItem>> ItemRemoved { add => Master.ItemRemoved += value; remove => Master.ItemRemoved -= value; }
 
     public IEnumerable<INode> Nodes => Master.Nodes.Where(myView.IsShown).ToList();
 
@@ -210,13 +204,11 @@ namespace yWorks.yFiles.UI.Model
     }
 
     public INode CreateNode() => Master.CreateNode();
-    public INode CreateNode(RectD bounds, INodeStyle style = null, object tag = null) => Master.CreateNode(bounds, style, tag);
     public IEdge CreateEdge(INode source, INode target, IEdgeStyle style = null, object tag = null) => Master.CreateEdge(source, target, style, tag);
     public ILabel AddLabel(ILabelOwner owner, string text) => Master.AddLabel(MasterOf(owner), text);
     public ILabel AddLabel(ILabelOwner owner, ILabelModelParameter parameter, ILabelStyle style, string text, object tag = null) => Master.AddLabel(MasterOf(owner), parameter, style, text, tag);
     public ILabel AddLabel(ILabelOwner owner, ILabelModelParameter parameter, ILabelStyle style, string text, SizeD preferredSize, object tag) => Master.AddLabel(MasterOf(owner), parameter, style, text, preferredSize, tag);
     public void SetBounds(INode node, RectD bounds) => Master.SetBounds(node, bounds);
-    public void SetLabelText(ILabel label, string text) => Master.SetLabelText(label, text);
     public void SetStyle(INode node, INodeStyle style) => Master.SetStyle(node, style);
     public void SetStyle(ILabel label, ILabelStyle style) => Master.SetStyle(label, style);
 
@@ -240,7 +232,7 @@ namespace yWorks.yFiles.UI.Model
       }
     }
 
-    public IEnumerable<IEdge> EdgesAt(IPortOwner owner, AdjacencyTypes types = AdjacencyTypes.ALL) =>
+    public IEnumerable<IEdge> EdgesAt(INode owner, AdjacencyTypes types = AdjacencyTypes.ALL) =>
       Edges.Where(e => (types & AdjacencyTypes.OUTGOING) != 0 && e.SourcePort.Owner == owner ||
                        (types & AdjacencyTypes.INCOMING) != 0 && e.TargetPort.Owner == owner).ToList();
 

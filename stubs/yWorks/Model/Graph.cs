@@ -30,18 +30,13 @@ namespace yWorks.yFiles.UI.Model
     IList<ILabel> Labels { get; }
   }
 
-  public interface IPortOwner : IModelItem
-  {
-    IList<IPort> Ports { get; }
-  }
-
-  public interface INode : ILabelOwner, IPortOwner
+  public interface INode : ILabelOwner
   {
     IRectangle Layout { get; }
     INodeStyle Style { get; }
   }
 
-  public interface IEdge : ILabelOwner, IPortOwner
+  public interface IEdge : ILabelOwner
   {
     IPort SourcePort { get; }
     IPort TargetPort { get; }
@@ -50,7 +45,7 @@ namespace yWorks.yFiles.UI.Model
 
   public interface IPort : IModelItem
   {
-    IPortOwner Owner { get; }
+    INode Owner { get; }
   }
 
   /// <summary>A bend of an edge; the graphs here make none.</summary>
@@ -60,13 +55,7 @@ namespace yWorks.yFiles.UI.Model
     yWorks.Canvas.Geometry.IPoint Location { get; }
   }
 
-  /// <summary>The style new items of a kind get.</summary>
-  public class NodeDefaults
-  {
-    public INodeStyle Style { get; set; }
-    public SizeD Size { get; set; } = new SizeD(30, 30);
-  }
-
+  /// <summary>The style new edges get.</summary>
   public class EdgeDefaults
   {
     public IEdgeStyle Style { get; set; }
@@ -77,11 +66,10 @@ namespace yWorks.yFiles.UI.Model
     ILabelOwner Owner { get; }
     string Text { get; }
     ILabelStyle Style { get; }
-    ILabelModelParameter LayoutParameter { get; }
     IRectangle Layout { get; }
   }
 
-  public enum AdjacencyTypes { NONE = 0, INCOMING = 1, OUTGOING = 2, ALL = 3 }
+  public enum AdjacencyTypes { INCOMING = 1, OUTGOING = 2, ALL = 3 }
 
   internal class MutableRectangle : IRectangle
   {
@@ -92,13 +80,11 @@ namespace yWorks.yFiles.UI.Model
     public void Set(RectD r) { X = r.X; Y = r.Y; Width = r.Width; Height = r.Height; }
   }
 
-  internal abstract class ModelItem : IModelItem, ILabelOwner, IPortOwner
+  internal abstract class ModelItem : IModelItem, ILabelOwner
   {
     public object Tag { get; set; }
     public List<ILabel> LabelList { get; } = new List<ILabel>();
-    public List<IPort> PortList { get; } = new List<IPort>();
     public IList<ILabel> Labels => LabelList.AsReadOnly();
-    public IList<IPort> Ports => PortList.AsReadOnly();
   }
 
   internal sealed class SimpleNode : ModelItem, INode
@@ -111,8 +97,8 @@ namespace yWorks.yFiles.UI.Model
 
   internal sealed class SimplePort : IPort
   {
-    public SimplePort(IPortOwner owner) { Owner = owner; }
-    public IPortOwner Owner { get; }
+    public SimplePort(INode owner) { Owner = owner; }
+    public INode Owner { get; }
     public object Tag { get; set; }
   }
 
@@ -132,7 +118,6 @@ namespace yWorks.yFiles.UI.Model
     public object Tag { get; set; }
     public string Text { get; set; }
     public ILabelStyle Style { get; set; }
-    public ILabelModelParameter LayoutParameter { get; set; }
     public MutableRectangle Bounds { get; } = new MutableRectangle();
     public IRectangle Layout => Bounds;
   }
@@ -146,25 +131,21 @@ namespace yWorks.yFiles.UI.Model
 
     /// <summary>Nodes, edges and labels.</summary>
     IEnumerable<IModelItem> CollectionModel { get; }
-    NodeDefaults NodeDefaults { get; }
     EdgeDefaults EdgeDefaults { get; }
     IMapperRegistry MapperRegistry { get; }
     INode CreateNode();
-    INode CreateNode(RectD bounds, INodeStyle style = null, object tag = null);
     IEdge CreateEdge(INode source, INode target, IEdgeStyle style = null, object tag = null);
     ILabel AddLabel(ILabelOwner owner, string text);
     ILabel AddLabel(ILabelOwner owner, ILabelModelParameter parameter, ILabelStyle style, string text, object tag = null);
     ILabel AddLabel(ILabelOwner owner, ILabelModelParameter parameter, ILabelStyle style, string text, SizeD preferredSize, object tag);
     void SetBounds(INode node, RectD bounds);
-    void SetLabelText(ILabel label, string text);
     void SetStyle(INode node, INodeStyle style);
     void SetStyle(IEdge edge, IEdgeStyle style);
     void SetStyle(ILabel label, ILabelStyle style);
     void Remove(IModelItem item);
     void Clear();
     bool Contains(IModelItem item);
-    IEnumerable<IEdge> EdgesAt(IPortOwner owner, AdjacencyTypes types = AdjacencyTypes.ALL);
-    event EventHandler<ItemEventArgs<IModelItem>> ItemRemoved;
+    IEnumerable<IEdge> EdgesAt(INode owner, AdjacencyTypes types = AdjacencyTypes.ALL);
   }
 
   public class ItemEventArgs<T> : EventArgs
@@ -188,27 +169,19 @@ namespace yWorks.yFiles.UI.Model
     public IEnumerable<ILabel> Labels => myNodes.Cast<ILabelOwner>().Concat(myEdges).SelectMany(x => x.Labels).ToList();
     public IEnumerable<IModelItem> CollectionModel => myNodes.Cast<IModelItem>().Concat(myEdges).Concat(Labels).ToList();
     public IMapperRegistry MapperRegistry { get; } = new MapperRegistry();
-    public NodeDefaults NodeDefaults { get; } = new NodeDefaults();
     public EdgeDefaults EdgeDefaults { get; } = new EdgeDefaults();
-    public event EventHandler<ItemEventArgs<IModelItem>> ItemRemoved;
 
-    public INode CreateNode() => CreateNode(new RectD(0, 0, NodeDefaults.Size.Width, NodeDefaults.Size.Height));
-
-    public INode CreateNode(RectD bounds, INodeStyle style = null, object tag = null)
+    public INode CreateNode()
     {
-      var node = new SimpleNode {Style = style ?? NodeDefaults.Style, Tag = tag};
-      node.Bounds.Set(bounds);
+      var node = new SimpleNode();
+      node.Bounds.Set(new RectD(0, 0, 30, 30));
       myNodes.Add(node);
       return node;
     }
 
     public IEdge CreateEdge(INode source, INode target, IEdgeStyle style = null, object tag = null)
     {
-      var sourcePort = new SimplePort(source);
-      var targetPort = new SimplePort(target);
-      ((ModelItem) source).PortList.Add(sourcePort);
-      ((ModelItem) target).PortList.Add(targetPort);
-      var edge = new SimpleEdge(sourcePort, targetPort) {Style = style ?? EdgeDefaults.Style, Tag = tag};
+      var edge = new SimpleEdge(new SimplePort(source), new SimplePort(target)) {Style = style ?? EdgeDefaults.Style, Tag = tag};
       myEdges.Add(edge);
       return edge;
     }
@@ -220,14 +193,13 @@ namespace yWorks.yFiles.UI.Model
 
     public ILabel AddLabel(ILabelOwner owner, ILabelModelParameter parameter, ILabelStyle style, string text, SizeD preferredSize, object tag)
     {
-      var label = new SimpleLabel(owner) {Text = text, Style = style, LayoutParameter = parameter, Tag = tag};
+      var label = new SimpleLabel(owner) {Text = text, Style = style, Tag = tag};
       label.Bounds.Set(new RectD(0, 0, preferredSize.Width, preferredSize.Height));
       ((ModelItem) owner).LabelList.Add(label);
       return label;
     }
 
     public void SetBounds(INode node, RectD bounds) => ((SimpleNode) node).Bounds.Set(bounds);
-    public void SetLabelText(ILabel label, string text) => ((SimpleLabel) label).Text = text;
     public void SetStyle(INode node, INodeStyle style) => ((SimpleNode) node).Style = style;
     public void SetStyle(IEdge edge, IEdgeStyle style) => ((SimpleEdge) edge).Style = style;
     public void SetStyle(ILabel label, ILabelStyle style) => ((SimpleLabel) label).Style = style;
@@ -256,16 +228,11 @@ namespace yWorks.yFiles.UI.Model
           break;
         case IEdge edge:
           myEdges.Remove(edge);
-          ((ModelItem) edge.SourcePort.Owner).PortList.Remove(edge.SourcePort);
-          ((ModelItem) edge.TargetPort.Owner).PortList.Remove(edge.TargetPort);
           break;
         case ILabel label:
           ((ModelItem) label.Owner).LabelList.Remove(label);
           break;
-        default:
-          return;
       }
-      ItemRemoved?.Invoke(this, new ItemEventArgs<IModelItem>(item));
     }
 
     public void Clear()
@@ -274,15 +241,15 @@ namespace yWorks.yFiles.UI.Model
       foreach (var node in myNodes.ToList()) Remove(node);
     }
 
-    public IEnumerable<IEdge> EdgesAt(IPortOwner owner, AdjacencyTypes types = AdjacencyTypes.ALL) =>
+    public IEnumerable<IEdge> EdgesAt(INode owner, AdjacencyTypes types = AdjacencyTypes.ALL) =>
       myEdges.Where(e => (types & AdjacencyTypes.OUTGOING) != 0 && e.SourcePort.Owner == owner ||
                          (types & AdjacencyTypes.INCOMING) != 0 && e.TargetPort.Owner == owner).ToList();
   }
 
   public static class GraphExtensions
   {
-    public static INode GetSourceNode(this IEdge edge) => edge.SourcePort.Owner as INode;
-    public static INode GetTargetNode(this IEdge edge) => edge.TargetPort.Owner as INode;
+    public static INode GetSourceNode(this IEdge edge) => edge.SourcePort.Owner;
+    public static INode GetTargetNode(this IEdge edge) => edge.TargetPort.Owner;
 
     /// <summary>The group hierarchy of a graph made by <see cref="DefaultGraph"/> (a folding view's is its master's view).</summary>
     public static IGroupedGraph GetGroupedGraph(this IGraph graph) => graph is DefaultGraph defaultGraph ? defaultGraph.Grouping : (graph as FoldingViewGraph)?.Grouping;
@@ -307,8 +274,6 @@ namespace yWorks.yFiles.UI.Model
       get => key != null && myValues.TryGetValue(key, out var value) ? value : DefaultValue;
       set => myValues[key] = value;
     }
-
-    public IEnumerable<KeyValuePair<TKey, TValue>> Entries => myValues;
   }
 
   public interface IMapperRegistry
@@ -355,7 +320,6 @@ namespace yWorks.yFiles.UI.Model
     void GroupNodes(INode groupNode, IEnumerable<INode> children);
     void SetParent(INode node, INode parent);
     bool IsGroupNode(INode node);
-    void SetIsGroupNode(INode node, bool isGroup);
   }
 
   internal sealed class GroupedGraph : IGroupedGraph, INodeHierarchy<INode>
@@ -386,7 +350,6 @@ namespace yWorks.yFiles.UI.Model
     }
 
     public bool IsGroupNode(INode node) => myGroups.Contains(node);
-    public void SetIsGroupNode(INode node, bool isGroup) { if (isGroup) myGroups.Add(node); else myGroups.Remove(node); }
     public INode GetParent(INode child) => child != null && myParents.TryGetValue(child, out var parent) ? parent : null;
     public IEnumerable<INode> GetChildren(INode parent) =>
       parent == null ? Graph.Nodes.Where(x => GetParent(x) == null).ToList() : myParents.Where(x => x.Value == parent).Select(x => x.Key).ToList();

@@ -14,7 +14,7 @@ namespace yWorks.yFiles.UI.Model
     NodeLabel = 4,
     EdgeLabel = 8,
     Label = NodeLabel | EdgeLabel, LABEL = Label,
-    Port = 16, PORT = Port,
+    Port = 16,
     Bend = 32, BEND = Bend,
     All = Node | Edge | Label | Port | Bend, ALL = All
   }

@@ -15,7 +15,6 @@ namespace yWorks.yFiles.UI.Model
 
     public ItemCollection(IEnumerable<T> items) { myItems = items.ToList(); }
 
-    public int Count => myItems.Count;
     public List<T> AsList() => myItems.ToList();
     public IEnumerator<T> GetEnumerator() => myItems.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -30,11 +29,8 @@ namespace yWorks.yFiles.UI.Model
     public event EventHandler<YItemEventArgs<IModelItem>> ItemDeselected;
 
     public ItemCollection<INode> SelectedNodes => new ItemCollection<INode>(myItems.OfType<INode>());
-    public ItemCollection<IEdge> SelectedEdges => new ItemCollection<IEdge>(myItems.OfType<IEdge>());
-    public int Count => myItems.Count;
 
     public bool IsSelected(IModelItem item) => myItems.Contains(item);
-    public bool Contains(IModelItem item) => IsSelected(item);
 
     public void SetSelected(IModelItem item, bool selected)
     {

@@ -42,7 +42,6 @@ namespace yWorks.yFiles.UI.Drawing
   {
   }
 
-  /// <summary>A node style that shows the wrapped style with a button that collapses or expands the group.</summary>
   /// <summary>Draws the wrapped style with a shadow.</summary>
   public class ShadowNodeStyleDecorator : INodeStyle
   {
@@ -54,6 +53,7 @@ namespace yWorks.yFiles.UI.Drawing
     public INodeStyle Wrapped { get; }
   }
 
+  /// <summary>A node style that shows the wrapped style with a button that collapses or expands the group.</summary>
   public class CollapsibleNodeStyleDecorator : ICollapsibleNodeStyleDecorator
   {
     public CollapsibleNodeStyleDecorator(INodeStyle wrapped)

@@ -11,11 +11,8 @@ namespace yWorks.yFiles.UI.Drawing
 
   public enum ShapeNodeShape
   {
-    Rectangle, RECTANGLE = Rectangle,
-    RoundRectangle, ROUND_RECTANGLE = RoundRectangle,
-    Ellipse, ELLIPSE = Ellipse,
-    Triangle, TRIANGLE = Triangle,
-    Diamond, DIAMOND = Diamond
+    Rectangle,
+    RoundRectangle, ROUND_RECTANGLE = RoundRectangle
   }
 
   public class ShapeNodeStyle : INodeStyle
@@ -36,13 +33,11 @@ namespace yWorks.yFiles.UI.Drawing
 
   public enum ArrowType
   {
-    None, NONE = None,
-    Default, DEFAULT = Default,
+    None,
+    Default,
     DefaultLight,
-    Simple, SIMPLE = Simple,
     Short, SHORT = Short,
-    Diamond, DIAMOND = Diamond,
-    Circle, CIRCLE = Circle,
+    Diamond,
     Triangle, TRIANGLE = Triangle,
     Transparent
   }
@@ -53,14 +48,11 @@ namespace yWorks.yFiles.UI.Drawing
   {
     public static IArrow None { get; } = new DefaultArrow {Type = ArrowType.None};
     public static IArrow Triangle { get; } = new DefaultArrow {Type = ArrowType.Triangle};
-    public static IArrow Default { get; } = new DefaultArrow {Type = ArrowType.Default};
     public ArrowType Type { get; set; }
     public Pen Pen { get; set; }
     public Brush Brush { get; set; }
     public double CropLength { get; set; }
     public double Scale { get; set; } = 1;
-
-    public static IArrow Create(ArrowType type, Brush brush) => new DefaultArrow {Type = type, Brush = brush};
 
     public static IArrow Create(ArrowType type, Pen pen, Brush brush, double cropLength = 0, double scale = 1) =>
       new DefaultArrow {Type = type, Pen = pen, Brush = brush, CropLength = cropLength, Scale = scale};
@@ -72,9 +64,7 @@ namespace yWorks.yFiles.UI.Drawing
     public PolylineEdgeStyle(Pen pen) { Pen = pen; }
 
     public Pen Pen { get; set; }
-    public IArrow SourceArrow { get; set; } = DefaultArrow.None;
     public IArrow TargetArrow { get; set; } = DefaultArrow.None;
-    public double SmoothBends { get; set; }
     public object Clone() => MemberwiseClone();
   }
 
@@ -93,7 +83,6 @@ namespace yWorks.yFiles.UI.Drawing
     public double FontSize { get; set; } = 12;
     public Brush TextBrush { get; set; }
     public Brush BackgroundBrush { get; set; }
-    public Pen BackgroundPen { get; set; }
   }
 
   /// <summary>The WPF control that shows a node of a template style.</summary>
@@ -110,7 +99,6 @@ namespace yWorks.yFiles.UI.LabelModels
   public class SandwichLabelModel
   {
     public double TopOffset { get; set; }
-    public double BottomOffset { get; set; }
 
     /// <summary>The parameter for a label at the given side of its node (north or south).</summary>
     public ILabelModelParameter CreateModelParameter(bool north = true) => new SandwichParameter(this, north);
@@ -125,7 +113,7 @@ namespace yWorks.yFiles.UI.LabelModels
 
       public SandwichLabelModel Model { get; }
       public bool North { get; }
-      public override string ToString() => (North ? "above, offset " + Model.TopOffset : "below, offset " + Model.BottomOffset);
+      public override string ToString() => (North ? "above, offset " + Model.TopOffset : "below");
     }
   }
 
@@ -161,7 +149,7 @@ namespace yWorks.yFiles.UI.LabelModels
   /// <summary>Places a label at a position inside its node.</summary>
   public class InteriorLabelModel
   {
-    public enum Position { Center, North, East, South, West, NorthEast, NorthWest, SouthEast, SouthWest }
+    public enum Position { Center, North, NorthEast, NorthWest }
 
     private sealed class Parameter : ILabelModelParameter
     {
@@ -174,6 +162,5 @@ namespace yWorks.yFiles.UI.LabelModels
     public static ILabelModelParameter North { get; } = new Parameter(Position.North);
     public static ILabelModelParameter NorthEast { get; } = new Parameter(Position.NorthEast);
     public static ILabelModelParameter NorthWest { get; } = new Parameter(Position.NorthWest);
-    public static ILabelModelParameter South { get; } = new Parameter(Position.South);
   }
 }

@@ -1,49 +1,6 @@
 // Stand-in for namespaces of the graph library that parts 027 and 035 import but call none of the members of, so they
 // hold no stand-in type.
-namespace yWorks.Canvas.Styles
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
 namespace yWorks.GraphML
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-namespace yWorks.yFiles.Algorithms
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-namespace yWorks.yFiles.Algorithms.Geometry
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-namespace yWorks.yFiles.Algorithms.Util
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-namespace yWorks.yFiles.Layout.Grouping
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-
-namespace yWorks.yFiles.Layout.Orthogonal
 {
   internal static class NamespaceMarker
   {
@@ -72,20 +29,6 @@ namespace yWorks.yFiles.UI.Labels
 }
 
 namespace yWorks.yFiles.UI.Options
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-namespace yWorks.yFiles.Util.Geom
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-namespace yWorks.Canvas.Drawing
 {
   internal static class NamespaceMarker
   {

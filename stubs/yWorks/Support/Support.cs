@@ -1,15 +1,8 @@
-// Stand-in for the yFiles support namespaces (yWorks.Support, .Extensions, .Annotations): the nullness annotations;
-// the other two hold nothing the code calls.
+// Stand-in for the yFiles support namespaces (yWorks.Support, .Annotations): the nullness annotations; yWorks.Support
+// holds nothing the code calls.
 using System;
 
 namespace yWorks.Support
-{
-  internal static class NamespaceMarker
-  {
-  }
-}
-
-namespace yWorks.Support.Extensions
 {
   internal static class NamespaceMarker
   {
