@@ -89,6 +89,7 @@ namespace yWorks.Canvas.Geometry
     public double Width { get; set; }
     public double Height { get; set; }
     public bool Contains(PointD point) => new RectD(X, Y, Width, Height).Contains(point);
+    public void Set(RectD r) { X = r.X; Y = r.Y; Width = r.Width; Height = r.Height; }
   }
 }
 

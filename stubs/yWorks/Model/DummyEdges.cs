@@ -1,7 +1,7 @@
 // Stand-in for the yFiles folding's dummy-edge conversion (yWorks.yFiles.UI.Model: DummyEdgeConverter, the folded graph
 // and the callbacks a converter gets): how the edges that end in collapsed groups are shown in a folding view. The
-// folding views here make their dummy edges themselves (Folding.cs); a converter keeps its settings and passes the
-// calls it gets to the callbacks.
+// folding views here make their dummy edges themselves (Folding.cs) and ask the converter for each one's appearance; a
+// converter keeps its settings and passes the calls it gets to the callbacks.
 using System.Collections.Generic;
 using yWorks.yFiles.UI.Drawing;
 

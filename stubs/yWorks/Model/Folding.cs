@@ -1,7 +1,8 @@
 // Stand-in for yFiles folding (yWorks.yFiles.UI.Model): a folding manager over a master graph and its views. A view
 // shows the master's nodes whose group ancestors are all expanded (the same node objects), the master's edges between
 // shown nodes, and one dummy edge for each master edge that ends inside a collapsed group, drawn between the shown
-// representatives. Expanding and collapsing a group changes only the view.
+// representatives and styled by the manager's dummy-edge converter. Expanding and collapsing a group changes only the
+// view.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,10 +13,9 @@ using yWorks.yFiles.UI.LabelModels;
 
 namespace yWorks.yFiles.UI.Model
 {
-  public class YItemEventArgs<T> : EventArgs
+  public class YItemEventArgs<T> : ItemEventArgs<T>
   {
-    public YItemEventArgs(T item) { Item = item; }
-    public T Item { get; }
+    public YItemEventArgs(T item) : base(item) { }
   }
 
   public interface IFolderNodeConverter { }
@@ -29,9 +29,8 @@ namespace yWorks.yFiles.UI.Model
 
   public interface IDummyEdgeConverter { }
 
-  public class DefaultDummyEdgeConverter : IDummyEdgeConverter
+  public class DefaultDummyEdgeConverter : DummyEdgeConverter
   {
-    public IEdgeStyle DummyEdgeStyle { get; set; }
   }
 
   public class FoldingManager
@@ -142,14 +141,14 @@ namespace yWorks.yFiles.UI.Model
     internal bool IsShown(INode node) => GetFoldedNode(node) == node;
   }
 
-  internal sealed class DummyEdge : IEdge
+  internal sealed class DummyEdge : IEdge, ICreateStyleCallback
   {
-    public DummyEdge(IEdge master, IPort source, IPort target, IEdgeStyle style)
+    public DummyEdge(IEdge master, IPort source, IPort target)
     {
       Master = master;
       SourcePort = source;
       TargetPort = target;
-      Style = style;
+      Style = master.Style;
     }
 
     public IEdge Master { get; }
@@ -158,10 +157,11 @@ namespace yWorks.yFiles.UI.Model
     public IEdgeStyle Style { get; set; }
     public object Tag { get => Master.Tag; set => Master.Tag = value; }
     public IList<ILabel> Labels => Master.Labels;
+    public void SetStyle(IEdgeStyle style) => Style = style;
   }
 
   /// <summary>The graph a folding view shows; changes to master items go to the master graph.</summary>
-  internal sealed class FoldingViewGraph : IGraph
+  internal sealed class FoldingViewGraph : IGraph, IFoldedGraph
   {
     private readonly FoldingView myView;
     private readonly Dictionary<IEdge, DummyEdge> myDummies = new Dictionary<IEdge, DummyEdge>();
@@ -169,6 +169,7 @@ namespace yWorks.yFiles.UI.Model
     public FoldingViewGraph(FoldingView view) { myView = view; }
 
     private IGraph Master => myView.Manager.MasterGraph;
+    IGraph IFoldedGraph.Graph => this;
     internal IGroupedGraph Grouping => myView.MasterGrouping;
     public IMapperRegistry MapperRegistry { get; } = new MapperRegistry();
     public EdgeDefaults EdgeDefaults => Master.EdgeDefaults;
@@ -196,8 +197,10 @@ namespace yWorks.yFiles.UI.Model
     private DummyEdge GetDummy(IEdge master, INode source, INode target)
     {
       if (!myDummies.TryGetValue(master, out var dummy))
-        myDummies[master] = dummy = new DummyEdge(master, new SimplePort(source), new SimplePort(target),
-          (myView.Manager.DummyEdgeConverter as DefaultDummyEdgeConverter)?.DummyEdgeStyle ?? master.Style);
+      {
+        myDummies[master] = dummy = new DummyEdge(master, new SimplePort(source), new SimplePort(target));
+        (myView.Manager.DummyEdgeConverter as DummyEdgeConverter)?.CreateDummyEdgeAppearance(dummy, this, dummy, new[] {master});
+      }
       if (dummy.SourcePort.Owner != source) dummy.SourcePort = new SimplePort(source);
       if (dummy.TargetPort.Owner != target) dummy.TargetPort = new SimplePort(target);
       return dummy;

@@ -71,15 +71,6 @@ namespace yWorks.yFiles.UI.Model
 
   public enum AdjacencyTypes { INCOMING = 1, OUTGOING = 2, ALL = 3 }
 
-  internal class MutableRectangle : IRectangle
-  {
-    public double X { get; set; }
-    public double Y { get; set; }
-    public double Width { get; set; }
-    public double Height { get; set; }
-    public void Set(RectD r) { X = r.X; Y = r.Y; Width = r.Width; Height = r.Height; }
-  }
-
   internal abstract class ModelItem : IModelItem, ILabelOwner
   {
     public object Tag { get; set; }
@@ -89,7 +80,7 @@ namespace yWorks.yFiles.UI.Model
 
   internal sealed class SimpleNode : ModelItem, INode
   {
-    public MutableRectangle Bounds { get; } = new MutableRectangle();
+    public Rectangle Bounds { get; } = new Rectangle(0, 0, 0, 0);
     public IRectangle Layout => Bounds;
     public INodeStyle Style { get; set; }
     public override string ToString() => $"Node {Tag}";
@@ -118,7 +109,7 @@ namespace yWorks.yFiles.UI.Model
     public object Tag { get; set; }
     public string Text { get; set; }
     public ILabelStyle Style { get; set; }
-    public MutableRectangle Bounds { get; } = new MutableRectangle();
+    public Rectangle Bounds { get; } = new Rectangle(0, 0, 0, 0);
     public IRectangle Layout => Bounds;
   }
 

@@ -5,7 +5,6 @@ namespace JetBrains.UI.Controls.TreeGrid.Revised
   public enum SelectionMode
   {
     Disabled,
-    FillOnlyRow,
-    FillFullRow
+    FillOnlyRow
   }
 }
