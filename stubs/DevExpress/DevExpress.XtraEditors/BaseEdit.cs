@@ -1,5 +1,6 @@
 // Stand-in for DevExpress XtraEditors (DevExpress.XtraEditors.BaseEdit): an in-place editor of a cell: the value it
 // edits; it validates before the value is posted. Plain: a text box that holds the value.
+using System.ComponentModel;
 using System.Windows.Forms;
 
 namespace DevExpress.XtraEditors
@@ -18,7 +19,13 @@ namespace DevExpress.XtraEditors
       }
     }
 
-    /// <summary>Whether the value may be posted; the tree list's validating handlers decide.</summary>
-    public bool DoValidate() => true;
+    /// <summary>Whether the value may be posted: the editor's Validating handlers decide (the tree list's run when it
+    /// is posted).</summary>
+    public bool DoValidate()
+    {
+      var args = new CancelEventArgs();
+      OnValidating(args);
+      return !args.Cancel;
+    }
   }
 }

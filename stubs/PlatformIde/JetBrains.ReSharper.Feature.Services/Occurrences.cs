@@ -1,11 +1,13 @@
 // Stand-in for the IDE's occurrences (JetBrains.ReSharper.Feature.Services.Occurrences; IOccurrence is stubs/Platform's):
 // places found by a search or shown in a tree: a declared element, a reference to one, a project item. Plain: each keeps
-// what it is given; its text is what it names; it opens nothing and knows no enclosing elements.
+// what it is given; its text is what it names; it opens nothing. Its member, type and namespace are those of the element
+// it names, or, for a reference, of the declarations around the reference.
 using JetBrains.Application.UI.PopupLayout;
 using JetBrains.IDE;
 using JetBrains.ProjectModel;
 using JetBrains.ReSharper.Psi;
 using JetBrains.ReSharper.Psi.Resolve;
+using JetBrains.ReSharper.Psi.Tree;
 using JetBrains.Util;
 
 namespace JetBrains.ReSharper.Feature.Services.Occurrences
@@ -23,10 +25,21 @@ namespace JetBrains.ReSharper.Feature.Services.Occurrences
 
     public string DumpToString() => ToString();
     public TextRange GetTextRange() => TextRange.InvalidRange;
-    public ProjectModelElementEnvoy GetProjectModelElementEnvoy() => null;
-    public DeclaredElementEnvoy<ITypeMember> GetTypeMember() => null;
-    public DeclaredElementEnvoy<ITypeElement> GetTypeElement() => null;
-    public DeclaredElementEnvoy<INamespace> GetNamespace() => null;
+    public virtual ProjectModelElementEnvoy GetProjectModelElementEnvoy() => null;
+
+    /// <summary>The declared element the occurrence is in (none for a project item).</summary>
+    protected virtual IDeclaredElement GetEnclosingElement() => null;
+
+    public DeclaredElementEnvoy<ITypeMember> GetTypeMember() => Envoy(GetEnclosingElement() as ITypeMember);
+
+    public DeclaredElementEnvoy<ITypeElement> GetTypeElement() =>
+      Envoy(GetEnclosingElement() as ITypeElement ?? (GetEnclosingElement() as IClrDeclaredElement)?.GetContainingType());
+
+    public DeclaredElementEnvoy<INamespace> GetNamespace() =>
+      Envoy(GetEnclosingElement() as INamespace ?? GetTypeElement()?.GetValidDeclaredElement()?.GetContainingNamespace());
+
+    private static DeclaredElementEnvoy<T> Envoy<T>(T element) where T : class, IDeclaredElement =>
+      element == null ? null : new DeclaredElementEnvoy<T>(element);
   }
 
   /// <summary>A declared element itself, as an occurrence.</summary>
@@ -43,6 +56,7 @@ namespace JetBrains.ReSharper.Feature.Services.Occurrences
     public override OccurrenceType OccurrenceType { get; }
     public override bool IsValid => myElement != null && myElement.IsValid();
     public IDeclaredElement GetDeclaredElement() => myElement;
+    protected override IDeclaredElement GetEnclosingElement() => myElement;
     public override string ToString() => myElement?.ShortName;
   }
 
@@ -60,6 +74,16 @@ namespace JetBrains.ReSharper.Feature.Services.Occurrences
     public IDeclaredElement Target { get; }
     public override OccurrenceType OccurrenceType { get; }
     public override bool IsValid => Target != null && Target.IsValid();
+
+    /// <summary>The member or type of the innermost declaration of one around the reference.</summary>
+    protected override IDeclaredElement GetEnclosingElement()
+    {
+      for (var node = Reference?.GetTreeNode(); node != null; node = node.Parent)
+        if (node is IDeclaration declaration && (declaration.DeclaredElement is ITypeMember || declaration.DeclaredElement is ITypeElement))
+          return declaration.DeclaredElement;
+      return null;
+    }
+
     public override string ToString() => Reference?.GetName();
   }
 
@@ -75,6 +99,7 @@ namespace JetBrains.ReSharper.Feature.Services.Occurrences
     public override OccurrenceType OccurrenceType => OccurrenceType.Occurrence;
     public override bool IsValid => ProjectItem != null && ProjectItem.IsValid();
     public override ISolution GetSolution() => ProjectItem?.GetSolution();
+    public override ProjectModelElementEnvoy GetProjectModelElementEnvoy() => ProjectItem == null ? null : new ProjectModelElementEnvoy(ProjectItem);
     public override string ToString() => ProjectItem?.Name;
   }
 }

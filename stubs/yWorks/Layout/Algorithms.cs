@@ -160,7 +160,7 @@ namespace yWorks.yFiles.Layout
 
 namespace yWorks.yFiles.Layout.Grouping
 {
-  /// <summary>Computes a group's bounds from its children's: here the group's own, as nothing moves.</summary>
+  /// <summary>Computes a group's bounds from its children's: here an empty box, as the engine that asks is not rebuilt.</summary>
   public class DefaultGroupBoundsCalculator
   {
     public virtual Rectangle2D CalculateBounds(LayoutGraph graph, Node groupNode, NodeList children) => new Rectangle2D.Double(0, 0, 0, 0);
