@@ -1,7 +1,8 @@
 // Stand-in for yFiles folding (yWorks.yFiles.UI.Model): a folding manager over a master graph and its views. A view
 // shows the master's nodes whose group ancestors are all expanded (the same node objects), the master's edges between
 // shown nodes, and one dummy edge for each master edge that ends inside a collapsed group, drawn between the shown
-// representatives. Expanding and collapsing a group changes only the view.
+// representatives and styled by the manager's dummy-edge converter. Expanding and collapsing a group changes only the
+// view.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,10 +13,9 @@ using yWorks.yFiles.UI.LabelModels;
 
 namespace yWorks.yFiles.UI.Model
 {
-  public class YItemEventArgs<T> : EventArgs
+  public class YItemEventArgs<T> : ItemEventArgs<T>
   {
-    public YItemEventArgs(T item) { Item = item; }
-    public T Item { get; }
+    public YItemEventArgs(T item) : base(item) { }
   }
 
   public interface IFolderNodeConverter { }
@@ -29,9 +29,8 @@ namespace yWorks.yFiles.UI.Model
 
   public interface IDummyEdgeConverter { }
 
-  public class DefaultDummyEdgeConverter : IDummyEdgeConverter
+  public class DefaultDummyEdgeConverter : DummyEdgeConverter
   {
-    public IEdgeStyle DummyEdgeStyle { get; set; }
   }
 
   public class FoldingManager
@@ -60,7 +59,6 @@ namespace yWorks.yFiles.UI.Model
     /// <summary>The view's item for a master node or edge (a dummy edge for an edge that ends in a collapsed group),
     /// or null when the view doesn't show it.</summary>
     IModelItem GetFoldedNode(IModelItem masterItem);
-    T GetMasterItem<T>(T viewItem) where T : class, IModelItem;
 
     /// <summary>Whether the view's edge stands for a master edge that ends inside a collapsed group.</summary>
     bool IsForeshortened(IEdge viewEdge);
@@ -132,8 +130,6 @@ namespace yWorks.yFiles.UI.Model
       }
     }
 
-    public T GetMasterItem<T>(T viewItem) where T : class, IModelItem => viewItem is DummyEdge dummy ? dummy.Master as T : viewItem;
-
     public bool IsForeshortened(IEdge viewEdge) => viewEdge is DummyEdge;
 
     public bool IsDummy(IEdge viewEdge) => viewEdge is DummyEdge;
@@ -145,14 +141,14 @@ namespace yWorks.yFiles.UI.Model
     internal bool IsShown(INode node) => GetFoldedNode(node) == node;
   }
 
-  internal sealed class DummyEdge : IEdge
+  internal sealed class DummyEdge : IEdge, ICreateStyleCallback
   {
-    public DummyEdge(IEdge master, IPort source, IPort target, IEdgeStyle style)
+    public DummyEdge(IEdge master, IPort source, IPort target)
     {
       Master = master;
       SourcePort = source;
       TargetPort = target;
-      Style = style;
+      Style = master.Style;
     }
 
     public IEdge Master { get; }
@@ -161,11 +157,11 @@ namespace yWorks.yFiles.UI.Model
     public IEdgeStyle Style { get; set; }
     public object Tag { get => Master.Tag; set => Master.Tag = value; }
     public IList<ILabel> Labels => Master.Labels;
-    public IList<IPort> Ports => new IPort[0];
+    public void SetStyle(IEdgeStyle style) => Style = style;
   }
 
   /// <summary>The graph a folding view shows; changes to master items go to the master graph.</summary>
-  internal sealed class FoldingViewGraph : IGraph
+  internal sealed class FoldingViewGraph : IGraph, IFoldedGraph
   {
     private readonly FoldingView myView;
     private readonly Dictionary<IEdge, DummyEdge> myDummies = new Dictionary<IEdge, DummyEdge>();
@@ -173,13 +169,12 @@ namespace yWorks.yFiles.UI.Model
     public FoldingViewGraph(FoldingView view) { myView = view; }
 
     private IGraph Master => myView.Manager.MasterGraph;
+    IGraph IFoldedGraph.Graph => this;
     internal IGroupedGraph Grouping => myView.MasterGrouping;
     public IMapperRegistry MapperRegistry { get; } = new MapperRegistry();
-    public NodeDefaults NodeDefaults => Master.NodeDefaults;
     public EdgeDefaults EdgeDefaults => Master.EdgeDefaults;
     public IEnumerable<ILabel> Labels => Nodes.Cast<ILabelOwner>().Concat(Edges).SelectMany(x => x.Labels).ToList();
     public IEnumerable<IModelItem> CollectionModel => Nodes.Cast<IModelItem>().Concat(Edges).Concat(Labels).ToList();
-    public event EventHandler<ItemEventArgs<IModelItem>> ItemRemoved { add => Master.ItemRemoved += value; remove => Master.ItemRemoved -= value; }
 
     public IEnumerable<INode> Nodes => Master.Nodes.Where(myView.IsShown).ToList();
 
@@ -202,21 +197,21 @@ namespace yWorks.yFiles.UI.Model
     private DummyEdge GetDummy(IEdge master, INode source, INode target)
     {
       if (!myDummies.TryGetValue(master, out var dummy))
-        myDummies[master] = dummy = new DummyEdge(master, new SimplePort(source), new SimplePort(target),
-          (myView.Manager.DummyEdgeConverter as DefaultDummyEdgeConverter)?.DummyEdgeStyle ?? master.Style);
+      {
+        myDummies[master] = dummy = new DummyEdge(master, new SimplePort(source), new SimplePort(target));
+        (myView.Manager.DummyEdgeConverter as DummyEdgeConverter)?.CreateDummyEdgeAppearance(dummy, this, dummy, new[] {master});
+      }
       if (dummy.SourcePort.Owner != source) dummy.SourcePort = new SimplePort(source);
       if (dummy.TargetPort.Owner != target) dummy.TargetPort = new SimplePort(target);
       return dummy;
     }
 
     public INode CreateNode() => Master.CreateNode();
-    public INode CreateNode(RectD bounds, INodeStyle style = null, object tag = null) => Master.CreateNode(bounds, style, tag);
     public IEdge CreateEdge(INode source, INode target, IEdgeStyle style = null, object tag = null) => Master.CreateEdge(source, target, style, tag);
     public ILabel AddLabel(ILabelOwner owner, string text) => Master.AddLabel(MasterOf(owner), text);
     public ILabel AddLabel(ILabelOwner owner, ILabelModelParameter parameter, ILabelStyle style, string text, object tag = null) => Master.AddLabel(MasterOf(owner), parameter, style, text, tag);
     public ILabel AddLabel(ILabelOwner owner, ILabelModelParameter parameter, ILabelStyle style, string text, SizeD preferredSize, object tag) => Master.AddLabel(MasterOf(owner), parameter, style, text, preferredSize, tag);
     public void SetBounds(INode node, RectD bounds) => Master.SetBounds(node, bounds);
-    public void SetLabelText(ILabel label, string text) => Master.SetLabelText(label, text);
     public void SetStyle(INode node, INodeStyle style) => Master.SetStyle(node, style);
     public void SetStyle(ILabel label, ILabelStyle style) => Master.SetStyle(label, style);
 
@@ -240,7 +235,7 @@ namespace yWorks.yFiles.UI.Model
       }
     }
 
-    public IEnumerable<IEdge> EdgesAt(IPortOwner owner, AdjacencyTypes types = AdjacencyTypes.ALL) =>
+    public IEnumerable<IEdge> EdgesAt(INode owner, AdjacencyTypes types = AdjacencyTypes.ALL) =>
       Edges.Where(e => (types & AdjacencyTypes.OUTGOING) != 0 && e.SourcePort.Owner == owner ||
                        (types & AdjacencyTypes.INCOMING) != 0 && e.TargetPort.Owner == owner).ToList();
 
