@@ -45,9 +45,11 @@ namespace JetBrains.DotTrace.Ide.Rider.Tests
       return session;
     }
 
-    private static string[] Rows(IdeShell ide)
+    // The list is fed in batches on a timer: waits until it holds the given number of rows.
+    private static string[] Rows(IdeShell ide, int count)
     {
-      Thread.Sleep(400);
+      for (var waited = 0; ide.SnapshotRows.Count != count && waited < 10000; waited += 50)
+        Thread.Sleep(50);
       return ide.SnapshotRows.Select(r => Path.GetFileName(r.Path)).ToArray();
     }
 
@@ -59,18 +61,18 @@ namespace JetBrains.DotTrace.Ide.Rider.Tests
       AddSession(ide, "Tool", "Tool", ("t1.dtp", 20, 2));
       ide.SolutionSessions.SetSolutionModules(new[] {"app.core"});
 
-      Assert.Equal(new[] {"a2.dtp", "t1.dtp", "a1.dtp"}, Rows(ide));
+      Assert.Equal(new[] {"a2.dtp", "t1.dtp", "a1.dtp"}, Rows(ide, 3));
       var view = ide.Model.SnapshotsView.Value;
       Assert.Equal("App", ide.SnapshotRows[0].Application);
       Assert.Equal("30 bytes", ide.SnapshotRows[0].SizeText);
 
       view.FilterBySolution.Value = true;
-      Assert.Equal(new[] {"a2.dtp", "a1.dtp"}, Rows(ide));
+      Assert.Equal(new[] {"a2.dtp", "a1.dtp"}, Rows(ide, 2));
       Assert.True(ide.Settings.FilterSnapshotsBySolution.Value);
 
       view.FilterBySolution.Value = false;
       view.SortKeys.Value = new[] {new SortKey(1, OrderBy.Descending), new SortKey(3, OrderBy.Ascending)};
-      Assert.Equal(new[] {"t1.dtp", "a1.dtp", "a2.dtp"}, Rows(ide));
+      Assert.Equal(new[] {"t1.dtp", "a1.dtp", "a2.dtp"}, Rows(ide, 3));
     });
 
     [Fact]
@@ -78,7 +80,7 @@ namespace JetBrains.DotTrace.Ide.Rider.Tests
     {
       var ide = new IdeShell(lifetime, "S");
       AddSession(ide, "App", "App", ("a1.dtp", 1, 1), ("a2.dtp", 1, 2), ("a3.dtp", 1, 3));
-      Rows(ide);
+      Rows(ide, 3);
       var rows = ide.SnapshotRows;
       foreach (var row in rows)
         ide.Snapshots.Register(FileSystemPath.Parse(row.Path), new PerformanceSnapshot(new SnapshotCall("Main", "P", 10)).Read);
@@ -110,7 +112,7 @@ namespace JetBrains.DotTrace.Ide.Rider.Tests
     {
       var ide = new IdeShell(lifetime, "S");
       AddSession(ide, "App", "App", Enumerable.Range(1, MultipleSnapshotsActions.MaxSnapshotsToOpen + 1).Select(i => ($"s{i}.dtp", 1, i)).ToArray());
-      Rows(ide);
+      Rows(ide, MultipleSnapshotsActions.MaxSnapshotsToOpen + 1);
 
       new RiderOpenSnapshotFromList().Execute(ide.DataContext("SnapshotsList", ide.SnapshotRows.Select(r => r.Id).ToArray()), () => { });
 
@@ -123,7 +125,7 @@ namespace JetBrains.DotTrace.Ide.Rider.Tests
     {
       var ide = new IdeShell(lifetime, "S");
       var session = AddSession(ide, "App", "App", ("a1.dtp", 1, 1), ("a2.dtp", 1, 2));
-      Rows(ide);
+      Rows(ide, 2);
       var opened = session.Artifacts.First();
       ide.Snapshots.Register(opened.Path, new PerformanceSnapshot(new SnapshotCall("Main", "P", 10)).Read);
       ide.SnapshotManager.Activate(opened, SnapshotOpeningScenario.Other);
@@ -134,11 +136,11 @@ namespace JetBrains.DotTrace.Ide.Rider.Tests
       Assert.True(ide.Remover.TryDeleteSnapshot(opened));
       Assert.Empty(ide.Model.OpenedSnapshots);
       Assert.False(File.Exists(opened.Path.FullPath));
-      Assert.Equal(new[] {"a2.dtp"}, Rows(ide));
+      Assert.Equal(new[] {"a2.dtp"}, Rows(ide, 1));
 
       // An unopened snapshot is deleted too.
       Assert.True(ide.Remover.TryDeleteSnapshot(session.Artifacts.Single()));
-      Assert.Empty(Rows(ide));
+      Assert.Empty(Rows(ide, 0));
     });
   }
 }
