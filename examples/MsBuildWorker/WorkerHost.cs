@@ -28,7 +28,7 @@ namespace MsBuildWorkerExample
         p => wire = new SocketWire.Server(lifetime, p, null, "IdeServer"));
       Model = new MsBuildModel(lifetime, protocol);
 
-      var directory = AppDomain.CurrentDomain.BaseDirectory;
+      var directory = Path.GetDirectoryName(typeof(WorkerHost).Assembly.Location);
       var start = new ProcessStartInfo("dotnet",
         $"msbuild \"{Path.Combine(directory, "controller.targets")}\" -nologo -v:m -p:WorkerPort={wire.Port} " +
         $"\"-p:WorkerTaskAssembly={Path.Combine(directory, "JetBrains.Platform.MsBuild.TaskCommon.dll")}\" \"-p:WorkerLog={logPath}\"")

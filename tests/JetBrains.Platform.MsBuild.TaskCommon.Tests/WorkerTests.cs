@@ -17,7 +17,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Tests
     {
       var directory = Path.Combine(Path.GetTempPath(), "WorkerTests" + Guid.NewGuid().ToString("N"));
       Directory.CreateDirectory(directory);
-      foreach (var file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample")))
+      foreach (var file in Directory.GetFiles(Path.Combine(Path.GetDirectoryName(typeof(WorkerTests).Assembly.Location), "sample")))
         File.Copy(file, Path.Combine(directory, Path.GetFileName(file)));
       return Path.Combine(directory, "Sample.proj");
     }
@@ -84,7 +84,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Tests
     [Fact]
     public void TaskEntryPointRunsWorkerFromItsFolder()
     {
-      var root = AppDomain.CurrentDomain.BaseDirectory;
+      var root = Path.GetDirectoryName(typeof(WorkerTests).Assembly.Location);
       while (!Directory.Exists(Path.Combine(root, "011_JetBrainsReSharperRoslynWorkerTa"))) root = Path.GetDirectoryName(root);
       var task = Path.Combine(root, "011_JetBrainsReSharperRoslynWorkerTa/bin/Debug/net10.0/JetBrains.ReSharper.Roslyn.Worker.TaskEntryPoint.Core.dll");
       var project = Path.Combine(Path.GetTempPath(), "TaskEntryPoint" + Guid.NewGuid().ToString("N") + ".proj");
