@@ -45,10 +45,11 @@ namespace JetBrains.DotTrace.Ide.Rider.Tests
       return session;
     }
 
-    // The list is fed in batches on a timer: waits until it holds the given number of rows.
+    // The list is fed in batches on a timer: waits until it holds the given number of rows, and its view order too.
     private static string[] Rows(IdeShell ide, int count)
     {
-      for (var waited = 0; ide.SnapshotRows.Count != count && waited < 10000; waited += 50)
+      var view = ide.Model.SnapshotsView.Value;
+      for (var waited = 0; (view.Items.Count != count || view.ViewToModelMap.Value?.Count != count) && waited < 10000; waited += 50)
         Thread.Sleep(50);
       return ide.SnapshotRows.Select(r => Path.GetFileName(r.Path)).ToArray();
     }

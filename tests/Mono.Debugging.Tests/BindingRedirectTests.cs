@@ -37,9 +37,19 @@ namespace Mono.Debugging.Tests
       manager.Initialize();
       manager.Initialize();
 
+      // The test host's own handlers may load again, which raises the event again: the manager answers each raise once.
+      var raised = 0;
+      ResolveEventHandler count = (sender, args) =>
+      {
+        if (args.Name.StartsWith("No.Such.Assembly,")) raised++;
+        return null;
+      };
+      AppDomain.CurrentDomain.AssemblyResolve += count;
       Assert.Throws<FileNotFoundException>(() => Assembly.Load("No.Such.Assembly, Version=1.0.0.0"));
+      AppDomain.CurrentDomain.AssemblyResolve -= count;
       var attempts = logger.Messages.FindAll(x => x.StartsWith("Could not resolve assembly for args: Name = No.Such.Assembly")).Count;
-      Assert.Equal(1, attempts);
+      Assert.NotEqual(0, raised);
+      Assert.Equal(raised, attempts);
 
       manager.Dispose();
       Assert.Throws<FileNotFoundException>(() => Assembly.Load("No.Such.Assembly2, Version=1.0.0.0"));
