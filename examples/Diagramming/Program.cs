@@ -6,7 +6,6 @@ using System.Xml;
 using Diagramming.SampleShop.Services;
 using JetBrains.Application.Progress;
 using JetBrains.Application.UI.Diagramming.API;
-using JetBrains.Diagramming.DefaultImpl;
 using JetBrains.ProjectModel;
 using JetBrains.ProjectModel.Impl;
 using JetBrains.ProjectModel.Assemblies.AssemblyToAssemblyResolvers;
@@ -26,10 +25,9 @@ namespace Diagramming
   /// Runs the diagrams of parts 027/035 without their windows, on a real solution and on real compiled code:
   /// <list type="number">
   /// <item>architecture: loads the solution file (or the project files) given, builds the solution's architecture
-  /// graph, prints each project's references (direct and transitive), the grouping by solution folders, the graph
-  /// narrowed to one project and what it references (with undo and redo of that narrowing), then saves the graph,
-  /// changes the solution (a project removed, one added), reads the saved graph back, binds it to the changed solution
-  /// and prints the difference;</item>
+  /// graph, prints each project's references (direct and transitive) and the grouping by solution folders, then saves
+  /// the graph, changes the solution (a project removed, one added), reads the saved graph back, binds it to the changed
+  /// solution and prints the difference;</item>
   /// <item>types: reads the sample shop's compiled types (SampleShop/*.cs) into the code model and prints the type
   /// dependency diagram of its services, by kind, and grouped by namespaces.</item>
   /// </list>
@@ -39,20 +37,19 @@ namespace Diagramming
   {
     public static int Main(string[] args)
     {
-      var inputs = args.Where(arg => !arg.StartsWith("--", StringComparison.Ordinal)).ToList();
-      var focus = Option(args, "--focus");
+      var inputs = args.ToList();
       if (inputs.Count == 0)
       {
         var solutionFile = FindSolutionFile(AppDomain.CurrentDomain.BaseDirectory);
         if (solutionFile == null)
         {
-          Console.Error.WriteLine("usage: Diagramming [solution.sln | project files...] [--focus=ProjectName]");
+          Console.Error.WriteLine("usage: Diagramming [solution.sln | project files...]");
           return 2;
         }
         inputs.Add(solutionFile);
       }
 
-      ShowArchitecture(inputs, focus, Console.Out);
+      ShowArchitecture(inputs, Console.Out);
       Console.WriteLine();
       ShowTypes(Console.Out);
       Console.WriteLine();
@@ -60,7 +57,7 @@ namespace Diagramming
       return 0;
     }
 
-    public static void ShowArchitecture(IList<string> inputs, string focus, TextWriter output)
+    public static void ShowArchitecture(IList<string> inputs, TextWriter output)
     {
       using (var host = new DiagramHost(Path.GetFileNameWithoutExtension(inputs[0])))
       {
@@ -82,18 +79,8 @@ namespace Diagramming
         output.WriteLine("Solution folders:");
         WriteGroups(view, output);
 
-        var focused = projects.FirstOrDefault(project => project.Name == focus) ??
-                      projects.OrderByDescending(project => project.GetAllModuleReferences().Count()).ThenBy(project => project.Name).FirstOrDefault();
+        var focused = projects.OrderByDescending(project => project.GetAllModuleReferences().Count()).ThenBy(project => project.Name).FirstOrDefault();
         if (focused == null) return;
-
-        var undo = new UndoHelper(host.Lifetime, host.Shell.Locks);
-        var shown = new ShownScope(manager, graph, projects);
-        undo.DoActionAndPush(new ShowScopeAction(shown, ThisAndReferenced(graph, focused, solution)));
-        output.WriteLine("== Only {0} and what it references: {1}", focused.Name, Names(shown.View.Nodes));
-        undo.Undo();
-        output.WriteLine("   undone: {0} projects shown; can redo: {1}", shown.View.Nodes.Count, undo.CanRedo);
-        undo.Redo();
-        output.WriteLine("   redone: {0}", Names(shown.View.Nodes));
 
         var snapshot = Path.Combine(Path.GetTempPath(), "architecture-" + Guid.NewGuid().ToString("N") + ".argr");
         try
@@ -155,17 +142,6 @@ namespace Diagramming
 
     private static string FirstLine(string text) => text.Split('\n')[0].Trim();
 
-    /// <summary>The projects of the node of the project and the nodes it references directly (as the diagram's "show
-    /// this and referenced" does).</summary>
-    public static List<IProject> ThisAndReferenced(IArchitecturePersistentGraph graph, IProject project, ISolution solution)
-    {
-      var node = graph.TryGetGraphElement(project) as IDiagramGraphNode;
-      if (node == null) return new List<IProject> {project};
-      var nodes = new List<IDiagramGraphNode> {node};
-      nodes.AddRange(node.Outcoming.OfType<IProjectModelEdge>().Select(edge => edge.Target).Where(target => target != null));
-      return nodes.OfType<IProjectModelGraphElement>().Select(element => element.GetProjectModelElement(solution)).OfType<IProject>().Distinct().ToList();
-    }
-
     /// <summary>Removes a project the focused one references (else the focused one) and adds a project that references
     /// the focused one.</summary>
     private static void ChangeSolution(SolutionElement solution, IProject focused, TextWriter output)
@@ -211,9 +187,6 @@ namespace Diagramming
     private static string Names(IEnumerable<IDiagramGraphElement> elements) =>
       string.Join(", ", elements.Select(element => element.Name).OrderBy(name => name, StringComparer.Ordinal));
 
-    private static string Option(IEnumerable<string> args, string name) =>
-      args.Where(arg => arg.StartsWith(name + "=", StringComparison.Ordinal)).Select(arg => arg.Substring(name.Length + 1)).LastOrDefault();
-
     private static string FindSolutionFile(string directory)
     {
       for (var current = new DirectoryInfo(directory); current != null; current = current.Parent)
@@ -223,50 +196,5 @@ namespace Diagramming
       }
       return null;
     }
-  }
-
-  /// <summary>The architecture view a diagram shows, remade for the projects it is to show.</summary>
-  public sealed class ShownScope
-  {
-    private readonly IArchitectureGraphManager myManager;
-    private readonly IArchitecturePersistentGraph myGraph;
-
-    public ShownScope(IArchitectureGraphManager manager, IArchitecturePersistentGraph graph, IList<IProject> projects)
-    {
-      myManager = manager;
-      myGraph = graph;
-      Show(projects);
-    }
-
-    public IList<IProject> Projects { get; private set; }
-    public IArcitectureViewGraph View { get; private set; }
-
-    public void Show(IList<IProject> projects)
-    {
-      Projects = projects.ToList();
-      View = myManager.GetViewModel(myGraph, new GraphInputSettings(Projects, true, ArchitectureGroupings.SolutionFolders, false, false));
-    }
-  }
-
-  /// <summary>Shows other projects; undoing shows the ones shown before.</summary>
-  public sealed class ShowScopeAction : IGraphAction
-  {
-    private readonly ShownScope myScope;
-    private readonly IList<IProject> myProjects;
-    private IList<IProject> myPrevious;
-
-    public ShowScopeAction(ShownScope scope, IList<IProject> projects)
-    {
-      myScope = scope;
-      myProjects = projects;
-    }
-
-    public void Do()
-    {
-      myPrevious = myScope.Projects;
-      myScope.Show(myProjects);
-    }
-
-    public void Undo() => myScope.Show(myPrevious);
   }
 }

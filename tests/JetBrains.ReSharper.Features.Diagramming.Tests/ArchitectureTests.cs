@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Diagramming;
 using JetBrains.Application.UI.Diagramming.API;
-using JetBrains.Diagramming.DefaultImpl;
 using JetBrains.ProjectModel;
 using JetBrains.ReSharper.Features.Diagramming.Architecture.Util;
 using JetBrains.ReSharper.Features.Diagramming.Core.ArchitectureDiagrams;
@@ -109,38 +108,6 @@ namespace JetBrains.ReSharper.Features.Diagramming.Tests
 
         Assert.Empty(view.GroupNodes);
         Assert.Equal(2, view.Nodes.Count);
-      }
-    }
-
-    [Fact]
-    public void ShowingAProjectAndWhatItReferencesCanBeUndoneAndRedone()
-    {
-      using (var host = new DiagramHost("S"))
-      {
-        var projects = TestSolutions.Create(host, new[] {"App", "Core", "Util", "Other"}, "App->Core", "Core->Util", "Other->Core");
-        var graph = Build(host);
-        var scope = new ShownScope(host.ArchitectureGraphManager, graph, projects.Values.ToList<IProject>());
-        var undo = new UndoHelper(host.Lifetime, host.Shell.Locks);
-
-        var focused = Program.ThisAndReferenced(graph, projects["Core"], host.Solution);
-        Assert.Equal(new[] {"Core", "Util"}, focused.Select(project => project.Name).OrderBy(name => name));
-
-        undo.DoActionAndPush(new ShowScopeAction(scope, focused));
-        Assert.Equal(new[] {"Core", "Util"}, scope.View.Nodes.Select(node => node.Name).OrderBy(name => name));
-        Assert.True(undo.CanUndo);
-        Assert.False(undo.CanRedo);
-
-        undo.Undo();
-        Assert.Equal(4, scope.View.Nodes.Count);
-        Assert.True(undo.CanRedo);
-
-        undo.Redo();
-        Assert.Equal(2, scope.View.Nodes.Count);
-
-        undo.Undo();
-        undo.DoActionAndPush(new ShowScopeAction(scope, new[] {projects["Other"]}));
-        Assert.False(undo.CanRedo);
-        Assert.Equal(new[] {"Other"}, scope.View.Nodes.Select(node => node.Name));
       }
     }
 
