@@ -177,6 +177,8 @@ namespace JetBrains.ReSharper.Features.Diagramming.Tests
       undo.Redo();
       Assert.Equal(1, first.Value);
       Assert.True(undo.CanRedo);
+      undo.DoActionAndPush(new CountingAction());
+      Assert.False(undo.CanRedo);
 
       undo.ClearStack();
       Assert.False(undo.CanUndo);
