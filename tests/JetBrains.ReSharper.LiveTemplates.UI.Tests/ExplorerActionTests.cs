@@ -163,5 +163,14 @@ namespace JetBrains.ReSharper.LiveTemplates.UI.Tests
       Assert.Equal(new[] { myLog }, StoredTemplatesProvider.Instance.EnumerateTemplates(myStore, TemplateApplicability.Live));
       Assert.Equal(3, questions);
     }
+
+    [Fact]
+    public void ThePanelNoLongerListsATemplateDeletedThroughTheExplorer()
+    {
+      MessageBox.Handler = (text, caption, buttons) => DialogResult.Yes;
+      Select("for");
+      Run(new DeleteTemplatesActionHandler());
+      Assert.Equal(new[] { "log" }, User.Find<ListView>(myPanel, "Templates").Items.Cast<ListViewItem>().Select(item => item.Text));
+    }
   }
 }

@@ -27,7 +27,7 @@ namespace JetBrains.ReSharper.LiveTemplates.UI.ToolWindow
 
     public IContextBoundSettingsStore InitialStore { get; set; }
 
-    /// <summary>The panel reloads the store's templates each time it becomes visible.</summary>
+    /// <summary>The panel reloads the store's templates when they change and each time it becomes visible.</summary>
     public bool ListenSettingsEvents { get; set; } = true;
   }
 }

@@ -74,6 +74,8 @@ namespace JetBrains.ReSharper.LiveTemplates.UI.ToolWindow
       BoundSettingsStore.Change.Advise(lifetime, args => FillCategories());
       if (controlIsVisible != null && parameters.ListenSettingsEvents)
         controlIsVisible.Change.Advise(lifetime, args => { if (args.New) FillCategories(); });
+      if (parameters.ListenSettingsEvents)
+        StoredTemplatesProvider.Instance.TemplatesChanged.Advise(lifetime, FillCategories);
       FillCategories();
     }
 

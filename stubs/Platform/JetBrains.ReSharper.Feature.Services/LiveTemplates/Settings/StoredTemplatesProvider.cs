@@ -1,12 +1,13 @@
 // Stand-in for the IDE's live templates
 // (JetBrains.ReSharper.Feature.Services.LiveTemplates.Settings.StoredTemplatesProvider): the templates and quick lists
-// stored in a settings store: adding, saving, deleting and loading them. Plain: kept in memory for each store; a quick
-// list exists once saved.
+// stored in a settings store: adding, saving, deleting and loading them, with a signal raised when the templates change.
+// Plain: kept in memory for each store; a quick list exists once saved.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using JetBrains.Application.Settings;
+using JetBrains.DataFlow;
 using JetBrains.ReSharper.Feature.Services.LiveTemplates.QuickLists;
 using JetBrains.ReSharper.Feature.Services.LiveTemplates.Templates;
 
@@ -23,6 +24,9 @@ namespace JetBrains.ReSharper.Feature.Services.LiveTemplates.Settings
       public readonly List<Template> Templates = new List<Template>();
       public readonly Dictionary<string, QuickList> QuickLists = new Dictionary<string, QuickList>();
     }
+
+    /// <summary>Raised when a store's templates change: a template is added, saved again or deleted.</summary>
+    public ISimpleSignal TemplatesChanged { get; } = new SimpleSignal("StoredTemplatesProvider.TemplatesChanged");
 
     private Content Of(IContextBoundSettingsStore store) => myContents.GetValue(store, _ => new Content());
 
@@ -47,6 +51,7 @@ namespace JetBrains.ReSharper.Feature.Services.LiveTemplates.Settings
         if (index < 0) templates.Add(template);
         else templates[index] = template;
       }
+      TemplatesChanged.Fire();
     }
 
     /// <summary>Whether the user agrees to delete the template. Plain: every stored template may be deleted.</summary>
@@ -55,6 +60,7 @@ namespace JetBrains.ReSharper.Feature.Services.LiveTemplates.Settings
     public void DeleteTemplate(Template template, IContextBoundSettingsStore store)
     {
       lock (myContents) Of(store).Templates.RemoveAll(t => t.UID == template.UID);
+      TemplatesChanged.Fire();
     }
 
     /// <summary>A copy of the quick list saved under the id; null when none is.</summary>
