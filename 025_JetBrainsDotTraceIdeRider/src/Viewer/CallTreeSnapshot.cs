@@ -1,3 +1,7 @@
+// Stand-in for the profiler's snapshot reader (the snapshot files the native profiler core writes and the data access
+// that reads them, which no part holds): a performance snapshot is the call tree given to it (PerformanceSnapshot of
+// SnapshotCall roots); its data for a snapshot's container are the call tree and the top methods worked out from that
+// tree, empty filters, and a navigation that finds no code.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

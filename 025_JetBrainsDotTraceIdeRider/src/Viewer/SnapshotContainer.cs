@@ -1,3 +1,7 @@
+// Stand-in for the profiler's opening of snapshot files through its snapshot reader: the builder reads no file, it
+// gives the container of a path the data of the snapshot registered for it (PerformanceSnapshot.Read, in
+// CallTreeSnapshot.cs, or a processing's data); the container makes the snapshot's components from that data, and
+// the statistics count the snapshots opened by reason (kept, not sent).
 using System;
 using System.Collections.Generic;
 using System.Linq;
