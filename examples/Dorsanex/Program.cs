@@ -29,6 +29,14 @@ namespace Dorsanex.Example
       {
         ide.SetEnabled(true);
         Console.WriteLine("status bar: {0}", ide.FrontEnd.StatusBarState.Value);
+        var spinner = ide.ThresholdSpinner(IssueType.TopSoh);
+        if (lowerSohThresholdMB < spinner.Minimum || lowerSohThresholdMB == spinner.Value.Value)
+        {
+          Console.Error.WriteLine(lowerSohThresholdMB < spinner.Minimum
+            ? $"threshold {lowerSohThresholdMB} MB: the thresholds tab takes no less than {spinner.Minimum} MB"
+            : $"threshold {lowerSohThresholdMB} MB: it is the current threshold, setting it changes nothing");
+          return 2;
+        }
 
         var run = ide.PrepareForRun("Debug");
         Console.WriteLine("session {0} prepared: handle {1} of process {2}, detach event '{3}'", run.SessionId, run.Handle, run.Pid, run.DetachEventName);
@@ -59,7 +67,6 @@ namespace Dorsanex.Example
         Console.WriteLine("copied summary with call stack:");
         Console.WriteLine(ide.Clipboard.Text);
 
-        var spinner = ide.ThresholdSpinner(IssueType.TopSoh);
         Console.WriteLine("thresholds tab: {0} MB for {1}; lowered to {2} MB", spinner.Value.Value, IssueType.TopSoh.Present(), lowerSohThresholdMB);
         spinner.Value.Value = lowerSohThresholdMB;
         var before = state;
