@@ -114,8 +114,8 @@ namespace RefactoringWizardExample
       return next;
     }
 
-    /// <summary>A page whose view is a WinForms control made when first shown.</summary>
-    private sealed class Page : IRefactoringPageWithView
+    /// <summary>A page whose view is a WinForms control made when first shown (the other workflows' pages too).</summary>
+    internal sealed class Page : IRefactoringPageWithView
     {
       private readonly Func<Control> myCreateView;
       private readonly Func<IRefactoringPage> myCommit;
@@ -123,9 +123,14 @@ namespace RefactoringWizardExample
       private EitherControl myView;
 
       public Page(RdRefactoringPage model, Func<Control> createView, Func<IRefactoringPage> commit, Action initialized = null)
+        : this(model.Title, model.Description, createView, commit, initialized)
       {
-        Title = model.Title;
-        Description = model.Description;
+      }
+
+      public Page(string title, string description, Func<Control> createView, Func<IRefactoringPage> commit, Action initialized = null)
+      {
+        Title = title;
+        Description = description;
         myCreateView = createView;
         myCommit = commit;
         myInitialized = initialized;

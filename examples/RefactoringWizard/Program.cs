@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using JetBrains.Application.DataContext;
 using JetBrains.Application.Interop.NativeHook;
 using JetBrains.Application.StdApplicationUI;
 using JetBrains.Application.Threading;
+using JetBrains.Application.UI.Actions.ActionManager;
 using JetBrains.Application.UI.Components;
 using JetBrains.Application.UI.Components.Fonts;
 using JetBrains.Application.UI.Help;
@@ -16,6 +18,7 @@ using JetBrains.DocumentModel;
 using JetBrains.ProjectModel;
 using JetBrains.ReSharper.Feature.Services.Refactorings;
 using JetBrains.ReSharper.Feature.Services.UI.CompletionPicker;
+using JetBrains.ReSharper.Psi;
 using JetBrains.ReSharper.Refactorings.UI.CommonUI;
 using JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows.WinFormsControls;
 using JetBrains.ReSharper.Resources.Shell;
@@ -28,7 +31,9 @@ namespace RefactoringWizardExample
   /// (a rename of the class named first, to the name given second, and of its overloads, then a safe delete of it: its
   /// derived type and each of its overridden members get a page) through WinformsRefactoringActionHostProvider.ExecuteRefactoring, and drives
   /// the wizard as a user would: it types a name that is no identifier (Next is off), then the new name, chooses on
-  /// each safe-delete page and clicks Next to the conflicts page, which it prints, and Next again.
+  /// each safe-delete page and clicks Next to the conflicts page, which it prints, and Next again. Then, through the same
+  /// host, a change of the signature of the first member (it renames it and adds, moves and removes a parameter) and a
+  /// move of the class to another folder (it empties the folder, types another and chooses the options).
   /// Usage: RefactoringWizard.exe class new-name derived-type member...
   /// </summary>
   public static class Program
@@ -44,7 +49,11 @@ namespace RefactoringWizardExample
 
       var mainWindow = new MainWindow();
       var environment = CreateShell(mainWindow);
-      var workflow = new ExampleWorkflow(new Solution("Example"), environment, args[0], args[2], args.Skip(3).ToArray());
+      var solution = CreateSolution("Example");
+      var workflow = new ExampleWorkflow(solution, environment, args[0], args[2], args.Skip(3).ToArray());
+      var changeSignature = new ExampleChangeSignatureWorkflow(solution, environment, args[1], args[3]);
+      var moveToFolder = new ExampleMoveToFolderWorkflow(solution, environment, args[1], args[2]);
+      var pending = new Queue<IRefactoringWorkflow>(new IRefactoringWorkflow[] {workflow, changeSignature, moveToFolder});
       var memberPages = 0;
       var timer = new Timer {Interval = 150};
       timer.Tick += (sender, e) =>
@@ -52,6 +61,11 @@ namespace RefactoringWizardExample
         var form = Application.OpenForms.OfType<RefactoringWizardForm>().FirstOrDefault();
         if (form == null)
         {
+          if (pending.Count > 0)
+          {
+            Shell.Instance.GetComponent<WinformsRefactoringActionHostProvider>().ExecuteRefactoring(new EmptyDataContext(), pending.Dequeue());
+            return;
+          }
           timer.Stop();
           mainWindow.Close();
           return;
@@ -62,15 +76,12 @@ namespace RefactoringWizardExample
         Act(form, args[1], ref memberPages);
         Next(form).PerformClick();
       };
-      mainWindow.Shown += (sender, e) =>
-      {
-        Shell.Instance.GetComponent<WinformsRefactoringActionHostProvider>().ExecuteRefactoring(new EmptyDataContext(), workflow);
-        timer.Start();
-      };
+      mainWindow.Shown += (sender, e) => timer.Start();
       Application.Run(mainWindow);
 
-      Console.WriteLine(workflow.Executed ? "the workflow changed the code" : "the workflow was not executed");
-      return workflow.Executed ? 0 : 2;
+      var executed = workflow.Executed && changeSignature.Executed && moveToFolder.Executed;
+      Console.WriteLine(executed ? "the workflows changed the code" : "a workflow was not executed");
+      return executed ? 0 : 2;
     }
 
     /// <summary>The user's part on the page shown, by the controls it holds; true on the conflicts page, the last.</summary>
@@ -92,6 +103,10 @@ namespace RefactoringWizardExample
         }
         Find<CheckBox>(form, "mySearchTextCheckbox").Checked = true;
       }
+      else if (Find<ChangeSignatureWindow>(form) != null)
+        ChangeSignature(form);
+      else if (Find<MoveToFolderPageControl>(form) != null)
+        MoveToFolder(form);
       else if (Find<RenameOverloadsWindow>(form) != null)
         Find<RadioButton>(form, "myNoRename").Checked = true;
       else if (Find<SafeDeletePage2TypeElement>(form) != null)
@@ -103,6 +118,38 @@ namespace RefactoringWizardExample
       else if (Find<SafeDeleteRemoveFilesConfirmation>(form) != null)
         Find<CheckBox>(form, "checkBox1").Checked = false;
       return false;
+    }
+
+    /// <summary>Renames the member, adds a parameter, moves it up, removes the first one and delegates via an overload.</summary>
+    private static void ChangeSignature(Control form)
+    {
+      var preview = Find<TextBox>(form, "mySignaturePreviewTextBox");
+      var parameters = Find<ParametersListControl>(form);
+      var name = Find<TextBox>(form, "myNameTextBox");
+      name.Text = "Get" + name.Text;
+      Console.WriteLine("renamed the member: " + preview.Text);
+      Find<Button>(form, "myAddButton").PerformClick();
+      Console.WriteLine("added a parameter: " + preview.Text);
+      Find<Button>(form, "myMoveUpButton").PerformClick();
+      Console.WriteLine("moved it up: " + preview.Text);
+      parameters.FocusedNode = parameters.Nodes[0];
+      Find<Button>(form, "myRemoveButton").PerformClick();
+      Console.WriteLine("removed the first: " + preview.Text);
+      Find<RadioButton>(form, "myCreateProxyRadio").Checked = true;
+    }
+
+    /// <summary>Empties the target folder (Next is off), types another, puts the classes into separate files and changes two options.</summary>
+    private static void MoveToFolder(RefactoringWizardForm form)
+    {
+      var folder = Find<CompletionPickerEdit>(form);
+      foreach (var name in new[] {"", "Model/Moved"})
+      {
+        folder.Text.Value = name;
+        Console.WriteLine($"target folder '{name}': Next enabled = {Next(form).Enabled}");
+      }
+      Find<RadioButton>(form, "myRadioMakeFlat").Checked = true;
+      Find<CheckBox>(form, "myCheckFixVisibility").Checked = false;
+      Find<CheckBox>(form, "myCheckSearchInRelatedFiles").Checked = true;
     }
 
     private static Button Next(RefactoringWizardForm form) => Find<Button>(form, "myBtnContinue");
@@ -117,16 +164,27 @@ namespace RefactoringWizardExample
       var locks = new ShellLocks();
       var environment = new UIApplication {ShellLocks = locks, Threading = locks, MainWindow = mainWindow};
       var hookManager = new WindowsHookManager();
+      var tooltipManager = new TooltipManager();
+      var popupWindowContext = new MainWindowPopupWindowContext();
+      var popupWindowManager = new PopupWindowManager();
       foreach (var component in new object[]
                {
                  environment, locks, environment.Theming, environment.Settings, environment.WindowBranding, hookManager,
                  new FormValidators(), new HelpSystem(), new DocumentSettings(), new FontsManager(), new UITaskExecutor(),
-                 new WorkerThreadShop(), new WinformsRefactoringActionHostProvider(),
-                 new CompletionPickerEditComponents(environment, new TooltipManager(), hookManager, new MainWindowPopupWindowContext(),
-                   new PopupWindowManager())
+                 new WorkerThreadShop(), new WinformsRefactoringActionHostProvider(), tooltipManager, popupWindowContext,
+                 popupWindowManager, new ActionManager(),
+                 new CompletionPickerEditComponents(environment, tooltipManager, hookManager, popupWindowContext, popupWindowManager)
                })
         Shell.Instance.Register(component);
       return environment;
+    }
+
+    /// <summary>A solution with its code model, as the IDE opens it (the tests open theirs here too).</summary>
+    public static Solution CreateSolution(string name)
+    {
+      var solution = new Solution(name);
+      solution.Register(new PsiServices {Solution = solution});
+      return solution;
     }
 
     /// <summary>The context of the action that starts the refactoring: the example's workflow needs none.</summary>

@@ -1,8 +1,11 @@
+using System.Linq;
 using System.Windows.Forms;
 using JetBrains.Application.Threading;
+using JetBrains.ReSharper.Feature.Services.UI.CompletionPicker;
 using JetBrains.ReSharper.Refactorings.ChangeSignature;
 using JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows.WinFormsControls;
 using JetBrains.Rider.Model.Refactorings;
+using RefactoringWizardExample;
 using Xunit;
 
 namespace JetBrains.ReSharper.Refactorings.UI.Tests
@@ -29,6 +32,54 @@ namespace JetBrains.ReSharper.Refactorings.UI.Tests
       Assert.Equal(DefaultParameterSelection.SpecifyValue, model.Selection.Value);
       Assert.Equal("42", model.SpecifyValueText.Value);
       Assert.True(Wizard.Find<TextBox>(page, "mySpecifyValueTextBox").Enabled);
+    }
+
+    [Fact]
+    public void ChangeSignaturePageWritesTheUsersChoicesIntoItsModel()
+    {
+      ExampleChangeSignatureWorkflow workflow = null;
+      var wizard = new Wizard(environment => workflow = new ExampleChangeSignatureWorkflow(Program.CreateSolution("Tests"), environment, "Shape", "Area"));
+      var parameters = wizard.Find<ParametersListControl>();
+
+      wizard.Find<TextBox>("myNameTextBox").Text = "Measure";
+      wizard.Find<CompletionPickerEdit>("myReturnTypeTextBox").Text.Value = "float";
+      wizard.Find<Button>("myAddButton").PerformClick();
+      wizard.Find<Button>("myMoveUpButton").PerformClick();
+      parameters.FocusedNode = parameters.Nodes[0];
+      wizard.Find<Button>("myRemoveButton").PerformClick();
+      wizard.Find<RadioButton>("myCreateProxyRadio").Checked = true;
+
+      Assert.Equal("float Measure(object parameter3, int precision)", wizard.Find<TextBox>("mySignaturePreviewTextBox").Text);
+      wizard.Next.PerformClick();
+      Assert.True(workflow.Executed);
+      Assert.Equal(("Measure", "float", true), (workflow.Model.Name, workflow.Model.ReturnTypeName, workflow.Model.CreateProxy));
+      Assert.Equal(new[] {"object parameter3", "int precision"}, workflow.Model.ChangeSignatureParameters.Select(p => p.ToString()));
+    }
+
+    [Fact]
+    public void MoveToFolderPageWritesTheUsersChoicesIntoItsModelAndAnEmptyFolderKeepsNextOff()
+    {
+      ExampleMoveToFolderWorkflow workflow = null;
+      var wizard = new Wizard(environment => workflow = new ExampleMoveToFolderWorkflow(Program.CreateSolution("Tests"), environment, "Shape", "Circle"));
+      var folder = wizard.Find<CompletionPickerEdit>();
+      var tree = wizard.Find<MoveToFolderTreeView>();
+      var derivedType = workflow.AllHierarchyItems().Single(item => item.Name == "Circle");
+
+      folder.Text.Value = "";
+      Assert.False(wizard.Next.Enabled);
+      folder.Text.Value = "Shapes/Round";
+      wizard.Find<RadioButton>("myRadioMakeFlat").Checked = true;
+      wizard.Find<CheckBox>("myCheckFixNamespaces").Checked = false;
+      wizard.Find<CheckBox>("myCheckSearchInRelatedFiles").Checked = true;
+      tree.ToggleNodeState(tree.Model.GetNodes(derivedType).Single());
+
+      Assert.True(wizard.Next.Enabled);
+      wizard.Next.PerformClick();
+      Assert.True(workflow.Executed);
+      var model = workflow.Model;
+      Assert.Equal(("Shapes/Round", true, false, true, true),
+        (model.FolderName.Value, model.MoveToSeparateFiles.Value, model.FixNamespaces.Value, model.FixVisibility.Value, model.SearchInRelatedFiles.Value));
+      Assert.True(derivedType.IncludedProperty.Value);
     }
   }
 }

@@ -1,9 +1,11 @@
+using System;
 using System.Linq;
 using System.Windows.Forms;
 using JetBrains.Application.DataContext;
 using JetBrains.Application.Settings;
 using JetBrains.Application.UI.Components;
 using JetBrains.ProjectModel;
+using JetBrains.ReSharper.Feature.Services.Refactorings;
 using JetBrains.ReSharper.Refactorings.UI.CommonUI;
 using JetBrains.ReSharper.Resources.Shell;
 using RefactoringWizardExample;
@@ -13,16 +15,23 @@ using Xunit;
 
 namespace JetBrains.ReSharper.Refactorings.UI.Tests
 {
-  /// <summary>The IDE's part around one run of the wizard: the shell, a main window and the example's workflow.</summary>
+  /// <summary>The IDE's part around one run of the wizard: the shell, a main window and one of the example's workflows.</summary>
   internal sealed class Wizard
   {
     public Wizard(string className = "Shape", params string[] members)
+      : this(environment => new ExampleWorkflow(new Solution("Tests"), environment, className, "Circle", members.Length == 0 ? new[] {"Area"} : members))
+    {
+    }
+
+    /// <summary>A run of another workflow of the example's, made over the shell's application.</summary>
+    public Wizard(Func<IUIApplication, IRefactoringWorkflow> createWorkflow)
     {
       var mainWindow = new Program.MainWindow {StartPosition = FormStartPosition.Manual, Location = new System.Drawing.Point(10, 20)};
       var environment = (UIApplication) Program.CreateShell(mainWindow);
       environment.Settings = Settings;
-      Workflow = new ExampleWorkflow(new Solution("Tests"), environment, className, "Circle", members.Length == 0 ? new[] {"Area"} : members);
-      Shell.Instance.GetComponent<WinformsRefactoringActionHostProvider>().ExecuteRefactoring(new EmptyContext(), Workflow);
+      var workflow = createWorkflow(environment);
+      Workflow = workflow as ExampleWorkflow;
+      Shell.Instance.GetComponent<WinformsRefactoringActionHostProvider>().ExecuteRefactoring(new EmptyContext(), workflow);
       Form = System.Windows.Forms.Application.OpenForms.OfType<RefactoringWizardForm>().Last();
     }
 

@@ -55,6 +55,26 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows.WinFor
     private readonly ChangeSignatureViewModel myChangeSignatureViewModel;
     public ChangeSignatureViewModel ChangeSignatureViewModel => this.myChangeSignatureViewModel;
 
+    public ChangeSignatureWindow(ChangeSignatureViewModel changeSignatureViewModel)
+    {
+      myChangeSignatureViewModel = changeSignatureViewModel;
+      myUpperPanel = new TableLayoutPanel();
+      myOptionsPanel = new TableLayoutPanel();
+      myButtonsPanel = new TableLayoutPanel();
+      myParametersPanel = new Panel();
+      myPreviewPanel = new TableLayoutPanel();
+      myParametersListControl = new ParametersListControl(changeSignatureViewModel.Model, this) {Dock = DockStyle.Fill};
+      myParametersListControl.FocusedNodeChanged += MyParametersListControl_OnFocusedNodeChanged;
+      InitializeComponent();
+      myGridPanel.Controls.Add(myParametersListControl);
+      myPreviewPanel.Controls.Add(mySignaturePreviewTextBox);
+      myUpdateReferencesRadio.Checked = !changeSignatureViewModel.Model.CreateProxy;
+      myCreateProxyRadio.Checked = changeSignatureViewModel.Model.CreateProxy;
+      myReturnTypeTextBox.Text.Value = changeSignatureViewModel.Model.ReturnTypeName;
+      myReturnTypeTextBox.Text.Change.Advise(this.DefineWinFormsLifetime(), OnReturnTypeNameChanged);
+      myNameTextBox.Text = changeSignatureViewModel.Model.Name;
+    }
+
     private int GetCurrentNodeIndex()
     {
       return myParametersListControl.FocusedNode == null ? -1 : myParametersListControl.GetNodeIndex(myParametersListControl.FocusedNode);

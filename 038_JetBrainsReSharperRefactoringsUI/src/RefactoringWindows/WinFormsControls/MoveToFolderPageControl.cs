@@ -10,6 +10,7 @@ using JetBrains.Application.Threading;
 using JetBrains.Application.UI.Components;
 using JetBrains.Application.UI.Controls;
 using JetBrains.Application.UI.Validation;
+using JetBrains.DataFlow;
 using JetBrains.Platform.RdFramework.Util;
 using JetBrains.Psi.Features.UI.DevExpressTreeView;
 using JetBrains.ReSharper.Feature.Services.UI.CompletionPicker;
@@ -49,6 +50,46 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows.WinFor
         private Panel myPanel;
         private Button myButtonCreateFolder;
         private TableLayoutPanel myOptionsPanel;
+
+        public MoveToFolderPageControl(MoveToFolderWorkflow workflow, MoveToFolderPage page, MoveToFolderModel model)
+        {
+            myWorkflow = workflow;
+            myPage = page;
+            myModel = model;
+            components = new Container();
+            myNamePanel = new TableLayoutPanel();
+            myButtonCreateFolderPanel = new TableLayoutPanel();
+            myTargetFolderEdit = new CompletionPickerEdit(workflow.GetComponent<CompletionPickerEditComponents>(), workflow.Solution);
+            myTreeView = new MoveToFolderTreeView(new MoveToFolderTreeModel(workflow), new MoveToFolderTreeController(workflow), workflow) {Dock = DockStyle.Fill};
+            var locks = Shell.Instance.GetComponent<IShellLocks>();
+            var windowsHookManager = Shell.Instance.GetComponent<IWindowsHookManager>();
+            myFolderValidator = new TargetFolderValidator(myTargetFolderEdit, ValidatorSeverity.Error, "", TargetFolderChanged, locks, windowsHookManager, Environment);
+            myNotEmptyValidator = new TreeValidator(myTreeView, ValidatorSeverity.Error, "", UpdateTreeValidation, locks, windowsHookManager, Environment);
+            InitializeComponent();
+            myPanel.Controls.Add(myTreeView);
+
+            SetAllItemsChecked();
+            myTargetFolderEdit.Text.Value = model.FolderName.Value;
+            myRadioPreserveHierarchy.Checked = !model.MoveToSeparateFiles.Value;
+            myRadioMakeFlat.Checked = model.MoveToSeparateFiles.Value;
+            myCheckFixNamespaces.Checked = model.FixNamespaces.Value;
+            myCheckFixVisibility.Checked = model.FixVisibility.Value;
+            myCheckSearchInRelatedFiles.Checked = model.SearchInRelatedFiles.Value;
+
+            myTargetFolderEdit.Text.Change.Advise(this.DefineWinFormsLifetime(), args =>
+                {
+                    UpdateFolderName();
+                    TargetFolderTextChanged(args.New);
+                });
+            myRadioPreserveHierarchy.CheckedChanged += PreserveHierarchyCheckedChanged;
+            myRadioPreserveHierarchy.CheckedChanged += RadioCheckedChanged;
+            myRadioMakeFlat.CheckedChanged += RadioCheckedChanged;
+            myCheckFixNamespaces.CheckedChanged += FixNamespacesCheckedChanged;
+            myCheckFixVisibility.CheckedChanged += FixVisibilityCheckedChanged;
+            myCheckSearchInRelatedFiles.CheckedChanged += SearchInRelatedFilesCheckedChanged;
+            myButtonCreateFolder.Click += CreateFolderClick;
+            myTreeView.NodeStateChanged += NodeStateHasChanged;
+        }
 
         private bool UpdateTreeValidation()
         {
@@ -230,7 +271,7 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows.WinFor
             // myCheckSearchInRelatedFiles
             // 
             myCheckSearchInRelatedFiles.AutoSize = true;
-            myCheckSearchInRelatedFiles.Name = "myCheckFixNamespaces";
+            myCheckSearchInRelatedFiles.Name = "myCheckSearchInRelatedFiles";
             myCheckSearchInRelatedFiles.TabIndex = 10;
             myCheckSearchInRelatedFiles.Text = "&Search in related files";
             myCheckSearchInRelatedFiles.UseVisualStyleBackColor = true;

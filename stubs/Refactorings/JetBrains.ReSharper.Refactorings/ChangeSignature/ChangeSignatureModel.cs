@@ -30,8 +30,8 @@ namespace JetBrains.ReSharper.Refactorings.ChangeSignature
     public bool IsValid => true;
     public ChangeSignatureParameter[] ChangeSignatureParameters => myParameters.ToArray();
 
-    /// <summary>Adds a parameter after the index (at the start for -1).</summary>
-    public void Add(int index) => myParameters.Insert(index + 1, new ChangeSignatureParameter("object", "parameter" + (myParameters.Count + 1)));
+    /// <summary>Adds a parameter at the index (at the end for -1).</summary>
+    public void Add(int index) => myParameters.Insert(index < 0 ? myParameters.Count : index, new ChangeSignatureParameter("object", "parameter" + (myParameters.Count + 1)));
     public void Remove(int index) => myParameters.RemoveAt(index);
     public bool Removable(int index) => index >= 0 && index < myParameters.Count;
     public bool CanMoveUp(int index) => index > 0 && index < myParameters.Count;

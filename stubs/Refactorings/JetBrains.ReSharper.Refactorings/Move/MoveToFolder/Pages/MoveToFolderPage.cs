@@ -1,6 +1,7 @@
 // Stand-in for the IDE's refactoring engine
 // (JetBrains.ReSharper.Refactorings.Move.MoveToFolder.Pages.MoveToFolderPage): the page of a move to another folder,
-// which checks the types chosen. Plain: the check asks that some type is included; its message goes to the model.
+// which checks the target folder as it changes and the types chosen. Plain: the checks ask for a folder and that some
+// type is included; their messages go to the model.
 using System.Linq;
 using JetBrains.Rider.Model.Refactorings;
 
@@ -15,6 +16,8 @@ namespace JetBrains.ReSharper.Refactorings.Move.MoveToFolder.Pages
     {
       myWorkflow = workflow;
       myModel = model;
+      model.FolderName.Advise(workflow.WorkflowExecuterLifetime,
+        folder => model.TextfieldValidationResult.Value = string.IsNullOrWhiteSpace(folder) ? "Specify the target folder" : "");
     }
 
     public void UpdateTreeValidation() =>
