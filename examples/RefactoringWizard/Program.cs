@@ -30,10 +30,11 @@ namespace RefactoringWizardExample
   /// Does the IDE's part for part 038: makes the shell's components and a main window, runs a workflow of its own
   /// (a rename of the class named first, to the name given second, and of its overloads, then a safe delete of it: its
   /// derived type and each of its overridden members get a page) through WinformsRefactoringActionHostProvider.ExecuteRefactoring, and drives
-  /// the wizard as a user would: it types a name that is no identifier (Next is off), then the new name, chooses on
-  /// each safe-delete page and clicks Next to the conflicts page, which it prints, and Next again. Then, through the same
-  /// host, a change of the signature of the first member (it renames it and adds, moves and removes a parameter) and a
-  /// move of the class to another folder (it empties the folder, types another and chooses the options).
+  /// the wizard as a user would: it types a name that is no identifier (Next is off), then the new name (when Next
+  /// stays off, it says why and ends), chooses on each safe-delete page and clicks Next to the conflicts page, which it
+  /// prints, and Next again. Then, through the same host, a change of the signature of the first member (it renames it
+  /// and adds, moves and removes a parameter) and a move of the class to another folder (it empties the folder, types
+  /// another and chooses the options).
   /// Usage: RefactoringWizard.exe class new-name derived-type member...
   /// </summary>
   public static class Program
@@ -73,8 +74,13 @@ namespace RefactoringWizardExample
         var page = form.Content.Value;
         if (page == null || form.RunningTaskExecutor.Value != null) return;
         Console.WriteLine($"page: {page.Title} - {page.Description}");
-        Act(form, args[1], ref memberPages);
-        Next(form).PerformClick();
+        if (Act(form, args[1], ref memberPages))
+          Next(form).PerformClick();
+        else
+        {
+          pending.Clear();
+          Find<Button>(form, "myBtnCancel").PerformClick();
+        }
       };
       mainWindow.Shown += (sender, e) => timer.Start();
       Application.Run(mainWindow);
@@ -84,7 +90,7 @@ namespace RefactoringWizardExample
       return executed ? 0 : 2;
     }
 
-    /// <summary>The user's part on the page shown, by the controls it holds; true on the conflicts page, the last.</summary>
+    /// <summary>The user's part on the page shown, by the controls it holds; false when the new name leaves Next off.</summary>
     private static bool Act(RefactoringWizardForm form, string newName, ref int memberPages)
     {
       if (form.Content.Value is ConflictsRefactoringPage conflicts)
@@ -100,6 +106,12 @@ namespace RefactoringWizardExample
         {
           edit.Text.Value = name;
           Console.WriteLine($"typed '{name}': Next enabled = {Next(form).Enabled}");
+        }
+        if (!Next(form).Enabled)
+        {
+          var failed = Shell.Instance.GetComponent<FormValidators>().GetOrCreate(form).Failed.Select(validator => validator.Message);
+          Console.Error.WriteLine($"'{newName}' can't be the new name: {string.Join("; ", failed)}");
+          return false;
         }
         Find<CheckBox>(form, "mySearchTextCheckbox").Checked = true;
       }
@@ -117,7 +129,7 @@ namespace RefactoringWizardExample
         Find<RadioButton>(form, "myRadioInheritor").Checked = true;
       else if (Find<SafeDeleteRemoveFilesConfirmation>(form) != null)
         Find<CheckBox>(form, "checkBox1").Checked = false;
-      return false;
+      return true;
     }
 
     /// <summary>Renames the member, adds a parameter, moves it up, removes the first one and delegates via an overload.</summary>
