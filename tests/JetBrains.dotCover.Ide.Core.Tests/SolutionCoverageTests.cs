@@ -140,6 +140,40 @@ namespace JetBrains.dotCover.Ide.Core.Tests
     }
 
     [Fact]
+    public void SuccessfulBuildsAfterACoveredSessionOfManyTestsAreAllAddedAndItsTestsThenMissCoverage()
+    {
+      const int tests = 100, builds = 20;
+      var steps = Task.Run(() =>
+      {
+        using (var test = new TestHost())
+        {
+          test.Host.Solution.AddProject(new JetBrains.ProjectModel.Project("Built", "Built", test.SourceFile));
+          var session = test.Host.Sessions.CreateSession("s", "S");
+          var elements = Enumerable.Range(0, tests).Select(i => TestHost.Element("T.Test" + i, UnitTestElementKind.Test)).ToArray();
+          foreach (var element in elements)
+            session.Elements.Add(element);
+          var launch = new UnitTestLaunch(session.Lifetime, "l", test.Host.Solution, test.Host.CoverageHostProvider) {Session = session};
+          var run = launch.AddRun("r", new TestHost.OutOfProcessStrategy(), null, elements);
+          var controller = test.Host.CoverageHostProvider.CreateHostController(launch);
+          controller.PrepareForRun(run).Wait();
+          controller.StartProcess(run, new ProcessStartInfo("/bin/true")).Wait();
+          TestHost.Assert(CoverageHost.WaitUntil(() => test.Host.Workspace.Log.Any(entry => entry.StartsWith("added 1 raw snapshot"))), "coverage of the run");
+          for (var build = 0; build < builds; build++)
+          {
+            test.Host.Builder.StartBuild(false);
+            test.Host.Builder.FinishBuild(false);
+          }
+
+          TestHost.Assert(CoverageHost.WaitUntil(() => test.Host.Workspace.Log.Count(entry => entry.StartsWith("added assemblies")) == builds), "assemblies of every build");
+          TestHost.Assert(CoverageHost.WaitUntil(() => elements.All(element => test.Host.MissingCoverage.TestCoverageInfoIsMissing(session, element))),
+            "every test missing coverage");
+        }
+      });
+      // A deadlock holds the steps (and the host's disposal) for good: the test fails rather than hangs.
+      Assert.True(steps.Wait(TimeSpan.FromSeconds(30)), "the builds and the coverage check finished");
+    }
+
+    [Fact]
     public void NotificationsAreCountedMirroredAndCleared()
     {
       using (var test = new TestHost())

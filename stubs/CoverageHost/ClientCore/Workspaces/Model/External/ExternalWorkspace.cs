@@ -183,8 +183,7 @@ namespace JetBrains.dotCover.ClientCore.Workspaces.Model.External
         if (!Sessions.TryGetValue(sessionId, out var tests)) Sessions[sessionId] = tests = new Dictionary<UnitTestPersistentElementId, bool>();
         foreach (var elementId in snapshotGroupNamesToElementIds.Values.SelectMany(ids => ids))
           tests[elementId] = true;
-        mySignals.Fire(ourCoverageDataChanged);
-      });
+      }, () => mySignals.Fire(ourCoverageDataChanged));
 
     public Task AddDataFromAssembliesAsync(IProgressId progressId, string[] assemblyFiles, CoverageFilterSet coverageFilters, AttributeFilterSet attributeFilters) =>
       Enqueue("added assemblies " + string.Join(", ", assemblyFiles), () =>
@@ -192,8 +191,7 @@ namespace JetBrains.dotCover.ClientCore.Workspaces.Model.External
         foreach (var tests in Sessions.Values)
           foreach (var test in tests.Keys.ToList())
             tests[test] = false;
-        mySignals.Fire(ourCoverageDataChanged);
-      });
+      }, () => mySignals.Fire(ourCoverageDataChanged));
 
     public Task ApplyFiltersAsync(IProgressId progressId, CoverageFilterSet coverageFilters, AttributeFilterSet attributeFilters) =>
       Enqueue($"applied filters {coverageFilters}; {attributeFilters}", () =>
