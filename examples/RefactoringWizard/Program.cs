@@ -32,9 +32,9 @@ namespace RefactoringWizardExample
   /// derived type and each of its overridden members get a page) through WinformsRefactoringActionHostProvider.ExecuteRefactoring, and drives
   /// the wizard as a user would: it types a name that is no identifier (Next is off), then the new name (when Next
   /// stays off, it says why and ends), chooses on each safe-delete page and clicks Next to the conflicts page, which it
-  /// prints, and Next again. Then, through the same host, a change of the signature of the first member (it renames it
-  /// and adds, moves and removes a parameter) and a move of the class to another folder (it empties the folder, types
-  /// another and chooses the options).
+  /// prints, and Next again. Then, through the same host, a change of the signature of the first member (it types a name
+  /// that is no identifier (Next is off), renames it and adds, moves and removes a parameter) and a move of the class to
+  /// another folder (it empties the folder, types another, creates it and chooses the options).
   /// Usage: RefactoringWizard.exe class new-name derived-type member...
   /// </summary>
   public static class Program
@@ -74,7 +74,7 @@ namespace RefactoringWizardExample
         var page = form.Content.Value;
         if (page == null || form.RunningTaskExecutor.Value != null) return;
         Console.WriteLine($"page: {page.Title} - {page.Description}");
-        if (Act(form, args[1], ref memberPages))
+        if (Act(form, args[1], moveToFolder.Folders, ref memberPages))
           Next(form).PerformClick();
         else
         {
@@ -91,7 +91,7 @@ namespace RefactoringWizardExample
     }
 
     /// <summary>The user's part on the page shown, by the controls it holds; false when the new name leaves Next off.</summary>
-    private static bool Act(RefactoringWizardForm form, string newName, ref int memberPages)
+    private static bool Act(RefactoringWizardForm form, string newName, ISet<string> folders, ref int memberPages)
     {
       if (form.Content.Value is ConflictsRefactoringPage conflicts)
       {
@@ -118,7 +118,7 @@ namespace RefactoringWizardExample
       else if (Find<ChangeSignatureWindow>(form) != null)
         ChangeSignature(form);
       else if (Find<MoveToFolderPageControl>(form) != null)
-        MoveToFolder(form);
+        MoveToFolder(form, folders);
       else if (Find<RenameOverloadsWindow>(form) != null)
         Find<RadioButton>(form, "myNoRename").Checked = true;
       else if (Find<SafeDeletePage2TypeElement>(form) != null)
@@ -132,14 +132,21 @@ namespace RefactoringWizardExample
       return true;
     }
 
-    /// <summary>Renames the member, adds a parameter, moves it up, removes the first one and delegates via an overload.</summary>
-    private static void ChangeSignature(Control form)
+    /// <summary>
+    /// Types a name that is no identifier (Next is off), then renames the member, adds a parameter, moves it up, removes
+    /// the first one and delegates via an overload.
+    /// </summary>
+    private static void ChangeSignature(RefactoringWizardForm form)
     {
       var preview = Find<TextBox>(form, "mySignaturePreviewTextBox");
       var parameters = Find<ParametersListControl>(form);
       var name = Find<TextBox>(form, "myNameTextBox");
-      name.Text = "Get" + name.Text;
-      Console.WriteLine("renamed the member: " + preview.Text);
+      var member = name.Text;
+      name.Text = "Get " + member;
+      var failed = Shell.Instance.GetComponent<FormValidators>().GetOrCreate(form).Failed.Select(validator => validator.Message);
+      Console.WriteLine($"typed '{name.Text}': Next enabled = {Next(form).Enabled} ({string.Join("; ", failed)})");
+      name.Text = "Get" + member;
+      Console.WriteLine($"renamed the member (Next enabled = {Next(form).Enabled}): " + preview.Text);
       Find<Button>(form, "myAddButton").PerformClick();
       Console.WriteLine("added a parameter: " + preview.Text);
       Find<Button>(form, "myMoveUpButton").PerformClick();
@@ -150,15 +157,21 @@ namespace RefactoringWizardExample
       Find<RadioButton>(form, "myCreateProxyRadio").Checked = true;
     }
 
-    /// <summary>Empties the target folder (Next is off), types another, puts the classes into separate files and changes two options.</summary>
-    private static void MoveToFolder(RefactoringWizardForm form)
+    /// <summary>
+    /// Empties the target folder (Next is off), types an existing one and then a new one, creates it, puts the classes
+    /// into separate files and changes two options.
+    /// </summary>
+    private static void MoveToFolder(RefactoringWizardForm form, ISet<string> folders)
     {
       var folder = Find<CompletionPickerEdit>(form);
-      foreach (var name in new[] {"", "Model/Moved"})
+      var createFolder = Find<Button>(form, "myButtonCreateFolder");
+      foreach (var name in new[] {"", "Model", "Model/Moved"})
       {
         folder.Text.Value = name;
-        Console.WriteLine($"target folder '{name}': Next enabled = {Next(form).Enabled}");
+        Console.WriteLine($"target folder '{name}': Next enabled = {Next(form).Enabled}, Create folder enabled = {createFolder.Enabled}");
       }
+      createFolder.PerformClick();
+      Console.WriteLine($"clicked Create folder: folder created = {folders.Contains(folder.Text.Value)}, Create folder enabled = {createFolder.Enabled}");
       Find<RadioButton>(form, "myRadioMakeFlat").Checked = true;
       Find<CheckBox>(form, "myCheckFixVisibility").Checked = false;
       Find<CheckBox>(form, "myCheckSearchInRelatedFiles").Checked = true;

@@ -35,13 +35,16 @@ namespace JetBrains.ReSharper.Refactorings.UI.Tests
     }
 
     [Fact]
-    public void ChangeSignaturePageWritesTheUsersChoicesIntoItsModel()
+    public void ChangeSignaturePageKeepsNextOffForANameThatIsNoIdentifierAndWritesTheUsersChoicesIntoItsModel()
     {
       ExampleChangeSignatureWorkflow workflow = null;
       var wizard = new Wizard(environment => workflow = new ExampleChangeSignatureWorkflow(Program.CreateSolution("Tests"), environment, "Shape", "Area"));
       var parameters = wizard.Find<ParametersListControl>();
 
+      wizard.Find<TextBox>("myNameTextBox").Text = "Measure it";
+      Assert.False(wizard.Next.Enabled);
       wizard.Find<TextBox>("myNameTextBox").Text = "Measure";
+      Assert.True(wizard.Next.Enabled);
       wizard.Find<CompletionPickerEdit>("myReturnTypeTextBox").Text.Value = "float";
       wizard.Find<Button>("myAddButton").PerformClick();
       wizard.Find<Button>("myMoveUpButton").PerformClick();
@@ -57,16 +60,25 @@ namespace JetBrains.ReSharper.Refactorings.UI.Tests
     }
 
     [Fact]
-    public void MoveToFolderPageWritesTheUsersChoicesIntoItsModelAndAnEmptyFolderKeepsNextOff()
+    public void MoveToFolderPageWritesTheUsersChoicesIntoItsModelAndAnEmptyFolderKeepsNextOffAndCreateFolderOnlyANewOne()
     {
       ExampleMoveToFolderWorkflow workflow = null;
       var wizard = new Wizard(environment => workflow = new ExampleMoveToFolderWorkflow(Program.CreateSolution("Tests"), environment, "Shape", "Circle"));
       var folder = wizard.Find<CompletionPickerEdit>();
+      var createFolder = wizard.Find<Button>("myButtonCreateFolder");
       var tree = wizard.Find<MoveToFolderTreeView>();
       var derivedType = workflow.AllHierarchyItems().Single(item => item.Name == "Circle");
 
       folder.Text.Value = "";
       Assert.False(wizard.Next.Enabled);
+      Assert.False(createFolder.Enabled);
+      folder.Text.Value = "Shapes/Round";
+      Assert.True(createFolder.Enabled);
+      createFolder.PerformClick();
+      Assert.Contains("Shapes/Round", workflow.Folders);
+      Assert.False(createFolder.Enabled);
+      folder.Text.Value = "Model";
+      Assert.False(createFolder.Enabled);
       folder.Text.Value = "Shapes/Round";
       wizard.Find<RadioButton>("myRadioMakeFlat").Checked = true;
       wizard.Find<CheckBox>("myCheckFixNamespaces").Checked = false;

@@ -21,6 +21,7 @@ using JetBrains.ReSharper.Resources.Shell;
 using JetBrains.TextControl;
 using JetBrains.UI.PopupLayout;
 using JetBrains.UI.RichText;
+using JetBrains.UI.Validation;
 using JetBrains.Util;
 using JetBrains.Util.Logging;
 
@@ -73,6 +74,8 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows.WinFor
       myReturnTypeTextBox.Text.Value = changeSignatureViewModel.Model.ReturnTypeName;
       myReturnTypeTextBox.Text.Change.Advise(this.DefineWinFormsLifetime(), OnReturnTypeNameChanged);
       myNameTextBox.Text = changeSignatureViewModel.Model.Name;
+      Shell.Instance.GetComponent<FormValidators>().GetOrCreate(this).Validators.Add(new ExplicitlyManagedValidator(this, ValidatorSeverity.Error,
+        GetModelErrorMessage, ValidateModel, Shell.Instance.GetComponent<IShellLocks>(), Shell.Instance.GetComponent<IWindowsHookManager>(), Environment));
     }
 
     private int GetCurrentNodeIndex()

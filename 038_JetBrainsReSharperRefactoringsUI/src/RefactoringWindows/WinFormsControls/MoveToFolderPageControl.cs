@@ -75,6 +75,7 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows.WinFor
             myCheckFixNamespaces.Checked = model.FixNamespaces.Value;
             myCheckFixVisibility.Checked = model.FixVisibility.Value;
             myCheckSearchInRelatedFiles.Checked = model.SearchInRelatedFiles.Value;
+            model.CreateFolderEnabled.Advise(this.DefineWinFormsLifetime(), SetCreateFolderEnabled);
 
             myTargetFolderEdit.Text.Change.Advise(this.DefineWinFormsLifetime(), args =>
                 {

@@ -1,7 +1,8 @@
 // Stand-in for the IDE platform's form validation (JetBrains.Application.UI.Validation.FormValidators): the validator
 // of each form. A form's validator collects the checks that its controls bring (IValidatorProvider) or declare on their
-// control fields (ValidatorAttribute), runs them, and follows them as their outcome changes; it checks again when the
-// form is shown and when a control joins it. Plain: working.
+// control fields (ValidatorAttribute) or were added by hand to the control's own validator before it joined the form,
+// runs them, and follows them as their outcome changes; it checks again when the form is shown and when a control joins
+// it. Plain: working.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +23,7 @@ namespace JetBrains.Application.UI.Validation
       {
         if (!myValidators.TryGetValue(key, out var validator))
         {
-          myValidators.Add(key, validator = new FormValidator(key));
+          myValidators.Add(key, validator = new FormValidator(this, key));
           key.Disposed += (sender, args) => { lock (myValidators) myValidators.Remove(key); };
         }
         return validator;
@@ -31,12 +32,14 @@ namespace JetBrains.Application.UI.Validation
 
     private sealed class FormValidator : IFormValidator
     {
+      private readonly FormValidators myOwner;
       private readonly Control myRoot;
       private readonly Dictionary<object, IValidator[]> myCollected = new Dictionary<object, IValidator[]>();
       private readonly HashSet<IValidator> myFollowed = new HashSet<IValidator>();
 
-      public FormValidator(Control root)
+      public FormValidator(FormValidators owner, Control root)
     {
+      myOwner = owner;
       myRoot = root;
       Follow(root);
       if (root is Form form) form.Shown += (sender, args) => Update();
@@ -91,7 +94,12 @@ namespace JetBrains.Application.UI.Validation
         }
         foreach (var gone in myCollected.Keys.Where(key => !live.Contains(key)).ToList())
           myCollected.Remove(gone);
-        return myCollected.Values.SelectMany(validators => validators).Concat(Validators);
+        var own = new List<IValidator>();
+        lock (myOwner.myValidators)
+          foreach (var control in Controls(myRoot).Skip(1))
+            if (myOwner.myValidators.TryGetValue(control, out var validator))
+              own.AddRange(validator.Validators);
+        return myCollected.Values.SelectMany(validators => validators).Concat(own).Concat(Validators);
       }
 
       private void Recompute()

@@ -1,6 +1,6 @@
 // Stand-in for the IDE front end's protocol model (JetBrains.Rider.Model.Refactorings.MoveToFolderModel): a move to
 // another folder: the target folder, the options, the outcome of checking the folder and the chosen types, and the
-// button that creates the folder. Plain: it keeps what it is given; its properties and signals work once it is bound.
+// button that creates the folder and whether it is on. Plain: it keeps what it is given; its properties and signals work once it is bound.
 using System;
 using System.Collections.Generic;
 using JetBrains.Platform.RdFramework.Impl;
@@ -18,6 +18,7 @@ namespace JetBrains.Rider.Model.Refactorings
       FixVisibility = Property("fixVisibility", true);
       SearchInRelatedFiles = Property("searchInRelatedFiles", default(bool));
       MoveToSeparateFiles = Property("moveToSeparateFiles", default(bool));
+      CreateFolderEnabled = Property("createFolderEnabled", default(bool));
       CreateClicked = Signal("createClicked");
     }
 
@@ -28,6 +29,7 @@ namespace JetBrains.Rider.Model.Refactorings
     public RdProperty<bool> FixVisibility { get; }
     public RdProperty<bool> SearchInRelatedFiles { get; }
     public RdProperty<bool> MoveToSeparateFiles { get; }
+    public RdProperty<bool> CreateFolderEnabled { get; }
     public RdVoidSignal CreateClicked { get; }
   }
 }
