@@ -16,9 +16,9 @@ namespace Debugger.Common
 
     public bool Equals(FileSystemPath x, FileSystemPath y) => FileSystemDefinition.PathStringEquality.Equals(x.Name, y.Name);
     /// <summary>
-    /// The hash uses the default case-sensitive string hash, so keep Equals at least as strict as
-    /// that hash or matching names may land in different buckets.
+    /// The hash uses the same path string equality as Equals, so matching names land in the same
+    /// bucket.
     /// </summary>
-    public int GetHashCode(FileSystemPath obj) => obj.Name.GetHashCode();
+    public int GetHashCode(FileSystemPath obj) => FileSystemDefinition.PathStringEquality.GetHashCode(obj.Name);
   }
 }
