@@ -78,6 +78,8 @@ namespace DORSANEX.Plugin.Assembler
       // and does not start a new lifetime.
       if (!myBuildConfigurations.TryGetValue(buildConfigurationInfo.Identity, out scope))
       {
+        // A new scope ends the lifetime of the previous one, so earlier cached scopes are no longer usable.
+        myBuildConfigurations.Clear();
         scope = CreateBuildConfigurationScope(buildConfigurationInfo);
         myBuildConfigurations.Add(buildConfigurationInfo.Identity, scope);
       }
