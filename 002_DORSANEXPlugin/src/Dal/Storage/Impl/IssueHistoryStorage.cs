@@ -64,8 +64,8 @@ namespace DORSANEX.Plugin.Dal.Storage.Impl
     public Occurrence GetOccurrence(OccurrenceId lastOccurrenceId)
     {
       var accumulatedOccurrences = myOccurrences[lastOccurrenceId];
-      // Returns the first occurrence recorded in the chain, not the one matching the given id.
-      return accumulatedOccurrences.First().Item2;
+      // The chain is keyed by its newest id, so the last occurrence is the one matching the given id.
+      return accumulatedOccurrences.Last().Item2;
     }
 
     public Occurrence[] GetIssueHistory(OccurrenceId lastOccurrenceId)
