@@ -121,22 +121,25 @@ namespace DORSANEX.Plugin.Implementation
 
               // Events are only peeked here and dequeued after processing, so an interruption
               // mid-event leaves it queued and the restarted activity handles it again rather than
-              // losing it.
-              while (true)
+              // losing it. One activity drains the queue at a time.
+              lock (eventsToProcess)
               {
-                InterruptableActivityCookie.CheckAndThrow();
-
-                if (!eventsToProcess.TryPeek(out var nextEvent))
+                while (true)
                 {
-                  myProcessingState.Value = ProcessingState.Ready;
-                  myLogger.Verbose($"{nameof(myProcessingState)}: {myProcessingState.Value}");
-                  myLogger.Info($"{nameof(myMethodToDeclaredElement)}.Count: {myMethodToDeclaredElement.Count}");
-                  return;
+                  InterruptableActivityCookie.CheckAndThrow();
+
+                  if (!eventsToProcess.TryPeek(out var nextEvent))
+                  {
+                    myProcessingState.Value = ProcessingState.Ready;
+                    myLogger.Verbose($"{nameof(myProcessingState)}: {myProcessingState.Value}");
+                    myLogger.Info($"{nameof(myMethodToDeclaredElement)}.Count: {myMethodToDeclaredElement.Count}");
+                    return;
+                  }
+
+                  ProcessIssueEvent(commitClientLt, nextEvent, memberNamesWithIgnoreAttribute);
+
+                  eventsToProcess.TryDequeue(out _);
                 }
-
-                ProcessIssueEvent(commitClientLt, nextEvent, memberNamesWithIgnoreAttribute);
-
-                eventsToProcess.TryDequeue(out _);
               }
             },
 
