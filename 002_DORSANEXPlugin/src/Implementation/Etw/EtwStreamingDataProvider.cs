@@ -88,7 +88,7 @@ namespace DORSANEX.Plugin.Implementation.Etw
       lifetime.OnTermination(() => ourLogger.Verbose("Lifetime is terminated"));
 
       // Not nested in the constructor lifetime, so the public Lifetime ends only through
-      // TerminateAsync.
+      // TerminateAsync or when streaming handling exits.
       myStreamingLifetimeDefinition = new LifetimeDefinition();
       
       myDataAccessLifetimeDefinition = lifetime.CreateNested();
@@ -345,6 +345,7 @@ namespace DORSANEX.Plugin.Implementation.Etw
       finally
       {
         ourLogger.Verbose("streaming handling finished, pid: {0}", header?.ProcessId.ToString() ?? "no pid");
+        myStreamingLifetimeDefinition.Terminate();
         // The scheduler lifetime ends on every exit path. It runs on a separate task because
         // termination from inside a task of the group being terminated could wait on itself.
         TerminateSchedulerAsync();
