@@ -396,7 +396,7 @@ namespace JetBrains.MSBuild.Logger.Infra.Util
     }
 
     /// <summary>
-    /// Runs once when a client connects; it does not start a read itself.
+    /// Runs once when a client connects and then starts the read loop.
     /// </summary>
     private unsafe void WaitCallbackConnectNamedPipe(void* lpparameter, byte timerorwaitfired)
     {
@@ -415,6 +415,7 @@ namespace JetBrains.MSBuild.Logger.Infra.Util
           Kernel32Dll.GetOverlappedResult(myPipeReadHandle, myOverlapped, &transferred, fWait: 1);
           // The OVERLAPPED is cleared so the next ReadFile does not signal the connect event.
           MemoryUtil.ZeroMemory(myOverlapped, (uint) sizeof (OVERLAPPED));
+          ReadLoop();
         }
         catch (Exception ex)
         {
