@@ -140,13 +140,12 @@ public class ManagedMdbSymbolMethod : IManagedSymbolMethod
 
         var fileImports = readAllLines.SelectNotNull(line =>
         {
-          // Only single-line directives ending in ';' are taken. "  using System.Linq;" keeps its
-          // leading spaces here, because Trim is used only for the test, and the substring "
-          // System.Linq" begins with a leftover leading space as well.
+          // Only single-line directives ending in ';' are taken. "  using System.Linq;" is trimmed
+          // before the namespace is cut out, so indented directives yield "System.Linq".
           if (line.Trim().StartsWith("using ") && line.EndsWith(";"))
           {
-            var sub = line.Substring("using ".Length,
-              line.Length - "using ".Length - 1);
+            var sub = line.Trim().Substring("using ".Length,
+              line.Trim().Length - "using ".Length - 1);
             return new ManagedImport(null, sub, null, MetadataToken.Nil);
           }
 
