@@ -117,7 +117,7 @@ namespace Mono.Debugging.Soft.Metadata
       {
         // The loader keeps assemblies by MVID, so it must drop them too or a reload could reuse
         // stale metadata.
-        if (myIdToMetadata.TryGetValue(module.Id, out var value))
+        if (myIdToMetadata.TryGetValue(module.Id, out var value) && value != null)
           MetadataLoader.RemoveAssemblyByMvid(value.MetadataAssembly.Mvid);
         myIdToMetadata.Remove(module.Id);
       }
