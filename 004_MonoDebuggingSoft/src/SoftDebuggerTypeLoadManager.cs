@@ -60,7 +60,7 @@ namespace Mono.Debugging.Soft
       {
         // Non-short-circuit check in UpdateCache means each cache still gets its additions; stop
         // only when neither gained a new entry.
-        if (!UpdateCache(PreProcessSourceFiles(filter.SourceFiles), mySourceFileCache) &&
+        if (!UpdateCache(PreProcessSourceFiles(filter.SourceFiles), mySourceFileCache) &
             !UpdateCache(filter.TypeNames, myTypeNameCache))
         {
           return;
