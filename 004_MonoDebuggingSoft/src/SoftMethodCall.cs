@@ -79,7 +79,7 @@ namespace Mono.Debugging.Soft
               // read.
               if (Token.IsCancellationRequested)
               {
-                tcs.SetCanceled();
+                tcs.TrySetCanceled();
                 return;
               }
 
