@@ -121,8 +121,12 @@ namespace Mono.Debugging.Win32
         process.GetGCHeapInformation(out var raw).AssertSucceeded("GetGCHeapInformation fail");
 
         // GC structures can be invalid, for example during a collection; the pass then ends
-        // without calling any callback.
-        if (!raw.areGCStructuresValid.ToBool()) return true;
+        // reporting no data.
+        if (!raw.areGCStructuresValid.ToBool())
+        {
+          onFetched(null); //just to end this call
+          return true;
+        }
 
         process.EnumerateHeap(out var fetcher);
 
