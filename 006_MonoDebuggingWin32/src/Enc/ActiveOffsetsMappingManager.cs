@@ -53,13 +53,9 @@ namespace Mono.Debugging.Win32.Enc
 
     public void Update(int oldOffset, OffsetsAndSources newOffsets)
     {
-      // Every mapper that starts at or before oldOffset receives the same new offsets, not only
-      // the nearest one.
-      var updates = myValues.Where(x => x.Key <= oldOffset);
-      foreach (var update in updates)
-      {
-        update.Value.Update(newOffsets);
-      }
+      // Only the nearest mapper that starts at or before oldOffset receives the new offsets.
+      var update = myValues.LastOrDefault(x => x.Key <= oldOffset);
+      update.Value?.Update(newOffsets);
     }
 
     private ActiveOffsetsMapper TryGetActiveFrameValue(int oldOffset)
