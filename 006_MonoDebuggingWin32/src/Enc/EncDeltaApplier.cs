@@ -63,7 +63,8 @@ namespace Mono.Debugging.Win32.Enc
           {
             // A failure in one module is logged, and the remaining modules sharing the MVID are
             // still attempted.
-            ApplyDeltasIfNeeded(corModuleInfo, out message);
+            if (!ApplyDeltasIfNeeded(corModuleInfo, out var moduleMessage) && message == null)
+              message = moduleMessage;
           }
           catch (Exception e)
           {
@@ -99,8 +100,7 @@ namespace Mono.Debugging.Win32.Enc
       if (shouldContinue)
         mySession.CorProcess!.Stop(0).AssertSucceeded("CorProcess.Stop(0)");
 
-      // The message comes from the last module processed, so an earlier failure can be overwritten
-      // by a later success.
+      // The message comes from the first module that failed, so a later success does not hide it.
       return message == null;
     }
 
