@@ -1001,6 +1001,8 @@ namespace Mono.Debugging.Win32.Evaluation.NewGen.VirtualExecution
         case CorElementType.ELEMENT_TYPE_U4:
         case CorElementType.ELEMENT_TYPE_I8:
         case CorElementType.ELEMENT_TYPE_U8:
+        case CorElementType.ELEMENT_TYPE_I:
+        case CorElementType.ELEMENT_TYPE_U:
         case CorElementType.ELEMENT_TYPE_PTR:
           return true;
       }
