@@ -535,11 +535,10 @@ namespace Mono.Debugging.Win32.RuntimeEventProcessing
 
             if (result != null)
             {
-              // The result of TryOutputAssemblyInfo is dereferenced without a check; when it is
-              // null, the NullReferenceException reaches OnEvent.
+              // When no output assembly matches, the location stays empty and the reader is kept.
               var outputAssembly = result.TryOutputAssemblyInfo(metadataAssembly.AssemblyName);
 
-              var assemblyLocation = FileSystemPath.TryParse(outputAssembly.Location);
+              var assemblyLocation = outputAssembly == null ? FileSystemPath.Empty : FileSystemPath.TryParse(outputAssembly.Location);
               if (!assemblyLocation.IsNullOrEmpty())
               {
                 var metadataImport = MetadataImportHolderUtil.CreateMetadataImportHolderSafe(moduleInfo.Lifetime, module, metadata, Logger);
