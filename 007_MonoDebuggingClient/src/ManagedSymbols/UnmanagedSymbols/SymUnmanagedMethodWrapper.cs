@@ -175,8 +175,8 @@ namespace Mono.Debugging.Client.ManagedSymbols.UnmanagedSymbols {
       // loop reads once before checking, so an empty blob throws.
       do {
         int startOffset = reader.ReadInt32();
-        int endOffset = reader.ReadInt32();
-        builder.Add(new StateMachineHoistedLocalScope(startOffset, endOffset));
+        int length = reader.ReadInt32();
+        builder.Add(new StateMachineHoistedLocalScope(startOffset, startOffset + length));
       } while (reader.RemainingBytes > 0);
 
       return builder.ToArray();
