@@ -59,7 +59,7 @@ namespace Mono.Debugging.Soft
       array.SetValues(array.GetAbsoluteIndex(indices), new Value[] { val });
 
     public void SetElement(int index, Value val) =>
-      SetElement(new[] { index }, val);
+      array.SetValues(index, new Value[] { val });
 
     public TypeMirror ElementType =>
       array.Type.GetElementType();
