@@ -547,7 +547,7 @@ namespace Mono.Debugging.Client.Breakpoints
 		public void EnableAllNonInternalBreakEvents()
 		{
 			Breakpoint[] nonBoundBreakpoints;
-			using (myBreakEventsLock.UsingReadLock())
+			using (myBreakEventsLock.UsingWriteLock())
 			{
 				var breakEventsInfo = GetNonInternalBreakEventsInfo();
 
