@@ -93,10 +93,10 @@ namespace Mono.Debugging.Client
     public bool Equals(FileSystemPath x, FileSystemPath y) => Compare(x, y) == 0;
 
     /// <summary>
-    /// The hash uses case-sensitive string hashing while Equals ignores case, so names differing
-    /// only in case may fall into different hash buckets.
+    /// The hash ignores case like Equals, so names differing only in case fall into the same
+    /// hash bucket.
     /// </summary>
-    public int GetHashCode(FileSystemPath obj) => obj.Name.GetHashCode();
+    public int GetHashCode(FileSystemPath obj) => StringComparer.OrdinalIgnoreCase.GetHashCode(obj.Name);
   }
 
   public class FileSystemPathFullNameComparer : IEqualityComparer<FileSystemPath>
