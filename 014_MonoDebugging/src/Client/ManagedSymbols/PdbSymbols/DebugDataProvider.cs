@@ -80,9 +80,8 @@ namespace Mono.Debugging.Client.ManagedSymbols.PdbSymbols
     [CanBeNull]
     public FileSystemPath TryGetModulePath(Guid mvid)
     {
-      // This reads the module table under the reader lock, while writes to it take the module
-      // provider lock.
-      using (myReaderLock.UsingReadLock())
+      // This reads the module table under the module provider lock, which also guards writes to it.
+      using (myModuleProviderLock.UsingReadLock())
         return myModuleDebugData.TryGetValue(mvid, out var result) ? result.ModulePath : null;
     }
 
