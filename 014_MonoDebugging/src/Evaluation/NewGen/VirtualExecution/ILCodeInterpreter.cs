@@ -1218,8 +1218,16 @@ namespace Mono.Debugging.Evaluation.NewGen.VirtualExecution
             {
               var valueField = methodSpecificationOwnerType.Type.GetFields().FirstOrDefault(field => field.Name == "value");
               if (valueField == null) return false;
+              var hasValueField = methodSpecificationOwnerType.Type.GetFields().FirstOrDefault(field => field.Name == "hasValue" || field.Name == "has_value");
+              if (args.Length == 1 && hasValueField == null) return false;
               
               var tValue = UnwrapOriginValue(PopStackValue()).Value;
+              if (args.Length == 1 && myInterpreterContext.IsZeroOrNull(myInterpreterContext.GetFieldValue(
+                    new FieldSpecification(hasValueField, methodSpecificationOwnerType), mySubstitution, tValue)))
+              {
+                PushValue(args[0]);
+                return true;
+              }
               var tValueValue = myInterpreterContext.GetFieldValue(
                 new FieldSpecification(valueField, methodSpecificationOwnerType), mySubstitution, tValue);
               PushValue(tValueValue);
@@ -1250,12 +1258,12 @@ namespace Mono.Debugging.Evaluation.NewGen.VirtualExecution
             }
             case "Set":
             {
-              // This pops the array reference, not an element. 'args' already held the indices and
-              // value, so the two stack pops here take the receiver plus one more slot.
-              var elementValue = PopStackValue();
+              // 'args' already holds the indices followed by the value, so the single stack pop
+              // here takes the array reference.
+              var elementValue = args[args.Length - 1];
               var arrayValue = PopStackValue();
-              var indices = AsPrimitives<int>(args, ElementType.I4);
-              myInterpreterContext.SetArrayElement(arrayValue.Value, elementValue.Value, indices);
+              var indices = AsPrimitives<int>(args.Take(args.Length - 1).ToArray(), ElementType.I4);
+              myInterpreterContext.SetArrayElement(arrayValue.Value, elementValue, indices);
               break;
             }
             default:
