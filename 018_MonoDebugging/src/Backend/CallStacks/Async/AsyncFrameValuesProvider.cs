@@ -77,7 +77,11 @@ namespace Mono.Debugging.Backend.CallStacks.Async
 
     protected override ValueReference<TContext, TType, TValue> DoGetThisReference(IStackFrame<TFrame> frame, TContext ctx, IEvaluationOptions options)
     {
-      return Adaptor.MetadataObjectAdapter.GetHoistedThisReference(ctx);
+      // The hoisted 'this' is read from the awaiting method's state machine, not from the physical MoveNext frame's.
+      var (_, asyncStateMachineHolder) = GetAsyncFrame(frame);
+      var stateMachine = asyncStateMachineHolder.StateMachine?.Value;
+      if (stateMachine == null || Adaptor.IsNull(ctx, stateMachine)) return null;
+      return Adaptor.MetadataObjectAdapter.GetHoistedThisReference(ctx, Adaptor.GetValueType(ctx, stateMachine), stateMachine);
     }
   }
 }
