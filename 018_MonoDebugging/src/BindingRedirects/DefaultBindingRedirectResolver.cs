@@ -23,22 +23,23 @@ namespace Mono.Debugging.BindingRedirects
     }
 
     /// <summary>
-    /// Names are matched by substring and checked in order, so the first hit decides. For example,
-    /// "System.IO.Compression.ZipFile" takes the System.IO.Compression branch.
+    /// Most names are matched by substring and checked in order, so the first hit decides. System.IO.FileSystem and
+    /// System.IO.Compression are matched by their exact simple names, so "System.IO.FileSystem.Primitives" and
+    /// "System.IO.Compression.ZipFile" take the fallback.
     /// </summary>
     private Assembly TryResolve(ResolveEventArgs args)
     {
       if (args.Name.Contains("System.Collections.Immutable"))
         return LoadAssembly("System.Collections.Immutable, Version=1.2.1.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a");
 
-      if (args.Name.Contains("System.IO.FileSystem"))
+      if (args.Name == "System.IO.FileSystem" || args.Name.StartsWith("System.IO.FileSystem,", StringComparison.Ordinal))
         return LoadAssembly("System.IO.FileSystem, Version=4.0.2.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a");
 
       if (args.Name.Contains("System.Security.Cryptography.Primitives"))
         return LoadAssembly("System.Security.Cryptography.Primitives, Version=4.0.1.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a");
 
       // Loaded by simple name only, so whichever version the runtime binds is returned.
-      if (args.Name.Contains("System.IO.Compression"))
+      if (args.Name == "System.IO.Compression" || args.Name.StartsWith("System.IO.Compression,", StringComparison.Ordinal))
         return LoadAssembly("System.IO.Compression");
 
       if (args.Name.Contains("System.ValueTuple"))
