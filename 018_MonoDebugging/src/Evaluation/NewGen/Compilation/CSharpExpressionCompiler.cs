@@ -217,7 +217,7 @@ namespace Mono.Debugging.Evaluation.NewGen.Compilation
 
 		private ICompilationResult DoCompileExpression(TContext ctx,
 			Func<CSharpCompilation, DiagnosticBag, CompileResult> compileResultProvider) {
-			var diagnosticBag = DiagnosticBag.GetInstance();
+			DiagnosticBag diagnosticBag;
 			var metadataReferencesForRoslyn = PrepareReferences(ctx).ToIReadOnlyList();
 
 			Diagnostic errorDiag;
@@ -226,6 +226,7 @@ namespace Mono.Debugging.Evaluation.NewGen.Compilation
 				// again for each new compilation.
 				var compilation = GetCompilation(metadataReferencesForRoslyn.Select(x => x.Reference));
 
+				diagnosticBag = DiagnosticBag.GetInstance();
 				var compileResult = compileResultProvider(compilation, diagnosticBag);
 
 				if (!diagnosticBag.HasAnyErrors())
