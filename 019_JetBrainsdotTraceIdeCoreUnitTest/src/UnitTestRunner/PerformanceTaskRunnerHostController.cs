@@ -180,6 +180,7 @@ namespace JetBrains.dotTrace.Ide.Core.UnitTesting.Core.UnitTestRunner
         /// </summary>
         private Task<IMeasureProfilingInstance> BuildProfilingTask(IdeProfilingConfiguration configuration)
         {
+            var slotTaken = false;
             var queueWaitTask = myThreading.Tasks.StartNew(Launch.Lifetime, Scheduling.FreeThreaded, async () =>
             {
                 // Checked before waiting so a launch that has already ended does not take the
@@ -191,6 +192,7 @@ namespace JetBrains.dotTrace.Ide.Core.UnitTesting.Core.UnitTestRunner
                 
                 Logger.Trace($"Enter waiting for event queue");
                 await mySignal.WaitAsync();
+                slotTaken = true;
                 Logger.Trace($"Leaving waiting for event queue");
                 
                 // Checked again after the wait, because the launch may have ended or been
@@ -210,6 +212,11 @@ namespace JetBrains.dotTrace.Ide.Core.UnitTesting.Core.UnitTestRunner
                 if (waitTask.Exception != null)
                 {
                     throw waitTask.Exception;
+                }
+
+                if (waitTask.IsCanceled)
+                {
+                    throw new OperationCanceledException();
                 }
 
                 if (myActiveSession.Value == null || !Launch.Lifetime.IsAlive)
@@ -282,8 +289,11 @@ namespace JetBrains.dotTrace.Ide.Core.UnitTesting.Core.UnitTestRunner
                 }
                 catch
                 {
-                    Logger.Trace($"Releasing signal (catch)");
-                    mySignal.Release();
+                    if (slotTaken)
+                    {
+                        Logger.Trace($"Releasing signal (catch)");
+                        mySignal.Release();
+                    }
                     throw;
                 }
             }, myShellLocks.Tasks.GuardedMainThreadScheduler);
