@@ -727,7 +727,7 @@ namespace Mono.Debugging.Win32.Evaluation.NewGen.VirtualExecution
           isPointerAddress = true;
           // For a byref, the address of the referenced location is returned, not the value stored
           // there.
-          value.GetAddress(&address).AssertSucceeded("value.GetAddress(&address)");
+          ((ICorDebugReferenceValue) value).GetValue(&address).AssertSucceeded("value.GetValue(&address)");
           return (long) address;
         default:
           throw InterpreterErrors.VerificationError(
