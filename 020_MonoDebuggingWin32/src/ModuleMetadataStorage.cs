@@ -147,7 +147,7 @@ namespace Mono.Debugging.Win32
     public ISet<string> GetExtensionMethodNamespacesForAppDomain(ICorDebugAppDomain appDomain)
     {
       using(metadataLock.UsingReadLock())
-        if (unprocessedModules.IsEmpty()) return GetOrCreateExMethodNamespacesForAppDomain(appDomain);
+        if (unprocessedModules.IsEmpty() && appDomainExMethodNamespaces.TryGetValue(appDomain, out var cached)) return cached;
 
       using (metadataLock.UsingWriteLock())
       {
