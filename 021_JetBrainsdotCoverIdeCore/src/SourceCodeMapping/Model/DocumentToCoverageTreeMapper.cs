@@ -1,3 +1,4 @@
+using System;
 using JetBrains.Annotations;
 using JetBrains.Application.Threading;
 using JetBrains.dotCover.Ide.Core.SourceCodeMapping.Model.Interface;
@@ -10,6 +11,7 @@ using JetBrains.ProjectModel;
 using JetBrains.ReSharper.Psi;
 using JetBrains.ReSharper.Psi.Files;
 using JetBrains.ReSharper.Psi.Tree;
+using JetBrains.Util;
 
 namespace JetBrains.dotCover.Ide.Core.SourceCodeMapping.Model
 {
@@ -46,9 +48,10 @@ namespace JetBrains.dotCover.Ide.Core.SourceCodeMapping.Model
       var psiSourceFile = documentOffset.Document.GetPsiSourceFile(mySolution);
       if (psiSourceFile == null)
         return false;
-      // The range covers the single character after the offset, so a caret at the start of a token
+      // The range covers the single character after the offset (if any), so a caret at the start of a token
       // still finds that token's node.
-      var docRange = new DocumentRange(documentOffset.Document, documentOffset.Offset).Shift(1);
+      var endOffset = Math.Min(documentOffset.Offset + 1, documentOffset.Document.GetTextLength());
+      var docRange = new DocumentRange(documentOffset.Document, new TextRange(documentOffset.Offset, endOffset));
 
       var psiFile = psiSourceFile.GetPsiFile(KnownLanguage.ANY, docRange);
       if (psiFile == null)
