@@ -101,9 +101,17 @@ namespace JetBrains.DotTrace.Ide.Rider
       myOperations.SnapshotFinished += core => OnSnapshotDownloadFinished(core as IMeasureCoreHostProfile);
       myOperations.SnapshotStateChanged += (core, progress) => OnSnapshotDownloadProgress(core as IMeasureCoreHostProfile, progress);
 
-      myLogKeeper.MessageAdded += info => mySession.CoreMessageReceived(new RdDotTraceMessage(info.ProcessId,
-        info.Message, info.Severity == AlertSeverity.Error));
-      myLogKeeper.MessageAdded += info => mySession.ErrorMessages.Add(info.Message);
+      myLogKeeper.MessageAdded += info =>
+      {
+        if (profilerLt.IsAlive)
+          mySession.CoreMessageReceived(new RdDotTraceMessage(info.ProcessId,
+            info.Message, info.Severity == AlertSeverity.Error));
+      };
+      myLogKeeper.MessageAdded += info =>
+      {
+        if (profilerLt.IsAlive)
+          mySession.ErrorMessages.Add(info.Message);
+      };
       
       //      set actual close ways
       IsDetachPossible = hostProfileSubscription.SupportedCoreCloseWays.Contains(CoreCloseWay.NotifyExit);
