@@ -65,14 +65,14 @@ namespace JetBrains.DotTrace.Ide.Rider.SnapshotComponents.Local.Features
           (checkBoxesLifetime, value) =>
           {
             var (areConts, areAwaits, contsPayload, awaitsPayload) = value;
-            // Both payloads must be non-null before either checkbox is shown, even when only one
-            // kind of aggregation is available.
+            // Each checkbox is shown only when its own kind of aggregation is available and its
+            // own payload is non-null.
             if (areConts || areAwaits)
-              if (contsPayload != null && awaitsPayload != null)
+              if (contsPayload != null || awaitsPayload != null)
               {
-                if (areConts)
+                if (areConts && contsPayload != null)
                   AddAggregateCheckbox(toolbar, checkBoxesLifetime, callTreePanelModel.AggregateContinuations, "AggregateConts", "+ Continuations", contsPayload, v => callTreePanelModel.RootStack.ChangeAsyncContinuationAggregation(v));
-                if (areAwaits)
+                if (areAwaits && awaitsPayload != null)
                   AddAggregateCheckbox(toolbar, checkBoxesLifetime, callTreePanelModel.AggregateAwaits, "AggregateAwaits", "+ Awaits", awaitsPayload, v => callTreePanelModel.RootStack.ChangeAsyncAwaitsAggregation(v));
               }
           });
