@@ -94,7 +94,7 @@ namespace JetBrains.DotTrace.Ide.Rider.SolutionComponents.Local.Controller
         // First throw, which empties the whole list.
         return getProcessesToAttach.SelectNotNull(p =>
           new RdProfilingCore(p.Name, p.CommandLine, p.ProcessId, "",
-            p.Runtimes.First().Type + "/" + p.Runtimes.First().Version, p.UserInfo.Name));
+            p.Runtimes.First().Type + "/" + p.Runtimes.First().Version, p.UserInfo.Name)).ToList();
       }
       catch
       {
