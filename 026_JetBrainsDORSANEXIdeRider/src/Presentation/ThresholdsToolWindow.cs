@@ -30,15 +30,23 @@ namespace JetBrains.DORSANEX.Ide.Rider.Presentation
       foreach (var issueType in Enum.GetValues(typeof(IssueType)).Cast<IssueType>())
       {
         var property = new Property<int>(lifetime, "Threshold_" + issueType);
+        int? providedMB = null;
         // Stored thresholds are in bytes but shown in whole megabytes rounded up, so a small
         // non-zero byte threshold never displays as zero.
         settings.Sink.Provider
-          .TransformSafe(thresholds => ThresholdSettings.BytesToMBCeiling(thresholds[issueType]), 0)
+          .TransformSafe(thresholds =>
+          {
+            providedMB = ThresholdSettings.BytesToMBCeiling(thresholds[issueType]);
+            return providedMB.Value;
+          }, 0)
           .FlowIntoProperty(lifetime, property);
         // Edits write back in bytes; a value set here flows out again through the provider, so the
         // round trip must be stable for whole megabytes.
         property.Change.Advise_HasNew(lifetime, args =>
         {
+          // A value that came from the provider is already stored; keep its exact byte count.
+          if (args.New == providedMB)
+            return;
           settings.SetThreshold(issueType, ThresholdSettings.MBToBytes(args.New));
         });
 
