@@ -155,11 +155,11 @@ namespace JetBrains.Diagramming.DefaultImpl
             if (panel != null)
             {
                 string toolbarGroup = GetActionGroupName();
-                if (toolbarGroup == null)
+                if (toolbarGroup == null || myActionBarManager == null)
                     return;
 
-                // The action bar manager is typed as nullable, but it is dereferenced here without
-                // a check once a panel and a group name exist.
+                // The action bar manager is typed as nullable, so it is dereferenced here only
+                // after the check above.
                 var archToolbar = myActionBarManager.CreateActionBarForAvalonControl(
                     DescriptorLifetime, toolbarGroup, YFilesControl);
 
