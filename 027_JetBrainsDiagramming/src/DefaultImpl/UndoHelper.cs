@@ -47,8 +47,8 @@ namespace JetBrains.Diagramming.DefaultImpl {
     }
 
     /// <summary>
-    /// Unlike DoActionAndPush and Undo, this calls Do directly on the current thread without going
-    /// through the lock queue.
+    /// Like DoActionAndPush and Undo, this runs Do under the read lock, so it keeps its order in the
+    /// lock queue.
     /// </summary>
     public void Redo() {
       if (myRedoStack.Count == 0) {
@@ -56,7 +56,9 @@ namespace JetBrains.Diagramming.DefaultImpl {
       }
       var graphAction = myRedoStack.Pop();
       myUndoStack.Push(graphAction);
-      graphAction.Do();
+      myLocks.ExecuteOrQueueReadLock(myLifetime, "UpdateYFilesGraph", () => {
+        graphAction.Do();
+      });
     }
 
     public void ClearStack() {
