@@ -2016,7 +2016,7 @@ namespace JetBrains.Diagramming.Wrapper
       }
 
       myIncrementalNodes = newNodes;
-      RefreshLayoutAll();
+      RefreshLayoutIncremental();
     }
 
     /// <summary>
