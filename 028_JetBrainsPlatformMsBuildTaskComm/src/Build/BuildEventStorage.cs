@@ -253,7 +253,11 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build
       if (parentContext != null && parentContext.ProjectInstanceId > 0)
         parentId = parentContext.ProjectInstanceId;
 
-      var addRes = myFileIdMapper.TryProcessProjectStartedEvent(projectFile, id, parentId, myProjectEvents);
+      bool addRes;
+      lock (mySyncForProjects)
+      {
+        addRes = myFileIdMapper.TryProcessProjectStartedEvent(projectFile, id, parentId, myProjectEvents);
+      }
       if(!addRes)
         myLogger.Verbose("Started orphans added.  {0} {1} {2}", id, parentId, projectFile);
 
@@ -359,6 +363,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build
         {
           myLogger.Verbose("Finished orphans removed. {0} {1}", projectStartedEventArgs.ProjectFile, projectStartedEventArgs.BuildEventContext.ProjectInstanceId);
           removeList.Add(projectStartedEventArgs);
+          ProcessProjectFinishedEventArgs(projectStartedEventArgs);
         }
       }
 
