@@ -57,9 +57,9 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.EditProperties
               continue;
 
             var conditionAttribute = xmlElement.Attributes["Condition"];
-            // The ExpandString function returns only "true" or "false" string
-            // when Expand is Expand.PropertiesAndItems and string contains $(...)
-            if (conditionAttribute != null && !IsTrue(myProjectInstance.ExpandString(conditionAttribute.Value)))
+            // The condition is evaluated as an MSBuild condition expression
+            // against the properties and items of the project instance
+            if (conditionAttribute != null && !myProjectInstance.EvaluateCondition(conditionAttribute.Value))
               continue;
 
             var projectPath = myProjectInstance.ExpandString(projectAttribute.Value);
