@@ -332,7 +332,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.ProjectModel
       string s = project.GetPropertyValue(TargetFrameworksProperty);
       // Both ';' and ',' act as separators. A missing or empty property yields an empty array,
       // which turns off per-framework loading.
-      return !s.IsNullOrEmpty() ? s.Split(';', ',') : new string[0];
+      return !s.IsNullOrEmpty() ? s.Split(';', ',').Select(x => x.Trim()).Where(x => x.Length > 0).ToArray() : new string[0];
     }
 
     private RdProjectLoadResult CreateRdProjectLoadResultFromError([NotNull] string error)
