@@ -342,6 +342,8 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build
       foreach (var projectFinishedEventArgse in removed)
       {
         myOrphanFinishedEvents.Remove(projectFinishedEventArgse);
+        ProcessProjectFinishedEventArgs(projectFinishedEventArgse);
+        ProcessOrphanUserEvents(projectFinishedEventArgse.BuildEventContext.ProjectInstanceId);
       }
     }
 
