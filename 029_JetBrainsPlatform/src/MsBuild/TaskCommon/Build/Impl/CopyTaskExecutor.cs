@@ -174,9 +174,9 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build.Impl
             src[0] = sourceTaskItem;
             SetDynamicFieldOrProperty(copyTask, "SourceFiles", src);
 
-            // The copy is driven by destination folder, so the file keeps its source name; the
-            // destination's own file name is not used.
-            var destinationPath = new MsBuildPath(copyTasksResult.Destination).Directory;
+            // The copy is driven by destination file, so the recorded destination file name is
+            // used.
+            var destinationPath = copyTasksResult.Destination;
             var destinationTaskItem = TryGetCreateTaskitem(destinationPath);
 
             if (destinationTaskItem == null)
@@ -184,7 +184,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build.Impl
                 throw new FileNotFoundException("Assembly with \"Microsoft.Build.Utilities.TaskItem\" type not found.");
             }
 
-            SetDynamicFieldOrProperty(copyTask, "DestinationFolder", destinationTaskItem);
+            SetDynamicFieldOrProperty(copyTask, "DestinationFiles", new[] {destinationTaskItem});
 
             // Copy logs through the build engine; this engine discards all its output so replay
             // produces no build log.
