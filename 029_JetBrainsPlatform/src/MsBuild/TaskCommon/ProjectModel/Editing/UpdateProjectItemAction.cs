@@ -62,7 +62,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.ProjectModel.Editing
         if (myMetadata != null)
         {
           // Copy so removal does not change the list being enumerated.
-          foreach (var metadata in projectItem.Metadata.ToList())
+          foreach (var metadata in projectItem.DirectMetadata.ToList())
           {
             projectItem.RemoveMetadata(metadata.Name);
           }
