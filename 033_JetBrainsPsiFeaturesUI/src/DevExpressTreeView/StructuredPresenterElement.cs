@@ -36,6 +36,7 @@ namespace JetBrains.Psi.Features.UI.DevExpressTreeView
 
 		protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
 		{
+			base.OnPropertyChanged(e);
 			// Both the presenter and the data context feed the rendered row, so a change to either
 			// rebuilds it; the rebuild goes through the reentrancy guard so nested or repeated
 			// changes are queued or merged rather than run inside the property change.
