@@ -335,7 +335,7 @@ namespace JetBrains.Psi.Features.UI.DevExpressTreeView
     {
       var state = GetNodeState(modelNode);
       // Indeterminate toggles to checked, like unchecked.
-      SetNodeState(modelNode, state == CheckState.Unchecked ? CheckState.Checked : CheckState.Unchecked);
+      SetNodeState(modelNode, state == CheckState.Checked ? CheckState.Unchecked : CheckState.Checked);
     }
 
     public void ToggleNodeState(TreeModelViewNode viewNode)
