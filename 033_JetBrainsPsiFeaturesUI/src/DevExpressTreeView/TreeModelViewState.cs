@@ -242,6 +242,7 @@ namespace JetBrains.Psi.Features.UI.DevExpressTreeView
         public override void Save()
         {
             base.Save();
+            myChecked.Clear();
 
             TreeModelViewChecked checkedModelView = View as TreeModelViewChecked;
             if (checkedModelView != null && checkedModelView.Model != null)
