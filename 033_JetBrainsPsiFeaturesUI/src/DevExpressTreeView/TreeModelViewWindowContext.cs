@@ -47,6 +47,8 @@ namespace JetBrains.Psi.Features.UI.DevExpressTreeView
             // this context afterwards.
             myLifetime.AddBracket(() => myTreeControl.LostFocus += Tree_OnLostFocus,
                 () => myTreeControl.LostFocus -= Tree_OnLostFocus);
+            myLifetime.AddBracket(() => myTreeControl.Disposed += Tree_Disposed,
+                () => myTreeControl.Disposed -= Tree_Disposed);
 
             myLifetime.AddBracket(() => myTreeControl.TopVisibleNodeIndexChanged += Tree_OnTopVisibleNodeIndexChanged,
                 () => myTreeControl.TopVisibleNodeIndexChanged -= Tree_OnTopVisibleNodeIndexChanged);
