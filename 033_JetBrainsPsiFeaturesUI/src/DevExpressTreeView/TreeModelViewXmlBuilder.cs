@@ -1,3 +1,4 @@
+using System.Xml;
 using System.Xml.Linq;
 using JetBrains.Application.Progress;
 using JetBrains.Application.UI.Controls.Utils;
@@ -56,9 +57,14 @@ namespace JetBrains.Psi.Features.UI.DevExpressTreeView
         {
             var hasName = !string.IsNullOrEmpty(modelViewColumn.Caption);
             // Columns without a caption are named "column" followed by their absolute index. Two
-            // columns with the same caption would add duplicate attributes to one element, which
-            // XElement rejects.
-            myAttr = new XAttribute(hasName ? modelViewColumn.Caption : "column" + modelViewColumn.AbsoluteIndex, "");
+            // columns with the same caption get a numeric suffix so that each attribute name on
+            // one element is distinct.
+            var baseName = XmlConvert.EncodeLocalName(hasName ? modelViewColumn.Caption : "column" + modelViewColumn.AbsoluteIndex);
+            var name = baseName;
+            var element = myHead as XElement;
+            for (var i = 2; element != null && element.Attribute(name) != null; i++)
+                name = baseName + "_" + i;
+            myAttr = new XAttribute(name, "");
             myHead.Add(myAttr);
             base.VisitTreeModelViewNodeCell(modelViewNode, modelViewColumn, progress);
         }
