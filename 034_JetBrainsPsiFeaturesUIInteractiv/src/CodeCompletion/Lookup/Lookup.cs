@@ -566,7 +566,12 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
       // A new tracker is made when none exists, or when the previous batch was empty, so that the
       // range follows the new text range.
       if (myPrefixTracker == null || myIsEmpty)
+      {
+        if (myPrefixTracker != null)
+          myPrefixTracker.ContextChanged -= PrefixChanged;
         myLifetime.AddDispose((IDisposable) (myPrefixTracker = new ContextTracker(myTextControl, textRange, mySolution, myLookupWindowManager, this.Options.InitialPrefixIsShortest, this.Options.DisallowChangesAfterInitialOffset)));
+        myPrefixTracker.ContextChanged += PrefixChanged;
+      }
       myIsEmpty = this.Options.IsEmpty;
       LookupItemAcceptanceContext? itemAcceptanceContext = myPrefixTracker.GetItemAcceptanceContext();
       if (!itemAcceptanceContext.HasValue)
