@@ -185,6 +185,8 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
       RichTextBlock richTextBlock = null;
 
       var selectedItem = myLookup.GetSelection().Item;
+      if (selectedItem == null)
+        return;
 
       // The read is abandoned when the lifetime ends or the lookup closes.
       new InterruptableReadActivityThe(showLifetime, myComponents.Locks, () => showLifetime.IsTerminated || myLookup == null || myLookup.IsClosed)
