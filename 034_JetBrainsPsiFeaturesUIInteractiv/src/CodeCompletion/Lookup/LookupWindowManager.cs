@@ -277,22 +277,24 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
                // Handlers are attached for as long as the window's lifetime lasts. When that
                // lifetime ends, they are removed and the cache is cleared, so a disposed window is
                // never handed out again.
-               myCachedLookupWindow.Lifetime.AddBracket(
+               var window = myCachedLookupWindow;
+               window.Lifetime.AddBracket(
                        () =>
                        {
-                               myCachedLookupWindow.ShowBefore           += OnBeforeLookupWindowShown;        
-                               myCachedLookupWindow.ShowAfter            += OnAfterLookupWindowShown;         
-                               myCachedLookupWindow.WindowHidden         += OnBeforeLookupWindowHidden;       
-                               myCachedLookupWindow.WindowClose          += OnBeforeLookupWindowClosed;       
+                               window.ShowBefore           += OnBeforeLookupWindowShown;        
+                               window.ShowAfter            += OnAfterLookupWindowShown;         
+                               window.WindowHidden         += OnBeforeLookupWindowHidden;       
+                               window.WindowClose          += OnBeforeLookupWindowClosed;       
                        },
                        () =>
                        {
-                               myCachedLookupWindow.ShowBefore           -= OnBeforeLookupWindowShown;        
-                               myCachedLookupWindow.ShowAfter            -= OnAfterLookupWindowShown;         
-                               myCachedLookupWindow.WindowHidden         -= OnBeforeLookupWindowHidden;       
-                               myCachedLookupWindow.WindowClose          -= OnBeforeLookupWindowClosed;
+                               window.ShowBefore           -= OnBeforeLookupWindowShown;        
+                               window.ShowAfter            -= OnAfterLookupWindowShown;         
+                               window.WindowHidden         -= OnBeforeLookupWindowHidden;       
+                               window.WindowClose          -= OnBeforeLookupWindowClosed;
 
-                               myCachedLookupWindow = null;
+                               if (ReferenceEquals(myCachedLookupWindow, window))
+                                       myCachedLookupWindow = null;
                        });
        }
 
