@@ -134,7 +134,10 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.StackTraces
             myPsiFiles.AssertAllDocumentAreCommitted();
 
             if (!myToolWindowsAllowed)
+            {
                 Logger.Fail("Cannot show stack trace when tool windows are not allowed");
+                return;
+            }
 
             // The factory runs only when the window's control is created. Its lifetime lt covers
             // the live colours, the subscription and the view.
@@ -171,7 +174,10 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.StackTraces
             myPsiFiles.AssertAllDocumentAreCommitted();
 
             if (!myToolWindowsAllowed)
+            {
                 Logger.Fail("Cannot show stack trace when tool windows are not allowed");
+                return;
+            }
 
             var toolWindow = myToolWindowClass.RegisterInstance(myLifetime, "Stack Trace", null,
                                                                 (lt, twi) =>
