@@ -118,6 +118,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Architecture.CodeMetrics
           InterruptableActivityCookie.CheckAndThrow();
 
           var consumer = new ReferencesWeightConsumer(project);
+          bool completed = false;
 
           try
           {
@@ -125,20 +126,22 @@ namespace JetBrains.ReSharper.Features.Diagramming.Architecture.CodeMetrics
               new[] {project}).ToList();
             // An empty project falls through to the finally block, which still dequeues it and
             // reports a coupling with all weights zero.
-            if (files.IsEmpty())
+            completed = files.IsEmpty();
+            if (completed)
               continue;
             myShellLocks.Dispatcher.BeginInvoke(
               "CouplingHelper.FireCouplingCalculated", () => ProjectIsBeingAnalyzed.Fire(project));
 
             myReferencedCodeSearcher.ConsumeReferencedCodeUsages(
               files, consumer, NullProgressIndicator.Instance, false, false, true);
+            completed = true;
           }
 
           finally
           {
             // When cancelled, the project stays queued and no partial result is fired, so
             // consumers never see a half-counted coupling.
-            if (!FuncIsCancelled())
+            if (completed && !FuncIsCancelled())
             {
               myWorkQueue.Dequeue();
               ProjectReferencesCoupling calcCoupling = consumer.CalculatedCoupling;
