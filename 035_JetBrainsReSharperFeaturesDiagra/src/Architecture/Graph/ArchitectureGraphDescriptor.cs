@@ -490,9 +490,9 @@ namespace JetBrains.ReSharper.Features.Diagramming.Architecture.Graph
 
     public void ShowOnlySourcesAndTargetsOfSelectedEdges([NotNull] ISolution solution)
     {
-      // Every selected element is cast to an edge; selected nodes become null here.
+      // Only selected edges are taken; selected nodes are skipped here.
       var convertedEdges =
-        ArchitectureYFilesWrapper.GetSelectedElements().Select(element => element as IDiagramGraphEdge);
+        ArchitectureYFilesWrapper.GetSelectedElements().OfType<IDiagramGraphEdge>();
 
       var elementsToRemain = new JetHashSet<IProject>();
       foreach (var edge in convertedEdges)
