@@ -91,9 +91,8 @@ namespace JetBrains.ReSharper.Features.Diagramming.Tests
         var util = read.Nodes.OfType<IProjectModelNode>().Single(node => node.Name == "Util");
         Assert.Equal(ElementKind.REMOVED, util.Kind);
         Assert.False(util.IsValid);
-        // A new element is marked NEW when it is made, then, being found in the solution, ALIVE like the others: the
-        // difference keeps what is new.
-        Assert.Equal(ElementKind.ALIVE, read.Nodes.OfType<IProjectModelNode>().Single(node => node.Name == "Tool").Kind);
+        // A new element stays NEW, the others found in the solution are ALIVE.
+        Assert.Equal(ElementKind.NEW, read.Nodes.OfType<IProjectModelNode>().Single(node => node.Name == "Tool").Kind);
         Assert.Equal(ElementKind.ALIVE, read.Nodes.OfType<IProjectModelNode>().Single(node => node.Name == "App").Kind);
         Assert.True(read.HasDiff);
         Assert.Same(projects["App"], read.Nodes.OfType<IProjectModelNode>().Single(node => node.Name == "App").GetProjectModelElement(host.Solution));

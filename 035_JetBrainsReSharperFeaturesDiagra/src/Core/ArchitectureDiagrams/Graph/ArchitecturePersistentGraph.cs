@@ -243,7 +243,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Core.ArchitectureDiagrams.Gra
         }
         else
         {
-          node.Kind = ElementKind.ALIVE;
+          node.Kind = myDiff.NewElements.Contains(node) ? ElementKind.NEW : ElementKind.ALIVE;
           node.IsValid = true;
         }
 
@@ -262,7 +262,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Core.ArchitectureDiagrams.Gra
         }
         else
         {
-          edge.Kind = ElementKind.ALIVE;
+          edge.Kind = myDiff.NewElements.Contains(edge) ? ElementKind.NEW : ElementKind.ALIVE;
           edge.IsValid = true;
         }
       }
