@@ -172,7 +172,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
       foreach (var typeElementNode in nodesToAddingTypeElements)
       {
         var relatedNodes =
-          typeElementNode.Incoming.Select(edge => edge.Source as ITypeElementNode);
+          typeElementNode.Incoming.Select(edge => edge.Source).OfType<ITypeElementNode>();
 
         relatedTypeElements.AddRange(relatedNodes.SelectNotNull(node => node.TypeElement));
       }
