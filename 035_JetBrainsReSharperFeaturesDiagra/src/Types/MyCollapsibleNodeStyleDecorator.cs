@@ -139,9 +139,9 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
         
         public INodeStyleRenderer Renderer
         {
-            // Stays null unless the two-argument constructor was used, because the other
-            // constructors never assign myRenderer.
-            get { return myRenderer; }
+            // Falls back to the install renderer unless the two-argument constructor was used,
+            // because the other constructors never assign myRenderer.
+            get { return myRenderer ?? _renderer; }
         }
         
         private readonly CollapsibleNodeStyleDecoratorRenderer _renderer;
