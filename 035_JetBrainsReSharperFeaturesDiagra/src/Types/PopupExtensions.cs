@@ -28,7 +28,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
 
         private static void PreparePopupForAutoClose(this Popup popup, TimeSpan durationToStayOpen)
         {
-            // The timer is not started here; it starts only once the popup has actually opened.
+            // The timer starts only once the popup is open, either already or when it opens.
             var autoCloseTimer = new DispatcherTimer
                                      {
                                          Interval = durationToStayOpen
@@ -57,6 +57,8 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
 
             popup.CommandBindings.Add(stopCommand);
             popup.Opened += onOpenedHandler;
+            if (popup.IsOpen)
+                autoCloseTimer.Start();
         }
 
         private static void Open(this Popup popup)
