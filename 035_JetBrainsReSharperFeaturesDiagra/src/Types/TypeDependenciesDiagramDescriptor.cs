@@ -508,6 +508,8 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
 			{
 				var textControlManager = Shell.Instance.GetComponent<TextControlManager>();
 				var activeTextControl = textControlManager.LastFocusedTextControl.Value;
+				if (activeTextControl == null)
+					return;
 
 				var documentManager = Solution.GetComponent<DocumentManager>();
 				// The document and project file are captured now, before the deferred read lock
