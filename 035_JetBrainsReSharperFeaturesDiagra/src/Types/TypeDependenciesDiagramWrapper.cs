@@ -1249,13 +1249,14 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
 
       myIsLayouting = true;
 
+      var incrementalNodes = myIncrementalNodes.ToList();
       GraphControl.MorphLayout(partialLayouter, TimeSpan.FromSeconds(0.8), (sender, args) =>
       {
 
         // The incremental hints mapper is removed once the morph ends, so its hints do not carry
         // into the next layout.
         GraphControl.Graph.MapperRegistry.RemoveMapper(IncrementalHierarchicLayouter.IncrementalHintsDpKey);
-        foreach (var node in myIncrementalNodes)
+        foreach (var node in incrementalNodes)
           partialNodeMapper[node] = false;
         foreach (var edge in edges)
           partialEdgeMapper[edge] = false;
