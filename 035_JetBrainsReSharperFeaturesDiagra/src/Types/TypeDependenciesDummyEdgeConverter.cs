@@ -22,9 +22,8 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
 			{
 				if (enumerator.MoveNext())
 				{
-					// The first virtual edge found is deleted and the result returned instead of
-					// adding another edge.
-					return callback.DeleteDummyEdge(enumerator.Current);
+					// The first virtual edge found is reused instead of adding another edge.
+					return callback.AddToDummyEdge(enumerator.Current);
 				}
 				return AddFirstSeparateEdge(callback, foldedGraph, masterEdge, localSourceNode, sourceDummy,
 					localTargetNode, targetDummy);

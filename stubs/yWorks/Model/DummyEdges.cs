@@ -19,6 +19,8 @@ namespace yWorks.yFiles.UI.Model
     IEnumerable<IEdge> FindVirtualEdges(bool sameDirection);
     IEdge CreateEdge(IEdgeStyle style, object tag);
     IEdge DeleteDummyEdge(IEdge dummyEdge);
+    /// <summary>Lets an existing dummy edge stand for the master edge too, and returns it.</summary>
+    IEdge AddToDummyEdge(IEdge dummyEdge);
   }
 
   public interface ICreateStyleCallback
