@@ -4,7 +4,7 @@ using JetBrains.Util;
 namespace JetBrains.ReSharper.Features.Diagramming.Types.TypeDiagrams.Graph.Impl
 {
 	/// <summary>
-	/// Named node kinds compared as an enum pattern; several entries share the same name string.
+	/// Named node kinds compared as an enum pattern; each entry has its own name string.
 	/// </summary>
 	public class DeclaredElementNodeType : EnumPattern
 	{
@@ -15,7 +15,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types.TypeDiagrams.Graph.Impl
 		public static DeclaredElementNodeType AbstractClass = new DeclaredElementNodeType("AbsractClass");
 		public static DeclaredElementNodeType Class = new DeclaredElementNodeType("Class");
 		public static DeclaredElementNodeType SealedClass = new DeclaredElementNodeType("SealedClass");
-		public static DeclaredElementNodeType Interface = new DeclaredElementNodeType("SealedClass");
-		public static DeclaredElementNodeType StaticClass = new DeclaredElementNodeType("SealedClass");
+		public static DeclaredElementNodeType Interface = new DeclaredElementNodeType("Interface");
+		public static DeclaredElementNodeType StaticClass = new DeclaredElementNodeType("StaticClass");
 	}
 }
