@@ -130,9 +130,9 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types.TypeDiagrams.Graph
 
       graphCopy.MaxLevel = MaxLevel;
 
-      // The binding map is shared with the copy, not copied. Adding or removing type nodes in
-      // either graph changes the other's map.
-      graphCopy.myBindingMap = myBindingMap;
+      // The binding map is copied, not shared. Adding or removing type nodes in one graph does
+      // not change the other's map.
+      graphCopy.myBindingMap = new Dictionary<ITypeElement, ITypeElementNode>(myBindingMap);
 
       return graphCopy;
     }
