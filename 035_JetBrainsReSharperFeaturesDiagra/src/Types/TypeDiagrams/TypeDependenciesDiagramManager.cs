@@ -70,8 +70,8 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types.TypeDiagrams
 
     public virtual void UpdateGraph([NotNull] TypeElementsDependenciesStore updatedStore, [NotNull] TypesDependenciesGraph graph, [NotNull] ICollection<ITypeElement> displayedElements)
     {
-      // Holds one node per displayed element, in the same order; it can hold null for an invalid
-      // element that has no node yet.
+      // Holds one node per displayed element, in the same order; an invalid element that has no
+      // node yet is skipped.
       var sourceNodes = new List<ITypeElementNode>();
 
       foreach (var typeElement in displayedElements)
@@ -89,7 +89,8 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types.TypeDiagrams
             node = myNodesFactory.CreateAndAddNode(typeElement, graph, sourceFile);
           }
         }        
-        sourceNodes.Add(node);
+        if (node != null)
+          sourceNodes.Add(node);
       }
 
       { 
