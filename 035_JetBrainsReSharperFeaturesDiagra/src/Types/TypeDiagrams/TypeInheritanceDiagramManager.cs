@@ -98,6 +98,10 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types.TypeDiagrams
             ProcessInheritors(graph, node, inheritor, cachedInheritors);
           }
         }
+        else
+        {
+          graph.AddEdge(myNodesFactory.CreateImmediateInheritanceEdge(node, currentNode));
+        }
       }
     }
 
@@ -133,6 +137,10 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types.TypeDiagrams
 
             ProcessBaseTypes(graph, node, baseTypeElement, dictionay);
           }
+        }
+        else
+        {
+          graph.AddEdge(myNodesFactory.CreateImmediateInheritanceEdge(currentNode, node));
         }
       }
     }
