@@ -602,6 +602,7 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Surface.Servic
 
       VisitCodeObject(codeAttachEventStatement, context);
       VisitCodeEventReferenceExpression(codeAttachEventStatement.Event, context);
+      VisitCodeExpression(codeAttachEventStatement.Listener, context);
     }
 
     /// <summary>
