@@ -9,8 +9,8 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Surface.Servic
     
     public static RelativePath TryGetRelativePath(this FilePath path, FileSystemPath relativeTo)
     {
-      // Returns null for an absolute path. A relative path is made relative to the given base.
-      return path.IsRelative ? FileSystemPath.Parse(path.Path).MakeRelativeTo(relativeTo) : null;
+      // Returns null for a relative path. An absolute path is made relative to the given base.
+      return path.IsRelative ? null : FileSystemPath.Parse(path.Path).MakeRelativeTo(relativeTo);
     }
       
     public static FilePath ToFilePath(this FileSystemPath path) => new FilePath(path.FullPath, false);
