@@ -101,6 +101,9 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Surface.Servic
         baseType = baseType.MakeGenericType(typeArguments.ToArray());
       }
 
+      if (codeTypeReference.ArrayRank > 0 && baseType != null)
+        baseType = codeTypeReference.ArrayRank == 1 ? baseType.MakeArrayType() : baseType.MakeArrayType(codeTypeReference.ArrayRank);
+
       return baseType;
     }
 
