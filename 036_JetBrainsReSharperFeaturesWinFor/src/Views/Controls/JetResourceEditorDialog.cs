@@ -84,12 +84,21 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Views.Controls
         dialog.RestoreDirectory = true;
         dialog.Title = "Open";
         dialog.Multiselect = false;
+        dialog.Filter = DefaultImageEditor.ImageFilter;
         if (dialog.ShowDialog(myOwner) != DialogResult.OK)
           return;
         if (string.IsNullOrEmpty(dialog.FileName))
           return;
-        // The image is loaded from the file without a filter, so a non-image file throws here.
-        var selectedImage = Image.FromFile(dialog.FileName);
+        // The dialog offers image files only; a file that still is not a valid image is ignored.
+        Image selectedImage;
+        try
+        {
+          selectedImage = Image.FromFile(dialog.FileName);
+        }
+        catch (OutOfMemoryException)
+        {
+          return;
+        }
         AddedResource = new AddedResourceInfo(selectedImage, ProjectResource.Empty);
         UpdatePreview(selectedImage);
       }
