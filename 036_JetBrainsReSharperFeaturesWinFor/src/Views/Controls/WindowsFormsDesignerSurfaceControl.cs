@@ -32,6 +32,7 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Views.Controls
     /// DisplayControl loads instead of reloading.
     /// </summary>
     bool myIsLoadedAndReady;
+    bool myIsSurfaceDisposed;
 
     IContainer components;
     SplitContainer splitContainer;
@@ -172,6 +173,15 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Views.Controls
         jetPropertyGrid.Site = null;
       if (disposing && components != null)
         components.Dispose();
+      if (disposing && !myIsSurfaceDisposed)
+      {
+        // The surface disposes its services: this control too, where the endpoint adds it. Mono's surface is one of
+        // its own services and disposes itself before the others, so the menu command service, which asks the
+        // surface for the selection service when disposed, goes first.
+        myIsSurfaceDisposed = true;
+        (mySurface.GetService(typeof(IMenuCommandService)) as IDisposable)?.Dispose();
+        mySurface.Dispose();
+      }
 
       base.Dispose(disposing);
     }
