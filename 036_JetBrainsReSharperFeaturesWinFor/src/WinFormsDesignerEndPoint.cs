@@ -100,9 +100,9 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External
             designerModel.ErrorMessage.Value = coreException.Value;
             coreException.Value = null;
           }
-
-          designerModel.ErrorMessage.Value =
-            new ExternalException(error.Message, error.PrintToString(), ExceptionPresentation.Default);
+          else
+            designerModel.ErrorMessage.Value =
+              new ExternalException(error.Message, error.PrintToString(), ExceptionPresentation.Default);
           var exs = designSurface.LoadErrors.OfType<Exception>().ToList();
           foreach (var ex in exs)
             Logger.Error(ex);
