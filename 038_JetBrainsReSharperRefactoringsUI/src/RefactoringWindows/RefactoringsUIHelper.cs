@@ -37,6 +37,7 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
       if (syntaxHighlighting == null) return null;
 
       var projectFile = solution.GetComponent<JetBrains.IDE.IEditorManager>().TryGetTextControl(file.ToProjectFile());
+      if (projectFile == null) return null;
 
       var windowFrame = WindowFrame.CreateDummyFrame(JetBrains.ReSharper.Resources.Shell.Shell.Instance.GetComponent<JetBrains.Application.Threading.IShellLocks>());
       var createParams = new CreateWinFormsTextControlParams(projectFile.Document, windowFrame, syntaxHighlighting) {ReadOnly = true, DoNotTheme = true};
@@ -62,7 +63,7 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
       var ele = new StackPanel { Orientation = Orientation.Horizontal };
       var previewRow = GetPreviewRow(gridWidth, brush);
       HighlighterAttributes inlines;
-      while (node != null)
+      while (node != null && node.GetTreeTextRange().StartOffset.Offset < declaration.GetTreeTextRange().EndOffset.Offset)
       {
         var range = node.GetDocumentRange();
         syntaxHighlighting.GetAttributesForOffset(projectFile, range.TextRange.StartOffset, out inlines);
@@ -170,7 +171,7 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
         var text = element.Text;
         var before = currentRow.SubstringBefore(text);
         var after = currentRow.SubstringAfter(text);
-        if (before.Equals(row))
+        if (before.Equals(currentRow))
           continue;
         
         // Process text till point-in-text
