@@ -21,6 +21,7 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
     private readonly String myDeclaredElementName = "";
     public TypeReferencePresentation(ProblemNode owner) : base(owner)
     {
+      myDeclaredElementName = owner.TreeNode.GetText();
       TypeReferenceText = (owner.TreeNode.GetText() + "<...>");
     }
 
