@@ -19,6 +19,7 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows.WinFor
       InitializeComponent();
 
       myYesRename.Checked = rdModel.RenameOverloads.Value;
+      myNoRename.Checked = !rdModel.RenameOverloads.Value;
       myYesRename.CheckedChanged += (sender, args) => rdModel.RenameOverloads.Value = myYesRename.Checked; ;
     }
 
