@@ -40,7 +40,6 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows.WinFor
 
       if (myToolWindowsAllowed)
       {
-        var panel = new PullParameterTreeView(extSession);
         foreach (var session in myCurrentSessions)
         {
           if (!CollectionUtil.IsEmpty(session.RootItems))
@@ -58,7 +57,7 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows.WinFor
                 }
               };
               twi.Lifetime.AddAction(action);
-              return new EitherControl(lt, panel);
+              return new EitherControl(lt, new PullParameterTreeView(session));
             });
             window.EnsureControlCreated().Show(true);
 
