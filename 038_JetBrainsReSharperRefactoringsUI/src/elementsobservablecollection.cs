@@ -33,14 +33,18 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI
     }
 
     /// <summary>
-    /// Adds straight to Items, so items from the constructors are not hooked to
+    /// Adds straight to Items and hooks each item from the constructors to
     /// ElementPropertyChanged.
     /// </summary>
     private void CopyFrom(IEnumerable<T> collection)
     {
       var items = Items;
       if (collection == null || items == null) return;
-      foreach (var elem in collection) items.Add(elem);
+      foreach (var elem in collection)
+      {
+        items.Add(elem);
+        if (elem != null) elem.PropertyChanged += ElementPropertyChanged;
+      }
     }
 
     /// <summary>

@@ -34,8 +34,7 @@ namespace JetBrains.ReSharper.Refactorings.UI.Tests
       collection.Clear();
       replacement.Change("Cleared");
 
-      // Items given to the constructor are held but not followed.
-      Assert.Equal(new[] {"Added", "Moved", "Replacement"}, changes);
+      Assert.Equal(new[] {"Added", "Given", "Moved", "Replacement"}, changes);
     }
   }
 }
