@@ -159,7 +159,7 @@ namespace JetBrains.ReSharperAutomationTools.ReSharperHost.MsClrProcessEnumerato
             if (process != null)
             {
                 process.EnableRaisingEvents = true;
-                process.Exited += (sender, args) => { myLogger.Verbose($"Process {process.ProcessName} {process.Id} exited with code {process.ExitCode}"); };
+                process.Exited += (sender, args) => { myLogger.Verbose($"Process {path.NameWithoutExtension} {process.Id} exited with code {process.ExitCode}"); };
             }
             return process;
         }
