@@ -213,12 +213,12 @@ namespace JetBrains.ReSharperAutomationTools.ReSharperHost.MsClrProcessEnumerato
           for (var i = 1; i < lines.Length; i++)
           {
             var line = lines[i].Trim();
-            var splitted = line.Split(' ');
+            var splitted = line.Split(new[] {' '}, 2);
             if (!splitted.IsEmpty() && int.TryParse(splitted[0], out var pid))
             {
-              // Only the first token after the pid is kept, so arguments after the executable are
-              // dropped; a line with just a pid maps to an empty string.
-              var cmd = splitted.Length >= 2 ? splitted[1] : "";
+              // Everything after the pid is kept as the command line; a line with just a pid maps
+              // to an empty string.
+              var cmd = splitted.Length >= 2 ? splitted[1].TrimStart() : "";
               processIdToCmdDic[pid] = cmd;
             }
           }
