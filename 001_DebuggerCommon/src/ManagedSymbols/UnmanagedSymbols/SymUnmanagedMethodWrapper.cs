@@ -172,7 +172,7 @@ namespace Debugger.Common.ManagedSymbols.UnmangedSymbols
     }
 
     /// <summary>
-    /// Each scope is two 32-bit offsets, start then end; e.g. a 16-byte blob gives two scopes.
+    /// Each scope is two 32-bit values, start offset then length; e.g. a 16-byte blob gives two scopes.
     /// Since the loop body runs before the check, an empty blob fails on the first read.
     /// </summary>
     private static StateMachineHoistedLocalScope[] DecodeHoistedLocalScopes(BlobReader reader)
@@ -182,8 +182,8 @@ namespace Debugger.Common.ManagedSymbols.UnmangedSymbols
       do
       {
         var startOffset = reader.ReadInt32();
-        var endOffset = reader.ReadInt32();
-        result.Add(new StateMachineHoistedLocalScope(startOffset, endOffset));
+        var length = reader.ReadInt32();
+        result.Add(new StateMachineHoistedLocalScope(startOffset, startOffset + length));
       }
       while (reader.RemainingBytes > 0);
       
