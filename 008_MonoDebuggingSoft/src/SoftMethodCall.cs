@@ -78,7 +78,7 @@ namespace Mono.Debugging.Soft
               // A cancelled call never reads the result.
               if (Token.IsCancellationRequested)
               {
-                tcs.SetCanceled();
+                tcs.TrySetCanceled();
                 return;
               }
               
