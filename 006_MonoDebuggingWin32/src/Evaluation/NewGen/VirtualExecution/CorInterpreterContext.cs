@@ -836,7 +836,7 @@ namespace Mono.Debugging.Win32.Evaluation.NewGen.VirtualExecution
         case CorElementType.ELEMENT_TYPE_BYREF:
 
           isPointerAddress = true;
-          HResultsEx.AssertSucceeded(value.GetAddress(out var addr), "value.GetAddress(&address)");
+          HResultsEx.AssertSucceeded(value.QIStrong<ICorDebugReferenceValue>().GetValue(out var addr), "referenceValue.GetValue(&address)");
           return (long) addr;
 
         default:
