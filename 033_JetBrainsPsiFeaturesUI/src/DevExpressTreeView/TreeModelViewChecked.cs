@@ -341,7 +341,7 @@ namespace JetBrains.Psi.Features.UI.DevExpressTreeView
     public void ToggleNodeState(TreeModelViewNode viewNode)
     {
       var state = GetNodeState(viewNode);
-      SetNodeState(viewNode, state == CheckState.Unchecked ? CheckState.Checked : CheckState.Unchecked);
+      SetNodeState(viewNode, state == CheckState.Checked ? CheckState.Unchecked : CheckState.Checked);
     }
 
     protected override void OnKeyDown(KeyEventArgs e)
