@@ -123,9 +123,9 @@ namespace JetBrains.ReSharperAutomationTools.ReSharperHost.MsClrProcessEnumerato
         var contents = File.ReadAllLines($"/proc/{process.Id}/maps");
         if (contents.IsEmpty())
           return string.Empty;
-        // The line is split on single spaces, so a mapped path that itself contains a space yields
-        // only its last fragment.
-        var firstRow = contents[0].Split(' ');
+        // The line is split into its six columns, so a mapped path that itself contains a space
+        // stays whole.
+        var firstRow = contents[0].Split(new[] {' '}, 6, StringSplitOptions.RemoveEmptyEntries);
         if (firstRow.IsEmpty())
           return string.Empty;
 
