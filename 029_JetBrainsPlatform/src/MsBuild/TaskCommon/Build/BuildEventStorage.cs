@@ -225,7 +225,11 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build
         parentId = parentContext.ProjectInstanceId;
       }
 
-      var isSuccessfull = myFileIdMapper.TryProcessProjectStartedEvent(projFile, projId, parentId, myProjectEvents);
+      bool isSuccessfull;
+      lock (mySyncForProjects)
+      {
+        isSuccessfull = myFileIdMapper.TryProcessProjectStartedEvent(projFile, projId, parentId, myProjectEvents);
+      }
       if (!isSuccessfull)
       {
         myLogger.Verbose("Started orphans added.  {0} {1} {2}", projId, parentId, projFile);
