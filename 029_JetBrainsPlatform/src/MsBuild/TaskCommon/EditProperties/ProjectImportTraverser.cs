@@ -56,11 +56,9 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.EditProperties
                   var condition = import.Attributes["Condition"];
                   if (condition != null)
                   {
-                    // Conditions are judged only by expanding them against the instance and
-                    // testing for the literal "true"; any expression that still needs evaluation
-                    // after expansion counts as false.
-                    var conditionString = myProjectInstance.ExpandString(condition.Value);
-                    if (!IsTrue(conditionString))
+                    // The condition is evaluated as an MSBuild condition expression against the
+                    // properties and items of the instance.
+                    if (!myProjectInstance.EvaluateCondition(condition.Value))
                       continue;
                   }
 
@@ -78,11 +76,6 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.EditProperties
               }
             }
           });
-    }
-
-    private bool IsTrue(string value)
-    {
-      return string.Equals(value.Trim(), "true", StringComparison.CurrentCultureIgnoreCase);
     }
   }
 }
