@@ -347,9 +347,9 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.ProjectModel
       var targetFrameworksPropertyValue = project.GetPropertyValue(TargetFrameworksProperty);
       if (!targetFrameworksPropertyValue.IsNullOrEmpty())
       {
-        // Splits on both ';' and ','. Entries are not trimmed and empty entries are kept, so
-        // "net6.0;;net7.0" yields three frameworks including an empty one.
-        var separatedTargetFrameworks = targetFrameworksPropertyValue.Split(';', ',');
+        // Splits on both ';' and ','. Entries are trimmed and empty entries are dropped, so
+        // "net6.0; ;net7.0;" yields two frameworks.
+        var separatedTargetFrameworks = targetFrameworksPropertyValue.Split(';', ',').Select(x => x.Trim()).Where(x => x.Length > 0).ToArray();
         return separatedTargetFrameworks;
       }
 
