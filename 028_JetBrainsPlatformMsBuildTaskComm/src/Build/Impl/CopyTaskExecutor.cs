@@ -146,13 +146,12 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build.Impl
       sourceItem[0] = source;
       SetDynamicFieldOrProperty(copyTask, "SourceFiles", sourceItem);
 
-      // The Copy task is given the destination's directory, so the copied file keeps its source
-      // file name.
-      var directory = new MsBuildPath(copyTasksResult.Destination).Directory;
-      var destination = TryGetCreateTaskitem(directory);
+      // The Copy task is given the destination file, so the recorded destination file name is
+      // used.
+      var destination = TryGetCreateTaskitem(copyTasksResult.Destination);
       if (destination == null)
         throw new FileNotFoundException("Assembly with \"Microsoft.Build.Utilities.TaskItem\" type not found.");
-      SetDynamicFieldOrProperty(copyTask, "DestinationFolder", destination);
+      SetDynamicFieldOrProperty(copyTask, "DestinationFiles", new[] {destination});
 
       // A build engine must be set before Execute can be called; this one throws away every log
       // event the task raises.
