@@ -50,7 +50,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.ProjectModel.Editing
                 if (myMetadata != null)
                 {
                     // item.Metadata is dynamically changed so take ToList to avoid side effects
-                    var metadataToRemove = item.Metadata.ToList();
+                    var metadataToRemove = item.DirectMetadata.ToList();
                     foreach (var toRemove in metadataToRemove)
                         item.RemoveMetadata(toRemove.Name);
 
