@@ -282,7 +282,7 @@ namespace Coverage
       {
         var found = host.CoverageTreeMapper.TryGetCoverageNodeIdByDocumentOffset(new DocumentOffset(document, caret), container, out var nodeId);
         var info = JetBrains.dotCover.Ide.Core.SourceCodeMapping.Model.Psi.PsiSourceCodeInfoFactory.CreateSourceCodeInfoByTreeNode(
-          file.FindNodeAt(new TreeTextRange(new TreeOffset(caret + 1), new TreeOffset(caret + 1))));
+          file.FindNodeAt(new TreeTextRange(new TreeOffset(caret), new TreeOffset(caret + 1))));
         Console.WriteLine("caret {0}: {1} -> {2}", caret, info?.ToString() ?? "no code", found ? nodeId.ToString() : "no node");
       }
     }
