@@ -5,14 +5,17 @@ using System.Linq;
 using System.Threading;
 using Armature;
 using Dorsanex.Example;
+using DORSANEX.Plugin.Assembler;
 using DORSANEX.Plugin.EtwStreamingDal;
 using DORSANEX.Plugin.Implementation.Inspector.Inspections;
 using DORSANEX.Plugin.Interfaces;
 using DORSANEX.Plugin.Interfaces.Services;
 using DORSANEX.Plugin.Model;
+using DORSANEX.Plugin.Model.Id;
 using DORSANEX.Plugin.SolutionComponents;
 using JetBrains.Common.Util.DataPipes;
 using JetBrains.DataFlow;
+using JetBrains.Lifetimes;
 using JetBrains.Metadata.Reader.API;
 using JetBrains.ProjectModel;
 using JetBrains.ReSharper.Psi;
@@ -188,6 +191,21 @@ namespace DORSANEX.Plugin.Tests
         Assert.True(first.SessionId < second.SessionId);
         var merged = issues.ActualIssues.Single();
         Assert.Equal((first.IssueId, second.Occurrence.Id, 240 * AnalysisHost.Tick), (merged.IssueId, merged.Occurrence.Id, merged.Occurrence.TotalAmount));
+      }
+    }
+
+    /// <summary>
+    /// Switching back to a configuration after another one gives it a scope whose lifetime is alive.
+    /// </summary>
+    [Fact]
+    public void ConfigurationSwitchedBackToGetsALiveScope()
+    {
+      using (var host = new AnalysisHost())
+      {
+        host.Scope.GetBuildConfigurationScope(new BuildConfigurationInfo {Identity = new BuildConfigurationId("Release"), Name = "Release"});
+        var debug = (BuildConfigurationScope) host.Scope.GetBuildConfigurationScope(
+          new BuildConfigurationInfo {Identity = new BuildConfigurationId("Debug"), Name = "Debug"});
+        Assert.True(debug.Builder.Build<Lifetime>().IsAlive);
       }
     }
 
