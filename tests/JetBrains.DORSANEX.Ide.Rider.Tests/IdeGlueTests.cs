@@ -170,6 +170,11 @@ namespace JetBrains.DORSANEX.Ide.Rider.Tests
         Assert.Equal(ThresholdSettings.MBToBytes(10), ide.Thresholds.Sink.Value[IssueType.TopSoh]);
         Assert.Contains("19.5 MB | List<String> | Workload.ReadLines(Int32) | Small Object Heap Allocations", IdeHost.RowTexts(IdeHost.Find<BeTreeGrid>(ide.BackEnd.MemoryTab.Value)));
         Assert.Equal(20, ide.ThresholdSpinner(IssueType.Loh).Value.Value);
+
+        // A threshold that is not a whole megabyte is shown rounded up and stays as stored.
+        ide.Thresholds.SetThreshold(IssueType.Loh, ThresholdSettings.MBToBytes(20) + 1);
+        Assert.Equal(21, ide.ThresholdSpinner(IssueType.Loh).Value.Value);
+        Assert.Equal(ThresholdSettings.MBToBytes(20) + 1, ide.Thresholds.Sink.Value[IssueType.Loh]);
       }
     }
 
