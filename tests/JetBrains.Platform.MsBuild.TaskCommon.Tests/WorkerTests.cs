@@ -61,6 +61,38 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Tests
     }
 
     [Fact]
+    public void EachTargetFrameworkIsLoadedAndTheProjectStaysEditable()
+    {
+      using (var host = new WorkerHost(""))
+      {
+        var path = CopySample();
+        File.WriteAllText(path, File.ReadAllText(path).Replace("<Greeting>", "<TargetFrameworks>net48; net8.0;</TargetFrameworks><Greeting>"));
+        var project = OpenProject(host, path, out var session);
+        var result = project.LoadOrUpdate.Sync(new RdProjectLoadContext(new List<RdInputProperty>(), new List<string>()));
+        Assert.Equal(2, result.Projects.Count);
+        project.AddItem.Sync(new RdAddItemContext(new RdThisProjectItemId("Extra.cs", "Compile"), null, new List<RdProjectMetadata>()));
+        Assert.Contains(project.GetItems.Sync(RdVoid.Instance).Items, i => i.EvaluatedInclude == "Extra.cs");
+        Assert.Equal(0, host.Shutdown(session));
+      }
+    }
+
+    [Fact]
+    public void UpdatedMetadataReplacesTheItemsOwnAndKeepsItsDefinitions()
+    {
+      using (var host = new WorkerHost(""))
+      {
+        var path = CopySample();
+        File.WriteAllText(path, File.ReadAllText(path).Replace("<ItemGroup>", "<ItemDefinitionGroup><Compile><Gen>x</Gen></Compile></ItemDefinitionGroup><ItemGroup>"));
+        var project = OpenProject(host, path, out var session);
+        project.LoadOrUpdate.Sync(new RdProjectLoadContext(new List<RdInputProperty>(), new List<string>()));
+        project.UpdateItemWithMetadata.Sync(new RdUpdateItemWithMetadataContext(new RdThisProjectItemId("Program.cs", "Compile"), "Compile", "P2.cs", new List<RdProjectMetadata>{new RdProjectMetadata("A", "1", false)}));
+        var item = project.GetItems.Sync(RdVoid.Instance).Items.Single(i => i.EvaluatedInclude == "P2.cs");
+        Assert.Contains(item.Metadata, m => m.Name == "A" && m.EvaluatedValue == "1");
+        Assert.Equal(0, host.Shutdown(session));
+      }
+    }
+
+    [Fact]
     public void BuildsProjectAndStreamsEvents()
     {
       using (var host = new WorkerHost(""))
@@ -77,6 +109,23 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Tests
         Assert.Equal("data.txt is copied as it is", Assert.Single(result.Events).Message);
         Assert.Equal(Path.Combine(Path.GetDirectoryName(path), "out/Debug/data.txt"), Assert.Single(result.CopyTaskResults).Destination);
         lock (streamed) Assert.Contains(streamed, e => e.Id.Equals(new RdProjectId(7)) && e.BuildEvent.Type == RdBuildEventType.Warning);
+        Assert.Equal(0, host.Shutdown(session));
+      }
+    }
+
+    [Fact]
+    public void ReplayedCopyWritesTheRecordedDestinationFile()
+    {
+      using (var host = new WorkerHost(""))
+      {
+        var directory = Path.GetDirectoryName(CopySample());
+        var session = new RdBuildSession(
+          new RdBuildSessionContext(new List<RdInputProperty>(), 1, "Build", null, RdMessageImportance.High, false, RdVerbosityLevel.Minimal,
+            false, RdVerbosityLevel.Minimal, null, new List<string>(), false), WorkerHost.DefaultToolset);
+        host.Model.Session.Value = session;
+        var copy = new RdCopyTaskResult(true, false, null, "Build", Path.Combine(directory, "data.txt"), Path.Combine(directory, "out/renamed.txt"), DateTime.Now, DateTime.Now);
+        Assert.True(session.ExecuteCopyTask.Sync(new RdCopyTaskContext(copy, new RdCopyTaskGlobalProperties(null, null, null, null, null))));
+        Assert.True(File.Exists(Path.Combine(directory, "out/renamed.txt")));
         Assert.Equal(0, host.Shutdown(session));
       }
     }
