@@ -129,6 +129,21 @@ namespace JetBrains.Psi.Features.UI.Tests
     }
 
     [Fact]
+    public void XmlExportNamesEachCellAfterItsColumnCaption()
+    {
+      var host = new Host().WithFruits();
+      using (var view = host.CreateView())
+      {
+        view.ModelColumn.Caption = "Fruit name";
+        view.AddColumn().Caption = "Fruit name";
+        var output = new MemoryStream();
+        TreeModelViewExport.ExportTreeView(view, ExportTreeViewFormat.Xml, false, output, null);
+
+        Assert.Contains("<node Fruit_x0020_name=\"Gala\" Fruit_x0020_name_2=\"\" />", Encoding.UTF8.GetString(output.ToArray()));
+      }
+    }
+
+    [Fact]
     public void ExportNeedsAnExportableDescriptorAndAView()
     {
       var host = new Host().WithFruits();
