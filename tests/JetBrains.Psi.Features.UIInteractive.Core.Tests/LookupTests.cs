@@ -107,6 +107,18 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.Tests
     }
 
     [Fact]
+    public void ALookupInAnotherEditorGetsAWindowOfItsOwn()
+    {
+      var first = Open();
+      first.Close();
+      var other = new SimpleTextControl(myLifetime.Lifetime, new Document(Text), myApplication.Threading);
+      other.Caret.MoveTo(Text.Length);
+      var lookup = Completion.Open(myManager, other, ourNames, new LookupWindowOptions());
+      Assert.NotSame(first.Window, lookup.Window);
+      Assert.Equal("[Console], Convert, Contract, Math", Rows(lookup));
+    }
+
+    [Fact]
     public void ANewLookupClosesTheOneStillOpen()
     {
       var first = Open();
