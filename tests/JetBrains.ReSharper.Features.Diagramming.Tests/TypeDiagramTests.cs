@@ -75,6 +75,29 @@ namespace JetBrains.ReSharper.Features.Diagramming.Tests
     }
 
     [Fact]
+    public void RemovingATypeFromACopyOfTheGraphLeavesTheGraphsLookup()
+    {
+      var graph = Graph(typeof(OrderService), typeof(Invoice));
+      var copy = (TypesDependenciesGraph) graph.Clone();
+
+      copy.RemoveNode(copy.GetTypeElementNode(myBuilder[typeof(Invoice)]));
+
+      Assert.NotNull(graph.GetTypeElementNode(myBuilder[typeof(Invoice)]));
+    }
+
+    [Fact]
+    public void UpdatingTheGraphLeavesOutAnInvalidTypeThatHasNoNode()
+    {
+      var graph = Graph(typeof(OrderService), typeof(Invoice));
+      var product = myBuilder[typeof(Product)];
+      ((PsiDeclaredElementBase) product).Valid = false;
+
+      myHost.TypeDependenciesManager.UpdateGraph(graph.Store, graph, new[] {myBuilder[typeof(OrderService)], myBuilder[typeof(Invoice)], product});
+
+      Assert.Equal(new[] {"OrderService ReturnType Invoice", "OrderService Usages Invoice"}, Edges(graph));
+    }
+
+    [Fact]
     public void ShowingTheTypesOfAProjectCollectsThemFromItsFiles()
     {
       myHost.TypesViewer.ShowTypesDependencies(new IProjectModelElement[] {myProjects[0]}, null);
@@ -137,6 +160,21 @@ namespace JetBrains.ReSharper.Features.Diagramming.Tests
     }
 
     [Fact]
+    public void ATypeReachedOnTwoInheritancePathsIsJoinedOnBoth()
+    {
+      myBuilder.AddProject("Shapes", new[] {typeof(IShape), typeof(IRound), typeof(IFilled), typeof(Disc)});
+      var manager = new TypeInheritanceDiagramManager(myHost.Solution, new DeclaredElementNodesFactory(myHost.Solution, new InversionOfControlService()));
+
+      var down = Edges(manager.BuildTypeInheritanceGraph(myBuilder[typeof(IShape)])).ToList();
+      Assert.Contains("Disc Inheritance IRound", down);
+      Assert.Contains("Disc Inheritance IFilled", down);
+
+      var up = Edges(manager.BuildTypeInheritanceGraph(myBuilder[typeof(Disc)])).ToList();
+      Assert.Contains("IRound Inheritance IShape", up);
+      Assert.Contains("IFilled Inheritance IShape", up);
+    }
+
+    [Fact]
     public void ACodeReferenceIntoAnotherProjectIsCountedAsCoupling()
     {
       var couplings = new List<JetBrains.ReSharper.Features.Diagramming.Architecture.CodeMetrics.ProjectReferencesCoupling>();
@@ -154,4 +192,9 @@ namespace JetBrains.ReSharper.Features.Diagramming.Tests
       Assert.Empty(model.ReferencesWeight);
     }
   }
+
+  public interface IShape {}
+  public interface IRound : IShape {}
+  public interface IFilled : IShape {}
+  public class Disc : IRound, IFilled {}
 }
