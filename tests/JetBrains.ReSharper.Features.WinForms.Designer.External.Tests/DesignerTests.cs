@@ -153,6 +153,42 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Tests
       surface.ActivateNoGuides();
       Assert.Equal("DesignerOptionServiceExt4NoGuides", surface.GetService(typeof(DesignerOptionService)).GetType().Name);
     }
+
+    [Fact]
+    public void AClosedDesignerReleasesItsSurface()
+    {
+      var designer = new Designer(SampleForm.Create().Serialize().TryGetCompileUnit());
+      // As the endpoint does, the control is one of its surface's services.
+      designer.Surface.AddService<WindowsFormsDesignerSurfaceControl>(designer.Control);
+      var released = false;
+      designer.Surface.Disposed += (sender, args) => released = true;
+
+      designer.Control.Dispose();
+      Assert.True(released);
+    }
+
+    [Fact]
+    public void AnArrayTypeNameResolvesToTheArrayType()
+    {
+      var typeResolution = new JetTypeResolutionService(new FileSystemPath[0], new Signal<FilePath>(), Logger.GetLogger("Designer"));
+      Assert.Equal(typeof(string[]), typeResolution.GetType("System.String[]", false));
+      Assert.Equal(typeof(int[,]), typeResolution.GetType("System.Int32[,]", false));
+    }
+
+    [Fact]
+    public void TheDesignerDataIsClearedFromAnEventHandlersListenerToo()
+    {
+      var unit = SampleForm.Create();
+      var listener = new CodeDelegateCreateExpression(new CodeTypeReference(typeof(System.EventHandler)), new CodeThisReferenceExpression(), "button1_Click");
+      listener.UserData["designer"] = new object();
+      var initialize = unit.Namespaces[0].Types[0].Members.OfType<CodeMemberMethod>().Single();
+      initialize.Statements.Add(new CodeAttachEventStatement(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), "button1"), "Click", listener));
+      var processor = new CodeObjectProcessor();
+      processor.AddProcessor(o => o.UserData.Clear());
+
+      new JetDesignerCompileUnitPostProcessor(processor).Process(unit);
+      Assert.Empty(listener.UserData);
+    }
   }
 
   /// <summary>
