@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Windows.Forms;
 using JetBrains.Application.Threading;
+using JetBrains.ProjectModel;
 using JetBrains.ReSharper.Feature.Services.UI.CompletionPicker;
 using JetBrains.ReSharper.Refactorings.ChangeSignature;
 using JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows.WinFormsControls;
@@ -32,6 +33,17 @@ namespace JetBrains.ReSharper.Refactorings.UI.Tests
       Assert.Equal(DefaultParameterSelection.SpecifyValue, model.Selection.Value);
       Assert.Equal("42", model.SpecifyValueText.Value);
       Assert.True(Wizard.Find<TextBox>(page, "mySpecifyValueTextBox").Enabled);
+    }
+
+    [Fact]
+    public void RenameOverloadsPageShowsTheModelsChoice()
+    {
+      var model = new RenameOverloadsPage("Rename", "'Shape' has overloaded constructors");
+      model.RenameOverloads.Value = false;
+      var page = new RenameOverloadsWindow(new ExampleWorkflow(new Solution("Tests"), null, "Shape", "Circle", new[] {"Area"}), model);
+
+      Assert.True(Wizard.Find<RadioButton>(page, "myNoRename").Checked);
+      Assert.False(Wizard.Find<RadioButton>(page, "myYesRename").Checked);
     }
 
     [Fact]
