@@ -214,6 +214,7 @@ namespace JetBrains.dotCover.Ide.Core.Tests
         Assert.True(test.Host.CoverageTreeMapper.TryGetCoverageNodeIdByDocumentOffset(new DocumentOffset(document, 84), container, out var nodeId));
         Assert.Equal(new CoverageNodeId(7), nodeId);
         Assert.False(test.Host.CoverageTreeMapper.TryGetCoverageNodeIdByDocumentOffset(new DocumentOffset(document, 64), container, out _));
+        Assert.False(test.Host.CoverageTreeMapper.TryGetCoverageNodeIdByDocumentOffset(new DocumentOffset(document, 79), container, out _));
         Assert.False(test.Host.CoverageTreeMapper.TryGetCoverageNodeIdByDocumentOffset(new DocumentOffset(document, 800), container, out _));
       }
     }
