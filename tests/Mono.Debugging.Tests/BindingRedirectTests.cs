@@ -29,6 +29,16 @@ namespace Mono.Debugging.Tests
       Assert.NotEqual(new Version(99, 0, 0, 0), assembly.GetName().Version);
     }
 
+    [Theory]
+    [InlineData("System.IO.Compression.ZipFile")]
+    [InlineData("System.IO.FileSystem.Primitives")]
+    public void NameThatOnlyBeginsWithARedirectedOneGetsItsOwnAssembly(string name)
+    {
+      var resolver = new DefaultBindingRedirectResolver(Logger.GetLogger("redirects"));
+      Assert.True(resolver.TryResolve(new ResolveEventArgs(name + ", Version=99.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a"), out var assembly));
+      Assert.Equal(name, assembly.GetName().Name);
+    }
+
     [Fact]
     public void ManagerHooksFailedLoadsOnceUntilDisposed()
     {
