@@ -34,6 +34,7 @@ namespace Mono.Debugging.Tests
     public static int Fields(int x) { var b = new Box2(x); b.X += Box2.Count; return b.X; }
     public static int Virtual(int x) { Box2 b = new Box3(x); return b.Get(); }
     public static int Arrays(int n) { var a = new int[n]; for (int i = 0; i < n; i++) a[i] = i * i; return a[n - 1] + a.Length; }
+    public static int Grid(int[,] g, int v) { g[1, 2] = v; return g[1, 2] * 10 + g[0, 2]; }
     public static int Divide(int a, int b) => a / b;
     public static int Length(string s) => s.Length;
   }
@@ -88,6 +89,7 @@ namespace Mono.Debugging.Tests
       Assert.Equal(7, Run("Fields", 4));
       Assert.Equal(30, Run("Virtual", 3));
       Assert.Equal(13, Run("Arrays", 4));
+      Assert.Equal(90, Run("Grid", new int[2, 3], 9));
     }
 
     [Fact]
