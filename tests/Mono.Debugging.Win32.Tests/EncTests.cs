@@ -95,5 +95,29 @@ namespace Mono.Debugging.Win32.Tests
       manager.RemoveAtThread(threadId);
       Assert.False(manager.ContainsKey(mvid, method.Token, threadId));
     }
+
+    [Fact]
+    public void LaterDeltaMovesOnlyItsOwnActiveStatement()
+    {
+      var (reader, method) = OpenAdd();
+      var points = method.SequencePoints.Where(p => !p.IsHidden).ToList();
+      var mvid = Guid.NewGuid();
+      const int threadId = 7;
+      ActiveStatementDelta Delta(int oldOffset, IManagedSequencePoint target, ActiveStatementFlags flags) =>
+        new ActiveStatementDelta(mvid, new InstructionId(new ActiveMethod(mvid, method.Token, 1u), oldOffset),
+          new PositionSpan(target.StartLine, target.StartColumn, target.EndLine, target.EndColumn), flags, threadId);
+
+      // Two frames of version 1 (a recursion) stand on the first and the second statement.
+      var manager = new ActiveStatementsRemappingManager();
+      Assert.True(manager.Update(Delta(points[1].Offset, points[1], ActiveStatementFlags.NonLeafFrame | ActiveStatementFlags.MethodUpToDate), reader));
+      Assert.True(manager.Update(Delta(points[2].Offset, points[2], ActiveStatementFlags.IsLeafFrame | ActiveStatementFlags.MethodUpToDate), reader));
+      // A later delta, while the frames still run version 1, moves the second one to the third statement.
+      Assert.True(manager.Update(Delta(points[2].Offset, points[3], ActiveStatementFlags.IsLeafFrame), reader));
+
+      Assert.True(manager.TryGetNewPositionSpan(mvid, method.Token, threadId, points[1].Offset, 1, out var first));
+      Assert.Equal(points[1].StartLine, first.StartLine);
+      Assert.True(manager.TryGetNewPositionSpan(mvid, method.Token, threadId, points[2].Offset, 1, out var second));
+      Assert.Equal(points[3].StartLine, second.StartLine);
+    }
   }
 }
