@@ -16,8 +16,8 @@ namespace Mono.Debugging.Win32.Enc
   }
 
   /// <summary>
-  /// Half-open IL range [Offset, NextOffset); the constructor rejects ranges whose start exceeds
-  /// the end.
+  /// IL range [Offset, NextOffset], both ends included (see <see cref="CompareTo"/>); the
+  /// constructor rejects ranges whose start exceeds the end.
   /// </summary>
   public struct OffsetsPair : IComparable<int>
   {
