@@ -163,13 +163,13 @@ namespace Mono.Debugging.Win32
       {
         var metadata = mySession.GetMetadataForModule(corDebugClass.GetModule());
         var typeInfo = metadata?.GetTypeInfoFromToken(new MetadataToken(corDebugClass.GetToken()));
-        return typeInfo == null ? (IMetadataType) NullType.Instance : new MetadataClassType(typeInfo, typeArguments);
+        return typeInfo == null ? NullType.Instance : new MetadataClassType(typeInfo, typeArguments);
       }
 
       public IMetadataType CreateByElementType(ElementType elementType)
       {
         var typeInfo = mySession.MetadataStorage.Loader.GetWellKnownType(elementType);
-        return typeInfo == null ? (IMetadataType) NullType.Instance : new MetadataClassType(typeInfo, EmptyMetadataTypes);
+        return typeInfo == null ? NullType.Instance : new MetadataClassType(typeInfo, EmptyMetadataTypes);
       }
 
       public IMetadataType CreatePointerType(IMetadataType underlyingType) => new MetadataPointerType(underlyingType);

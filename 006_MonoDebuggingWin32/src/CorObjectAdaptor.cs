@@ -103,7 +103,7 @@ namespace Mono.Debugging.Win32
     public decimal? ObjectToDecimal(CorEvaluationContext ctx, ICorValue obj)
     {
       var value = TargetObjectToObject(ctx, obj);
-      return value is IConvertible convertible && !(value is string) ? convertible.ToDecimal(null) : (decimal?) null;
+      return value is IConvertible convertible && !(value is string) ? convertible.ToDecimal(null) : null;
     }
 
     public ICorValue CreateValue(CorEvaluationContext ctx, object value)
@@ -339,7 +339,7 @@ namespace Mono.Debugging.Win32
       .Select(x => new MetadataClassType(x, CorMetadataUtil.EmptyMetadataTypes).ConstructCorType(ctx));
 
     public IEnumerable<ICorDebugType> GetImplementedInterfaces(CorEvaluationContext ctx, ICorDebugType type) =>
-      ((IMetadataClassType) type.GetMetadataType(Session)).Type.Interfaces.Select(x => ((IMetadataType) x).ConstructCorType(type.TypeParameters(true), EmptyTypeArray, ctx));
+      ((IMetadataClassType) type.GetMetadataType(Session)).Type.Interfaces.Select(x => x.ConstructCorType(type.TypeParameters(true), EmptyTypeArray, ctx));
 
     public ICorDebugType GetParentType(CorEvaluationContext ctx, ICorDebugType type)
     {
@@ -515,7 +515,7 @@ namespace Mono.Debugging.Win32
     public ObjectValue[] GetObjectValueChildren(CorEvaluationContext ctx, IDebuggerValueOwner<ICorValue> objectSource, ICorDebugType type, ICorValue obj,
       int firstItemIndex, int count, bool dereferenceProxy)
     {
-      var members = GetMembersSorted(ctx, objectSource as IDebuggerHierarchicalObject, type, obj).Skip(Math.Max(0, firstItemIndex));
+      var members = GetMembersSorted(ctx, objectSource, type, obj).Skip(Math.Max(0, firstItemIndex));
       if (count >= 0) members = members.Take(count);
       return members.Select(x => x.CreateObjectValue(ctx.Options)).ToArray();
     }

@@ -142,7 +142,7 @@ namespace Mono.Debugging.Win32
                    
                     var valueStub = arrayElementGroup.GetElement(trimmedName);
 
-                    return valueStub as ICorValue;
+                    return valueStub;
                 }
                 catch (Exception e)
                 {

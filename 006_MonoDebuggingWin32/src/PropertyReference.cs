@@ -28,12 +28,12 @@ namespace Mono.Debugging.Win32
     private ICorValue cachedValue;
 
     public PropertyReference(CorObjectAdaptor adapter, CorEvaluationContext ctx, IMetadataProperty prop, ICorValue thisobj, ICorDebugType declaringType)
-      : this(adapter, ctx, prop, thisobj, declaringType, (ICorValue[]) null)
+      : this(adapter, ctx, prop, thisobj, declaringType, null)
     {
     }
 
     public PropertyReference(CorObjectAdaptor adapter, CorEvaluationContext ctx, IMetadataProperty prop, ICorValue thisobj, ICorDebugType declaringType, ICorValue[] index)
-      : base((IObjectValueAdaptor<CorEvaluationContext, ICorDebugType, ICorValue>) adapter, ctx)
+      : base(adapter, ctx)
     {
       this.prop = prop;
       this.declaringType = declaringType;
@@ -52,8 +52,8 @@ namespace Mono.Debugging.Win32
       get
       {
         CorDebugUtil.AssertMTA();
-        if (this.prop.Getter == (IMetadataMethod) null)
-          return (ICorDebugType) null;
+        if (this.prop.Getter == null)
+          return null;
         // If target invocation is not allowed, the type is built from the property's declared
         // metadata type and TypeParametersOnlyObject of the declaring type. Otherwise the getter
         // runs and the exact type of its result is used.
@@ -75,12 +75,12 @@ namespace Mono.Debugging.Win32
         return this.cachedValue;
       // The getter call is wrapped in a loader and handed to CorValue.Create, and that result is
       // what gets cached.
-      this.cachedValue = CorValue.Create((CorValue.ValueLoader) (() =>
+      this.cachedValue = CorValue.Create(() =>
       {
         CorObjectAdaptor corObjectAdaptor = (CorObjectAdaptor) base.Adapter;
         CorDebugUtil.AssertMTA();
         IMetadataMethod getter = this.prop.Getter;
-        if (getter == (IMetadataMethod) null)
+        if (getter == null)
           return null;
         ICorDebugValue[] numArray;
         ICorDebugType[] typeParams = ICorDebugTypeEx.TypeParametersOnlyObject(this.declaringType);
@@ -97,8 +97,8 @@ namespace Mono.Debugging.Win32
         else
           numArray = new ICorDebugValue[0];
         ICorDebugFunction functionFromToken = ICorDebugModuleEx.GetFunctionFromToken(this.module, getter.Token.Value);
-        return ctx.RuntimeInvoke(CorMethodCall.FunctionOrClass.FromFunction(functionFromToken), typeParams, this.thisobj != null ? this.thisobj.Value : (ICorDebugValue) null, numArray);
-      }));
+        return ctx.RuntimeInvoke(CorMethodCall.FunctionOrClass.FromFunction(functionFromToken), typeParams, this.thisobj != null ? this.thisobj.Value : null, numArray);
+      });
       return this.cachedValue;
     }
 
@@ -107,7 +107,7 @@ namespace Mono.Debugging.Win32
       CorDebugUtil.AssertMTA();
       CorObjectAdaptor corObjectAdaptor = (CorObjectAdaptor) base.Adapter;
       IMetadataMethod setter = this.prop.Setter;
-      if (setter == (IMetadataMethod) null)
+      if (setter == null)
         throw new InvalidOperationException("Property is read only");
       ICorDebugFunction functionFromToken = ICorDebugModuleEx.GetFunctionFromToken(this.module, setter.Token.Value);
       ICorValue corValue = value;
@@ -133,7 +133,7 @@ namespace Mono.Debugging.Win32
       CorEvaluationContext ctx1 = ctx;
       CorMethodCall.FunctionOrClass functionOrClass = CorMethodCall.FunctionOrClass.FromFunction(functionFromToken);
       ICorDebugType[] typeParams1 = typeParams;
-      ICorDebugValue thisType = this.thisobj != null ? this.thisobj.Value : (ICorDebugValue) null;
+      ICorDebugValue thisType = this.thisobj != null ? this.thisobj.Value : null;
       ICorDebugValue[] args = numArray;
       ctx1.RuntimeInvoke(functionOrClass, typeParams1, thisType, args);
     }
@@ -163,7 +163,7 @@ namespace Mono.Debugging.Win32
           stringBuilder.Append("]");
           return stringBuilder.ToString();
         }
-        return ((IMetadataTypeMember) this.prop).Name;
+        return this.prop.Name;
       }
     }
 
@@ -178,7 +178,7 @@ namespace Mono.Debugging.Win32
       IMetadataMethod getter = prop.Getter;
       IMetadataMethod setter = prop.Setter;
       IMetadataMethod imetadataMethod = getter ?? setter;
-      if (setter == (IMetadataMethod) null)
+      if (setter == null)
         objectValueFlags |= ObjectValueFlags.ReadOnly;
       if (imetadataMethod.IsStatic)
         objectValueFlags |= ObjectValueFlags.Global;

@@ -14,7 +14,7 @@ namespace Mono.Debugging.Win32
   public class ThisReference : VariableReference
   {
     public ThisReference(CorObjectAdaptor adapter, CorEvaluationContext ctx, ICorValue var, ObjectValueFlags flags)
-      : base(adapter, ctx, var, (IMetadataType) null, "this", flags)
+      : base(adapter, ctx, var, null, "this", flags)
     {
     }
 

@@ -50,7 +50,7 @@ namespace Mono.Debugging.Win32
       FileSystemPath processPath;
       void* coreClrModule;
       if (!CoreClrProcessUtil.TryLocateCoreClrModule((int) procId, out processPath, out coreClrModule))
-        throw new DebuggerStartupException(string.Format("Could not locate module 'coreclr.dll' in process {0}", (object) procId), false);
+        throw new DebuggerStartupException(string.Format("Could not locate module 'coreclr.dll' in process {0}", procId), false);
       FileSystemPath path1 = processPath.Parent;
       FileSystemPath mscordbiPath = path1 / "mscordbi.dll";
       // The loaded library is bound to the session lifetime.

@@ -22,7 +22,7 @@ namespace Mono.Debugging.Win32
     private readonly string name;
 
     public VariableReference(CorObjectAdaptor adapter, CorEvaluationContext ctx, ICorValue var, [CanBeNull] IMetadataType metadataType, string name, ObjectValueFlags flags)
-      : base((IObjectValueAdaptor<CorEvaluationContext, ICorDebugType, ICorValue>) adapter, ctx)
+      : base(adapter, ctx)
     {
       this.flags = flags;
       this.var = var;

@@ -56,7 +56,7 @@ namespace Mono.Debugging.Win32.Enc
       message = null;
       foreach (var moduleInfo in mySession.AppDomainsManager.GetModulesForMvid(delta.Mvid))
       {
-        var corModuleInfo = (CorModuleInfo) mySession.AppDomainsManager.TryGetModuleInfo(moduleInfo.Module);
+        var corModuleInfo = mySession.AppDomainsManager.TryGetModuleInfo(moduleInfo.Module);
         if (corModuleInfo != null)
         {
           try

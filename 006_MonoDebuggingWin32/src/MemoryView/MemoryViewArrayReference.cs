@@ -42,9 +42,9 @@ namespace Mono.Debugging.Win32.MemoryView
       ranks = new int[arrayRank];
       // Each rank's length is stored at rankOffset + i * rankSize, e.g. with rankSize 4 the second
       // dimension sits at rankOffset + 4.
-      for (int i = 0; i < (long) arrayRank; i++)
+      for (int i = 0; i < arrayRank; i++)
       {
-        var dimensionSizeValue = ReadUintParameterAtAddress((int) (arrayLayout.rankOffset + i * (long) arrayLayout.rankSize));
+        var dimensionSizeValue = ReadUintParameterAtAddress((int) (arrayLayout.rankOffset + i * arrayLayout.rankSize));
         // The read is unsigned; lengths above int.MaxValue would turn negative here.
         ranks[i] = (int) dimensionSizeValue;
       }

@@ -33,7 +33,7 @@ namespace Mono.Debugging.Win32.MemoryView
       ParentSource = parentSource;
       Context = context;
       Adaptor = adaptor;
-      Session = (CorDebuggerSession) adaptor.Session;
+      Session = adaptor.Session;
       Process = process;
       Type = type;
       TypeName = type.GetMetadataType(Session).FormatTypeNameClrStyle();

@@ -18,7 +18,7 @@ public static class MemoryViewReferenceUtils {
     // re-read from the object it points to, since the runtime type may be more derived than the
     // declared one.
     if (!IsValueType(corElementType)) {
-      resultedAddress = GetAddress(address, ((CorDebuggerSession)adaptor.Session).CorProcess);
+      resultedAddress = GetAddress(address, adaptor.Session.CorProcess);
       // A zero pointer skips the type lookup; the next step turns it into a null node.
       if (resultedAddress > 0) {
         process.GetTypeID(resultedAddress, out typeId).AssertSucceeded("GetTypeID failed");

@@ -154,7 +154,7 @@ namespace Mono.Debugging.Win32.RuntimeInvocation
         .ConstructCorType(typeGenericArguments, methodGenericArguments, ctx);
       // If the last parameter is not an array type, a typed null is passed in its place and a
       // warning is logged.
-      if (paramArrayType == (ICorDebugType)null)
+      if (paramArrayType == null)
       {
         var methodName = ((IMetadataTypeMember) ((ResolutionResult<IMetadataType, IMetadataMethod>) info.ResolutionResult).SelectedCandidate.Method).Name;
         var actualType = parameters[parameters.Length - 1].Type.FullName;

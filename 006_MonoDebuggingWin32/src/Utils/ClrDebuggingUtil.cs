@@ -24,7 +24,7 @@ namespace Mono.Debugging.Win32.Utils
       IRuntimeEnumerator enumerator,
       Lifetime lifetime)
     {
-      return clrDebugging.OpenVirtualProcess(clrInfo.ModuleInfo.ImageBase, (ICorDebugDataTarget) new CorDebugDataTargetImpl(reader), (ICLRDebuggingLibraryProvider) new CLRDebuggingLibraryProviderImpl(lifetime, enumerator));
+      return clrDebugging.OpenVirtualProcess(clrInfo.ModuleInfo.ImageBase, new CorDebugDataTargetImpl(reader), new CLRDebuggingLibraryProviderImpl(lifetime, enumerator));
     }
   }
 }

@@ -133,7 +133,7 @@ namespace Mono.Debugging.Win32.Utils
 				entryPointThread = ICorDebugProcessEx.GetThreads(process).First();
 			}
 
-			var args = isException ? (TargetEventArgs) new ExceptionTargetEventArgs(TargetEventType.UnhandledException, true, true)
+			var args = isException ? new ExceptionTargetEventArgs(TargetEventType.UnhandledException, true, true)
 				: new TargetEventArgs(TargetEventType.TargetStopped);
 
 			args.Process = session.GetProcessInfo();

@@ -22,7 +22,7 @@ namespace Mono.Debugging.Win32.Utils
       var process = debugThread.GetProcess();
       var debugFunction = frame?.GetFunction();
       var module = debugFunction?.GetModule();
-      uint methodToken = (uint) (debugFunction?.GetToken() ?? 0);
+      uint methodToken = debugFunction?.GetToken() ?? 0;
       var symbolReader = module == null ? null : session.GetReaderForModule(module, false, false);
       var method = symbolReader?.GetMethod(methodToken);
       var methodInfo = debugFunction == null ? null : CorMetadataUtil.GetMethodInfo(debugFunction, session);

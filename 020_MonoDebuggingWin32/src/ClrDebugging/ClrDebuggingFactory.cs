@@ -22,7 +22,7 @@ namespace Mono.Debugging.Win32.ClrDebugging
       Guid clrDebuggingClsid =
          new Guid("BACC578D-FBDD-48a4-969F-02D932B74634");
       Guid iCorDebugProcessGuid = typeof(ICLRDebugging).GUID;
-      HResultsEx.AssertSucceeded(CLRCreateInstance(&clrDebuggingClsid, &iCorDebugProcessGuid, (void**)&ptr), "Failed to create the CLR Meta Host instance.");
+      HResultsEx.AssertSucceeded(CLRCreateInstance(&clrDebuggingClsid, &iCorDebugProcessGuid, &ptr), "Failed to create the CLR Meta Host instance.");
 
       // The wrapper takes over the reference returned in ptr.
       return new ICLRDebugging((IntPtr)ptr).TakeOwning();

@@ -37,7 +37,7 @@ public class ManagedPdbSymbolMethod : IManagedSymbolMethod
     {
       var kickoffMethod = myMethod.KickoffMethod;
       // Null when the method has no kickoff method; otherwise the raw token value.
-      return kickoffMethod == null ? null : (uint?)kickoffMethod.Value.Value;
+      return kickoffMethod == null ? null : kickoffMethod.Value.Value;
     }
   }
 
@@ -50,7 +50,7 @@ public class ManagedPdbSymbolMethod : IManagedSymbolMethod
       // Indices the reader cannot resolve are dropped, so this may hold fewer documents than
       // indices.
       myDocuments = myMethod.SequencePointsDocumentIndices
-        .SelectNotNull(index => ((IManagedSymbolReaderInternal)myInternalReader).GetDocument(index))
+        .SelectNotNull(index => myInternalReader.GetDocument(index))
         .ToArray();
       return myDocuments;
     }

@@ -39,7 +39,7 @@ namespace Mono.Debugging.Win32.Steppers.Impl
       Function = Frame?.GetFunction();
       Module = Function?.GetModule();
       MethodInfo = Function == null ? null : CorMetadataUtil.GetMethodInfo(Function, session);
-      MethodToken = (uint) (Function?.GetToken() ?? 0);
+      MethodToken = Function?.GetToken() ?? 0;
       Method = Module == null ? null : session.GetReaderForModule(Module)?.GetMethod(MethodToken);
       
       uint offset = 0;

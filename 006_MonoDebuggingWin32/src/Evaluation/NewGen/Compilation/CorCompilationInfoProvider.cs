@@ -40,7 +40,7 @@ namespace Mono.Debugging.Win32.Evaluation.NewGen.Compilation
 
       var corFunction = corIlFrame.GetFunction();
       var corModule = corFunction.GetModule();
-      var module = (CorModuleInfo) ctx.Session.AppDomainsManager.GetOrCreateModuleInfo(corModule);
+      var module = ctx.Session.AppDomainsManager.GetOrCreateModuleInfo(corModule);
       var metadata = module.Metadata;
       if (metadata == null)
       {
@@ -109,7 +109,7 @@ namespace Mono.Debugging.Win32.Evaluation.NewGen.Compilation
         return null;
 
       var corModule = CorMetadataUtil.GetCorTypeModule(type, ctx);
-      var module = (CorModuleInfo) ctx.Session.AppDomainsManager.GetOrCreateModuleInfo(corModule);
+      var module = ctx.Session.AppDomainsManager.GetOrCreateModuleInfo(corModule);
       var metadata = module.Metadata;
 
       var success = type.UnwrapType().GetClass().GetToken(out var typeDef);

@@ -98,7 +98,7 @@ namespace Mono.Debugging.Win32.Evaluation.NewGen.VirtualExecution
         // Loading an assembly runs code in the debuggee, so it must be allowed by the current
         // evaluation settings.
         myEvaluationContext.AssertMethodEvaluationAllowed();
-        var adaptor = (CorObjectAdaptor) myEvaluationContext.Session.Adapter;
+        var adaptor = myEvaluationContext.Session.Adapter;
         var value = adaptor.Session.DebuggingHelper.LoadAssembly(myEvaluationContext, myGeneratedAssembly);
       });
 
