@@ -66,8 +66,7 @@ namespace Mono.Debugging.Win32
     protected override IMetadataTypeInfo ToMetadataType(CorEvaluationContext context, ICorDebugType type)
     {
       IMetadataType metadataType = CorMetadataUtil.GetMetadataType(type, session);
-      IMetadataTypeInfo typeInfoForMetadataType = MetadataUtil.GetTypeInfoForMetadataType(metadataType);
-      return typeInfoForMetadataType;
+      return MetadataUtil.GetTypeInfoForMetadataType(metadataType);
     }
 
     protected override System.Collections.Generic.IReadOnlyCollection<IMetadataField> GetFields(IMetadataTypeInfo type)

@@ -140,9 +140,7 @@ namespace Mono.Debugging.Win32
                     // the index text, for example "1,2".
                     var trimmedName = objectValue.Name.TrimStart('[').TrimEnd(']');
                    
-                    var valueStub = arrayElementGroup.GetElement(trimmedName);
-
-                    return valueStub;
+                    return arrayElementGroup.GetElement(trimmedName);
                 }
                 catch (Exception e)
                 {

@@ -123,8 +123,7 @@ namespace Mono.Debugging.Win32.Enc
         var key = new ActiveMethodKey(activeMethod.ModuleId, token, delta.ThreadId);
         var remappingManager =
           myMap.GetOrCreateValue(key, threadingKey => new ActiveMethodRemappingManager());
-        var newVer = remappingManager.Update(delta, methodSymbol);
-        return newVer;
+        return remappingManager.Update(delta, methodSymbol);
       }
     }
 

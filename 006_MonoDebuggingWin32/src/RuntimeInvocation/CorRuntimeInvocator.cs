@@ -72,10 +72,9 @@ namespace Mono.Debugging.Win32.RuntimeInvocation
         var corArgs = new ICorDebugValue[argValues.Length];
         for (int index = 0; index < corArgs.Length; index++)
           corArgs[index] = argValues[index].Value;
-        var invokeCause = ctx.RuntimeInvoke(CorMethodCall.FunctionOrClass.FromFunction(function),
+        return ctx.RuntimeInvoke(CorMethodCall.FunctionOrClass.FromFunction(function),
           typeGenericArguments.Concat(methodGenericArguments).ToArray(),
           thisArg?.Value, corArgs);
-        return invokeCause;
       });
       return new InvocationResult<ICorValue>(res);
     }

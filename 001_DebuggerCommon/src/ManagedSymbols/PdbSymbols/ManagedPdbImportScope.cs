@@ -64,8 +64,7 @@ public class ManagedPdbImportScope : IManagedImportScope
     // string is parsed.
     if (import.TargetNamespace == null)
     {
-      var managedImport = new ManagedImport(import.Alias, import.TargetNamespace, null, MetadataToken.Nil);
-      return managedImport;
+      return new ManagedImport(import.Alias, import.TargetNamespace, null, MetadataToken.Nil);
     }
 
     return import.TargetNamespace.ParseNamespace();

@@ -118,8 +118,7 @@ namespace Debugger.Common.ManagedSymbols.UnmangedSymbols
     internal IManagedSymbolMethod[] GetMethodsForDocument([NotNull] ISymUnmanagedDocument document)
     {
       // These wrappers are new each call and are not shared with the token cache.
-      var methods = myReader.GetMethodsInDocument(document).Select(x => new SymUnmanagedMethodWrapper(x, this)).ToArray();
-      return methods;
+      return myReader.GetMethodsInDocument(document).Select(x => new SymUnmanagedMethodWrapper(x, this)).ToArray();
     }
 
     internal IManagedSymbolDocument[] GetDocumentsForMethod(uint token)

@@ -484,14 +484,12 @@ namespace Mono.Debugging.Win32.Steppers.Impl
 
     private async Task<IReadOnlyList<Debugger.Common.ExpressionCallSite>> UpdateExpressionListAsync(string realPath, Debugger.Common.ManagedSymbols.IManagedSequencePoint sequencePoint)
     {
-      var result = await myLastExpressionList.GetOrUpdateAsync(realPath,
+      return await myLastExpressionList.GetOrUpdateAsync(realPath,
         sequencePoint.StartLine,
         sequencePoint.StartColumn,
         sequencePoint.EndLineOrStartLineIfInvalid(),
         sequencePoint.EndColumnOrMaxValue(),
         myExpressionRangeProvider);
-      
-      return result;
     }
 
     private void SetReturnValueBreakpointsOver(ICorDebugFrame activeframe, COR_DEBUG_STEP_RANGE range)

@@ -201,8 +201,7 @@ namespace Mono.Debugging.Win32.Evaluation.NewGen.VirtualExecution
       // The value may be a reference or boxed wrapper; it is unwrapped to the actual string object
       // first.
       var stringValue = value.GetRealObject<ICorDebugStringValue>(myEvaluationContext, false);
-      var s = LpwstrHelper.GetString(stringValue.GetString, "LpwstrHelper.GetString failed", true);
-      return s;
+      return LpwstrHelper.GetString(stringValue.GetString, "LpwstrHelper.GetString failed", true);
     }
 
     /// <summary>
@@ -352,9 +351,7 @@ namespace Mono.Debugging.Win32.Evaluation.NewGen.VirtualExecution
     /// </summary>
     public override ICorDebugValue NewObject(MethodSpecification ctor, IDictionary<IMetadataGenericArgument, IMetadataType> substitution, ICorDebugValue[] args)
     {
-      var value = DoCallMethod(ctor, substitution, EmptyArray<IMetadataType>.Instance, args);
-
-      return value;
+      return DoCallMethod(ctor, substitution, EmptyArray<IMetadataType>.Instance, args);
     }
 
     public override ICorDebugValue GetFieldValue(FieldSpecification fieldSpecification, IDictionary<IMetadataGenericArgument, IMetadataType> substitution, ICorDebugValue objRef)
