@@ -12,22 +12,22 @@ namespace Mono.Debugging.Win32
     {
       if (startInfo == null)
         throw new ArgumentNullException(nameof (startInfo));
-      FileSystemPath path2;
+      FileSystemPath workingDirectory;
       // With no working directory given, the command's folder is used, so "C:\app\run.exe" gives
       // "C:\app". If the command doesn't parse or has no parent, the temp directory is used.
       if (string.IsNullOrEmpty(startInfo.WorkingDirectory))
       {
-        FileSystemPath path1 = FileSystemPath.TryParse(startInfo.Command);
-        if (!path1.IsNullOrEmpty())
-          path1 = path1.Parent;
-        path2 = !path1.IsNullOrEmpty() ? path1 : FileSystemDefinition.GetTempPath();
+        FileSystemPath commandPath = FileSystemPath.TryParse(startInfo.Command);
+        if (!commandPath.IsNullOrEmpty())
+          commandPath = commandPath.Parent;
+        workingDirectory = !commandPath.IsNullOrEmpty() ? commandPath : FileSystemDefinition.GetTempPath();
       }
       else
-        path2 = FileSystemPath.Parse(startInfo.WorkingDirectory);
+        workingDirectory = FileSystemPath.Parse(startInfo.WorkingDirectory);
       // Both checks apply whichever branch produced the path.
-      path2.AssertIsAbsolute();
-      path2.AssertIsOSCompatible();
-      return path2;
+      workingDirectory.AssertIsAbsolute();
+      workingDirectory.AssertIsOSCompatible();
+      return workingDirectory;
     }
   }
 }

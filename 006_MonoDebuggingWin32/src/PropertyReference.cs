@@ -82,22 +82,22 @@ namespace Mono.Debugging.Win32
         IMetadataMethod getter = this.prop.Getter;
         if (getter == null)
           return null;
-        ICorDebugValue[] numArray;
+        ICorDebugValue[] arguments;
         ICorDebugType[] typeParams = ICorDebugTypeEx.TypeParametersOnlyObject(this.declaringType);
         IMetadataType[] typeArgs = typeParams.ConstructMetadataTypes(ctx.Session);
         // Index values are converted to the getter's parameter types by position, so index i must
         // match parameter i.
         if (this.index != null)
         {
-          numArray = new ICorDebugValue[this.index.Length];
+          arguments = new ICorDebugValue[this.index.Length];
           IMetadataParameter[] parameters = getter.Parameters;
           for (int index = 0; index < this.index.Length; ++index)
-            numArray[index] = corObjectAdaptor.ConvertArgIfNeeded(ctx, this.index[index], parameters[index].Type, typeArgs, CorMetadataUtil.EmptyMetadataTypes).Value;
+            arguments[index] = corObjectAdaptor.ConvertArgIfNeeded(ctx, this.index[index], parameters[index].Type, typeArgs, CorMetadataUtil.EmptyMetadataTypes).Value;
         }
         else
-          numArray = new ICorDebugValue[0];
+          arguments = new ICorDebugValue[0];
         ICorDebugFunction functionFromToken = ICorDebugModuleEx.GetFunctionFromToken(this.module, getter.Token.Value);
-        return ctx.RuntimeInvoke(CorMethodCall.FunctionOrClass.FromFunction(functionFromToken), typeParams, this.thisobj != null ? this.thisobj.Value : null, numArray);
+        return ctx.RuntimeInvoke(CorMethodCall.FunctionOrClass.FromFunction(functionFromToken), typeParams, this.thisobj != null ? this.thisobj.Value : null, arguments);
       });
       return this.cachedValue;
     }
@@ -111,7 +111,7 @@ namespace Mono.Debugging.Win32
         throw new InvalidOperationException("Property is read only");
       ICorDebugFunction functionFromToken = ICorDebugModuleEx.GetFunctionFromToken(this.module, setter.Token.Value);
       ICorValue corValue = value;
-      ICorDebugValue[] numArray;
+      ICorDebugValue[] arguments;
       IMetadataParameter[] parameters = setter.Parameters;
       ICorDebugType[] typeParams = ICorDebugTypeEx.TypeParametersOnlyObject(this.declaringType);
       IMetadataType[] typeArgs = typeParams.ConstructMetadataTypes(ctx.Session);
@@ -119,22 +119,22 @@ namespace Mono.Debugging.Win32
       // indexer gets a three-slot array with the value in slot 2.
       if (this.index == null)
       {
-        numArray = new ICorDebugValue[1];
+        arguments = new ICorDebugValue[1];
       }
       else
       {
-        numArray = new ICorDebugValue[this.index.Length + 1];
+        arguments = new ICorDebugValue[this.index.Length + 1];
         for (int index = 0; index < this.index.Length; ++index)
-          numArray[index] = corObjectAdaptor.ConvertArgIfNeeded(ctx, this.index[index], parameters[index].Type, typeArgs, CorMetadataUtil.EmptyMetadataTypes).Value;
+          arguments[index] = corObjectAdaptor.ConvertArgIfNeeded(ctx, this.index[index], parameters[index].Type, typeArgs, CorMetadataUtil.EmptyMetadataTypes).Value;
       }
       // The new value always fills the last slot and is converted to the setter's last parameter
       // type.
-      numArray[numArray.Length - 1] = corObjectAdaptor.ConvertArgIfNeeded(ctx, corValue, parameters[parameters.Length - 1].Type, typeArgs, CorMetadataUtil.EmptyMetadataTypes).Value;
+      arguments[arguments.Length - 1] = corObjectAdaptor.ConvertArgIfNeeded(ctx, corValue, parameters[parameters.Length - 1].Type, typeArgs, CorMetadataUtil.EmptyMetadataTypes).Value;
       CorEvaluationContext ctx1 = ctx;
       CorMethodCall.FunctionOrClass functionOrClass = CorMethodCall.FunctionOrClass.FromFunction(functionFromToken);
       ICorDebugType[] typeParams1 = typeParams;
       ICorDebugValue thisType = this.thisobj != null ? this.thisobj.Value : null;
-      ICorDebugValue[] args = numArray;
+      ICorDebugValue[] args = arguments;
       ctx1.RuntimeInvoke(functionOrClass, typeParams1, thisType, args);
     }
 
@@ -177,18 +177,18 @@ namespace Mono.Debugging.Win32
       ObjectValueFlags objectValueFlags = ObjectValueFlags.Property;
       IMetadataMethod getter = prop.Getter;
       IMetadataMethod setter = prop.Setter;
-      IMetadataMethod imetadataMethod = getter ?? setter;
+      IMetadataMethod accessor = getter ?? setter;
       if (setter == null)
         objectValueFlags |= ObjectValueFlags.ReadOnly;
-      if (imetadataMethod.IsStatic)
+      if (accessor.IsStatic)
         objectValueFlags |= ObjectValueFlags.Global;
-      if (imetadataMethod.IsFamilyAndAssembly)
+      if (accessor.IsFamilyAndAssembly)
         objectValueFlags |= ObjectValueFlags.Internal;
-      else if (imetadataMethod.IsFamilyOrAssembly)
+      else if (accessor.IsFamilyOrAssembly)
         objectValueFlags |= ObjectValueFlags.Protected | ObjectValueFlags.Internal;
-      else if (imetadataMethod.IsFamily)
+      else if (accessor.IsFamily)
         objectValueFlags |= ObjectValueFlags.Protected;
-      else if (imetadataMethod.IsPublic)
+      else if (accessor.IsPublic)
         objectValueFlags |= ObjectValueFlags.Public;
       else
         objectValueFlags |= ObjectValueFlags.Private;

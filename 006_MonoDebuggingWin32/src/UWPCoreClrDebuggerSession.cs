@@ -51,8 +51,8 @@ namespace Mono.Debugging.Win32
       void* coreClrModule;
       if (!CoreClrProcessUtil.TryLocateCoreClrModule((int) procId, out processPath, out coreClrModule))
         throw new DebuggerStartupException(string.Format("Could not locate module 'coreclr.dll' in process {0}", procId), false);
-      FileSystemPath path1 = processPath.Parent;
-      FileSystemPath mscordbiPath = path1 / "mscordbi.dll";
+      FileSystemPath coreClrFolder = processPath.Parent;
+      FileSystemPath mscordbiPath = coreClrFolder / "mscordbi.dll";
       // The loaded library is bound to the session lifetime.
       MscordbiInterop mscordbiInterop = new MscordbiInterop(this.Lifetime, mscordbiPath);
       void* corDebugPointer;
