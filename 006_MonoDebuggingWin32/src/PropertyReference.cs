@@ -110,7 +110,6 @@ namespace Mono.Debugging.Win32
       if (setter == null)
         throw new InvalidOperationException("Property is read only");
       ICorDebugFunction functionFromToken = ICorDebugModuleEx.GetFunctionFromToken(this.module, setter.Token.Value);
-      ICorValue corValue = value;
       ICorDebugValue[] arguments;
       IMetadataParameter[] parameters = setter.Parameters;
       ICorDebugType[] typeParams = ICorDebugTypeEx.TypeParametersOnlyObject(this.declaringType);
@@ -129,13 +128,8 @@ namespace Mono.Debugging.Win32
       }
       // The new value always fills the last slot and is converted to the setter's last parameter
       // type.
-      arguments[arguments.Length - 1] = corObjectAdaptor.ConvertArgIfNeeded(ctx, corValue, parameters[parameters.Length - 1].Type, typeArgs, CorMetadataUtil.EmptyMetadataTypes).Value;
-      CorEvaluationContext ctx1 = ctx;
-      CorMethodCall.FunctionOrClass functionOrClass = CorMethodCall.FunctionOrClass.FromFunction(functionFromToken);
-      ICorDebugType[] typeParams1 = typeParams;
-      ICorDebugValue thisType = this.thisobj != null ? this.thisobj.Value : null;
-      ICorDebugValue[] args = arguments;
-      ctx1.RuntimeInvoke(functionOrClass, typeParams1, thisType, args);
+      arguments[arguments.Length - 1] = corObjectAdaptor.ConvertArgIfNeeded(ctx, value, parameters[parameters.Length - 1].Type, typeArgs, CorMetadataUtil.EmptyMetadataTypes).Value;
+      ctx.RuntimeInvoke(CorMethodCall.FunctionOrClass.FromFunction(functionFromToken), typeParams, this.thisobj != null ? this.thisobj.Value : null, arguments);
     }
 
     public override ICorValue Value
