@@ -198,7 +198,7 @@ namespace Mono.Debugging.Win32.RuntimeEventProcessing
                                           "with event's Continue status set to True.");
         }
       }
-      catch (COMException ce) when (ce.HResult == unchecked((int)0x80131301))
+      catch (COMException ce) when ((HResults) ce.HResult == HResults.CORDBG_E_PROCESS_TERMINATED)
       {
         Logger.Trace(string.Format("Failed to process runtime event: {0}, because process is terminated", eventid));
       }
