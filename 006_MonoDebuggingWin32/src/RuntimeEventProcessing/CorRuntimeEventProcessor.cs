@@ -429,17 +429,16 @@ namespace Mono.Debugging.Win32.RuntimeEventProcessing
     public void OnModuleLoad(CorModuleEventArgs e)
     {
       var module = e.Module;
-      var corModule = module;
       var appDomain = e.AppDomain;
       var domainId = appDomain.GetID();
       var domainName = appDomain.GetName();
-      var moduleFullPath = FileSystemPath.TryParse(corModule.GetName());
+      var moduleFullPath = FileSystemPath.TryParse(module.GetName());
       // Edit-and-continue JIT flags are requested only in Run sessions with the option on.
       // Precompiled (ZAP) modules reject the request with a known HRESULT, which is only traced.
       if (Session.Options.DebugKind == Client.DebuggerOptions.DebugKind.Run && Session.Options.DisableJitOptimizationOnModuleLoad)
       {
         var flags = CorDebugJITCompilerFlags.CORDEBUG_JIT_ENABLE_ENC;
-        var hr = corModule.QueryInterface<ICorDebugModule2>().SetJITCompilerFlags(flags);
+        var hr = module.QueryInterface<ICorDebugModule2>().SetJITCompilerFlags(flags);
         if (HResultHelpers.FAILED(hr))
         {
           const int zapModuleHr = unchecked((int)0x8013131D);
@@ -475,7 +474,7 @@ namespace Mono.Debugging.Win32.RuntimeEventProcessing
       // Just My Code is enabled only for modules whose symbols were read, so stepping skips
       // modules without a PDB.
       if(Session.Options.DebugKind == Client.DebuggerOptions.DebugKind.Run)
-        corModule.SetJustMyCode(readerLoaded);
+        module.SetJustMyCode(readerLoaded);
 
       var metadata = moduleInfo.Metadata;
       var metadataAssembly = metadata?.MetadataAssembly;
@@ -621,10 +620,9 @@ namespace Mono.Debugging.Win32.RuntimeEventProcessing
     public void OnModuleUnload(CorModuleEventArgs e)
     {
       var appDomain = e.AppDomain;
-      var appDomainBase = appDomain;
-      var domainId = appDomainBase.GetID();
+      var domainId = appDomain.GetID();
       var module = e.Module;
-      var domainName = appDomainBase.GetName();
+      var domainName = appDomain.GetName();
       var moduleFullPath = FileSystemPath.TryParse(module.GetName());
       var corAppDomainInfo = AppDomainsManager.TryGetAppDomainInfo(appDomain);
       if (corAppDomainInfo == null)

@@ -1019,8 +1019,7 @@ namespace Mono.Debugging.Win32.Evaluation.NewGen.VirtualExecution
     /// </summary>
     private ICorDebugValue NewObjectNoConstructor(ICorDebugType corType)
     {
-      var evaluationContext = myEvaluationContext;
-      return CorDebugTypeUtil.NewObjectNoConstructor(corType, evaluationContext);
+      return CorDebugTypeUtil.NewObjectNoConstructor(corType, myEvaluationContext);
     }
   }
 }
