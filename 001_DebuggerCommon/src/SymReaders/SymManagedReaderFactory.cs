@@ -47,8 +47,8 @@ public class SymManagedReaderFactory : IManagedSymbolReaderFactory
       DebugInfoType debugInfoType;
       if (pdbFile.ExistsFile)
       {
-        var foo = PdbReader.ReadPdb(pdbFile, PdbParseLevel.Lines | PdbParseLevel.CustomDebugInformation, null);
-        debugData = foo?.DebugData;
+        var pdbReadResult = PdbReader.ReadPdb(pdbFile, PdbParseLevel.Lines | PdbParseLevel.CustomDebugInformation, null);
+        debugData = pdbReadResult?.DebugData;
         debugInfoType = PdbUtils.GetPdbType(pdbFile);
       }
       else
@@ -82,8 +82,8 @@ public class SymManagedReaderFactory : IManagedSymbolReaderFactory
         myLogger.Verbose($"Could not create reader for {pdbFile}. File doesn't exists");
         return null;
       }
-      var foo = PdbReader.ReadPdb(pdbFile, PdbParseLevel.Lines | PdbParseLevel.CustomDebugInformation, null);
-      var debugData = foo?.DebugData;
+      var pdbReadResult = PdbReader.ReadPdb(pdbFile, PdbParseLevel.Lines | PdbParseLevel.CustomDebugInformation, null);
+      var debugData = pdbReadResult?.DebugData;
       var debugInfoType =PdbUtils.GetPdbType(pdbFile);
       var reader = debugData != null ? new ManagedPdbSymbolReader(debugData, DebugDataOrigin.Symbols, debugInfoType, pathConverter) : null;
       myLogger.Verbose(reader != null ? $"The reader is successfully created for {pdbFile}" : $"Could not create reader for {pdbFile}");

@@ -48,10 +48,10 @@ public class MemoryViewStringReference : MemoryViewBaseReference {
     var countAddress = Address + arrayLayout.countOffset;
     var firstElementAddress = Address + arrayLayout.firstElementOffset;
 
-    var continues = Context.Session.CorProcess;
+    var corProcess = Context.Session.CorProcess;
     // countOffset is reused as the buffer for the 4-byte length, so after this call it holds the
     // character count, not an offset. Both addresses must be computed before this line.
-    continues.ReadMemory(countAddress, sizeof(uint), new IntPtr(&arrayLayout.countOffset), out _)
+    corProcess.ReadMemory(countAddress, sizeof(uint), new IntPtr(&arrayLayout.countOffset), out _)
       .AssertSucceeded("ReadMemory");
 
     var chars = new char[arrayLayout.countOffset];
@@ -59,7 +59,7 @@ public class MemoryViewStringReference : MemoryViewBaseReference {
     fixed (char* pointer = chars) {
       // Each UTF-16 char is 2 bytes, e.g. a length of 5 reads 10 bytes. A length of zero yields an
       // empty string.
-      continues.ReadMemory(firstElementAddress, (int)arrayLayout.countOffset * 2, new IntPtr(pointer), out _)
+      corProcess.ReadMemory(firstElementAddress, (int)arrayLayout.countOffset * 2, new IntPtr(pointer), out _)
         .AssertSucceeded("ReadMemory failed");
     }
 

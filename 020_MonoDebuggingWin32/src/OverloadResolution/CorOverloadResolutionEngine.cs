@@ -39,12 +39,12 @@ namespace Mono.Debugging.Win32.OverloadResolution
 
       public bool Equals(IMetadataType x, IMetadataType y)
       {
-        var xX = x as IMetadataClassType;
-        var xY = y as IMetadataClassType;
+        var classX = x as IMetadataClassType;
+        var classY = y as IMetadataClassType;
         // Both arguments must be class types before the definitions are compared. A mix of class
         // and non-class types goes to the exact comparer.
-        if (xX == null || xY == null) return MetadataTypeComparer.Instance.Equals(x, y);
-        return Equals(xX.Type, xY.Type);
+        if (classX == null || classY == null) return MetadataTypeComparer.Instance.Equals(x, y);
+        return Equals(classX.Type, classY.Type);
       }
 
       public int GetHashCode(IMetadataType obj)

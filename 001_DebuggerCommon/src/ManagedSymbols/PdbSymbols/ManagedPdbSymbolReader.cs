@@ -113,13 +113,13 @@ public class ManagedPdbSymbolReader : IManagedPdbSymbolReaderInternal
           if (fullPath.IsNullOrEmpty())
             myLogger.Warn("Could not resolve FullPath " + data.URL);
 
-          var documentDocument  = data.ToManagedPdbDocument(this, myOrigin);
-          (PathResolutionManager as PathResolutionManager)?.AddDocument(documentDocument);
+          var pdbDocument  = data.ToManagedPdbDocument(this, myOrigin);
+          (PathResolutionManager as PathResolutionManager)?.AddDocument(pdbDocument);
           var methods = new  HashSet<IManagedSymbolMethod>();
-          myDebugInfo[index] = tuple = (documentDocument, methods);
+          myDebugInfo[index] = tuple = (pdbDocument, methods);
           if (!fullPath.IsNullOrEmpty())
           {
-            myUrlToDocument[fullPath] = documentDocument;
+            myUrlToDocument[fullPath] = pdbDocument;
           }
         }
         tuple.Item2.Add(managedPdbSymbolMethod);

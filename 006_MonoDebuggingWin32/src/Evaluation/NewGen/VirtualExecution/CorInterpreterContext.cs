@@ -814,10 +814,10 @@ namespace Mono.Debugging.Win32.Evaluation.NewGen.VirtualExecution
           var corDebugGenericValue = value.GetRealObject<ICorDebugGenericValue>(myEvaluationContext, true);
           return corDebugGenericValue.GetValue();
         case CorElementType.ELEMENT_TYPE_VALUETYPE:
-          var corDebugValueValue = value.GetRealObject<ICorDebugGenericValue>(myEvaluationContext, true);
+          var genericValue = value.GetRealObject<ICorDebugGenericValue>(myEvaluationContext, true);
           // Only enums among value types have a primitive form.
-          if (!corDebugValueValue.IsEnum(myEvaluationContext)) throw InterpreterErrors.VerificationError($"Cannot get a value of element type {corElementType} as primitive");
-          var corDebugUnderlyingValue = corDebugValueValue.GetEnumUnderlyingValue(myEvaluationContext);
+          if (!genericValue.IsEnum(myEvaluationContext)) throw InterpreterErrors.VerificationError($"Cannot get a value of element type {corElementType} as primitive");
+          var corDebugUnderlyingValue = genericValue.GetEnumUnderlyingValue(myEvaluationContext);
           var underlyingValue = corDebugUnderlyingValue.GetRealObject<ICorDebugGenericValue>(myEvaluationContext, true);
           return underlyingValue.GetValue();
         case CorElementType.ELEMENT_TYPE_PTR:
@@ -853,8 +853,8 @@ namespace Mono.Debugging.Win32.Evaluation.NewGen.VirtualExecution
       {
         HResultsEx.AssertSucceeded(myEval.CreateValue(corElementType, null, out var corDebugValue), "myEval.CreateValue(corElementType, null, out corDebugValue)");
 
-        var corDebugValueValue = corDebugValue.GetRealObject<ICorDebugGenericValue>(myEvaluationContext, true);
-        corDebugValueValue.SetValue(value);
+        var genericValue = corDebugValue.GetRealObject<ICorDebugGenericValue>(myEvaluationContext, true);
+        genericValue.SetValue(value);
 
         return corDebugValue;
       }
@@ -909,8 +909,8 @@ namespace Mono.Debugging.Win32.Evaluation.NewGen.VirtualExecution
       if ((corDebugComObjectValue = typedValue.QI<ICorDebugComObjectValue>()) != null)
       {
         var types = corDebugComObjectValue.GetCachedInterfaceTypes();
-        var mds = types.Select(type => CorMetadataUtil.GetMetadataType(type, myEvaluationContext.Session));
-        return new HashSet<IMetadataType>(mds, MetadataTypeComparer.Instance);
+        var metadataTypes = types.Select(type => CorMetadataUtil.GetMetadataType(type, myEvaluationContext.Session));
+        return new HashSet<IMetadataType>(metadataTypes, MetadataTypeComparer.Instance);
       }
 
       return EmptySet<IMetadataType>.Instance;
