@@ -133,8 +133,7 @@ public class ManagedMdbSymbolMethod : IManagedSymbolMethod
             file = FileSystemPath.TryParse(symbolDocument.Url.ResolveUserPathOrConvertUrl(myPathConverter).Path);
           if (!file.ExistsFile)
             return EmptyArray<string>.Instance;
-          var lines = File.ReadAllLines(file.FileAccessPath);
-          return lines;
+          return File.ReadAllLines(file.FileAccessPath);
         }, null);
         if (readAllLines == null) continue;
 

@@ -117,8 +117,7 @@ namespace Mono.Debugging.Soft.CallStacks
 				return null;
 
 			// Maps the frame's IL offset to its sequence point. The result may be null.
-			var sequencePoint = methodSymbol.GetCurrentSequencePoint((uint) frame.ILOffset);
-			return sequencePoint;
+			return methodSymbol.GetCurrentSequencePoint((uint) frame.ILOffset);
 		}
 	}
 }

@@ -149,8 +149,7 @@ namespace Mono.Debugging.Client
     {
       var helperType = GetTargetHelperType(ctx);
 
-      var result = MakeHelperCall(ctx, context => Adapter.Invocator.InvokeStaticMethod(context, helperType, nameof(TargetDebuggingHelper.GetTypeFromName), Adapter.CreateValue(context, assemblyName)).Result);
-      return result;
+      return MakeHelperCall(ctx, context => Adapter.Invocator.InvokeStaticMethod(context, helperType, nameof(TargetDebuggingHelper.GetTypeFromName), Adapter.CreateValue(context, assemblyName)).Result);
     }
 
     public TValue LoadAssembly(TContext ctx, byte[] assemblyBlob)

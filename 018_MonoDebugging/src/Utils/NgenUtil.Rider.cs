@@ -9,8 +9,7 @@ namespace Mono.Debugging.Utils
       // Maps the full path string, so the directory is kept and only the file name changes.
       string ordinaryPath = GetOrdinaryAssemblyNameFromNGen(ngenName.FullPath);
       // TryParse is used on the mapped string and its result is returned as it is.
-      var result = FileSystemPath.TryParse(ordinaryPath);
-      return result;
+      return FileSystemPath.TryParse(ordinaryPath);
     }
   }
 }

@@ -37,8 +37,7 @@ namespace Mono.Debugging.Backend.CallStacks
 
     protected override ValueReference<TContext, TType, TValue> DoGetThisReference(IStackFrame<TFrame> frame, TContext ctx, IEvaluationOptions options)
     {
-      ValueReference<TContext, TType, TValue> thisReference = Adaptor.GetThisReference(ctx);
-      return thisReference;
+      return Adaptor.GetThisReference(ctx);
     }
 
     protected override ValueReference<TContext, TType, TValue> DoGetCurrentExceptionReference(IStackFrame<TFrame> frame, TContext ctx)

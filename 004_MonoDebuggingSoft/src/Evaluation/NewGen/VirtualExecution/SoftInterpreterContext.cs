@@ -852,8 +852,7 @@ namespace Mono.Debugging.Soft.Evaluation.NewGen.VirtualExecution
     public override Value GetTypeObject(IMetadataType metadataType, IDictionary<IMetadataGenericArgument, IMetadataType> substitution)
     {
       var debuggingHelper = EvaluationContext.Session.GetDebuggingHelper(EvaluationContext, EvaluationContext.Session.Adapter);
-      var value = debuggingHelper.GetTypeObject(EvaluationContext, MetadataTypeUtil.SubstituteGenericArguments(metadataType, substitution));
-      return value;
+      return debuggingHelper.GetTypeObject(EvaluationContext, MetadataTypeUtil.SubstituteGenericArguments(metadataType, substitution));
     }
 
     public override Value GetMethodAddress(MethodInstantiation methodInstantiation, IDictionary<IMetadataGenericArgument, IMetadataType> substitution)

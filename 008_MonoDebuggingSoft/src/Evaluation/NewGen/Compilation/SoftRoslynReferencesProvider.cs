@@ -28,8 +28,7 @@ namespace Mono.Debugging.Soft.Evaluation.NewGen.Compilation
 		protected override IAssemblyInfo<AssemblyMirror, ModuleMirror> GetAssemblyInfo(SoftEvaluationContext context)
 		{
 			var assembly = context.Frame.Method.DeclaringType.Module.Assembly;
-			var reference = context.Session.AppDomainsManager.GetOrCreateAssemblyInfo(assembly);
-			return reference;
+			return context.Session.AppDomainsManager.GetOrCreateAssemblyInfo(assembly);
 		}
 	}
 }

@@ -229,8 +229,7 @@ namespace Mono.Debugging.Soft.Evaluation.NewGen.VirtualExecution
 
     public override Value CreateNullReference()
     {
-      var nullValue = new PrimitiveValue(EvaluationContext.Domain.VirtualMachine, null);
-      return nullValue;
+      return new PrimitiveValue(EvaluationContext.Domain.VirtualMachine, null);
     }
 
     public override Value CreatePrimitiveValue(object value)
@@ -291,8 +290,7 @@ namespace Mono.Debugging.Soft.Evaluation.NewGen.VirtualExecution
     {
       var substituted = type.SubstituteGenericArguments(substitution);
       TypeMirror typeMirror = ConstructTypeForceLoadAssembly(substituted);
-      var nullValue = new PrimitiveValue(typeMirror.VirtualMachine, null);
-      return nullValue;
+      return new PrimitiveValue(typeMirror.VirtualMachine, null);
     }
 
     private Value ReadFromMemory(long address, IMetadataType underlyingPointerType)

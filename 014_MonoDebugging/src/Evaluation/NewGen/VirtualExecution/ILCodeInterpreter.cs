@@ -1382,8 +1382,7 @@ namespace Mono.Debugging.Evaluation.NewGen.VirtualExecution
         var arrayElementValue = myInterpreterContext.AsPrimitive(value, out _);
         var resultType = toType.ResolveNativeInt(myInterpreterContext.TargetIs64Bit);
         var processedElementPrimitive = myClrArithmetic.Conv(arrayElementValue, resultType);
-        var processedElement = myInterpreterContext.CreatePrimitiveValue(processedElementPrimitive);
-        return processedElement;
+        return myInterpreterContext.CreatePrimitiveValue(processedElementPrimitive);
       }
 
       private int PopNativeInt()
@@ -1400,8 +1399,7 @@ namespace Mono.Debugging.Evaluation.NewGen.VirtualExecution
       private T PopPrimitive<T>(ElementType elementType) where T : struct
       {
         var tValue = PopValue();
-        var result = AsPrimitive<T>(tValue, elementType);
-        return result;
+        return AsPrimitive<T>(tValue, elementType);
       }
 
       private TValue PopValue()
@@ -1509,8 +1507,7 @@ namespace Mono.Debugging.Evaluation.NewGen.VirtualExecution
       private int Compare2(Opcode opcode, bool referencesAllowed)
       {
         var (value2, value1) = Pop2PrimitivesForOp(opcode, referencesAllowed);
-        var comparisonResult = myClrArithmetic.Compare(opcode, value1, value2);
-        return comparisonResult;
+        return myClrArithmetic.Compare(opcode, value1, value2);
       }
 
       private void LdInd(ElementType elementType)
