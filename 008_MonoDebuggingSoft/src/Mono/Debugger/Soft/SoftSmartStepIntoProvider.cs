@@ -51,7 +51,7 @@ namespace Mono.Debugger.Soft
 
       var document = topFramePathSymbolManager?.TryGetDocumentForModule(moduleInfo);
       // The symbol method is matched by metadata token within the document for this module.
-      var method = document?.Methods.FirstOrDefault(method => (uint)method.Token == topFrameMethod.MetadataToken);
+      var method = document?.Methods.FirstOrDefault(method => method.Token == topFrameMethod.MetadataToken);
 
       if (method == null)
         return null;
