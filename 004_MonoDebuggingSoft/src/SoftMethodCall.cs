@@ -151,8 +151,8 @@ namespace Mono.Debugging.Soft
         TypeMirror type = null;
         if (obj is ObjectMirror mirror)
           type = mirror.Type;
-        else if (obj is TypeMirror type0)
-          type = type0;
+        else if (obj is TypeMirror typeMirror)
+          type = typeMirror;
         else if (obj is StructMirror structMirror)
           type = structMirror.Type;
         return $"method {function.FullName} on object {(type == null ? "[null]" : type.FullName)}";

@@ -26,8 +26,8 @@ namespace Mono.Debugging.Utils
       {
         // The 32-bit registry view is opened explicitly, so a 64-bit process reads the same key as
         // a 32-bit one.
-        using (var d = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full\"))
-          return d != null && d.GetValue("Release") != null && CheckFor46PlusVersion((int) d.GetValue("Release"));
+        using (var frameworkSetupKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full\"))
+          return frameworkSetupKey != null && frameworkSetupKey.GetValue("Release") != null && CheckFor46PlusVersion((int) frameworkSetupKey.GetValue("Release"));
       }
       catch (Exception e)
       {

@@ -666,10 +666,10 @@ namespace Mono.Debugging.Soft.Evaluation.NewGen.VirtualExecution
 
         // An enum target is first converted to its underlying element type and then wrapped in an
         // enum mirror of the target type.
-        var value1 = ClrArithmetic.Conv(primValue, elementType);
+        var underlyingValue = ClrArithmetic.Conv(primValue, elementType);
 
         var typeMirror = ConstructTypeForceLoadAssembly(targetType);
-        return EvaluationContext.Domain.VirtualMachine.CreateEnumMirror(typeMirror, new PrimitiveValue(EvaluationContext.Domain.VirtualMachine, value1));
+        return EvaluationContext.Domain.VirtualMachine.CreateEnumMirror(typeMirror, new PrimitiveValue(EvaluationContext.Domain.VirtualMachine, underlyingValue));
       }
 
       var targetElementType = GetElementType(targetType);
