@@ -124,7 +124,7 @@ namespace JetBrains.MSBuild.Logger.Channels
           while (data.Length > 0)
           {
             var cb = Math.Min(cbFullPacket - cbInBuffer, data.Length);
-            MemoryUtil.CopyMemory((void*) data.Data, buffer, cbInBuffer, cb);
+            MemoryUtil.CopyMemory(data.Data, buffer, cbInBuffer, cb);
             cbInBuffer += cb;
 
             data.Data += unchecked((int) cb);
@@ -296,7 +296,7 @@ namespace JetBrains.MSBuild.Logger.Channels
 
       internal void Set()
       {
-        var tasker = Interlocked.Exchange(ref myTasker, value: (TaskCompletionSource<Missing>) null);
+        var tasker = Interlocked.Exchange(ref myTasker, value: null);
         tasker?.SetResult(Missing.Value);
       }
     }
