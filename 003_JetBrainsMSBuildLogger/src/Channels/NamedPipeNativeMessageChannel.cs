@@ -280,7 +280,7 @@ namespace JetBrains.MSBuild.Logger.Channels
 
 
 
-    private class ManualResetAwaitHandle1
+    private class TaskCompletionAwaitHandle
     {
       [CanBeNull]
       private TaskCompletionSource<Missing> myTasker;
