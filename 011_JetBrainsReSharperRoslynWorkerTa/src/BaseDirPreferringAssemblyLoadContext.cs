@@ -10,11 +10,11 @@ namespace JetBrains.ReSharper.Roslyn.Worker.TaskEntryPoint.Core
     /// </summary>
     internal class BaseDirPreferringAssemblyLoadContext : AssemblyLoadContext
     {
-        private readonly string myMiBaseDir;
+        private readonly string myBaseDir;
 
         public BaseDirPreferringAssemblyLoadContext(string baseDir)
         {
-            myMiBaseDir = baseDir;
+            myBaseDir = baseDir;
         }
 
         protected override Assembly Load(AssemblyName name)
@@ -30,11 +30,11 @@ namespace JetBrains.ReSharper.Roslyn.Worker.TaskEntryPoint.Core
             {
                 // The path is the directory plus the simple name only, so version and culture in
                 // the request play no part in picking the file.
-                var assemblyPath = myMiBaseDir + Path.DirectorySeparatorChar + name.Name + ".dll";
+                var assemblyPath = myBaseDir + Path.DirectorySeparatorChar + name.Name + ".dll";
                 if (File.Exists(assemblyPath))
                     return LoadFromAssemblyPath(assemblyPath);
 
-                assemblyPath = myMiBaseDir + Path.DirectorySeparatorChar + name.Name + ".exe";
+                assemblyPath = myBaseDir + Path.DirectorySeparatorChar + name.Name + ".exe";
                 if (File.Exists(assemblyPath))
                     return LoadFromAssemblyPath(assemblyPath);
             }
