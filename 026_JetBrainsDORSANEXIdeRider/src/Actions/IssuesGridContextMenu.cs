@@ -11,7 +11,7 @@ namespace JetBrains.DORSANEX.Ide.Rider.Actions
   [ActionGroup(ActionGroupInsertStyles.None)]
   public class IssuesGridContextMenu : IAction
   {
-    public IssuesGridContextMenu(ShowStacktraceAction a1, NavigateToMethodAction n, FindIssuesAction f, Separator s0, HideSmallerAction h, Separator s1, CopySummaryAction copy, CopySummaryWithCallStackAction copyWithCs)
+    public IssuesGridContextMenu(ShowStacktraceAction showStacktrace, NavigateToMethodAction navigateToMethod, FindIssuesAction findIssues, Separator firstSeparator, HideSmallerAction hideSmaller, Separator secondSeparator, CopySummaryAction copy, CopySummaryWithCallStackAction copyWithCs)
     {
     }
   }
