@@ -58,14 +58,14 @@ namespace DORSANEX.Plugin.Implementation.ActualIssuesService
       if (!myIssues.TryGetValue(matchedIssue.IssueId, out var issue))
       {
         ourLogger.Trace("On new active issue {0} from session {1}", matchedIssue.IssueId, matchedIssue.SessionId);
-        var inb = new Issue(matchedIssue.IssueId, matchedIssue.Type, matchedIssue.Occurrence, matchedIssue.StackTrace);
+        var newIssue = new Issue(matchedIssue.IssueId, matchedIssue.Type, matchedIssue.Occurrence, matchedIssue.StackTrace);
         myIssues.Add(matchedIssue.IssueId, new MergedIssue
         {
           SessionId         = matchedIssue.SessionId,
-          Issue             = inb,
+          Issue             = newIssue,
           InOutdatingCache = false
         });
-        myActualIssues.Add(inb);
+        myActualIssues.Add(newIssue);
         return;
       }
       // Only strictly newer sessions replace the stored issue; updates from the same or an older
