@@ -23,11 +23,11 @@ namespace DORSANEX.Plugin.Metadata {
       var path = FileSystemPath.Parse(moduleLoad.IlPath);
       if (path.IsAbsolute && path.ExistsFile) {
         try {
-          var ma = ILReaderMetadataProvider.Instance.GetFromFile(path, null);
-          Module = new Module(ma.Mvid, path);
+          var metadataAccess = ILReaderMetadataProvider.Instance.GetFromFile(path, null);
+          Module = new Module(metadataAccess.Mvid, path);
           // Skipped if GetFromFile or the Module constructor throws, in which case IsIlAvailable
           // stays false.
-          ILReaderMetadataProvider.Instance.DisposeMetadataAccess(ma);
+          ILReaderMetadataProvider.Instance.DisposeMetadataAccess(metadataAccess);
 
           IsIlAvailable = true;
         }
