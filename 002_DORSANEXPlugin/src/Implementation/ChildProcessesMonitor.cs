@@ -146,11 +146,11 @@ namespace DORSANEX.Plugin.Implementation {
         // A stub that gets no matching start within 10 s is treated as stopped. Only one expired
         // mark is handled per 1 s tick.
         var killTimestamp = DateTime.Now - ourAheadKillInterval;
-        var m = myAheadCreatedMarks.FirstOrNull(f => f.Value < killTimestamp);
-        if (m != null) {
-          ourLogger.Warn("No process created for ahead mark. pid:{0} ", m.Value.Key);
+        var expiredMark = myAheadCreatedMarks.FirstOrNull(f => f.Value < killTimestamp);
+        if (expiredMark != null) {
+          ourLogger.Warn("No process created for ahead mark. pid:{0} ", expiredMark.Value.Key);
 
-          OnProcessStop(m.Value.Key);
+          OnProcessStop(expiredMark.Value.Key);
         }
 
       }
