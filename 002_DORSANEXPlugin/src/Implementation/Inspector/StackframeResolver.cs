@@ -66,9 +66,9 @@ namespace DORSANEX.Plugin.Implementation.Inspector
       }
 
       var runtimeMethod = new RuntimeMethod(methodLoad, runtimeModule);
-      if (myMethods.TryGetValue(methodLoad.Id, out var runtimeMethodTmp))
+      if (myMethods.TryGetValue(methodLoad.Id, out var existingMethod))
       {
-        ourLogger.Warn("method with id:{0} already loaded {1}", methodLoad.Id, runtimeMethodTmp);
+        ourLogger.Warn("method with id:{0} already loaded {1}", methodLoad.Id, existingMethod);
       }
       // A repeated id replaces the earlier method, after a warning.
       myMethods[methodLoad.Id] = runtimeMethod;
@@ -108,9 +108,9 @@ namespace DORSANEX.Plugin.Implementation.Inspector
 
         for (var bucketNumber = startBucketNumber + 1; bucketNumber < endBucketNumber; bucketNumber++)
         {
-          var tmpItem = GetBucket(bucketNumber);
-          tmpItem.Clear();
-          tmpItem.Add(interval);
+          var bucket = GetBucket(bucketNumber);
+          bucket.Clear();
+          bucket.Add(interval);
         }
 
         var itemEnd = GetBucket(endBucketNumber);
@@ -154,12 +154,12 @@ namespace DORSANEX.Plugin.Implementation.Inspector
 
     private List<Interval> GetBucket(ulong bucketNumber)
     {
-      if (!myData.TryGetValue(bucketNumber, out var tmpItem))
+      if (!myData.TryGetValue(bucketNumber, out var bucket))
       {
-        myData.Add(bucketNumber, tmpItem = new List<Interval>());
+        myData.Add(bucketNumber, bucket = new List<Interval>());
       }
 
-      return tmpItem;
+      return bucket;
     }
 
     private static ulong GetBucketNumber(ulong address)
