@@ -304,8 +304,8 @@ namespace DORSANEX.Plugin.Metadata
             // same name on different types stay distinct.
             var methodNameHash = (long) HashEx.ComputeStringHash(methodSpecification.Method.Name);
             var methodSignatureHash = GetMethodSignatureHash(methodSpecification.Method.Signature);
-            var result0 = HashEx.AddHash(ownerTypeHash, methodNameHash);
-            return HashEx.AddHash(result0, methodSignatureHash);
+            var ownerAndNameHash = HashEx.AddHash(ownerTypeHash, methodNameHash);
+            return HashEx.AddHash(ownerAndNameHash, methodSignatureHash);
         }
         
         public static long GetMethodSignatureHash(MethodSignature methodSignature)
