@@ -13,7 +13,7 @@ namespace JetBrains.dotCover.UnitTesting.ClientController.New
 
     public override void HandleRunStarted()
     {
-      MeasureProfiler.StartCollectingData("Auxiliary");
+      MeasureProfiler.StartCollectingData(SpecialGroupNames.AuxiliaryGroupName);
     }
 
     public override void HandleTaskStarted(ITaskHierarchy taskHierarchy)
@@ -28,7 +28,7 @@ namespace JetBrains.dotCover.UnitTesting.ClientController.New
       // On finish, collection returns to the nearest meaningful ancestor task, so its later work
       // is still credited to it; with none, data goes back to the shared auxiliary group.
       var task = taskHierarchy.GetParentHierarchy().TryGetCurrentMeaningfulTask();
-      MeasureProfiler.StartCollectingData(task != null ? task.TaskId : "Auxiliary");
+      MeasureProfiler.StartCollectingData(task != null ? task.TaskId : SpecialGroupNames.AuxiliaryGroupName);
     }
 
     public override void HandleMeaningfulTaskGroupStarted() {}

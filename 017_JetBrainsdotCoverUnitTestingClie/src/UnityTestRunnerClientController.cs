@@ -23,20 +23,20 @@ namespace JetBrains.dotCover.UnitTesting.ClientController.New
 
     public void OnSessionStarted()  
     {
-      MeasureProfiler.StartCollectingData(mySessionId + "|Auxiliary");
+      MeasureProfiler.StartCollectingData(mySessionId + SpecialGroupNames.SessionIdSeparator + SpecialGroupNames.AuxiliaryGroupName);
     }
 
     public void OnTestStarted(string testId)
     {
       // Group names are the session id, a separator and the test id, keeping groups from different
       // sessions apart.
-      MeasureProfiler.StartCollectingData(mySessionId + "|" + testId);
+      MeasureProfiler.StartCollectingData(mySessionId + SpecialGroupNames.SessionIdSeparator + testId);
     }
 
     public void OnTestFinished()
     {
       // Between tests, data for this session goes to its own auxiliary group.
-      MeasureProfiler.StartCollectingData(mySessionId + "|Auxiliary");
+      MeasureProfiler.StartCollectingData(mySessionId + SpecialGroupNames.SessionIdSeparator + SpecialGroupNames.AuxiliaryGroupName);
     }
 
     public void OnSessionFinished()
