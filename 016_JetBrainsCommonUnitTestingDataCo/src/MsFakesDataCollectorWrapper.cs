@@ -31,7 +31,7 @@ namespace JetBrains.Common.UnitTesting.DataCollector
                 if (corProfiler == null)
                     return;
 
-                var wrappedTypeName = configurationElement.SelectSingleNode("WrappedDataCollectorTypeName")?.InnerText;
+                var wrappedTypeName = configurationElement.SelectSingleNode(MsFakesDataCollectorWrapperConstants.WrappedDataCollectorTypeNameAttribute)?.InnerText;
                 if (wrappedTypeName == null)
                 {
                     logger.LogError(environmentContext.SessionDataCollectionContext, "Wrapped DataCollector type name not specified");
