@@ -55,7 +55,7 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
           // MSTest runs give test case ids only with an in-process data collector; otherwise an
           // empty map is returned.
           if (run.RunStrategy is MsTestRunStrategyBase)
-            return !(run.RuntimeEnvironment is IRequireInProcDataCollectorForProfiling) ? (IReadOnlyDictionary<string, UnitTestPersistentElementId[]>) new Dictionary<string, UnitTestPersistentElementId[]>() : this.GetMsTestTestCaseIdsToElementIdsMap(run);
+            return !(run.RuntimeEnvironment is IRequireInProcDataCollectorForProfiling) ? new Dictionary<string, UnitTestPersistentElementId[]>() : this.GetMsTestTestCaseIdsToElementIdsMap(run);
           return this.GetTaskIdsToElementIdsMap(run);
         }
       }
@@ -76,7 +76,7 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
           if (StringUtil.IsNullOrEmpty(s))
           {
             s = UnitTestSessionSnapshotGroupsInfoProvider.CalculateDotNetVsTestTestCaseId(testCase);
-            this.myLogger.Trace("Failed to get \"TestCase.Id\" property for TestCase {0}, using calculated Id={1}", (object) testCase.FullyQualifiedName, (object) s);
+            this.myLogger.Trace("Failed to get \"TestCase.Id\" property for TestCase {0}, using calculated Id={1}", testCase.FullyQualifiedName, s);
           }
           // Test cases with the same id overwrite each other, so the last element wins.
           dictionary[s] = new UnitTestPersistentElementId[1]
@@ -85,7 +85,7 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
           };
         }
       }
-      return (IReadOnlyDictionary<string, UnitTestPersistentElementId[]>) dictionary;
+      return dictionary;
     }
 
     /// <summary>
@@ -101,14 +101,14 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
         path1 = Path.GetFileName(path1);
       Uri executorUri = new Uri(Properties.Get<string>(testCase.Properties, "TestCase.ExecutorUri"));
       string str = Properties.Get<string>(testCase.Properties, "TestCase.FullyQualifiedName");
-      string str1 = string.Format("{0}{1}{2}", (object) executorUri, (object) path1, (object) str);
-      using (HashAlgorithm hashAlgorithm = (HashAlgorithm) SHA1.Create())
+      string str1 = string.Format("{0}{1}{2}", executorUri, path1, str);
+      using (HashAlgorithm hashAlgorithm = SHA1.Create())
       {
         byte[] hash = hashAlgorithm.ComputeHash(Encoding.Unicode.GetBytes(str1));
         byte[] buffer = new byte[16];
-        Array.Copy((Array) hash, (Array) buffer, 16);
+        Array.Copy(hash, buffer, 16);
         Guid guid = new Guid(buffer);
-        return ((object) guid).ToString();
+        return guid.ToString();
       }
     }
 
@@ -121,14 +121,14 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
         object obj = this.myMsTestTestCaseMap.TestCase<object>(element);
         // The test case object is read through reflection on a public "Id" property; elements
         // without one are skipped.
-        object obj1 = obj == null ? (object) null : obj.GetType().GetProperty("Id")?.GetValue(obj);
+        object obj1 = obj == null ? null : obj.GetType().GetProperty("Id")?.GetValue(obj);
         if (obj1 != null)
           dictionary[obj1.ToString()] = new UnitTestPersistentElementId[1]
           {
             element.Id.ToPersistent()
           };
       }
-      return (IReadOnlyDictionary<string, UnitTestPersistentElementId[]>) dictionary;
+      return dictionary;
     }
 
     /// <summary>
