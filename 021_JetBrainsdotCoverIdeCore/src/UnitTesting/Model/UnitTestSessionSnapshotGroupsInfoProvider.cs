@@ -72,14 +72,14 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
         {
           // The reported id is preferred; when it is missing or empty, one is computed from the
           // test case and the fallback is traced.
-          string s = Properties.Get<string>(testCase.Properties, "TestCase.Id");
-          if (StringUtil.IsNullOrEmpty(s))
+          string testCaseId = Properties.Get<string>(testCase.Properties, "TestCase.Id");
+          if (StringUtil.IsNullOrEmpty(testCaseId))
           {
-            s = UnitTestSessionSnapshotGroupsInfoProvider.CalculateDotNetVsTestTestCaseId(testCase);
-            this.myLogger.Trace("Failed to get \"TestCase.Id\" property for TestCase {0}, using calculated Id={1}", testCase.FullyQualifiedName, s);
+            testCaseId = UnitTestSessionSnapshotGroupsInfoProvider.CalculateDotNetVsTestTestCaseId(testCase);
+            this.myLogger.Trace("Failed to get \"TestCase.Id\" property for TestCase {0}, using calculated Id={1}", testCase.FullyQualifiedName, testCaseId);
           }
           // Test cases with the same id overwrite each other, so the last element wins.
-          dictionary[s] = new UnitTestPersistentElementId[1]
+          dictionary[testCaseId] = new UnitTestPersistentElementId[1]
           {
             element.Id.ToPersistent()
           };
@@ -94,17 +94,17 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
     /// </summary>
     private static string CalculateDotNetVsTestTestCaseId(TestCase testCase)
     {
-      string path1 = Properties.Get<string>(testCase.Properties, "TestCase.Source");
+      string source = Properties.Get<string>(testCase.Properties, "TestCase.Source");
       // Reduced to the file name only when the file exists, so a missing source is hashed with its
       // full path.
-      if (File.Exists(path1))
-        path1 = Path.GetFileName(path1);
+      if (File.Exists(source))
+        source = Path.GetFileName(source);
       Uri executorUri = new Uri(Properties.Get<string>(testCase.Properties, "TestCase.ExecutorUri"));
-      string str = Properties.Get<string>(testCase.Properties, "TestCase.FullyQualifiedName");
-      string str1 = string.Format("{0}{1}{2}", executorUri, path1, str);
+      string fullyQualifiedName = Properties.Get<string>(testCase.Properties, "TestCase.FullyQualifiedName");
+      string hashedText = string.Format("{0}{1}{2}", executorUri, source, fullyQualifiedName);
       using (HashAlgorithm hashAlgorithm = SHA1.Create())
       {
-        byte[] hash = hashAlgorithm.ComputeHash(Encoding.Unicode.GetBytes(str1));
+        byte[] hash = hashAlgorithm.ComputeHash(Encoding.Unicode.GetBytes(hashedText));
         byte[] buffer = new byte[16];
         Array.Copy(hash, buffer, 16);
         Guid guid = new Guid(buffer);
@@ -118,12 +118,12 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
       Dictionary<string, UnitTestPersistentElementId[]> dictionary = new Dictionary<string, UnitTestPersistentElementId[]>();
       foreach (IUnitTestElement element in run.Elements)
       {
-        object obj = this.myMsTestTestCaseMap.TestCase<object>(element);
+        object testCase = this.myMsTestTestCaseMap.TestCase<object>(element);
         // The test case object is read through reflection on a public "Id" property; elements
         // without one are skipped.
-        object obj1 = obj == null ? null : obj.GetType().GetProperty("Id")?.GetValue(obj);
-        if (obj1 != null)
-          dictionary[obj1.ToString()] = new UnitTestPersistentElementId[1]
+        object testCaseId = testCase == null ? null : testCase.GetType().GetProperty("Id")?.GetValue(testCase);
+        if (testCaseId != null)
+          dictionary[testCaseId.ToString()] = new UnitTestPersistentElementId[1]
           {
             element.Id.ToPersistent()
           };
