@@ -48,7 +48,7 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
     {
       get
       {
-        return (IReadonlyListEvents<Pair<NotificationType, string>>)this.myNotifications;
+        return this.myNotifications;
       }
     }
 
@@ -56,7 +56,7 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
     {
       // The completion check and the continuation both run on the main thread, so an already
       // finished task never shows a notification.
-      this.myThreading.ExecuteOrQueue("NotificationsSink.AddOperationNotification.Task", (Action)(() =>
+      this.myThreading.ExecuteOrQueue("NotificationsSink.AddOperationNotification.Task", () =>
       {
         if (operationTask.IsCompleted)
           return;
@@ -66,11 +66,11 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
         // Operations show with a trailing ellipsis, so "Build" appears as "Build...".
         Pair<NotificationType, string> notification = Pair.Of<NotificationType, string>(NotificationType.Operation, operationName + "...");
         this.AddNotificationInternal(notification);
-        operationLifetimeDef.Lifetime.OnTermination((Action)(() => this.RemoveNotificationInternal(notification)));
+        operationLifetimeDef.Lifetime.OnTermination(() => this.RemoveNotificationInternal(notification));
         // Termination is scheduled on the guarded main-thread scheduler, so the removal runs on
         // the same thread as the add.
-        operationTask.ContinueWith((Action<Task>)(t => operationLifetimeDef.Terminate()), this.myThreading.Tasks.GuardedMainThreadScheduler);
-      }));
+        operationTask.ContinueWith(t => operationLifetimeDef.Terminate(), this.myThreading.Tasks.GuardedMainThreadScheduler);
+      });
     }
 
     public void AddOperationNotification(string operationName, Lifetime operationLifetime)
@@ -84,8 +84,8 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
     public IDisposable AddOperationNotification(string operationName)
     {
       TransientLifetime res = new TransientLifetime("AddOperationNotification");
-      this.AddOperationNotification(operationName, (Lifetime) res);
-      return (IDisposable) res;
+      this.AddOperationNotification(operationName, res);
+      return res;
     }
 
     /// <summary>
@@ -93,7 +93,7 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
     /// </summary>
     public void AddErrorNotification(string message)
     {
-      this.myThreading.ExecuteOrQueue("NotificationsSink.AddErrorNotification", (Action)(() => this.AddNotificationInternal(Pair.Of<NotificationType, string>(NotificationType.Error, message))));
+      this.myThreading.ExecuteOrQueue("NotificationsSink.AddErrorNotification", () => this.AddNotificationInternal(Pair.Of<NotificationType, string>(NotificationType.Error, message)));
     }
 
     public void AddErrorNotification(string message, Lifetime lifetime)
@@ -103,7 +103,7 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
 
     public void AddWarningNotification(string message)
     {
-      this.myThreading.ExecuteOrQueue("NotificationsSink.AddWarningNotification", (Action)(() => this.AddNotificationInternal(Pair.Of<NotificationType, string>(NotificationType.Warning, message))));
+      this.myThreading.ExecuteOrQueue("NotificationsSink.AddWarningNotification", () => this.AddNotificationInternal(Pair.Of<NotificationType, string>(NotificationType.Warning, message)));
     }
 
     public void AddWarningNotification(string message, Lifetime lifetime)
@@ -122,11 +122,11 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
       SynchronizedLifetime synchronizedLifetime = new SynchronizedLifetime(lifetime, SynchronizedLifetime.TerminationThreadAffinity.QueueToMainThread);
       // If the lifetime has already ended when this runs, nothing is added and so nothing is
       // removed later.
-      this.myThreading.ExecuteOrQueue("NotificationsSink.AddNotification.Lifetime", (Action)(() => synchronizedLifetime.ExecuteIfNotTerminated((Action)(() =>
+      this.myThreading.ExecuteOrQueue("NotificationsSink.AddNotification.Lifetime", () => synchronizedLifetime.ExecuteIfNotTerminated(() =>
       {
         this.AddNotificationInternal(notification);
-        synchronizedLifetime.Lifetime.OnTermination((Action)(() => this.myThreading.ExecuteOrQueue("NotificationsSink.RemoveNotification", (Action)(() => this.RemoveNotificationInternal(notification)))));
-      }))));
+        synchronizedLifetime.Lifetime.OnTermination(() => this.myThreading.ExecuteOrQueue("NotificationsSink.RemoveNotification", () => this.RemoveNotificationInternal(notification)));
+      }));
     }
 
     /// <summary>
@@ -134,7 +134,7 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
     /// </summary>
     public void ClearErrorsAndWarnings()
     {
-      this.myThreading.ExecuteOrQueue("NotificationsSink.ClearErrorsAndWarnings", (Action)(() =>
+      this.myThreading.ExecuteOrQueue("NotificationsSink.ClearErrorsAndWarnings", () =>
       {
         // The keys are copied with ToList because the dictionary is changed inside the loop.
         foreach (Pair<NotificationType, string> notification in this.myGroupedNotificationsCounters.Keys.Where(k => k.First != NotificationType.Operation).ToList())
@@ -142,9 +142,9 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
           // The counter entry is dropped outright, so a later lifetime-driven remove of a cleared
           // pair finds no key and does nothing.
           this.myGroupedNotificationsCounters.Remove(notification);
-          this.myNotifications.Remove(notification, (object) this.myReadonlyToken);
+          this.myNotifications.Remove(notification, this.myReadonlyToken);
         }
-      }));
+      });
     }
 
     protected void AddNotificationInternal(Pair<NotificationType, string> notification)
@@ -156,7 +156,7 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
         return;
       }
       this.myGroupedNotificationsCounters[notification] = 1;
-      this.myNotifications.Add(notification, (object) this.myReadonlyToken);
+      this.myNotifications.Add(notification, this.myReadonlyToken);
     }
 
     /// <summary>
@@ -171,7 +171,7 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
       if (this.myGroupedNotificationsCounters[notification] != 0)
         return;
       this.myGroupedNotificationsCounters.Remove(notification);
-      this.myNotifications.Remove(notification, (object) this.myReadonlyToken);
+      this.myNotifications.Remove(notification, this.myReadonlyToken);
     }
   }
 }
