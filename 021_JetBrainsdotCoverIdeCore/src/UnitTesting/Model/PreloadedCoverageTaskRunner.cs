@@ -55,7 +55,7 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
         agentEventsListenerInterceptor.AddListener(this.myLifetimeDefinition.Lifetime, new Func<string, IRemoteChannel, bool>(this.HandleAgentConnectedEvent));
         this.SymbolSearchPath = TemporaryDirectoriesHelper.CreateTemporaryDirectory(this.myLifetimeDefinition.Lifetime, RelativePath.Empty.Combine("CoverageSymbolsCache").Combine(this.Id));
         ICoverageConfiguration coverageConfiguration = this.CreateCoverageConfiguration(taskRunner, coverageConfigurationFactory, runnerConfiguration, logFolder);
-        this.ProfilingInstance = profilerLauncher.StartProfiling(coverageConfiguration, (IProfilerResultsHandler) this, (ICustomProfilingViewer) null, (IHostUI) null, (IProgressIndicator) null);
+        this.ProfilingInstance = profilerLauncher.StartProfiling(coverageConfiguration, this, (ICustomProfilingViewer) null, (IHostUI) null, (IProgressIndicator) null);
         this.myLogger.Info<string, int?>("Created preloaded task runner {0}. Process Id: {1}", this.Id, this.ProfilingInstance.ProcessId);
       }
       catch (Exception)
@@ -103,12 +103,12 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
       // A timeout of 1 ends profiling automatically once the profiled process goes away.
       coverageConfiguration.SetFinishProfilingAutomaticallyTimeout(new int?(1));
       coverageConfiguration.SetSymbolSearchPolicy(false, false, false);
-      coverageConfiguration.SetSymbolSearchPaths((IEnumerable<string>) new string[1]{ this.SymbolSearchPath });
+      coverageConfiguration.SetSymbolSearchPaths(new string[1]{ this.SymbolSearchPath });
       coverageConfiguration.SetAttributeFilters(runnerConfiguration.AttributeFilters);
       coverageConfiguration.SetFilters(runnerConfiguration.CoverageFilters);
       coverageConfiguration.SetUseNativeImages(runnerConfiguration.UseNgenImages);
       if (runnerConfiguration.AdditionalEnvironment != null)
-        coverageConfiguration.SetAdditionalEnvironmentVariables((IDictionary<string, string>) runnerConfiguration.AdditionalEnvironment.ToDictionary<Tuple<string, string>, string, string>((Func<Tuple<string, string>, string>) (ev => ev.Item1), (Func<Tuple<string, string>, string>) (ev => ev.Item2)));
+        coverageConfiguration.SetAdditionalEnvironmentVariables(runnerConfiguration.AdditionalEnvironment.ToDictionary<Tuple<string, string>, string, string>(ev => ev.Item1, ev => ev.Item2));
       return coverageConfiguration;
     }
 
