@@ -59,11 +59,11 @@ namespace JetBrains.dotCover.Workspace.RdModel.Client
     
     public static CtxReadDelegate<RdTestCoverageDataStatusChecker> Read = (ctx, reader) =>
 		{
-		  var rdid = RdId.Read(reader);
+		  var id = RdId.Read(reader);
 		  var coverageDataIsUpToDate = RdCall<RdUnitTestSessionTestId, bool>.Read(ctx, reader, RdUnitTestSessionTestId.Read, RdUnitTestSessionTestId.Write, Serializers.ReadBool, Serializers.WriteBool);
 		  var getCoverageDataChangedSignalId = RdCall<Unit, string>.Read(ctx, reader, Serializers.ReadVoid, Serializers.WriteVoid, Serializers.ReadString, Serializers.WriteString);
-		  var res0 = new RdTestCoverageDataStatusChecker(coverageDataIsUpToDate, getCoverageDataChangedSignalId).WithId(rdid);
-		  return res0;
+		  var res = new RdTestCoverageDataStatusChecker(coverageDataIsUpToDate, getCoverageDataChangedSignalId).WithId(id);
+		  return res;
 		};
     public static CtxWriteDelegate<RdTestCoverageDataStatusChecker> Write = (ctx, writer, value) =>
 		{
@@ -377,10 +377,10 @@ namespace JetBrains.dotCover.Workspace.RdModel.Client
     
     public static CtxReadDelegate<RdUncoveredLinesReportBuilder> Read = (ctx, reader) =>
 		{
-		  var rdid = RdId.Read(reader);
+		  var id = RdId.Read(reader);
 		  var buildReport = RdCall<RdUncoveredLinesReportBuilderArg, Unit>.Read(ctx, reader, RdUncoveredLinesReportBuilderArg.Read, RdUncoveredLinesReportBuilderArg.Write, Serializers.ReadVoid, Serializers.WriteVoid);
-		  var res0 = new RdUncoveredLinesReportBuilder(buildReport).WithId(rdid);
-		  return res0;
+		  var res = new RdUncoveredLinesReportBuilder(buildReport).WithId(id);
+		  return res;
 		};
     public static CtxWriteDelegate<RdUncoveredLinesReportBuilder> Write = (ctx, writer, value) =>
 		{
