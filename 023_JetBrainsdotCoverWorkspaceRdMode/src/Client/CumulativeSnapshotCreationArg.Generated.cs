@@ -79,11 +79,11 @@ namespace JetBrains.dotCover.Workspace.RdModel.Client
     #region Hash code
     public override int GetHashCode()
     {
-      int __r = 0;
-      __r = __r * 31 + IndexFileName.GetHashCode();
-      __r = __r * 31 + IsFinalAttempt.GetHashCode();
-      __r = __r * 31 + ProgressId.GetHashCode();
-      return __r;
+      int hash = 0;
+      hash = hash * 31 + IndexFileName.GetHashCode();
+      hash = hash * 31 + IsFinalAttempt.GetHashCode();
+      hash = hash * 31 + ProgressId.GetHashCode();
+      return hash;
     }
     #endregion
     

@@ -96,12 +96,12 @@ namespace JetBrains.dotCover.Workspace.RdModel.Client
     #region Hash code
     public override int GetHashCode()
     {
-      int __r = 0;
-      __r = __r * 31 + ProgressId.GetHashCode();
-      __r = __r * 31 + Snapshots.ContentHashCode();
-      __r = __r * 31 + SessionId.GetHashCode();
-      __r = __r * 31 + GroupsInfo.ContentHashCode();
-      return __r;
+      int hash = 0;
+      hash = hash * 31 + ProgressId.GetHashCode();
+      hash = hash * 31 + Snapshots.ContentHashCode();
+      hash = hash * 31 + SessionId.GetHashCode();
+      hash = hash * 31 + GroupsInfo.ContentHashCode();
+      return hash;
     }
     #endregion
     

@@ -71,10 +71,10 @@ namespace JetBrains.dotCover.Workspace.RdModel.Client
     #region Hash code
     public override int GetHashCode()
     {
-      int __r = 0;
-      __r = __r * 31 + MetadataIndex.GetHashCode();
-      __r = __r * 31 + PresentableName.GetHashCode();
-      return __r;
+      int hash = 0;
+      hash = hash * 31 + MetadataIndex.GetHashCode();
+      hash = hash * 31 + PresentableName.GetHashCode();
+      return hash;
     }
     #endregion
     

@@ -71,10 +71,10 @@ namespace JetBrains.dotCover.Workspace.RdModel.Client
     #region Hash code
     public override int GetHashCode()
     {
-      int __r = 0;
-      __r = __r * 31 + ClassMask.GetHashCode();
-      __r = __r * 31 + IsEnabled.GetHashCode();
-      return __r;
+      int hash = 0;
+      hash = hash * 31 + ClassMask.GetHashCode();
+      hash = hash * 31 + IsEnabled.GetHashCode();
+      return hash;
     }
     #endregion
     

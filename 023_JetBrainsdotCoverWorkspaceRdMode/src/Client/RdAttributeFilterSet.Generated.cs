@@ -70,9 +70,9 @@ namespace JetBrains.dotCover.Workspace.RdModel.Client
     #region Hash code
     public override int GetHashCode()
     {
-      int __r = 0;
-      __r = __r * 31 + ExcludeFilters.ContentHashCode();
-      return __r;
+      int hash = 0;
+      hash = hash * 31 + ExcludeFilters.ContentHashCode();
+      return hash;
     }
     #endregion
     

@@ -54,10 +54,10 @@ namespace JetBrains.dotCover.Workspace.RdModel.Client {
 		{
 			unchecked
 			{
-				var _result = 0;
-				_result = _result * 31 + (FilePath.GetHashCode());
-				_result = _result * 31 + (Range.GetHashCode());
-				return _result;
+				var hash = 0;
+				hash = hash * 31 + (FilePath.GetHashCode());
+				hash = hash * 31 + (Range.GetHashCode());
+				return hash;
 			}
 		}
 		

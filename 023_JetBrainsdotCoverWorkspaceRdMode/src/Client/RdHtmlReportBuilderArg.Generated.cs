@@ -66,12 +66,12 @@ namespace JetBrains.dotCover.Workspace.RdModel.Client {
 		{
 			unchecked
 			{
-				var _result = 0;
-				_result = _result * 31 + (FileName.GetHashCode());
-				_result = _result * 31 + (IncludeEnvironmentSpecificInfo.GetHashCode());
-				_result = _result * 31 + (WebProxySettings.GetHashCode());
-				_result = _result * 31 + (ProgressId.GetHashCode());
-				return _result;
+				var hash = 0;
+				hash = hash * 31 + (FileName.GetHashCode());
+				hash = hash * 31 + (IncludeEnvironmentSpecificInfo.GetHashCode());
+				hash = hash * 31 + (WebProxySettings.GetHashCode());
+				hash = hash * 31 + (ProgressId.GetHashCode());
+				return hash;
 			}
 		}
 		

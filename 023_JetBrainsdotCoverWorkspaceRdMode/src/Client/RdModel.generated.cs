@@ -67,17 +67,17 @@ namespace JetBrains.dotCover.Workspace.RdModel.Client {
     
     public override int GetHashCode() {
       unchecked {
-        var _result_ = 0;
-        _result_ = _result_ * 31 + SourceSnapshots.ContentHashCode();
-        _result_ = _result_ * 31 + TargetPath.GetHashCode();
-        _result_ = _result_ * 31 + (int) MergeType;
-        _result_ = _result_ * 31 + (int) MetadataMappingMode;
-        _result_ = _result_ * 31 + RemoveSourceSnapshots.GetHashCode();
-        _result_ = _result_ * 31 + MergeToSingleFile.GetHashCode();
-        _result_ = _result_ * 31 + TempDir.GetHashCode();
-        _result_ = _result_ * 31 + MaxNumberOfSnapshotsToBeMergedSimultaneously.GetHashCode();
-        _result_ = _result_ * 31 + ProgressId.GetHashCode();
-        return _result_;
+        var hash = 0;
+        hash = hash * 31 + SourceSnapshots.ContentHashCode();
+        hash = hash * 31 + TargetPath.GetHashCode();
+        hash = hash * 31 + (int) MergeType;
+        hash = hash * 31 + (int) MetadataMappingMode;
+        hash = hash * 31 + RemoveSourceSnapshots.GetHashCode();
+        hash = hash * 31 + MergeToSingleFile.GetHashCode();
+        hash = hash * 31 + TempDir.GetHashCode();
+        hash = hash * 31 + MaxNumberOfSnapshotsToBeMergedSimultaneously.GetHashCode();
+        hash = hash * 31 + ProgressId.GetHashCode();
+        return hash;
       }
     }
     
@@ -173,10 +173,10 @@ namespace JetBrains.dotCover.Workspace.RdModel.Client {
     
     public override int GetHashCode() {
       unchecked {
-        var _result_ = 0;
-        _result_ = _result_ * 31 + Id.GetHashCode();
-        _result_ = _result_ * 31 + ProjectNode.GetHashCode();
-        return _result_;
+        var hash = 0;
+        hash = hash * 31 + Id.GetHashCode();
+        hash = hash * 31 + ProjectNode.GetHashCode();
+        return hash;
       }
     }
     
@@ -249,10 +249,10 @@ namespace JetBrains.dotCover.Workspace.RdModel.Client {
     
     public override int GetHashCode() {
       unchecked {
-        var _result_ = 0;
-        _result_ = _result_ * 31 + Id.GetHashCode();
-        _result_ = _result_ * 31 + SolutionFolderNode.GetHashCode();
-        return _result_;
+        var hash = 0;
+        hash = hash * 31 + Id.GetHashCode();
+        hash = hash * 31 + SolutionFolderNode.GetHashCode();
+        return hash;
       }
     }
     

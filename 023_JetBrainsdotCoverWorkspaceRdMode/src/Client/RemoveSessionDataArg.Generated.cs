@@ -46,10 +46,10 @@ namespace JetBrains.dotCover.Workspace.RdModel.Client
         {
             unchecked
             {
-                var __r = 0;
-                __r = __r * 31 + ProgressId.GetHashCode();
-                __r = __r * 31 + SessionId.GetHashCode();
-                return __r;
+                var hash = 0;
+                hash = hash * 31 + ProgressId.GetHashCode();
+                hash = hash * 31 + SessionId.GetHashCode();
+                return hash;
             }
         }
         #endregion

@@ -46,10 +46,10 @@ namespace JetBrains.dotCover.Workspace.RdModel.Client
         {
             unchecked
             {
-                var __r = 0;
-                __r = __r * 31 + TargetFileName.GetHashCode();
-                __r = __r * 31 + ProgressId.GetHashCode();
-                return __r;
+                var hash = 0;
+                hash = hash * 31 + TargetFileName.GetHashCode();
+                hash = hash * 31 + ProgressId.GetHashCode();
+                return hash;
             }
         }
         #endregion

@@ -48,10 +48,10 @@ namespace JetBrains.dotCover.Workspace.RdModel.Client
         {
             unchecked
             {
-                var __r = 0;
-                __r = __r * 31 + SessionId.GetHashCode();
-                __r = __r * 31 + ElementIds.ContentHashCode();
-                return __r;
+                var hash = 0;
+                hash = hash * 31 + SessionId.GetHashCode();
+                hash = hash * 31 + ElementIds.ContentHashCode();
+                return hash;
             }
         }
         #endregion

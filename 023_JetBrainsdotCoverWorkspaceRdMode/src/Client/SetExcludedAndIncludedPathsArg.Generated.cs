@@ -48,10 +48,10 @@ namespace JetBrains.dotCover.Workspace.RdModel.Client
         {
             unchecked
             {
-                var __r = 0;
-                __r = __r * 31 + ExcludedPaths.ContentHashCode();
-                __r = __r * 31 + IncludedPaths.ContentHashCode();
-                return __r;
+                var hash = 0;
+                hash = hash * 31 + ExcludedPaths.ContentHashCode();
+                hash = hash * 31 + IncludedPaths.ContentHashCode();
+                return hash;
             }
         }
         #endregion

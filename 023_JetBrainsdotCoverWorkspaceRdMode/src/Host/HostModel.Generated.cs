@@ -54,10 +54,10 @@ namespace JetBrains.dotCover.Workspace.RdModel.Host
     {
       unchecked
       {
-        var t = 0;
-        t = t * 31 + Id.GetHashCode();
-        t = t * 31 + ProjectNode.GetHashCode();
-        return t;
+        var hash = 0;
+        hash = hash * 31 + Id.GetHashCode();
+        hash = hash * 31 + ProjectNode.GetHashCode();
+        return hash;
       }
     }
     
@@ -142,10 +142,10 @@ namespace JetBrains.dotCover.Workspace.RdModel.Host
     {
       unchecked
       {
-        var t = 0;
-        t = t * 31 + Id.GetHashCode();
-        t = t * 31 + SolutionFolderNode.GetHashCode();
-        return t;
+        var hash = 0;
+        hash = hash * 31 + Id.GetHashCode();
+        hash = hash * 31 + SolutionFolderNode.GetHashCode();
+        return hash;
       }
     }
     

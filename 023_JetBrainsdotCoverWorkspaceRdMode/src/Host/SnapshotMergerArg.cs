@@ -84,17 +84,17 @@ namespace JetBrains.dotCover.Workspace.RdModel.Host
     {
       unchecked
       {
-        var t = 0;
-        t = t * 31 + SourceSnapshots.ContentHashCode();
-        t = t * 31 + TargetPath.GetHashCode();
-        t = t * 31 + ((int) MergeType);
-        t = t * 31 + ((int) MetadataMappingMode);
-        t = t * 31 + (RemoveSourceSnapshots.GetHashCode());
-        t = t * 31 + (MergeToSingleFile.GetHashCode());
-        t = t * 31 + TempDir.GetHashCode();
-        t = t * 31 + (MaxNumberOfSnapshotsToBeMergedSimultaneously.GetHashCode());
-        t = t * 31 + ProgressId.GetHashCode();
-        return t;
+        var hash = 0;
+        hash = hash * 31 + SourceSnapshots.ContentHashCode();
+        hash = hash * 31 + TargetPath.GetHashCode();
+        hash = hash * 31 + ((int) MergeType);
+        hash = hash * 31 + ((int) MetadataMappingMode);
+        hash = hash * 31 + (RemoveSourceSnapshots.GetHashCode());
+        hash = hash * 31 + (MergeToSingleFile.GetHashCode());
+        hash = hash * 31 + TempDir.GetHashCode();
+        hash = hash * 31 + (MaxNumberOfSnapshotsToBeMergedSimultaneously.GetHashCode());
+        hash = hash * 31 + ProgressId.GetHashCode();
+        return hash;
       }
     }
     
