@@ -27,13 +27,13 @@ namespace JetBrains.dotCover.Ide.Core.DocumentsMarkup.Model.StatementRangesBuild
       workspaceController.BoundToWorkspace.Advise(lifetime, (workspace => {
         documentChangesTracker.StartTracking(workspace.Lifetime);
         // Only whole-solution builds are watched, and only for as long as the workspace lives.
-        solutionBuilder.RunningRequest.WhenNotNull(workspace.Lifetime, (Action<Lifetime, SolutionBuilderRequest>) ((buildLifetime, buildRequest) => {
+        solutionBuilder.RunningRequest.WhenNotNull(workspace.Lifetime, (buildLifetime, buildRequest) => {
           if (!buildRequest.BuildWholeSolution)
             return;
           // The history length is captured when a whole-solution build starts, so only changes
           // made before that point are forgotten once the build's coverage data is in.
           var changesHistoryLengthToForget = documentChangesTracker.GetChangesHistoryLengthBeforeLastSave();
-          buildRequest.ContinueWith(buildLifetime, (Action<SolutionBuilderRequest>) (request => {
+          buildRequest.ContinueWith(buildLifetime, request => {
             // A failed, cancelled or skipped build produced no fresh coverage, so the captured
             // length is discarded and all history is kept.
             if (request.HasErrors.Value || request.HasCancelled.Value || request.Skipped.Value) {
@@ -51,8 +51,8 @@ namespace JetBrains.dotCover.Ide.Core.DocumentsMarkup.Model.StatementRangesBuild
                   changesHistoryLengthToForget = null;
               }), CancellationToken.None, TaskCreationOptions.None, solutionCoverageThreading.CumulativeSnapshotTasksScheduler);
             }
-          }));
-        }));
+          });
+        });
       }));
     }
   }
