@@ -52,7 +52,7 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
         // Sent to the runner on its command line and compared with connectedId, so this is how the
         // agent's connection is matched to this runner.
         this.Id = Guid.NewGuid().ToString();
-        agentEventsListenerInterceptor.AddListener(this.myLifetimeDefinition.Lifetime, new Func<string, IRemoteChannel, bool>(this.HandleAgentConnectedEvent));
+        agentEventsListenerInterceptor.AddListener(this.myLifetimeDefinition.Lifetime, this.HandleAgentConnectedEvent);
         this.SymbolSearchPath = TemporaryDirectoriesHelper.CreateTemporaryDirectory(this.myLifetimeDefinition.Lifetime, RelativePath.Empty.Combine("CoverageSymbolsCache").Combine(this.Id));
         ICoverageConfiguration coverageConfiguration = this.CreateCoverageConfiguration(taskRunner, coverageConfigurationFactory, runnerConfiguration, logFolder);
         this.ProfilingInstance = profilerLauncher.StartProfiling(coverageConfiguration, this, (ICustomProfilingViewer) null, (IHostUI) null, (IProgressIndicator) null);
@@ -101,7 +101,7 @@ namespace JetBrains.dotCover.Ide.Core.UnitTesting.Model
       coverageConfiguration.SetStandaloneArgument(executablePath.FullPath, commandLineArgs, workingDirectory.FullPath, true, (ProcessFilterSet) null, true, false, false);
       coverageConfiguration.SetControlKindSettings(ControlKind.Profile, (string) null);
       // A timeout of 1 ends profiling automatically once the profiled process goes away.
-      coverageConfiguration.SetFinishProfilingAutomaticallyTimeout(new int?(1));
+      coverageConfiguration.SetFinishProfilingAutomaticallyTimeout(1);
       coverageConfiguration.SetSymbolSearchPolicy(false, false, false);
       coverageConfiguration.SetSymbolSearchPaths(new string[1]{ this.SymbolSearchPath });
       coverageConfiguration.SetAttributeFilters(runnerConfiguration.AttributeFilters);
