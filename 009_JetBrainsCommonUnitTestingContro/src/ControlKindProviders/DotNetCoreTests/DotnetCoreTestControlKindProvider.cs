@@ -74,8 +74,7 @@ namespace JetBrains.Common.UnitTesting.ControlKindProviders.ControlKindProviders
           throw new ArgumentOutOfRangeException();
       }
 
-      var result = InProcDataCollectorXmlProcessor.AddDataCollector(runSettings, metadata, myCodebase);
-      return result;
+      return InProcDataCollectorXmlProcessor.AddDataCollector(runSettings, metadata, myCodebase);
     }
 
     /// <summary>
