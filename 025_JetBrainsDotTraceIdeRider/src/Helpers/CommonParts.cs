@@ -76,16 +76,16 @@ namespace JetBrains.DotTrace.Ide.Rider.Helpers
     }
 
     [NotNull]
-    public static BeTreeGrid WithIndefiniteProgress([NotNull] this BeTreeGrid tree, [NotNull] Lifetime lifetime, [CanBeNull] IDataProvider<bool> isFinished)
+    public static BeTreeGrid WithIndefiniteProgress([NotNull] this BeTreeGrid tree, [NotNull] Lifetime lifetime, [CanBeNull] IDataProvider<bool> inProgress)
     {
-      // Without a completion source the grid gets no progress indicator and is returned as it is.
-      if (isFinished == null)
+      // Without a progress source the grid gets no progress indicator and is returned as it is.
+      if (inProgress == null)
         return tree;
 
       var progressModel = BeControls.GetIndefiniteProgress();
       tree.Progress.Value = progressModel;
-      // The spinner's InProgress follows isFinished for the given lifetime.
-      isFinished.BindToRd(lifetime, progressModel.InProgress);
+      // The spinner's InProgress follows inProgress for the given lifetime.
+      inProgress.BindToRd(lifetime, progressModel.InProgress);
       return tree;
     }
 
