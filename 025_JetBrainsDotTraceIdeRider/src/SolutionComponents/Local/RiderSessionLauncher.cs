@@ -258,7 +258,7 @@ namespace JetBrains.DotTrace.Ide.Rider.SolutionComponents.Local
     private IProfilerResultsHandler BuildSessionDataHandler(Lifetime lifetime, ICurrentSessionController sessionController)
     {
       var profileInstanceOptions = new ProfileInstanceOptions();
-      // For tests always open a snapshot on process termination, see RIDER-2727
+      // For tests always open a snapshot on process termination
       profileInstanceOptions.AutoOpenAnyProcess();
       return myDotTraceSessionViewers.SessionController(
         lifetime,
