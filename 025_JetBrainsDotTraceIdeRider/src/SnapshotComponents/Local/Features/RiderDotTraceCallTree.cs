@@ -85,7 +85,7 @@ namespace JetBrains.DotTrace.Ide.Rider.SnapshotComponents.Local.Features
         .GetBeTreeConfiguration(false);
       // Each new call tree goes through ContentFactory, and nodes are built with Presenter under
       // that tree's lifetime.
-      var settingTreeId = callTreeContainer.Data.ToProperty(lifetime, "CurrentCallTree");
+      var currentCallTree = callTreeContainer.Data.ToProperty(lifetime, "CurrentCallTree");
 
       object? ContentFactory(Lifetime callTreeLifetime, ICallTree? ct)
       {
@@ -178,7 +178,7 @@ namespace JetBrains.DotTrace.Ide.Rider.SnapshotComponents.Local.Features
 
       }
 
-      var treeGrid = settingTreeId.GetBeTree(lifetime, ContentFactory, Presenter, treeConfiguration, BeControlId);
+      var treeGrid = currentCallTree.GetBeTree(lifetime, ContentFactory, Presenter, treeConfiguration, BeControlId);
       var progressModel = callTreePanelModel.ProgressSource?.CreateProgressModel();
       treeGrid.EmptyText.Value = "Loading...".ToModelRichText();
       mainGrid.AddElement(treeGrid.WithIndefiniteProgress(lifetime, progressModel?.DeferredInProgress), BeSizingType.Fill);
