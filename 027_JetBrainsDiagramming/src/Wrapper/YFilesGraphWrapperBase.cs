@@ -581,7 +581,7 @@ namespace JetBrains.Diagramming.Wrapper
       }
       else
       {
-        width = representative.Labels.Max(label1 => label1.Layout.Width) + 200;
+        width = representative.Labels.Max(label => label.Layout.Width) + 200;
       }
 
       var max = Math.Max(400, width);
@@ -700,14 +700,14 @@ namespace JetBrains.Diagramming.Wrapper
       GraphControl.Invalidate();
 
       // the grid should also update if the zoom level changes
-      GraphControl.ZoomChanged += delegate(object param0, DependencyPropertyChangedEventArgs param1)
+      GraphControl.ZoomChanged += delegate(object sender, DependencyPropertyChangedEventArgs e)
       {
         var graphControl = GraphControl;
         graphControl.Invalidate();
       };
 
       // the grid should also be redrawn if the user drags the grid:
-      GraphControl.ViewportChanged += delegate(object param0, PropertyChangedEventArgs param1)
+      GraphControl.ViewportChanged += delegate(object sender, PropertyChangedEventArgs e)
       {
         var graphControl = GraphControl;
         graphControl.Invalidate();
@@ -1414,8 +1414,8 @@ namespace JetBrains.Diagramming.Wrapper
     /// </summary>
     protected virtual void SetNodeSize(IDiagramGraphElement diagramGraphNode,INode targetNode)
     {
-      var labelWidth = targetNode.Labels.Max(label1 => label1.Layout.Width);
-      var labelHeight = targetNode.Labels.Max(label1 => label1.Layout.Height);
+      var labelWidth = targetNode.Labels.Max(label => label.Layout.Width);
+      var labelHeight = targetNode.Labels.Max(label => label.Layout.Height);
       var width = labelWidth + 100;
       var height = labelHeight + 50;
       FullGraph.SetBounds(targetNode, new RectD(targetNode.Layout.X, targetNode.Layout.Y, width, height));
@@ -1923,7 +1923,7 @@ namespace JetBrains.Diagramming.Wrapper
       graphControlAnimation.QuietMode = true;
       graphControlAnimation.Duration = TimeSpan.FromMilliseconds(200);
       graphControlAnimation.Insets = new InsetsD(30);
-      graphControlAnimation.AnimationFinished = delegate(object param0, EventArgs param1)
+      graphControlAnimation.AnimationFinished = delegate(object sender, EventArgs e)
       {
         myIsLayouting = false;
       };
