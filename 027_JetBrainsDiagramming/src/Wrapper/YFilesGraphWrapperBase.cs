@@ -702,15 +702,13 @@ namespace JetBrains.Diagramming.Wrapper
       // the grid should also update if the zoom level changes
       GraphControl.ZoomChanged += delegate(object sender, DependencyPropertyChangedEventArgs e)
       {
-        var graphControl = GraphControl;
-        graphControl.Invalidate();
+        GraphControl.Invalidate();
       };
 
       // the grid should also be redrawn if the user drags the grid:
       GraphControl.ViewportChanged += delegate(object sender, PropertyChangedEventArgs e)
       {
-        var graphControl = GraphControl;
-        graphControl.Invalidate();
+        GraphControl.Invalidate();
       };
 
       graphSnapContext.NodeGridConstraintProvider = new GridConstraintProvider<INode>(gridInfo);
