@@ -36,23 +36,23 @@ namespace JetBrains.DotTrace.Ide.Rider
     private ConnectionsManager myConnections;
     private SelectedCoreContainer myCurrentCore;
     private SnapshotsDownloadEvents myOperations;
-    private SessionData mySessionDataW;
+    private SessionData mySessionData;
     private readonly LogKeeper myLogKeeper;
     private readonly IThreading myThreading;
     private readonly DotTraceActiveSession mySession;
     private readonly ICurrentSessionController mySessionController;
     private readonly ShellRdDispatcher myDispatcher;
-    private IHostProfileSubscription myhostProfileSubscription;
+    private IHostProfileSubscription myHostProfileSubscription;
     private JetBrains.IDE.UI.Extensions.Properties.IdMap<IArtefact> myIdMap;
     private bool IsDetachPossible { get; set; }
     private bool IsKillPossible { get; set; }
-    public RiderProfilingController(DotTraceActiveSession session, ICurrentSessionController sessionController, LogKeeper logger,
+    public RiderProfilingController(DotTraceActiveSession session, ICurrentSessionController sessionController, LogKeeper logKeeper,
       IThreading threading, ShellRdDispatcher dispatcher)
     {
       myThreading = threading;
       mySession = session;
       mySessionController = sessionController;
-      myLogKeeper = logger;
+      myLogKeeper = logKeeper;
       myDispatcher = dispatcher;
     }
 
@@ -79,7 +79,7 @@ namespace JetBrains.DotTrace.Ide.Rider
       myConnections.ConnectionRemoved += core => OnCoreRemoved(core as IMeasureCoreHostProfile);
 
       mySessionController.SnapshotDone.Advise(profilerLt, pair => OnSnapshotDone(pair.First, pair.Second.ProcessId));
-      mySessionController.SessionCreated.Advise(profilerLt, data => mySessionDataW = data);
+      mySessionController.SessionCreated.Advise(profilerLt, data => mySessionData = data);
 
       //      Create selected core container, that is currently selected core to watch
       myCurrentCore = new SelectedCoreContainer(myConnections, myThreading);
@@ -116,7 +116,7 @@ namespace JetBrains.DotTrace.Ide.Rider
       //      set actual close ways
       IsDetachPossible = hostProfileSubscription.SupportedCoreCloseWays.Contains(CoreCloseWay.NotifyExit);
       IsKillPossible = hostProfileSubscription.SupportedCoreCloseWays.Contains(CoreCloseWay.StopByTerminate);
-      myhostProfileSubscription = hostProfileSubscription;
+      myHostProfileSubscription = hostProfileSubscription;
 
       // Every second, active cores are shown as in progress ("P").
       TimerUtil.CreateTimer(profilerLt, TimeSpan.FromSeconds(1), UpdateSnapshotDuration).Start();
@@ -162,16 +162,16 @@ namespace JetBrains.DotTrace.Ide.Rider
       myLogger.Info("--Controller--: Firing an event OnCoreAdded for core " + core.ProfileeProcessInfo.Executable);
       //      There was ConfigureForFresh() method before, however we actually don't need to do anything there.
       //      Let's try just to extract promised read of DetachNotificationSupported and Notify csChanging of CanClose property via calling mv.UpdateOnStateChanged every OnStateChanged event
-      IsDetachPossible = myhostProfileSubscription.SupportedCoreCloseWays.Contains(CoreCloseWay.NotifyExit);
+      IsDetachPossible = myHostProfileSubscription.SupportedCoreCloseWays.Contains(CoreCloseWay.NotifyExit);
       // SessionCreated may not have fired yet, so the current controller data is used; without it,
       // app names fall back to the bare process name.
-      if (mySessionDataW == null)
+      if (mySessionData == null)
       {
-        mySessionDataW = mySessionController.Data;
+        mySessionData = mySessionController.Data;
       }
-      var adamptor = new ConnectionInfoAdapter(core);
-      var presentableAppName = ComposePresentableAppName(adamptor);
-      mySession.CoreAdded(new RdProfilingCore(presentableAppName, adamptor.CommandLine, adamptor.PId, adamptor.ProfilerGuid, string.Empty, string.Empty));
+      var adapter = new ConnectionInfoAdapter(core);
+      var presentableAppName = ComposePresentableAppName(adapter);
+      mySession.CoreAdded(new RdProfilingCore(presentableAppName, adapter.CommandLine, adapter.PId, adapter.ProfilerGuid, string.Empty, string.Empty));
     }
 
     private void OnCoreRemoved(IMeasureCoreHostProfile core)
@@ -264,8 +264,8 @@ namespace JetBrains.DotTrace.Ide.Rider
         var presentableAppName = ComposePresentableAppName(exeName, core.ProfileeProcessInfo.CommandLine);
         var coreId = core.CoreIdentity.CoreGuid.ToString();
         // The creation time is sent in UTC.
-        var ss = new RdSnapshotCreated(coreId, DateTime.Now.ToUniversalTime(), presentableAppName);
-        myLogger.CatchSilent(() => mySession.SnapshotCreated(ss));
+        var snapshotCreated = new RdSnapshotCreated(coreId, DateTime.Now.ToUniversalTime(), presentableAppName);
+        myLogger.CatchSilent(() => mySession.SnapshotCreated(snapshotCreated));
       }
     }
 
@@ -275,8 +275,8 @@ namespace JetBrains.DotTrace.Ide.Rider
       var coreId = myConnections.GetCoreGuid(processId);
       if (coreId != null)
       {
-        var fileLenght = SnapshotUtil.GetLength(NullProgressIndicator.Create(), artefact.Path);
-        var size = FileSizeToStringConverter.Convert(fileLenght, CultureInfo.CurrentCulture);
+        var fileLength = SnapshotUtil.GetLength(NullProgressIndicator.Create(), artefact.Path);
+        var size = FileSizeToStringConverter.Convert(fileLength, CultureInfo.CurrentCulture);
         OnSnapshotDoneImpl(mySession, coreId.Value.ToString(), artefact.Path, artefact, size);
       }
     }
@@ -284,13 +284,13 @@ namespace JetBrains.DotTrace.Ide.Rider
     private void OnSnapshotDoneImpl(DotTraceActiveSession session, string coreId, FileSystemPath indexFile = null, Artefact artefact = null, string size = "")
     {
       //      This procedure is fired when Profiler process totally finished and we didn't recieve SnapshotDone message from cores. We try to find sbin file name.
-      var ssFile = indexFile != null ? indexFile.FullPath : string.Empty;
-      myLogger.Info($"++Controller++: Firing an event SnapshotDone with file [{ssFile}]");
+      var snapshotFile = indexFile != null ? indexFile.FullPath : string.Empty;
+      myLogger.Info($"++Controller++: Firing an event SnapshotDone with file [{snapshotFile}]");
       // An artefact is registered in the id map only when one exists. myIdMap must have been bound
       // before, or this throws.
       var artefactId = artefact != null ? myIdMap.AddAndGenerateId(artefact) : string.Empty;
       myDispatcher.Queue(() => session.SnapshotDone(
-        new RdSnapshotDone(artefactId, coreId, ssFile, size)));
+        new RdSnapshotDone(artefactId, coreId, snapshotFile, size)));
     }
 
     private void OnCoreCommandSelectDrop(ProfilerCoreCommand command, string coreId)
@@ -348,8 +348,8 @@ namespace JetBrains.DotTrace.Ide.Rider
     private string ComposePresentableAppName(string processName, string cmdLine)
     {
       // Without session data, the name is just the process name.
-      var appName = mySessionDataW != null
-        ? ArtefactExtensions.GetApplicationName(processName, mySessionDataW, cmdLine)
+      var appName = mySessionData != null
+        ? ArtefactExtensions.GetApplicationName(processName, mySessionData, cmdLine)
         : processName;
       return appName;
     }
