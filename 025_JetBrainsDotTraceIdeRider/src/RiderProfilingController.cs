@@ -348,10 +348,9 @@ namespace JetBrains.DotTrace.Ide.Rider
     private string ComposePresentableAppName(string processName, string cmdLine)
     {
       // Without session data, the name is just the process name.
-      var appName = mySessionData != null
+      return mySessionData != null
         ? ArtefactExtensions.GetApplicationName(processName, mySessionData, cmdLine)
         : processName;
-      return appName;
     }
   }
 }

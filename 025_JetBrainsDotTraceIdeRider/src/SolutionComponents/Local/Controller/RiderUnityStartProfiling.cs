@@ -103,8 +103,7 @@ namespace JetBrains.DotTrace.Ide.Rider.SolutionComponents.Local.Controller
       var split = version.Split('.');
       if (split.Length < 2)
         throw new ApplicationException("Wrong unity version is received: " + version);
-      var result = new Version2(uint.Parse(split[0]), uint.Parse(split[1]));
-      return result;
+      return new Version2(uint.Parse(split[0]), uint.Parse(split[1]));
     }
 
     private string GetUnityExePath(int pid)
