@@ -17,9 +17,9 @@ namespace JetBrains.Profiler.Configurations {
     /// </summary>
     public override Dictionary<System.Type, string> BindTo {
       get {
-        var temp = new Dictionary<System.Type, string>();
-        temp.Add(typeof(PerformanceInfo), "MeterKind");
-        return temp;
+        var bindTo = new Dictionary<System.Type, string>();
+        bindTo.Add(typeof(PerformanceInfo), "MeterKind");
+        return bindTo;
       }
     }
   }
