@@ -182,16 +182,16 @@ namespace JetBrains.DotTrace.Ide.Core.Common.Interfaces
       configuration.CoreOptions.RemoteEndPoint = remoteEndPoint;
     }
 
-    private static void SetStartImmediatelyFlag(ProfileConfiguration configuration, bool prevValue)
+    private static void SetStartImmediatelyFlag(ProfileConfiguration configuration, bool startImmediately)
     {
       // Only performance and timeline info carry the flag; other info kinds are left unchanged.
       switch (configuration.Info)
       {
         case PerformanceInfo pInfo:
-          pInfo.StartImmediately = prevValue;
+          pInfo.StartImmediately = startImmediately;
           break;
         case TimelineInfo tInfo:
-          tInfo.StartImmediately = prevValue;
+          tInfo.StartImmediately = startImmediately;
           break;
       }
     }
@@ -246,9 +246,9 @@ namespace JetBrains.DotTrace.Ide.Core.Common.Interfaces
           mono.ProfileChildProcesses = profileChildProcessInfo.First.GetValueOrDefault();
           mono.Scope = profileChildProcessInfo.Second;
           break;
-        case UnityArgument u3d:
-          u3d.ProfileChildProcesses = profileChildProcessInfo.First.GetValueOrDefault();
-          u3d.Scope = profileChildProcessInfo.Second;
+        case UnityArgument unity:
+          unity.ProfileChildProcesses = profileChildProcessInfo.First.GetValueOrDefault();
+          unity.Scope = profileChildProcessInfo.Second;
           break;
       }
     }
