@@ -78,21 +78,21 @@ namespace JetBrains.DotTrace.Ide.Rider.ProfilingConfigurations
         /// than one type is bound the info object wins. A null argument or core options throws
         /// NullReferenceException once that lookup is reached.
         /// </summary>
-        private static (object, string) GetBinding(IValue value, ref ConfigurationAssignmentInfo a)
+        private static (object, string) GetBinding(IValue value, ref ConfigurationAssignmentInfo assignmentInfo)
         {
-            if (value.BindTo.TryGetValue(a.info.GetType(), out var description))
+            if (value.BindTo.TryGetValue(assignmentInfo.info.GetType(), out var description))
             {
-                return (a.info, description);
+                return (assignmentInfo.info, description);
             }
 
-            if (value.BindTo.TryGetValue(a.argument.GetType(), out description))
+            if (value.BindTo.TryGetValue(assignmentInfo.argument.GetType(), out description))
             {
-                return (a.argument, description);
+                return (assignmentInfo.argument, description);
             }
 
-            if (value.BindTo.TryGetValue(a.coreOptions.GetType(), out description))
+            if (value.BindTo.TryGetValue(assignmentInfo.coreOptions.GetType(), out description))
             {
-                return (a.coreOptions, description);
+                return (assignmentInfo.coreOptions, description);
             }
 
             // The message names the node's type, not the target types that were tried.
@@ -197,7 +197,7 @@ namespace JetBrains.DotTrace.Ide.Rider.ProfilingConfigurations
                 var nodeType = node.GetType();
                 // Enum nodes are expected to derive directly from a generic base whose first type
                 // argument is the enum; a deeper hierarchy makes this the wrong type.
-                var objectType = nodeType.BaseType;
+                var baseType = nodeType.BaseType;
 
                 switch (node)
                 {
@@ -219,13 +219,13 @@ namespace JetBrains.DotTrace.Ide.Rider.ProfilingConfigurations
                     {
                         var (bindTarget, bindTargetFieldName) = GetBinding(boolValue, ref rootConfiguration);
                         var description = ourDescriptions[nodeType];
-                        var bindName = BoundCheckbox(typeLifetime, nodeType.Name, description, bindTarget, bindTargetFieldName);
-                        typeControls.Add(bindName);
+                        var checkbox = BoundCheckbox(typeLifetime, nodeType.Name, description, bindTarget, bindTargetFieldName);
+                        typeControls.Add(checkbox);
                         break;
                     }
                     case IEnumValue enumValue:
                     {
-                        var enumGenericElementType = objectType.GetGenericArguments()[0];
+                        var enumGenericElementType = baseType.GetGenericArguments()[0];
                         if (enumGenericElementType.IsEnum)
                         {
                             var enumType = enumGenericElementType;
@@ -277,9 +277,9 @@ namespace JetBrains.DotTrace.Ide.Rider.ProfilingConfigurations
             return typeControls;
         }
 
-        private static BeControl PresentComboboxItem(string str)
+        private static BeControl PresentComboboxItem(string text)
         {
-            return str.GetBeLabel().WithMargin(BeMargins.Create((BeMarginType.Tab4, 2), default, default, default));
+            return text.GetBeLabel().WithMargin(BeMargins.Create((BeMarginType.Tab4, 2), default, default, default));
         }
 
         private static IEnumerable<BeControl> StartModeLines(Lifetime lifetime, Node node, StartModeNode startMode, CoreOptions coreOptions, IInfo info)
@@ -315,12 +315,12 @@ namespace JetBrains.DotTrace.Ide.Rider.ProfilingConfigurations
         private static BeCheckbox BoundCheckbox(Lifetime lifetime, string controlId, string description, object @object, string fieldName)
         {
             // The cast throws if the bound member is not a bool.
-            var flag = (bool) @object.GetFieldOrPropertyValue(fieldName);
-            var startImmediately = BeControls.GetCheckBox(description, controlId, default(Lifetime), true, flag);
+            var isChecked = (bool) @object.GetFieldOrPropertyValue(fieldName);
+            var checkbox = BeControls.GetCheckBox(description, controlId, default(Lifetime), true, isChecked);
             // Writes back on every change until the lifetime ends; the checkbox itself was created
             // with a default lifetime.
-            startImmediately.Property.Advise(lifetime, b => @object.SetDynamicFieldOrProperty(fieldName, b));
-            return startImmediately;
+            checkbox.Property.Advise(lifetime, b => @object.SetDynamicFieldOrProperty(fieldName, b));
+            return checkbox;
         }
     }
 }
