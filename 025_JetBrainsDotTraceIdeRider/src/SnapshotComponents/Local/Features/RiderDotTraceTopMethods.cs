@@ -100,8 +100,8 @@ public class RiderDotTraceTopMethods
     BeBorder topMethodsTableHeader = CommonParts.TableHeader(lifetime, topMethodsModel.RootMethodName, DataProviders.False, "Top Methods");
     mainGrid.AddElement(topMethodsTableHeader, BeSizingType.FILL_SIZE_PROPORTIONALLY);
 
-    var beList = new ListEvents<MethodsListItemModel>(lifetime, BeControlId);
-    var topMethodsList = beList.GetBeList(lifetime, new PresentListLine<MethodsListItemModel>((nodeLifetime, modelNode, listProps) =>
+    var methodItems = new ListEvents<MethodsListItemModel>(lifetime, BeControlId);
+    var topMethodsList = methodItems.GetBeList(lifetime, new PresentListLine<MethodsListItemModel>((nodeLifetime, modelNode, listProps) =>
     {
       ILoggerEx.Trace(ourLogger, "CreateNode " + PrintNode(modelNode));
       // The id comes from the map so the context menu data rules can resolve the row back to its
@@ -140,8 +140,8 @@ public class RiderDotTraceTopMethods
       
       // The list is cleared and filled again rather than diffed, so every row and its double-click
       // binding is rebuilt.
-      beList.Clear();
-      beList.AddRange(model.Items.Take(MaxShowingTopMethodsCount));
+      methodItems.Clear();
+      methodItems.AddRange(model.Items.Take(MaxShowingTopMethodsCount));
     });
 
     Data = mainGrid;
@@ -160,7 +160,7 @@ public class RiderDotTraceTopMethods
     var isMouseOverProperty = sortSwitch.IsMouseOver.ToDataProvider(lifetime);
     var own = new Pair<string, DualColor>("Own", TimelineThemeColor.OwnPayloadForeground.ToDualColor());
     var total = new Pair<string, DualColor>("Total", TimelineThemeColor.PayloadForeground.ToDualColor());
-    var combine = topMethodsModel.SortByTotal.Combine(isMouseOverProperty, (sortByTotal, isMouseOver) =>
+    var switchText = topMethodsModel.SortByTotal.Combine(isMouseOverProperty, (sortByTotal, isMouseOver) =>
     {
       var parts = new List<RichStringModel>();
       var first = sortByTotal ? total : own;
@@ -179,7 +179,7 @@ public class RiderDotTraceTopMethods
       return new RichTextModel(parts);
     });
     
-    combine.BindToRd(lifetime, text.Text);
+    switchText.BindToRd(lifetime, text.Text);
     return sortSwitch;
   }
 
