@@ -117,7 +117,7 @@ namespace JetBrains.DotTrace.Ide.Rider.SolutionComponents.Local.Controller
       }
 
       // Opening a browser is allowed only on Windows, whatever the project asks.
-      var isAgentSupported = PlatformUtil.RuntimePlatform == PlatformUtil.Platform.Windows;
+      var canRunBrowser = PlatformUtil.RuntimePlatform == PlatformUtil.Platform.Windows;
 
       if (projectProperties != null)
       {
@@ -134,7 +134,7 @@ namespace JetBrains.DotTrace.Ide.Rider.SolutionComponents.Local.Controller
                   WorkingDirectory = workDir,
                   FileName = exePath,
                   UseExternalConsole = useExternalConsole,
-                  RunBrowser = isAgentSupported && projectProperties.RunBrowser,
+                  RunBrowser = canRunBrowser && projectProperties.RunBrowser,
                   RunBrowserArgument = IISConfigurationBuilderUtil.GetBrowserArgument(projectProperties.Url)
                 };
               }
@@ -147,7 +147,7 @@ namespace JetBrains.DotTrace.Ide.Rider.SolutionComponents.Local.Controller
               if (iisConfigPath == null)
                 return null;
               return IISConfigurationBuilderUtil.MakeIISExpressArgument(exePath, iisPortArgument, iisConfigPath, projectProperties.Url,
-                isAgentSupported && projectProperties.RunBrowser);
+                canRunBrowser && projectProperties.RunBrowser);
         }
       }
       return new StandaloneArgument
