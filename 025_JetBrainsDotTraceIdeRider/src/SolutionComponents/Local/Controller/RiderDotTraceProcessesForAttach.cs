@@ -73,11 +73,9 @@ namespace JetBrains.DotTrace.Ide.Rider.SolutionComponents.Local.Controller
          RuntimeVersion = clrProfilerAttachTraceVersion,
          DisplayName = processToAttach.ProcessName,
       };
-      var configuration =
-        myConfigurationManager.BuildProfileConfiguration(
+      return myConfigurationManager.BuildProfileConfiguration(
           ConfigurationSource.ExplicitActionInvocation, null,
           IdeProfilingConfiguration.Create(attachArgument));
-      return configuration;
     }
 
     /// <summary>
@@ -89,10 +87,10 @@ namespace JetBrains.DotTrace.Ide.Rider.SolutionComponents.Local.Controller
       if (host == null) throw new ArgumentNullException(nameof(host));
       try
       {
-        var getProcessesToAttach = host.GetProcessesToAttach();
+        var processesToAttach = host.GetProcessesToAttach();
         // Only the first runtime of each process is reported, and a process with no runtimes makes
         // First throw, which empties the whole list.
-        return getProcessesToAttach.SelectNotNull(p =>
+        return processesToAttach.SelectNotNull(p =>
           new RdProfilingCore(p.Name, p.CommandLine, p.ProcessId, "",
             p.Runtimes.First().Type + "/" + p.Runtimes.First().Version, p.UserInfo.Name)).ToList();
       }
