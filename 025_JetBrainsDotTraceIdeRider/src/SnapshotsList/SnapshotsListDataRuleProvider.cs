@@ -28,12 +28,12 @@ namespace JetBrains.DotTrace.Ide.Rider.SnapshotsList
       if (nodeIds.IsNullOrEmpty())
         yield break;
       // Ids missing from the map are skipped, so the list may be shorter than nodeIds or empty.
-      var idToArtefact = nodeIds.SelectNotNull(id =>
+      var artefacts = nodeIds.SelectNotNull(id =>
       {
         return !myIdMap.TryGetNode(id, out var artefact) ? null : artefact;
       });
       yield return DefaultDataRules.CreateDataRule<IReadOnlyList<IArtefact>>(DotTraceIdeDataConstants.Artefacts,
-        (IReadOnlyList<IArtefact>) idToArtefact.AsList());
+        (IReadOnlyList<IArtefact>) artefacts.AsList());
     }
   }
 }

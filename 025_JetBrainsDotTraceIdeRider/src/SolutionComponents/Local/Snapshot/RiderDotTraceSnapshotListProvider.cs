@@ -128,20 +128,20 @@ namespace JetBrains.DotTrace.Ide.Rider.SolutionComponents.Local.Snapshot
     }
 
 
-    private void OnArtefactAdd(IArtefact obj)
+    private void OnArtefactAdd(IArtefact artefact)
     {
       // The id is generated before the item is built because the item carries it to the UI.
-      var generated = myIdMap.AddAndGenerateId(obj);
+      var id = myIdMap.AddAndGenerateId(artefact);
 
-      var outItem = BuildItem(generated, obj);
-      myGroupingEventForCollection.EnqueueAdd(outItem);
+      var item = BuildItem(id, artefact);
+      myGroupingEventForCollection.EnqueueAdd(item);
     }
 
-    private void OnArtefactRemove(IArtefact obj)
+    private void OnArtefactRemove(IArtefact artefact)
     {
-      myIdMap.RemoveByNode(obj);
+      myIdMap.RemoveByNode(artefact);
       // Items are matched by full path, so every row with that path is removed.
-      myGroupingEventForCollection.EnqueueRemoveAll((item) => obj.Path.FullPath == item.Path);
+      myGroupingEventForCollection.EnqueueRemoveAll((item) => artefact.Path.FullPath == item.Path);
     }
 
     private DotTraceSnapshotListItem BuildItem(string id, IArtefact artefact)
@@ -158,9 +158,9 @@ namespace JetBrains.DotTrace.Ide.Rider.SolutionComponents.Local.Snapshot
       return new DotTraceSnapshotListItem(id, date, path, icon, appName, snapshotType, size, sizeText);
     }
 
-    private IconModel BuildIcon(SessionConfiguration appTypeIcon)
+    private IconModel BuildIcon(SessionConfiguration configuration)
     {
-      return myIconHost.Transform(appTypeIcon.GetSmallAppTypeIcon());
+      return myIconHost.Transform(configuration.GetSmallAppTypeIcon());
     }
   }
 }
