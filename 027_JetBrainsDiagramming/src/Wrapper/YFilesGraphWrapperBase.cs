@@ -866,12 +866,12 @@ namespace JetBrains.Diagramming.Wrapper
         new System.Windows.Media.Typeface(new Font(FamilyName, 30).Name), 30, fadedNodesLabelColor
       );
 
-      var fadacedNodesLabelColor = !myIsDarkTheme
+      var fadedNewNodesLabelColor = !myIsDarkTheme
         ? new SolidColorBrush(Color.FromRgb(0x71, 0x93, 0x71))
         : new SolidColorBrush(Color.FromRgb(0x5D, 0x84, 0x5D));
 
       FadedNewNodeLabelStyle = new SimpleLabelStyle(
-        new System.Windows.Media.Typeface(new Font(FamilyName, 30).Name), 30, fadacedNodesLabelColor
+        new System.Windows.Media.Typeface(new Font(FamilyName, 30).Name), 30, fadedNewNodesLabelColor
       );
 
       var fadedRemovedNodesLabelColor = !myIsDarkTheme
@@ -1225,8 +1225,8 @@ namespace JetBrains.Diagramming.Wrapper
     /// </summary>
     protected virtual void FadeEdge([NotNull] IEdge edge)
     {
-      var unused = myCurrentFoldingGraph.IsForeshortened(edge);
-      if (!unused)
+      var isForeshortened = myCurrentFoldingGraph.IsForeshortened(edge);
+      if (!isForeshortened)
         GraphControl.Graph.SetStyle(edge, FadedEdgesStyle);
     }
 
@@ -1508,8 +1508,8 @@ namespace JetBrains.Diagramming.Wrapper
       }
       finally
       {
-        var fooLabels = GraphControl.Graph.Labels.ToList();
-        foreach (var label in fooLabels)
+        var labels = GraphControl.Graph.Labels.ToList();
+        foreach (var label in labels)
         {
           GraphControl.Graph.Remove(label);
         }
@@ -1983,11 +1983,11 @@ namespace JetBrains.Diagramming.Wrapper
     public void Select(IEnumerable<IDiagramGraphElement> graphElements)
     {
       GraphControl.Selection.Clear();
-      foreach (var foldingViewModelGraphElements in graphElements)
+      foreach (var graphElement in graphElements)
       {
-        var valueOrNull = myContentToYFilesMapper.TryGetValue(foldingViewModelGraphElements);
-        if(valueOrNull != null)
-          GraphControl.Selection.SetSelected(valueOrNull, true);
+        var modelItem = myContentToYFilesMapper.TryGetValue(graphElement);
+        if(modelItem != null)
+          GraphControl.Selection.SetSelected(modelItem, true);
       }
     }
 

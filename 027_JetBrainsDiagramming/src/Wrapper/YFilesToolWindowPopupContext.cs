@@ -24,8 +24,8 @@ namespace JetBrains.Diagramming.Wrapper {
       // World coordinates are converted to view coordinates, then offset by the control's top-left
       // position on screen.
       PointD pos = myGraphControl.ToViewCoordinates(myCoords);
-      var channelBounds = myGraphControl.GetElementBoundsInScreenPixels();
-      var newLocation = new System.Windows.Point(channelBounds.TopLeft.X + pos.X, channelBounds.TopLeft.Y + pos.Y);
+      var controlBounds = myGraphControl.GetElementBoundsInScreenPixels();
+      var newLocation = new System.Windows.Point(controlBounds.TopLeft.X + pos.X, controlBounds.TopLeft.Y + pos.Y);
       var anchoring = new StaticAnchoringRect(lifetime, newLocation);
 
       return new DockingLayouter(lifetime, anchoring);
