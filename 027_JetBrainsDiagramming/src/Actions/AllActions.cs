@@ -101,10 +101,10 @@ public class ExportToPictureAction : IExecutableAction
     if (saveDialog.ShowDialog() != DialogResult.OK) return;
     // A name that does not parse as a file system path gives an empty path, and then nothing is
     // exported.
-    var pathString = FileSystemPath.TryParse(saveDialog.FileName);
-    if (pathString.IsEmpty) return;
+    var path = FileSystemPath.TryParse(saveDialog.FileName);
+    if (path.IsEmpty) return;
 
-    descriptor.YFilesWrapper.ExportToPng(pathString);
+    descriptor.YFilesWrapper.ExportToPng(path);
   }
 }
 
@@ -113,17 +113,17 @@ public class ShowOnlyThisNodeAction : IExecutableAction
   {
     public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
   {
-    var wrapper = context.GetData(DefaultPlatformGraphViewer.DiagramDescriptor);
-    if (wrapper == null)
+    var descriptor = context.GetData(DefaultPlatformGraphViewer.DiagramDescriptor);
+    if (descriptor == null)
       return false;
 
-    var model = context.GetData(DiagramDescriptorBase.YFilesModelItems);
-    if (model == null)
+    var modelItems = context.GetData(DiagramDescriptorBase.YFilesModelItems);
+    if (modelItems == null)
       return false;
 
     // Enabled only when at least one selected model item is a node; a selection that holds only
     // edges or labels leaves the command disabled.
-    if (model.Any(item => item is INode))
+    if (modelItems.Any(item => item is INode))
       return true;
 
     return false;
@@ -131,14 +131,14 @@ public class ShowOnlyThisNodeAction : IExecutableAction
 
   public void Execute(IDataContext context, DelegateExecute nextExecute)
   {
-    var wrapper = context.GetData(DefaultPlatformGraphViewer.DiagramDescriptor);
-    if (wrapper == null)
+    var descriptor = context.GetData(DefaultPlatformGraphViewer.DiagramDescriptor);
+    if (descriptor == null)
       return;
     
     // The view is narrowed to the leaf elements under the selection, so a selected group stands
     // for the items inside it.
-    var leafNodes = wrapper.GetAllLeafElementsUnderSelection();
-    wrapper.ShowOnlyThese(leafNodes);
+    var leafNodes = descriptor.GetAllLeafElementsUnderSelection();
+    descriptor.ShowOnlyThese(leafNodes);
   }
 }
 
@@ -147,16 +147,16 @@ public class ShowOnlyThisAndReferencedAction : IExecutableAction
 {
   public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
   {
-    var wrapper = context.GetData(DefaultPlatformGraphViewer.DiagramDescriptor);
-    if (wrapper == null)
+    var descriptor = context.GetData(DefaultPlatformGraphViewer.DiagramDescriptor);
+    if (descriptor == null)
       return false;
 
-    var model = context.GetData(DiagramDescriptorBase.YFilesModelItems);
-    if (model == null)
+    var modelItems = context.GetData(DiagramDescriptorBase.YFilesModelItems);
+    if (modelItems == null)
       return false;
 
     // Uses the same enabling rule as "Show Only Selected Items": at least one selected node.
-    if (model.Any(item => item is INode))
+    if (modelItems.Any(item => item is INode))
       return true;
 
     return false;
@@ -164,12 +164,12 @@ public class ShowOnlyThisAndReferencedAction : IExecutableAction
 
   public void Execute(IDataContext context, DelegateExecute nextExecute)
   {
-    var wrapper = context.GetData(DefaultPlatformGraphViewer.DiagramDescriptor);
-    if (wrapper == null)
+    var descriptor = context.GetData(DefaultPlatformGraphViewer.DiagramDescriptor);
+    if (descriptor == null)
       return;
 
-   var leafNodes = wrapper.GetAllLeafElementsUnderSelection();
-   wrapper.ShowOnlyThisAndReferenced(leafNodes);
+   var leafNodes = descriptor.GetAllLeafElementsUnderSelection();
+   descriptor.ShowOnlyThisAndReferenced(leafNodes);
    
   }
 }
@@ -179,16 +179,16 @@ public class ShowOnlyThisAndDependentAction : IExecutableAction
 {
   public bool Update(IDataContext context, ActionPresentation presentation, DelegateUpdate nextUpdate)
   {
-    var wrapper = context.GetData(DefaultPlatformGraphViewer.DiagramDescriptor);
-    if (wrapper == null)
+    var descriptor = context.GetData(DefaultPlatformGraphViewer.DiagramDescriptor);
+    if (descriptor == null)
       return false;
 
-    var model = context.GetData(DiagramDescriptorBase.YFilesModelItems);
-    if (model == null)
+    var modelItems = context.GetData(DiagramDescriptorBase.YFilesModelItems);
+    if (modelItems == null)
       return false;
 
     // Uses the same enabling rule as the other "show only" commands.
-    if (model.Any(item => item is INode))
+    if (modelItems.Any(item => item is INode))
       return true;
 
     return false;
@@ -196,12 +196,12 @@ public class ShowOnlyThisAndDependentAction : IExecutableAction
 
   public void Execute(IDataContext context, DelegateExecute nextExecute)
   {
-    var wrapper = context.GetData(DefaultPlatformGraphViewer.DiagramDescriptor);
-    if (wrapper == null)
+    var descriptor = context.GetData(DefaultPlatformGraphViewer.DiagramDescriptor);
+    if (descriptor == null)
       return;
 
-   var leafNodes = wrapper.GetAllLeafElementsUnderSelection();
-   wrapper.ShowOnlyThisAndDependent(leafNodes);
+   var leafNodes = descriptor.GetAllLeafElementsUnderSelection();
+   descriptor.ShowOnlyThisAndDependent(leafNodes);
    
   }
 }
@@ -216,7 +216,7 @@ public class AllActions
   [ActionGroup("BaseDiagramContextMenu", ActionGroupInsertStyles.Submenu)]
   public class BaseDiagramContextMenuActionGroup : IAction
   {
-    public BaseDiagramContextMenuActionGroup(ShowOnlyThisNodeAction showOnlyTheseAction, ShowOnlyThisAndReferencedAction refenced, ShowOnlyThisAndDependentAction dependent)
+    public BaseDiagramContextMenuActionGroup(ShowOnlyThisNodeAction showOnlyTheseAction, ShowOnlyThisAndReferencedAction referenced, ShowOnlyThisAndDependentAction dependent)
     {
     }
   }
