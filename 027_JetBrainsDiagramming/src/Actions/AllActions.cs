@@ -91,8 +91,7 @@ public class ExportToPictureAction : IExecutableAction
 
     var saveDialog = new SaveFileDialog();
       saveDialog.OverwritePrompt = true;
-      var name = $"Dependencies Graph";
-      saveDialog.FileName = $"{name}";
+      saveDialog.FileName = "Dependencies Graph";
       saveDialog.DefaultExt = "png";
       saveDialog.Filter = "Architecture Graph (*.png)|*.png";
       saveDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
