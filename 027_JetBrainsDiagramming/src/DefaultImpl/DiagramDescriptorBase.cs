@@ -172,13 +172,13 @@ namespace JetBrains.Diagramming.DefaultImpl
         /// instead of the live selection.
         /// </summary>
         [NotNull]
-        private IEnumerable<IModelItem> GetYFilesModelItems([NotNull] IDataContext arg)
+        private IEnumerable<IModelItem> GetYFilesModelItems([NotNull] IDataContext context)
         {
-            var allNodes = YFilesWrapper.Selection;
+            var selection = YFilesWrapper.Selection;
             var result = new List<IModelItem>();
-            foreach (IModelItem node in allNodes)
+            foreach (IModelItem item in selection)
             {
-                result.Add(node);
+                result.Add(item);
             }
 
             return result;

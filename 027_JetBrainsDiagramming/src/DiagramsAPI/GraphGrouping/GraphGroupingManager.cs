@@ -28,10 +28,10 @@ namespace JetBrains.Diagramming.DiagramsAPI.GraphGrouping {
     /// grouping happens, but the hierarchy map is still rebuilt.
     /// </summary>
     public void GroupGraph(IDiagramGraph graph, GroupingId id) {
-      var applicableSolutionComponents = myShellFeatureParts.GetFeatureParts<IGraphGroupingProvider>(provider => provider.IsApplicable(id)).ToList().FilterOverriddenComponents().ToList();
+      var applicableProviders = myShellFeatureParts.GetFeatureParts<IGraphGroupingProvider>(provider => provider.IsApplicable(id)).ToList().FilterOverriddenComponents().ToList();
       // After overridden components are filtered out, at most one provider may apply to an id.
-      Assertion.Assert(applicableSolutionComponents.Count <= 1, "more than one applicable graph grouping providers");
-      var groupingProvider = applicableSolutionComponents.FirstOrDefault();
+      Assertion.Assert(applicableProviders.Count <= 1, "more than one applicable graph grouping providers");
+      var groupingProvider = applicableProviders.FirstOrDefault();
       if (groupingProvider != null) {
         var groupings = groupingProvider.GetGroupings();
         var nodes = graph.Nodes.Where(node => node.IsValid);
