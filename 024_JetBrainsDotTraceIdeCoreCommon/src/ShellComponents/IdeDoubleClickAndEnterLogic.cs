@@ -47,8 +47,7 @@ namespace JetBrains.DotTrace.Ide.Core.Common.ShellComponents
             {
                 // A missing snapshot or missing navigation component both collapse to null here
                 // and end up as false.
-                var nav = myCurrentSnapshot.Value?.NavigateToCode?.CanNavigate(selection.SelectedUid.Value);
-                return nav ?? false;
+                return myCurrentSnapshot.Value?.NavigateToCode?.CanNavigate(selection.SelectedUid.Value) ?? false;
             }
 
             return false;
