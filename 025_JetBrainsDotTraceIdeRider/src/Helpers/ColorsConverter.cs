@@ -61,9 +61,9 @@ namespace JetBrains.DotTrace.Ide.Rider.Helpers
         /// <summary>
         /// FromArgb takes alpha first, so the channels are reordered from RGBA to ARGB.
         /// </summary>
-        public static System.Drawing.Color ToGDIColor(this RgbaColor argbPercent)
+        public static System.Drawing.Color ToGDIColor(this RgbaColor color)
         {
-            return System.Drawing.Color.FromArgb(argbPercent.Alpha, argbPercent.Red, argbPercent.Green, argbPercent.Blue);
+            return System.Drawing.Color.FromArgb(color.Alpha, color.Red, color.Green, color.Blue);
         }
     }
 }
