@@ -40,15 +40,15 @@ namespace JetBrains.DotTrace.Ide.Rider.Helpers.Actions
       var snapshotsActivator = context.GetDotTraceComponent<ISnapshotActivator>();
       var dialogs = context.GetDotTraceComponent<PersistentPathDialogs>();
       // Several files may be chosen; only .dtp, .dtt and .tmp are offered.
-      var openDialog = dialogs.OpenFilesDialog("Open Snapshot", ChooseFileType.Add(new[] {".dtp", ".dtt", ".tmp"}, "Snapshot files"));
+      var snapshotPaths = dialogs.OpenFilesDialog("Open Snapshot", ChooseFileType.Add(new[] {".dtp", ".dtt", ".tmp"}, "Snapshot files"));
       // A cancelled dialog gives null or an empty list, and nothing is opened.
-      if (openDialog.IsNullOrEmpty())
+      if (snapshotPaths.IsNullOrEmpty())
         return;
 
       // The whole selection is dropped, not trimmed, when it is too large to open at once.
-      if (MultipleSnapshotsActions.TooManyToOpen(openDialog.Count))
+      if (MultipleSnapshotsActions.TooManyToOpen(snapshotPaths.Count))
         return;
-      foreach (var snapshotPath in openDialog)
+      foreach (var snapshotPath in snapshotPaths)
       {
         // Empty paths are skipped while the remaining ones still open.
         if (snapshotPath.IsEmpty)
