@@ -53,7 +53,7 @@ namespace JetBrains.ReSharperAutomationTools.ReSharperHost.MsClrProcessEnumerato
                     // args length is from 0 to 2
                     if (args.Length == 0)
                     {
-                        // backward compatibility RIDER-2531
+                        // backward compatibility
                         new DebuggerProcessAgentMaster(logger, ld.Lifetime).Start();
                     }
                     else if (args.Length == 1)
