@@ -66,9 +66,9 @@ namespace JetBrains.ReSharperAutomationTools.ReSharperHost.MsClrProcessEnumerato
                     else if (args.Length == 2 && args[0] == "slave")
                     {
                         // agent for start process in 32-bit mode
-                        if (!int.TryParse(args[1], out var pid))
+                        if (!int.TryParse(args[1], out var port))
                             throw new ArgumentException("Port must be integer");
-                        new DebuggerProcessAgentSlave(logger, ld.Lifetime, pid).Start();
+                        new DebuggerProcessAgentSlave(logger, ld.Lifetime, port).Start();
                     }
                     else
                     {
