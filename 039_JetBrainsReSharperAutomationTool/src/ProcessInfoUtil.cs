@@ -130,8 +130,7 @@ namespace JetBrains.ReSharperAutomationTools.ReSharperHost.MsClrProcessEnumerato
           return string.Empty;
 
         // the last column of a maps line is the path of the mapped file
-        var filePath = firstRow.Last();
-        return filePath;
+        return firstRow.Last();
       }
       catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
       {
