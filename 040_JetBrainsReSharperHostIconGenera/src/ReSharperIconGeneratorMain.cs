@@ -99,11 +99,11 @@ namespace JetBrains.ReSharper.Host.IconGenerator
       foreach (var group in from type in asm.GetExportedTypes()
                             where !type.IsAbstract
                             where typeof (CompiledIconCsClass).IsAssignableFrom(type)
-                            let type2 =
+                            let packId =
                               type.DeclaringType != null
                                 ? ThemedIconsImport.IconPackInput.MakeIconPackIdentifier(type.DeclaringType.Name)
                                 : "Ungrouped"
-                            group type by type2)
+                            group type by packId)
       {
         foreach (var type in group)
         {
@@ -116,11 +116,11 @@ namespace JetBrains.ReSharper.Host.IconGenerator
             foreach (var scale in new[] { 1, 2 })
             {
               var dpiResolution = DpiResolution.DeviceIndependent96Dpi * (double)scale;
-              byte[] bmp2;
+              byte[] pngBytes;
               using (var bmp = image.LoadImage().ToGdipBitmap(dpiResolution))
-                bmp2 = new MemoryStream().With(ms => bmp.Save(ms, ImageFormat.Png)).ToArray();
+                pngBytes = new MemoryStream().With(ms => bmp.Save(ms, ImageFormat.Png)).ToArray();
               yield return new Icon(id.SimpleName.ToRuntimeString(), group.Key, image.ThemeAspectValue,
-                $"{scale}x", bmp2);
+                $"{scale}x", pngBytes);
             }
           }
         }
@@ -136,10 +136,10 @@ namespace JetBrains.ReSharper.Host.IconGenerator
       var renderedIconsClassName = "RenderedIcons_ByPackResourceNameHash_" + ArrayUtil.ToHexString(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(iconPackId)));
       var effectivePackType = assembly.GetType(renderedIconsClassName, true);
 
-      var startupConvention = iconPackId.Split('.');
+      var packIdSegments = iconPackId.Split('.');
       // The pack directory is the third-from-last dot-separated segment of the pack id. An id with
       // fewer than three segments throws here.
-      var slice = startupConvention[startupConvention.Length - 3];
+      var packDirectory = packIdSegments[packIdSegments.Length - 3];
 
       foreach (var field in effectivePackType.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
       {
@@ -151,12 +151,12 @@ namespace JetBrains.ReSharper.Host.IconGenerator
           throw new Exception($"Invalid rendered icon field name: {field.Name} type: {renderedIconsClassName} assembly: {assembly.FullName}");
         }
 
-        var word = fieldParts[0];
-        var modality = fieldParts[1];
+        var iconId = fieldParts[0];
+        var theme = fieldParts[1];
         var scale = fieldParts[3];
 
         var bytes = (byte[])field.GetValue(null);
-        res.Add(new Icon(word, slice, modality, scale, bytes));
+        res.Add(new Icon(iconId, packDirectory, theme, scale, bytes));
       }
 
       return res;
@@ -245,17 +245,17 @@ namespace JetBrains.ReSharper.Host.IconGenerator
         }
       }
 
-      var intellijIconsByIconId = intellijIcons.Select(it => it.Id);
+      var intellijIconIds = intellijIcons.Select(it => it.Id);
 
-      foreach (var id1 in intellijIconsByIconId.Distinct())
+      foreach (var iconId in intellijIconIds.Distinct())
       {
-        var onlyIconsWithCurrentId = intellijIcons.Where(it => it.Id == id1).ToList();
+        var onlyIconsWithCurrentId = intellijIcons.Where(it => it.Id == iconId).ToList();
         var intellijIconsStr = onlyIconsWithCurrentId.Select(it => Environment.NewLine + it.ToString()).Join("");
         // Every icon id needs a plain variant whose IntelliJ id equals the id, with no @2x suffix
         // and no _dark suffix. That is the path the generated Kotlin accessor loads, so a missing
         // one fails the whole assembly.
-        if (onlyIconsWithCurrentId.Count(it => it.IntellijId == id1 && it.Scale == "" && it.Theme == "") == 0)
-          throw new Exception($"No default icon was found for icon ({id1}). Available icons for this id: {intellijIconsStr}");
+        if (onlyIconsWithCurrentId.Count(it => it.IntellijId == iconId && it.Scale == "" && it.Theme == "") == 0)
+          throw new Exception($"No default icon was found for icon ({iconId}). Available icons for this id: {intellijIconsStr}");
       }
 
       foreach (var kv in iconGroups.OrderBy(kv => kv.Key))
@@ -330,7 +330,7 @@ namespace JetBrains.ReSharper.Host.IconGenerator
         stopwatch = new Stopwatch();
         stopwatch.Start();
         var filesToWrite = new HashMap<FileSystemPath, byte[]>();
-        var directoriesToDeleteAsync = new HashMap<FileSystemPath, DateTime>();
+        var touchFileTimestamps = new HashMap<FileSystemPath, DateTime>();
         var tempDirectoriesToDelete = new List<FileSystemPath>();
 
         var inputFolder = FileSystemPath.Parse(args[0]);
@@ -431,7 +431,7 @@ namespace JetBrains.ReSharper.Host.IconGenerator
             // Record the stamp now but apply it only after every PNG and the .iml are on disk. If
             // the run stops early, the touch file stays stale and the next run regenerates this
             // assembly.
-            directoriesToDeleteAsync[touchFile] = selfTimestamp > assemblyTimestamp ? selfTimestamp : assemblyTimestamp;
+            touchFileTimestamps[touchFile] = selfTimestamp > assemblyTimestamp ? selfTimestamp : assemblyTimestamp;
           }
           catch (Exception ex)
           {
@@ -452,7 +452,7 @@ namespace JetBrains.ReSharper.Host.IconGenerator
 
         WriteIconsIml(targetFolder.Combine("resharper-icons.iml"), targetFolder, dllfiles);
         Console.WriteLine("* Updating timestamps");
-        var touches = directoriesToDeleteAsync.Select(item=>Task.Run((()=>
+        var touches = touchFileTimestamps.Select(item=>Task.Run((()=>
         {
           // The touch file is created empty if absent; only its modification time carries meaning.
           if (!item.Key.ExistsFile)
