@@ -115,7 +115,7 @@ namespace JetBrains.ReSharper.Host.IconGenerator
             // WriteIcons maps to the @2x suffix.
             foreach (var scale in new[] { 1, 2 })
             {
-              var dpiResolution = DpiResolution.DeviceIndependent96Dpi * (double)scale;
+              var dpiResolution = DpiResolution.DeviceIndependent96Dpi * scale;
               byte[] pngBytes;
               using (var bmp = image.LoadImage().ToGdipBitmap(dpiResolution))
                 pngBytes = new MemoryStream().With(ms => bmp.Save(ms, ImageFormat.Png)).ToArray();
@@ -212,8 +212,7 @@ namespace JetBrains.ReSharper.Host.IconGenerator
           if (IsDefaultTheme(theme))
           {
             modalitySuffix = theme == "GrayDark" ? "_dark" : "";
-            var key = originalPackId;
-            var list = iconGroups.GetOrCreateValue(key, () => new List<string>());
+            var list = iconGroups.GetOrCreateValue(originalPackId, () => new List<string>());
             list.Add(icon.Id);
           }
           else
@@ -341,8 +340,7 @@ namespace JetBrains.ReSharper.Host.IconGenerator
         var path = Assembly.GetExecutingAssembly().Location;
         if (path == null)
           throw new Exception("Could not get executing assembly location");
-        var fileSystemPath = FileSystemPath.Parse(path);
-        var selfPath = fileSystemPath;
+        var selfPath = FileSystemPath.Parse(path);
         var selfTimestamp = selfPath.FileModificationTimeUtc;
 
         var deployedPackagesIdentity = DeployedPackagesDiscovery.CreateFromFolder(inputFolder);
