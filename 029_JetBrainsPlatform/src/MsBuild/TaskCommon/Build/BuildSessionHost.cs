@@ -102,8 +102,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build
       {
         // Parsed by name, so the file verbosity names must match LoggerVerbosity names.
         var loggerVerbosity = (LoggerVerbosity) Enum.Parse(typeof (LoggerVerbosity), myContext.FileLoggerVerbosity.ToString());
-        var p = $"logfile={myContext.FileLoggerPath}";
-        var fileLogger = new FileLogger {Parameters = p, Verbosity= loggerVerbosity};
+        var fileLogger = new FileLogger {Parameters = $"logfile={myContext.FileLoggerPath}", Verbosity= loggerVerbosity};
         loggers.Add(fileLogger);
       }
 
@@ -336,8 +335,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build
     private RdBuildResult OnBuildFailed(RdBuildRequest request, string message)
     {
       myLogger.Verbose("Build failed for project {0} with {1}", request.Path, message);
-      var result = new RdBuildResult(false, message, null, new List<RdBuildProjectItem>(), new List<RdBuildEvent>(), new List<RdBuildOutputEvent>(), new List<RdCopyTaskResult>());
-      return result;
+      return new RdBuildResult(false, message, null, new List<RdBuildProjectItem>(), new List<RdBuildEvent>(), new List<RdBuildOutputEvent>(), new List<RdCopyTaskResult>());
     }
   }
 }

@@ -349,8 +349,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.ProjectModel
       {
         // Splits on both ';' and ','. Entries are trimmed and empty entries are dropped, so
         // "net6.0; ;net7.0;" yields two frameworks.
-        var separatedTargetFrameworks = targetFrameworksPropertyValue.Split(';', ',').Select(x => x.Trim()).Where(x => x.Length > 0).ToArray();
-        return separatedTargetFrameworks;
+        return targetFrameworksPropertyValue.Split(';', ',').Select(x => x.Trim()).Where(x => x.Length > 0).ToArray();
       }
 
       return new string[0];
@@ -431,8 +430,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.ProjectModel
 
         var projectInstance = LoadProjectInstance(loadedProject, location, properties);
 
-        var rdProjectProperties = Bindings.BindProperties(loadedProject.Properties, projectInstance.Properties);
-        return rdProjectProperties;
+        return Bindings.BindProperties(loadedProject.Properties, projectInstance.Properties);
       }
       catch (Exception e)
       {
