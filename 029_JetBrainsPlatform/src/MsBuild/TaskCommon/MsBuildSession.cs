@@ -70,7 +70,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon
         });
 
         myLogger.Info("Create MsBuildModel and advise for new sessions...");
-        var msBuildModel = new MsBuildModel.MsBuildModel(protocolLifetime, (IProtocol) protocol);
+        var msBuildModel = new MsBuildModel.MsBuildModel(protocolLifetime, protocol);
         msBuildModel.Session.ViewNotNull(protocolLifetime, (sessionLifetime, protocolSession) =>
         {
           // A Shutdown from any session stops the whole process, not just that session.
