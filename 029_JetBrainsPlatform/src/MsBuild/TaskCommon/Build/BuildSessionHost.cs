@@ -134,9 +134,9 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build
           {
             if (t.Exception != null)
             {
-              var result = t.Exception.InnerExceptions;
+              var innerExceptions = t.Exception.InnerExceptions;
               var sb = new StringBuilder();
-              foreach (var ex in result)
+              foreach (var ex in innerExceptions)
               {
                 sb.AppendLine(ex.AsString());
               }
@@ -217,7 +217,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build
 
       // Completion runs on an MSBuild callback thread, not on the calling thread.
       submission.ExecuteAsync(
-        _ => HandleSubmissionFinished(request, projectWithEvents, _, rdTask, protocolSession),
+        finishedSubmission => HandleSubmissionFinished(request, projectWithEvents, finishedSubmission, rdTask, protocolSession),
         null);
     }
 
