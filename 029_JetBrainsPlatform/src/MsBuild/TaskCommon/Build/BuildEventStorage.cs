@@ -318,9 +318,9 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build
       }
       if (removed.Any())
       {
-        foreach (var projectStartedEventArgse in removed)
+        foreach (var startedEvent in removed)
         {
-          myOrphanStartedEvents.Remove(projectStartedEventArgse);
+          myOrphanStartedEvents.Remove(startedEvent);
         }
         ProcessOrphanStartedEvents();
       }
@@ -343,11 +343,11 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build
         }
       }
 
-      foreach (var projectFinishedEventArgse in removed)
+      foreach (var finishedEvent in removed)
       {
-        myOrphanFinishedEvents.Remove(projectFinishedEventArgse);
-        ProcessProjectFinishedEventArgs(projectFinishedEventArgse);
-        ProcessOrphanUserEvents(projectFinishedEventArgse.BuildEventContext.ProjectInstanceId);
+        myOrphanFinishedEvents.Remove(finishedEvent);
+        ProcessProjectFinishedEventArgs(finishedEvent);
+        ProcessOrphanUserEvents(finishedEvent.BuildEventContext.ProjectInstanceId);
       }
     }
 
