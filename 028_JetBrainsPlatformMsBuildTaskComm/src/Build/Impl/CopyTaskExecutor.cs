@@ -33,9 +33,9 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build.Impl
     {
       try
       {
-        var t = GetCopyTaskWithFilledProperties(context.Properties, context.Data);
+        var copyTask = GetCopyTaskWithFilledProperties(context.Properties, context.Data);
         
-        return t.Execute();
+        return copyTask.Execute();
       }
       catch (Exception e)
       {
@@ -57,7 +57,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build.Impl
           "Microsoft.Build.Tasks.v12.0.dll",
           "Microsoft.Build.Tasks.v4.0.dll"
         };
-      foreach (var copyTaskLoad in copyTaskLoadList)
+      foreach (var assemblyFileName in copyTaskLoadList)
         try
         {
           // Assemblies are looked up only in the entry executable's directory, not in the GAC or
@@ -66,11 +66,11 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build.Impl
           string dir = Path.GetDirectoryName(exePath);
           if (dir == null)
             continue;
-          string path = Path.Combine(dir, copyTaskLoad);
+          string path = Path.Combine(dir, assemblyFileName);
 
           Assembly assembly = Assembly.LoadFrom(path);
-          Type t = assembly.GetType("Microsoft.Build.Tasks.Copy");
-          var copyTask = Activator.CreateInstance(t) as ITask;
+          Type copyTaskType = assembly.GetType("Microsoft.Build.Tasks.Copy");
+          var copyTask = Activator.CreateInstance(copyTaskType) as ITask;
           return copyTask;
         }
         catch (Exception)
@@ -92,19 +92,19 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build.Impl
           "Microsoft.Build.Utilities.v12.0.dll",
           "Microsoft.Build.Utilities.v4.0.dll"
         };
-      foreach (var loadedAssembly in loadList)
+      foreach (var assemblyFileName in loadList)
         try
         {
           string exePath = Assembly.GetEntryAssembly().Location;
           string dir = Path.GetDirectoryName(exePath);
           if (dir == null)
             continue;
-          string path = Path.Combine(dir, loadedAssembly);
+          string path = Path.Combine(dir, assemblyFileName);
 
           Assembly assembly = Assembly.LoadFrom(path);
-          Type t = assembly.GetType("Microsoft.Build.Utilities.TaskItem");
+          Type taskItemType = assembly.GetType("Microsoft.Build.Utilities.TaskItem");
 
-          var result = Activator.CreateInstance(t, content) as ITaskItem;
+          var result = Activator.CreateInstance(taskItemType, content) as ITaskItem;
           return result;
         }
         catch (Exception)
