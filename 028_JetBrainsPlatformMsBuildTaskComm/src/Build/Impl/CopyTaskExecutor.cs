@@ -70,8 +70,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build.Impl
 
           Assembly assembly = Assembly.LoadFrom(path);
           Type copyTaskType = assembly.GetType("Microsoft.Build.Tasks.Copy");
-          var copyTask = Activator.CreateInstance(copyTaskType) as ITask;
-          return copyTask;
+          return Activator.CreateInstance(copyTaskType) as ITask;
         }
         catch (Exception)
         {
@@ -104,8 +103,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build.Impl
           Assembly assembly = Assembly.LoadFrom(path);
           Type taskItemType = assembly.GetType("Microsoft.Build.Utilities.TaskItem");
 
-          var result = Activator.CreateInstance(taskItemType, content) as ITaskItem;
-          return result;
+          return Activator.CreateInstance(taskItemType, content) as ITaskItem;
         }
         catch (Exception)
         {
