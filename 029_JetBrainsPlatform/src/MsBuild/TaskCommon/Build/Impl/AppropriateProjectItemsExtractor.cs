@@ -62,8 +62,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.Build.Impl
         }
       }
 
-      var result = buildRelatedItems.Select(x => new RdBuildProjectItem(x)).ToList();
-      return result;
+      return buildRelatedItems.Select(x => new RdBuildProjectItem(x)).ToList();
     }
   }
 }
