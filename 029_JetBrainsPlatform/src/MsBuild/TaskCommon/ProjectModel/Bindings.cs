@@ -213,7 +213,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.ProjectModel
       {
         // An imported item's id records the file that declares it, so edits can be directed to
         // that file rather than to the main project.
-        var importedFile = ((ProjectElement) projectItem.Xml).ContainingProject.FullPath;
+        var importedFile = projectItem.Xml.ContainingProject.FullPath;
         return new RdImportedProjectItemId(projectItem.UnevaluatedInclude, importedFile, projectItem.ItemType);
       }
 
