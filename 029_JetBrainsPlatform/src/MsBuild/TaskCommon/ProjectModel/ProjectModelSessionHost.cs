@@ -18,7 +18,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.ProjectModel
   /// </summary>
   public class ProjectModelSessionHost : MsBuildSession
   {
-    private readonly ProjectsManager myHost;
+    private readonly ProjectsManager myProjectsManager;
     private readonly ProjectPropertiesCalculator myProjectPropertiesCalculator;
 
     public ProjectModelSessionHost(Lifetime lifetime, ProjectModelSession protocolSession)
@@ -26,7 +26,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.ProjectModel
       // One factory is shared by the manager, the property calculator and every edit session, so
       // all use the same toolset context.
       var projectCollectionFactory = new ProjectCollectionFactory(protocolSession.ToolsetContext); 
-      myHost = new ProjectsManager(projectCollectionFactory);
+      myProjectsManager = new ProjectsManager(projectCollectionFactory);
       myProjectPropertiesCalculator = new ProjectPropertiesCalculator(projectCollectionFactory);
 
       protocolSession.Projects.View(lifetime, ForEachProject);
@@ -48,10 +48,10 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.ProjectModel
     {
       var logger = LoggingHelper.Logger;
       logger.Verbose("Get protocol project {0} '{1}'", id, project.ProjectPath);
-      myHost.RegisterProject(id, new MsBuildPath(project.ProjectPath));
+      myProjectsManager.RegisterProject(id, new MsBuildPath(project.ProjectPath));
       projectLifetime.AddAction(() =>
       {
-        myHost.UnregisterProject(id);
+        myProjectsManager.UnregisterProject(id);
       });
 
       // SetAndLogErrors sends each handler's errors to the logger.
@@ -104,86 +104,86 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.ProjectModel
     private RdCalculatePropertiesResult CalculateProjectProperties(RdProjectId id,
       RdCalculatePropertiesContext context)
     {
-      var path = myHost.GetProjectLocation(id);
+      var path = myProjectsManager.GetProjectLocation(id);
       return myProjectPropertiesCalculator.Calculate(path, context);
     }
 
     private void ModifyConfigurations(RdProjectId id, RdModifyConfigurationsContext context)
     {
-      myHost.ModifyConfigurations(id, context);
+      myProjectsManager.ModifyConfigurations(id, context);
     }
 
     private void EnsureExcluded(RdProjectId id, RdProjectItemId itemId)
     {
-      myHost.EnsureExcluded(id, itemId);
+      myProjectsManager.EnsureExcluded(id, itemId);
     }
 
     private void EnsureIncluded(RdProjectId id, RdProjectItemId itemId)
     {
-      myHost.EnsureIncluded(id, itemId);
+      myProjectsManager.EnsureIncluded(id, itemId);
     }
 
     private void AddImport(RdProjectId id, RdAddImportContext context)
     {
-      myHost.AddImport(id, context);
+      myProjectsManager.AddImport(id, context);
     }
 
     private void RemoveImport(RdProjectId id, RdProjectImportId importId)
     {
-      myHost.RemoveImport(id, importId);
+      myProjectsManager.RemoveImport(id, importId);
     }
 
     private RdProjectItemId AddItem(RdProjectId id, RdAddItemContext context)
     {
       // Throws when two metadata entries share a name.
       var dictionary = context.Metadata.ToDictionary(x => x.Name, x => x.EvaluatedValue);
-      return myHost.AddItem(id, context.ItemId, context.Condition, dictionary);
+      return myProjectsManager.AddItem(id, context.ItemId, context.Condition, dictionary);
     }
 
     private RdProjectItemId UpdateItem(RdProjectId id, RdUpdateItemContext context)
     {
       // A null metadata map is passed, unlike the update with metadata below.
-      return myHost.UpdateItem(id, context.ItemId, context.ItemType, context.UnevaluatedInclude, null);
+      return myProjectsManager.UpdateItem(id, context.ItemId, context.ItemType, context.UnevaluatedInclude, null);
     }
 
     private RdProjectItemId UpdateItemWithMetadata(RdProjectId id, RdUpdateItemWithMetadataContext context)
     {
-      return myHost.UpdateItem(id, context.ItemId, context.ItemType, context.UnevaluatedInclude,
+      return myProjectsManager.UpdateItem(id, context.ItemId, context.ItemType, context.UnevaluatedInclude,
         context.Metadata.ToDictionary(x => x.Name, x => x.EvaluatedValue));
     }
 
     private void RemoveItem(RdProjectId id, RdRemoveItemContext context)
     {
-      myHost.RemoveItem(id, context.ItemId);
+      myProjectsManager.RemoveItem(id, context.ItemId);
     }
 
     private void SaveProperties(RdProjectId id, RdSavePropertiesContext context)
     {
-      myHost.SaveProperties(id, context);
+      myProjectsManager.SaveProperties(id, context);
     }
 
     private RdGetProjectFileResult GetProjectFile(RdProjectId id, RdGetProjectFileContext context)
     {
       // With no import given, the main project file is returned; otherwise the named imported
       // file.
-      if (context.ImportProject == null) return new RdGetProjectFileResult(myHost.GetProjectFile(id));
-      return new RdGetProjectFileResult(myHost.GetProjectFile(id, context.ImportProject.Project));
+      if (context.ImportProject == null) return new RdGetProjectFileResult(myProjectsManager.GetProjectFile(id));
+      return new RdGetProjectFileResult(myProjectsManager.GetProjectFile(id, context.ImportProject.Project));
     }
 
     private GetItemsResult GetItems(RdProjectId id)
     {
-      var projectItems = myHost.GetItems(id);
+      var projectItems = myProjectsManager.GetItems(id);
       return new GetItemsResult(Bindings.Bind(projectItems));
     }
 
     private RdProjectLoadResult LoadOrUpdate(RdProjectId id, RdProjectLoadContext projectContext)
     {
-      return myHost.LoadOrReload(id, projectContext);
+      return myProjectsManager.LoadOrReload(id, projectContext);
     }
 
     private void Unload(RdProjectId id)
     {
-      myHost.Unload(id);
+      myProjectsManager.Unload(id);
     }
 
     /// <summary>
@@ -198,7 +198,7 @@ namespace JetBrains.Platform.MsBuild.TaskCommon.ProjectModel
       try
       {
         dictionary = request.Properties.ToDictionary(x => x.Name, x => x.Value);
-        properties = myHost.EvaluateProjectProperties(request.Location, dictionary);
+        properties = myProjectsManager.EvaluateProjectProperties(request.Location, dictionary);
         result = new ProjectPropertiesSet(properties.ToList());
       }
       catch (System.Exception ex)
