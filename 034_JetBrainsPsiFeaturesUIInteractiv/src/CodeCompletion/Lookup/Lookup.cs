@@ -49,7 +49,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
     /// Every event field starts as an empty delegate, so raising it needs no null check while no
     /// one is subscribed.
     /// </summary>
-    private EventHandler eq = (param0, param1) =>
+    private EventHandler myClosed = (sender, args) =>
     {
     };
 
@@ -57,7 +57,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
     {
       add
       {
-        EventHandler eventHandler = eq;
+        EventHandler eventHandler = myClosed;
         EventHandler comparand;
         // Lock-free subscribe. If another thread replaced the field between the read and
         // CompareExchange, the loop retries with the newer list, so no concurrent add or remove is
@@ -65,26 +65,26 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         do
         {
           comparand = eventHandler;
-          var value2 = (EventHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
-          eventHandler = Interlocked.CompareExchange<EventHandler>(ref eq, value2, comparand);
+          var updated = (EventHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          eventHandler = Interlocked.CompareExchange<EventHandler>(ref myClosed, updated, comparand);
         } while ((object) eventHandler != (object) comparand);
       }
       remove
       {
-        EventHandler eventHandler = eq;
+        EventHandler eventHandler = myClosed;
         EventHandler comparand;
         // Same compare-and-swap retry as the add accessor, removing instead of combining.
         do
         {
           comparand = eventHandler;
-          var value2 = (EventHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
-          eventHandler = Interlocked.CompareExchange<EventHandler>(ref eq, value2, comparand);
+          var updated = (EventHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          eventHandler = Interlocked.CompareExchange<EventHandler>(ref myClosed, updated, comparand);
         } while ((object) eventHandler != (object) comparand);
       }
     }
     #endregion
 
-    private ItemsHandler er = (param0, param1) =>
+    private ItemsHandler myBeforeShownItemsUpdated = (sender, args) =>
     {
     };
 
@@ -92,25 +92,25 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
     {
       add
       {
-        ItemsHandler itemsHandler = er;
-        ItemsHandler itemsHandler2;
+        ItemsHandler itemsHandler = myBeforeShownItemsUpdated;
+        ItemsHandler comparand;
         do
         {
-          itemsHandler2 = itemsHandler;
-          var value2 = (ItemsHandler) Delegate.Combine((Delegate) itemsHandler2, (Delegate) value);
-          itemsHandler = Interlocked.CompareExchange<ItemsHandler>(ref er, value2, itemsHandler2);
-        } while ((object) itemsHandler != (object) itemsHandler2);
+          comparand = itemsHandler;
+          var updated = (ItemsHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          itemsHandler = Interlocked.CompareExchange<ItemsHandler>(ref myBeforeShownItemsUpdated, updated, comparand);
+        } while ((object) itemsHandler != (object) comparand);
       }
       remove
       {
-        ItemsHandler itemsHandler = er;
-        ItemsHandler itemsHandler2;
+        ItemsHandler itemsHandler = myBeforeShownItemsUpdated;
+        ItemsHandler comparand;
         do
         {
-          itemsHandler2 = itemsHandler;
-          var value2 = (ItemsHandler) Delegate.Remove((Delegate) itemsHandler2, (Delegate) value);
-          itemsHandler = Interlocked.CompareExchange<ItemsHandler>(ref er, value2, itemsHandler2);
-        } while ((object) itemsHandler != (object) itemsHandler2);
+          comparand = itemsHandler;
+          var updated = (ItemsHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          itemsHandler = Interlocked.CompareExchange<ItemsHandler>(ref myBeforeShownItemsUpdated, updated, comparand);
+        } while ((object) itemsHandler != (object) comparand);
       }
     }
 
@@ -137,7 +137,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
     private bool myIsEmpty;
     private string myCurrentItemsPrefix;
     private bool mySelectionWasChangedWithKeys;
-    private EventHandler es = (param0, param1) =>
+    private EventHandler myCurrentItemChanged = (sender, args) =>
     {
     };
 
@@ -145,29 +145,29 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
     {
       add
       {
-        EventHandler eventHandler = es;
+        EventHandler eventHandler = myCurrentItemChanged;
         EventHandler comparand;
         do
         {
           comparand = eventHandler;
-          var value2 = (EventHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
-          eventHandler = Interlocked.CompareExchange<EventHandler>(ref es, value2, comparand);
+          var updated = (EventHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          eventHandler = Interlocked.CompareExchange<EventHandler>(ref myCurrentItemChanged, updated, comparand);
         } while ((object) eventHandler != (object) comparand);
       }
       remove
       {
-        EventHandler eventHandler = es;
+        EventHandler eventHandler = myCurrentItemChanged;
         EventHandler comparand;
         do
         {
           comparand = eventHandler;
-          var value2 = (EventHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
-          eventHandler = Interlocked.CompareExchange<EventHandler>(ref es, value2, comparand);
+          var updated = (EventHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          eventHandler = Interlocked.CompareExchange<EventHandler>(ref myCurrentItemChanged, updated, comparand);
         } while ((object) eventHandler != (object) comparand);
       }
     }
     #region Event
-    private FiltersChangedHandler et = (param0) =>
+    private FiltersChangedHandler myActiveFiltersChanged = (activeFilters) =>
     {
     };
 
@@ -175,30 +175,30 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
     {
       add
       {
-        FiltersChangedHandler filtersChangedHandler = et;
+        FiltersChangedHandler filtersChangedHandler = myActiveFiltersChanged;
         FiltersChangedHandler comparand;
         do
         {
           comparand = filtersChangedHandler;
-          var value2 = (FiltersChangedHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
-          filtersChangedHandler = Interlocked.CompareExchange<FiltersChangedHandler>(ref et, value2, comparand);
+          var updated = (FiltersChangedHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          filtersChangedHandler = Interlocked.CompareExchange<FiltersChangedHandler>(ref myActiveFiltersChanged, updated, comparand);
         } while ((object) filtersChangedHandler != (object) comparand);
       }
       remove
       {
-        FiltersChangedHandler filtersChangedHandler = et;
+        FiltersChangedHandler filtersChangedHandler = myActiveFiltersChanged;
         FiltersChangedHandler comparand;
         do
         {
           comparand = filtersChangedHandler;
-          var value2 = (FiltersChangedHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
-          filtersChangedHandler = Interlocked.CompareExchange<FiltersChangedHandler>(ref et, value2, comparand);
+          var updated = (FiltersChangedHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          filtersChangedHandler = Interlocked.CompareExchange<FiltersChangedHandler>(ref myActiveFiltersChanged, updated, comparand);
         } while ((object) filtersChangedHandler != (object) comparand);
       }
     }
     #endregion
 
-    private EventHandler<EventArgs<char>> eu = (param0, param1) =>
+    private EventHandler<EventArgs<char>> myTyping = (sender, args) =>
     {
     };
 
@@ -206,24 +206,24 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
     {
       add
       {
-        EventHandler<EventArgs<char>> eventHandler = eu;
+        EventHandler<EventArgs<char>> eventHandler = myTyping;
         EventHandler<EventArgs<char>> comparand;
         do
         {
           comparand = eventHandler;
-          var value2 = (EventHandler<EventArgs<char>>) Delegate.Combine((Delegate) comparand, (Delegate) value);
-          eventHandler = Interlocked.CompareExchange<EventHandler<EventArgs<char>>>(ref eu, value2, comparand);
+          var updated = (EventHandler<EventArgs<char>>) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          eventHandler = Interlocked.CompareExchange<EventHandler<EventArgs<char>>>(ref myTyping, updated, comparand);
         } while ((object) eventHandler != (object) comparand);
       }
       remove
       {
-        EventHandler<EventArgs<char>> eventHandler = eu;
+        EventHandler<EventArgs<char>> eventHandler = myTyping;
         EventHandler<EventArgs<char>> comparand;
         do
         {
           comparand = eventHandler;
-          var value2 = (EventHandler<EventArgs<char>>) Delegate.Remove((Delegate) comparand, (Delegate) value);
-          eventHandler = Interlocked.CompareExchange<EventHandler<EventArgs<char>>>(ref eu, value2, comparand);
+          var updated = (EventHandler<EventArgs<char>>) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          eventHandler = Interlocked.CompareExchange<EventHandler<EventArgs<char>>>(ref myTyping, updated, comparand);
         } while ((object) eventHandler != (object) comparand);
       }
     }
@@ -281,7 +281,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
       // lifetime ends, including when the editor goes away.
       myLifetime.AddAction((Action) (() =>
         {
-          EventHandler closed = eq;
+          EventHandler closed = myClosed;
           if (closed == null)
             return;
           closed(this, EventArgs.Empty);
@@ -313,7 +313,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
           this.UpdateCurrentItems(true, true);
           myShellLocks.QueueReadLock("UpdateCurrentItems", (() =>
           {
-            FiltersChangedHandler filtersChangedHandler = et;
+            FiltersChangedHandler filtersChangedHandler = myActiveFiltersChanged;
             if (filtersChangedHandler == null)
               return;
             filtersChangedHandler(myActiveFilters);
@@ -328,7 +328,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
       {
         using (CompilationContextCookie.GetOrCreate(myTextControl.GetContext(mySolution)))
         {
-          this.es(this, EventArgs.Empty);
+          this.myCurrentItemChanged(this, EventArgs.Empty);
           this.UpdateHighlighting();
         }
       }
@@ -423,7 +423,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
 
     public override void NotifyTyping(char c)
     {
-      this.eu(this, new EventArgs<char>(c));
+      this.myTyping(this, new EventArgs<char>(c));
     }
 
     public override void Close()
@@ -636,17 +636,17 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
           this.myItemsByLocation[ItemsLocation.AfterEverything] = lookupItems.ItemsOrderedByDisplay;
           break;
         default:
-          IList<ILookupItem> iList;
-          if (!this.myItemsByLocation.TryGetValue(ItemsLocation.InRelevanceList, out iList))
+          IList<ILookupItem> relevanceItems;
+          if (!this.myItemsByLocation.TryGetValue(ItemsLocation.InRelevanceList, out relevanceItems))
           {
-            iList = (IList<ILookupItem>) new SortedLookupItemsList((lookupItems.ItemsOrderedByDisplay)).GetSortedItems((SeldomInterruptChecker) null, sorting).ToList<ILookupItem>();
-            this.myItemsByLocation.Add(ItemsLocation.InRelevanceList, iList);
+            relevanceItems = (IList<ILookupItem>) new SortedLookupItemsList((lookupItems.ItemsOrderedByDisplay)).GetSortedItems((SeldomInterruptChecker) null, sorting).ToList<ILookupItem>();
+            this.myItemsByLocation.Add(ItemsLocation.InRelevanceList, relevanceItems);
             break;
           }
           // New items are merged with the existing relevance list and the whole list is re-sorted,
           // so the order stays fully alphabetical across batches.
-          iList = (IList<ILookupItem>) new SortedLookupItemsList(iList.Concat<ILookupItem>((lookupItems.ItemsOrderedByDisplay))).GetSortedItems((SeldomInterruptChecker) null, sorting).ToList<ILookupItem>();
-          this.myItemsByLocation[ItemsLocation.InRelevanceList] = iList;
+          relevanceItems = (IList<ILookupItem>) new SortedLookupItemsList(relevanceItems.Concat<ILookupItem>((lookupItems.ItemsOrderedByDisplay))).GetSortedItems((SeldomInterruptChecker) null, sorting).ToList<ILookupItem>();
+          this.myItemsByLocation[ItemsLocation.InRelevanceList] = relevanceItems;
           break;
       }
     }
@@ -672,16 +672,16 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
     {
       // Static items are always kept and are merged back in at the end. Only dynamic items are
       // filtered against the current prefix.
-      List<ILookupItem> list1 = this.myItemsByLocation.SelectMany<KeyValuePair<ItemsLocation, IList<ILookupItem>>, ILookupItem>((Func<KeyValuePair<ItemsLocation, IList<ILookupItem>>, IEnumerable<ILookupItem>>) (a => a.Value)).Where<ILookupItem>((Func<ILookupItem, bool>) (item => !item.IsDynamic)).ToList<ILookupItem>();
-      List<ILookupItem> list2 = this.myItemsByLocation.SelectMany<KeyValuePair<ItemsLocation, IList<ILookupItem>>, ILookupItem>((Func<KeyValuePair<ItemsLocation, IList<ILookupItem>>, IEnumerable<ILookupItem>>) (a => a.Value)).Where<ILookupItem>((Func<ILookupItem, bool>) (item => item.IsDynamic)).ToList<ILookupItem>();
-      string str = (string) null;
+      List<ILookupItem> staticItems = this.myItemsByLocation.SelectMany<KeyValuePair<ItemsLocation, IList<ILookupItem>>, ILookupItem>((Func<KeyValuePair<ItemsLocation, IList<ILookupItem>>, IEnumerable<ILookupItem>>) (a => a.Value)).Where<ILookupItem>((Func<ILookupItem, bool>) (item => !item.IsDynamic)).ToList<ILookupItem>();
+      List<ILookupItem> dynamicItems = this.myItemsByLocation.SelectMany<KeyValuePair<ItemsLocation, IList<ILookupItem>>, ILookupItem>((Func<KeyValuePair<ItemsLocation, IList<ILookupItem>>, IEnumerable<ILookupItem>>) (a => a.Value)).Where<ILookupItem>((Func<ILookupItem, bool>) (item => item.IsDynamic)).ToList<ILookupItem>();
+      string prefix = null;
       if (acceptanceContext.HasValue)
-        str = ((LookupItemAcceptanceContext) acceptanceContext).Prefix;
-      PrefixMatcher prefixMatcher = new PrefixMatcher(str, this.myIdentifierMatchingStyle);
+        prefix = ((LookupItemAcceptanceContext) acceptanceContext).Prefix;
+      PrefixMatcher prefixMatcher = new PrefixMatcher(prefix, this.myIdentifierMatchingStyle);
       // An old dynamic item survives only if it still matches the prefix and was produced for a
       // prefix no longer than the current one. For example, an item produced for "ab" is kept
       // while typing "abc" (2 <= 3), but dropped after backspacing to "a" (2 > 1).
-      IList<ILookupItem> iList = str != null ? list2.Where<ILookupItem>((Func<ILookupItem, bool>) (item =>
+      IList<ILookupItem> survivingItems = prefix != null ? dynamicItems.Where<ILookupItem>((Func<ILookupItem, bool>) (item =>
       {
         if (item.Match(prefixMatcher, this.myTextControl) == null)
           return false;
@@ -692,20 +692,20 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
       })).ToList<ILookupItem>() : EmptyList<ILookupItem>.InstanceList;
       // These display names let the loop below skip new dynamic items that duplicate a surviving
       // one by name.
-      JetHashSet<string> hashSet = EnumerableExJet.ToHashSet<string>(iList.Select<ILookupItem, string>((Func<ILookupItem, string>) (i => i.DisplayName.ToString())));
-      List<ILookupItem> list3 = iList.ToList<ILookupItem>();
-      foreach (TextLookupItemBase textLookupItemBase in list3.OfType<TextLookupItemBase>())
+      JetHashSet<string> survivingNames = EnumerableExJet.ToHashSet<string>(survivingItems.Select<ILookupItem, string>((Func<ILookupItem, string>) (i => i.DisplayName.ToString())));
+      List<ILookupItem> mergedItems = survivingItems.ToList<ILookupItem>();
+      foreach (TextLookupItemBase textLookupItemBase in mergedItems.OfType<TextLookupItemBase>())
         LookupItemUtil.PlaceTop((ILookupItem) textLookupItemBase);
       foreach (ILookupItem lookupItem in lookupItems.ItemsOrderedByDisplay)
       {
         // New items without a recorded prefix are always added. New items with a recorded prefix
         // are added only when their name is not already present.
         if (LookupItemUtil.GetData<string>(lookupItem, BaseDynamicRule.PrefixKey) == null)
-          list3.Add(lookupItem);
-        else if (!hashSet.Contains(lookupItem.DisplayName.ToString()))
-          list3.Add(lookupItem);
+          mergedItems.Add(lookupItem);
+        else if (!survivingNames.Contains(lookupItem.DisplayName.ToString()))
+          mergedItems.Add(lookupItem);
       }
-      return new SortedLookupItemsList((IEnumerable<ILookupItem>) list3.Concat<ILookupItem>((IEnumerable<ILookupItem>) list1)).GetSortedItems((SeldomInterruptChecker) null, sorting).ToList<ILookupItem>();
+      return new SortedLookupItemsList((IEnumerable<ILookupItem>) mergedItems.Concat<ILookupItem>((IEnumerable<ILookupItem>) staticItems)).GetSortedItems((SeldomInterruptChecker) null, sorting).ToList<ILookupItem>();
     }
 
     /// <summary>
@@ -795,7 +795,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         return;
       // BeforeShownItemsUpdated handlers may close the lookup, so IsClosed is checked after
       // raising it.
-      this.er(this, (IEnumerable<Pair<ILookupItem, MatchingResult>>) this.myCurrentItems.Items);
+      this.myBeforeShownItemsUpdated(this, (IEnumerable<Pair<ILookupItem, MatchingResult>>) this.myCurrentItems.Items);
       if (this.IsClosed)
         return;
       LookupSelection lookupSelection = this.GetSelection();
