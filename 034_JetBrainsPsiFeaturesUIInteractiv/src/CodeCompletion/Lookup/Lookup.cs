@@ -65,7 +65,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         do
         {
           comparand = eventHandler;
-          var updated = (EventHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          var updated = (EventHandler) Delegate.Combine(comparand, value);
           eventHandler = Interlocked.CompareExchange<EventHandler>(ref myClosed, updated, comparand);
         } while ((object) eventHandler != (object) comparand);
       }
@@ -77,7 +77,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         do
         {
           comparand = eventHandler;
-          var updated = (EventHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          var updated = (EventHandler) Delegate.Remove(comparand, value);
           eventHandler = Interlocked.CompareExchange<EventHandler>(ref myClosed, updated, comparand);
         } while ((object) eventHandler != (object) comparand);
       }
@@ -97,7 +97,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         do
         {
           comparand = itemsHandler;
-          var updated = (ItemsHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          var updated = (ItemsHandler) Delegate.Combine(comparand, value);
           itemsHandler = Interlocked.CompareExchange<ItemsHandler>(ref myBeforeShownItemsUpdated, updated, comparand);
         } while ((object) itemsHandler != (object) comparand);
       }
@@ -108,7 +108,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         do
         {
           comparand = itemsHandler;
-          var updated = (ItemsHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          var updated = (ItemsHandler) Delegate.Remove(comparand, value);
           itemsHandler = Interlocked.CompareExchange<ItemsHandler>(ref myBeforeShownItemsUpdated, updated, comparand);
         } while ((object) itemsHandler != (object) comparand);
       }
@@ -150,7 +150,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         do
         {
           comparand = eventHandler;
-          var updated = (EventHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          var updated = (EventHandler) Delegate.Combine(comparand, value);
           eventHandler = Interlocked.CompareExchange<EventHandler>(ref myCurrentItemChanged, updated, comparand);
         } while ((object) eventHandler != (object) comparand);
       }
@@ -161,7 +161,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         do
         {
           comparand = eventHandler;
-          var updated = (EventHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          var updated = (EventHandler) Delegate.Remove(comparand, value);
           eventHandler = Interlocked.CompareExchange<EventHandler>(ref myCurrentItemChanged, updated, comparand);
         } while ((object) eventHandler != (object) comparand);
       }
@@ -180,7 +180,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         do
         {
           comparand = filtersChangedHandler;
-          var updated = (FiltersChangedHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          var updated = (FiltersChangedHandler) Delegate.Combine(comparand, value);
           filtersChangedHandler = Interlocked.CompareExchange<FiltersChangedHandler>(ref myActiveFiltersChanged, updated, comparand);
         } while ((object) filtersChangedHandler != (object) comparand);
       }
@@ -191,7 +191,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         do
         {
           comparand = filtersChangedHandler;
-          var updated = (FiltersChangedHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          var updated = (FiltersChangedHandler) Delegate.Remove(comparand, value);
           filtersChangedHandler = Interlocked.CompareExchange<FiltersChangedHandler>(ref myActiveFiltersChanged, updated, comparand);
         } while ((object) filtersChangedHandler != (object) comparand);
       }
@@ -211,7 +211,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         do
         {
           comparand = eventHandler;
-          var updated = (EventHandler<EventArgs<char>>) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          var updated = (EventHandler<EventArgs<char>>) Delegate.Combine(comparand, value);
           eventHandler = Interlocked.CompareExchange<EventHandler<EventArgs<char>>>(ref myTyping, updated, comparand);
         } while ((object) eventHandler != (object) comparand);
       }
@@ -222,7 +222,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         do
         {
           comparand = eventHandler;
-          var updated = (EventHandler<EventArgs<char>>) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          var updated = (EventHandler<EventArgs<char>>) Delegate.Remove(comparand, value);
           eventHandler = Interlocked.CompareExchange<EventHandler<EventArgs<char>>>(ref myTyping, updated, comparand);
         } while ((object) eventHandler != (object) comparand);
       }
@@ -305,7 +305,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
       {
         // Setting an equal sequence of filters is a no-op. There is no recomputation and no
         // ActiveFiltersChanged event.
-        if (myActiveFilters != null && myActiveFilters.SequenceEqual((IEnumerable<ICompletionListFilter>) value))
+        if (myActiveFilters != null && myActiveFilters.SequenceEqual(value))
           return;
         myActiveFilters = value;
         ((IThreading) myShellLocks).ExecuteOrQueue("Update current items", (() =>
@@ -369,7 +369,6 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
           var taskBarrier = myTaskHost.CreateBarrier(myLifetime, null, true, true);
           try
           {
-            TaskBarrier taskBarrier1 = taskBarrier;
             Action action = (() =>
               {
                 this.myCurrentItems = this.EvaluateCurrentItems(prefix, this.myIdentifierMatchingStyle, this.ActiveFilters);
@@ -377,7 +376,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
                 // whether they are stale.
                 this.myCurrentItemsPrefix = prefix;
               });
-            taskBarrier1.EnqueueJob(action, CompilationContextCookie.GetContext());
+            taskBarrier.EnqueueJob(action, CompilationContextCookie.GetContext());
           }
           finally
           {
@@ -616,8 +615,8 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
       // Relevance mode appends the new batch after the existing relevance items without
       // re-sorting, so earlier items keep their positions.
       if (!this.myItemsByLocation.TryGetValue(ItemsLocation.InRelevanceList, out source))
-        source = ((IList<ILookupItem>) new List<ILookupItem>());
-      CollectionUtil.AddRange<ILookupItem, ILookupItem>((ICollection<ILookupItem>) source, (IEnumerable<ILookupItem>) lookupItems.ItemsOrderedByDisplay);
+        source = new List<ILookupItem>();
+      CollectionUtil.AddRange<ILookupItem, ILookupItem>(source, lookupItems.ItemsOrderedByDisplay);
       this.myItemsByLocation[ItemsLocation.InRelevanceList] = source;
     }
 
@@ -639,13 +638,13 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
           IList<ILookupItem> relevanceItems;
           if (!this.myItemsByLocation.TryGetValue(ItemsLocation.InRelevanceList, out relevanceItems))
           {
-            relevanceItems = (IList<ILookupItem>) new SortedLookupItemsList((lookupItems.ItemsOrderedByDisplay)).GetSortedItems((SeldomInterruptChecker) null, sorting).ToList<ILookupItem>();
+            relevanceItems = new SortedLookupItemsList((lookupItems.ItemsOrderedByDisplay)).GetSortedItems((SeldomInterruptChecker) null, sorting).ToList<ILookupItem>();
             this.myItemsByLocation.Add(ItemsLocation.InRelevanceList, relevanceItems);
             break;
           }
           // New items are merged with the existing relevance list and the whole list is re-sorted,
           // so the order stays fully alphabetical across batches.
-          relevanceItems = (IList<ILookupItem>) new SortedLookupItemsList(relevanceItems.Concat<ILookupItem>((lookupItems.ItemsOrderedByDisplay))).GetSortedItems((SeldomInterruptChecker) null, sorting).ToList<ILookupItem>();
+          relevanceItems = new SortedLookupItemsList(relevanceItems.Concat<ILookupItem>((lookupItems.ItemsOrderedByDisplay))).GetSortedItems((SeldomInterruptChecker) null, sorting).ToList<ILookupItem>();
           this.myItemsByLocation[ItemsLocation.InRelevanceList] = relevanceItems;
           break;
       }
@@ -695,7 +694,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
       JetHashSet<string> survivingNames = EnumerableExJet.ToHashSet<string>(survivingItems.Select<ILookupItem, string>((Func<ILookupItem, string>) (i => i.DisplayName.ToString())));
       List<ILookupItem> mergedItems = survivingItems.ToList<ILookupItem>();
       foreach (TextLookupItemBase textLookupItemBase in mergedItems.OfType<TextLookupItemBase>())
-        LookupItemUtil.PlaceTop((ILookupItem) textLookupItemBase);
+        LookupItemUtil.PlaceTop(textLookupItemBase);
       foreach (ILookupItem lookupItem in lookupItems.ItemsOrderedByDisplay)
       {
         // New items without a recorded prefix are always added. New items with a recorded prefix
@@ -705,7 +704,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         else if (!survivingNames.Contains(lookupItem.DisplayName.ToString()))
           mergedItems.Add(lookupItem);
       }
-      return new SortedLookupItemsList((IEnumerable<ILookupItem>) mergedItems.Concat<ILookupItem>((IEnumerable<ILookupItem>) staticItems)).GetSortedItems((SeldomInterruptChecker) null, sorting).ToList<ILookupItem>();
+      return new SortedLookupItemsList(mergedItems.Concat<ILookupItem>(staticItems)).GetSortedItems((SeldomInterruptChecker) null, sorting).ToList<ILookupItem>();
     }
 
     /// <summary>
@@ -795,7 +794,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         return;
       // BeforeShownItemsUpdated handlers may close the lookup, so IsClosed is checked after
       // raising it.
-      this.myBeforeShownItemsUpdated(this, (IEnumerable<Pair<ILookupItem, MatchingResult>>) this.myCurrentItems.Items);
+      this.myBeforeShownItemsUpdated(this, this.myCurrentItems.Items);
       if (this.IsClosed)
         return;
       LookupSelection lookupSelection = this.GetSelection();
