@@ -267,8 +267,8 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
       myTaskHost = ((IThreading) JetBrains.ReSharper.Resources.Shell.Shell.Instance.GetComponent<IShellLocks>()).Tasks;
       // With middle matching on, items match on any substring of the typed text; with it off, only
       // on a prefix. The rest of the class uses this style for all matching.
-      bool flag = settingsStore.GetValue(textControl.ToDataContext(), (CodeCompletionSettingsKey key) => key.MiddleMatchingCompletion);
-      myIdentifierMatchingStyle = flag ? IdentifierMatchingStyle.Substring : IdentifierMatchingStyle.Prefix;
+      bool middleMatching = settingsStore.GetValue(textControl.ToDataContext(), (CodeCompletionSettingsKey key) => key.MiddleMatchingCompletion);
+      myIdentifierMatchingStyle = middleMatching ? IdentifierMatchingStyle.Substring : IdentifierMatchingStyle.Prefix;
       myWindowBuilder = windowBuilder;
       myLookupWindowManager = lookupWindowManager;
       myLookupSummaryTrackerManager = lookupSummaryTrackerManager;
@@ -811,13 +811,13 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         Logger.Assert(matchingResults != null, "myCurrentLookupItems != null");
         using (this.myWindow.CreateUpdateCookie())
         {
-          var value = mySettingsStore.GetValue((LookupWindowSettingsKey t) => t.HighlightAddedItems);
+          var highlightAddedItems = mySettingsStore.GetValue((LookupWindowSettingsKey t) => t.HighlightAddedItems);
           if (filters != null)
             this.myWindow.ShowFiltersNoResize(filters);
           if (options != null && options.Count > 0)
             this.myWindow.ShowOptionsNoResize(options);
           // SetList can end in the lookup closing, so selection is not touched afterwards.
-          this.myWindow.SetList((ICollection<Pair<ILookupItem, MatchingResult>>) matchingResults.AsList<Pair<ILookupItem, MatchingResult>>(), updateSize, this.TextControl, value);
+          this.myWindow.SetList((ICollection<Pair<ILookupItem, MatchingResult>>) matchingResults.AsList<Pair<ILookupItem, MatchingResult>>(), updateSize, this.TextControl, highlightAddedItems);
           if (this.IsClosed)
             return;
           // A selection made earlier is restored as is only when preserving is allowed. Otherwise
@@ -863,11 +863,11 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
     private LookupSelection GetSelection(LookupSelection previousSelection)
     {
       // Soft or hard focus is decided from the current items before anything is selected.
-      bool flag = this.UseSoftFocus();
+      bool softFocus = this.UseSoftFocus();
       LookupItemAcceptanceContext? itemAcceptanceContext = this.myPrefixTracker.GetItemAcceptanceContext();
       if (!itemAcceptanceContext.HasValue)
         return new LookupSelection();
-      LookupSelectionKind selectionKind = flag ? LookupSelectionKind.Soft : LookupSelectionKind.Hard;
+      LookupSelectionKind selectionKind = softFocus ? LookupSelectionKind.Soft : LookupSelectionKind.Hard;
       // In a non-narrowing list with a non-empty prefix and no matches, the closest item is
       // selected instead of running the strategy.
       if (!this.Options.NarrowList && !this.myCurrentItems.Items.Any<Pair<ILookupItem, MatchingResult>>() && ((LookupItemAcceptanceContext) itemAcceptanceContext).Prefix.Length > 0)
