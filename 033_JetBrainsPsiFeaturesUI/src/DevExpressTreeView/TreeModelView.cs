@@ -2209,7 +2209,7 @@ namespace JetBrains.Psi.Features.UI.DevExpressTreeView
             if (myQuickSearchTimer == null)
             {
               myQuickSearchTimer = new Timer {Interval = 300};
-              myQuickSearchTimer.Tick += (param0, param1) =>
+              myQuickSearchTimer.Tick += (sender, e) =>
                 {
                   try
                   {

@@ -1776,15 +1776,15 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
       popupGrid.AddRowChild(string.Empty, methodsGrid);
       // Occurrences are grouped by their containing member and sorted by group size, descending.
       // Groups without a member are skipped but still occupy a slot before the limit check, since
-      // num only counts rendered rows.
+      // shownMembers only counts rendered rows.
       var memberGroups = usagesDependency.Usages.GroupBy(occurrence => occurrence.GetTypeMember()).ToList();
       memberGroups.Sort((grouping1, grouping2) => grouping2.Count().CompareTo(grouping1.Count()));
-      var num = 0;
+      var shownMembers = 0;
       var light = true;
       foreach (var memberGroup in memberGroups)
       {
         // At most ourMethodsLimit members are listed, then a "..." marker below the grid.
-        if (num >= ourMethodsLimit)
+        if (shownMembers >= ourMethodsLimit)
         {
           var morelabel = new TextBlock
           {
@@ -1804,7 +1804,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
         }
         PresentUsagesInTypeMember(usagesDependency, key, memberGroup, methodsGrid, lifetime, light);
         light = !light;
-        num++;
+        shownMembers++;
       }
       return popupGrid;
     }

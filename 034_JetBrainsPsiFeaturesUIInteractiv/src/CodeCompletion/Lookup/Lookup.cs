@@ -918,9 +918,9 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
                 if (itemAcceptanceContext.HasValue)
                 {
                   LookupItemAcceptanceContext acceptanceContext = itemAcceptanceContext.Value;
-                  string str = acceptanceContext.Prefix;
+                  string prefix = acceptanceContext.Prefix;
                   // A numeric prefix made of digits and dots, such as "1.5", forces soft focus.
-                  if (str != string.Empty && str.All<char>((Func<char, bool>) (c => char.IsDigit(c) || c == '.')))
+                  if (prefix != string.Empty && prefix.All<char>((Func<char, bool>) (c => char.IsDigit(c) || c == '.')))
                     this.Options.FocusBehaviour = LookupFocusBehaviour.Soft;
                   if (this.Options.FocusBehaviour == LookupFocusBehaviour.SoftOnPrefixChange || this.Options.FocusBehaviour == LookupFocusBehaviour.Soft)
                   {
@@ -932,7 +932,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
                   }
                   // Deleting the whole prefix closes an automatic completion. This happens only
                   // when the earlier prefix was non-empty or not known yet.
-                  if (str.Length == 0)
+                  if (prefix.Length == 0)
                   {
                     if (this.myCurrentPrefix == null || this.myCurrentPrefix.Length > 0)
                     {
@@ -941,7 +941,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
                     }
                   }
                   // No work is done when the prefix text did not actually change.
-                  if (this.myCurrentPrefix == str)
+                  if (this.myCurrentPrefix == prefix)
                     return;
                   if (this.Options.IsDynamic)
                   {
@@ -950,7 +950,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
                     completionSessionManager.ReRunSession(this.TextControl, this.Solution, this.Options.FocusBehaviour);
                     this.myCurrentPrefix = acceptanceContext.Prefix;
                   }
-                  this.myCurrentPrefix = str;
+                  this.myCurrentPrefix = prefix;
                 }
                 bool prefixChange = true;
                 // An empty prefix is handled synchronously: items are computed and shown at once
