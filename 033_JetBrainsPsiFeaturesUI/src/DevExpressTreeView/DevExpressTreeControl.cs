@@ -545,7 +545,7 @@ namespace JetBrains.Psi.Features.UI.DevExpressTreeView
         }
       }
 
-      // Next two calls are to avoid uncommited changes in DevExpress' TreeList and must be called after we store a focused node. RSCPP-17734
+      // Next two calls are to avoid uncommited changes in DevExpress' TreeList and must be called after we store a focused node.
       InvokePrivate("SetFocusedRowIndexCore", new object[]{-1});
       InvokePrivate("SetFocusedNodeCore", new object[]{null});
     }
@@ -578,7 +578,6 @@ namespace JetBrains.Psi.Features.UI.DevExpressTreeView
 
       // HACK: Look at comment above in StartTransaction() method. Must be called before NodePool.Flush(),
       // otherwise RaiseFocusedNodeChanged() may give focus to a node "destroyed" with NodePool.Flush().
-      // RSCPP-17734
       InvokePrivate("SetFocusedRowIndexCore", new object[]{-1});
       InvokePrivate("SetFocusedNodeCore", new object[]{null});
       
