@@ -14,19 +14,19 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
     /// </summary>
     public override Rectangle2D CalculateBounds(LayoutGraph graph, Node groupNode, NodeList children) {
       var rect=base.CalculateBounds(graph,groupNode, children);
-      var u=graph.GetLabelLayout(groupNode);
-      double w;
+      var labels=graph.GetLabelLayout(groupNode);
+      double wantedWidth;
       // With fewer than two labels the base bounds are kept unchanged.
-      if (u.Length<2) w=rect.Width;
+      if (labels.Length<2) wantedWidth=rect.Width;
       else
       {
-        var e=(ILabelLayout)u[1];
-        var e2=(YRectangle)e.Box;
-        w=e2.Width+100;
+        var secondLabel=(ILabelLayout)labels[1];
+        var labelBox=(YRectangle)secondLabel.Box;
+        wantedWidth=labelBox.Width+100;
       }
       var x = rect.X;
-      var width = System.Math.Max(w, rect.Width);
-      if (w > rect.Width) x -= (width - rect.Width)/2;
+      var width = System.Math.Max(wantedWidth, rect.Width);
+      if (wantedWidth > rect.Width) x -= (width - rect.Width)/2;
       return new Rectangle2D.Double(x, rect.Y, width, rect.Height);
     }
   }

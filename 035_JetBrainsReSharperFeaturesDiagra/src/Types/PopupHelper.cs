@@ -476,8 +476,8 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
       Assertion.AssertNotNull(wrapper, "wrapper");
       PresentSpecificEdges(lifetime, orderedEdges, popupGrid, wrapper.DefaultWeightedEdgeColor);
 
-      var toRemove = edges.Where(edge => edge.Type == TypeElementDependencyType.Aggregation).ToList();
-      if (toRemove.Any())
+      var aggregationEdges = edges.Where(edge => edge.Type == TypeElementDependencyType.Aggregation).ToList();
+      if (aggregationEdges.Any())
       {
         popupGrid.AddRowChild(string.Empty, new TextBlock
         {
@@ -489,10 +489,10 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
           FontWeight = FontWeights.Bold,
         });
       }
-      PresentSpecificEdges(lifetime, toRemove, popupGrid, wrapper.AggregationEdgeStyle.Pen.Brush as SolidColorBrush);
+      PresentSpecificEdges(lifetime, aggregationEdges, popupGrid, wrapper.AggregationEdgeStyle.Pen.Brush as SolidColorBrush);
 
-      var toRemove2 = edges.Where(edge => edge.Type == TypeElementDependencyType.Inheritance).ToList();
-      if (toRemove2.Any())
+      var inheritanceEdges = edges.Where(edge => edge.Type == TypeElementDependencyType.Inheritance).ToList();
+      if (inheritanceEdges.Any())
       {
         popupGrid.AddRowChild(string.Empty, new TextBlock
         {
@@ -504,10 +504,10 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
           FontWeight = FontWeights.Bold,
         });
       }
-      PresentSpecificEdges(lifetime, toRemove2, popupGrid, wrapper.ImplementationEdgeStyle.Pen.Brush as SolidColorBrush);
+      PresentSpecificEdges(lifetime, inheritanceEdges, popupGrid, wrapper.ImplementationEdgeStyle.Pen.Brush as SolidColorBrush);
 
-      var toRemove3 = edges.Where(edge => edge.Type == TypeElementDependencyType.Injection).ToList();
-      if (toRemove3.Any())
+      var injectionEdges = edges.Where(edge => edge.Type == TypeElementDependencyType.Injection).ToList();
+      if (injectionEdges.Any())
       {
         popupGrid.AddRowChild(string.Empty, new TextBlock
         {
@@ -519,10 +519,10 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
           FontWeight = FontWeights.Bold,
         });
       }
-      PresentSpecificEdges(lifetime, toRemove3, popupGrid, wrapper.InjectionTypeEdgeStyle.Pen.Brush as SolidColorBrush);
+      PresentSpecificEdges(lifetime, injectionEdges, popupGrid, wrapper.InjectionTypeEdgeStyle.Pen.Brush as SolidColorBrush);
 
-      var toRemove4 = edges.Where(edge => edge.Type == TypeElementDependencyType.ReturnType).ToList();
-      if (toRemove4.Any())
+      var returnTypeEdges = edges.Where(edge => edge.Type == TypeElementDependencyType.ReturnType).ToList();
+      if (returnTypeEdges.Any())
       {
         popupGrid.AddRowChild(string.Empty, new TextBlock
         {
@@ -534,7 +534,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
           FontWeight = FontWeights.Bold,
         });
       }
-      PresentSpecificEdges(lifetime, toRemove4, popupGrid, wrapper.ReturnTypeEdgeStyle.Pen.Brush as SolidColorBrush);
+      PresentSpecificEdges(lifetime, returnTypeEdges, popupGrid, wrapper.ReturnTypeEdgeStyle.Pen.Brush as SolidColorBrush);
 
       popupGrid.AddRowChild(string.Empty, new Label { Height = 7, Background = Brushes.Transparent });
 
@@ -598,17 +598,17 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
       var wrapper = myDescriptor.YFilesWrapper;
       foreach (var diagramEdge in diagramEdges)
       {
-        var typeElementNode = diagramEdge.Source;
-        var result = new List<IDiagramGroupNode>();
-        wrapper.ViewModelGraph.GetParentsChain(typeElementNode, result);
-        parentsToExpand.AddRange(result);
-        itemsToSelect.Add(typeElementNode);
+        var sourceNode = diagramEdge.Source;
+        var sourceParents = new List<IDiagramGroupNode>();
+        wrapper.ViewModelGraph.GetParentsChain(sourceNode, sourceParents);
+        parentsToExpand.AddRange(sourceParents);
+        itemsToSelect.Add(sourceNode);
 
-        var typeElementNode1 = diagramEdge.Target;
-        var result1 = new List<IDiagramGroupNode>();
-        wrapper.ViewModelGraph.GetParentsChain(typeElementNode1, result1);
-        parentsToExpand.AddRange(result1);
-        itemsToSelect.Add(typeElementNode1);
+        var targetNode = diagramEdge.Target;
+        var targetParents = new List<IDiagramGroupNode>();
+        wrapper.ViewModelGraph.GetParentsChain(targetNode, targetParents);
+        parentsToExpand.AddRange(targetParents);
+        itemsToSelect.Add(targetNode);
       }
       foreach (var diagramGroupNode in parentsToExpand)
       {

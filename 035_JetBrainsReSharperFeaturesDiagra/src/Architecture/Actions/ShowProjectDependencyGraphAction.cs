@@ -63,33 +63,33 @@ namespace JetBrains.ReSharper.Features.Diagramming.Architecture.Actions
 
     public void Execute([NotNull] IDataContext context, [NotNull] DelegateExecute nextExecute)
     {
-      var s = context.GetData(ProjectModelDataConstants.SOLUTION);
-      Assertion.AssertNotNull(s, "solution is null");
-      var manager = s.GetComponent<IArchitectureGraphManager>();
+      var solution = context.GetData(ProjectModelDataConstants.SOLUTION);
+      Assertion.AssertNotNull(solution, "solution is null");
+      var manager = solution.GetComponent<IArchitectureGraphManager>();
       var elements = context.GetData(ProjectModelDataConstants.PROJECT_MODEL_ELEMENTS);
       // Update guarantees a non-null selection, so null here fails the assertion.
       Assertion.AssertNotNull(elements, "Update for VisualizeArchitectureAction");
-      var collected2 = ProjectModelGraphUtils.CollectProjects(elements.ToList());
-      IArchitecturePersistentGraph aGraph = manager.BuildFromSolution(s);
+      var projects = ProjectModelGraphUtils.CollectProjects(elements.ToList());
+      IArchitecturePersistentGraph aGraph = manager.BuildFromSolution(solution);
       // When no graph can be built from the solution nothing is opened.
       if (aGraph == null)
         return;
       // A selection with no projects shows every project visible in the user view instead.
-      if (collected2.IsEmpty())
+      if (projects.IsEmpty())
       {
-        collected2 = s.GetAllProjects().Where(project => project.IsProjectFromUserView()).ToList();
+        projects = solution.GetAllProjects().Where(project => project.IsProjectFromUserView()).ToList();
       }
       // A single project alone gives an empty diagram, so its directly referenced projects are
       // added too; unresolved references are skipped.
-      if (collected2.Count == 1)
+      if (projects.Count == 1)
       {
-        var prKVP = collected2.SingleOrDefault();
-        var res = prKVP.GetAllModuleReferences().OfType<IProjectToProjectReference>().SelectNotNull(
+        var singleProject = projects.SingleOrDefault();
+        var referencedProjects = singleProject.GetAllModuleReferences().OfType<IProjectToProjectReference>().SelectNotNull(
           reference => reference.ResolveResult());
-        collected2.AddRange(res);
+        projects.AddRange(referencedProjects);
       }
 
-      Shell.Instance.GetComponent<ArchitectureGraphViewer>().OpenFromSolution(aGraph, s, collected2.ToList());
+      Shell.Instance.GetComponent<ArchitectureGraphViewer>().OpenFromSolution(aGraph, solution, projects.ToList());
     }
   }
 }

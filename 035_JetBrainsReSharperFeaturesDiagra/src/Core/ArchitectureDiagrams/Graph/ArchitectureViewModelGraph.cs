@@ -147,9 +147,9 @@ namespace JetBrains.ReSharper.Features.Diagramming.Core.ArchitectureDiagrams.Gra
       var folder = projectModelElement as IProjectFolder;
       if (folder != null)
       {
-        IDiagramGraphElement el2;
-        myCustomElements.TryGetValue(folder, out el2);
-        return el2 as IProjectModelGraphElement;
+        IDiagramGraphElement folderElement;
+        myCustomElements.TryGetValue(folder, out folderElement);
+        return folderElement as IProjectModelGraphElement;
       }
       return null;
     }
