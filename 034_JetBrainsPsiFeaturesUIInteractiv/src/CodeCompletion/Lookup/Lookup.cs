@@ -279,20 +279,20 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
       myActions = new LookupActions(this);
       // Closed is raised from lifetime termination, not from Close. It fires once however the
       // lifetime ends, including when the editor goes away.
-      myLifetime.AddAction((Action) (() =>
+      myLifetime.AddAction(() =>
         {
           EventHandler closed = myClosed;
           if (closed == null)
             return;
           closed(this, EventArgs.Empty);
-        }));
+        });
       // This must run before ShowLookup, because it creates the prefix tracker and the first item
       // set that ShowLookup relies on.
       InitializeSelection(myLifetime, lookupItemsSource, textRange);
       myHighlightingTrackerSequence = new SequentialLifetimes(EternalLifetime.Instance);
       // The highlighting sequence lives on an eternal lifetime, so it has to be ended explicitly
       // at close. It is ended under a read lock.
-      myLifetime.AddAction((Action) (() => ReadLockCookie.Execute((Action) (() => myHighlightingTrackerSequence.TerminateCurrent()))));
+      myLifetime.AddAction(() => ReadLockCookie.Execute(() => myHighlightingTrackerSequence.TerminateCurrent()));
       // Only filters whose state is not none count as active. A filter in the none state has no
       // effect on the list.
       myActiveFilters = new List<ICompletionListFilter>(options.Filters.Where((ICompletionListFilter f) => f.State != CompletionListFilterState.none));
@@ -343,7 +343,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
       myActions.AddActionHandlers(myLifetime, myIntellisenseHost);
       // The window is created now and detached when the lifetime ends, so it never outlives the
       // lookup.
-      myLifetime.AddBracket((Action) (() => myWindow = myWindowBuilder(this)), (Action) (() => myWindow.DetachLookup()));
+      myLifetime.AddBracket(() => myWindow = myWindowBuilder(this), () => myWindow.DetachLookup());
       if (myPrefixTracker == null)
       {
         myCurrentItems = null;
@@ -448,7 +448,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
     /// </summary>
     private void UpdateHighlighting()
     {
-      this.myHighlightingTrackerSequence.Next((Action<Lifetime>) (l =>
+      this.myHighlightingTrackerSequence.Next(l =>
       {
         if (!this.ShowHighlighting())
           return;
@@ -458,7 +458,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         if (selection.Item == null || this.myPrefixTracker == null)
           return;
         new LookupHighlightingTracker(l, this.myTextControl, this.GetSelection().Item, this.myPrefixTracker, this.myShellLocks, this.myDocumentMarkupManager).StartHighlighting();
-      }));
+      });
     }
 
     private bool ShowHighlighting()
@@ -526,8 +526,8 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         if (showFilters && enableFilters)
           myWindow.ShowFilters(this.Options.Filters);
       }
-      lifetime.AddAction((Action) (() => myItemsByLocation = null));
-      lifetime.AddAction((Action) (() => myPrefixTracker = null));
+      lifetime.AddAction(() => myItemsByLocation = null);
+      lifetime.AddAction(() => myPrefixTracker = null);
       // The tracker is disposed with the lifetime, and the field is reset to null, so later
       // handlers must expect a null tracker after close.
       lifetime.AddDispose((IDisposable) (myPrefixTracker = new ContextTracker(myTextControl, textRange, mySolution, myLookupWindowManager, this.Options.InitialPrefixIsShortest, this.Options.DisallowChangesAfterInitialOffset)));
@@ -543,7 +543,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
       mySelectionStrategy = lookupItemsSource.SelectionStrategy;
       myIsEmpty = this.Options.IsEmpty;
       // PrefixChanged stays subscribed only while the lifetime is alive.
-      lifetime.AddBracket((Action) (() => myPrefixTracker.ContextChanged += PrefixChanged), (Action) (() => myPrefixTracker.ContextChanged -= PrefixChanged));
+      lifetime.AddBracket(() => myPrefixTracker.ContextChanged += PrefixChanged, () => myPrefixTracker.ContextChanged -= PrefixChanged);
     }
 
     /// <summary>
@@ -671,8 +671,8 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
     {
       // Static items are always kept and are merged back in at the end. Only dynamic items are
       // filtered against the current prefix.
-      List<ILookupItem> staticItems = this.myItemsByLocation.SelectMany<KeyValuePair<ItemsLocation, IList<ILookupItem>>, ILookupItem>((Func<KeyValuePair<ItemsLocation, IList<ILookupItem>>, IEnumerable<ILookupItem>>) (a => a.Value)).Where<ILookupItem>((Func<ILookupItem, bool>) (item => !item.IsDynamic)).ToList<ILookupItem>();
-      List<ILookupItem> dynamicItems = this.myItemsByLocation.SelectMany<KeyValuePair<ItemsLocation, IList<ILookupItem>>, ILookupItem>((Func<KeyValuePair<ItemsLocation, IList<ILookupItem>>, IEnumerable<ILookupItem>>) (a => a.Value)).Where<ILookupItem>((Func<ILookupItem, bool>) (item => item.IsDynamic)).ToList<ILookupItem>();
+      List<ILookupItem> staticItems = this.myItemsByLocation.SelectMany<KeyValuePair<ItemsLocation, IList<ILookupItem>>, ILookupItem>(a => a.Value).Where<ILookupItem>(item => !item.IsDynamic).ToList<ILookupItem>();
+      List<ILookupItem> dynamicItems = this.myItemsByLocation.SelectMany<KeyValuePair<ItemsLocation, IList<ILookupItem>>, ILookupItem>(a => a.Value).Where<ILookupItem>(item => item.IsDynamic).ToList<ILookupItem>();
       string prefix = null;
       if (acceptanceContext.HasValue)
         prefix = ((LookupItemAcceptanceContext) acceptanceContext).Prefix;
@@ -680,7 +680,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
       // An old dynamic item survives only if it still matches the prefix and was produced for a
       // prefix no longer than the current one. For example, an item produced for "ab" is kept
       // while typing "abc" (2 <= 3), but dropped after backspacing to "a" (2 > 1).
-      IList<ILookupItem> survivingItems = prefix != null ? dynamicItems.Where<ILookupItem>((Func<ILookupItem, bool>) (item =>
+      IList<ILookupItem> survivingItems = prefix != null ? dynamicItems.Where<ILookupItem>(item =>
       {
         if (item.Match(prefixMatcher, this.myTextControl) == null)
           return false;
@@ -688,10 +688,10 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         if (data == null)
           return true;
         return data.Length <= ((LookupItemAcceptanceContext) acceptanceContext).Prefix.Length;
-      })).ToList<ILookupItem>() : EmptyList<ILookupItem>.InstanceList;
+      }).ToList<ILookupItem>() : EmptyList<ILookupItem>.InstanceList;
       // These display names let the loop below skip new dynamic items that duplicate a surviving
       // one by name.
-      JetHashSet<string> survivingNames = EnumerableExJet.ToHashSet<string>(survivingItems.Select<ILookupItem, string>((Func<ILookupItem, string>) (i => i.DisplayName.ToString())));
+      JetHashSet<string> survivingNames = EnumerableExJet.ToHashSet<string>(survivingItems.Select<ILookupItem, string>(i => i.DisplayName.ToString()));
       List<ILookupItem> mergedItems = survivingItems.ToList<ILookupItem>();
       foreach (TextLookupItemBase textLookupItemBase in mergedItems.OfType<TextLookupItemBase>())
         LookupItemUtil.PlaceTop(textLookupItemBase);
@@ -752,7 +752,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
     private void UpdateCurrentItemsAsync(string prefix, bool canPreserveSelection)
     {
       IModuleReferenceResolveContext context = CompilationContextCookie.GetContext();
-      new CurrentItemsEvaluator(this.myLifetime, this.myShellLocks, (() => this.EvaluateCurrentItems(prefix, this.myIdentifierMatchingStyle, this.ActiveFilters)), (Action<FilteredLookupItems>) (currentItems =>
+      new CurrentItemsEvaluator(this.myLifetime, this.myShellLocks, (() => this.EvaluateCurrentItems(prefix, this.myIdentifierMatchingStyle, this.ActiveFilters)), currentItems =>
       {
         // A null result leaves the previous items on screen unchanged.
         if (currentItems == null)
@@ -761,7 +761,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         this.myCurrentItemsPrefix = prefix;
         using (CompilationContextCookie.GetOrCreate(context))
           this.ShowCurrentItems(this.Options.NarrowList, canPreserveSelection | this.mySelectionWasChangedWithKeys);
-      }), (Action) (() =>
+      }, () =>
       {
         using (ReadLockCookie readLockCookie = ReadLockCookie.Create())
         {
@@ -773,7 +773,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         }
         using (CompilationContextCookie.GetOrCreate(context))
           this.UpdateCurrentItemsAsync(prefix, canPreserveSelection | this.mySelectionWasChangedWithKeys);
-      }), this, (Func<bool>) (() => this.myInterruptCurrentItemsEvaluation)).DoStart();
+      }, this, () => this.myInterruptCurrentItemsEvaluation).DoStart();
     }
 
     public override void WaitForCurrentItems()
@@ -845,19 +845,19 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
       // The prefix the items were last computed for is used, with an empty string before the first
       // computation, so matching does not depend on text typed since then.
       PrefixMatcher matcher = new PrefixMatcher(this.myCurrentItemsPrefix ?? string.Empty, this.myIdentifierMatchingStyle);
-      return this.myItemsByLocation.SelectMany<KeyValuePair<ItemsLocation, IList<ILookupItem>>, ILookupItem>((Func<KeyValuePair<ItemsLocation, IList<ILookupItem>>, IEnumerable<ILookupItem>>) (a => a.Value)).Where<ILookupItem>((Func<ILookupItem, bool>) (item =>
+      return this.myItemsByLocation.SelectMany<KeyValuePair<ItemsLocation, IList<ILookupItem>>, ILookupItem>(a => a.Value).Where<ILookupItem>(item =>
       {
         // With no active filters every item passes. Otherwise an item passes when some filter is
         // shown and accepts it, or is hidden and rejects it.
         if (this.ActiveFilters.Count != 0)
-          return this.ActiveFilters.Any<ICompletionListFilter>((Func<ICompletionListFilter, bool>) (f =>
+          return this.ActiveFilters.Any<ICompletionListFilter>(f =>
           {
             if (f.State != CompletionListFilterState.shown || !f.Accepts(item))
               return f.State == CompletionListFilterState.hidden && !f.Accepts(item);
             return true;
-          }));
+          });
         return true;
-      })).Select<ILookupItem, Pair<ILookupItem, MatchingResult>>((Func<ILookupItem, Pair<ILookupItem, MatchingResult>>) (item => Pair.Of<ILookupItem, MatchingResult>(item, LookupBase.Match(item, matcher, this.myIdentifierMatchingStyle, this.myTextControl)))).ToList<Pair<ILookupItem, MatchingResult>>();
+      }).Select<ILookupItem, Pair<ILookupItem, MatchingResult>>(item => Pair.Of<ILookupItem, MatchingResult>(item, LookupBase.Match(item, matcher, this.myIdentifierMatchingStyle, this.myTextControl))).ToList<Pair<ILookupItem, MatchingResult>>();
     }
 
     private LookupSelection GetSelection(LookupSelection previousSelection)
@@ -894,7 +894,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
     {
       // The handler runs before the current command finishes, through the reentrancy guard, at
       // extra high priority. The list therefore reacts within the same keystroke when it can.
-      this.myCommandProcessor.ExecuteBeforeCurrentCommandFinished((Action) (() => this.myShellLocks.ReentrancyGuard.ExecuteOrQueue("Lookup.PrefixChanged", (Action) (() =>
+      this.myCommandProcessor.ExecuteBeforeCurrentCommandFinished(() => this.myShellLocks.ReentrancyGuard.ExecuteOrQueue("Lookup.PrefixChanged", () =>
       {
         if (this.IsClosed)
           return;
@@ -904,7 +904,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         {
           using (CompilationContextCookie.GetOrCreate(this.myTextControl.GetContext(this.mySolution)))
           {
-            Action onSuccess = (Action) (() =>
+            Action onSuccess = () =>
             {
               // An invalid or cleared tracker means the completion range is gone, so the lookup
               // closes.
@@ -920,7 +920,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
                   LookupItemAcceptanceContext acceptanceContext = itemAcceptanceContext.Value;
                   string prefix = acceptanceContext.Prefix;
                   // A numeric prefix made of digits and dots, such as "1.5", forces soft focus.
-                  if (prefix != string.Empty && prefix.All<char>((Func<char, bool>) (c => char.IsDigit(c) || c == '.')))
+                  if (prefix != string.Empty && prefix.All<char>(c => char.IsDigit(c) || c == '.'))
                     this.Options.FocusBehaviour = LookupFocusBehaviour.Soft;
                   if (this.Options.FocusBehaviour == LookupFocusBehaviour.SoftOnPrefixChange || this.Options.FocusBehaviour == LookupFocusBehaviour.Soft)
                   {
@@ -962,7 +962,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
                 }
                 this.UpdateCurrentItems(prefixChange, false);
               }
-            });
+            };
             if (!this.Options.IsDynamic)
             {
               onSuccess();
@@ -971,12 +971,12 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
             {
               // Dynamic lookups need committed documents before re-running. If the commit times
               // out, the whole handler is queued again with the same arguments.
-              Action onTimeout = (Action) (() => myShellLocks.Queue("Retry prefix changed", (Action) (() => this.PrefixChanged(sender, e))));
+              Action onTimeout = () => myShellLocks.Queue("Retry prefix changed", () => this.PrefixChanged(sender, e));
               this.mySolution.GetPsiServices().Files.CommitAllDocumentsAsync(onSuccess, onTimeout);
             }
           }
         }
-      }), TaskPriority.ExtraHigh)));
+      }, TaskPriority.ExtraHigh));
     }
 
     private LookupListSorting ReadLookupListSorting()
