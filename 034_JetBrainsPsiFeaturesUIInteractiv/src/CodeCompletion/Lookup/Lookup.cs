@@ -530,7 +530,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
       lifetime.AddAction(() => myPrefixTracker = null);
       // The tracker is disposed with the lifetime, and the field is reset to null, so later
       // handlers must expect a null tracker after close.
-      lifetime.AddDispose((IDisposable) (myPrefixTracker = new ContextTracker(myTextControl, textRange, mySolution, myLookupWindowManager, this.Options.InitialPrefixIsShortest, this.Options.DisallowChangesAfterInitialOffset)));
+      lifetime.AddDispose(myPrefixTracker = new ContextTracker(myTextControl, textRange, mySolution, myLookupWindowManager, this.Options.InitialPrefixIsShortest, this.Options.DisallowChangesAfterInitialOffset));
       LookupItemAcceptanceContext? itemAcceptanceContext = myPrefixTracker.GetItemAcceptanceContext();
       if (!itemAcceptanceContext.HasValue)
         return;
@@ -568,7 +568,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
       {
         if (myPrefixTracker != null)
           myPrefixTracker.ContextChanged -= PrefixChanged;
-        myLifetime.AddDispose((IDisposable) (myPrefixTracker = new ContextTracker(myTextControl, textRange, mySolution, myLookupWindowManager, this.Options.InitialPrefixIsShortest, this.Options.DisallowChangesAfterInitialOffset)));
+        myLifetime.AddDispose(myPrefixTracker = new ContextTracker(myTextControl, textRange, mySolution, myLookupWindowManager, this.Options.InitialPrefixIsShortest, this.Options.DisallowChangesAfterInitialOffset));
         myPrefixTracker.ContextChanged += PrefixChanged;
       }
       myIsEmpty = this.Options.IsEmpty;
@@ -817,7 +817,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
           if (options != null && options.Count > 0)
             this.myWindow.ShowOptionsNoResize(options);
           // SetList can end in the lookup closing, so selection is not touched afterwards.
-          this.myWindow.SetList((ICollection<Pair<ILookupItem, MatchingResult>>) matchingResults.AsList<Pair<ILookupItem, MatchingResult>>(), updateSize, this.TextControl, highlightAddedItems);
+          this.myWindow.SetList(matchingResults.AsList<Pair<ILookupItem, MatchingResult>>(), updateSize, this.TextControl, highlightAddedItems);
           if (this.IsClosed)
             return;
           // A selection made earlier is restored as is only when preserving is allowed. Otherwise
