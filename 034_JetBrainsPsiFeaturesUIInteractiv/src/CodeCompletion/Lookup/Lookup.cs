@@ -638,13 +638,13 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
           IList<ILookupItem> relevanceItems;
           if (!this.myItemsByLocation.TryGetValue(ItemsLocation.InRelevanceList, out relevanceItems))
           {
-            relevanceItems = new SortedLookupItemsList((lookupItems.ItemsOrderedByDisplay)).GetSortedItems((SeldomInterruptChecker) null, sorting).ToList<ILookupItem>();
+            relevanceItems = new SortedLookupItemsList((lookupItems.ItemsOrderedByDisplay)).GetSortedItems(null, sorting).ToList<ILookupItem>();
             this.myItemsByLocation.Add(ItemsLocation.InRelevanceList, relevanceItems);
             break;
           }
           // New items are merged with the existing relevance list and the whole list is re-sorted,
           // so the order stays fully alphabetical across batches.
-          relevanceItems = new SortedLookupItemsList(relevanceItems.Concat<ILookupItem>((lookupItems.ItemsOrderedByDisplay))).GetSortedItems((SeldomInterruptChecker) null, sorting).ToList<ILookupItem>();
+          relevanceItems = new SortedLookupItemsList(relevanceItems.Concat<ILookupItem>((lookupItems.ItemsOrderedByDisplay))).GetSortedItems(null, sorting).ToList<ILookupItem>();
           this.myItemsByLocation[ItemsLocation.InRelevanceList] = relevanceItems;
           break;
       }
@@ -704,7 +704,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         else if (!survivingNames.Contains(lookupItem.DisplayName.ToString()))
           mergedItems.Add(lookupItem);
       }
-      return new SortedLookupItemsList(mergedItems.Concat<ILookupItem>(staticItems)).GetSortedItems((SeldomInterruptChecker) null, sorting).ToList<ILookupItem>();
+      return new SortedLookupItemsList(mergedItems.Concat<ILookupItem>(staticItems)).GetSortedItems(null, sorting).ToList<ILookupItem>();
     }
 
     /// <summary>

@@ -348,7 +348,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
     private void OnBeforeLookupWindowHidden(object sender, EventArgs args)
     {
         this.myLookupWindowClosed((object) this.myCurrentLookup, EventArgs.Empty);
-        this.myCurrentLookup = (LookupBase) null;
+        this.myCurrentLookup = null;
     }
 
     /// <summary>
@@ -360,10 +360,10 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         if (this.myCurrentLookup != null)
         {
           this.myLookupWindowClosed((object) this.myCurrentLookup, EventArgs.Empty);
-          this.myCurrentLookup = (LookupBase) null;
+          this.myCurrentLookup = null;
         }
-        this.myCachedLookupWindow = (VirtualLookupWindow) null;
-        this.myCachedTextControl = (ITextControl) null;
+        this.myCachedLookupWindow = null;
+        this.myCachedTextControl = null;
     }
 
     /// <summary>
