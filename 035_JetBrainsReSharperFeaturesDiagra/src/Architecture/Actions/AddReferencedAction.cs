@@ -22,8 +22,8 @@ namespace JetBrains.ReSharper.Features.Diagramming.Architecture.Actions
     /// </summary>
     public bool Update([NotNull] IDataContext context, [NotNull] ActionPresentation presentation, [NotNull] DelegateUpdate nextUpdate)
     {
-      var s = context.GetData(ProjectModelDataConstants.SOLUTION);
-      if (s == null) return false;
+      var solution = context.GetData(ProjectModelDataConstants.SOLUTION);
+      if (solution == null) return false;
       var diagram = context.GetData(DefaultPlatformGraphViewer.DiagramDescriptor);
       if (diagram == null)
         return false;
