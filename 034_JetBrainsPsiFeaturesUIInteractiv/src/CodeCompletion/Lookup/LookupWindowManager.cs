@@ -347,7 +347,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
     /// </summary>
     private void OnBeforeLookupWindowHidden(object sender, EventArgs args)
     {
-        this.myLookupWindowClosed((object) this.myCurrentLookup, EventArgs.Empty);
+        this.myLookupWindowClosed(this.myCurrentLookup, EventArgs.Empty);
         this.myCurrentLookup = null;
     }
 
@@ -359,7 +359,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
     {
         if (this.myCurrentLookup != null)
         {
-          this.myLookupWindowClosed((object) this.myCurrentLookup, EventArgs.Empty);
+          this.myLookupWindowClosed(this.myCurrentLookup, EventArgs.Empty);
           this.myCurrentLookup = null;
         }
         this.myCachedLookupWindow = null;
@@ -377,13 +377,13 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         // This is true only between the before-show and after-show events. It marks that the
         // window is in the middle of being shown, not that it is visible.
         this.myIsShowing = true;
-        this.myBeforeLookupWindowShown((object) this, EventArgs.Empty);
+        this.myBeforeLookupWindowShown(this, EventArgs.Empty);
     }
 
     private void OnAfterLookupWindowShown(object sender, EventArgs e)
     {
         this.myIsShowing = false;
-        this.myAfterLookupWindowShown((object) this, EventArgs.Empty);
+        this.myAfterLookupWindowShown(this, EventArgs.Empty);
     }
   }
 }
