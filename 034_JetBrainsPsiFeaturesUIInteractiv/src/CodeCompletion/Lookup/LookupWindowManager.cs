@@ -368,7 +368,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
 
     /// <summary>
     /// This closes any lookup that is still current before it records the sender's lookup. The
-    /// sender's lookup must not be a LookupBase, or the current lookup becomes null.
+    /// sender's lookup must be a LookupBase, or the current lookup becomes null.
     /// </summary>
     private void OnBeforeLookupWindowShown(object sender, EventArgs e)
     {
