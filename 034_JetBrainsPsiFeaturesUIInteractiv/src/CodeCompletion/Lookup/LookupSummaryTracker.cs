@@ -157,8 +157,7 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
         var provider = selection.Item.AsParameterInfoCandidatesProvider();
         if (provider != null)
         {
-          var candidatesProvider = provider;
-          if (candidatesProvider.HasCandidates)
+          if (provider.HasCandidates)
           {
             // Items that supply parameter candidates get parameter info instead of a tooltip and
             // return early.
