@@ -209,12 +209,12 @@ namespace JetBrains.Psi.Features.UIInteractive.Core.CodeCompletion.Lookup
                                          // until its lifetime ends.
                                          var popup = myComponents.TooltipManager.Show(def, richTextBlock, new LookupPopupWindowContext(l, myLookup, myComponents.ActionManager, myComponents.WindowsHookManager, myComponents.LookupAndParameterInfoLayoutersManager), new TimeSpan(0, 1, 0, 0));
 
-                                         var installer = popup as PopupFormController;
-                                         if(installer != null)
+                                         var formController = popup as PopupFormController;
+                                         if(formController != null)
                                          {
                                            // Only popups backed by PopupFormController have a
                                            // window handle to make transparent on the Control key.
-                                           new GoTransparentOnControlKey(l, (void*)(IntPtr)installer.Handle, myComponents.Locks);
+                                           new GoTransparentOnControlKey(l, (void*)(IntPtr)formController.Handle, myComponents.Locks);
                                          }
                                        });
           }
