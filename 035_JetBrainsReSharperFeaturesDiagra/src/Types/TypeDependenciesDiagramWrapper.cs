@@ -1150,9 +1150,9 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
         };
 
         // The blur and progress panel go up before the task starts, and the canvas is disabled so
-        // the user cannot edit the graph while the copy is being laid out. RemoveShirm in the
+        // the user cannot edit the graph while the copy is being laid out. RemoveBusyOverlay in the
         // continuation undoes all three steps.
-        PrintShirm();
+        ShowBusyOverlay();
 
         var taskHost = Shell.Instance.GetComponent<JetBrains.Application.Threading.IShellLocks>().Tasks;
         var layoutTask = taskHost.Create(Lifetime, () =>
@@ -1171,7 +1171,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
         {
           Logger.CatchSilent(() =>
           {
-            RemoveShirm();
+            RemoveBusyOverlay();
             
             var animation1 = new LayoutMorpher(GraphControl.Graph, layoutGraph, TimeSpan.FromSeconds(1));
             var layoutBounds = LayoutTool.GetBoundingBox(layoutGraph, layoutGraph.GetNodeCursor(), layoutGraph.GetEdgeCursor());
@@ -1194,14 +1194,14 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
       });
     }
 
-    private void RemoveShirm()
+    private void RemoveBusyOverlay()
     {
       myTypeDependenciesControl.Grid.BitmapEffect = null;
       myTypeDependenciesControl.Canvas.IsEnabled = true;
       myTypeDependenciesControl.Canvas.Children.Remove(myStackPanel);
     }
 
-    private void PrintShirm()
+    private void ShowBusyOverlay()
     {
       myTypeDependenciesControl.Grid.BitmapEffect = new BlurBitmapEffect{KernelType = KernelType.Box};
       myTypeDependenciesControl.Canvas.AddChild(myStackPanel);
