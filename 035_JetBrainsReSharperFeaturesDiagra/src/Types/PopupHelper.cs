@@ -139,7 +139,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
       {
         HorizontalAlignment = HorizontalAlignment.Stretch,
         VerticalAlignment = VerticalAlignment.Bottom,
-        Margin = new Thickness(15, 3, 10, 3)
+        Margin = new Thickness(LeftMargin, TopMargin, RightMargin, BottomMargin)
       };
       var caption = new RichTextPresenter("Referenced modules")
       {
@@ -425,7 +425,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
           TextWrapping = TextWrapping.Wrap,
           HorizontalAlignment = HorizontalAlignment.Left,
           TextAlignment = TextAlignment.Left,
-          Margin = new Thickness(15, 3, 10, 3),
+          Margin = new Thickness(LeftMargin, TopMargin, RightMargin, BottomMargin),
         };
         firstRichTextBlock.Inlines.Add(presenter);
         popupGrid.AddRowChild(string.Empty, firstRichTextBlock);
@@ -461,7 +461,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
         {
           Text = "Usages",
           FontSize = 12,
-          Margin = new Thickness(15, 3, 10, 3),
+          Margin = new Thickness(LeftMargin, TopMargin, RightMargin, BottomMargin),
           Background = Brushes.Transparent,
           Foreground = Brushes.Black,
           FontWeight = FontWeights.Bold,
@@ -483,7 +483,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
         {
           Text = "Aggregation Dependencies",
           FontSize = 12,
-          Margin = new Thickness(15, 3, 10, 3),
+          Margin = new Thickness(LeftMargin, TopMargin, RightMargin, BottomMargin),
           Background = Brushes.Transparent,
           Foreground = Brushes.Black,
           FontWeight = FontWeights.Bold,
@@ -498,7 +498,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
         {
           Text = "Inheritance",
           FontSize = 12,
-          Margin = new Thickness(15, 3, 10, 3),
+          Margin = new Thickness(LeftMargin, TopMargin, RightMargin, BottomMargin),
           Background = Brushes.Transparent,
           Foreground = Brushes.Black,
           FontWeight = FontWeights.Bold,
@@ -513,7 +513,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
         {
           Text = "Constructor Injections",
           FontSize = 12,
-          Margin = new Thickness(15, 3, 10, 3),
+          Margin = new Thickness(LeftMargin, TopMargin, RightMargin, BottomMargin),
           Background = Brushes.Transparent,
           Foreground = Brushes.Black,
           FontWeight = FontWeights.Bold,
@@ -528,7 +528,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
         {
           Text = "Return Type Dependencies",
           FontSize = 12,
-          Margin = new Thickness(15, 3, 10, 3),
+          Margin = new Thickness(LeftMargin, TopMargin, RightMargin, BottomMargin),
           Background = Brushes.Transparent,
           Foreground = Brushes.Black,
           FontWeight = FontWeights.Bold,
@@ -762,7 +762,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
       if (xmlNode != null)
       {
         var richText = XmlDocRichTextPresenter.Run(xmlNode, false, KnownLanguage.ANY, typeElement.Module);
-        var textBlock = new TextBlock { Margin = new Thickness(15, 3, 10, 3), HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Bottom };
+        var textBlock = new TextBlock { Margin = new Thickness(LeftMargin, TopMargin, RightMargin, BottomMargin), HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Bottom };
         var richTextPresenter = new RichTextPresenter(richText.RichText.TrimStart())
         {
           FontSize = 12,
@@ -820,7 +820,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
     private void RenderInjections(ITypeElement typeElement, Grid popupGrid, Lifetime lifetime)
     {
       var hasInjections = false;
-      var textBlock = new TextBlock { Margin = new Thickness(15, 3, 10, 3), TextWrapping = TextWrapping.Wrap};
+      var textBlock = new TextBlock { Margin = new Thickness(LeftMargin, TopMargin, RightMargin, BottomMargin), TextWrapping = TextWrapping.Wrap};
       var dependencies = myDescriptor.TypeDependenciesGraph.Store.GetTypeDependencies(typeElement);
       if (dependencies == null)
       {
@@ -1144,7 +1144,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
     private void RenderBaseTypes(ITypeElement typeElement, Grid popupGrid, Lifetime lifetime)
     {
       var captionShown = false;
-      var baseTypesBlock = new TextBlock { Margin = new Thickness(15, 3, 10, 3), TextWrapping = TextWrapping.Wrap};
+      var baseTypesBlock = new TextBlock { Margin = new Thickness(LeftMargin, TopMargin, RightMargin, BottomMargin), TextWrapping = TextWrapping.Wrap};
       var isFirst = true;
       var allBaseTypes = new JetHashSet<ITypeElement>();
       // The callback returns false for types already collected, so a base reached through several
@@ -1214,7 +1214,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
       {
         HorizontalAlignment = HorizontalAlignment.Stretch,
         VerticalAlignment = VerticalAlignment.Bottom,
-        Margin = new Thickness(15, 3, 10, 3)
+        Margin = new Thickness(LeftMargin, TopMargin, RightMargin, BottomMargin)
       };
       var caption = new RichTextPresenter(sectionName)
       {
@@ -1252,7 +1252,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
       if (typeElement.IsObjectClass())
         return;
       var hasInheritor = false;
-      var textBlock = new TextBlock {Margin = new Thickness(15, 3, 10, 3), TextWrapping = TextWrapping.Wrap};
+      var textBlock = new TextBlock {Margin = new Thickness(LeftMargin, TopMargin, RightMargin, BottomMargin), TextWrapping = TextWrapping.Wrap};
       var finder = typeElement.GetPsiServices().Finder;
       var immediateInheritors = TypeDependenciesUtil.FilterElements(
         finder.FindImmediateInheritors(typeElement, typeElement.GetSearchDomain(), NullProgressIndicator.Instance));
@@ -1595,7 +1595,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
       {
         HorizontalAlignment = HorizontalAlignment.Stretch,
         VerticalAlignment = VerticalAlignment.Bottom,
-        Margin = new Thickness(15, 3, 10, 3),
+        Margin = new Thickness(LeftMargin, TopMargin, RightMargin, BottomMargin),
       };
       var run = new Run(firstNodeName) { FontSize = 16, Background = Brushes.Transparent };
       var hyperlink = new Hyperlink(run) { Foreground = new SolidColorBrush(Color.FromRgb(0, 156, 0)), };
@@ -1644,11 +1644,11 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
       var intermediateLabel = new TextBlock
       {
         Text = $"{inhOrImpl} through",
-        Margin = new Thickness(15, 3, 10, 3),
+        Margin = new Thickness(LeftMargin, TopMargin, RightMargin, BottomMargin),
         FontWeight = FontWeights.Bold,
       };
       grid.AddRowChild(string.Empty, intermediateLabel);
-      var intermediateTextBlock = new TextBlock {Margin = new Thickness(15, 3, 10, 3), TextWrapping = TextWrapping.Wrap};
+      var intermediateTextBlock = new TextBlock {Margin = new Thickness(LeftMargin, TopMargin, RightMargin, BottomMargin), TextWrapping = TextWrapping.Wrap};
       grid.AddRowChild(string.Empty, intermediateTextBlock);
       // Both sets compare by TypeElementComparer, so the same type reached along two paths is
       // listed once.
