@@ -87,22 +87,19 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types.TypeElementsDependencie
 
           foreach (var target in targets)
           {
-            // Each job gets its own copy of the loop variable, so the lambda captures the current
-            // target and not a variable shared between iterations.
-            var tmpTarget = target;
             // Invalid elements are skipped and never advance the progress. The bar can then stop
             // short of targets.Count.
             if (target.IsValid())
             {
               tasks.EnqueueJob(() =>
                                  {
-                                   ProcessSingleTypeElement(tmpTarget, store);
+                                   ProcessSingleTypeElement(target, store);
                                    // Jobs run in parallel, and the progress indicator is updated
                                    // under one lock, so the item text and the count change
                                    // together.
                                    lock (ourLockObj)
                                    {
-                                     progressIndicator.CurrentItemText = tmpTarget.ShortName;
+                                     progressIndicator.CurrentItemText = target.ShortName;
 
                                      progressIndicator.Advance();
                                    }
