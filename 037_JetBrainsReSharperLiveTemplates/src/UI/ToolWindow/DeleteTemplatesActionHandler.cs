@@ -67,9 +67,8 @@ namespace JetBrains.ReSharper.LiveTemplates.UI.ToolWindow
               {
                 foreach (var quickItem in quickItems)
                 {
-                  var item = quickItem;
                   var referencesToDelete = quickList.TemplateReferences.Where(
-                      reference => reference.UID.Equals(item));
+                      reference => reference.UID.Equals(quickItem));
                   templatesToDelete.AddRange(referencesToDelete);
 
                 }
