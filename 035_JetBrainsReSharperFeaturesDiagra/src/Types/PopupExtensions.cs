@@ -35,7 +35,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Types
                                      };
 
             EventHandler onOpenedHandler =
-                (sender1, args) => autoCloseTimer.Start();
+                (sender, args) => autoCloseTimer.Start();
 
             var stopCommand =
                 new CommandBinding(ApplicationCommands.Stop);
