@@ -1,86 +1,39 @@
 namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows.WinFormsControls
 {
-  partial class SafeDeletePage2TypeElement
+  using System;
+  using System.Windows.Forms;
+  using JetBrains.Application.UI.Automation;
+  using JetBrains.DataFlow;
+  using JetBrains.Platform.RdFramework;
+  using JetBrains.ReSharper.Feature.Services.Refactorings;
+  using JetBrains.Rider.Model.Refactorings;
+  using JetBrains.Util;
+
+  public partial class SafeDeletePage2TypeElement : UserControl
   {
-    /// <summary> 
-    /// Required designer variable.
-    /// </summary>
-    private System.ComponentModel.IContainer components = null;
+    private readonly SafeDeleteInheritorsPageModel myModel;
 
-    /// <summary> 
-    /// Clean up any resources being used.
-    /// </summary>
-    /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
-    protected override void Dispose(bool disposing)
+    public SafeDeletePage2TypeElement(SafeDeleteInheritorsPageModel model, string elementKind, IRefactoringWorkflow workflow)
     {
-      if (disposing && (components != null))
-      {
-        components.Dispose();
-      }
-      base.Dispose(disposing);
+      myModel = model;
+
+      var protocol = new LocalProtocolStub(workflow.Environment.ShellLocks);
+      model.Identify(protocol.Identities);
+      model.Bind(this.DefineWinFormsLifetime(workflow.WorkflowExecuterLifetime), protocol, "SafeDeletePage2TypeElement");
+
+      InitializeComponent();
+
+      myRemoveSingleButton.Text = String.Format(myRemoveSingleButton.Text, elementKind);
+      myRemoveHierarchtButton.Text = String.Format(myRemoveHierarchtButton.Text, elementKind);
+      myLableText.Text = StringUtil.Capitalize(String.Format(myLableText.Text, elementKind));
+
+      myRemoveHierarchtButton.CheckedChanged += RadioButtonCheckedChange;
+      myRemoveSingleButton.CheckedChanged += RadioButtonCheckedChange;
     }
 
-    #region Component Designer generated code
-
-    /// <summary> 
-    /// Required method for Designer support - do not modify 
-    /// the contents of this method with the code editor.
-    /// </summary>
-    private void InitializeComponent()
+    void RadioButtonCheckedChange(object sender, EventArgs eventArgs)
     {
-      this.myRemoveSingleButton = new System.Windows.Forms.RadioButton();
-      this.myRemoveHierarchtButton = new System.Windows.Forms.RadioButton();
-      this.myLableText = new System.Windows.Forms.Label();
-      this.SuspendLayout();
-      // 
-      // myRemoveSingleButton
-      // 
-      this.myRemoveSingleButton.AutoSize = true;
-      this.myRemoveSingleButton.Location = new System.Drawing.Point(32, 20);
-      this.myRemoveSingleButton.Name = "myRemoveSingleButton";
-      this.myRemoveSingleButton.Size = new System.Drawing.Size(82, 17);
-      this.myRemoveSingleButton.TabIndex = 0;
-      this.myRemoveSingleButton.TabStop = true;
-      this.myRemoveSingleButton.Text = "Remove {0}";
-      this.myRemoveSingleButton.UseVisualStyleBackColor = true;
-      // 
-      // myRemoveHierarchtButton
-      // 
-      this.myRemoveHierarchtButton.AutoSize = true;
-      this.myRemoveHierarchtButton.Location = new System.Drawing.Point(32, 43);
-      this.myRemoveHierarchtButton.Name = "myRemoveHierarchtButton";
-      this.myRemoveHierarchtButton.Size = new System.Drawing.Size(180, 17);
-      this.myRemoveHierarchtButton.TabIndex = 1;
-      this.myRemoveHierarchtButton.TabStop = true;
-      this.myRemoveHierarchtButton.Text = "Remove {0} and &all descendants";
-      this.myRemoveHierarchtButton.UseVisualStyleBackColor = true;
-      // 
-      // myLableText
-      // 
-      this.myLableText.AutoSize = true;
-      this.myLableText.Location = new System.Drawing.Point(4, 4);
-      this.myLableText.Name = "label1";
-      this.myLableText.Size = new System.Drawing.Size(110, 13);
-      this.myLableText.TabIndex = 2;
-      this.myLableText.Text = "{0} has derived types:";
-      // 
-      // SafeDeletePage2TypeElement
-      // 
-      this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-      this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-      this.Controls.Add(this.myLableText);
-      this.Controls.Add(this.myRemoveHierarchtButton);
-      this.Controls.Add(this.myRemoveSingleButton);
-      this.Name = "SafeDeletePage2TypeElement";
-      this.Size = new System.Drawing.Size(473, 70);
-      this.ResumeLayout(false);
-      this.PerformLayout();
+      myModel.DeleteInheritors.Value = myRemoveHierarchtButton.Checked;
     }
-
-    #endregion
-
-    private System.Windows.Forms.RadioButton myRemoveSingleButton;
-    private System.Windows.Forms.RadioButton myRemoveHierarchtButton;
-    private System.Windows.Forms.Label myLableText;
   }
 }
