@@ -14,8 +14,8 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External
     {
       foreach (var exception in exceptions)
       {
-        var fileNotFindException = exception as System.IO.FileNotFoundException;
-        if (fileNotFindException != null)
+        var fileNotFoundException = exception as System.IO.FileNotFoundException;
+        if (fileNotFoundException != null)
         {
           foreach (var vsCorrespondedAssembly in vsCorrespondedAssemblies)
           {

@@ -78,7 +78,7 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External
       mySurfaceManager.AddService<ILogger>(Logger);
       FillCommonServices(environmentModel, processModel, mySurfaceManager);
     }
-    private void OnDesignerInfoDelivered(Lifetime lifetime, int a, DesignerModel designerModel)
+    private void OnDesignerInfoDelivered(Lifetime lifetime, int designerId, DesignerModel designerModel)
     {
       // Read once per designer. Only an empty or missing value counts as off.
       var isInHeadlessMode = Environment.GetEnvironmentVariable("WINFORMS_DESIGNER_HEADLESS_MODE");
@@ -103,12 +103,12 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External
           else
             designerModel.ErrorMessage.Value =
               new ExternalException(error.Message, error.PrintToString(), ExceptionPresentation.Default);
-          var exs = designSurface.LoadErrors.OfType<Exception>().ToList();
-          foreach (var ex in exs)
+          var loadErrors = designSurface.LoadErrors.OfType<Exception>().ToList();
+          foreach (var ex in loadErrors)
             Logger.Error(ex);
           // A recognised set of load errors replaces the generic message with a fixed explanation,
           // shown at the caret instead of in the default presentation.
-          if (VsComparabilityProcessor.HasVsRelatedErrors(exs))
+          if (VsComparabilityProcessor.HasVsRelatedErrors(loadErrors))
             designerModel.ErrorMessage.Value = new ExternalException(
               VsComparabilityProcessor.ComparabilityProblemMessage,
               error.PrintToString(), ExceptionPresentation.ErrorTopMostAtCaret);

@@ -27,12 +27,12 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Serialization
 
     public override object Deserialize(IDesignerSerializationManager manager, object codeObject)
     {
-      var objs = codeObject as CodeStatementCollection;
-      if (objs != null)
+      var statements = codeObject as CodeStatementCollection;
+      if (statements != null)
       {
         object result = null;
         
-        foreach (CodeStatement statement in objs)
+        foreach (CodeStatement statement in statements)
         {
           // Resource assignments are applied directly; every other statement goes through the
           // default path.

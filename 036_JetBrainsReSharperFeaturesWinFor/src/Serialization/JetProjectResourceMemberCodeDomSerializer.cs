@@ -55,8 +55,8 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Serialization
       var dictionaryKey = JetProjectResourceComponentCodeDomSerializer.ProjectResourceDictionaryBaseId + propertyDescriptor.Name;
       ProjectResource resource;
       // Only properties whose value was recorded on deserialization are written this way.
-      if (dictionaryService.GetValue(dictionaryKey) is ProjectResource value1)
-        resource = value1;
+      if (dictionaryService.GetValue(dictionaryKey) is ProjectResource recordedResource)
+        resource = recordedResource;
       else
         return false;
       

@@ -48,18 +48,18 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Surface
     void PrepareCorrectDropDownBehavior()
     {
       var gridView = (Control)this.GetDynamicField("gridView");
-      var btn = (Button)gridView.GetDynamicField("btnDropDown");
-      if (btn != null && btn.Visible)
+      var dropDownButton = (Button)gridView.GetDynamicField("btnDropDown");
+      if (dropDownButton != null && dropDownButton.Visible)
       {
-        btn.MouseEnter += (sender, args) => myShouldShowDropDown = true;
-        btn.MouseLeave += (sender, args) => myShouldShowDropDown = false;
+        dropDownButton.MouseEnter += (sender, args) => myShouldShowDropDown = true;
+        dropDownButton.MouseLeave += (sender, args) => myShouldShowDropDown = false;
       }
 
-      var btn2 = (Button)gridView.GetDynamicField("btnDialog");
-      if (btn2 != null && btn2.Visible)
+      var dialogButton = (Button)gridView.GetDynamicField("btnDialog");
+      if (dialogButton != null && dialogButton.Visible)
       {
-        btn2.MouseEnter += (sender, args) => myShouldShowDropDown = true;
-        btn2.MouseLeave += (sender, args) => myShouldShowDropDown = false;
+        dialogButton.MouseEnter += (sender, args) => myShouldShowDropDown = true;
+        dialogButton.MouseLeave += (sender, args) => myShouldShowDropDown = false;
       }
     }
 

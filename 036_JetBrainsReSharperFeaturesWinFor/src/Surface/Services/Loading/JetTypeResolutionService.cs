@@ -145,11 +145,11 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Surface.Servic
       if (myTypeCache.TryGetValue(name, out var type))
         return type;
 
-      var type2 = Loader.SafeGetType(name, assembly);
-      if (type2 != null)
-        myTypeCache[name] = type2;
+      var loadedType = Loader.SafeGetType(name, assembly);
+      if (loadedType != null)
+        myTypeCache[name] = loadedType;
 
-      return type2;
+      return loadedType;
     }
 
     public void ReferenceAssembly(AssemblyNameInfo name)
