@@ -129,8 +129,7 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
     {
       Conflicts = conflicts.Select(c =>
       {
-        var occurrence = new ConflictInfo(c, mySolution);
-        return occurrence;
+        return new ConflictInfo(c, mySolution);
       });
       SetResults(Conflicts.Cast<IOccurrence>().ToList(), null, true);
 

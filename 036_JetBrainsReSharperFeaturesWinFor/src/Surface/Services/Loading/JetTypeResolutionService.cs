@@ -59,8 +59,7 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Surface.Servic
 
     public Assembly GetAssembly([NotNull] string fullAssemblyName)
     {
-      var door = Loader.SafeGetAssemblyByName(fullAssemblyName);
-      return door;
+      return Loader.SafeGetAssemblyByName(fullAssemblyName);
     }
 
     public Assembly GetAssembly(AssemblyName name, bool throwOnError)
