@@ -536,9 +536,9 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI
         () =>
         {
           var point = Location;
-          var l = PointRelativeToMainWindow.FromScreen(point.ToAvalonPoint96(), owner);
+          var relativeLocation = PointRelativeToMainWindow.FromScreen(point.ToAvalonPoint96(), owner);
           settingsstore.BindToContextTransient(ContextRange.ApplicationWide)
-            .SetValue((RefactoringWizardWindowSettings s) => s.Location, l);
+            .SetValue((RefactoringWizardWindowSettings s) => s.Location, relativeLocation);
         });
     }
 
@@ -558,10 +558,10 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI
       var outgoing = myEnvironment.Threading.GroupingEvents[Rgc.Invariant]
                                   .CreateEvent(lifetime, "RefactoringWizardForm::ProgressPanelVisibility",
                                                TimeSpan.FromSeconds(0.1), null);
-      var v = new Property<bool>(lifetime, "IsProgressPanelVisible");
-      RunningTaskExecutor.MakeFlag_NotNull(lifetime).FlowInto_Grouped(lifetime, v, outgoing);
+      var isProgressPanelVisible = new Property<bool>(lifetime, "IsProgressPanelVisible");
+      RunningTaskExecutor.MakeFlag_NotNull(lifetime).FlowInto_Grouped(lifetime, isProgressPanelVisible, outgoing);
       Content.Change.FlowInto(lifetime, outgoing.Outgoing);
-      v.Change.Advise_HasNew(lifetime, args =>
+      isProgressPanelVisible.Change.Advise_HasNew(lifetime, args =>
       {
         var panelVisible = args.New;
         using (new LayoutSuspender(myGridNavigation, false, true))
@@ -616,9 +616,9 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI
           RunningTaskExecutor.Value.ProgressIndicator.IsCanceled.Value = true;
         }
       }
-      catch (Exception ee)
+      catch (Exception ex)
       {
-        Logger.LogException(ee);
+        Logger.LogException(ex);
       }
     }
 

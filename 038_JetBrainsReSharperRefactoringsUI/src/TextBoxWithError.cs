@@ -221,8 +221,8 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
 
       ToolTip = validationMessage;
 
-      foreach (var adorner1 in myCurrentAdorners)
-        System.Windows.Documents.AdornerLayer.GetAdornerLayer(this).Remove(adorner1);
+      foreach (var currentAdorner in myCurrentAdorners)
+        System.Windows.Documents.AdornerLayer.GetAdornerLayer(this).Remove(currentAdorner);
 
       myCurrentAdorners.Clear();
 

@@ -20,8 +20,8 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
         if (model == null)
           return;
         var rdModel = model as RdTextViewModelWithCustomText;
-        var params1 = rdModel != null ? rdModel.CustomText : new System.Collections.Generic.List<RdSignalWithDescriptionViewModel>();
-        window.Grid.AddChild(new RefactoringsUIHelper().GetCustomTextPresentationControl(model.InitialText, params1));
+        var customText = rdModel != null ? rdModel.CustomText : new System.Collections.Generic.List<RdSignalWithDescriptionViewModel>();
+        window.Grid.AddChild(new RefactoringsUIHelper().GetCustomTextPresentationControl(model.InitialText, customText));
       }
     }
 

@@ -60,37 +60,37 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
                           VerticalAlignment = VerticalAlignment.Stretch
                         };
       var previewRowId = 0;
-      var ele = new StackPanel { Orientation = Orientation.Horizontal };
+      var rowPanel = new StackPanel { Orientation = Orientation.Horizontal };
       var previewRow = GetPreviewRow(gridWidth, brush);
-      HighlighterAttributes inlines;
+      HighlighterAttributes offsetAttributes;
       while (node != null && node.GetTreeTextRange().StartOffset.Offset < declaration.GetTreeTextRange().EndOffset.Offset)
       {
         var range = node.GetDocumentRange();
-        syntaxHighlighting.GetAttributesForOffset(projectFile, range.TextRange.StartOffset, out inlines);
-        var textAttributes = inlines.Join(attributes);
+        syntaxHighlighting.GetAttributesForOffset(projectFile, range.TextRange.StartOffset, out offsetAttributes);
+        var textAttributes = offsetAttributes.Join(attributes);
 
         var uIElement = getUIElement != null ? getUIElement(node) : null;
         if (uIElement != null)
         {
           var rdContentControl = new ContentControl() {Content = uIElement};
-          ele.Children.Add(rdContentControl);
+          rowPanel.Children.Add(rdContentControl);
         }
         else if (node.IsWhitespaceToken() && StringUtil.IsNewLine(node.GetText()))
         {
           grid.RowDefinitions.Add(new RowDefinition());
-          Grid.SetRow(ele, previewRowId);
+          Grid.SetRow(rowPanel, previewRowId);
           previewGrid.RowDefinitions.Add(new RowDefinition());
           Grid.SetRow(previewRow, previewRowId);
           previewRowId++;
-          grid.Children.Add(ele);
+          grid.Children.Add(rowPanel);
           previewGrid.Children.Add(previewRow);
 
-          ele = new StackPanel {Orientation = Orientation.Horizontal};
+          rowPanel = new StackPanel {Orientation = Orientation.Horizontal};
           previewRow = GetPreviewRow(gridWidth, brush);
         }
         else
         {
-          ele.Children.Add(new TextBlock(GetDefaultUIElement(node.GetText(), textAttributes)) {Padding = new Thickness(0, 2, 0, 2)});
+          rowPanel.Children.Add(new TextBlock(GetDefaultUIElement(node.GetText(), textAttributes)) {Padding = new Thickness(0, 2, 0, 2)});
         }
 
         node = node.GetNextToken();
@@ -123,18 +123,18 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
                           VerticalAlignment = VerticalAlignment.Stretch
                         };
       var previewRowId = 0;
-      var ele = new StackPanel {Orientation = Orientation.Horizontal};
+      var rowPanel = new StackPanel {Orientation = Orientation.Horizontal};
       var previewRow = GetPreviewRow(gridWidth, brush);
       var lines = text.Split('\n');
       foreach (var @line in lines)
       {
-        ele = AddRow(@line, customTextElements);
+        rowPanel = AddRow(@line, customTextElements);
         grid.RowDefinitions.Add(new RowDefinition());
-        Grid.SetRow(ele, previewRowId);
+        Grid.SetRow(rowPanel, previewRowId);
         previewGrid.RowDefinitions.Add(new RowDefinition());
         Grid.SetRow(previewRow, previewRowId);
         previewRowId++;
-        grid.Children.Add(ele);
+        grid.Children.Add(rowPanel);
         previewGrid.Children.Add(previewRow);
 
         previewRow = GetPreviewRow(gridWidth, brush);
@@ -157,13 +157,13 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
       var fontAttributes = new FontAttributes(fontManager.DialogFont.Value);
       var textAttributes = new TextAttributes(fontAttributes, Color.Black, Color.Transparent, Effect.EMPTY);
 
-      var ele = new StackPanel {Orientation = Orientation.Horizontal};
+      var rowPanel = new StackPanel {Orientation = Orientation.Horizontal};
       var currentRow = row;
 
       if (customTextElements.Any() == false)
       {
-        ele.Children.Add(new TextBlock(GetDefaultUIElement(row, textAttributes)));
-        return ele;
+        rowPanel.Children.Add(new TextBlock(GetDefaultUIElement(row, textAttributes)));
+        return rowPanel;
       }
 
       foreach (var element in customTextElements)
@@ -175,22 +175,22 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
           continue;
         
         // Process text till point-in-text
-        ele.Children.Add(new TextBlock(GetDefaultUIElement(before, textAttributes)));
+        rowPanel.Children.Add(new TextBlock(GetDefaultUIElement(before, textAttributes)));
 
         if (before.Equals(currentRow))
           continue;
           
         // Process point-in-text
         var rdContentControl = new ContentControl {Content = element};
-        ele.Children.Add(rdContentControl);
+        rowPanel.Children.Add(rdContentControl);
         currentRow = after;
       }
 
       // Process text till end-of-text
       if (currentRow.IsNullOrEmpty() == false)
-        ele.Children.Add(new TextBlock(GetDefaultUIElement(currentRow, textAttributes)));
+        rowPanel.Children.Add(new TextBlock(GetDefaultUIElement(currentRow, textAttributes)));
 
-      return ele;
+      return rowPanel;
     }
 
     private static DockPanel GetPreviewRow(int previewWidth, SolidColorBrush backgroundColor)
