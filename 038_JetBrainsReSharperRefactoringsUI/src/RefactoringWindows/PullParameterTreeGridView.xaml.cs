@@ -103,8 +103,8 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
         return;
 
       var treeGrid = (TreeGridView) sender;
-      var o = treeGrid.FocusedItem;
-      var callPresentation = o as CallPresentation;
+      var focusedItem = treeGrid.FocusedItem;
+      var callPresentation = focusedItem as CallPresentation;
       if (callPresentation != null)
       {
         var value = !callPresentation.IsChecked;
@@ -112,7 +112,7 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
       }
       else
       {
-        var fixPresentation = o as ChangeSignatureFixPresentation;
+        var fixPresentation = focusedItem as ChangeSignatureFixPresentation;
 
         if (fixPresentation != null)
         {

@@ -156,8 +156,8 @@ namespace JetBrains.ReSharper.Features.WinForms.Designer.External.Views.Controls
           var resource = Image.FromFile(dialog.FileNames[i]);
           // Uses the part before the first dot, e.g. "my icon.v2.png" gives "my icon", which
           // PreprocessName turns into "my_icon".
-          var preprocessName = PreprocessName(dialog.SafeFileNames[i]?.Split('.').First());
-          var createdResource = file.AddResource(preprocessName, resource);
+          var resourceName = PreprocessName(dialog.SafeFileNames[i]?.Split('.').First());
+          var createdResource = file.AddResource(resourceName, resource);
           // Records the source path, the resource ID, the resource file and the image's runtime
           // type name for each created resource.
           CreatedProjectResources.Add(new CreatedProjectResource(dialog.FileNames[i], createdResource.ID, file, resource.GetType().AssemblyQualifiedName));
