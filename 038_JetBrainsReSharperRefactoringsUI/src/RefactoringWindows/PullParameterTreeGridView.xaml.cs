@@ -107,8 +107,7 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
       var callPresentation = focusedItem as CallPresentation;
       if (callPresentation != null)
       {
-        var value = !callPresentation.IsChecked;
-        callPresentation.IsChecked = value;
+        callPresentation.IsChecked = !callPresentation.IsChecked;
       }
       else
       {
@@ -116,8 +115,7 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
 
         if (fixPresentation != null)
         {
-          var value = !fixPresentation.IsChecked;
-          fixPresentation.IsChecked = value;
+          fixPresentation.IsChecked = !fixPresentation.IsChecked;
         }
       }
       e.Handled = true;

@@ -14,8 +14,7 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows.WinFor
     {
       InitializeComponent();
 
-      var list = new TypeSuggestionsList(unresolvedTypeFactory, Environment) { Dock = DockStyle.Fill };
-      myTypeSuggestionsList = list;
+      myTypeSuggestionsList = new TypeSuggestionsList(unresolvedTypeFactory, Environment) { Dock = DockStyle.Fill };
       mySuggestionsPanel.Controls.Add(myTypeSuggestionsList);
       myTypeSuggestionsList.Changed += RunValidator;
 
