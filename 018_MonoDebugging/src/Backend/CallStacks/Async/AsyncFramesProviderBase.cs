@@ -49,6 +49,7 @@ namespace Mono.Debugging.Backend.CallStacks.Async
       // With no physical frames there is nothing to walk.
       if (CollectionUtil.IsEmpty(physicalFrames)) yield break;
 
+      var asyncIndex = 0;
       for (int frameIndex = 0; frameIndex < physicalFrames.Count; frameIndex++)
       {
         cancellationToken.ThrowIfCancellationRequested();
@@ -62,13 +63,12 @@ namespace Mono.Debugging.Backend.CallStacks.Async
           // A MoveNext frame without a readable this has no state machine to follow.
           if (originStateMachine == null) continue;
 
-          var asyncIndex = 0;
           // Each awaiting caller found along the chain becomes one async frame.
           foreach (var asyncStateMachineHolder in CalculateStateMachines(originStateMachine, ctx))
           {
             cancellationToken.ThrowIfCancellationRequested();
-            // Async indices start after the last physical index: with 5 physical frames the first
-            // async frame gets index 5.
+            // Async indices start after the last physical index and go on across MoveNext frames:
+            // with 5 physical frames the first async frame gets index 5.
             yield return new AsyncStackFrame<TFrame>(frame, physicalFrames.Count + asyncIndex++, asyncStateMachineHolder, PropertiesProviders, ValuesProviders, Session);
           }
         }
