@@ -14,11 +14,11 @@ namespace Mono.Debugging.Utils
     
     public static bool IsValidReference(this PortableExecutableReference reference)
     {
-      // This call reads the metadata and may throw BadImageFormatException for a file that is not
-      // a valid PE image, which the catch turns into false.
-      var metadata = reference.GetMetadataNoCopy();
       try
       {
+        // This call reads the metadata and may throw BadImageFormatException for a file that is not
+        // a valid PE image, which the catch turns into false.
+        var metadata = reference.GetMetadataNoCopy();
         switch (metadata)
         {
           case AssemblyMetadata assemblyMetadata:
