@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.DotTrace.Ide.Core.Common.Interfaces;
+using JetBrains.DotTrace.Ide.Core.Common.ShellComponents.Profiling;
 using JetBrains.Profiler.Configuration;
 using JetBrains.Profiler.Configuration.Options;
+using JetBrains.Profiler.Host;
 using JetBrains.Profiler.Windows;
 using JetBrains.Profiler.Windows.Argument;
 using JetBrains.Profiler.Windows.Info;
@@ -91,6 +93,18 @@ namespace JetBrains.DotTrace.Ide.Core.Common.Tests
       Assert.Equal("package", ((MetroArgument) built.Argument).PackageFullName);
 
       Assert.Same(previous.Argument, test.CleanupConfiguration(built, previous).Argument);
+    }
+
+    /// <summary>
+    /// Before a Windows Store app's configuration is edited, a package that is no longer installed leaves its app id as
+    /// it is.
+    /// </summary>
+    [Fact]
+    public void UninstalledPackageLeavesTheAppIdAsItIs()
+    {
+      var configuration = new ProfileConfiguration {Argument = new MetroArgument {PackageFullName = "package", AppUserModelId = "app"}};
+      new MetroAppUserModelIdHelper(new HostManager()).BeforeConfigurationEdit(configuration);
+      Assert.Equal("app", ((MetroArgument) configuration.Argument).AppUserModelId);
     }
   }
 }

@@ -41,10 +41,10 @@ namespace JetBrains.DotTrace.Ide.Core.Common.ShellComponents.Profiling
         lifetime => HostUtil.CreateHost(localHostParameters, lifetime, myHostManager).GetMetroPackages()) ??
                      EmptyArray<PackageInfo>.Instance;
 
-      // First throws if the package is no longer installed; an installed package with no
-      // applications leaves the id unchanged.
+      // A package that is no longer installed, or an installed package with no applications,
+      // leaves the id unchanged.
       var appInfo = packages
-        .First(x => x.FullName == packageFullName).Applications
+        .FirstOrDefault(x => x.FullName == packageFullName)?.Applications
         .FirstOrDefault();
 
       if (appInfo == null) return;
