@@ -149,10 +149,10 @@ namespace JetBrains.dotTrace.Ide.Core.UnitTesting.Core.Tests
     }
 
     /// <summary>
-    /// Off Windows the controller profiles only .NET Core runners; a .NET Framework run fails with the reason.
+    /// Off Windows a .NET Framework run, which the host is offered for, is profiled on Mono.
     /// </summary>
     [Fact]
-    public void FrameworkRunIsRejectedOffWindows()
+    public void FrameworkRunIsProfiledOnMonoOffWindows()
     {
       if (PlatformUtil.IsRunningUnderWindows)
         return;
@@ -160,10 +160,10 @@ namespace JetBrains.dotTrace.Ide.Core.UnitTesting.Core.Tests
       {
         var (launch, controller) = CreateLaunch(lifetime.Lifetime, "net48");
 
-        var error = Assert.Throws<AggregateException>(() => Start(controller, launch.Runs.Single()).Wait(ourTimeout));
+        Assert.True(Start(controller, launch.Runs.Single()).Wait(ourTimeout));
 
-        Assert.IsType<NotSupportedException>(error.InnerException);
-        Assert.Empty(myShell.Launcher.Started);
+        var argument = Assert.IsType<StandaloneArgument>(myShell.Launcher.Started.Single().Argument);
+        Assert.Equal(ClrEngine.Mono, argument.ClrEngine);
       }
     }
 

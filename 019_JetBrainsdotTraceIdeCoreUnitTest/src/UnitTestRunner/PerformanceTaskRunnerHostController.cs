@@ -101,8 +101,8 @@ namespace JetBrains.dotTrace.Ide.Core.UnitTesting.Core.UnitTestRunner
         {
             ClrEngine enginetype = GetClrEngine(run);
 
-            // Off Windows only .NET Core engines can be profiled, so the run fails with the reason
-            // instead of starting.
+            // Off Windows only Mono and .NET Core engines can be profiled, so any other run fails
+            // with the reason instead of starting.
             if (!ClrEngineIsSupported(enginetype, out string notSupportedMessage))
             {
                 var taskCompletionSource = new TaskCompletionSource<IMeasureProfilingInstance>();
@@ -153,7 +153,7 @@ namespace JetBrains.dotTrace.Ide.Core.UnitTesting.Core.UnitTestRunner
                 return true;
             }
 
-            if (clrEngine == ClrEngine.NetCore20)
+            if (clrEngine == ClrEngine.NetCore20 || clrEngine == ClrEngine.Mono)
             {
                 return true;
             }
