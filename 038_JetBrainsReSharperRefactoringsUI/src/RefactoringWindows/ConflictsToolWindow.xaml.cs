@@ -35,6 +35,7 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
     public void UpdateConflictList(IEnumerable<IConflict> conflicts)
     {
       ConflictSearchResult result;
+      myWorkflowProcessor.Workflow.Solution.GetPsiServices().Files.CommitAllDocuments();
       using (ReadLockCookie.Create())
       {
         if (conflicts == null)
@@ -46,7 +47,6 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI.RefactoringWindows
         }
       }
 
-      myWorkflowProcessor.Workflow.Solution.GetPsiServices().Files.CommitAllDocuments();
       myConflictsToolWindowDescriptor.UpdateConflicts(conflicts);
     }
 
