@@ -25,12 +25,15 @@ namespace JetBrains.ReSharper.Refactorings.UI.CommonUI
     }
 
     /// <summary>
-    /// Checking gives back the member named by the parameter; unchecking gives back the same
-    /// member, since the value passed in is ignored.
+    /// Checking gives back the member named by the parameter; unchecking leaves the source as it is,
+    /// as another button of the group is being checked.
     /// </summary>
     public object ConvertBack(object value, Type targetType, object parameter,
                                           System.Globalization.CultureInfo culture)
     {
+      if (Equals(value, false))
+        return Binding.DoNothing;
+
       string parameterString = parameter as string;
       if (parameterString != null)
         return Enum.Parse(targetType, parameterString);
