@@ -2,8 +2,10 @@ using JetBrains.Annotations;
 using JetBrains.Application.UI.Diagramming;
 using JetBrains.Application.UI.Diagramming.API;
 using JetBrains.ProjectModel;
+using JetBrains.ProjectModel.Build;
 using JetBrains.ProjectModel.Model2.Assemblies.Interfaces;
 using JetBrains.ReSharper.Features.Diagramming.Core.ArchitectureDiagrams.Graph;
+using JetBrains.ReSharper.Features.Diagramming.Core.ArchitectureDiagrams.Utils;
 using JetBrains.Util;
 
 namespace JetBrains.ReSharper.Features.Diagramming.Core.ArchitectureDiagrams
@@ -85,9 +87,9 @@ namespace JetBrains.ReSharper.Features.Diagramming.Core.ArchitectureDiagrams
 
       if (moduleReference != null)
       {
-        // No target project is passed here, so a project-to-assembly reference reaching this path
-        // fails the assertion in CreateEdgeFromProjectModel.
-        return graph.CreateEdgeFromProjectModel(element, builder);
+        // A project-to-assembly reference needs the project that builds the assembly.
+        return graph.CreateEdgeFromProjectModel(element, builder,
+          ProjectModelGraphUtils.GetTargetProject(moduleReference, element.GetSolution().GetComponent<OutputAssemblies>()));
       }
 
       var project = element as IProject;

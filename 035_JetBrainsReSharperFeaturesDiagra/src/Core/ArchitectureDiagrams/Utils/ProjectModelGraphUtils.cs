@@ -199,7 +199,7 @@ namespace JetBrains.ReSharper.Features.Diagramming.Core.ArchitectureDiagrams.Uti
     /// Returns null for references that do not resolve to a project in the solution; callers skip
     /// those.
     /// </summary>
-    private static IProject GetTargetProject(IProjectToModuleReference reference, OutputAssemblies outputAssembliesService)
+    internal static IProject GetTargetProject(IProjectToModuleReference reference, OutputAssemblies outputAssembliesService)
     {
       var projectReference = reference as IProjectToProjectReference;
       if(projectReference != null)
