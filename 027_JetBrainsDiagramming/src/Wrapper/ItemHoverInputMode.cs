@@ -92,8 +92,6 @@ namespace JetBrains.Diagramming.Wrapper
     }
   }
 
-  public delegate void MouseHoverEvent(object sender, MouseHoverEventArgs mouseHoverEventArgs);
-
   /// <summary>
   /// Event argument of the mouse enter and leave event.
   /// </summary>
